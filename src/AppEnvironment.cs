@@ -1,0 +1,13 @@
+using UnityEngine;
+using SelbeDex;
+using AssetBundles;
+
+/// <summary>
+/// Platform values default to "none"; subclasses override them per device or store.
+/// </summary>
+public class AppEnvironment
+{
+    public virtual string DeviceOs => "none";
+
+    public virtual string StorePlatform => "none";
+}

@@ -1,0 +1,29 @@
+using UnityEngine;
+using DeviceKit.DataTypes;
+using DeviceKit.Foundation;
+using DeviceKit.Pair;
+using TMPro;
+using SelbeDex;
+using Galvarex.Battle;
+using Galvarex.Battle.PacketElement;
+using Galvarex.Characters.Parameter;
+using Galvarex.MD;
+
+namespace Galvarex.Battle.Result
+{
+    /// <summary>
+    /// Reward entry carrying the level the flavour belongs to.
+    /// </summary>
+    public class CCharacterFlavor : DItemRewardData
+    {
+        public int mLevel;
+    }
+
+	/// <summary>
+	/// Reward entry carrying the passive skill to show.
+	/// </summary>
+	public class CCharacterPassiveSkill : DItemRewardData
+	{
+		public Galvarex.MD.ISkillUISupport mSkill;
+	}
+}

@@ -1,0 +1,7 @@
+namespace Galvarex.DebugDB
+{
+    public class CDebugDB
+    {
+        private static CDebugDB m_Instance = new CDebugDB();
+    }
+}

@@ -1,0 +1,166 @@
+using Obdanor.Feature;
+using SelbeDex;
+using UnityEngine;
+
+using Galvarex.Game;
+
+namespace Galvarex.Home
+{
+    public class CMessageRewrite : MonoBehaviour
+    {
+        //----------骨格----------//
+        //ボタンコントローラ
+        CButtonCtr m_BtnCtr = new CButtonCtr();
+
+        //ボタンのキー値
+        string m_strCancelBtn = "button_cancel";
+        string m_strChangeBtn = "button_change";
+
+        //変更前の文字
+        string m_strBeforeMessage;
+
+        //入力フィールドコントローラ
+        CInputFieldTmpCtr m_InputFieldTmpCtr;
+        TMPro.TMP_InputField m_tmpInputField;
+
+        //初回判定
+        bool m_bFirst;
+
+        //入力された文章
+        string m_strMessage;
+
+        //戻る判定
+        bool m_bClose;
+
+        //変更判定
+        bool m_bChanged;
+
+
+
+        //----------関数----------//
+        //パブリック関数
+
+        //メッセージゲッター
+        public string GetMessage() { return m_strMessage; }
+        
+
+        //戻る判定ゲッター
+        public bool IsClose() { return m_bClose; }
+
+
+        //変更判定ゲッター
+        public bool IsChanged() { return m_bChanged; }
+
+
+        //初期化
+        public void Init(Transform canvas)
+        {
+            //ボタンコントローラ初期化
+            m_BtnCtr.Initialize(canvas.gameObject.GetComponent<RectTransform>());
+
+            //オブジェクト
+            m_tmpInputField = transform.Find("window/Input_Field").gameObject.GetComponent<TMPro.TMP_InputField>();
+        }
+
+
+        //開始
+        public void Open(string str_msg)
+        {
+            //変更前メッセージ
+            m_strBeforeMessage = str_msg;
+
+            //オブジェクト有効化
+            gameObject.SetActive(true);
+
+            //初期化
+            m_bClose = false;
+            m_bChanged = false;
+
+            //入力フィールド
+            m_InputFieldTmpCtr = new CInputFieldTmpCtr(m_tmpInputField, m_strBeforeMessage, null, InputingText);
+            m_bFirst = true;
+
+            //SE
+            CSound.PlaySE(CSound.eSE.Open2);
+        }
+
+
+
+        //プライベート関数
+        void Start()
+        {
+            //ボタン登録
+            m_BtnCtr.AddButton(m_strCancelBtn, transform.Find("window/Btn/button_cancel").gameObject, _PushButton);
+            m_BtnCtr.AddButton(m_strChangeBtn, transform.Find("window/Btn/button_change").gameObject, _PushButton);
+        }
+
+
+        void Update()
+        {
+            //初期化が初回だったら変更しないボタンを非アクティブにする
+            if (m_bFirst)
+            {
+                m_bFirst = false;
+
+                string str = m_InputFieldTmpCtr.GetDecidedText();
+
+                // The change button starts off until an edit is made, since the text still equals
+                // the old message.
+                m_BtnCtr.GetButton(m_strChangeBtn).Interactable(false);
+            }
+
+            //ボタンコントローラ更新
+            m_BtnCtr.Update();
+        }
+
+
+        //ボタン押下時処理
+        void _PushButton(CButton i_Btn)
+        {
+            //ボタン別
+            switch (i_Btn.m_Key)
+            {
+                case "button_cancel":
+                    CSound.PlaySE(CSound.eSE.Close);
+                    m_bClose = true;
+                    gameObject.SetActive(false);
+                    break;
+
+                case "button_change":
+                    CSound.PlaySE(CSound.eSE.Open);
+
+                    //入力文章を新規適用
+                    m_strMessage = m_InputFieldTmpCtr.GetDecidedText();
+
+                    m_bClose = true;
+                    m_bChanged = true;
+                    gameObject.SetActive(false);
+                    break;
+            }
+        }
+
+
+        //入力フォーム入力中処理
+        string InputingText(string str_text)
+        {
+            //決定ボタンの表示可能判定初期化
+            bool Interactable = false;
+
+            //表示可能判定
+            if (str_text != m_strBeforeMessage)
+            {
+                // A message is allowed to be empty; it only has to differ from the old one and be
+                // 20 characters or fewer.
+                if (str_text.Length <= 20)
+                {
+                    Interactable = true;
+                }
+            }
+
+            //ボタン
+            m_BtnCtr.GetButton(m_strChangeBtn).Interactable(Interactable);
+
+            return str_text;
+        }
+    }
+}

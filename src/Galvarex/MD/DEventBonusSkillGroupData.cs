@@ -1,0 +1,19 @@
+namespace Galvarex.MD
+{
+	using UnityEngine;
+	using SimpleJSON;
+	using SelbeDex;
+	using ExEnum;
+
+	/************************************************/
+	/*  イベント ボーナス効果グループデータ         */
+	/************************************************/
+
+	public class DEventBonusSkillGroupData : CMasterDataBase
+	{
+		/// <summary>
+		/// Bonus skill IDs in JSON order.
+		/// </summary>
+		public string[]			m_sBonusSkillID;				// 参照配列
+	}
+}

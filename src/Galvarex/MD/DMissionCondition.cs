@@ -1,0 +1,112 @@
+using System.Collections.Generic;
+
+namespace Galvarex.MD
+{
+    // データ
+    public class DMissionConditionData : CMasterDataBase
+    {
+	    public class CCond
+	    {
+	        public int m_iPoint;				// 条件毎付与pt
+	        public string m_sType;          	// 条件判定処理指示
+	        public string m_sValidate;			// 条件判定法指示
+	        public string m_sArg1;				// 条件判定用設定値1
+	        public string m_sArg2;				// 条件判定用設定値2
+	        public string m_sArg3;				// 条件判定用設定値3
+	        public string m_sArg4;				// 条件判定用設定値4
+	    }
+
+        // データ
+        public string m_sCheckTiming;			// クリアチェックのタイミング
+        public int m_iCheckCounter;				// チェックカウンタ
+        public int m_iTotalPoint;				// 条件クリアに必要なptの総量
+        public CCond[] m_Cond;					// 条件
+    }
+
+    /// <summary>
+    /// Mission condition table. Each row has a point total and a list of point-granting
+    /// sub-conditions, all parsed from point_table.
+    /// </summary>
+    public class DMissionCondition : CMasterRoot
+    {
+        public static DMissionCondition m_Instance = new DMissionCondition();
+
+        // データ
+        private Dictionary<string, DMissionConditionData> m_Data = new Dictionary<string, DMissionConditionData>();
+
+        /// <summary>
+        /// 初期化
+        /// </summary>
+        public override void Initialize( JsonNode i_JsonNode )
+        {
+            m_Data.Clear();
+
+            // データの登録
+            int iCnt = i_JsonNode.Count;
+            for ( int i = 0; i < iCnt; i++ )
+            {
+                DMissionConditionData Data = DataInit( i_JsonNode[i] );
+                m_Data.Add( Data.m_sID, Data );
+            }
+        }
+
+        /// <summary>
+        /// データ初期化
+        /// </summary>
+        private DMissionConditionData DataInit( JsonNode i_JsonNode )
+        {
+            DMissionConditionData Data = new DMissionConditionData();
+            JsonNode pJsonNode = i_JsonNode;
+            // This is reused for each point_table element. The name says reward, but it holds a
+            // condition entry.
+            JsonNode pRewardJsonNode = null;
+            int cnt = 0;
+
+            // 基底クラスの読込
+            Data.LoadBase( pJsonNode );
+
+            Data.m_sCheckTiming = SelbeDex.CJsonNodeCtr.GetString( pJsonNode, "check_timing" );
+            Data.m_iCheckCounter = SelbeDex.CJsonNodeCtr.GetInt( pJsonNode, "check_counter" );
+            Data.m_iTotalPoint = SelbeDex.CJsonNodeCtr.GetInt( pJsonNode, "total_point" );
+
+            {
+                string key = "point_table";
+                pRewardJsonNode = null;
+                cnt = SelbeDex.CJsonNodeCtr.GetListCount( pJsonNode, key );
+                // An empty point_table shares Array.Empty, so m_Cond is never null after load.
+                Data.m_Cond = 0 == cnt ? System.Array.Empty<DMissionConditionData.CCond>() : new DMissionConditionData.CCond[cnt];
+                for ( int i = 0; i < cnt; i++ )
+                {
+                    Data.m_Cond[i] = new DMissionConditionData.CCond();
+
+                    // Elements are read by index from the same key that was counted above, so the
+                    // count and the contents stay matched.
+                    pRewardJsonNode = pJsonNode[key][i];
+                    Data.m_Cond[i].m_iPoint         = SelbeDex.CJsonNodeCtr.GetInt( pRewardJsonNode, "point" );
+                    Data.m_Cond[i].m_sType          = SelbeDex.CJsonNodeCtr.GetString( pRewardJsonNode, "type" );
+                    Data.m_Cond[i].m_sValidate      = SelbeDex.CJsonNodeCtr.GetString( pRewardJsonNode, "validate" );
+                    Data.m_Cond[i].m_sArg1          = SelbeDex.CJsonNodeCtr.GetString( pRewardJsonNode, "arg1" );
+                    Data.m_Cond[i].m_sArg2          = SelbeDex.CJsonNodeCtr.GetString( pRewardJsonNode, "arg2" );
+                    Data.m_Cond[i].m_sArg3          = SelbeDex.CJsonNodeCtr.GetString( pRewardJsonNode, "arg3" );
+                    Data.m_Cond[i].m_sArg4          = SelbeDex.CJsonNodeCtr.GetString( pRewardJsonNode, "arg4" );
+                }
+            }
+
+            return Data;
+        }
+
+        /// <summary>
+        /// データの取得
+        /// </summary>
+        public static DMissionConditionData GetData( string i_ID )
+        {
+            // Returns null for an unknown ID.
+            if( m_Instance == null ){ return null; }
+
+            DMissionConditionData data;
+            m_Instance.m_Data.TryGetValue( i_ID, out data );
+
+            return data;
+        }
+    }
+}
