@@ -4,6 +4,7 @@ using Language.Lua;
 using Galvarex.MD;
 using SelbeDex;
 using UnityEngine;
+using SelbeDex.Json;
 
 namespace Galvarex
 {

@@ -4,6 +4,7 @@ using SpriteToMesh;
 using DG.Tweening;
 using Coffee.UIExtensions;
 using Galvarex.MasterDefinition;
+using SelbeDex.Json;
 
 
 namespace Galvarex

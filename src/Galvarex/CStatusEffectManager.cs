@@ -6,6 +6,7 @@ using Galvarex.Game;
 using Galvarex.MD;
 using Galvarex.Unit;
 using Galvarex.Util;
+using SelbeDex.Json;
 namespace Galvarex
 {
 	namespace Battle

@@ -3,6 +3,7 @@
 using System.Collections.Generic;
 using Galvitia;
 using SelbeDex;
+using SelbeDex.Json;
 
 namespace Galvarex
 {

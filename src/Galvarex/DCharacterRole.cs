@@ -4,6 +4,7 @@ using System.Collections.Generic;
 
 using Galvitia;
 using SelbeDex;
+using SelbeDex.Json;
 
 namespace Galvarex
 {

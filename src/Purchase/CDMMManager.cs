@@ -10,6 +10,7 @@ using PurchaseModule.Product;
 using PurchaseModule.Platform;
 using Galvarex.Home;
 using Galvarex.Game;
+using SelbeDex.Json;
 
 namespace Purchase {
 	/// <summary>

@@ -3,6 +3,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using SelbeDex.Json;
 
 namespace SelbeDex
 {

@@ -8,6 +8,7 @@ namespace Galvarex.Adv
     using SelbeDex;
     using System.Collections;
     using UnityEngine;
+using SelbeDex.Json;
 
     /// <summary>
     /// Scene shown after a story segment that follows a battle; hosts the "BtlResult" task and

@@ -1,4 +1,5 @@
 using Galvarex;using Galvarex.Adv;using Galvarex.Battle;using Galvarex.Battle.Skill;using Galvarex.Battle.Timeline;using Galvarex.Battle.UI;using Galvarex.Game;using Galvarex.Home;using Galvarex.MD;using Galvarex.Network;using Galvarex.Unit;using System.Collections;using System.Collections.Generic;using System;using System.Linq;using UnityEngine;using SelbeDex;using Cinemachine;using DG.Tweening;
+using SelbeDex.Json;
 
 namespace Galvarex.Battle
 {

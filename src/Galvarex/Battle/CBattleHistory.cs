@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Galvarex.Battle.Skill;
 using Galvarex.Unit;
+using SelbeDex.Json;
 
 namespace Galvarex.Battle {
     /// <summary>

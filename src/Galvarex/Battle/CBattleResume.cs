@@ -1,4 +1,5 @@
 using Galvarex.Game;
+using SelbeDex.Json;
 
 namespace Galvarex.Battle
 {

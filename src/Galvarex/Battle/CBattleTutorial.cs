@@ -12,6 +12,7 @@ using Galvarex.MD;
 using Galvarex.Network;
 using Galvarex.Unit;
 using SelbeDex;
+using SelbeDex.Json;
 
 namespace Galvarex.Battle
 {

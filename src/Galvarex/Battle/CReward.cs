@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using SelbeDex.Json;
 
 namespace Galvarex.Battle
 {

@@ -13,6 +13,7 @@ using Galvarex.Unit;
 using Galvarex.Battle.Skill;
 using SelbeDex;
 using Galvarex.Battle.UI;
+using SelbeDex.Json;
 
 namespace Galvarex.Battle
 {

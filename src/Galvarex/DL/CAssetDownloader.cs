@@ -17,6 +17,7 @@ using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Linq;
+using SelbeDex.Json;
 
 namespace Galvarex.DL
 {

@@ -8,6 +8,7 @@ using Galvarex.Game;
 using Galvarex.MD;
 using Galvarex.Network;
 using System.IO;
+using SelbeDex.Json;
 
 namespace Galvarex.DL
 {

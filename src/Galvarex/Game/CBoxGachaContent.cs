@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Galvarex.MD;
 using SelbeDex;
+using SelbeDex.Json;
 
 namespace Galvarex.Game{
 public class CBoxGachaItem{

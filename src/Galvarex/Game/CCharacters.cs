@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Galvarex.MD;
 using SelbeDex;
+using SelbeDex.Json;
 
 namespace Galvarex.Game
 {

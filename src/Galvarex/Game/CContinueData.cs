@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using SelbeDex.Json;
 
 #region サーバーへデータ送信するための情報クラス
 namespace Galvarex.Game

@@ -1,5 +1,6 @@
 using SelbeDex;
 using System.Collections.Generic;
+using SelbeDex.Json;
 
 namespace Galvarex.Game
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Galvarex.Home;
 using Galvarex.MD;
 using SelbeDex;
+using SelbeDex.Json;
 
 namespace Galvarex.Game
 {

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using SelbeDex.Json;
 
 /// <summary>
 /// ゲーム内オプション情報クラス

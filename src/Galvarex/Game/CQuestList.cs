@@ -2,6 +2,7 @@ using Galvarex.MD;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using SelbeDex.Json;
 using static SelbeDex.CJsonNodeCtr;
 
 namespace Galvarex.Game

@@ -13,6 +13,7 @@ using unityengine = UnityEngine;
 using jsonctr = SelbeDex.CJsonNodeCtr;
 using Galvarex.Game;
 using Galvarex.Network;
+using SelbeDex.Json;
 
 namespace Galvarex.Home
 {

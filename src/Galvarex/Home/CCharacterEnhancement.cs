@@ -13,6 +13,7 @@ using SelbeDex;
 using Galvarex.Adv;
 using Galvarex.MD;
 using Galvarex.Network;
+using SelbeDex.Json;
 
 namespace Galvarex.Home{
 

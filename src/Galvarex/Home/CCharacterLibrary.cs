@@ -9,6 +9,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using SelbeDex.Json;
 
 namespace Galvarex.Home {
 	public class CCharacterLibrary : CLibraryBase {

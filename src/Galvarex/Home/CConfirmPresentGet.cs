@@ -3,6 +3,7 @@ using SelbeDex;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using SelbeDex.Json;
 
 namespace Galvarex.Home
 {

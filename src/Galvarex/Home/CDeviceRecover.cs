@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Galvarex.Game;
 using Galvarex.Network;
+using SelbeDex.Json;
 
 namespace Galvarex.Home
 {

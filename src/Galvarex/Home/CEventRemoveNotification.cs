@@ -8,6 +8,7 @@ using UnityEngine;
 namespace Galvarex.Home
 {
 	using SelbeDex;
+using SelbeDex.Json;
 
 	/// <summary>
 	/// 開催終了に伴うキャラクター離脱通知

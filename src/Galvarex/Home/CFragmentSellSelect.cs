@@ -1,3 +1,4 @@
+using SelbeDex.Json;
 using StUtil = SelbeDex;
 
 namespace Galvarex.Home {

@@ -5,6 +5,7 @@ using Galvarex.Game.CFragments;
 using Galvarex.Game.CSupportGuestUsers;
 using Galvarex.MD;
 using SelbeDex;
+using SelbeDex.Json;
 
 namespace Galvarex.Home
 {

@@ -11,6 +11,7 @@ using Galvarex.MD;
 using Galvarex.MT;
 using SelbeDex;
 using Obdanor.Feature;
+using SelbeDex.Json;
 
 namespace Galvarex.Home
 {

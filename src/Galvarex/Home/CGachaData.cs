@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Galvarex.Game;
+using SelbeDex.Json;
 
 namespace Galvarex.Home
 {

@@ -13,6 +13,7 @@ using Galvarex.MD;
 using Galvarex.Game;
 using Galvarex.Adv;
 using Galvarex.DL;
+using SelbeDex.Json;
 namespace Galvarex.Home
 {
 	public class CGachaMenu : global::Galvarex.Game.CAssetBundleCollectorMonoBehaviour

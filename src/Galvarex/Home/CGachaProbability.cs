@@ -11,6 +11,7 @@ using Galvarex.Game;
 using Galvarex.Applicaton;
 using Obdanor.Feature;
 using DG.Tweening;
+using SelbeDex.Json;
 
 namespace Galvarex.Home
 {

@@ -11,6 +11,7 @@ using Galvarex.MD;
 using Galvarex.Game;
 using Galvarex.Adv;
 using TMPro;
+using SelbeDex.Json;
 
 namespace Galvarex.Home
 {

@@ -1,6 +1,7 @@
 using SelbeDex;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using SelbeDex.Json;
 
 namespace Galvarex.Home
 {

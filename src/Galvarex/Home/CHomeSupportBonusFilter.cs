@@ -5,6 +5,7 @@ using SelbeDex;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using SelbeDex.Json;
 
 namespace Galvarex.Home {
 	/// <summary>

@@ -14,6 +14,7 @@ using Galvarex.Network;
 using Galvarex.MD;
 using Galvarex.Title;
 using Galvarex.Adv;
+using SelbeDex.Json;
 
 namespace Galvarex.Home
 {

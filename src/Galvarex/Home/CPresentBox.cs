@@ -14,6 +14,7 @@ using Galvarex.Game;
 using Galvarex.Network;
 using Galvarex.MD;
 using Galvarex.Battle.Result;
+using SelbeDex.Json;
 
 namespace Galvarex.Home
 {

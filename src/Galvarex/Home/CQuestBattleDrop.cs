@@ -1,6 +1,7 @@
 using SelbeDex;
 using System.Collections.Generic;
 using Galvarex.MD;
+using SelbeDex.Json;
 
 namespace Galvarex.Home {
     /// <summary>

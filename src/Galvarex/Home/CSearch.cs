@@ -13,6 +13,7 @@ using Galvarex.MD;
 using Galvarex.Adv;
 using Galvarex.Network;
 using TMPro;
+using SelbeDex.Json;
 
 namespace Galvarex.Home
 {

@@ -12,6 +12,7 @@ using SelbeDex;
 using Galvarex.Game;
 using Galvarex.MD;
 using Galvarex.Network;
+using SelbeDex.Json;
 
 namespace Galvarex.Home
 {

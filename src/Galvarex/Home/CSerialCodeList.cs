@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using SelbeDex;
+using SelbeDex.Json;
 
 namespace Galvarex.Home
 {

@@ -7,6 +7,7 @@ using SelbeDex;
 using System;
 using Galvarex.Network;
 using PurchaseModule.Product;
+using SelbeDex.Json;
 
 
 

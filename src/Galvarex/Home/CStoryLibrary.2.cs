@@ -14,6 +14,7 @@ namespace Galvarex.Home {
   using TMPro;
   using UnityEngine;
   using UnityEngine.UI;
+using SelbeDex.Json;
 
   /// <summary>
   /// Groups the chapters of one part. The part counts as enabled or new when any of its chapters

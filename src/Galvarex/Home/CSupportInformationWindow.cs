@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using SelbeDex;
 using UnityEngine;
+using SelbeDex.Json;
 
 namespace Galvarex.Home
 {

@@ -3,6 +3,7 @@ using Galvarex.Game;
 using Galvarex.Game.CCharacters;
 using Galvarex.Game.CFragments;
 using SelbeDex;
+using SelbeDex.Json;
 
 namespace Galvarex.Home
 {

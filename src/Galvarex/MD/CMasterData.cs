@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using SelbeDex;
 using System.Threading.Tasks;
+using SelbeDex.Json;
 
 namespace Galvarex.MD
 {

@@ -22,7 +22,7 @@ namespace Galvarex.MD
     /// </summary>
     public class DEnemyNormalAttack : CMasterRoot
     {
-        private DEnemyNormalAttackData DataInit(SimpleJSON.JsonNode i_JsonNode)
+        private DEnemyNormalAttackData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
         {
             var data = new DEnemyNormalAttackData();
             var node = i_JsonNode;
@@ -40,7 +40,7 @@ namespace Galvarex.MD
             return data;
         }
 
-        public override void Initialize(SimpleJSON.JsonNode i_JsonNode)
+        public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // Clearing before filling keeps a second Initialize from hitting duplicate keys left
             // from the earlier load.

@@ -1,7 +1,7 @@
 namespace Galvarex.MD
 {
 	using UnityEngine;
-	using SimpleJSON;
+	using SelbeDex.Json;
 	using System;
 	using System.Collections.Generic;
 	using SelbeDex;

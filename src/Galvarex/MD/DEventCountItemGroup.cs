@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using SimpleJSON;
+using SelbeDex.Json;
 //========================================
 // 
 // カウント回収報酬対象アイテムセットマスタ:DEventCountItemGroup

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using SimpleJSON;
+using SelbeDex.Json;
 //========================================
 // 
 // 限定キャラIDマスタ:DEventLimitedTimeCharacter

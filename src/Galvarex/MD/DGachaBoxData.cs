@@ -1,4 +1,4 @@
-using SimpleJSON;
+using SelbeDex.Json;
 //========================================
 // 
 // ガチャボックスマスタ:DGachaBox

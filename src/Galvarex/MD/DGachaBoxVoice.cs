@@ -1,6 +1,7 @@
 using CjsUtility;
 using System;
 using System.Collections.Generic;
+using SelbeDex.Json;
 
 namespace Galvarex.MD
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System;
-using SimpleJSON;
+using SelbeDex.Json;
 //========================================
 // 
 // ガチャ排出アイテム設定マスタ:DGachaCommonItem

@@ -1,5 +1,6 @@
 using CjsUtility;
 using System.Collections.Generic;
+using SelbeDex.Json;
 
 namespace Galvarex.MD
 {

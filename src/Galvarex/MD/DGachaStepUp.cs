@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System;
-using SimpleJSON;
+using SelbeDex.Json;
 //========================================
 // 
 // ステップアップガチャマスタ:DGachaStepUp

@@ -1,6 +1,7 @@
 using CjsUtility;
 using System.Collections.Generic;
 using UnityEngine;
+using SelbeDex.Json;
 
 namespace Galvarex.MD
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Network;
 using UnityEngine;
+using SelbeDex.Json;
 
 namespace Galvarex.MD
 {

@@ -33,7 +33,7 @@ namespace Galvarex.MD
 		/// 初期化処理
 		/// </summary>
 		/// <param name="i_JsonNode">Json情報.</param>
-		public override void Initialize(SelbeDex.CJsonNodeCtr.JsonNode i_JsonNode)
+		public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
 		{
 			m_Data.Clear();
 			for (int num = i_JsonNode.Count, i = 0; i < num; ++i)
@@ -50,11 +50,11 @@ namespace Galvarex.MD
 		/// </summary>
 		/// <returns>初期化データ情報</returns>
 		/// <param name="i_JsonNode">Json情報.</param>
-		private DHeroineFlavorData DataInit(SelbeDex.CJsonNodeCtr.JsonNode i_JsonNode)
+		private DHeroineFlavorData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
 		{
 			DHeroineFlavorData data = new DHeroineFlavorData();
-			SelbeDex.CJsonNodeCtr.JsonNode jsonNode = i_JsonNode;
-			SelbeDex.CJsonNodeCtr.JsonNode jsonWk = null;
+			SelbeDex.Json.JsonNode jsonNode = i_JsonNode;
+			SelbeDex.Json.JsonNode jsonWk = null;
 			int iNum = 0;
 			
 			data.LoadBase(jsonNode);

@@ -14,7 +14,7 @@ namespace Galvarex.MD
 		/// 初期化処理
 		/// </summary>
 		/// <param name="i_JsonNode">Json情報.</param>
-		public override void Initialize(SelbeDex.CJsonNodeCtr.JsonNode i_JsonNode)
+		public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
 		{
 			// Clearing first lets a repeated Initialize replace the table instead of adding to it;
 			// otherwise Add would throw on an ID left from the previous load.
@@ -33,10 +33,10 @@ namespace Galvarex.MD
 		/// </summary>
 		/// <returns>初期化データ情報</returns>
 		/// <param name="i_JsonNode">Json情報.</param>
-		private DHeroineIntimacyData DataInit(SelbeDex.CJsonNodeCtr.JsonNode i_JsonNode)
+		private DHeroineIntimacyData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
 		{
 			DHeroineIntimacyData data = new DHeroineIntimacyData();
-			SelbeDex.CJsonNodeCtr.JsonNode jsonNode = i_JsonNode;
+			SelbeDex.Json.JsonNode jsonNode = i_JsonNode;
 			data.LoadBase(jsonNode);
 
 			data.m_sHeroineID = SelbeDex.CJsonNodeCtr.GetString(jsonNode , "heroine_id");

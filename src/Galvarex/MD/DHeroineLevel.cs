@@ -28,7 +28,7 @@ namespace Galvarex.MD
 		/// 初期化処理
 		/// </summary>
 		/// <param name="i_JsonNode">Json情報.</param>
-		public override void Initialize(SelbeDex.CJsonNodeCtr.JsonNode i_JsonNode)
+		public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
 		{
 			m_Data.Clear();
 			for (int num = i_JsonNode.Count,i =0; i < num; ++i)
@@ -45,10 +45,10 @@ namespace Galvarex.MD
 		/// </summary>
 		/// <returns>初期化データ情報</returns>
 		/// <param name="i_JsonNode">Json情報.</param>
-		private DHeroineLevelData DataInit(SelbeDex.CJsonNodeCtr.JsonNode i_JsonNode)
+		private DHeroineLevelData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
 		{
 			DHeroineLevelData data = new DHeroineLevelData();
-			SelbeDex.CJsonNodeCtr.JsonNode jsonNode = i_JsonNode;
+			SelbeDex.Json.JsonNode jsonNode = i_JsonNode;
 			data.LoadBase(jsonNode);
 
 			data.m_sHeroineID = SelbeDex.CJsonNodeCtr.GetString(jsonNode , "heroine_id");

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using Network;
 using UnityEngine;
+using SelbeDex.Json;
 
 namespace Galvarex.MD
 {

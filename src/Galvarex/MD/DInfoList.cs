@@ -28,7 +28,7 @@ namespace Galvarex.MD
 		/// 初期化処理
 		/// </summary>
 		/// <param name="i_JsonNode">Json情報.</param>
-		public override void Initialize(SelbeDex.CJsonNodeCtr.JsonNode i_JsonNode)
+		public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
 		{
 			// データ書き出し
 			m_Data.Clear();
@@ -46,10 +46,10 @@ namespace Galvarex.MD
 		/// </summary>
 		/// <returns>初期化データ情報</returns>
 		/// <param name="i_JsonNode">Json情報.</param>
-		private DInfoListData DataInit(SelbeDex.CJsonNodeCtr.JsonNode i_JsonNode)
+		private DInfoListData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
 		{
 			DInfoListData data 			= new DInfoListData();
-			SelbeDex.CJsonNodeCtr.JsonNode jsonNode 	= i_JsonNode;
+			SelbeDex.Json.JsonNode jsonNode 	= i_JsonNode;
 
 			data.LoadBase(jsonNode);
 			data.m_sCategory		= SelbeDex.CJsonNodeCtr.GetString(jsonNode	, "category");

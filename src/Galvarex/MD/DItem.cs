@@ -129,7 +129,7 @@ namespace Galvarex.MD
 		/// 初期化処理
 		/// </summary>
 		/// <param name="i_JsonNode">Json情報.</param>
-		public override void Initialize(SelbeDex.CJsonNodeCtr.JsonNode i_JsonNode)
+		public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
 		{
 			// データ書き出し
 			m_Data.Clear();
@@ -147,10 +147,10 @@ namespace Galvarex.MD
 		/// </summary>
 		/// <returns>初期化データ情報</returns>
 		/// <param name="i_JsonNode">Json情報.</param>
-		private DItemSettingData DataInit(SelbeDex.CJsonNodeCtr.JsonNode i_JsonNode)
+		private DItemSettingData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
 		{
 			DItemSettingData data 		= new DItemSettingData();
-			SelbeDex.CJsonNodeCtr.JsonNode jsonNode 	= i_JsonNode;
+			SelbeDex.Json.JsonNode jsonNode 	= i_JsonNode;
 
 			data.LoadBase(jsonNode);
 			data.m_sName				= SelbeDex.CJsonNodeCtr.GetString(jsonNode	, "item_name");
@@ -665,7 +665,7 @@ namespace Galvarex.MD
 		/// 初期化処理
 		/// </summary>
 		/// <param name="i_JsonNode">Json情報.</param>
-		public override void Initialize(SelbeDex.CJsonNodeCtr.JsonNode i_JsonNode)
+		public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
 		{
 			// アイテム報酬一覧マスター
 			m_Data.Clear();
@@ -684,10 +684,10 @@ namespace Galvarex.MD
 		/// </summary>
 		/// <returns>初期化データ情報</returns>
 		/// <param name="i_JsonNode">Json情報.</param>
-		private DItemRewardData DataInit(SelbeDex.CJsonNodeCtr.JsonNode i_JsonNode)
+		private DItemRewardData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
 		{
 			DItemRewardData data = new DItemRewardData();
-			SelbeDex.CJsonNodeCtr.JsonNode jsonNode = i_JsonNode;
+			SelbeDex.Json.JsonNode jsonNode = i_JsonNode;
 
 			data.LoadBase(jsonNode);
 			data.m_iItemLv		= SelbeDex.CJsonNodeCtr.GetInt(jsonNode	, "item_lv");

@@ -5,6 +5,7 @@ using DG.DemiLib;
 using DG.DemiLib.Json;
 using DG.DemiLib.External;
 using SelbeDex;
+using SelbeDex.Json;
 
 /// <summary>
 /// Master table of reward groups keyed by ID; each entry holds lot settings and a table of possible

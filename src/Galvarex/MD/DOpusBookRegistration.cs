@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using SelbeDex.Json;
 namespace Galvarex.MD
 {
     // @table    : 作品図書登録

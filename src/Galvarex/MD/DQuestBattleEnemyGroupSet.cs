@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using TinyJSON;
+using SelbeDex.Json;
 
 namespace Galvarex.MD
 {

@@ -8,7 +8,7 @@ namespace Galvarex.MD
     /// </summary>
     public class DQuestSpRelCondition : CMasterRoot
     {
-        public override void Initialize(SimpleJSON.JsonNode i_JsonNode)
+        public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // Clearing first lets Initialize be called again on reload without duplicate-key
             // failures from the previous load.
@@ -24,11 +24,11 @@ namespace Galvarex.MD
             }
         }
 
-        private DQuestSpRelConditionData DataInit(SimpleJSON.JsonNode i_JsonNode)
+        private DQuestSpRelConditionData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
         {
             var data = new DQuestSpRelConditionData();
             var node = i_JsonNode;
-            SimpleJSON.JsonNode childnode = null;
+            SelbeDex.Json.JsonNode childnode = null;
             int count = 0;
 
             data.LoadBase(node);

@@ -1,4 +1,4 @@
-using SimpleJSON;
+using SelbeDex.Json;
 using System.Collections.Generic;
 
 namespace Galvarex.MD
@@ -26,7 +26,7 @@ namespace Galvarex.MD
     /// </summary>
     public class DSearchGroup : CMasterRoot
     {
-        public override void Initialize(SimpleJSON.JsonNode i_JsonNode)
+        public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // The table is rebuilt from scratch on each Initialize, so earlier entries do not
             // survive a reload.
@@ -42,7 +42,7 @@ namespace Galvarex.MD
             }
         }
 
-        private DSearchGroupData DataInit(SimpleJSON.JsonNode i_JsonNode)
+        private DSearchGroupData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
         {
             var data = new DSearchGroupData();
             var node = i_JsonNode;

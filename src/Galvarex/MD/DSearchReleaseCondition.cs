@@ -33,7 +33,7 @@ namespace Galvarex.MD
     /// </summary>
     public class DSearchReleaseCondition : CMasterRoot
     {
-        public override void Initialize(SimpleJSON.JsonNode i_JsonNode)
+        public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // Clearing before the loop makes repeated Initialize calls safe against duplicate keys
             // from the last load.
@@ -48,11 +48,11 @@ namespace Galvarex.MD
             }
         }
 
-        private DSearchReleaseConditionData DataInit(SimpleJSON.JsonNode i_JsonNode)
+        private DSearchReleaseConditionData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
         {
             var data = new DSearchReleaseConditionData();
             var node = i_JsonNode;
-            SimpleJSON.JsonNode childnode = null;
+            SelbeDex.Json.JsonNode childnode = null;
             int count = 0;
 
             data.LoadBase(node);

@@ -1,4 +1,4 @@
-using SimpleJSON;
+using SelbeDex.Json;
 using System.Collections.Generic;
 
 namespace Galvarex.MD
@@ -31,7 +31,7 @@ namespace Galvarex.MD
     /// </summary>
     public class DSearchSetting : CMasterRoot
     {
-        public override void Initialize(SimpleJSON.JsonNode i_JsonNode)
+        public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // Clearing first means a reload replaces rather than merges with the previous
             // contents.
@@ -46,7 +46,7 @@ namespace Galvarex.MD
             }
         }
 
-        private DSearchSettingData DataInit(SimpleJSON.JsonNode i_JsonNode)
+        private DSearchSettingData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
         {
             var data = new DSearchSettingData();
             var node = i_JsonNode;

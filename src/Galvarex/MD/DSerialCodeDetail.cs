@@ -1,4 +1,4 @@
-using SimpleJSON;
+using SelbeDex.Json;
 using System.Collections.Generic;
 
 namespace Galvarex.MD
@@ -27,7 +27,7 @@ namespace Galvarex.MD
     /// </summary>
     public class DSerialCodeDetail : CMasterRoot
     {
-        public override void Initialize(SimpleJSON.JsonNode i_JsonNode)
+        public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
         {
             m_Data.Clear();
 
@@ -43,7 +43,7 @@ namespace Galvarex.MD
             }
         }
 
-        private DSerialCodeDetailData DataInit(SimpleJSON.JsonNode i_JsonNode)
+        private DSerialCodeDetailData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
         {
             var data = new DSerialCodeDetailData();
             var node = i_JsonNode;

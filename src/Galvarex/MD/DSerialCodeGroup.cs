@@ -1,4 +1,4 @@
-using SimpleJSON;
+using SelbeDex.Json;
 using System.Collections.Generic;
 
 namespace Galvarex.MD
@@ -23,7 +23,7 @@ namespace Galvarex.MD
     /// </summary>
     public class DSerialCodeGroup : CMasterRoot
     {
-        public override void Initialize(SimpleJSON.JsonNode i_JsonNode)
+        public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
         {
             m_Data.Clear();
 
@@ -39,7 +39,7 @@ namespace Galvarex.MD
             }
         }
 
-        private DSerialCodeGroupData DataInit(SimpleJSON.JsonNode i_JsonNode)
+        private DSerialCodeGroupData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
         {
             var data = new DSerialCodeGroupData();
             var node = i_JsonNode;

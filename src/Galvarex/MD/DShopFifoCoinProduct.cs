@@ -3,6 +3,7 @@ using DG.DemiLib;
 using DG.DemiLib.Json;
 using DG.DemiLib.External;
 using SelbeDex;
+using SelbeDex.Json;
 
 namespace Galvarex.MD
 {

@@ -4,6 +4,7 @@ using DG.DemiLib.Json;
 using DG.DemiLib.External;
 using SelbeDex;
 using System;
+using SelbeDex.Json;
 
 namespace Galvarex.MD
 {

@@ -1,3 +1,4 @@
+using SelbeDex.Json;
 namespace Galvarex.MD {
 	/// <summary>
 	/// One row of the active skill level group table, built only by DSkillActiveLevelGroup.DataInit

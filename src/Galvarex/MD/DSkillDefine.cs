@@ -192,7 +192,7 @@ namespace Galvarex.MD
     /// </summary>
     public class DSkillSetting : CMasterRoot
     {
-        public override void Initialize(SimpleJSON.JsonNode i_JsonNode)
+        public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // Clearing first lets the table be reloaded without duplicate-key errors.
             m_Data.Clear();
@@ -207,11 +207,11 @@ namespace Galvarex.MD
             }
         }
 
-        private DSkillSettingData DataInit(SimpleJSON.JsonNode i_JsonNode)
+        private DSkillSettingData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
         {
             var data = new DSkillSettingData();
             var node = i_JsonNode;
-            SimpleJSON.JsonNode childnode = null;
+            SelbeDex.Json.JsonNode childnode = null;
             int count = 0;
 
             data.LoadBase(node);

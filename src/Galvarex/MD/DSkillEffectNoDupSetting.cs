@@ -1,4 +1,5 @@
 using SpreadSheet;
+using SelbeDex.Json;
 
 namespace Galvarex.MD
 {

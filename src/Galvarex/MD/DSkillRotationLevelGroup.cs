@@ -1,3 +1,4 @@
+using SelbeDex.Json;
 namespace Galvarex.MD {
 	public class DSkillRotationLevelGroupData : CMasterDataBase {
 		/// <summary>

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using SelbeDex.Json;
 namespace Galvarex.MD
 {
     // @table    : 物語登録

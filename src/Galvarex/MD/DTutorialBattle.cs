@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using SimpleJSON;
+using SelbeDex.Json;
 
 namespace Galvarex.MD
 {

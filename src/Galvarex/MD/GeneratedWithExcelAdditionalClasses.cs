@@ -22,7 +22,7 @@ namespace Galvarex.MD
         /// <summary>
         /// データ初期化
         /// </summary>
-        public override void Initialize(ns_Json.Runtime.JsonNode i_JsonNode)
+        public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // 初期化前に全削除
             m_Data.Clear();
@@ -42,12 +42,12 @@ namespace Galvarex.MD
         /// <summary>
         /// data1行分初期化
         /// </summary>
-        private DCharacterAlignmentData DataInit(ns_Json.Runtime.JsonNode i_JsonNode)
+        private DCharacterAlignmentData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // データ生成
             var cData = new DCharacterAlignmentData();
             // ベース初期化
-            ns_Json.Runtime.JsonNode json = i_JsonNode;
+            SelbeDex.Json.JsonNode json = i_JsonNode;
             // LoadBase runs before the table-specific fields and supplies m_sID, which Initialize
             // uses as the dictionary key.
             cData.LoadBase(json);
@@ -116,7 +116,7 @@ namespace Galvarex.MD
         /// <summary>
         /// データ初期化
         /// </summary>
-        public override void Initialize(ns_Json.Runtime.JsonNode i_JsonNode)
+        public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // 初期化前に全削除
             m_Data.Clear();
@@ -136,12 +136,12 @@ namespace Galvarex.MD
         /// <summary>
         /// data1行分初期化
         /// </summary>
-        private DCharacterExpData DataInit(ns_Json.Runtime.JsonNode i_JsonNode)
+        private DCharacterExpData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // データ生成
             var cData = new DCharacterExpData();
             // ベース初期化
-            ns_Json.Runtime.JsonNode json = i_JsonNode;
+            SelbeDex.Json.JsonNode json = i_JsonNode;
             cData.LoadBase(json);
 
             // データリスト設定
@@ -201,7 +201,7 @@ namespace Galvarex.MD
         /// <summary>
         /// データ初期化
         /// </summary>
-        public override void Initialize(ns_Json.Runtime.JsonNode i_JsonNode)
+        public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // 初期化前に全削除
             m_Data.Clear();
@@ -221,12 +221,12 @@ namespace Galvarex.MD
         /// <summary>
         /// data1行分初期化
         /// </summary>
-        private DCharacterIntimacyExpData DataInit(ns_Json.Runtime.JsonNode i_JsonNode)
+        private DCharacterIntimacyExpData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // データ生成
             var cData = new DCharacterIntimacyExpData();
             // ベース初期化
-            ns_Json.Runtime.JsonNode json = i_JsonNode;
+            SelbeDex.Json.JsonNode json = i_JsonNode;
             cData.LoadBase(json);
 
             // データリスト設定
@@ -287,7 +287,7 @@ namespace Galvarex.MD
         /// <summary>
         /// データ初期化
         /// </summary>
-        public override void Initialize(ns_Json.Runtime.JsonNode i_JsonNode)
+        public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // 初期化前に全削除
             m_Data.Clear();
@@ -307,12 +307,12 @@ namespace Galvarex.MD
         /// <summary>
         /// data1行分初期化
         /// </summary>
-        private DCharacterPeculiarData DataInit(ns_Json.Runtime.JsonNode i_JsonNode)
+        private DCharacterPeculiarData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // データ生成
             var cData = new DCharacterPeculiarData();
             // ベース初期化
-            ns_Json.Runtime.JsonNode json = i_JsonNode;
+            SelbeDex.Json.JsonNode json = i_JsonNode;
             cData.LoadBase(json);
 
             // データリスト設定
@@ -379,7 +379,7 @@ namespace Galvarex.MD
         /// <summary>
         /// データ初期化
         /// </summary>
-        public override void Initialize(ns_Json.Runtime.JsonNode i_JsonNode)
+        public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // 初期化前に全削除
             m_Data.Clear();
@@ -399,12 +399,12 @@ namespace Galvarex.MD
         /// <summary>
         /// data1行分初期化
         /// </summary>
-        private DCharacterGrowthCurveData DataInit(ns_Json.Runtime.JsonNode i_JsonNode)
+        private DCharacterGrowthCurveData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // データ生成
             var cData = new DCharacterGrowthCurveData();
             // ベース初期化
-            ns_Json.Runtime.JsonNode json = i_JsonNode;
+            SelbeDex.Json.JsonNode json = i_JsonNode;
             cData.LoadBase(json);
 
             // データリスト設定
@@ -481,7 +481,7 @@ namespace Galvarex.MD
         /// <summary>
         /// データ初期化
         /// </summary>
-        public override void Initialize(ns_Json.Runtime.JsonNode i_JsonNode)
+        public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // 初期化前に全削除
             m_Data.Clear();
@@ -501,13 +501,13 @@ namespace Galvarex.MD
         /// <summary>
         /// data1行分初期化
         /// </summary>
-        private DCharacterReleaseConditionData DataInit(ns_Json.Runtime.JsonNode i_JsonNode)
+        private DCharacterReleaseConditionData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // データ生成
             var cData = new DCharacterReleaseConditionData();
             // ベース初期化
-            ns_Json.Runtime.JsonNode json = i_JsonNode;
-            ns_Json.Runtime.JsonNode condNode = null;
+            SelbeDex.Json.JsonNode json = i_JsonNode;
+            SelbeDex.Json.JsonNode condNode = null;
             int num = 0;
             cData.LoadBase(json);
 
@@ -614,7 +614,7 @@ namespace Galvarex.MD
         /// <summary>
         /// データ初期化
         /// </summary>
-        public override void Initialize(ns_Json.Runtime.JsonNode i_JsonNode)
+        public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // 初期化前に全削除
             m_Data.Clear();
@@ -634,12 +634,12 @@ namespace Galvarex.MD
         /// <summary>
         /// data1行分初期化
         /// </summary>
-        private DCharacterRarityData DataInit(ns_Json.Runtime.JsonNode i_JsonNode)
+        private DCharacterRarityData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // データ生成
             var cData = new DCharacterRarityData();
             // ベース初期化
-            ns_Json.Runtime.JsonNode json = i_JsonNode;
+            SelbeDex.Json.JsonNode json = i_JsonNode;
             cData.LoadBase(json);
 
             // データリスト設定
@@ -720,7 +720,7 @@ namespace Galvarex.MD
         /// <summary>
         /// データ初期化
         /// </summary>
-        public override void Initialize(ns_Json.Runtime.JsonNode i_JsonNode)
+        public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // 初期化前に全削除
             m_Data.Clear();
@@ -740,13 +740,13 @@ namespace Galvarex.MD
         /// <summary>
         /// data1行分初期化
         /// </summary>
-        private DCharacterFlavorData DataInit(ns_Json.Runtime.JsonNode i_JsonNode)
+        private DCharacterFlavorData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // データ生成
             var cData = new DCharacterFlavorData();
             // ベース初期化
-            ns_Json.Runtime.JsonNode json = i_JsonNode;
-            ns_Json.Runtime.JsonNode condNode = null;
+            SelbeDex.Json.JsonNode json = i_JsonNode;
+            SelbeDex.Json.JsonNode condNode = null;
             int num = 0;
             cData.LoadBase(json);
 
@@ -830,7 +830,7 @@ namespace Galvarex.MD
         /// <summary>
         /// データ初期化
         /// </summary>
-        public override void Initialize(ns_Json.Runtime.JsonNode i_JsonNode)
+        public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // 初期化前に全削除
             m_Data.Clear();
@@ -850,12 +850,12 @@ namespace Galvarex.MD
         /// <summary>
         /// data1行分初期化
         /// </summary>
-        private DCharacterNormalAttackData DataInit(ns_Json.Runtime.JsonNode i_JsonNode)
+        private DCharacterNormalAttackData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // データ生成
             var cData = new DCharacterNormalAttackData();
             // ベース初期化
-            ns_Json.Runtime.JsonNode json = i_JsonNode;
+            SelbeDex.Json.JsonNode json = i_JsonNode;
             cData.LoadBase(json);
 
             // データリスト設定
@@ -930,7 +930,7 @@ namespace Galvarex.MD
         /// <summary>
         /// データ初期化
         /// </summary>
-        public override void Initialize(ns_Json.Runtime.JsonNode i_JsonNode)
+        public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // 初期化前に全削除
             m_Data.Clear();
@@ -950,13 +950,13 @@ namespace Galvarex.MD
         /// <summary>
         /// data1行分初期化
         /// </summary>
-        private DCharacterRebuildMaterialData DataInit(ns_Json.Runtime.JsonNode i_JsonNode)
+        private DCharacterRebuildMaterialData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // データ生成
             var cData = new DCharacterRebuildMaterialData();
             // ベース初期化
-            ns_Json.Runtime.JsonNode json = i_JsonNode;
-            ns_Json.Runtime.JsonNode matNode = null;
+            SelbeDex.Json.JsonNode json = i_JsonNode;
+            SelbeDex.Json.JsonNode matNode = null;
             int num = 0;
             int maxLen = 0;
             cData.LoadBase(json);
@@ -1061,7 +1061,7 @@ namespace Galvarex.MD
         /// <summary>
         /// データ初期化
         /// </summary>
-        public override void Initialize(ns_Json.Runtime.JsonNode i_JsonNode)
+        public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // 初期化前に全削除
             m_Data.Clear();
@@ -1081,12 +1081,12 @@ namespace Galvarex.MD
         /// <summary>
         /// data1行分初期化
         /// </summary>
-        private DCharacterGrowthOpData DataInit(ns_Json.Runtime.JsonNode i_JsonNode)
+        private DCharacterGrowthOpData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // データ生成
             var cData = new DCharacterGrowthOpData();
             // ベース初期化
-            ns_Json.Runtime.JsonNode json = i_JsonNode;
+            SelbeDex.Json.JsonNode json = i_JsonNode;
             cData.LoadBase(json);
 
             // データリスト設定
@@ -1146,7 +1146,7 @@ namespace Galvarex.MD
         /// <summary>
         /// データ初期化
         /// </summary>
-        public override void Initialize(ns_Json.Runtime.JsonNode i_JsonNode)
+        public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // 初期化前に全削除
             m_Data.Clear();
@@ -1166,12 +1166,12 @@ namespace Galvarex.MD
         /// <summary>
         /// data1行分初期化
         /// </summary>
-        private DCharacterVoicePackData DataInit(ns_Json.Runtime.JsonNode i_JsonNode)
+        private DCharacterVoicePackData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // データ生成
             var cData = new DCharacterVoicePackData();
             // ベース初期化
-            ns_Json.Runtime.JsonNode json = i_JsonNode;
+            SelbeDex.Json.JsonNode json = i_JsonNode;
             cData.LoadBase(json);
 
             // データリスト設定
@@ -1264,7 +1264,7 @@ namespace Galvarex.MD
         /// <summary>
         /// データ初期化
         /// </summary>
-        public override void Initialize(ns_Json.Runtime.JsonNode i_JsonNode)
+        public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // 初期化前に全削除
             m_Data.Clear();
@@ -1284,13 +1284,13 @@ namespace Galvarex.MD
         /// <summary>
         /// data1行分初期化
         /// </summary>
-        private DCharacterVoiceData DataInit(ns_Json.Runtime.JsonNode i_JsonNode)
+        private DCharacterVoiceData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // データ生成
             var cData = new DCharacterVoiceData();
             // ベース初期化
-            ns_Json.Runtime.JsonNode json = i_JsonNode;
-            ns_Json.Runtime.JsonNode siblingsNode = null;
+            SelbeDex.Json.JsonNode json = i_JsonNode;
+            SelbeDex.Json.JsonNode siblingsNode = null;
             int num = 0;
             cData.LoadBase(json);
 
@@ -1402,7 +1402,7 @@ namespace Galvarex.MD
         /// <summary>
         /// データ初期化
         /// </summary>
-        public override void Initialize(ns_Json.Runtime.JsonNode i_JsonNode)
+        public override void Initialize(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // 初期化前に全削除
             m_Data.Clear();
@@ -1422,12 +1422,12 @@ namespace Galvarex.MD
         /// <summary>
         /// data1行分初期化
         /// </summary>
-        private DCharacterVoiceCategoryListData DataInit(ns_Json.Runtime.JsonNode i_JsonNode)
+        private DCharacterVoiceCategoryListData DataInit(SelbeDex.Json.JsonNode i_JsonNode)
         {
             // データ生成
             var cData = new DCharacterVoiceCategoryListData();
             // ベース初期化
-            ns_Json.Runtime.JsonNode json = i_JsonNode;
+            SelbeDex.Json.JsonNode json = i_JsonNode;
             cData.LoadBase(json);
 
             // データリスト設定

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using Galvarex.Network;
+using SelbeDex.Json;
 
 namespace Galvarex.MD
 {

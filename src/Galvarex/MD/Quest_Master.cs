@@ -2,6 +2,7 @@ using Galvarex;
 using Galvarex.IZ;
 using System;
 using System.Collections.Generic;
+using SelbeDex.Json;
 
 namespace Galvarex.MD
 {

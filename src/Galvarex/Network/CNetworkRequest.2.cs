@@ -9,6 +9,7 @@ using SelbeDex;
 using Galvarex.Game;
 using Galvarex.Home;
 using Purchase;
+using SelbeDex.Json;
 
 namespace Galvarex.Network
 {

@@ -6,6 +6,7 @@ using SelbeDex;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using SelbeDex.Json;
 using DateTime = System.DateTime;
 
 namespace Galvarex.Network

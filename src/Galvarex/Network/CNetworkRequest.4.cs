@@ -12,6 +12,7 @@ using Galvarex.Utility;
 using Galvarex.Unit;
 using Galvarex.Home;
 using Galvarex.Game;
+using SelbeDex.Json;
 
 namespace Galvarex.Network
 { // Package : Galvarex Networkをrequestにして管理/////////////////

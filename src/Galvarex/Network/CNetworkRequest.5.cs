@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using SimpleJSON;
+using SelbeDex.Json;
 using UnityEngine;
 using Galvarex.Battle.Result;
 using Galvarex.Home;

@@ -10,6 +10,7 @@ using Galvarex.Grow;
 using Galvarex.Home;
 using DeviceKit;
 using Galvarex.UI;
+using SelbeDex.Json;
 
 namespace Galvarex.Network
 {

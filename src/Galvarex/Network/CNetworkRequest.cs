@@ -12,6 +12,7 @@ using System.IO;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
+using SelbeDex.Json;
 
 namespace Galvarex.Network
 {

@@ -10,6 +10,7 @@ using SelbeDex;
 using Galvarex.Game;
 using DeviceKit;
 using Galvarex.MD;
+using SelbeDex.Json;
 
 
 namespace Galvarex.Network

@@ -14,6 +14,7 @@ using Galvarex.Network;
 using Galvarex.Home;
 using TMPro;
 using System.Linq;
+using SelbeDex.Json;
 
 namespace Galvarex.Title
 {

@@ -15,6 +15,7 @@ using UnityEngine;
 using DeviceKit;
 using Obdanor.Feature;
 using UnityEngine.UI;
+using SelbeDex.Json;
 
 namespace Galvarex.Title {
 	/// <summary>

@@ -1,5 +1,5 @@
 using Galvarex.MD;
-using SimpleJSON;
+using SelbeDex.Json;
 using SelbeDex;
 using System.Collections.Generic;
 using System.Linq;

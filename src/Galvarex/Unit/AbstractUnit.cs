@@ -13,6 +13,7 @@ using Spine.Unity;
 using SelbeDex.UtDefine;
 using UnityEngine;
 using UnityEngine.Events;
+using SelbeDex.Json;
 using static Galvarex.Battle.UI.CBtlUiValue;
 using EventType = Spine.EventType;
 using FontType = Galvarex.Battle.UI.CBtlUiValue.FontType;

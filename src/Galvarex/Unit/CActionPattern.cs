@@ -8,6 +8,7 @@ namespace Galvarex.Unit
 {
 
     using MD;
+using SelbeDex.Json;
 
     // 揕悢
     public class CActionPattern

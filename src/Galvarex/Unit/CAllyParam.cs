@@ -8,6 +8,7 @@ using Galvarex.MD;
 using UnityEngine;
 using Galvarex.Battle;
 using Galvarex.Battle.UI;
+using SelbeDex.Json;
 
 namespace Galvarex.Unit
 {

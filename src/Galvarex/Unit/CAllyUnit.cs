@@ -9,6 +9,7 @@ using Galvarex.Game;
 using Galvarex.Battle;
 using Galvarex.Battle.Skill;
 using Galvarex.Battle.UI;
+using SelbeDex.Json;
 
 namespace Galvarex.Unit
 {

@@ -12,6 +12,7 @@ namespace Galvarex.Unit
     using System.Linq;
     using System.Text.RegularExpressions;
     using UnityEngine;
+using SelbeDex.Json;
 
     /**
 	* @brief バトル中に表示する敵ユニット

@@ -2,6 +2,7 @@ using Galvarex.Battle.Skill;
 using Galvarex.MD;
 using System.Collections.Generic;
 using System.Linq;
+using SelbeDex.Json;
 
 namespace Galvarex.Unit
 {

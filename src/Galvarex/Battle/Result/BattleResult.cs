@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using Galvarex.MD;
 using Galvarex.Adv;
 using System.Linq;
+using SelbeDex.Json;
 
 namespace Galvarex.Battle.Result
 {

@@ -18,6 +18,7 @@ using Galvarex.Game;
 using DG.Tweening;
 using Coffee.UIEffects;
 using LitJson;
+using SelbeDex.Json;
 
 namespace Galvarex.Battle.Result
 {

@@ -4,6 +4,7 @@ using UnityEngine.UI;
 using Galvarex.Characters.Parameter;
 using Galvarex.Game;
 using SelbeDex;
+using SelbeDex.Json;
 
 namespace Galvarex.Battle.Result
 {

@@ -10,6 +10,7 @@ using SelbeDex;
 using Galvarex.Characters.Parameter;
 using Galvarex.Game;
 using Galvarex.MD;
+using SelbeDex.Json;
 
 namespace Galvarex.Battle.Result
 {

@@ -5,6 +5,7 @@ using SelbeDex;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Linq;
+using SelbeDex.Json;
 
 namespace Galvarex.Battle.Result
 {

@@ -3,6 +3,7 @@ using Galvarex.MD;
 using SelbeDex;
 using UnityEngine;
 using UnityEngine.UI;
+using SelbeDex.Json;
 
 namespace Galvarex.Battle.Result
 {

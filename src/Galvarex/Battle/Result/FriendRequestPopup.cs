@@ -14,6 +14,7 @@ namespace Galvarex.Battle.Result
 	using Galvarex.Home;
 	using Galvarex.Network;
 	using Galvarex.Unit;
+using SelbeDex.Json;
 
 	/// <summary>
 	/// Dialog for sending a friend request to the helper player. It counts as finished once it is

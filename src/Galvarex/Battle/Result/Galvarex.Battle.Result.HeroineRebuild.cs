@@ -5,6 +5,7 @@ using Galvarex.Adv;
 using Galvarex.Game;
 using Galvarex.MD;
 using SelbeDex;
+using SelbeDex.Json;
 
 namespace Galvarex.Battle.Result
 {

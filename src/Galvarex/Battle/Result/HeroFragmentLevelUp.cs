@@ -11,6 +11,7 @@ using System;
 
 using Galvarex.Game;
 using Galvarex.Home;
+using SelbeDex.Json;
 
 //! @brief リザルト：演出	※リザルトプレハブ
 public class HeroFragmentLevelUp : MonoBehaviour

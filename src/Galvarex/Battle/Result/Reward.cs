@@ -7,6 +7,7 @@ using TMPro;
 
 using System;
 using System.Text;
+using SelbeDex.Json;
 
 namespace Galvarex.Battle.Result
 {

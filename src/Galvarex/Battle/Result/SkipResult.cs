@@ -10,6 +10,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
+using SelbeDex.Json;
 
 using Text = TMPro.TMP_Text;
 using Inters = System.ValueTuple<Galvarex.MD.DItemRewardData, long>;

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Galvarex.Unit;
+using SelbeDex.Json;
 
 namespace Galvarex.Battle.Skill
 {

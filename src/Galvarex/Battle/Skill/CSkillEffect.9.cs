@@ -6,6 +6,7 @@ using UnityEngine;
 using Galvarex.MD;
 using Galvarex.Unit;
 using Galvarex.Game;
+using SelbeDex.Json;
 
 namespace Galvarex.Battle.Skill
 {

@@ -5,6 +5,7 @@ using Obdanor.Feature;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
+using SelbeDex.Json;
 using static Galvarex.Battle.CBattleUI;
 
 namespace Galvarex.Battle.UI

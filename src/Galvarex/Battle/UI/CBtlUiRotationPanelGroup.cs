@@ -8,6 +8,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using SelbeDex.Json;
 using static Galvarex.Unit.CUnitManager;
 using static SelbeDex.UtDefine;
 using static UnityEngine.RectTransformUtility;
