@@ -1,11 +1,127 @@
-// The start: does Unity's part for the game (loads the first scene and runs the frames).
+// The start: does Unity's part for the game. Sets the data root, registers the scenes (Scenes.cs),
+// loads the GameManager scene (CGameManager) and runs frames on game time; prints each scene load and
+// unload and each logged error or exception. No game logic lives here.
+//   dotnet run --project host -- [--frames N] [--until SCENE] [--data DIR] [--server URL]
+//   stdin: frames N | click PATH | type PATH TEXT | tree [PATH] | quit     (PATH: Root/Child/...)
 using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 
 public static class Program
 {
+    /// <summary>Frames --until runs at most when --frames doesn't say (100 s of game time).</summary>
+    const int UntilLimit = 3000;
+
     public static int Main(string[] args)
     {
-        Console.WriteLine("Galvarex host");
-        return 0;
+        int frames = -1;
+        string until = null;
+        for (int i = 0; i + 1 < args.Length; i += 2) {
+            switch (args[i]) {
+                case "--frames": frames = int.Parse(args[i + 1]); break;
+                case "--until": until = args[i + 1]; break;
+                case "--data": Environment.SetEnvironmentVariable("GALVAREX_DATA", args[i + 1]); break;
+                case "--server": Environment.SetEnvironmentVariable("GALVAREX_SERVER", args[i + 1]); break;
+                default: Console.Error.WriteLine("unknown argument " + args[i]); return 2;
+            }
+        }
+        Console.WriteLine("data root: " + Engine.DataRoot);
+        Console.WriteLine("server: " + (Environment.GetEnvironmentVariable("GALVAREX_SERVER") ?? "(none)"));
+
+        foreach (string name in Scenes.Register())
+            Console.WriteLine("scene not in the build: " + name);
+
+        int frame = 0;
+        bool reached = false;
+        SceneManager.sceneLoaded += (scene, mode) => {
+            Console.WriteLine($"[{frame}] load {scene.name}");
+            if (scene.name == until) reached = true;
+        };
+        SceneManager.sceneUnloaded += scene => {
+            if (scene.name != "") Console.WriteLine($"[{frame}] unload {scene.name}");   // not the stand-in's first, nameless scene
+        };
+        Engine.Logged += (type, message) => {
+            if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
+                Console.WriteLine($"[{frame}] {type}: {message}");
+        };
+
+        SceneManager.LoadScene("GameManager");
+
+        if (until != null) {
+            int limit = frames >= 0 ? frames : UntilLimit;
+            while (!reached && frame < limit) { Engine.Frame(); frame++; }
+            if (reached) { Engine.Frame(); frame++; }   // the scene's Start runs on the frame after its load
+            Console.WriteLine(reached ? $"reached {until} at frame {frame}" : $"{until} not reached in {frame} frames");
+        }
+        else {
+            for (int n = 0; n < (frames >= 0 ? frames : 0); n++) { Engine.Frame(); frame++; }
+        }
+
+        string line;
+        while ((line = Console.ReadLine()) != null) {
+            string[] words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0) continue;
+            GameObject go;
+            switch (words[0]) {
+                case "quit": return until == null || reached ? 0 : 1;
+                case "frames":
+                    int n = words.Length > 1 ? int.Parse(words[1]) : 1;
+                    for (int k = 0; k < n; k++) { Engine.Frame(); frame++; }
+                    Console.WriteLine($"frame {frame}");
+                    break;
+                case "click":
+                    go = words.Length > 1 ? Find(words[1]) : null;
+                    Console.WriteLine(go == null ? "no such object" : "click: " + HostInput.Click(go));
+                    break;
+                case "type":
+                    go = words.Length > 1 ? Find(words[1]) : null;
+                    Console.WriteLine(go == null ? "no such object" : "type: " + HostInput.Type(go, words.Length > 2 ? words[2] : ""));
+                    break;
+                case "tree":
+                    if (words.Length > 1) {
+                        go = Find(words[1]);
+                        if (go == null) Console.WriteLine("no such object");
+                        else Tree(go.transform, 0);
+                    }
+                    else foreach (Transform root in Roots()) Tree(root, 0);
+                    break;
+                default: Console.WriteLine("commands: frames N | click PATH | type PATH TEXT | tree [PATH] | quit"); break;
+            }
+        }
+        return until == null || reached ? 0 : 1;
+    }
+
+    /// <summary>Active root objects, of every scene and of none (DontDestroyOnLoad, new GameObject).</summary>
+    static List<Transform> Roots()
+    {
+        var roots = new List<Transform>();
+        foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
+            if (t.parent == null) roots.Add(t);
+        return roots;
+    }
+
+    /// <summary>The active object at Root/Child/...; walks existing children only (no Transform.Find,
+    /// which makes missing paths under scene content).</summary>
+    static GameObject Find(string path)
+    {
+        string[] names = path.Split('/');
+        Transform t = Roots().Find(r => r.name == names[0]);
+        for (int i = 1; t != null && i < names.Length; i++) {
+            Transform next = null;
+            for (int c = 0; c < t.childCount && next == null; c++)
+                if (t.GetChild(c).name == names[i] && t.GetChild(c).gameObject.activeSelf) next = t.GetChild(c);
+            t = next;
+        }
+        return t == null ? null : t.gameObject;
+    }
+
+    static void Tree(Transform t, int depth)
+    {
+        if (!t.gameObject.activeSelf) return;
+        string text = HostInput.TextOf(t.gameObject);
+        Console.WriteLine(new string(' ', depth * 2) + t.name + (text != null ? "  \"" + text + "\"" : ""));
+        for (int c = 0; c < t.childCount; c++) Tree(t.GetChild(c), depth + 1);
     }
 }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using SelbeDex;
-using AssetBundles;
 
 /// <summary>
 /// Platform values default to "none"; subclasses override them per device or store.

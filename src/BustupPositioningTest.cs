@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.Scripting.APIUpdating;
 using UnityEngine.UI;
 using Galvarex.MD;
-using SelbeDex.UtDefine;
+using static SelbeDex.UtDefine;
 using Galvarex;
 using Galvarex.Game;
 
@@ -22,11 +22,11 @@ public class BustupPositioningTest : CAssetBundleCollectorMonoBehaviour
     // Start is called before the first frame update
     private void Start()
     {
-        var IconPivot      = BustupPositioning.GetOffsetCharacter(SpriteCharacter);
-        var HelpBustupPose = BustupPositioning.GetOffsetCharacter(ImageCharacter);
+        var IconPivot      = BustupPositioning.GetOffsetCharacter(SpriteCharacter, 0);
+        var HelpBustupPose = BustupPositioning.GetOffsetCharacter(ImageCharacter, 0);
         // Each character's bundle is opened before its sprite is loaded below.
-        OpenCharacterImageAssetBundle(DCharacter.GetData(SpriteCharacter));
-        OpenCharacterImageAssetBundle(DCharacter.GetData(ImageCharacter));
+        OpenCharacterImageAssetBundle(DCharacter.GetData(SpriteCharacter), 0);
+        OpenCharacterImageAssetBundle(DCharacter.GetData(ImageCharacter), 0);
         var iconCharacterPath = CGameWork.GetCharaIllustFileName(CGameDefine.EIllust.All, SpriteCharacter);
         SpriteRenderer.sprite = CResource.LoadSpriteCreate(iconCharacterPath
                                                          , EAssetBundleType.UI_Charcter_Icon

@@ -38,7 +38,7 @@ public class CActionChangeTrigger
   /// Only the first content entry of the master data row is read. Other entries have no effect
   /// here.
   /// </summary>
-  public static bool IsChangePattern(string i_ChangeID, Galvarex.Unit.AbstractUnit i_SelfUnit, Galvarex.Battle.CBattleHistory.LogAct i_BtlLog)
+  public static bool IsChangePattern(string i_ChangeID, Galvarex.Unit.AbstractUnit i_SelfUnit, Galvarex.Battle.CBattleHistory.LogAct i_BtlLog = null)
   {
     // Returns before the master data lookup, so an empty ID never touches
     // DQuestBattleEnemyActChange.
@@ -591,7 +591,7 @@ public class CActionChangeTrigger
           
           // The critical filter limits the history to critical hits. The smash and killer-hit
           // types use their own flags the same way.
-          List<long> dealtDamage2 = Galvarex.Battle.CBattleHistory.m_Instance.GetDealtDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit18, i_Critical: true);
+          List<long> dealtDamage2 = Galvarex.Battle.CBattleHistory.m_Instance.GetDealtDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit18, i_OnlyCritical: true);
           if (dealtDamage2 != null && dealtDamage2.Count != 0)
           {
             if (i_LogicOp != LogicalOperator.Or)
@@ -609,7 +609,7 @@ public class CActionChangeTrigger
         foreach (Galvarex.Unit.AbstractUnit i_Unit19 in i_Units)
         {
           // This loop has no null check on the unit, unlike its neighbours.
-          List<long> dealtDamage3 = Galvarex.Battle.CBattleHistory.m_Instance.GetDealtDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit19, i_Critical: true);
+          List<long> dealtDamage3 = Galvarex.Battle.CBattleHistory.m_Instance.GetDealtDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit19, i_OnlyCritical: true);
           if (dealtDamage3 == null || dealtDamage3.Count == 0)
             return false;
           bool flag5 = false;
@@ -640,7 +640,7 @@ public class CActionChangeTrigger
           if (i_Unit20 == null)
             continue;
           
-          List<long> sumDealtDamage2 = Galvarex.Battle.CBattleHistory.m_Instance.GetSumDealtDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit20, i_Critical: true);
+          List<long> sumDealtDamage2 = Galvarex.Battle.CBattleHistory.m_Instance.GetSumDealtDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit20, i_OnlyCritical: true);
           if (sumDealtDamage2 == null || sumDealtDamage2.Count == 0)
             return false;
           bool flag6 = false;
@@ -669,7 +669,7 @@ public class CActionChangeTrigger
           if (i_Unit21 == null)
             continue;
           
-          List<long> takenDamage2 = Galvarex.Battle.CBattleHistory.m_Instance.GetTakenDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit21, i_Critical: true);
+          List<long> takenDamage2 = Galvarex.Battle.CBattleHistory.m_Instance.GetTakenDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit21, i_OnlyCritical: true);
           if (takenDamage2 != null && takenDamage2.Count != 0)
           {
             if (i_LogicOp != LogicalOperator.Or)
@@ -689,7 +689,7 @@ public class CActionChangeTrigger
           if (i_Unit22 == null)
             continue;
           
-          List<long> takenDamage3 = Galvarex.Battle.CBattleHistory.m_Instance.GetTakenDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit22, i_Critical: true);
+          List<long> takenDamage3 = Galvarex.Battle.CBattleHistory.m_Instance.GetTakenDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit22, i_OnlyCritical: true);
           if (takenDamage3 == null || takenDamage3.Count == 0)
             return false;
           bool flag7 = false;
@@ -720,7 +720,7 @@ public class CActionChangeTrigger
           if (i_Unit23 == null)
             continue;
           
-          List<long> sumTakenDamage2 = Galvarex.Battle.CBattleHistory.m_Instance.GetSumTakenDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit23, i_Critical: true);
+          List<long> sumTakenDamage2 = Galvarex.Battle.CBattleHistory.m_Instance.GetSumTakenDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit23, i_OnlyCritical: true);
           if (sumTakenDamage2 == null || sumTakenDamage2.Count == 0)
             return false;
           bool flag8 = false;
@@ -749,7 +749,7 @@ public class CActionChangeTrigger
           if (i_Unit24 == null)
             continue;
           
-          List<long> dealtDamage4 = Galvarex.Battle.CBattleHistory.m_Instance.GetDealtDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit24, i_Smash: true);
+          List<long> dealtDamage4 = Galvarex.Battle.CBattleHistory.m_Instance.GetDealtDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit24, i_OnlySmash: true);
           if (dealtDamage4 != null && dealtDamage4.Count != 0)
           {
             if (i_LogicOp != LogicalOperator.Or)
@@ -769,7 +769,7 @@ public class CActionChangeTrigger
           if (i_Unit25 == null)
             continue;
           
-          List<long> dealtDamage5 = Galvarex.Battle.CBattleHistory.m_Instance.GetDealtDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit25, i_Smash: true);
+          List<long> dealtDamage5 = Galvarex.Battle.CBattleHistory.m_Instance.GetDealtDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit25, i_OnlySmash: true);
           if (dealtDamage5 == null || dealtDamage5.Count == 0)
             return false;
           bool flag9 = false;
@@ -800,7 +800,7 @@ public class CActionChangeTrigger
           
           // "killer_hit" reads damage the unit took from killer hits, while "killer_atk" reads
           // damage it dealt with them.
-          List<long> takenDamage4 = Galvarex.Battle.CBattleHistory.m_Instance.GetTakenDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit26, i_KillerHit: true);
+          List<long> takenDamage4 = Galvarex.Battle.CBattleHistory.m_Instance.GetTakenDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit26, i_OnlyKiller: true);
           if (takenDamage4 != null && takenDamage4.Count != 0)
           {
             if (i_LogicOp != LogicalOperator.Or)
@@ -820,7 +820,7 @@ public class CActionChangeTrigger
           if (i_Unit27 == null)
             continue;
           
-          List<long> takenDamage5 = Galvarex.Battle.CBattleHistory.m_Instance.GetTakenDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit27, i_KillerHit: true);
+          List<long> takenDamage5 = Galvarex.Battle.CBattleHistory.m_Instance.GetTakenDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit27, i_OnlyKiller: true);
           if (takenDamage5 == null || takenDamage5.Count == 0)
             return false;
           bool flag10 = false;
@@ -851,7 +851,7 @@ public class CActionChangeTrigger
           if (i_Unit28 == null)
             continue;
           
-          List<long> sumTakenDamage3 = Galvarex.Battle.CBattleHistory.m_Instance.GetSumTakenDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit28, i_KillerHit: true);
+          List<long> sumTakenDamage3 = Galvarex.Battle.CBattleHistory.m_Instance.GetSumTakenDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit28, i_OnlyKiller: true);
           if (sumTakenDamage3 == null || sumTakenDamage3.Count == 0)
             return false;
           bool flag11 = false;
@@ -880,7 +880,7 @@ public class CActionChangeTrigger
           if (i_Unit29 == null)
             continue;
           
-          List<long> dealtDamage6 = Galvarex.Battle.CBattleHistory.m_Instance.GetDealtDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit29, i_KillerHit: true);
+          List<long> dealtDamage6 = Galvarex.Battle.CBattleHistory.m_Instance.GetDealtDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit29, i_OnlyKiller: true);
           if (dealtDamage6 != null && dealtDamage6.Count != 0)
           {
             if (i_LogicOp != LogicalOperator.Or)
@@ -900,7 +900,7 @@ public class CActionChangeTrigger
           if (i_Unit30 == null)
             continue;
           
-          List<long> dealtDamage7 = Galvarex.Battle.CBattleHistory.m_Instance.GetDealtDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit30, i_KillerHit: true);
+          List<long> dealtDamage7 = Galvarex.Battle.CBattleHistory.m_Instance.GetDealtDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit30, i_OnlyKiller: true);
           if (dealtDamage7 == null || dealtDamage7.Count == 0)
             return false;
           bool flag12 = false;
@@ -931,7 +931,7 @@ public class CActionChangeTrigger
           if (i_Unit31 == null)
             continue;
           
-          List<long> sumDealtDamage3 = Galvarex.Battle.CBattleHistory.m_Instance.GetSumDealtDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit31, i_KillerHit: true);
+          List<long> sumDealtDamage3 = Galvarex.Battle.CBattleHistory.m_Instance.GetSumDealtDamage(Galvarex.Battle.CBattleHistory.AccessType.ActionPattern, i_Unit31, i_OnlyKiller: true);
           if (sumDealtDamage3 == null || sumDealtDamage3.Count == 0)
             return false;
           bool flag13 = false;

@@ -8,7 +8,6 @@ using TMPro;
 using Galvarex.Battle;
 using SelbeDex;
 using Obdanor.Feature;
-using EC;
 
 public class CBtlUiActionInfoBar : MonoBehaviour
 {

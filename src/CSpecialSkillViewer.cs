@@ -4,7 +4,6 @@ using UnityEngine.SceneManagement;
 using Spine.Unity;
 using TMPro;
 
-using Spine.Unity.Examples;
 
 /// <summary>
 /// Fields are assigned in the Inspector and default to null, so each must be wired in the scene or

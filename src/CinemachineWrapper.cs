@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Playables;
 using Cinemachine;
-using STJ_Pack;
-using STJ_Symbol.STJV2;
 using SelbeDex;
 
 public class CinemachineWrapper : MonoBehaviour

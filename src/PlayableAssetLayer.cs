@@ -1,9 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.Playables;
-using STJ_Base.BASE;
-using STJ_Pack;
-using STJ_Symbol.STJV2;
 
 /// <summary>
 /// Raises the sorting order of listed particle systems while the clip plays and lowers it by the

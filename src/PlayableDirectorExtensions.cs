@@ -1,8 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using UnityEngine.Playables;
-using STJ_Pack;
-using STJ_Symbol.STJV2;
 using Galvarex.Adv;
 
 /// <summary>

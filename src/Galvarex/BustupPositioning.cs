@@ -1,9 +1,9 @@
 using Galvarex.Game;
-using Galvarex.Game.CCharacters;
+using static Galvarex.Game.CCharacters;
 using Galvarex.MD;
 using Galvarex.Network;
 using SelbeDex;
-using SelbeDex.UtDefine;
+using static SelbeDex.UtDefine;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using Language.Lua;
 using Galvarex.MD;
 using SelbeDex;
 using UnityEngine;

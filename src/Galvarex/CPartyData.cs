@@ -1,9 +1,5 @@
-using Galvarex.Common;
 using UnityEngine;
-using SpriteToMesh;
 using DG.Tweening;
-using Coffee.UIExtensions;
-using Galvarex.MasterDefinition;
 using SelbeDex.Json;
 
 

@@ -7,7 +7,6 @@ using Galvarex.Game;
 using Galvarex.MD;
 using Galvarex.Network;
 using TMPro;
-using ndm.SimpleJSON_NS;
 
 namespace Galvarex
 {
@@ -349,14 +348,14 @@ namespace Galvarex
 							{
 								CNetworkRequest.ReqApiSearchShorten( m_strSearchGroupID, m_strSearchID, m_strType );
 								m_Mode = MODE.API_RES;
-								CSound.PlaySE( CSoundDefine.SE_1.SE_10000, false );
+								CSound.PlaySE( CSnddef.SE_010000, false );
 							}
 						}
 						// いいえ
 						else if( m_Dialog.m_SelectBtn == 1 )
 						{
 							m_Mode = MODE.SELECT;
-							CSound.PlaySE( CSoundDefine.SE_1.SE_10001, false );
+							CSound.PlaySE( CSnddef.SE_010001, false );
 						}
 						break;
 
@@ -372,7 +371,7 @@ namespace Galvarex
 							Destroy( m_BilingStoneShortageUI );
 							m_BilingStoneShortage = null;
 							m_Mode = MODE.SELECT;
-							CSound.PlaySE( CSoundDefine.SE_1.SE_10001, false );
+							CSound.PlaySE( CSnddef.SE_010001, false );
 						}
 						break;
 				}
@@ -409,7 +408,7 @@ namespace Galvarex
 					// キャンセルボタン
 					case m_strCancelBtn:
 						_BackKey();
-						CSound.PlaySE( CSoundDefine.SE_1.SE_10001, false );
+						CSound.PlaySE( CSnddef.SE_010001, false );
 						break;
 
 					// 探索チケットで即時帰還ボタン
@@ -425,7 +424,7 @@ namespace Galvarex
 						// "ticket" or "stone".
 						m_strType = "ticket";
 						m_Mode = MODE.CONFIRM_DIALOG;
-						CSound.PlaySE( CSoundDefine.SE_1.SE_10000, false );
+						CSound.PlaySE( CSnddef.SE_010000, false );
 						break;
 
 					// 幻想石で即時帰還ボタン
@@ -441,7 +440,7 @@ namespace Galvarex
 							);
 							m_strType = "stone";
 							m_Mode = MODE.CONFIRM_DIALOG;
-							CSound.PlaySE( CSoundDefine.SE_1.SE_10000, false );
+							CSound.PlaySE( CSnddef.SE_010000, false );
 						}
 						else
 						{
@@ -452,7 +451,7 @@ namespace Galvarex
 							m_BilingStoneShortage.Open( m_Canvas, m_NeedStone );
 
 							m_Mode = MODE.DIALOG;
-							CSound.PlaySE( CSoundDefine.SE_1.SE_10000, false );
+							CSound.PlaySE( CSnddef.SE_010000, false );
 						}
 						break;
 				}

@@ -195,12 +195,12 @@ namespace Galvarex
 				if( type == 0 )		// 出撃（開始）
 				{
 					CGameVoice.Play( param, CGameVoice.Category.search_start );
-					CSound.PlaySE( CSoundDefine.SE_1.SE_10006 );
+					CSound.PlaySE( CSnddef.SE_010006 );
 				}
 				else
 				{
 					CGameVoice.Play( param, CGameVoice.Category.search_end );
-					CSound.PlaySE( CSoundDefine.SE_1.SE_10006 );
+					CSound.PlaySE( CSnddef.SE_010006 );
 				}
 
 				// 初期化

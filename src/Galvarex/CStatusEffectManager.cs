@@ -5,7 +5,6 @@ using Galvarex.Battle.Skill;
 using Galvarex.Game;
 using Galvarex.MD;
 using Galvarex.Unit;
-using Galvarex.Util;
 using SelbeDex.Json;
 namespace Galvarex
 {
@@ -1340,7 +1339,7 @@ namespace Galvarex
 
 			public bool LotOccProbability(string i_ID)
 			{
-				int unitID = m_Unit.m_Param.GetParamID();
+				string unitID = m_Unit.m_Param.GetParamID();
 				string unitInfo = "対象[" + m_Unit.m_Param.m_ID + ":" + m_Unit.m_Param.GetName() + "]";
 				// Each matching effect rolls on its own and the first success ends the search, so
 				// two matching effects at 50 percent pass about 75 percent of the time together.
@@ -1451,7 +1450,7 @@ namespace Galvarex
 			/// 物理攻撃力強化ステータス効果量を取得
 			/// </summary>
 			/// <param name="i_Buff">バフデバフを分けている</param>
-			public float GetPhyAtkAddition(bool i_ActOnly, bool i_Buff)
+			public float GetPhyAtkAddition(bool i_ActOnly = true, bool i_Buff = false)
 			{
 				float ret = 0;
 				foreach(var data in m_List.Where(x => x.m_SkillEffect.m_SkillEffectID == "param_13" ||
@@ -1515,7 +1514,7 @@ namespace Galvarex
 			/// 特殊攻撃力強化ステータス効果量を取得
 			/// </summary>
 			/// <param name="i_Buff">バフデバフを分けている</param>
-			public float GetSpeAtkAddition(bool i_ActOnly, bool i_Buff)
+			public float GetSpeAtkAddition(bool i_ActOnly = true, bool i_Buff = false)
 			{
 				float ret = 0;
 				foreach(var data in m_List.Where(x => x.m_SkillEffect.m_SkillEffectID == "param_41" ||
@@ -1578,7 +1577,7 @@ namespace Galvarex
 			/// 物理防御力強化ステータス効果量を取得
 			/// </summary>
 			/// <param name="i_Buff">バフデバフを分けている</param>
-			public float GetPhyDefAddition(bool i_ActOnly, bool i_Buff)
+			public float GetPhyDefAddition(bool i_ActOnly = true, bool i_Buff = false)
 			{
 				float ret = 0;
 				foreach(var data in m_List.Where(x => x.m_SkillEffect.m_SkillEffectID == "param_27" ||
@@ -1641,7 +1640,7 @@ namespace Galvarex
 			/// 特殊防御力強化ステータス効果量を取得
 			/// </summary>
 			/// <param name="i_Buff">バフデバフを分けている</param>
-			public float GetSpeDefAddition(bool i_ActOnly, bool i_Buff)
+			public float GetSpeDefAddition(bool i_ActOnly = true, bool i_Buff = false)
 			{
 				float ret = 0;
 				foreach(var data in m_List.Where(x => x.m_SkillEffect.m_SkillEffectID == "param_55" ||
@@ -1704,7 +1703,7 @@ namespace Galvarex
 			/// <summary>
 			/// クリティカル発生率補正ステータス効果量を取得
 			/// </summary>
-			public float GetCriticalIncidenceAddition(bool i_ActOnly)
+			public float GetCriticalIncidenceAddition(bool i_ActOnly = true)
 			{
 				float ret = 0;
 				// Passive-skill effects are left out here and summed separately by the Passive
@@ -1747,7 +1746,7 @@ namespace Galvarex
 			/// <summary>
 			/// クリティカル発生率補正ステータス効果量を取得(パッシブ用)
 			/// </summary>
-			public float GetCriticalIncidenceAdditionPassive(bool i_ActOnly)
+			public float GetCriticalIncidenceAdditionPassive(bool i_ActOnly = true)
 			{
 				float ret = 0;
 				foreach(var data in m_List.Where(x => CSkillEffectID.IsCriticalIncidenceUp(x.m_SkillEffect.m_SkillEffectID) && (x.m_SkillEffect.m_SkillParam is CPassiveSkillParam)))
@@ -1834,7 +1833,7 @@ namespace Galvarex
 			/// <summary>
 			/// ダメージ与倍率
 			/// </summary>
-			public float GetDamageDealtAddition(bool i_ActOnly)
+			public float GetDamageDealtAddition(bool i_ActOnly = true)
 			{
 				float ret = 0;
 				foreach(var data in m_List.Where(x => CSkillEffectID.IsDamageDealtUp(x.m_SkillEffect.m_SkillEffectID)))
@@ -1874,7 +1873,7 @@ namespace Galvarex
 			/// <summary>
 			/// ダメージ被倍率
 			/// </summary>
-			public float GetDamageTakenAddition(bool i_ActOnly)
+			public float GetDamageTakenAddition(bool i_ActOnly = true)
 			{
 				float ret = 0;
 				foreach(var data in m_List.Where(x => CSkillEffectID.IsDamageTakenUp(x.m_SkillEffect.m_SkillEffectID)))
@@ -1914,7 +1913,7 @@ namespace Galvarex
 			/// <summary>
 			/// 特殊技ダメージ与倍率
 			/// </summary>
-			public float GetSpecialSkillDmgDealtAddition(bool i_ActOnly)
+			public float GetSpecialSkillDmgDealtAddition(bool i_ActOnly = true)
 			{
 				float ret = 0;
 				foreach(var data in m_List.Where(x => CSkillEffectID.IsSpecialSkillDmgDealtUp(x.m_SkillEffect.m_SkillEffectID)))
@@ -2302,7 +2301,7 @@ namespace Galvarex
 			/// <summary>
 			/// 退避中の回復量補正
 			/// </summary>
-			public float GetBackHealAddition(bool i_ActOnly)
+			public float GetBackHealAddition(bool i_ActOnly = true)
 			{
 				float ret = 0;
 				foreach(var data in m_List.Where(x => x.m_SkillEffect.m_SkillEffectID == "rcvr_20"))

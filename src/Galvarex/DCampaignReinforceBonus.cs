@@ -1,7 +1,6 @@
 #define _EXCEPTION
 
 using System.Collections.Generic;
-using Galvitia;
 using SelbeDex;
 using SelbeDex.Json;
 

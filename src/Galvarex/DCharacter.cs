@@ -2,7 +2,6 @@
 
 using System.Collections.Generic;
 
-using Galvitia;
 using SelbeDex;
 using SelbeDex.Json;
 

@@ -3,7 +3,6 @@
 
 using System.Collections.Generic;
 
-using Galvitia;
 using SelbeDex;
 using SelbeDex.Json;
 

@@ -25,7 +25,9 @@ namespace SelbeDex
         {
             LocalOnly = 0,
             Local,
-            Download
+            Download,
+            Build,      // アプリに組み込んだデータ（StreamingAssets）のみ
+            Remote1,    // リモート設定
         }
 
         private static LoadPriority m_LoadPritory;

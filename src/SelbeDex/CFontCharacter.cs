@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using UtDefine;
+using static SelbeDex.UtDefine;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,5 @@
 using System;
-using UtDefine;
+using static SelbeDex.UtDefine;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -8,7 +8,7 @@ namespace SelbeDex
     /// <summary>
     /// GameObjectコントロールクラス
     /// </summary>
-    class CGameObjCtr
+    static class CGameObjCtr
     {
         /// <summary>
         /// Scale is reset to one because SetParent keeps the world transform, which would otherwise
@@ -116,7 +116,7 @@ namespace SelbeDex
         /// <param name="i_Name"></param>
         /// <param name="i_Sprite"></param>
         /// <returns></returns>
-        public static GameObject CreateCanvasImage(Transform i_Parent, string i_Name, Sprite i_Sprite)
+        public static GameObject CreateCanvasImage(Transform i_Parent, string i_Name, Sprite i_Sprite = null)
         {
             GameObject tmpGameObj = CreateUI(i_Parent, i_Name, ELayer.UI);
 
@@ -458,7 +458,7 @@ namespace SelbeDex
         /// <param name="i_GameObj"></param>
         /// <param name="i_bRoot">検索するCanvas i_bRootがtrueの時、1番セットされているCanvasのRectTransform情報から設定を行う</param>
         /// <returns></returns>
-        public static GameObject SearchParentCanvas(GameObject i_GameObj, bool i_bRoot = true)
+        public static GameObject SearchParentCanvas(this GameObject i_GameObj, bool i_bRoot = true)
         {
             GameObject tmpGameObj = i_GameObj;
             Canvas tmpCanvas = null;
@@ -516,7 +516,7 @@ namespace SelbeDex
         /// <param name="i_GameObj"></param>
         /// <param name="i_bRoot">検索するCanvas i_bRootがtrueの時、1番セットされているCanvasのRectTransform情報から設定を行う</param>
         /// <returns></returns>
-        public static RectTransform GetParentCanvasRectTransform(GameObject i_GameObj, bool i_bRoot = true)
+        public static RectTransform GetParentCanvasRectTransform(this GameObject i_GameObj, bool i_bRoot = true)
         {
             GameObject tmpGameObj = SearchParentCanvas(i_GameObj, i_bRoot);
 

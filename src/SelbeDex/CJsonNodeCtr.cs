@@ -433,7 +433,7 @@ namespace SelbeDex
 			m_NodeLv = 0;
 			StringBuilder t_Txt = new StringBuilder();
 
-			_SettingMold( t_Txt, i_JsonNode, null, false, false );
+			_SettingMold( t_Txt, i_JsonNode, null, false, true );
 
 			return t_Txt.ToString();
 		}

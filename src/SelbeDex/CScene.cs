@@ -340,7 +340,7 @@ namespace SelbeDex {
                 }
 
                 // シーン削除（非同期）
-                lWork.m_SceneData.m_AsyncOperation = SceneManager.UnloadSceneAsync(lWork.m_SceneData.m_Name);
+                lWork.m_AsyncOperation = SceneManager.UnloadSceneAsync(lWork.m_SceneData.m_Name);
             }
             foreach (var work in i_DeleteWork) {
                 if(work == null || work.m_AsyncOperation == null) {

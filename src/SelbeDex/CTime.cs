@@ -7,7 +7,7 @@ namespace SelbeDex {
 	/// <summary>
 	/// 時間管理クラス
 	/// </summary>
-	public class CTime {
+	public static class CTime {
 
 		/// <summary>
 		/// タイム取得（現在の時分秒とミリ秒を１フレームでアップした時間）ー端末の時間です
@@ -31,7 +31,7 @@ namespace SelbeDex {
 		/// <param name="i_Str">指定文字列</param>
 		/// <param name="i_DefaultValue">指定された文字列が日時でない場合に返す日時</param>
 		/// <returns>文字列から取り出した日時</returns>
-		public static DateTime GetDate(string i_Str, DateTime i_DefaultValue) {
+		public static DateTime GetDate(this string i_Str, DateTime i_DefaultValue = default(DateTime)) {
 			DateTime o_DateTime;
 			if (DateTime.TryParseExact(i_Str, "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out o_DateTime)) {
 				return o_DateTime;

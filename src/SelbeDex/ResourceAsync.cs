@@ -183,7 +183,7 @@ namespace SelbeDex
             if (m_FileName.EndsWith(".bytes"))
             {
                 byte[] b = GetBinary();
-                var m_DecryptedData = Obdanor.EncryptWebp.Decrypt(b, m_DecryptKey);
+                Obdanor.EncryptWebp.Decrypt(b, m_DecryptKey);
                 WebP.Error webperror;
                 Texture2D script_texture = WebP.Texture2DExt.CreateTexture2DFromWebP(b, false, false, out webperror);
                 if (webperror == WebP.Error.Success)

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Obdanor.Feature;
 using DG.Tweening;
 using SelbeDex;
-using SelbeDex.UtDefine;
+using static SelbeDex.UtDefine;
 
 namespace Galvarex.Adv
 {
@@ -75,7 +75,7 @@ namespace Galvarex.Adv
 
 			Transform GetTrans = null;
 			m_RootTrans = SelbeDex.CResource.LoadPrefabTrans( "Window_Select.prefab", "Window_Select", m_SafeArea, EAssetBundleType.UI_Adv );
-			Galvarex.Game.CCanvasOrder.SetPriority( m_RootTrans, Galvarex.Game.CCanvasOrder.EPriority.AD_WINDOW + Galvarex.Game.CGameWork.m_AdvPriority );
+			Galvarex.Game.CCanvasOrder.SetPriority( m_RootTrans, Galvarex.Game.CCanvasOrder.EPriority.Adv_Choice + Galvarex.Game.CGameWork.m_AdvPriority );
 
 			for( int i = 0; i < DATA_MAX; i++ ) {
 				m_DataArray[i] = new CData();

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using DG.Tweening.Core;
 using Obdanor.Feature;
 using System.Collections.Generic;
 using System.Text;

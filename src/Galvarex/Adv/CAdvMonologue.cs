@@ -1,5 +1,4 @@
 using DG.Tweening;
-using DG.Tweening.Core;
 using Galvarex.Battle;
 using Galvarex.Game;
 using SelbeDex;

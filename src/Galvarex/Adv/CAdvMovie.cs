@@ -2,7 +2,6 @@ using DG.Tweening;
 using Galvarex.Battle;
 using Galvarex.Game;
 using SelbeDex;
-using Obdanor.Gui.Setup;
 using Obdanor.Feature;
 using UnityEngine;
 using UnityEngine.UI;

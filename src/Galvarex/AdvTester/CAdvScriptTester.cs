@@ -251,7 +251,7 @@ namespace Galvarex.AdvTester
                 mode = 0;
 
                 //SE
-                CSound.PlaySE(Galvarex.Game.CbGame.eSE.SE_PANEL_CLOSE);
+                CSound.PlaySE(CSnddef.SE_CANCEL);
                 return;
             }
 
@@ -332,7 +332,7 @@ namespace Galvarex.AdvTester
             }
 
             //SE
-            CSound.PlaySE(Galvarex.Game.CbGame.eSE.SE_PANEL_OPEN);
+            CSound.PlaySE(CSnddef.SE_OPEN);
         }
 
         /// <summary>
@@ -360,7 +360,7 @@ namespace Galvarex.AdvTester
             }
 
             //SE
-            CSound.PlaySE(Galvarex.Game.CbGame.eSE.SE_PANEL_DECIDE1);
+            CSound.PlaySE(CSnddef.SE_OK);
         }
 
         /// <summary>
@@ -429,7 +429,7 @@ namespace Galvarex.AdvTester
             }
 
             //SE
-            CSound.PlaySE(Galvarex.Game.CbGame.eSE.SE_PANEL_DECIDE1);
+            CSound.PlaySE(CSnddef.SE_OK);
         }
 
         /// <summary>
@@ -496,7 +496,7 @@ namespace Galvarex.AdvTester
             }
 
             //SE
-            CSound.PlaySE(Galvarex.Game.CbGame.eSE.SE_PANEL_DECIDE1);
+            CSound.PlaySE(CSnddef.SE_OK);
         }
 
         /// <summary>
@@ -713,7 +713,7 @@ namespace Galvarex.AdvTester
             }
 
             //SE
-            CSound.PlaySE(Galvarex.Game.CbGame.eSE.SE_PANEL_DECIDE1);
+            CSound.PlaySE(CSnddef.SE_OK);
         }
 
         IEnumerator StillPlay()
@@ -779,7 +779,7 @@ namespace Galvarex.AdvTester
             }
 
             //SE
-            CSound.PlaySE(Galvarex.Game.CbGame.eSE.SE_PANEL_DECIDE1);
+            CSound.PlaySE(CSnddef.SE_OK);
         }
 
         void _VoiceIconUpdate()

@@ -8,9 +8,6 @@ using DG.Tweening;
 using Galvarex.Battle;
 using Galvarex.Battle.Skill;
 using Galvarex.Battle.UI;
-using Galvarex.Comm;
-using Galvarex.Comm.Menu;
-using Galvarex.CharaAction;
 using Galvarex.Game;
 using Galvarex.MD;
 using Galvarex.Unit;
@@ -107,7 +104,7 @@ namespace Galvarex.Battle
                         if (target_value.Key.m_Param.m_Hp == 0)
                         {
                             CStatusEffect[] statusEffArray = target_value.Key.m_StatusEffectMgr.GetList().
-                                                                                    Where(x => x.m_ActiveState == CStatusEffect.ActiveState.StandBy).
+                                                                                    Where(x => x.m_ActiveState == CStatusEffect.ActiveState.None).
                                                                                     Where(x => x.m_SkillEffect.m_SkillEffectID == "exc_45").
                                                                                     Where(x => x.m_SkillEffect.LotOccur(target_value.Key, true, 0)).ToArray();
                             if (statusEffArray.Length != 0)

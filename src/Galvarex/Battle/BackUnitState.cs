@@ -30,8 +30,8 @@ namespace Galvarex.Battle
                     // If the total is zero or negative, the heal is skipped and status effect
                     // states are left as they were.
                     if (addHeal > 0) {
-                        unit.AddHp(addHeal);
-                        unit.ShowHpHealUI(addHeal);
+                        unit.AddHp((long)addHeal);
+                        unit.ShowHpHealUI((long)addHeal);
                         //? 状態異常
                         foreach (var effect in unit.m_StatusEffectMgr.GetList()) {
                             if (effect.m_ActiveState == CStatusEffect.ActiveState.Used) {
@@ -50,7 +50,7 @@ namespace Galvarex.Battle
                     var ally_param = unit.m_Param as CAllyParam;
                     // Front and back allies advance cooldowns by different rules; front membership
                     // comes from the snapshot taken at the start of this method.
-                    if (FrontUnits.Contains(unit)) {
+                    if (FrontUnits.Contains(unit as CAllyUnit)) {
                         ally_param.UpdateFrontCoolTime();
                     } else {
                         ally_param.UpdateBackCoolTime();

@@ -22,7 +22,7 @@ namespace Galvarex.Battle
         {
             CBattle btl = CBattle.m_Instance;
             //? クリア
-            if (btl.m_WinCondition.m_NowCondition == CWinCondition.BattleCondition.Clear) {
+            if (btl.m_WinCondition.m_NowCondition == CWinCondition.BattleCondition.Win) {
                 btl.PlayBattleEndVoice();
                 CScene.AddTask("BtlClearTask");
                 CBattle.m_Instance.StartCoroutine(StartResult());

@@ -149,7 +149,7 @@ namespace Galvarex.Battle
                 }
 
                 //? クリア
-                if (winCondition == CWinCondition.BattleCondition.Clear) {
+                if (winCondition == CWinCondition.BattleCondition.Win) {
                     // A battle already cleared drops the continue flag and goes to wave end
                     // instead of wave start.
                     CBattle.m_Instance.DelContinueInit();

@@ -641,7 +641,7 @@ namespace Galvarex.Battle
                             }
                             foreach (var unit2 in CUnitManager.m_Instance.m_AllyUnits)
                             {
-                                unit2?.m_RotationPanel.StartHpBarAnime();
+                                (unit2 as CAllyUnit)?.m_RotationPanel.StartHpBarAnime();
                             }
                             // 共鳴スキルSS100%
                             // Mホーリィアーツ

@@ -2280,7 +2280,7 @@ namespace Galvarex.Battle
         /// ボイスを再生する演出はここに集約されて、ボイスの停止条件が決まる
         /// i_FadeVoiceがtrueだったら m_StopVoiceHandle に登録される
         /// </summary>
-        public long PlayVoice(AbstractUnit i_Unit, Galvarex.Game.CGameVoice.Category i_Category, bool i_FadeVoice)
+        public long PlayVoice(AbstractUnit i_Unit, Galvarex.Game.CGameVoice.Category i_Category, bool i_FadeVoice = true)
         {
             // A damage voice for the same unit within 6 frames of the last one is suppressed, and
             // -1 is returned instead of a handle.
@@ -2364,7 +2364,7 @@ namespace Galvarex.Battle
             CNetworkLog.Write("battlelog.start", $"{i_Mes}");
         }
 
-        public static void OpenErrorDialog(string i_Message, bool i_BattleEnd)
+        public static void OpenErrorDialog(string i_Message, bool i_BattleEnd = false)
         {
         }
     }

@@ -439,7 +439,7 @@ namespace Galvarex.Battle {
         /// </summary>
         /// <param name="i_OnlyCritical">trueだと会心のみ</param>
         /// <param name="i_OnlySmash">trueだとアビリティのみ</param>
-        public List<long> GetDealtDamage(AccessType i_Type, AbstractUnit i_Unit, bool i_OnlyCritical, bool i_OnlySmash, bool i_OnlyKiller) {
+        public List<long> GetDealtDamage(AccessType i_Type, AbstractUnit i_Unit, bool i_OnlyCritical = false, bool i_OnlySmash = false, bool i_OnlyKiller = false) {
             // Returns null when the unit took no action in the window, and an empty list when it
             // acted but no hit passed the filters. Callers have to handle both.
             var i_Act = m_Act.GetList(i_Type).Where(x => x.m_ActUnit == i_Unit);
@@ -481,7 +481,7 @@ namespace Galvarex.Battle {
         /// </summary>
         /// <param name="i_OnlyCritical">trueだと会心のみ</param>
         /// <param name="i_OnlySmash">trueだとアビリティのみ</param>
-        public List<long> GetDealtDamage(LogAct i_Log, AbstractUnit i_Unit, bool i_OnlyCritical, bool i_OnlySmash, bool i_OnlyKiller) {
+        public List<long> GetDealtDamage(LogAct i_Log, AbstractUnit i_Unit, bool i_OnlyCritical = false, bool i_OnlySmash = false, bool i_OnlyKiller = false) {
             // A non-smash action returns null while only smash actions are wanted. An action with
             // no matching hits returns an empty list.
             if (i_OnlySmash && !i_Log.m_Smash) {
@@ -509,7 +509,7 @@ namespace Galvarex.Battle {
 
             return i_List;
         }
-        public List<long> GetSumDealtDamage(AccessType i_Type, AbstractUnit i_Unit, bool i_OnlyCritical, bool i_OnlySmash, bool i_OnlyKiller) {
+        public List<long> GetSumDealtDamage(AccessType i_Type, AbstractUnit i_Unit, bool i_OnlyCritical = false, bool i_OnlySmash = false, bool i_OnlyKiller = false) {
             var i_Act = m_Act.GetList(i_Type).Where(x => x.m_ActUnit == i_Unit);
             if (i_Act.Count() == 0) {
                 return null;
@@ -552,7 +552,7 @@ namespace Galvarex.Battle {
             }
             return i_List;
         }
-        public List<long> GetSumDealtDamage(LogAct i_Log, AbstractUnit i_Unit, bool i_OnlyCritical, bool i_OnlySmash, bool i_OnlyKiller) {
+        public List<long> GetSumDealtDamage(LogAct i_Log, AbstractUnit i_Unit, bool i_OnlyCritical = false, bool i_OnlySmash = false, bool i_OnlyKiller = false) {
             if (i_OnlySmash && !i_Log.m_Smash) {
                 return null;
             }
@@ -591,7 +591,7 @@ namespace Galvarex.Battle {
         /// </summary>
         /// <param name="i_OnlyCritical">trueだと会心のみ</param>
         /// <param name="i_OnlySmash">trueだとアビリティのみ</param>
-        public List<long> GetTakenDamage(AccessType i_Type, AbstractUnit i_Unit, bool i_OnlyCritical, bool i_OnlySmash, bool i_OnlyKiller) {
+        public List<long> GetTakenDamage(AccessType i_Type, AbstractUnit i_Unit, bool i_OnlyCritical = false, bool i_OnlySmash = false, bool i_OnlyKiller = false) {
             // Looks at every action in the window, whoever acted, but skips the entries for hits
             // on i_Unit itself, as the check below shows.
             List<long> i_List = new List<long>();
@@ -629,7 +629,7 @@ namespace Galvarex.Battle {
         /// </summary>
         /// <param name="i_OnlyCritical">trueだと会心のみ</param>
         /// <param name="i_OnlySmash">trueだとアビリティのみ</param>
-        public List<long> GetTakenDamage(LogAct i_Log, AbstractUnit i_Unit, bool i_OnlyCritical, bool i_OnlySmash, bool i_OnlyKiller) {
+        public List<long> GetTakenDamage(LogAct i_Log, AbstractUnit i_Unit, bool i_OnlyCritical = false, bool i_OnlySmash = false, bool i_OnlyKiller = false) {
             if (i_OnlySmash && !i_Log.m_Smash) {
                 return null;
             }
@@ -663,7 +663,7 @@ namespace Galvarex.Battle {
 
             return i_List;
         }
-        public List<long> GetSumTakenDamage(AccessType i_Type, AbstractUnit i_Unit, bool i_OnlyCritical, bool i_OnlySmash, bool i_OnlyKiller) {
+        public List<long> GetSumTakenDamage(AccessType i_Type, AbstractUnit i_Unit, bool i_OnlyCritical = false, bool i_OnlySmash = false, bool i_OnlyKiller = false) {
             var i_List = new List<long>();
 
             //i_Unit以外のユニットから自己に行われた攻撃のみチェック
@@ -703,7 +703,7 @@ namespace Galvarex.Battle {
             }
             return i_List;
         }
-        public List<long> GetSumTakenDamage(LogAct i_Log, AbstractUnit i_Unit, bool i_OnlyCritical, bool i_OnlySmash, bool i_OnlyKiller) {
+        public List<long> GetSumTakenDamage(LogAct i_Log, AbstractUnit i_Unit, bool i_OnlyCritical = false, bool i_OnlySmash = false, bool i_OnlyKiller = false) {
             if (i_OnlySmash && !i_Log.m_Smash) {
                 return null;
             }

@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using Galvarex.Adv;
 using Galvarex.Battle.UI;
 using Galvarex.Game;
-using Galvarex.Map;
 using Galvarex.MD;
 using Galvarex.Network;
 using Galvarex.Unit;

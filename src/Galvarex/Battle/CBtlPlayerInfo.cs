@@ -6,7 +6,6 @@ using UnityEngine.UI;
 
 using TMPro;
 
-using DeviceKit;
 
 using SelbeDex;
 
@@ -322,24 +321,24 @@ namespace Galvarex.Battle
 			// レベル.
 			string level = "";
 			if( param != null ) {
-				level = param.m_Lv.ChangeCommaNumberL();
+				level = CString.ChangeCommaNumberL(param.m_Lv);
 			}
 			m_CharacterDetailsObj.transform.Find( text + "Lv/Num" ).GetComponent<TextMeshProUGUI>().text = level;
 
 			// HP.
-			string num = ( m_UnitList[m_PageNow].m_Param.GetBaseHpMax() + m_UnitList[m_PageNow].m_FragmentParam.m_HpMax ).ChangeCommaNumberL();
+			string num = CString.ChangeCommaNumberL( m_UnitList[m_PageNow].m_Param.GetBaseHpMax() + m_UnitList[m_PageNow].m_FragmentParam.m_HpMax );
 			m_CharacterDetailsObj.transform.Find( text + "Hp/Num" ).GetComponent<TextMeshProUGUI>().text = num;
 			// 物攻.
-			num = ( m_UnitList[m_PageNow].m_Param.m_PhyAtk + m_UnitList[m_PageNow].m_FragmentParam.m_PhyAtk ).ChangeCommaNumberL();
+			num = CString.ChangeCommaNumberL( m_UnitList[m_PageNow].m_Param.m_PhyAtk + m_UnitList[m_PageNow].m_FragmentParam.m_PhyAtk );
 			m_CharacterDetailsObj.transform.Find( text + "PhysicalAtk/Num" ).GetComponent<TextMeshProUGUI>().text = num;
 			// 特攻.
-			num = ( m_UnitList[m_PageNow].m_Param.m_SpeAtk + m_UnitList[m_PageNow].m_FragmentParam.m_SpeAtk ).ChangeCommaNumberL();
+			num = CString.ChangeCommaNumberL( m_UnitList[m_PageNow].m_Param.m_SpeAtk + m_UnitList[m_PageNow].m_FragmentParam.m_SpeAtk );
 			m_CharacterDetailsObj.transform.Find( text + "MajicAtk/Num" ).GetComponent<TextMeshProUGUI>().text = num;
 			// 物防.
-			num = ( m_UnitList[m_PageNow].m_Param.m_PhyDef + m_UnitList[m_PageNow].m_FragmentParam.m_PhyDef ).ChangeCommaNumberL();
+			num = CString.ChangeCommaNumberL( m_UnitList[m_PageNow].m_Param.m_PhyDef + m_UnitList[m_PageNow].m_FragmentParam.m_PhyDef );
 			m_CharacterDetailsObj.transform.Find( text + "PhysicalDef/Num" ).GetComponent<TextMeshProUGUI>().text = num;
 			// 特防.
-			num = ( m_UnitList[m_PageNow].m_Param.m_SpeDef + m_UnitList[m_PageNow].m_FragmentParam.m_SpeDef ).ChangeCommaNumberL();
+			num = CString.ChangeCommaNumberL( m_UnitList[m_PageNow].m_Param.m_SpeDef + m_UnitList[m_PageNow].m_FragmentParam.m_SpeDef );
 			m_CharacterDetailsObj.transform.Find( text + "MajicDef/Num" ).GetComponent<TextMeshProUGUI>().text = num;
 
 			// The status list is refilled for every page, including allies whose param is null.

@@ -3,14 +3,11 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Playables;
 using UnityEngine.Events;
-using Huggy.FloatingText;
 using UnityEngine.SceneManagement;
 using DG.Tweening;
-using SelbeDex.Log;
 using TMPro;
 using Galvarex.Game;
 using static SelbeDex.UtDefine;
-using static Galvarex.Battle.UtBattle;
 
 namespace Galvarex.Battle
 {

@@ -12,7 +12,6 @@ using Galvarex.Battle.UI;
 using Galvarex.Battle.Timeline;
 using Galvarex.Battle.Skill;
 using Galvarex;
-using DeviceKit;
 
 namespace Galvarex.Battle
 {
@@ -48,7 +47,7 @@ namespace Galvarex.Battle
 		}
 		public override void Initialize()
 		{
-			CBattle.Log(m_SkillParam.GetLogActivation(), isCombination: true);
+			CBattle.Log(m_SkillParam.GetLogActivation(), true);
 			SetCenterPos();
 			PreCalc();
 			
@@ -331,7 +330,7 @@ namespace Galvarex.Battle
 				// Total damage is shown only for multi-hit attacks.
 				if (m_DamageCount > 1)
 				{
-					CBattleUI.m_Instance.ShowTotalDamage((ulong)m_TotalDamage, false);
+					CBattleUI.m_Instance.ShowTotalDamage(m_TotalDamage, false);
 				}
 
 				// 直後の状態異常効果

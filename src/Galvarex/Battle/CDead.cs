@@ -8,7 +8,7 @@ using Galvarex.Unit;
 using Spine.Unity;
 using SelbeDex;
 using UnityEngine;
-using BattleDefine = Galvarex.MD.BattleDefine;
+using BattleDefine = Galvarex.Battle.BattleDefine;
 
 
 namespace Galvarex.Battle
@@ -24,7 +24,7 @@ namespace Galvarex.Battle
 		/// Runs the bookkeeping at once on construction, so queued actions and counters change even
 		/// before Process starts.
 		/// </summary>
-		public CDead(AbstractUnit i_Unit, bool i_bSmash) : base(i_Unit)
+		public CDead(AbstractUnit i_Unit, bool i_bSmash = false) : base(i_Unit)
 		{
 			m_EffectObj = null;
 			m_Color = new CPos1Move();

@@ -8,7 +8,7 @@ using Galvarex.Unit;
 using Spine.Unity;
 using SelbeDex;
 using UnityEngine;
-using BattleDefine = Galvarex.MD.BattleDefine;
+using BattleDefine = Galvarex.Battle.BattleDefine;
 
 namespace Galvarex.Battle
 {

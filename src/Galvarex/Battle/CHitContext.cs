@@ -1,12 +1,6 @@
 using System.Collections.Generic;
 using Galvarex.Battle.Skill;
-using Galvarex.Database.Artifact;
-using Galvarex.Database.Item;
-using Galvarex.Database.Skill;
-using Galvarex.Database.StatusEffect;
-using Galvarex.GameLogic.ReferenceEffect;
 using Galvarex.Unit;
-using Galvarex.Util.ObjectPool;
 
 namespace Galvarex.Battle
 {

@@ -5,9 +5,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Playables;
-using DeviceKit;
 using SelbeDex;
-using StExtension.Extensions;
 using Galvarex.Game;
 using Galvarex.Unit;
 using Galvarex.Battle.Skill;
@@ -42,7 +40,7 @@ namespace Galvarex.Battle
 		/// 初期化処理。
 		/// </summary>
 		/// <param name="i_SkillPrm">演算パラメータ</param>
-		public CNormalAttack(CNormalAttackParam i_SkillPrm, bool i_bAllAttack) : base(i_SkillPrm, i_SkillPrm.m_Unit)
+		public CNormalAttack(CNormalAttackParam i_SkillPrm, bool i_bAllAttack = false) : base(i_SkillPrm, i_SkillPrm.m_Unit)
 		{
 			// When a battle is resumed, targets are not chosen again because they are already
 			// stored.

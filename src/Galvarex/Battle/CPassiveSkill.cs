@@ -40,7 +40,7 @@ namespace Galvarex.Battle {
                         // effect on at least one target this call.
                         do {
                             bool bEfective = false;
-                            OrderedHashSet<AbstractUnit> TargetList = oEffect.GetTargets();
+                            IReadOnlyList<AbstractUnit> TargetList = oEffect.GetTargets();
                             foreach(AbstractUnit oTarget in TargetList) {
                                 // A target already in m_EffectiveTarget is skipped, so a passive
                                 // does not stack on the same target across calls while its trigger

@@ -966,6 +966,71 @@ namespace Galvarex.Battle
             m_Context.m_Time = i_Time;
         }
 
+        /// <summary>
+        /// 付与結果だけを持つ生成（付与できなかった時のポップアップ用）
+        /// </summary>
+        public CStatusEffect(CSkillEffect.AddResult i_Result)
+        {
+            m_AddResult = i_Result;
+        }
+
+        /// <summary>
+        /// 付与時の生成
+        /// The amounts come from the skill effect as rolled for this application: the flat value,
+        /// the rate, the turns (-1 for no limit) and the use count. Name, category and icon come
+        /// from the effect's detail row. An effect granted by a mode (i_bModeEffect) has no skill
+        /// of its own, so its icon is shown whenever the row has one.
+        /// </summary>
+        public CStatusEffect(AbstractUnit i_Unit, CSkillEffect i_SkillEffect, CountUpTiming i_CountUpTiming, bool i_Provisional, int i_Order, bool i_bModeEffect = false, CKillerTrigger i_KillerTrigger = null)
+        {
+            m_Unit = i_Unit;
+            m_SkillEffect = i_SkillEffect;
+            m_AddResult = CSkillEffect.AddResult.Success;
+            m_ActiveState = ActiveState.None;
+            m_ActiveTiming = ActiveTiming.Default;
+            m_bProvisional = i_Provisional;
+            m_AttachID = "";
+
+            m_Context.m_Value = i_SkillEffect.m_EffectValue;
+            m_Context.m_Rate = i_SkillEffect.m_EffectPercent;
+            m_Context.m_CountUpTiming = i_CountUpTiming;
+            m_Context.m_ActCount = 0;
+            m_Context.m_ActMax = i_SkillEffect.m_ActCount;
+            m_Context.m_Time = i_SkillEffect.m_EffectTurn;
+            m_Context.m_Order = i_Order;
+            m_Context.m_Name = "";
+            m_Context.m_Explain = "";
+            m_Context.m_PopupText = "";
+            m_Context.m_Category = new CStatusEffectCategory("");
+
+            var db = DSkillEffectDetailList.GetData(i_SkillEffect.m_SkillEffectID);
+            if (db != null)
+            {
+                m_Context.m_Name = db.m_sDispText;
+                m_Context.m_Explain = db.m_sEffInfo;
+                m_Context.m_PopupText = db.m_sDispText;
+                m_Context.m_Category = new CStatusEffectCategory(db.m_sEffClass);
+                if (!string.IsNullOrEmpty(db.m_sIconImg))
+                {
+                    m_IconSprite = CResource.LoadSpriteCreate("Buff/" + db.m_sIconImg + ".png", UtDefine.EAssetBundleType.UI_Data_Common_Icon, 0.5f, 0.5f, 1f);
+                    m_bShowIcon = i_bModeEffect;
+                }
+            }
+            m_PanelIconSprite = m_IconSprite;
+
+            // アイコン表示するかどうかの判定
+            if (!i_bModeEffect && i_SkillEffect.m_SkillParam != null && i_SkillEffect.m_SkillParam.m_Candidate != null && i_SkillEffect.m_SkillParam.m_Candidate.Length > 0)
+            {
+                var skillSettingData = DSkillSetting.GetData(i_SkillEffect.m_SkillParam.m_Candidate[0].m_ID);
+                if (skillSettingData != null)
+                {
+                    m_bShowIcon = skillSettingData.m_bIconDispFlag && m_IconSprite != null;
+                }
+            }
+
+            SetKillerTrigger(i_KillerTrigger);
+        }
+
         // デストラクタ
         ~CStatusEffect()
         {

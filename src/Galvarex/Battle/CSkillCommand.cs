@@ -9,6 +9,7 @@ using UnityEngine.Events;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
 using Galvarex.Battle.Skill;
+using Galvarex.Battle.Timeline;
 using Galvarex.Battle.UI;
 using Galvarex.Game;
 using Galvarex.MD;
@@ -1110,7 +1111,7 @@ namespace Galvarex.Battle
 			foreach( var results in m_PreHitPassiveResult ) {
 				CSkillEffect skl_eff = results.m_SkillEffect;
 				foreach( var result in results.m_Result ) {
-					foreach( var item in result ) {
+					foreach( var item in result.SelectMany( x => x ) ) {
 						var pair = item;
 						AbstractUnit target = pair.Key;
 						if( pair.Value.m_HitType == BattleDefine.HitType.NoEffect ) {
@@ -1401,7 +1402,7 @@ namespace Galvarex.Battle
 				} while( item != null );
 			}
 
-			foreach( var unit in CUnitManager.m_Instance.m_AllyUnits ){
+			foreach( CAllyUnit unit in CUnitManager.m_Instance.m_AllyUnits ){
 				if( unit != null ) {
 					if( unit.m_StatusEffectMgr.DeleteTimeout().Count == 0 ) {
 						unit.m_RotationPanel.ApplyStatusEffectIcon();
@@ -3397,6 +3398,53 @@ namespace Galvarex.Battle
 				}
 			}
 			return i_Unit.PlayEffect(i_EffName, i_BoneName, i_Scale, i_Rotation, i_Speed, i_LayerName);
+		}
+
+		/// <summary>
+		/// 演出内のスパイン（timeline_root/spine_root の子）に行動ユニットのモデルを割り当てる。
+		/// Returns true when the effect carries the unit's model, so the unit's own model can be
+		/// hidden while the effect plays.
+		/// </summary>
+		protected bool AttachSpineEffect( GameObject i_Object, AbstractUnit i_Unit )
+		{
+			if( i_Object == null || i_Unit.m_SkeletonAnimation == null ) {
+				return false;
+			}
+			var spine_root = i_Object.transform.Find("timeline_root/spine_root");
+			if( spine_root == null ) {
+				return false;
+			}
+			bool attached = false;
+			for( int i = 0; i < spine_root.childCount; i++ ) {
+				var sa = spine_root.GetChild(i).GetComponent<SkeletonAnimation>();
+				if( sa == null ) {
+					continue;
+				}
+				sa.skeletonDataAsset = i_Unit.m_SkeletonAnimation.skeletonDataAsset;
+				sa.Initialize( true );
+				attached = true;
+			}
+			return attached;
+		}
+
+		/// <summary>
+		/// 対象ごとのヒット演出を読み込み、対象の位置に置く（再生はヒット時）
+		/// </summary>
+		protected void LoadTargetEffectTimeline( string i_AssetName, string i_ObjName, AbstractUnit i_Target, int i_EffectIdx )
+		{
+			var obj = CResource.LoadPrefab( i_AssetName, i_ObjName, CBattle.m_Instance.GetSkillVFXPool(), UtDefine.EAssetBundleType.Effect );
+			ErrorCheckEffect( obj );
+			LoadTargetEffectTimeline( obj, i_Target, i_EffectIdx );
+		}
+
+		protected void LoadTargetEffectTimeline( GameObject i_Object, AbstractUnit i_Target, int i_EffectIdx )
+		{
+			if( i_Object == null ) {
+				return;
+			}
+			i_Object.transform.position = i_Target.m_Spine.transform.position;
+			i_Object.SetLayer( LayerMask.NameToLayer("BattleUnit") );
+			m_HitEffects.Add( new HitEffect(){ m_TimelineObj = i_Object, m_AttachUnit = i_Target, m_EffectIdx = i_EffectIdx } );
 		}
 
 		protected void ErrorCheckEffect( GameObject i_Object )

@@ -328,7 +328,7 @@ namespace Galvarex.Battle
                 }
 
                 CBattleUI.m_Instance.m_BtlUiInfoPanel.PlaySphereBonusAnimation();
-                CSound.PlaySE(SEDefine.SE.SPHERE_BONUS);
+                CSound.PlaySE(CSnddef.SE_REWARD);
             }
         }
 

@@ -269,7 +269,7 @@ namespace Galvarex.Battle
 			CBattleUI.m_Instance.m_BtlUiHeroSkillButton?.DisableHeroBtn(); // スキルボタンを無効にする
 			
 			// 全体攻撃ボタンを非表示に
-			if (CBattleUI.m_Instance.m_BtlUiAllAttackButton.m_BtnState == CBtlUiAllAttackButton.ButtonState.Off
+			if (CBattleUI.m_Instance.m_BtlUiAllAttackButton.m_BtnState == CBtlUiAllAttackButton.ButtonState.AutoOff
 				|| CBattleUI.m_Instance.m_BtlUiAllAttackButton.m_BtnState == CBtlUiAllAttackButton.ButtonState.Ready)
 			{
 				CBattleUI.m_Instance.m_BtlUiAllAttackButton.Disable();

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.Timeline;
 
 using DG.Tweening;
-using Galvarex.CharaAction;
 using Galvarex.Game;
 using Galvarex.MD;
 using Galvarex.Unit;

@@ -82,14 +82,14 @@ namespace Galvarex.Game
             }
         }
 
-        public void OpenCharacterImageAssetBundle(Galvarex.MD.DCharacterData character, int settingIndex)
+        public void OpenCharacterImageAssetBundle(Galvarex.MD.DCharacterData character, int settingIndex = 0)
         {
             string _AssetBundleName = CGameWork.GetCharaAssetBundleName(CGameDefine.ECharaAssetBundle.Illust, character.m_sID, settingIndex);
 
             CheckOpenAssetBundle(_AssetBundleName);
         }
 
-        public void OpenHeroineImageAssetBundle(Galvarex.MD.DHeroineData heroine, int settingIndex)
+        public void OpenHeroineImageAssetBundle(Galvarex.MD.DHeroineData heroine, int settingIndex = 0)
         {
             string _AssetBundleName = CGameWork.GetCharaAssetBundleName(CGameDefine.ECharaAssetBundle.Illust, heroine.m_sID, settingIndex);
 

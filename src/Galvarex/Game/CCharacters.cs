@@ -939,7 +939,7 @@ namespace Galvarex.Game
 					m_Data = DSkillSetting.GetData(m_strSkillID);
 				}
 
-				public bool IsOverWrite(int i_Index)
+				public bool IsOverWrite(int i_Index = 0)
 				{
 					// i_Index must be within both m_SkillCandidates and m_Enh. A candidate with an
 					// overwrite ID, or any enhancement above zero, counts as overwritten.
@@ -1029,7 +1029,7 @@ namespace Galvarex.Game
 					m_Data = DSkillSetting.GetData(m_strSkillID + "_lv" + m_Lv.ToString("00"));
 				}
 
-				public bool IsOverWrite(int i_Index)
+				public bool IsOverWrite(int i_Index = 0)
 				{
 					if (0 == m_SkillCandidates.Length) { return false; }
 
@@ -1116,7 +1116,7 @@ namespace Galvarex.Game
 					m_Data = DSkillSetting.GetData(m_strSkillID + "_lv" + m_Lv.ToString("00"));
 				}
 
-				public bool IsOverWrite(int i_Index)
+				public bool IsOverWrite(int i_Index = 0)
 				{
 					if (m_SkillCandidates.Length < 1) { return false; }
 
@@ -1205,7 +1205,7 @@ namespace Galvarex.Game
 					m_SpCharge = (null == m_Data) ? 0 : m_Data.m_iSP;
 				}
 
-				public bool IsOverWrite(int i_Index)
+				public bool IsOverWrite(int i_Index = 0)
 				{
 					if (0 == m_SkillCandidates.Length) { return false; }
 
@@ -1416,7 +1416,7 @@ namespace Galvarex.Game
 			return b_update;
 		}
 
-		public static CParameter CreateParam(string str_id, int heroine)
+		public static CParameter CreateParam(string str_id, int heroine = 0)
 		{
 			CParameter param = new CParameter(str_id, heroine);
 			

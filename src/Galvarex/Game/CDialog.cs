@@ -29,6 +29,34 @@ namespace Galvarex.Game
         public const int BTN_USER1 = 5;
         public const int BTN_USER2 = 6;
 
+        /// <summary> 押されたボタン (m_SelectBtn の値) </summary>
+        public enum EBtn
+        {
+            No = BTN_NONE,
+            Ok = BTN_OK,
+            Cancel = BTN_CANCEL,
+            Retry = BTN_RETRY,
+            Title = BTN_TITLE,
+            BtlRetry = BTN_BTL_RETRY,
+            UserString0 = BTN_USER1,
+            UserString1 = BTN_USER2,
+        }
+
+        /// <summary> UserString ダイアログのボタン (m_SelectBtn の値) </summary>
+        public enum EBtnType
+        {
+            Button1 = BTN_USER1,
+            Button2 = BTN_USER2,
+        }
+
+        /// <summary> 通信エラーの表示レベル: None はダイアログを出さない </summary>
+        public enum EInformationType
+        {
+            None = 0,
+            Notice,     // お知らせ
+            ErrorMsg,   // エラー
+        }
+
         public string m_Title { get; private set; }
         public string m_Detail { get; private set; }
         public int m_SelectBtn { get; set; }

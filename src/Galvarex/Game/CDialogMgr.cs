@@ -201,7 +201,7 @@ namespace Galvarex.Game
             m_ButtonData[1].m_NormalText.enableAutoSizing = false;
             m_ButtonData[1].m_ActiveText.enableAutoSizing = false;
 
-            if ( i_Dialog.m_Type == CDialog.EType.Ok) {
+            if ( i_Dialog.m_Type == CDialog.EType.OK) {
                 m_ButtonData[0].m_GameObject.SetActive(true);
                 m_ButtonData[0].m_No = (int)CDialog.EBtn.Ok;
                 m_ButtonData[0].m_NormalText.text = "O　K";

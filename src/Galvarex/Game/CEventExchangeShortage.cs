@@ -1,6 +1,5 @@
 using System.Collections;
 using TMPro;
-using SelbeDex.UI;
 using Galvarex.MD;
 using SelbeDex;
 using UnityEngine;

@@ -11,7 +11,7 @@ using Galvarex.Title;
 using Galvarex.Home;
 using Galvarex.Network;
 using SelbeDex;
-using static CGameDefine;
+using static Galvarex.Game.CGameDefine;
 
 namespace Galvarex.Game
 {
@@ -261,7 +261,7 @@ namespace Galvarex.Game
             }
 
             //通常モード
-            CHomeTop.SceneSetting(CHomeMode.EMode.Event);
+            CHomeTop.SceneSetting();
 		}
 
         /// <summary>
@@ -946,7 +946,7 @@ namespace Galvarex.Game
                 case DItemRewardData.RewardType.Character:
                     {
                         //キャラクター詳細表示
-                        CCharacterDetail.SetCharacter(new CCharacters.CParameter(CCharacterLibrary.DummyCharacterParameter(rewards[0].Item1.m_sCharaID)));
+                        CCharacterDetail.SetCharacter(new CCharacters.CParameter(CCharacterLibrary.DummyCharacterParameter(rewards[0].Item1.m_sCharaID, 0)));
                         // The screen's background, character and panels are hidden while the
                         // detail sub-mode is shown, and restored when it is removed.
                         CHomeMode.AddSubMode(CHomeMode.EMode.CharacterDetail, () => SwitchAchievement(false), null, () => SwitchAchievement(true));
@@ -1286,7 +1286,7 @@ namespace Galvarex.Game
             {
                 case CBoxGachaItem.Type.Character:
                     //キャラクター詳細表示
-                    CCharacterDetail.SetCharacter(new CCharacters.CParameter(CCharacterLibrary.DummyCharacterParameter(boxItem.mCharacterData.m_sID)));
+                    CCharacterDetail.SetCharacter(new CCharacters.CParameter(CCharacterLibrary.DummyCharacterParameter(boxItem.mCharacterData.m_sID, 0)));
                     CHomeMode.AddSubMode(CHomeMode.EMode.CharacterDetail, () => SwitchBoxGacha(false), null, () => SwitchBoxGacha(true));
                     break;
                 case CBoxGachaItem.Type.Fragment:
@@ -1316,7 +1316,7 @@ namespace Galvarex.Game
                                 case DItemRewardData.RewardType.Character:
                                     {
                                         //キャラクター詳細表示
-                                        CCharacterDetail.SetCharacter(new CCharacters.CParameter(CCharacterLibrary.DummyCharacterParameter(rgconsts[0].Item1.m_sCharaID)));
+                                        CCharacterDetail.SetCharacter(new CCharacters.CParameter(CCharacterLibrary.DummyCharacterParameter(rgconsts[0].Item1.m_sCharaID, 0)));
                                         CHomeMode.AddSubMode(CHomeMode.EMode.CharacterDetail, () => SwitchBoxGacha(false), null, () => SwitchBoxGacha(true));
                                     }
                                     break;
@@ -1557,7 +1557,7 @@ namespace Galvarex.Game
                 case DItemRewardData.RewardType.Character:
                     {
                         //キャラクター詳細表示
-                        CCharacterDetail.SetCharacter(new CCharacters.CParameter(CCharacterLibrary.DummyCharacterParameter(rewards[0].Item1.m_sCharaID)));
+                        CCharacterDetail.SetCharacter(new CCharacters.CParameter(CCharacterLibrary.DummyCharacterParameter(rewards[0].Item1.m_sCharaID, 0)));
                         CHomeMode.AddSubMode(CHomeMode.EMode.CharacterDetail, () => SwitchExchange(false), null, () => SwitchExchange(true));
                     }
                     break;

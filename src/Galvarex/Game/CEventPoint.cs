@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using SelbeDex;
 using Galvarex.Home;
 using Galvarex.MD;
-using Galvarex.MS;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using Galvarex.Network;
-using Galvarex.System;
 using System;
 
 namespace Galvarex.Game {

@@ -175,7 +175,7 @@ namespace Galvarex.Game
 
         //--------------------------------------------------------------
         // フェードイン
-        public static void FadeIn(Color i_Color, float i_Time)
+        public static void FadeIn(Color i_Color, float i_Time = 0.5f)
         {
             m_Instance._FadeIn(i_Color, i_Time);
         }

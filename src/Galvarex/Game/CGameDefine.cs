@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using SelbeDex;
 using Galvarex.Network;
 using Galvarex.MD;
-using Galvarex.Character;
 using DeviceKit;
 
 namespace Galvarex.Game
@@ -184,6 +183,7 @@ namespace Galvarex.Game
 			All,
 			SceneIllust,
 			Bust_Thumbnail,
+			FIELD,		// 探索演出のキャラ絵.
 		}
 
 	}

@@ -9,7 +9,7 @@ using UnityEngine;
 using UnityEngine.Assertions;
 using Galvarex.MD;
 using SelbeDex;
-using CCharacters = Galvarex.Menu.CCharacters;
+using CCharacters = Galvarex.Game.CCharacters;
 
 namespace Galvarex.Game
 {
@@ -28,6 +28,11 @@ namespace Galvarex.Game
         /// added) before adding a fourth.
         /// </summary>
         private const int PLAY_MAX = 3;
+
+        /// <summary>
+        /// 無効なハンドル: every entry point returns it when nothing can be played.
+        /// </summary>
+        public const long INVALID_HANDLE = -1;
 
         /// <summary>
         /// 初回呼ばれる.
@@ -113,7 +118,7 @@ namespace Galvarex.Game
         /// 再生
         /// </summary>
         /// <returns></returns>
-        public static long Play(CCharacters.CParameter i_Character, Category i_Category, bool i_CondCheck, System.Action<long> i_CallBack = null, List<(string,string,bool)> i_ConditionData = null)
+        public static long Play(CCharacters.CParameter i_Character, Category i_Category, bool i_CondCheck = true, System.Action<long> i_CallBack = null, List<(string,string,bool)> i_ConditionData = null)
         {
             // Every static entry point returns -1 when no manager exists; -1 is the shared failure
             // handle.
@@ -222,7 +227,7 @@ namespace Galvarex.Game
         /// <param name="i_Character">再生するキャラクタ</param>
         /// <param name="i_VoiceID">再生するボイスのID</param>
         /// <param name="i_CondCheck">条件をチェックするか</param>
-        public static long PlayVoiceID(CCharacters.CParameter i_Character ,string i_VoiceID, bool i_CondCheck, System.Action<long> i_CallBack = null, List<(string,string,bool)> i_ConditionData = null)
+        public static long PlayVoiceID(CCharacters.CParameter i_Character ,string i_VoiceID, bool i_CondCheck = false, System.Action<long> i_CallBack = null, List<(string,string,bool)> i_ConditionData = null)
         {
             if (m_Instance == null) return -1;
             return m_Instance._PlayVoiceID(i_Character,i_VoiceID, i_CondCheck, i_CallBack, i_ConditionData);
@@ -964,7 +969,7 @@ namespace Galvarex.Game
                     Home.CHome.SetCharaImage(i_FaceNo);
                     break;
                 case Category.heroine_rebuild_at_result:
-                    Battle.Result.HeroineRebuild.SetCharaImage(i_FaceNo);
+                    Galvarex.Battle.Result.HeroineRebuild.SetCharaImage(i_FaceNo);
                     break;
 
             }

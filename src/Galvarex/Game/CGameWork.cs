@@ -1,4 +1,3 @@
-using Galvarex.Battle.DungeonScene;
 using Galvarex.Battle.Result;
 using Galvarex.MD;
 using Galvarex.Network;

@@ -13,7 +13,7 @@ namespace Galvarex.Game
 	public class CHelpMainMenu : MonoBehaviour
 	{
 		/// <summary>ボタン制御</summary>
-		private Feature.CButtonCtr mButtonControl;
+		private Obdanor.Feature.CButtonCtr mButtonControl;
 		/// <summary>アニメーション</summary>
 		private SelbeDex.CAnimation mAnimation;
 		/// <summary>戻るボタンプレハブ</summary>
@@ -90,14 +90,14 @@ namespace Galvarex.Game
 			mState = State.Open;
 
 			// UIブロッカー
-			mBackGround = CResource.LoadPrefab("BG_Filter.prefab", "BG_Filter", gameObject.GetComponentInParent<Feature.CSafeArea>().transform, UtDefine.EAssetBundleType.UI_Common);
+			mBackGround = CResource.LoadPrefab("BG_Filter.prefab", "BG_Filter", gameObject.GetComponentInParent<Obdanor.Feature.CSafeArea>().transform, UtDefine.EAssetBundleType.UI_Common);
 			// Moved to the first sibling so that it draws behind the menu window and blocks taps
 			// on the screen underneath.
 			mBackGround.transform.SetSiblingIndex(0);
 
             // ボタン制御
-            mBackBtn = CResource.LoadPrefab("Btn_Back_Horizontal.prefab", "Btn_Back_Horizontal", gameObject.GetComponentInParent<Feature.CSafeArea>().transform, UtDefine.EAssetBundleType.UI_Common);
-			mButtonControl = new Feature.CButtonCtr();
+            mBackBtn = CResource.LoadPrefab("Btn_Back_Horizontal.prefab", "Btn_Back_Horizontal", gameObject.GetComponentInParent<Obdanor.Feature.CSafeArea>().transform, UtDefine.EAssetBundleType.UI_Common);
+			mButtonControl = new Obdanor.Feature.CButtonCtr();
 			mButtonControl.Initialize(gameObject.GetComponentInParent<Canvas>().transform as RectTransform);
 
 			// アニメーション
@@ -153,7 +153,7 @@ namespace Galvarex.Game
 		//---------------------------------------------------------------------------
 		/// <summary>戻るボタンが押された時</summary>
 		/// <param name="btn">ボタン</param>
-		private void _OnBack(Feature.CButton btn)
+		private void _OnBack(Obdanor.Feature.CButton btn)
         {
             // Rejects presses while opening and after closing, so a second back press cannot start
             // a second close.
@@ -162,7 +162,7 @@ namespace Galvarex.Game
                 return;
             }
 
-            CSound.PlaySE((int)CSoundUtility.SE.Menu_Cursor);
+            CSound.PlaySE(CSnddef.SE_BACK);
 			mAnimation.PlayOut();
 			// Moves to End before the close coroutine runs, so every later button press is
 			// ignored.
@@ -173,7 +173,7 @@ namespace Galvarex.Game
 		//---------------------------------------------------------------------------
 		/// <summary>ゲームシステムボタンが押された時</summary>
 		/// <param name="btn">ボタン</param>
-		private void _OnGameSystem(Feature.CButton btn)
+		private void _OnGameSystem(Obdanor.Feature.CButton btn)
 		{
             if (mState != State.Idle)
             {
@@ -181,7 +181,7 @@ namespace Galvarex.Game
             }
 
             // サウンド
-            CSound.PlaySE((int)CSoundUtility.SE.Menu_Purchase);
+            CSound.PlaySE(CSnddef.SE_OK);
 
 			CHelpGameSystem.Open(mDialogNode);
 		}
@@ -189,7 +189,7 @@ namespace Galvarex.Game
 		//---------------------------------------------------------------------------
 		/// <summary>規約ボタンが押された時</summary>
 		/// <param name="btn">ボタン</param>
-		private void _OnAgreement(Feature.CButton btn)
+		private void _OnAgreement(Obdanor.Feature.CButton btn)
 		{
             if (mState != State.Idle)
             {
@@ -197,7 +197,7 @@ namespace Galvarex.Game
             }
 
             // サウンド
-            CSound.PlaySE((int)CSoundUtility.SE.Menu_Purchase);
+            CSound.PlaySE(CSnddef.SE_OK);
 
             var url = "";
 
@@ -227,7 +227,7 @@ namespace Galvarex.Game
         //---------------------------------------------------------------------------
         /// <summary>著作権表示ボタンが押された時</summary>
         /// <param name="btn">ボタン</param>
-        private void _OnCopyright(Feature.CButton btn)
+        private void _OnCopyright(Obdanor.Feature.CButton btn)
         {
             if (mState != State.Idle)
             {
@@ -235,7 +235,7 @@ namespace Galvarex.Game
             }
 
             // サウンド
-            CSound.PlaySE((int)CSoundUtility.SE.Menu_Purchase);
+            CSound.PlaySE(CSnddef.SE_OK);
 
             var url = "";
             if (Network.Platform.IsTORVATRAGamePlayer())
@@ -258,14 +258,14 @@ namespace Galvarex.Game
         //---------------------------------------------------------------------------
         /// <summary>プライバシーポリシーがボタンが押された時</summary>
         /// <param name="btn">ボタン</param>
-        private void _OnPrivacyPolicy(Feature.CButton btn)
+        private void _OnPrivacyPolicy(Obdanor.Feature.CButton btn)
         {
             if (mState != State.Idle)
             {
                 return;
             }
             // サウンド
-            CSound.PlaySE((int)CSoundUtility.SE.Menu_Purchase);
+            CSound.PlaySE(CSnddef.SE_OK);
 
 			var url = "";
 			if (Network.Platform.IsTORVATRAGamePlayer())
@@ -288,11 +288,11 @@ namespace Galvarex.Game
         //---------------------------------------------------------------------------
         /// <summary>クレジットボタンが押された時</summary>
         /// <param name="btn">ボタン</param>
-        private void _OnCredit(Feature.CButton btn)
+        private void _OnCredit(Obdanor.Feature.CButton btn)
 		{
             if ( mState != State.Idle ) { return; }
             // サウンド
-            CSound.PlaySE((int)CSoundUtility.SE.Menu_Purchase);
+            CSound.PlaySE(CSnddef.SE_OK);
 			// Unlike the other web pages, this one has no platform-specific key and no URI check,
 			// so the configured value goes to the web view as it is.
 			Home.CWebViewPopup.Create(DConstDef.GetString("prod_webview_credit"), btn.m_GameObj.GetComponentInChildren<TMP_Text>().text);
@@ -301,7 +301,7 @@ namespace Galvarex.Game
 		//---------------------------------------------------------------------------
 		/// <summary>お問い合わせボタンが押された時</summary>
 		/// <param name="btn">ボタン</param>
-		private void _OnInquiry(Feature.CButton btn)
+		private void _OnInquiry(Obdanor.Feature.CButton btn)
 		{
             if (mState != State.Idle)
             {
@@ -309,7 +309,7 @@ namespace Galvarex.Game
             }
 
             // サウンド
-            CSound.PlaySE((int)CSoundUtility.SE.Menu_Purchase);
+            CSound.PlaySE(CSnddef.SE_OK);
 
 			LaunchInquiryMail();
 		}

@@ -739,7 +739,7 @@ public class CIconUtility {
 	/// </summary>
 	public static UnityEngine.UI.Button ChangeSkillIcon(UnityEngine.Transform node,
 		ISkillUISupport  skill,
-		bool             disableButtonComponent,
+		bool             disableButtonComponent    = true,
 		int              size                      = -1,
 		bool             showType                  = false,
 		int              level                     = -1,
@@ -869,7 +869,7 @@ public class CIconUtility {
 	/// <summary>
 	/// Shows only the item child of the reward icon. A null item leaves the node unchanged.
 	/// </summary>
-	public static void ChangeRewardToItem160x160(UnityEngine.Transform node, DItemSettingData item, long add, long possession)
+	public static void ChangeRewardToItem160x160(UnityEngine.Transform node, DItemSettingData item, long add = -1, long possession = -1)
 	{
 		if(item == null )
 		{
@@ -902,7 +902,7 @@ public class CIconUtility {
 		node.Find("Total_Count/Text_possession_total").GetComponent<TMPro.TMP_Text>().text = ""; //空
 	}
 	
-	public static void ChangeRewardToStone160x160(UnityEngine.Transform node, DItemIllusionStoneData stone, long add, long possession)
+	public static void ChangeRewardToStone160x160(UnityEngine.Transform node, DItemIllusionStoneData stone, long add = -1, long possession = -1)
 	{
 		if(stone == null )
 		{
@@ -920,12 +920,12 @@ public class CIconUtility {
 
 	public static void ChangeRewardToChara160x160(UnityEngine.Transform node,
 		DCharacterData   chara,
-		int              rebuildProgress,
-		int              exRebuild,
-		bool isLocked,
-		bool isNew,
-		long add,
-		long possession)
+		int              rebuildProgress = 0,
+		int              exRebuild = 0,
+		bool isLocked = false,
+		bool isNew = false,
+		long add = -1,
+		long possession = -1)
 	{
 		if (chara == null)
 		{
@@ -943,11 +943,11 @@ public class CIconUtility {
 
 	public static void ChangeRewardToFragment160x160(UnityEngine.Transform node,
 		DFragmentData    fragment,
-		bool             isFullAwaked,
-		bool             isLocked,
-		bool             isNew,
-		long add,
-		long possession)
+		bool             isFullAwaked = false,
+		bool             isLocked = false,
+		bool             isNew = false,
+		long add = -1,
+		long possession = -1)
 	{
 		if (fragment == null)
 		{
@@ -1538,7 +1538,7 @@ public class CIconUtility {
 	/// Fills an item icon. Node names vary between prefabs: "Icon_Item" stands in for
 	/// "Icon_Thumbnail", and "Icon_Class" for "Icon_Type".
 	/// </summary>
-	public static void ChangeItemListIcon(UnityEngine.Transform node, DItemSettingData item, bool isLocked, bool isNew)
+	public static void ChangeItemListIcon(UnityEngine.Transform node, DItemSettingData item, bool isLocked = false, bool isNew = false)
 	{
 		if(node == null)
 		{
@@ -1766,8 +1766,8 @@ public class CIconUtility {
 	public static void ChangeItemListIconToChara(
 		UnityEngine.Transform node,
 		DCharacterData   chara,
-		int              rebuildProgress,
-		int              exRebuild)
+		int              rebuildProgress = 0,
+		int              exRebuild = 0)
     {
         CIconUtility.ChangeItemListIconToChara(
 	        node,
@@ -1977,7 +1977,7 @@ public class CIconUtility {
 		bool                  cost_draw,
 		bool                  cost_zero,
 		bool                  skill_level1,
-		Galvarex.MD.DEventMotherData eventMotherData)
+		Galvarex.MD.DEventMotherData eventMotherData = null)
 	{
 		UnityEngine.Transform node_pictureframe = node;
 
@@ -2202,7 +2202,7 @@ public class CIconUtility {
 	/// Refreshes everything that depends on the equipped fragment: the equip image, stats, cost and
 	/// event bonuses.
 	/// </summary>
-	public static void ChangeFrameChara_UpdateFragment(UnityEngine.Transform node, CCharacters.CParameter chara, CFragments.CParameter fragment, bool support, bool cost_draw, bool cost_zero, Galvarex.MD.DEventMotherData eventMotherData)
+	public static void ChangeFrameChara_UpdateFragment(UnityEngine.Transform node, CCharacters.CParameter chara, CFragments.CParameter fragment, bool support, bool cost_draw, bool cost_zero, Galvarex.MD.DEventMotherData eventMotherData = null)
 	{
 		UnityEngine.Transform node_pictureframe = node;
 

@@ -31,7 +31,7 @@ namespace Galvarex.Game
 			mName = transform.Find("window/Text_Item_Name").gameObject.GetComponent<TMP_Text>();
 			mDetail = transform.Find("window/Text_Item_Details").gameObject.GetComponent<TMP_Text>();
 			mIcon = transform.Find("window/Icon_Material_160x160_Var_Strengthen");
-			mButtonControl = new Feature.CButtonCtr();
+			mButtonControl = new Obdanor.Feature.CButtonCtr();
 			mButtonControl.Initialize(this.gameObject.GetComponentInParent<Canvas>().transform as RectTransform);
 			// The Android back key goes through the same close path as the OK button.
 			mButtonControl.AddButton("ok", transform.Find("window/Btn_Ok").gameObject, OnClose).SetAndroidBackKey(() => { OnClose(null); });
@@ -44,13 +44,13 @@ namespace Galvarex.Game
 			return mState != State.Idle;
 		}
 
-		void OnClose(Feature.CButton b)
+		void OnClose(Obdanor.Feature.CButton b)
 		{
 			// A close is only accepted while opened, so repeat presses during the out animation do
 			// nothing.
 			if(mState == State.In)
 			{
-                CSound.PlaySE((int)CSoundUtility.SE.Menu_Purchase);
+                CSound.PlaySE(CSnddef.SE_OK);
 				mState = State.Out;
 				mAnimation.PlayOut();
 			}

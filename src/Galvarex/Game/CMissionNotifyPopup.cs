@@ -109,7 +109,7 @@ namespace Galvarex.Game
             mSequence = Sequence.In;
             mAnimation = new CAnimation(GetComponent<Animator>());
             mAnimation.Play("mis_notification_in");
-            CSound.PlaySE((int)CSoundUtility.SE.Status_Clear);
+            CSound.PlaySE(CSnddef.SE_REWARD);
         }
 
         void Update()

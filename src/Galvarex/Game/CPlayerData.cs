@@ -1,7 +1,6 @@
 using System;
 using SelbeDex;
 using Galvarex.MD;
-using Galvarex.Character;
 
 namespace Galvarex.Game
 {

@@ -30,7 +30,7 @@ namespace Galvarex.Game
 			Data.Add("EventGroup", m_EventGroupID);
 			string JsonText = MiniJSON.Json.Serialize(Data);
 			// The key names written here must match the keys read in Load.
-			SelbeDex.CFile.Save(SelbeDex.CFile.EAccessType.Persisten, SAVE_FILE_NAME + ".savedata", JsonText, true, isCrypt : true);     //保存
+			SelbeDex.CFile.Save(SelbeDex.CFile.EAccessType.Persisten, SAVE_FILE_NAME + ".savedata", JsonText, true);     //保存
 		}
 
 		/// <summary>ファイルから読み込み</summary>

@@ -178,7 +178,7 @@ namespace Galvarex.Game
                                 };
 
                             // ロード開始
-                            int ret = CAssetBundleMgr.Open(async_list[i].Item1, async: true, work_enable: true, callback: func);
+                            int ret = CAssetBundleMgr.Open(async_list[i].Item1, i_bAsync: true, i_bFixed: true, i_LoadedCallBack: func);
                             // -1 means Open failed. Any other value is an instance ID that
                             // GetAssetBundle resolves.
                             if (ret != -1)
@@ -232,7 +232,7 @@ namespace Galvarex.Game
                         CFile.IsExist(CFile.EAccessType.Persisten, file_path))
                     {
                         // ロード開始
-                        var ret = CAssetBundleMgr.Open(ab_name, async: false, work_enable: true, callback: null);
+                        var ret = CAssetBundleMgr.Open(ab_name, i_bAsync: false, i_bFixed: true, i_LoadedCallBack: null);
                         // Bundles that fail to open are simply skipped, and their CGameWork fields
                         // keep their previous values.
                         if (ret != -1)
@@ -285,26 +285,26 @@ namespace Galvarex.Game
             // this again is harmless. Every load waits until it finishes.
             string filename = "BGM";
             if (CSound.IsFileExistBGM(filename) && CSound.IsBgmLoad(filename) == false)
-                CSound.LoadBgm(filename, load_wait: true);
+                CSound.LoadBgm(filename, i_bFixed: true);
             filename = "BGM_Boot";
             if (CSound.IsFileExistBGM(filename) && CSound.IsBgmLoad(filename) == false)
-                CSound.LoadBgm(filename, load_wait: true);
+                CSound.LoadBgm(filename, i_bFixed: true);
             // SE
             filename = "SE";
             if (CSound.IsFileExistSe(filename) && CSound.IsSeLoad(filename) == false)
-                CSound.LoadSe(filename, load_wait: true);
+                CSound.LoadSe(filename, i_bFixed: true);
             // 起動中でも使用するメモリに展開する SE
             filename = "SE_Boot";
             // Boot SE goes through the memory-resident loader, so it can play while booting.
             if (CSound.IsFileExistSeMemory(filename) && CSound.IsSeLoad(filename) == false)
-                CSound.LoadSeMemory(filename, load_wait: true);
+                CSound.LoadSeMemory(filename, i_bFixed: true);
             filename = "SE_Tutorial";
             if (CSound.IsFileExistSe(filename) && CSound.IsSeLoad(filename) == false)
-                CSound.LoadSe(filename, load_wait: true);
+                CSound.LoadSe(filename, i_bFixed: true);
             // チュートリアルでも使用するメモリに展開する SE
             filename = "SE_Tutorial_Mem";
             if (CSound.IsFileExistSeMemory(filename) && CSound.IsSeLoad(filename) == false)
-                CSound.LoadSeMemory("SE_Tutorial_Mem", load_wait: true);
+                CSound.LoadSeMemory("SE_Tutorial_Mem", i_bFixed: true);
         }
     }
 }

@@ -104,7 +104,7 @@ namespace Galvarex.Game
             _CommonInit(initialState);
         }
 
-        public void InitCharacter(State initialState, string characterId, int rebuildProgress, int exRebuild, bool isNew, bool isLocked, string dropImage = "")
+        public void InitCharacter(State initialState, string characterId, int rebuildProgress, int exRebuild, bool isNew = false, bool isLocked = false, string dropImage = "")
         {
             mIsOpen = false;
 
@@ -124,7 +124,7 @@ namespace Galvarex.Game
             _CommonInit(initialState);
         }
 
-        public void InitFragment(State initialState, string fragmentId, bool isFullAwaked, bool isNew, bool isLocked, long total, long extraadd, string dropImage = "")
+        public void InitFragment(State initialState, string fragmentId, bool isFullAwaked = false, bool isNew = false, bool isLocked = false, long total = -1, long extraadd = -1, string dropImage = "")
         {
             mIsOpen = false;
 

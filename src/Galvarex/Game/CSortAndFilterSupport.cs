@@ -105,13 +105,13 @@ namespace Galvarex.Game
 
         private void _OnSortButton(CButton btn)
         {
-            CSound.PlaySE(CSE.ID.UI_COR_OK, false);
+            CSound.PlaySE(CSnddef.SE_OK, false);
             mSortDialog.Open(mSortUsage, mSortMode, mSortButton, _OnEndSortDialog);
         }
 
         private void _OnSortOrderButton(CButton btn)
         {
-            CSound.PlaySE(CSE.ID.UI_COR_OK0, false);
+            CSound.PlaySE(CSnddef.SE_SELECT, false);
             // Toggle returns the new order; the handler gets it together with the current sort
             // mode.
             mOrder = mSortOrderButton.Toggle();
@@ -121,7 +121,7 @@ namespace Galvarex.Game
 
         private void _OnFilterButton(CButton btn)
         {
-            CSound.PlaySE(CSE.ID.UI_COR_OK, false);
+            CSound.PlaySE(CSnddef.SE_OK, false);
             mFilterDialog.Open(
                 mFilterButton,
                 mRarity,

@@ -103,7 +103,7 @@ namespace Galvarex.Game
         /*
 		 初期化
 		*/
-        public static void Inialize( int i_BgmCh, float i_MasterVolBgm, float i_MasterVolSe, float i_MasterVolVoice )
+        public static void Inialize( int i_BgmCh, float i_MasterVolBgm = 1.0f, float i_MasterVolSe = 1.0f, float i_MasterVolVoice = 1.0f )
         {
             m_Instance?._Initialize( i_BgmCh, i_MasterVolBgm, i_MasterVolSe, i_MasterVolVoice );
         }

@@ -272,7 +272,7 @@ namespace Galvarex.Game
                 default: // ヒロイン
                     if (id == "heroine")
                     {
-                        int heroine_id = CCharacters.GetHeroine();
+                        CCharacters.CParameter heroine_id = CCharacters.GetHeroine();
                         Galvarex.Home.CCharacterDetail.SetCharacter(heroine_id, false);
                         Galvarex.Home.CCharacterDetail.SetPriority(1200);
                         Galvarex.Home.CHomeMode.AddSubMode(Galvarex.Home.CHomeMode.EMode.CharacterDetail, 0);
@@ -294,7 +294,7 @@ namespace Galvarex.Game
             string guide_txt = transitionData.m_sGuideText;
             if (!string.IsNullOrEmpty(guide_txt))
             {
-                CSound.PlaySE(CSE.ID.UI_COR_GUIDE, false);
+                CSound.PlaySE(CSnddef.SE_NOTIFICATION, false);
                 new CDialog(CDialog.EType.OK, CDialog.ETitle.Confirmation, guide_txt, null, "", "", false);
             }
         }

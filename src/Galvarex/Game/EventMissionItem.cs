@@ -129,7 +129,7 @@ namespace Galvarex.Game
                     CIconUtility.ChangeRewardToItem160x160(
                         iconNode,
                         DItemSetting.GetData(item.m_sItemID),
-                        count: count);
+                        possession: count);
                     break;
                 case DItemRewardData.RewardType.Character:
                     CIconUtility.ChangeRewardToChara160x160(
@@ -145,7 +145,7 @@ namespace Galvarex.Game
                     CIconUtility.ChangeRewardToStone160x160(
                         iconNode,
                         DItemIllusionStone.GetData(item.m_sIllsStnID),
-                        count: count);
+                        possession: count);
                     break;
             }
         }

@@ -190,7 +190,7 @@ namespace Galvarex.Home
             // START runs once in Update to set button states before input is accepted in MAIN.
             m_Mode = MODE.START;
 
-            Galvarex.Game.CSound.PlaySE((int)Galvarex.Game.SE_ID.KAIFUKU);
+            Galvarex.Game.CSound.PlaySE(Galvarex.Game.CSnddef.SE_OPEN);
         }
 
         void Start()
@@ -302,7 +302,7 @@ namespace Galvarex.Home
                 return;
             }
 
-            Galvarex.Game.CSound.PlaySE((int)Galvarex.Game.SE_ID.CANCEL);
+            Galvarex.Game.CSound.PlaySE(Galvarex.Game.CSnddef.SE_CANCEL);
             m_Result = RESULT.CANCEL;
             gameObject.SetActive(false);
         }
@@ -346,7 +346,7 @@ namespace Galvarex.Home
 
                                 System.Collections.Generic.List<Galvarex.Network.CNetworkRequest.CItemCureParam> dummy = new System.Collections.Generic.List<Galvarex.Network.CNetworkRequest.CItemCureParam>();
                                 Galvarex.Network.CNetworkRequest.ReqApiItemCure(m_Count, dummy);
-                                Galvarex.Game.CSound.PlaySE((int)Galvarex.Game.SE_ID.DEFAULT);
+                                Galvarex.Game.CSound.PlaySE(Galvarex.Game.CSnddef.SE_OK);
                                 m_Mode = MODE.API_RES;
                             }
                         }
@@ -374,7 +374,7 @@ namespace Galvarex.Home
 
                     if (tmpOld != m_Count)
                     {
-                        Galvarex.Game.CSound.PlaySE((int)Galvarex.Game.SE_ID.COUNTUP);
+                        Galvarex.Game.CSound.PlaySE(Galvarex.Game.CSnddef.SE_SELECT);
                     }
                     m_tmpNumRecovery.text = SelbeDex.CString.ChangeCommaNumberL(Galvarex.Game.CGameWork.m_PlayerData.m_Ap + (STONE_RECOVERY_VALUE * (m_Count / NEED_STONE)));
                     GaugeUpdate();
@@ -417,7 +417,7 @@ namespace Galvarex.Home
 
             if (tmpOld != m_Count)
             {
-                Galvarex.Game.CSound.PlaySE((int)Galvarex.Game.SE_ID.COUNTUP);
+                Galvarex.Game.CSound.PlaySE(Galvarex.Game.CSnddef.SE_SELECT);
             }
             m_tmpNumRecovery.text = SelbeDex.CString.ChangeCommaNumberL(Galvarex.Game.CGameWork.m_PlayerData.m_Ap + (STONE_RECOVERY_VALUE * (m_Count / NEED_STONE)));
             GaugeUpdate();

@@ -5,7 +5,7 @@ namespace Galvarex.Home
 	using Galvarex.MD;
 	using Galvarex.Network;
 	using SelbeDex;
-	using SelbeDex.UtDefine;
+	using static SelbeDex.UtDefine;
 	using Obdanor.Feature;
 	using System.Collections.Generic;
 	using TMPro;
@@ -301,7 +301,7 @@ namespace Galvarex.Home
 			m_Mode = MODE.START;
 
 			// SE
-			CSound.PlaySE(SECollect.GUI_POP_01);
+			CSound.PlaySE(CSnddef.SE_OPEN);
 		}
 
 		// Start is called before the first frame update
@@ -361,7 +361,7 @@ namespace Galvarex.Home
 				return;
 			}
 
-			CSound.PlaySE(SECollect.GUI_WINDOW_CANCEL);
+			CSound.PlaySE(CSnddef.SE_CANCEL);
 
 			m_Result = RESULT.CANCEL;
 			gameObject.SetActive(false);
@@ -413,7 +413,7 @@ namespace Galvarex.Home
 					}
 					CNetworkRequest.ReqApiItemCure(0, costList);
 
-					CSound.PlaySE(SECollect.GUI_POP_OK);
+					CSound.PlaySE(CSnddef.SE_OK);
 					m_Mode = MODE.API_RES;
 				}
 				return;
@@ -439,7 +439,7 @@ namespace Galvarex.Home
 					if (count != item.m_Count)
 					{
 						// SE
-						CSound.PlaySE(SECollect.GUI_COUNTERCLICK);
+						CSound.PlaySE(CSnddef.SE_SELECT);
 					}
 
 					item.m_tmpCount.text = item.m_Count.ToString();
@@ -481,7 +481,7 @@ namespace Galvarex.Home
 					if (count != item.m_Count)
 					{
 						// SE
-						CSound.PlaySE(SECollect.GUI_COUNTERCLICK);
+						CSound.PlaySE(CSnddef.SE_SELECT);
 					}
 
 					item.m_tmpCount.text = item.m_Count.ToString();

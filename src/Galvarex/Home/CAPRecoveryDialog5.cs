@@ -56,7 +56,7 @@ namespace Galvarex.Home
 			m_bEnd = false;
 
 			// SE
-			CSound.PlaySE(SECollect.GUI_POP_01);
+			CSound.PlaySE(CSnddef.SE_OPEN);
 		}
 
 		// Start is called before the first frame update
@@ -78,7 +78,7 @@ namespace Galvarex.Home
 		private void _BackKey()
 		{
 			// SE
-			CSound.PlaySE(SECollect.GUI_POP_01);
+			CSound.PlaySE(CSnddef.SE_OPEN);
 
 			m_bEnd = true;
 			gameObject.SetActive(false);

@@ -63,12 +63,12 @@ namespace Galvarex.Home
 			gameObject.SetActive(true);
 
 			// SE
-			CSound.PlaySE(SECollect.GUI_POP_01);
+			CSound.PlaySE(CSnddef.SE_OPEN);
 		}
 
 		public static void SetHealTime()
 		{
-			DConstDef data = DConstDef.GetData("player_ap_cure_second");
+			DConstDefData data = DConstDef.GetData("player_ap_cure_second");
 			// Seconds per AP point from master data, 300 when not set; it is static and shared by
 			// every instance.
 			m_HealTime = data.GetInteger(300);

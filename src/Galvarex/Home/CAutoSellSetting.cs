@@ -13,7 +13,7 @@ namespace Galvarex.Home
         /// Holds the bit mask written as JSON. JsonUtility needs the fields to be public, and the
         /// field is named target.
         /// </summary>
-        [SerializeField]
+        [System.Serializable]
         public class SaveData
         {
             public int target = 0;
@@ -189,7 +189,7 @@ namespace Galvarex.Home
             {
                 return;
             }
-            CSound.PlaySE(SE_ID.SE_ID_COM_ADD);
+            CSound.PlaySE(CSnddef.SE_SELECT);
             CAutoSellSetting.Target target = (CAutoSellSetting.Target)btn.GetParamInt();
             // XOR toggles only the pressed rarity and leaves the others set.
             mSettings = (mSettings ^ target);
@@ -205,7 +205,7 @@ namespace Galvarex.Home
             {
                 return;
             }
-            CSound.PlaySE(SE_ID.SE_ID_COM_CANCEL);
+            CSound.PlaySE(CSnddef.SE_CANCEL);
             // Throws away the edits and also shows the committed state while the window animates
             // out.
             mSettings = mCurrent;
@@ -223,7 +223,7 @@ namespace Galvarex.Home
             {
                 return;
             }
-            CSound.PlaySE(SE_ID.SE_ID_COM_OK);
+            CSound.PlaySE(CSnddef.SE_OK);
             mCurrent = mSettings;
             _SetupButtons();
             mAnimation.PlayOut();
@@ -239,7 +239,7 @@ namespace Galvarex.Home
             {
                 return;
             }
-            CSound.PlaySE(SE_ID.SE_ID_COM_ADD);
+            CSound.PlaySE(CSnddef.SE_SELECT);
             // Clears only the draft; nothing is committed until OK.
             mSettings = Target.Empty;
             _SetupButtons();

@@ -84,7 +84,7 @@ namespace Galvarex.Home
             m_MonthOld = m_tmpDropdownMonth.value;
 
             //SE
-            CSound.PlaySE(CSound.eSE.Open2);
+            CSound.PlaySE(CSnddef.SE_OPEN);
         }
 
 
@@ -121,7 +121,7 @@ namespace Galvarex.Home
             switch (i_Btn.m_Key)
             {
                 case "button_cancel":
-                    CSound.PlaySE(CSound.eSE.Close);
+                    CSound.PlaySE(CSnddef.SE_CANCEL);
                     m_bClose = true;
                     // Callers check IsClose and IsChanged after this; cancel leaves IsChanged
                     // false so the old date is kept.
@@ -129,7 +129,7 @@ namespace Galvarex.Home
                     break;
 
                 case "button_change":
-                    CSound.PlaySE(CSound.eSE.Open);
+                    CSound.PlaySE(CSnddef.SE_OPEN);
                     m_bClose = true;
                     m_bChanged = true;
                     gameObject.SetActive(false);

@@ -762,7 +762,7 @@ namespace Galvarex.Home
             // straight from its voice packs.
             if( MD.DCharacterVoice.GetData(i_Btn.m_Key).m_bCommonFlag )
             {
-                m_Voice.m_Handle = CGameVoice.PlayVoiceID(m_Param,i_Btn.m_Key);
+                m_Voice.m_Handle = CGameVoice.PlayVoiceID(m_Param,i_Btn.m_Key,true);
             }
             else
             {

@@ -60,7 +60,7 @@ namespace Galvarex.Home
 
 		void _PushButton(CButton i_Btn)
 		{
-			CSound.PlaySE(CSound.eSE.UI_CANCEL);
+			CSound.PlaySE(CSnddef.SE_CANCEL);
             gameObject.SetActive(false);
         }
 

@@ -1113,7 +1113,7 @@ namespace Galvarex.Home
 
 			// アイコン(装飾)
 			Transform icon = trans.Find( "Icon_Material/Icon_Material_112x112_Var_Strengthen/Object" );
-			Galvarex.Game.CIconUtility.ERarityColor eRarityColor = Game.CIconUtility.GetRarityColor( mat.m_Data.m_sRarityID );
+			Galvarex.Game.CIconUtility.ERarityColor eRarityColor = Game.CIconUtility.GetRarityColor( mat.m_Data.m_sRarityID, 0 );
 			foreach ( Transform obj in icon )
 			{
 				if ( obj.name == "Base" )

@@ -3,7 +3,7 @@ using Galvarex.MD;
 using Obdanor;
 using Obdanor.Feature;
 using SelbeDex;
-using SelbeDex.UtDefine;
+using static SelbeDex.UtDefine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -421,10 +421,10 @@ namespace Galvarex.Home {
 			}
 			//未所持
 			if (data.mState == ContentState.Disable) {
-				CSound.PlaySE(ESEName.Request);
+				CSound.PlaySE(CSnddef.SE_OK);
 				OnDisableWindow();
 			} else {
-				CSound.PlaySE(ESEName.Select);
+				CSound.PlaySE(CSnddef.SE_SELECT);
 				data.mIsNew = false;
 				CCharacterDetail.SetCharacter(data.mCharacterData,false);
 

@@ -297,7 +297,7 @@ namespace Galvarex.Home
 				{
 					// Characters with a heroine value other than eNone can never be rebuilt. That
 					// case is also why Init sets m_bHeroineNotSelect for both rebuild kinds.
-					if( param.m_CParam.m_Heroine != EHeroine.eNone )
+					if( param.m_CParam.m_Heroine != 0 )
 					{
 						param.m_bNotSelect = true;
 					}
@@ -309,7 +309,7 @@ namespace Galvarex.Home
 				}
 				else if( m_EType == ENHANCE_TYPE.EX_REBUILD )
 				{
-					if( param.m_CParam.m_Heroine != EHeroine.eNone )
+					if( param.m_CParam.m_Heroine != 0 )
 					{
 						param.m_bNotSelect = true;
 					}

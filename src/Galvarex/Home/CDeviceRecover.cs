@@ -208,7 +208,7 @@ namespace Galvarex.Home
             
 
             // 引継ぎ確認
-            var confirmWindow = CConfirmRegisterDevice.Open(mCanvasDialog.transform.Find("SafeArea"), CConfirmRegisterDevice.EMode.RECOVER);
+            var confirmWindow = CConfirmRegisterDevice.Open(mCanvasDialog.transform.Find("SafeArea"), 2);
             yield return confirmWindow.Exec();
             var blIsOk = confirmWindow.mResult == CConfirmRegisterDevice.Result.Ok;
             confirmWindow.Destroy();

@@ -74,7 +74,7 @@ namespace Galvarex.Home
                 // confirm window reopens.
                 mIsEnd = false;
                 // 情報引継確認
-                var confirmWindow = CConfirmRegisterDevice.Open(mCanvasDialog.transform.Find("SafeArea"), CConfirmRegisterDevice.EMode.REGIST);
+                var confirmWindow = CConfirmRegisterDevice.Open(mCanvasDialog.transform.Find("SafeArea"), 1);
                 yield return confirmWindow.Exec();
                 var blIsOk = confirmWindow.mResult == CConfirmRegisterDevice.Result.Ok;
                 confirmWindow.Destroy();

@@ -4,10 +4,8 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Playables;
 
-using UICommonImage = SelbeDex.UI.UICommonImage;
 
 using Galvarex.Game;
-using CharacterBustupCommonSystem;
 
 // エンハンスの演出表示
 namespace Galvarex.Home

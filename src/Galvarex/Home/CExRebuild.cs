@@ -311,7 +311,7 @@ namespace Galvarex.Home
 
 				Transform objRoot = icon.Find("Object");
 
-				CIconUtility.ERarityColor rarity = CIconUtility.GetRarityColor(mat.m_Data.m_sRarityID);
+				CIconUtility.ERarityColor rarity = CIconUtility.GetRarityColor(mat.m_Data.m_sRarityID, 0);
 				// レアリティ色
 				objRoot.Find("Base").gameObject.GetComponent<Image>().sprite
 					= CGameWork.GetSpriteAtlasParts("CommonUI", CIconUtility.GetIconBase(rarity));

@@ -7,7 +7,6 @@ using Obdanor.Feature;
 using TMPro;
 using UnityEngine.UI;
 using Galvarex.MD;
-using Obdanor.Serialize;
 using System;
 using Galvarex;
 using SelbeDex;

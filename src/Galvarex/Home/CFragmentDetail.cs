@@ -6,7 +6,7 @@ using Obdanor.Feature;
 using Galvarex.Game;
 using Galvarex.Network;
 using SelbeDex;
-using SelbeDex.UtDefine;
+using static SelbeDex.UtDefine;
 using UnityEngine.SceneManagement;
 using TMPro;
 using System.Collections.Generic;
@@ -405,7 +405,7 @@ namespace Galvarex.Home
 			m_Param = null;
 			m_FragmentData = null;
 
-			CSound.PlaySE((int)CSound.DefaultCueSheetName.Home_SI_Cancel);
+			CSound.PlaySE(CSnddef.SE_CANCEL);
 
 			// この画面がホーム画面からの遷移でない場合
 			if (m_bNoHome == true)
@@ -431,10 +431,10 @@ namespace Galvarex.Home
 					break;
 				case m_strIllustBtn:
 					CHomeIllust.SceneSettingFragment(m_FragmentData == null ? m_Param.m_Data.m_sID : m_FragmentData.m_sID);
-					CSound.PlaySE((int)CSound.DefaultCueSheetName.Home_SI_Window_Open);
+					CSound.PlaySE(CSnddef.SE_OPEN);
 					break;
 				case m_strStrengthBtn:
-					CSound.PlaySE((int)CSound.DefaultCueSheetName.Home_SI_Window_Open);
+					CSound.PlaySE(CSnddef.SE_OPEN);
 					// Offset by 10 so the enhancement canvas draws above this one.
 					CFragmentEnhancement.SceneSetting(m_LocalPriority + 10, CFragmentEnhancement.CallType.Normal, null);
 					break;
@@ -447,7 +447,7 @@ namespace Galvarex.Home
 							m_PrtcFlagAfter = m_Param.m_PrtcFlag = 0;
 							i_Btn.SetSwitch(false);
 							m_StatusUI.transform.Find("Viewport/Content/Content_Status_Fragment/base_category/Icon_Fragment_280x280_Var_Info/Object/Icon_Lock").gameObject.SetActive(false);
-							CSound.PlaySE((int)CSound.DefaultCueSheetName.Home_SI_Cancel);
+							CSound.PlaySE(CSnddef.SE_CANCEL);
 						}
 						else
 						{
@@ -455,16 +455,16 @@ namespace Galvarex.Home
 							i_Btn.SetAnimeForm(CButton.EAnimeForm.Switch);
 							i_Btn.SetSwitch(true);
 							m_StatusUI.transform.Find("Viewport/Content/Content_Status_Fragment/base_category/Icon_Fragment_280x280_Var_Info/Object/Icon_Lock").gameObject.SetActive(true);
-							CSound.PlaySE((int)CSound.DefaultCueSheetName.LansaviaLike_On);
+							CSound.PlaySE(CSnddef.SE_OK);
 						}
 					}
 					break;
 				case m_strStatusBtn:
-					CSound.PlaySE((int)CSound.DefaultCueSheetName.Home_SI_Window_Open);
+					CSound.PlaySE(CSnddef.SE_OPEN);
 					m_Mode = MODE.STATUS;
 					break;
 				case m_strInformationBtn:
-					CSound.PlaySE((int)CSound.DefaultCueSheetName.Home_SI_Window_Open);
+					CSound.PlaySE(CSnddef.SE_OPEN);
 					m_Mode = MODE.INFO;
 					break;
 			}

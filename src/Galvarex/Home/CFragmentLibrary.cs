@@ -108,8 +108,8 @@ namespace Galvarex.Home
 			fragment_param.m_SpeAtk = fragment_param.m_Data.m_iSpeAtkMin;
 			fragment_param.m_SpeDef = fragment_param.m_Data.m_iSpeDefMin;
 			fragment_param.m_ExpID = fragment_param.m_Data.m_sExpID;
-			fragment_param.m_RfmtFlag = CParameter.RfmtFlag.RFMT_NONE;
-			fragment_param.m_PrtcFlag = CParameter.PrtcFlag.PRTC_NONE;
+			fragment_param.m_RfmtFlag = 0;
+			fragment_param.m_PrtcFlag = 0;
 			// Empty skill IDs leave a null slot at that index, so the array keeps the master's
 			// slot positions and consumers must skip nulls.
 			fragment_param.m_Skills = new CParameter.CSkill[fragment_param.m_Data.m_sFsID.Length];
@@ -223,7 +223,7 @@ namespace Galvarex.Home
 				if(!CFilterDialog.IsMatchOpusCategory(mOpusFilter, data.mFragmentData.m_Data.m_sOpusCatID)) continue;
 				// Hidden entries stay in the list as silhouettes only while no filter is active;
 				// once any filter is set they are removed.
-				if(data.mState == ContentState.Hidden && CFilterDialog.IsSetFilter(
+				if(data.mState == ContentState.Hide && CFilterDialog.IsSetFilter(
 					mRarity
 				  , CFriendFilter.FilterType.None, CFilterDialog.ParameterFlag.NONE, CFilterDialog.AttackCategoryFlag.NONE
 				  , mOpusFilter, CFilterDialog.FragmentReleaseFlag.NONE, mFragmentTypeFlag
@@ -293,7 +293,7 @@ namespace Galvarex.Home
 			Transform enableObj = unit.GetChild(0);
 			Transform disableObj = unit.GetChild(1);
 
-			if(data.mState == ContentState.Hidden) {
+			if(data.mState == ContentState.Hide) {
 				disableObj.gameObject.SetActive(true);
 				enableObj.gameObject.SetActive(false);
 				return;
@@ -343,11 +343,11 @@ namespace Galvarex.Home
 			// mark.
 			data.mIsNew = false;
 			if(data.mState == ContentState.Disable) {
-				CSound.PlaySE(CSound.ESE.SE_SYS_BUTTON_NG);
+				CSound.PlaySE(CSnddef.SE_ERROR);
 				OnDisableWindow();
 				return;
 			} else {
-				CSound.PlaySE(CSound.ESE.SE_SYS_BUTTON_DETAIL);
+				CSound.PlaySE(CSnddef.SE_OK);
 			}
 
 			// フラグメント詳細ページへ遷移, フラグメント詳細ページ側で発生する戻るボタンのイベントは何も処理なし

@@ -1366,12 +1366,12 @@ public class CFragmentList : MonoBehaviour
 
 	CFilterDialog				m_FilterDialog				= null;
 	CFilterDialog.TYPE			m_FilterType				= CFilterDialog.TYPE.FRAGMENT_ENHANCEMENT;
-	CFilterDialog.RarityFlag	m_FilterRarity				= CFilterDialog.RarityFlag.Default;
+	CFilterDialog.RarityFlag	m_FilterRarity				= CFilterDialog.RarityFlag.NONE;
 	CFriendFilter.FilterType	m_FilterCharaType			= CFriendFilter.FilterType.None;
-	CFilterDialog.ParameterFlag	m_FilterParam				= CFilterDialog.ParameterFlag.Default;
-	CFilterDialog.AttackCategoryFlag	m_FilterAtkCat		= CFilterDialog.AttackCategoryFlag.Default;
-	CFilterDialog.FragmentReleaseFlag	m_FilterFragmentRelease	= CFilterDialog.FragmentReleaseFlag.Default;
-	CFilterDialog.FragmentTypeFlag		m_FilterFragmentType	= CFilterDialog.FragmentTypeFlag.Default;
+	CFilterDialog.ParameterFlag	m_FilterParam				= CFilterDialog.ParameterFlag.NONE;
+	CFilterDialog.AttackCategoryFlag	m_FilterAtkCat		= CFilterDialog.AttackCategoryFlag.NONE;
+	CFilterDialog.FragmentReleaseFlag	m_FilterFragmentRelease	= CFilterDialog.FragmentReleaseFlag.NONE;
+	CFilterDialog.FragmentTypeFlag		m_FilterFragmentType	= CFilterDialog.FragmentTypeFlag.NONE;
 	HashSet<string>				m_OpusCategory				= null;
 	COpusFilterDialog			m_OpusDialog				= null;
 	CButton						m_FilterBtn						= null;

@@ -779,7 +779,7 @@ namespace Galvarex.Home
 					foreach (string item2 in hashSet)
 					{
 						CButton button = m_IconBtnCtr.GetButton(item2);
-						CTutorialCursor.FrameDescription frame = CTutorialCursor.FrameDescription.NewDescription(CTutorialCursor.FrameType.Box, new Vector2(50f, 50f));
+						CTutorialCursor.FrameDescription frame = CTutorialCursor.FrameDescription.NewDescription(CTutorialCursor.FrameType.Box, new Vector2(50f, 50f), Vector2.zero);
 						// Only the first cursor gets the 0.5 delay so the cursors don't all
 						// animate in together.
 						CTutorialCursor cursor = CTutorialCursor.Activate(button, CTutorialCursor.Position.Bottom, null, (m_lstTutorial.Count == 0) ? 0.5f : 0f, frame);
@@ -828,10 +828,10 @@ namespace Galvarex.Home
 							m_lstSelect.RemoveAt(listIndex3);
 						}
 						CButton button3 = m_IconBtnCtr.GetButton(m_strDetailID);
-						button3.SetSwitch(onoff: false);
+						button3.SetSwitch(i_bOn: false);
 						button3.m_GameObj.transform.Find("Object/Frame_Select").gameObject.SetActive(value: false);
 					}
-					m_IconBtnCtr.GetButton(m_strDetailID).SetSwitch(onoff: false);
+					m_IconBtnCtr.GetButton(m_strDetailID).SetSwitch(i_bOn: false);
 					value.m_bLock = param.m_bLock;
 					m_lstInfo[listIndex2] = value;
 					SetIconColorAll();
@@ -872,7 +872,7 @@ namespace Galvarex.Home
 				}
 				if (flag)
 				{
-					m_IconBtnCtr.GetButton(info.m_strUniqueID).SetSwitch(onoff: false);
+					m_IconBtnCtr.GetButton(info.m_strUniqueID).SetSwitch(i_bOn: false);
 				}
 			}
 			m_lstSelect.Clear();
@@ -881,10 +881,10 @@ namespace Galvarex.Home
 				m_lstSelect.Add(item);
 			}
 			m_bLockMode = false;
-			m_BtnCtr.GetButton("Btn_Lock").SetSwitch(onoff: false);
+			m_BtnCtr.GetButton("Btn_Lock").SetSwitch(i_bOn: false);
 			SetSelectCountUI();
 			SetSelectNumber();
-			CSound.PlaySE(10001, bLoop: false);
+			CSound.PlaySE(10001, i_bLoop: false);
 			m_Result = RESULT.BACK;
 			m_Mode = MODE.END;
 			CSystem.CoroutineStart(_SetNetworkRequest());
@@ -906,14 +906,14 @@ namespace Galvarex.Home
 				return;
 			case "Btn_Guide":
 				CGuideWindow.Create("guide_fragment_reinforcement");
-				CSound.PlaySE(10000, bLoop: false);
+				CSound.PlaySE(10000, i_bLoop: false);
 				return;
 			case "Btn_Lock":
-				CSound.PlaySE(10000, bLoop: false);
+				CSound.PlaySE(10000, i_bLoop: false);
 				if (!m_bLockMode)
 				{
 					i_Btn.SetAnimeForm(CButton.EAnimeForm.Switch);
-					i_Btn.SetSwitch(onoff: true);
+					i_Btn.SetSwitch(i_bOn: true);
 					SetLockIconAllDark(b_dark: true);
 					m_lstLock.Clear();
 					m_lstUnlock.Clear();
@@ -927,7 +927,7 @@ namespace Galvarex.Home
 					{
 						return;
 					}
-					i_Btn.SetSwitch(onoff: false);
+					i_Btn.SetSwitch(i_bOn: false);
 					m_bLockMode = false;
 					List<string> list = new List<string>();
 					List<string> list2 = new List<string>();
@@ -963,16 +963,16 @@ namespace Galvarex.Home
 				}
 				return;
 			case "Btn_Sort":
-				CSound.PlaySE(10004, bLoop: false);
+				CSound.PlaySE(10004, i_bLoop: false);
 				m_SortDialog.Open(m_SortUsage, m_SortMode, m_SortBtn, _OnEndSortDialog);
 				return;
 			case "Btn_Filter":
-				CSound.PlaySE(10004, bLoop: false);
+				CSound.PlaySE(10004, i_bLoop: false);
 				m_FilterDialog.Open(i_Btn, m_FilterRarity, m_FilterCharaType, m_FilterParam, m_FilterAtkCat, m_OpusCategory, m_FilterFragmentRelease, m_FilterFragmentType, _OnEndFilterDialog);
 				return;
 			case "Btn_Large_to_Small":
 			{
-				CSound.PlaySE(10000, bLoop: false);
+				CSound.PlaySE(10000, i_bLoop: false);
 				m_Order = m_SortOrderButton.Toggle();
 				// A new order rebuilds the view; the target's data ID is passed only while its
 				// release is incomplete.
@@ -983,7 +983,7 @@ namespace Galvarex.Home
 				return;
 			}
 			case "Btn_Event_or_All":
-				CSound.PlaySE(10000, bLoop: false);
+				CSound.PlaySE(10000, i_bLoop: false);
 				if (m_EventAll == EVENT_ALL.ALL)
 				{
 					m_EventAll = EVENT_ALL.EVENT;
@@ -1000,14 +1000,14 @@ namespace Galvarex.Home
 				return;
 			case "Btn_Select_Ok":
 				m_bLockMode = false;
-				m_BtnCtr.GetButton("Btn_Lock").SetSwitch(onoff: false);
+				m_BtnCtr.GetButton("Btn_Lock").SetSwitch(i_bOn: false);
 				// The pending picks become the confirmed selection returned to the caller.
 				m_lstSelected.Clear();
 				foreach (INFO item in m_lstSelect)
 				{
 					m_lstSelected.Add(item);
 				}
-				CSound.PlaySE(10000, bLoop: false);
+				CSound.PlaySE(10000, i_bLoop: false);
 				m_Result = RESULT.OK;
 				m_Mode = MODE.END;
 				if (m_TutorialCursor != null)
@@ -1018,7 +1018,7 @@ namespace Galvarex.Home
 				CSystem.CoroutineStart(_SetNetworkRequest());
 				return;
 			case "Btn_Select_Reset":
-				CSound.PlaySE(10001, bLoop: false);
+				CSound.PlaySE(10001, i_bLoop: false);
 				SelectReset();
 				CheckAddExp();
 				SetIconColorAll();
@@ -1034,7 +1034,7 @@ namespace Galvarex.Home
 					CEnhancementFragments.CParameter param5 = CEnhancementFragments.GetParam(i_Btn.m_Key);
 					if (param5.m_bLock)
 					{
-						CSound.PlaySE(10001, bLoop: false);
+						CSound.PlaySE(10001, i_bLoop: false);
 						param5.m_bLock = false;
 						SetIconLock(transform, param5.m_bLock);
 						// Lock and unlock lists never hold the same key, so only the last toggle
@@ -1052,7 +1052,7 @@ namespace Galvarex.Home
 					}
 					else if (GetListIndex(m_lstSelect, i_Btn.m_Key) == -1)
 					{
-						CSound.PlaySE(10017, bLoop: false);
+						CSound.PlaySE(10017, i_bLoop: false);
 						param5.m_bLock = true;
 						SetIconLock(transform, param5.m_bLock);
 						int num2 = m_lstUnlock.IndexOf(i_Btn.m_Key);
@@ -1094,7 +1094,7 @@ namespace Galvarex.Home
 								}
 								m_lstSelect.Add(value3);
 								i_Btn.m_GameObj.transform.Find("Object/Frame_Select").gameObject.SetActive(value: true);
-								CSound.PlaySE(10002, bLoop: false);
+								CSound.PlaySE(10002, i_bLoop: false);
 								// Once every guided material is picked, the item cursors are
 								// replaced by one pointing at OK.
 								if (0 < m_lstTutorial.Count && m_lstTutorial.Count == m_lstSelect.Count)
@@ -1107,7 +1107,7 @@ namespace Galvarex.Home
 									m_lstTutorial.Clear();
 									m_lstTutorialMaterial.Clear();
 									CButton button = m_BtnCtr.GetButton("Btn_Select_Ok");
-									CTutorialCursor.FrameDescription frame = CTutorialCursor.FrameDescription.NewDescription(CTutorialCursor.FrameType.Box, new Vector2(50f, 50f));
+									CTutorialCursor.FrameDescription frame = CTutorialCursor.FrameDescription.NewDescription(CTutorialCursor.FrameType.Box, new Vector2(50f, 50f), Vector2.zero);
 									m_TutorialCursor = CTutorialCursor.Activate(button, CTutorialCursor.Position.Top, null, 0.5f, frame);
 								}
 								CheckAddExp();
@@ -1123,7 +1123,7 @@ namespace Galvarex.Home
 							}
 							m_lstSelect.RemoveAt(listIndex);
 							i_Btn.m_GameObj.transform.Find("Object/Frame_Select").gameObject.SetActive(value: false);
-							CSound.PlaySE(10001, bLoop: false);
+							CSound.PlaySE(10001, i_bLoop: false);
 							CheckAddExp();
 							SetIconColorAll();
 						}
@@ -1180,7 +1180,7 @@ namespace Galvarex.Home
 			m_lstSelect.Clear();
 			foreach (CButton item in m_lstButton)
 			{
-				item.SetSwitch(onoff: false);
+				item.SetSwitch(i_bOn: false);
 				if (item.m_GameObj != null)
 				{
 					Transform transform = item.m_GameObj.transform.Find("Object/Frame_Select");

@@ -9,7 +9,6 @@ namespace Galvarex.Home
 	using UnityEngine.SceneManagement;
 	using UnityEngine.U2D;
 
-	using HomeData = Galvarex.Home.CDefine;
 	using Game = Galvarex.Game.CGameDefine;
 
 	using Galvarex.Game;
@@ -18,10 +17,7 @@ namespace Galvarex.Home
 	using SelbeDex;	
 	using TMPro;
 
-	using Main = Galvarex.MD.CGameMain;
-	using StAPI = STApi.CSTApi;
 	using GameDef = Galvarex.Game.CGameDefine;
-	using Network = StNetwork.CStNetworkReceiver;
 
 	/// <summary>
 	/// Loads the fragment sale screen and its dialogs. The dialogs are exposed through static

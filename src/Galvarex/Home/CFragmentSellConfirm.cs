@@ -8,8 +8,6 @@ namespace Galvarex.Home
 	using Galvarex.Game;
 
 	using Game = Galvarex.Game.CGameDefine;
-	using StAPI = STApi.CSTApi;
-	using Network = StNetwork.CStNetworkReceiver;
 
 	public class CFragmentSellConfirm : MonoBehaviour 
 	{

@@ -5,7 +5,7 @@ using UnityEngine.SceneManagement;
 using Obdanor.Feature;
 using TMPro;
 using DG.Tweening;
-using SelbeDex.UtDefine;
+using static SelbeDex.UtDefine;
 using Galvarex.Network;
 using Galvarex.MD;
 using Galvarex.Game;
@@ -446,7 +446,7 @@ namespace Galvarex.Home
 			if (m_Mode == MODE.SELECT)
 			{
 				// 戻るＳＥ
-				CSound.PlaySE(CSound.SE.SYS_CANCEL);
+				CSound.PlaySE(CSnddef.SE_CANCEL);
 				m_Result = RESULT.BACK;
 			}
 		}
@@ -464,7 +464,7 @@ namespace Galvarex.Home
 					break;
 				case m_strGuideBtn:
 					CGuideWindow.Create(GENERAL_GUIDE_ID);
-					CSound.PlaySE(CSound.SE.SYS_OK);
+					CSound.PlaySE(CSnddef.SE_OK);
 					break;
 				case m_strOkBtn:
 					// OK does nothing when nothing is selected.
@@ -473,19 +473,19 @@ namespace Galvarex.Home
 						m_Mode = MODE.SELL_SELECT;
 						m_SellSelect = CFragmentSell.GetSellSelect();
 						m_SellSelect.Open( m_lstSelect );
-						CSound.PlaySE(CSound.SE.SYS_OK);
+						CSound.PlaySE(CSnddef.SE_OK);
 					}
 					break;
 				case m_strResetBtn:
 					if (m_Mode != MODE.SELL_SELECT)
 					{
-						CSound.PlaySE(CSound.SE.SYS_CANCEL);
+						CSound.PlaySE(CSnddef.SE_CANCEL);
 						m_lstSelect.Clear();
 						DispUpdate();
 					}
 					break;
 				case m_strLockBtn:
-					CSound.PlaySE(CSound.SE.SYS_OK);
+					CSound.PlaySE(CSnddef.SE_OK);
 					if (m_bLockMode)
 					{
 						// Leaving lock mode is refused while a request is in flight, so protect
@@ -540,7 +540,7 @@ namespace Galvarex.Home
 					}
 					break;
 				case m_strEventAllBtn:
-					CSound.PlaySE(CSound.SE.SYS_OK);
+					CSound.PlaySE(CSnddef.SE_OK);
 					if (m_EventAll == EVENT_ALL.ALL)
 					{
 						m_EventAll = EVENT_ALL.EVENT;
@@ -556,12 +556,12 @@ namespace Galvarex.Home
 
 					break;
 				case m_strSortBtn:
-					CSound.PlaySE(CSound.SE.SYS_WINDOW_OPEN);
+					CSound.PlaySE(CSnddef.SE_OPEN);
 					m_SortDialog.Open(m_SortUsage, m_SortMode, m_SortBtn , _OnEndSortDialog);
 					break;
 
 				case m_strFillterBtn:
-					CSound.PlaySE( CSound.SE.SYS_WINDOW_OPEN );
+					CSound.PlaySE( CSnddef.SE_OPEN );
 					m_FilterDialog.Open(
 						i_Btn, 
 						m_FilterRarity, 
@@ -575,7 +575,7 @@ namespace Galvarex.Home
 					break;
 
 				case m_strLargeSmallBtn:
-					CSound.PlaySE(CSound.SE.SYS_OK);
+					CSound.PlaySE(CSnddef.SE_OK);
 					m_Order = m_SortOrderButton.Toggle();
 					CEnhancementFragments.Sort(m_SortMode, m_Order);
 					StartSetScrollItem();
@@ -593,7 +593,7 @@ namespace Galvarex.Home
 						var param = CEnhancementFragments.GetParam(i_Btn.m_Key);
 						if (param.m_bLock)
 						{
-							CSound.PlaySE(CSound.SE.SYS_CANCEL);
+							CSound.PlaySE(CSnddef.SE_CANCEL);
 							param.m_bLock = false;
 							SetIconLock(icon_t, param.m_bLock);
 							// Only the in-memory flag changes here; the server is told when lock
@@ -602,7 +602,7 @@ namespace Galvarex.Home
 						}
 						else
 						{
-							CSound.PlaySE( CSound.SE.SYS_GAUGE_WARNING );
+							CSound.PlaySE( CSnddef.SE_ERROR );
 							param.m_bLock = true;
 							SetIconLock(icon_t, param.m_bLock);
 							param.m_Fragment.m_PrtcFlag = 1;
@@ -622,13 +622,13 @@ namespace Galvarex.Home
 								 false == param.m_Fragment.m_SupportEquip )
 							{
 								m_lstSelect.Add(i_Btn.m_Key);
-								CSound.PlaySE(CSound.SE.SYS_SELECT);
+								CSound.PlaySE(CSnddef.SE_SELECT);
 							}
 						}
 						else
 						{
 							m_lstSelect.RemoveAt(idx);
-							CSound.PlaySE(CSound.SE.SYS_CANCEL);
+							CSound.PlaySE(CSnddef.SE_CANCEL);
 						}
 						// The select numbers are rebuilt from list order, so removing an item
 						// renumbers every item after it.
@@ -652,7 +652,7 @@ namespace Galvarex.Home
 			m_strDetailKey = i_Btn.m_Key;
 			m_ModeOld = m_Mode;
 			m_Mode = MODE.DETAIL_WAIT;
-			CSound.PlaySE( CSound.SE.SYS_WINDOW_OPEN );
+			CSound.PlaySE( CSnddef.SE_OPEN );
 
 			// The fragment's flag is reset from the on-screen lock state before the detail view
 			// shows it.

@@ -1,8 +1,8 @@
 using System;
 using Galvarex.Game;
-using Galvarex.Game.CCharacters;
-using Galvarex.Game.CFragments;
-using Galvarex.Game.CSupportGuestUsers;
+using static Galvarex.Game.CCharacters;
+using static Galvarex.Game.CFragments;
+using static Galvarex.Game.CSupportGuestUsers;
 using Galvarex.MD;
 using SelbeDex;
 using SelbeDex.Json;

@@ -8,7 +8,6 @@ using Galvarex;
 using Galvarex.Game;
 using Galvarex.Network;
 using Galvarex.MD;
-using Galvarex.MT;
 using SelbeDex;
 using Obdanor.Feature;
 using SelbeDex.Json;

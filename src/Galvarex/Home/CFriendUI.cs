@@ -9,7 +9,6 @@ using Galvarex.Network;
 using Obdanor.Feature;
 using SelbeDex;
 using Galvarex.MD;
-using Galvarex.Save;
 
 namespace Galvarex.Home {
     /// <summary>

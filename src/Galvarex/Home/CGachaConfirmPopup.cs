@@ -453,7 +453,7 @@ namespace Galvarex.Home
             {
                 return;
             }
-            CSound.PlaySE(SE_ID.SE_ID_COM_OK);
+            CSound.PlaySE(CSnddef.SE_OK);
             mResult = (Result)btn.GetParamInt();
             mSequence = Sequence.Close;
             mAnimation.PlayOut();
@@ -468,7 +468,7 @@ namespace Galvarex.Home
             {
                 return;
             }
-            CSound.PlaySE(SE_ID.SE_ID_COM_OK);
+            CSound.PlaySE(CSnddef.SE_OK);
             // The settings window opens under the same parent. When it closes, the label here is
             // refreshed from the saved choice.
             CAutoSellSetting.Open(transform.parent, () => { _SetAutoSellButtonString(); });

@@ -1,6 +1,4 @@
 using DG.Tweening;
-using DG.Tweening.Plugins.Options;
-using I2.Loc;
 using TMPro;
 using UnityEngine.UI;
 using UnityEngine;

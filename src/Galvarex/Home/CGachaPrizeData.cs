@@ -6,11 +6,8 @@ using TMPro;
 using SelbeDex;
 using Obdanor;
 using Obdanor.Feature;
-using Galvarex.Game.Define;
-using Galvarex.Game.Define.UI;
 using Galvarex.MD;
 using Galvarex.Game;
-using Galvarex.Sound;
 
 namespace Galvarex.Home
 {
@@ -317,7 +314,7 @@ namespace Galvarex.Home
             if( mData == null ){ return null; }
 
             // リソースの取得
-            string file_name = CGameWork.GetCharaIllustFileName( CGameDefine.EIllust.Bustup, mData.m_sID, m_iPictureBook: 0 );
+            string file_name = CGameWork.GetCharaIllustFileName( CGameDefine.EIllust.Bustup, mData.m_sID, i_RebuildLv: 0 );
             Sprite sprite_ab = LoadSprite(file_name, UtDefine.EAssetBundleType.Character_Icon);
             return sprite_ab;
         }

@@ -9,7 +9,6 @@ using SelbeDex;
 using Obdanor;
 using Obdanor.Feature;
 using Galvarex.Game;
-using Galvarex.Game.Define.UI;
 using UnityEngine.EventSystems;
 using Galvarex.MD;
 

@@ -8,7 +8,6 @@ using SelbeDex;
 using Galvarex.MD;
 using Galvarex.Network;
 using Galvarex.Game;
-using Galvarex.Applicaton;
 using Obdanor.Feature;
 using DG.Tweening;
 using SelbeDex.Json;
@@ -304,8 +303,8 @@ namespace Galvarex.Home
 
 			//--in
 			mAnimation = new CAnimation( GetComponent<Animator>(), false );
-			mAnimation.SetInOut( aniNameIn: "com_window_dialog_act_blur_in",
-				aniNameOut: "com_window_dialog_act_blur_out" );
+			mAnimation.SetInOut( i_InName: "com_window_dialog_act_blur_in",
+				i_OutName: "com_window_dialog_act_blur_out" );
 			mAnimation.PlayIn();
 
 			// Waits for the odds response issued above. SetGachaOddResult is expected to have

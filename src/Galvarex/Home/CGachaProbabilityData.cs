@@ -1,5 +1,4 @@
 using DG.Tweening;
-using DG.Tweening.Core;
 using System.Collections.Generic;
 using SelbeDex;
 using UnityEngine.UI;

@@ -368,7 +368,7 @@ namespace Galvarex.Home
 			for ( int i = 0; i < mPrizes.Count; ++i ){
 				mPrizes[i].UnloadDetailImage();
 				// UR新規あり
-				if( mPrizes[i].mType == CGachaPrize.EType.Card &&
+				if( mPrizes[i].mType == CGachaPrize.Type.Chara &&
 				    mPrizes[i].mSpecialLevel == 1 &&
 				    mPrizes[i].mIsNew ) {
 					// After any new-unit scene, the later skill-up screen does not fade in from
@@ -779,6 +779,43 @@ namespace Galvarex.Home
 			List<Type> ct = new List<Type>();
 			_TraversalGetTrack<Type>( timeline.outputs, name, ct );
 			return ct.ToArray();
+		}
+		// Walks every output track, group tracks included, and collects the clip assets of type
+		// Type on the tracks called name. Each visited track name is noted in _nodeName.
+		private void _TraversalGetTrack<Type>( IEnumerable<PlayableBinding> outputs, string name, List<Type> ct ) where Type : class
+		{
+			foreach ( var output in outputs ) {
+				_TraversalGetTrack<Type>( output.sourceObject as TrackAsset, name, ct );
+			}
+		}
+		private void _TraversalGetTrack<Type>( TrackAsset track, string name, List<Type> ct ) where Type : class
+		{
+			if ( track == null ) {
+				return;
+			}
+			_nodeName.Add( track.name );
+			if ( track.name == name ) {
+				foreach ( var clip in track.GetClips() ) {
+					if ( clip.asset is Type asset ) {
+						ct.Add( asset );
+					}
+				}
+			}
+			foreach ( var child in track.GetChildTracks() ) {
+				_TraversalGetTrack<Type>( child, name, ct );
+			}
+		}
+		// The after-effect prefab plays from its timeline root, with the 16:9 camera fit.
+		private void _PreparePrefabRoot( Transform node )
+		{
+			node.Find( "timeline_root" ).gameObject.SetActive( true );
+			_SetupCameraModifier( node.gameObject );
+		}
+		// The friend effect has no type-icon or result part of its own; only the end of the
+		// effect is watched, as for the other results.
+		private void _PrepareFriendPrefab( Transform node, CGachaPrize prize, ExchangeResources exResource )
+		{
+			_SetupResultFlowChecker( node.gameObject );
 		}
 		private void _SetupResultFlowChecker( GameObject go )
 		{

@@ -75,7 +75,7 @@ namespace Galvarex.Home
             bool sClose = false;
 
             // 判定 過去イベントか閉じているか
-            if( i_GroupData.m_sDispSelect == DQuestDefine.GROUP_EVENT && CQuestList.GetType( CQuestList.Category.Group, i_GroupData.m_sID ) == CQuestList.Type.End )
+            if( i_GroupData.m_sDispSelect == DQuestDefine.GROUP_EVENT && CQuestList.GetType( CQuestList.Category.Group, i_GroupData.m_sID ) == CQuestList.Type.OutDate )
             {
                 sClose = true;
             }

@@ -300,7 +300,7 @@ namespace Galvarex.Home
 			if (Galvarex.Network.CNetworkRequest.isStatusError || Galvarex.Network.CNetworkRequest.isModeChange)
 			{
 				Galvarex.Network.CNetworkRequest.StatusClear();
-				CBtnTapNg.Set(isTrue: false);
+				CBtnTapNg.Set(i_On: false);
 				yield break;
 			}
 			if (CScene.IsExist("HomePreparation") && CHomePartySetting.m_Instance != null)
@@ -312,12 +312,12 @@ namespace Galvarex.Home
 			yield return new WaitWhile(() => Galvarex.Network.CNetworkRequest.isStatusConnecting);
 			// Player data is fetched again after quest start, so the units built below use the
 			// server's current state.
-			Galvarex.Network.CNetworkRequest.ReqApiPlayerGets(isReconnect: true);
+			Galvarex.Network.CNetworkRequest.ReqApiPlayerGets(i_bDrawConnect: true);
 			yield return new WaitWhile(() => Galvarex.Network.CNetworkRequest.isStatusConnecting);
 			if (Galvarex.Network.CNetworkRequest.isStatusError || Galvarex.Network.CNetworkRequest.isModeChange)
 			{
 				Galvarex.Network.CNetworkRequest.StatusClear();
-				CBtnTapNg.Set(isTrue: false);
+				CBtnTapNg.Set(i_On: false);
 				yield break;
 			}
 			// Combination-skill IDs per slot from the quest-start response. The node is indexed by
@@ -442,7 +442,7 @@ namespace Galvarex.Home
 			if (Galvarex.Network.CNetworkRequest.isStatusError || Galvarex.Network.CNetworkRequest.isModeChange)
 			{
 				Galvarex.Network.CNetworkRequest.StatusClear();
-				CBtnTapNg.Set(isTrue: false);
+				CBtnTapNg.Set(i_On: false);
 				yield break;
 			}
 			// Progress flags are saved step by step: first condition characters, then quest sure.
@@ -455,7 +455,7 @@ namespace Galvarex.Home
 			if (Galvarex.Network.CNetworkRequest.isStatusError || Galvarex.Network.CNetworkRequest.isModeChange)
 			{
 				Galvarex.Network.CNetworkRequest.StatusClear();
-				CBtnTapNg.Set(isTrue: false);
+				CBtnTapNg.Set(i_On: false);
 				yield break;
 			}
 			CGameWork.m_SaveData.m_bQuestSure = true;
@@ -502,11 +502,11 @@ namespace Galvarex.Home
 				}
 			}
 			yield return new WaitWhile(() => Galvarex.Network.CNetworkRequest.isStatusConnecting);
-			Galvarex.Network.CNetworkRequest.ReqApiConditionCharacter(list2, list, is_battle: true);
+			Galvarex.Network.CNetworkRequest.ReqApiConditionCharacter(list2, list, i_bDrawConnect: true);
 			yield return new WaitWhile(() => Galvarex.Network.CNetworkRequest.isStatusConnecting);
 			if (Galvarex.Network.CNetworkRequest.isStatusError || Galvarex.Network.CNetworkRequest.isModeChange)
 			{
-				CBtnTapNg.Set(isTrue: false);
+				CBtnTapNg.Set(i_On: false);
 				yield break;
 			}
 			for (int j = 0; j < 7; j++)
@@ -650,7 +650,7 @@ namespace Galvarex.Home
 					CScene.SetMode("Battle");
 				}
 			}
-			CBtnTapNg.Set(isTrue: false);
+			CBtnTapNg.Set(i_On: false);
 		}
 
 		public static void UpdateSideMenuBadge()
@@ -754,7 +754,7 @@ namespace Galvarex.Home
 			// CheckEventRemove steps never run.
 			if (CGameWork.IsTutorialClear("tutorial_character_enhancement"))
 			{
-				Galvarex.Network.CNetworkRequest.ReqApiLoginbonusGet(isReconnect: false);
+				Galvarex.Network.CNetworkRequest.ReqApiLoginbonusGet(i_bDrawConnect: false);
 				m_Seq = ESeq.LoginBonus;
 				// Mission notifications are held back while the login bonus flow may show. They
 				// are turned back on at the QuestDropInfo step when no bonus is shown.
@@ -762,7 +762,7 @@ namespace Galvarex.Home
 			}
 			else
 			{
-				Galvarex.Network.CNetworkRequest.ReqApiPlayerGets(isReconnect: false);
+				Galvarex.Network.CNetworkRequest.ReqApiPlayerGets(i_bDrawConnect: false);
 				m_Seq = ESeq.PlayerGet;
 			}
 			yield return CNowLoading.SetProgressCoroutine(0.4f);
@@ -817,7 +817,7 @@ namespace Galvarex.Home
 			case ESeq.CheckEventRemove:
 				if (!Galvarex.Network.CNetworkRequest.isStatusConnecting)
 				{
-					Galvarex.Network.CNetworkRequest.ReqApiPlayerGets(isReconnect: false);
+					Galvarex.Network.CNetworkRequest.ReqApiPlayerGets(i_bDrawConnect: false);
 					m_Seq = ESeq.PlayerGet;
 					CNowLoading.SetProgress(0.5f);
 				}
@@ -871,8 +871,8 @@ namespace Galvarex.Home
 					m_SubMenu = new CHomeSubMenu(this, m_BtnCtr, m_SubMenuSafeArea);
 					if (Galvarex.Title.CLoginBonus.HasLoginBonus())
 					{
-						CHomeMode.Initialize(CHomeMode.EMode.LoginBonus);
-						CSound.StopBGM();
+						CHomeMode.Initialize(CHomeMode.EMode.LoginBonus, null);
+						CSound.StopBGM(0);
 						// Non-zero keeps the sequence in NotifyEventRemove until the login bonus
 						// scene and mission notifications are both gone. Any positive value
 						// behaves the same way.
@@ -1009,11 +1009,11 @@ namespace Galvarex.Home
 			}
 			if ((num || flag) && !CInput.IsMultiTouchEnable())
 			{
-				CInput.SetMultiTouch(isEnable: true);
+				CInput.SetMultiTouch(i_bSw: true);
 			}
 			if (!num && !flag && CInput.IsMultiTouchEnable())
 			{
-				CInput.SetMultiTouch(isEnable: false);
+				CInput.SetMultiTouch(i_bSw: false);
 			}
 		}
 
@@ -1030,7 +1030,7 @@ namespace Galvarex.Home
 		{
 			if (i_Mode == CHomeMode.EMode.LoginBonus)
 			{
-				CSound.StopBGM();
+				CSound.StopBGM(0);
 			}
 			else if (CScene.IsExist("HomeWorldMap"))
 			{
@@ -1171,7 +1171,7 @@ namespace Galvarex.Home
 
 		private void _MenuBtnSwitchOff()
 		{
-			m_BtnCtr.GetButton("MenuBtnKey").SetSwitch(i_flg: false);
+			m_BtnCtr.GetButton("MenuBtnKey").SetSwitch(i_bOn: false);
 		}
 
 		private void _PushButton(CButton i_Btn)
@@ -1182,14 +1182,14 @@ namespace Galvarex.Home
 			{
 				if (key == "BackPanelBtnKey")
 				{
-					m_SubMenu?.Close();
+					m_SubMenu?.Close(false);
 					CSound.PlaySE(10001);
 				}
 				return;
 			}
 			if (m_Menu.IsOpen())
 			{
-				m_Menu.Close();
+				m_Menu.Close(false);
 				CSound.PlaySE(10001);
 				return;
 			}
@@ -1200,7 +1200,7 @@ namespace Galvarex.Home
 			// neither OK nor Error does nothing.
 			if (CScene.IsExist("HomeParty"))
 			{
-				switch (CHomeParty.ErrorDialog())
+				switch (CHomeParty.ErrorDialog(true))
 				{
 				case CHomeParty.ErrorResult.Error:
 					isTrue2 = true;
@@ -1212,7 +1212,7 @@ namespace Galvarex.Home
 			}
 			else if (CScene.IsExist("HomePreparation"))
 			{
-				switch (CHomePreparation.ErrorDialog())
+				switch (CHomePreparation.ErrorDialog(true))
 				{
 				case CHomePreparation.ErrorResult.Error:
 					isTrue2 = true;
@@ -1224,7 +1224,7 @@ namespace Galvarex.Home
 			}
 			else if (CScene.IsExist("HomeSupportSet"))
 			{
-				switch (CHomeSupportSet.ErrorDialog())
+				switch (CHomeSupportSet.ErrorDialog(true))
 				{
 				case CHomeSupportSet.ErrorResult.Error:
 					isTrue2 = true;
@@ -1245,7 +1245,7 @@ namespace Galvarex.Home
 			}
 			else if (isTrue2)
 			{
-				i_Btn.SetSwitch(i_flg: false);
+				i_Btn.SetSwitch(i_bOn: false);
 				CSound.PlaySE(10003);
 			}
 		}
@@ -1599,11 +1599,11 @@ namespace Galvarex.Home
 			{
 				if ((i_NgFlg & 1) != 0)
 				{
-					button.Interactable(flg: false);
+					button.Interactable(i_On: false);
 				}
 				else
 				{
-					button.Interactable(flg: true);
+					button.Interactable(i_On: true);
 				}
 			}
 			button = m_BtnCtr.GetButton(FooterBtnKey[1]);
@@ -1611,11 +1611,11 @@ namespace Galvarex.Home
 			{
 				if ((i_NgFlg & 2) != 0)
 				{
-					button.Interactable(flg: false);
+					button.Interactable(i_On: false);
 				}
 				else
 				{
-					button.Interactable(flg: true);
+					button.Interactable(i_On: true);
 				}
 			}
 			button = m_BtnCtr.GetButton(FooterBtnKey[2]);
@@ -1623,11 +1623,11 @@ namespace Galvarex.Home
 			{
 				if ((i_NgFlg & 4) != 0)
 				{
-					button.Interactable(flg: false);
+					button.Interactable(i_On: false);
 				}
 				else
 				{
-					button.Interactable(flg: true);
+					button.Interactable(i_On: true);
 				}
 			}
 			button = m_BtnCtr.GetButton(FooterBtnKey[3]);
@@ -1635,11 +1635,11 @@ namespace Galvarex.Home
 			{
 				if ((i_NgFlg & 8) != 0)
 				{
-					button.Interactable(flg: false);
+					button.Interactable(i_On: false);
 				}
 				else
 				{
-					button.Interactable(flg: true);
+					button.Interactable(i_On: true);
 				}
 			}
 			button = m_BtnCtr.GetButton(FooterBtnKey[4]);
@@ -1647,11 +1647,11 @@ namespace Galvarex.Home
 			{
 				if ((i_NgFlg & 0x10) != 0)
 				{
-					button.Interactable(flg: false);
+					button.Interactable(i_On: false);
 				}
 				else
 				{
-					button.Interactable(flg: true);
+					button.Interactable(i_On: true);
 				}
 			}
 			button = m_BtnCtr.GetButton(FooterBtnKey[5]);
@@ -1659,11 +1659,11 @@ namespace Galvarex.Home
 			{
 				if ((i_NgFlg & 0x20) != 0)
 				{
-					button.Interactable(flg: false);
+					button.Interactable(i_On: false);
 				}
 				else
 				{
-					button.Interactable(flg: true);
+					button.Interactable(i_On: true);
 				}
 			}
 			button = m_BtnCtr.GetButton(FooterBtnKey[6]);
@@ -1671,11 +1671,11 @@ namespace Galvarex.Home
 			{
 				if ((i_NgFlg & 0x40) != 0)
 				{
-					button.Interactable(flg: false);
+					button.Interactable(i_On: false);
 				}
 				else
 				{
-					button.Interactable(flg: true);
+					button.Interactable(i_On: true);
 				}
 			}
 		}
@@ -1712,7 +1712,7 @@ namespace Galvarex.Home
 				cButton = m_BtnCtr.GetButton(FooterBtnKey[6]);
 				break;
 			}
-			cButton.SetSwitch(i_flg: false);
+			cButton.SetSwitch(i_bOn: false);
 		}
 
 		public static void SetFooterAccIcon(EFooterType type = EFooterType._Max)
@@ -1913,7 +1913,7 @@ namespace Galvarex.Home
 		{
 			if (m_SubMenu.OpenType == CHomeSubMenu.EType.Quest)
 			{
-				m_SubMenu.Close();
+				m_SubMenu.Close(false);
 				CSound.PlaySE(10001);
 			}
 			else
@@ -1940,7 +1940,7 @@ namespace Galvarex.Home
 			{
 				if (m_SubMenu.OpenType == CHomeSubMenu.EType.Party)
 				{
-					m_SubMenu.Close();
+					m_SubMenu.Close(false);
 					CSound.PlaySE(10001);
 				}
 				else
@@ -1954,7 +1954,7 @@ namespace Galvarex.Home
 			{
 				if (m_SubMenu.OpenType == CHomeSubMenu.EType.Strengthen)
 				{
-					m_SubMenu.Close();
+					m_SubMenu.Close(false);
 					CSound.PlaySE(10001);
 				}
 				else
@@ -1979,7 +1979,7 @@ namespace Galvarex.Home
 			{
 				if (m_SubMenu.OpenType == CHomeSubMenu.EType.Shop)
 				{
-					m_SubMenu.Close();
+					m_SubMenu.Close(false);
 					CSound.PlaySE(10001);
 				}
 				else
@@ -2429,7 +2429,7 @@ namespace Galvarex.Home
 			yield return new WaitWhile(() => CHomeCharacterSelect.m_Instance == null);
 			yield return new WaitWhile(() => !CHomeCharacterSelect.m_Instance.m_bInitEnd);
 			CHomeCharacterSelect.SetTutorial();
-			CHomeCharacterSelect.CCharacterInfo chr_info = CHomeCharacterSelect.m_Instance.GetLatestCharaInfo(is3Lv: true);
+			CHomeCharacterSelect.CCharacterInfo chr_info = CHomeCharacterSelect.m_Instance.GetLatestCharaInfo(i_HeroineNg: true);
 			if (chr_info == null)
 			{
 				isPushBtn = false;
@@ -2476,7 +2476,7 @@ namespace Galvarex.Home
 			yield return new WaitWhile(() => (CHomeMode.m_CorotineExe || !CFade.IsEnd()) ? true : false);
 			Galvarex.Adv.CAdv.SceneSettingTutorial(2105, "tutorial_0503");
 			yield return new WaitWhile(() => CScene.IsExist("Adv"));
-			CTutorial.SetTapNg(i_flg: true);
+			CTutorial.SetTapNg(i_Sw: true);
 			// Empty non-guest slots are lifted onto a child canvas above the tutorial overlay for
 			// one second. The same slots are found again below to remove those canvases.
 			for (int i = 0; i < 7; i++)
@@ -2492,7 +2492,7 @@ namespace Galvarex.Home
 			yield return new WaitWhile(() => CTime.GetTimeMillis() - n_time < 1000);
 			Galvarex.Adv.CAdv.SceneSettingTutorial(2105, "tutorial_0504");
 			yield return new WaitWhile(() => CScene.IsExist("Adv"));
-			CTutorial.SetTapNg(i_flg: false);
+			CTutorial.SetTapNg(i_Sw: false);
 			for (int i = 0; i < 7; i++)
 			{
 				if (!CGameWork.m_PartyData[0].m_Formation[i].IsGuestSupport() && string.IsNullOrEmpty(CGameWork.m_PartyData[0].m_Formation[i].m_ChrPossID))
@@ -2507,14 +2507,14 @@ namespace Galvarex.Home
 					}
 				}
 			}
-			CBtnTapNg.Set(isTrue: true);
+			CBtnTapNg.Set(i_On: true);
 			transform = CHomePartySetting.m_Instance.m_SafeArea.Find("PartyPanel/Party_Arrangement00/Organization/Character03/Together/Frame_Chara/Frame_Equip");
 			Canvas component2 = CGameObjCtr.AddChildCanvas(transform.gameObject, 2103);
 			n_time = CTime.GetTimeMillis();
 			yield return new WaitWhile(() => CTime.GetTimeMillis() - n_time < 1000);
 			CGameObjCtr.Destory(component2.GetComponent<GraphicRaycaster>());
 			CGameObjCtr.Destory(component2);
-			CBtnTapNg.Set(isTrue: false);
+			CBtnTapNg.Set(i_On: false);
 			Galvarex.Adv.CAdv.SceneSettingTutorial(2105, "tutorial_0505");
 			yield return new WaitWhile(() => CScene.IsExist("Adv"));
 			transform = CHomePartySetting.m_Instance.m_SafeArea.Find("PartyPanel/Party_Arrangement00/Organization/Character03/Together/Frame_Chara/Frame_Equip");
@@ -2578,7 +2578,7 @@ namespace Galvarex.Home
 			yield return new WaitWhile(() => (CHomeMode.m_CorotineExe || !CFade.IsEnd()) ? true : false);
 			Galvarex.Adv.CAdv.SceneSettingTutorial(2105, "tutorial_0506");
 			yield return new WaitWhile(() => CScene.IsExist("Adv"));
-			CBtnTapNg.Set(isTrue: true);
+			CBtnTapNg.Set(i_On: true);
 			// Highlights the cost of filled slots 3 to 5. Slot 3 uses the cursor box, and the
 			// others get a raised canvas. Both are removed after three seconds.
 			for (int i = 2; i <= 4; i++)
@@ -2623,7 +2623,7 @@ namespace Galvarex.Home
 				}
 			}
 			CTutorial.CursorBoxDeactivate(1);
-			CBtnTapNg.Set(isTrue: false);
+			CBtnTapNg.Set(i_On: false);
 			Galvarex.Adv.CAdv.SceneSettingTutorial(2105, "tutorial_0507");
 			yield return new WaitWhile(() => CScene.IsExist("Adv"));
 			yield return new WaitWhile(() => Galvarex.Network.CNetworkRequest.isStatusConnecting);

@@ -9,15 +9,11 @@ using UnityEngine.Rendering;
 
 using SelbeDex;
 using Cinemachine;
-using SimpleAnimationComponent;
 using Galvarex.Game;
 using Galvarex.Home;
 using Galvarex.MD;
 using Galvarex.Network;
 
-using SelbeDex.Net;
-using SelbeDex.Extension;
-using SelbeDex.Datapack;
 
 namespace Galvarex.Home
 {

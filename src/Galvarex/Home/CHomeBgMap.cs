@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using SelbeDex;
-using SharedData;
 using Galvarex.Battle;
 using UnityEngine.Rendering.PostProcessing;
 

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using Obdanor.Feature;
-using Galvarex.MD.DataMD;
 using Galvarex.Game;
 using SelbeDex;
 using System;
@@ -1037,7 +1036,7 @@ namespace Galvarex.Home
 		private void EventBonusAssetBundleOpen(CCharacters.CParameter i_CharaParam, CFragments.CParameter i_FragmentParam)
 		{
 			// Opens every bundle named for the event bonus so the target frame can show it.
-			string[] table = CIconUtility.GetEventBonusAssetBundleName(m_EventMotherData, i_CharaParam, i_FragmentParam);
+			System.Collections.Generic.List<string> table = CIconUtility.GetEventBonusAssetBundleName(m_EventMotherData, i_CharaParam, i_FragmentParam);
 
 			foreach(string item in table)
 			{

@@ -3,19 +3,13 @@ namespace Galvarex.Home
     using DG.Tweening;
     using Galvarex;
     using Galvarex.Battle;
-    using Galvarex.Comm.Korean;
-    using Galvarex.Comm.Post;
-    using Galvarex.Debugger;
     using Galvarex.Game;
     using Galvarex.Home;
     using Galvarex.MD;
     using Galvarex.Network;
     using Obdanor.Feature;
-    using Obdanor.NativeBridge;
-    using Obdanor.UI;
     using SelbeDex;
-    using SelbeDex.UI;
-    using SelbeDex.UtDefine;
+    using static SelbeDex.UtDefine;
     using System;
     using System.Collections;
     using System.Collections.Generic;
@@ -409,7 +403,7 @@ namespace Galvarex.Home
             if (m_TragetCharacterParam != null)
             {
                 OpenCharacterImageAssetBundle(m_TragetCharacterParam, CGameDefine.ECharaAssetBundle.Illust);
-                CIconUtility.ChangeCharaIcon(m_TargetCharaTrans, m_TragetCharacterParam);
+                CIconUtility.ChangeCharaIcon(m_TargetCharaTrans, m_TragetCharacterParam, false, false);
             }
         }
 
@@ -853,7 +847,7 @@ namespace Galvarex.Home
                 }
             }
 
-            CIconUtility.ChangeFragmentIcon(i_RootTrans, i_FragmentData, false, i_FragmentParam.m_PrtcFlag != 0);
+            CIconUtility.ChangeFragmentIcon(i_RootTrans, i_FragmentData, false, i_FragmentParam.m_PrtcFlag != 0, false);
         }
         /// <summary>
         /// 反応不可能コルーチンから反応可能状態にするための待機コルーチン.
@@ -1214,22 +1208,22 @@ namespace Galvarex.Home
             if (i_Btn.m_Key == BackBtnKey || i_Btn.m_Key == CancelBtnKey)
             {
                 // SE.
-                CSound.PlaySE((int)CGameDefine.ESEBTN.SE_B_BTN);
+                CSound.PlaySE(CSnddef.SE_CANCEL);
             }
             else if (i_Btn.m_Key == FragmentIconBtnKey)
             {
                 // SE.
-                CSound.PlaySE((int)CGameDefine.ESEBTN.SE_PARTY_ITEM_BTN);
+                CSound.PlaySE(CSnddef.SE_OK);
             }
             else if (i_Btn.m_Key == FilterBtnKey)
             {
                 // SE.
-                CSound.PlaySE((int)CGameDefine.ESEBTN.SE_PARTY_ITEM_DIALOG_BTN);
+                CSound.PlaySE(CSnddef.SE_OK);
             }
             else
             {
                 // SE.
-                CSound.PlaySE((int)CGameDefine.ESEBTN.SE_A_BTN);
+                CSound.PlaySE(CSnddef.SE_OK);
             }
         }
 
@@ -1244,7 +1238,7 @@ namespace Galvarex.Home
                     {
                         return;
                     }
-                    CSound.PlaySE((int)CGameDefine.ESEBTN.SE_PARTY_ITEM_DIALOG_BTN);
+                    CSound.PlaySE(CSnddef.SE_OK);
                     CCharacterDetail.SetCharacter(param);
                     CCharacterDetail.SetPriority(1200);
                     CHomeMode.AddSubMode(CHomeMode.EMode.CharacterDetail);
@@ -1255,7 +1249,7 @@ namespace Galvarex.Home
                     // Assumes a target item exists; the target icon is hidden when the slot is
                     // empty, so no long press reaches it then.
                     OpenFragmentImageAssetBundle(m_TargetFragmentsParam.m_Data);
-                    CSound.PlaySE((int)CGameDefine.ESEBTN.SE_PARTY_ITEM_DIALOG_BTN);
+                    CSound.PlaySE(CSnddef.SE_OK);
                     CFragmentDetail.SetFragment(m_TargetFragmentsParam);
                     CFragmentDetail.SetPriority(1200);
                     CHomeMode.AddSubMode(CHomeMode.EMode.FragmentDetail);
@@ -1265,7 +1259,7 @@ namespace Galvarex.Home
                 {
                     CFragmentInfo info = (CFragmentInfo)i_Btn.GetParamObject();
                     OpenFragmentImageAssetBundle(info.m_Param.m_Data);
-                    CSound.PlaySE((int)CGameDefine.ESEBTN.SE_PARTY_ITEM_DIALOG_BTN);
+                    CSound.PlaySE(CSnddef.SE_OK);
                     CFragmentDetail.SetFragment(info.m_Param);
                     CFragmentDetail.SetPriority(1200);
                     CHomeMode.AddSubMode(CHomeMode.EMode.FragmentDetail);

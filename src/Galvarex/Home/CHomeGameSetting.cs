@@ -532,7 +532,7 @@ namespace Galvarex.Home
 			CSound.SetOptionVolumeSE(CGameWork.m_OptionData.m_SeVolume);
 			SetSliderDrawNumberSE();
 			CGameWork.SaveOptionData();
-			CSound.PlaySE(CSound.eSE.SE_10);
+			CSound.PlaySE(CSnddef.SE_OK);
 		}
 
 		void SetSliderDrawNumberSE()
@@ -1218,18 +1218,18 @@ namespace Galvarex.Home
             {
                 // Leaves for the home top screen. Every change was already saved when it was made,
                 // so nothing is written here.
-                CHomeTop.SceneSetting(CHomeTop.CGameSettingJmpParam.Form.Nomal);
+                CHomeTop.SceneSetting(0);
             }
 
             // Back plays SE_11. Every other button plays SE_10, even a button that matched no
             // branch above.
             if ( i_Btn.m_Key==BackBtnKey )
             {
-		        CSound.PlaySE(CSound.eSE.SE_11);
+		        CSound.PlaySE(CSnddef.SE_CANCEL);
             }
             else
             {
-		        CSound.PlaySE(CSound.eSE.SE_10);
+		        CSound.PlaySE(CSnddef.SE_OK);
             }
         }
     }

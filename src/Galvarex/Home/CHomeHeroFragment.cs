@@ -230,7 +230,7 @@ namespace Galvarex.Home
                 var skill = group.m_Lv[fragm.mData.m_Skills[i_].m_Lv - 1];
                 var button = CIconUtility.ChangeSkillIcon(icons.GetChild(i_).Find("Icon_Ac_144x144"),
                     DLeveledRandomSkill.GetUIElement(skill),
-                   isOpinion: false, size: 144, useHping: false);
+                   false, size: 144);
                 if (button != null)
                 {
                     mButtonControl.AddButton("heroFramgment/Skill", button.gameObject, _OnSkill)
@@ -271,18 +271,18 @@ namespace Galvarex.Home
         void _OnGuide(CButton btn)
         {
             CGuideWindow.Create(GuideID);
-            CSound.PlaySE(CSound.eSE.Open);
+            CSound.PlaySE(CSnddef.SE_OPEN);
         }
 
         void _OnSkill(CButton btn)
         {
-            CSound.PlaySE(CSound.eSE.Open2);
+            CSound.PlaySE(CSnddef.SE_OPEN);
             mSkillDetail.Open(btn.GetParamObject() as ISkillUISupport);
         }
 
         void _OnEquip(CButton btn)
         {
-            CSound.PlaySE(CSound.eSE.Open);
+            CSound.PlaySE(CSnddef.SE_OPEN);
             string nextFragm = mHeroFragments[btn.GetParamInt()].mData.m_PossessionID;
             if (mFixParty)
             {
@@ -302,14 +302,14 @@ namespace Galvarex.Home
 
         void _OnDetail(CButton btn)
         {
-            CSound.PlaySE(CSound.eSE.Open2);
+            CSound.PlaySE(CSnddef.SE_OPEN);
             mFragmentDetail.Open(mHeroFragments[btn.GetParamInt()].mData.m_Data);
         }
 
         void _OnBack(CButton btn)
         {
             CHomeMode.DelSubMode(0);
-            CSound.PlaySE(CSound.eSE.Close);
+            CSound.PlaySE(CSnddef.SE_CANCEL);
         }
 
         enum Sequence

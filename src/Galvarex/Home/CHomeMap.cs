@@ -4,7 +4,7 @@ namespace Galvarex.Home
 	using Galvarex.Game;
 	using Galvarex.Network;
 	using SelbeDex;
-	using SelbeDex.UtDefine;
+	using static SelbeDex.UtDefine;
 	using Obdanor.Feature;
 	using TMPro;
 	using UnityEngine;

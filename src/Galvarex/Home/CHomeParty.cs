@@ -323,7 +323,7 @@ namespace Galvarex.Home
             {
                 // On Error the failure sound plays here. Returning false stops the back-button
                 // handler from also playing its confirm sound.
-                CSound.PlaySE(CSound.eSE.SE_H_004);
+                CSound.PlaySE(CSnddef.SE_ERROR);
                 return false;
             }
             return true;
@@ -348,7 +348,7 @@ namespace Galvarex.Home
                         // switched on.
                         CHomePartySetting.SetArrangementChangeOn(m_BackBtnObj);
                     }
-                    CSound.PlaySE(CSound.eSE.SE_H_001);
+                    CSound.PlaySE(CSnddef.SE_OK);
                     break;
                 case StatusBtnKey:
                     if (CHomePartySetting.IsDrawStatus())
@@ -359,11 +359,11 @@ namespace Galvarex.Home
                     {
                         CHomePartySetting.SetStatusDraw(true);
                     }
-                    CSound.PlaySE(CSound.eSE.SE_H_001);
+                    CSound.PlaySE(CSnddef.SE_OK);
                     break;
                 case OrganizationBtnKey:
                     CHomePartySetting.SetDissolutionOrLump();
-                    CSound.PlaySE(CSound.eSE.SE_H_001);
+                    CSound.PlaySE(CSnddef.SE_OK);
                     break;
                 case GuideBtnKey:
                     // This guard stops a second guide window from opening. The flag is cleared
@@ -372,12 +372,12 @@ namespace Galvarex.Home
 
                     m_bGuideOpen = true;
                     CGuideWindow.Create(GUIDE_ID, () => { m_bGuideOpen = false; });
-                    CSound.PlaySE(CSound.eSE.SE_H_001);
+                    CSound.PlaySE(CSnddef.SE_OK);
                     break;
                 case BackBtnKey:
                     if (_PushBackBtn())
                     {
-                        CSound.PlaySE(CSound.eSE.SE_H_002);
+                        CSound.PlaySE(CSnddef.SE_CANCEL);
                     }
                     break;
             }
@@ -557,11 +557,11 @@ namespace Galvarex.Home
             // result arrives later.
             if (i_Btn.m_Key == CancelBtnKey)
             {
-                CSound.PlaySE(CSound.eSE.SE_H_002);
+                CSound.PlaySE(CSnddef.SE_CANCEL);
             }
             else
             {
-                CSound.PlaySE(CSound.eSE.SE_H_001);
+                CSound.PlaySE(CSnddef.SE_OK);
             }
         }
     }

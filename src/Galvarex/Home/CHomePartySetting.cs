@@ -1041,7 +1041,7 @@ namespace Galvarex.Home
 					//戦闘準備のサポートユーザーかつ書庫かギルドの攻略メソッドがOFFのステータスを出さない
 
 					if ( m_CallType != CallType.BattlePreparation ||
-						 !info.m_CoreChr.m_bGuest || ( !CHomePreparation.m_bSupportSecret && CHomePreparation.m_SupportUserType != CHomePreparation.SupportUserType.Guild ) )
+						 !info.m_CoreChr.m_bGuest || ( !CHomePreparation.m_bSupportSecret && CHomePreparation.m_SupportUserType != CHomeSupport.EType.Admin ) )
 					{
 
 						tBtm.gameObject.SetActive( m_bDrawStatus );
@@ -2221,7 +2221,7 @@ namespace Galvarex.Home
 							CSound.PlaySE( 10003 );
 							bRet = true;
 						}
-						else if ( bOk == CHomeParty.ErrorResult.Warning )
+						else if ( bOk == CHomeParty.ErrorResult.None )
 						{
 							bRet = true;
 						}
@@ -2233,7 +2233,7 @@ namespace Galvarex.Home
 							CSound.PlaySE( 10003 );
 							bRet = true;
 						}
-						else if ( CHomePreparation.ErrorDialog(true) == CHomePreparation.ErrorResult.Warning )
+						else if ( CHomePreparation.ErrorDialog(true) == CHomePreparation.ErrorResult.None )
 						{
 							bRet = true;
 						}
@@ -2328,7 +2328,7 @@ namespace Galvarex.Home
 						}
 						if ( m_CallType == CallType.BattlePreparation && CGameWork.m_PartyData[CGameWork.m_PartyNo].m_Formation[index].IsGuestSupport() )
 						{
-							if ( CHomePreparation.m_SupportUserType == CHomePreparation.SupportUserType.Guild )
+							if ( CHomePreparation.m_SupportUserType == CHomeSupport.EType.Admin )
 							{
 								bSupport = true;
 							}
@@ -2388,7 +2388,7 @@ namespace Galvarex.Home
 							{
 								bOne = true;
 							}
-							if ( bGuest && CHomePreparation.m_SupportUserType == CHomePreparation.SupportUserType.Guild )
+							if ( bGuest && CHomePreparation.m_SupportUserType == CHomeSupport.EType.Admin )
 							{
 								bSupport= true;
 							}

@@ -143,7 +143,7 @@ namespace Galvarex.Home {
       // 接続が終わるのを待つ
       yield return new WaitWhile(() => CNetworkRequest.isStatusConnecting);
 
-      for (int PartyNo = 0; PartyNo < (int)DPlayerData.EParty.Num; PartyNo++)
+      for (int PartyNo = 0; PartyNo < CGameDefine.PARTY_MAX; PartyNo++)
       {
         CPartyData PartyData = CGameWork.m_PartyData[PartyNo];
 
@@ -680,7 +680,7 @@ namespace Galvarex.Home {
       // recovery instead of the battle.
       if (NowAp < UseAp && CGameWork.m_BattleData.m_Ignore == 0)
       {
-        CHomeMode.AddSubMode(CHomeMode.EMode.APRecovery, CHomeMode.EMode.None);
+        CHomeMode.AddSubMode(CHomeMode.EMode.APRecovery);
         return true;
       }
       return false;
@@ -720,7 +720,7 @@ namespace Galvarex.Home {
         // The current party is always sent first, followed only by other parties whose data
         // changed, so unchanged parties are not uploaded.
         TargetParty.Add(CGameWork.m_PartyNo);
-        for (int i = 0; i < (int)DPlayerData.EParty.Num; i++)
+        for (int i = 0; i < CGameDefine.PARTY_MAX; i++)
         {
           if (CGameWork.m_PartyNo != i && CHomePartySetting.IsDataChange(i)) TargetParty.Add(i);
         }
@@ -818,7 +818,7 @@ namespace Galvarex.Home {
       }
       else if (Error == ErrorResult.Error)
       {
-        CSound.PlaySE((int)DSE.Key.SE_0000_Miss);
+        CSound.PlaySE(CSnddef.SE_ERROR);
         // Returns false to keep the player on this screen; the dialog has already been shown.
         return false;
       }
@@ -842,20 +842,20 @@ namespace Galvarex.Home {
         if (m_TutorialPlaying) return;
 
         _CallBattleStart();
-        CSound.PlaySE((int)DSE.Key.SE_0000_Dicide);
+        CSound.PlaySE(CSnddef.SE_OK);
       }
       else if (key == ChangelocationBtnKey)
       {
         if (!i_Btn.m_bButtonSwitch) //オフへ
         {
           CHomePartySetting.SetArrangementChangeOff();
-          CSound.PlaySE((int)DSE.Key.SE_0001_Cancel);
+          CSound.PlaySE(CSnddef.SE_CANCEL);
         }
         else //オンへ
         {
           //配置変更ON
           CHomePartySetting.SetArrangementChangeOn(m_BackBtnObj);
-          CSound.PlaySE((int)DSE.Key.SE_0000_Dicide);
+          CSound.PlaySE(CSnddef.SE_OK);
         }
       }
       else if (key == StatusBtnKey)
@@ -863,32 +863,32 @@ namespace Galvarex.Home {
         if (CHomePartySetting.IsDrawStatus()) //表示してる
         {
           CHomePartySetting.SetStatusDraw(false);
-          CSound.PlaySE((int)DSE.Key.SE_0001_Cancel);
+          CSound.PlaySE(CSnddef.SE_CANCEL);
         }
         else //表示してない
         {
           CHomePartySetting.SetStatusDraw(true);
-          CSound.PlaySE((int)DSE.Key.SE_0000_Dicide);
+          CSound.PlaySE(CSnddef.SE_OK);
         }
       }
       else if (key == OrganizationBtnKey)
       {
         CHomePartySetting.SetDissolutionOrLump();
-        CSound.PlaySE((int)DSE.Key.SE_0000_Dicide);
+        CSound.PlaySE(CSnddef.SE_OK);
       }
       else if (key == EnemyBtnKey) //エネミー情報
       {
         m_EnemyInfoObj.SetActive(false);
         m_BonusInfoObj.SetActive(true);
 
-        CSound.PlaySE((int)DSE.Key.SE_0000_Dicide);
+        CSound.PlaySE(CSnddef.SE_OK);
       }
       else if (key == BonusBtnKey) //ボーナス情報
       {
         m_EnemyInfoObj.SetActive(true);
         m_BonusInfoObj.SetActive(false);
 
-        CSound.PlaySE((int)DSE.Key.SE_0000_Dicide);
+        CSound.PlaySE(CSnddef.SE_OK);
       }
       else if (key == GuideBtnKey) //ガイド
       {
@@ -897,13 +897,13 @@ namespace Galvarex.Home {
         m_bGuideOpen = true;
         CGuideWindow.Create(GUIDE_ID, () => { m_bGuideOpen = false; });
 
-        CSound.PlaySE((int)DSE.Key.SE_0000_Dicide);
+        CSound.PlaySE(CSnddef.SE_OK);
       }
       else if (key == DiagramBtnKey) //相関図
       {
         CHomeDiagram.SceneSetting(CCanvasOrder.EPriority.Home_Menu_Btm);
 
-        CSound.PlaySE((int)DSE.Key.SE_0000_Dicide);
+        CSound.PlaySE(CSnddef.SE_OK);
       }
       else if (key == EnemyTypeBtnKey)
       {
@@ -913,7 +913,7 @@ namespace Galvarex.Home {
 
         CHomePartySetting.UpdateTypeCompatibility(m_EnemyTypeList);
 
-        CSound.PlaySE((int)DSE.Key.SE_0000_Dicide);
+        CSound.PlaySE(CSnddef.SE_OK);
       }
       else if (key == BackBtnKey)
       {
@@ -921,7 +921,7 @@ namespace Galvarex.Home {
         // inside _OnBack.
         if (_OnBack())
         {
-          CSound.PlaySE((int)DSE.Key.SE_0001_Cancel);
+          CSound.PlaySE(CSnddef.SE_CANCEL);
         }
       }
     }
@@ -951,14 +951,14 @@ namespace Galvarex.Home {
 
       CButton BattleStartBtn = m_BtnCtr.GetButton(BattleStartBtnKey);
       //カーソル出す
-      CTutorial.SetCursorBox((uint)DTutorial.ETutorial.BattleStart, BattleStartBtn, new Vector2(0, 20), new Vector2(50, 50), new Vector2(), CTutorialCursor.Position.Top);
+      CTutorial.SetCursorBox(0, BattleStartBtn, new Vector2(0, 20), new Vector2(50, 50), new Vector2(), CTutorialCursor.Position.Top);
       bool IsPushBtn = false;
       // Pressing the button only dismisses the cursor and sets the flag; the wait below resumes
       // the tutorial.
       BattleStartBtn.SetPushCallBackAnoter(() =>
       {
         //カーソル外す
-        CTutorial.CursorBoxDeactivate((uint)DTutorial.ETutorial.BattleStart);
+        CTutorial.CursorBoxDeactivate(0);
         IsPushBtn = true;
       });
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using SmartLocalization;
 using Galvarex;
 using Galvarex.Adv;
 using Galvarex.Game;
@@ -135,7 +134,7 @@ namespace Galvarex.Home
 
             //クエストタイトル
             TextMeshProUGUI work_title = m_DetailTrans.Find("Base/Title").GetComponent<TextMeshProUGUI>();
-            if (m_QuestListType == CQuestList.Type.No)
+            if (m_QuestListType == CQuestList.Type.None)
             {
                 work_title.text = "？？？？";
             }
@@ -192,7 +191,7 @@ namespace Galvarex.Home
             Transform secret_trans = m_DetailTrans.Find("Base/Close_Quest");
             // Hidden quests skip the enemy and drop loads, so the right tab keeps whatever icons
             // it had before.
-            if (m_QuestListType == CQuestList.Type.No)
+            if (m_QuestListType == CQuestList.Type.None)
             {
                 secret_trans.gameObject.SetActive(true);
                 m_Tab = ETab.QuestInfo;
@@ -232,7 +231,7 @@ namespace Galvarex.Home
             // never stored in m_Dialog and does not pause anything.
             if (m_Dialog != null)
             {
-                if (m_Dialog.m_SelectBtn == Galvarex.Game.CDialog.SelectBtn.Ok)
+                if (m_Dialog.m_SelectBtn == Galvarex.Game.CDialog.BTN_OK)
                 {
                     m_Dialog = null;
                 }
@@ -434,7 +433,7 @@ namespace Galvarex.Home
                             DSystemMessage.GetMessage("M0018_06"),
                             (CDialog a) =>
                             {
-                                if(a.m_SelectBtn == Galvarex.Game.CDialog.SelectBtn.Ok)
+                                if(a.m_SelectBtn == Galvarex.Game.CDialog.BTN_OK)
                                 {
                                     m_SkipTicket.UseTicketCountClear();
                                 }
@@ -570,25 +569,25 @@ namespace Galvarex.Home
                 case DItemRewardData.RewardType.Item:
                     {
                         OpenItemIconAssetBundle(DItemSetting.GetData(i_Reward.m_sItemID));
-                        work.InitItem(state, i_Reward.m_sItemID);
+                        work.InitItem(state, i_Reward.m_sItemID, -1, 0);
                         break;
                     }
                 case DItemRewardData.RewardType.Character:
                     {
                         OpenCharacterImageAssetBundle(DCharacter.GetData(i_Reward.m_sCharaID));
-                        work.InitCharacter(state, i_Reward.m_sCharaID);
+                        work.InitCharacter(state, i_Reward.m_sCharaID, 0, 0, false, false);
                         break;
                     }
                 case DItemRewardData.RewardType.Fragment:
                     {
                         OpenFragmentImageAssetBundle(DFragment.GetData(i_Reward.m_sFragmentID));
-                        work.InitFragment(state, i_Reward.m_sFragmentID);
+                        work.InitFragment(state, i_Reward.m_sFragmentID, false, false, false, -1, 0);
                         break;
                     }
                 case DItemRewardData.RewardType.IllusionStone:
                     {
                         OpenIllusionStoneAssetBundle(DItemIllusionStone.GetData(i_Reward.m_sIllsStnID));
-                        work.InitStone(state, i_Reward.m_sIllsStnID);
+                        work.InitStone(state, i_Reward.m_sIllsStnID, -1, 0);
                         break;
                     }
             }
@@ -768,7 +767,7 @@ namespace Galvarex.Home
             }
 
             //隠し
-            if (m_QuestListType == CQuestList.Type.No)
+            if (m_QuestListType == CQuestList.Type.None)
             {
                 secret_obj.SetActive(true);
                 return;
@@ -806,7 +805,7 @@ namespace Galvarex.Home
             Transform limit_trans = parent.Find("Content_Limit");
             GameObject sercet_obj = parent.Find("Text_Secret").gameObject;
 
-            if (m_QuestListType == CQuestList.Type.No)
+            if (m_QuestListType == CQuestList.Type.None)
             {
                 limit_trans.gameObject.SetActive(false);
                 sercet_obj.SetActive(true);
@@ -867,7 +866,7 @@ namespace Galvarex.Home
             Transform parent = m_DetailTrans.Find("Base/Content_Tab_L/Firsttime_Reward/Content_Reward");
             GameObject sercet_obj = m_DetailTrans.Find("Base/Content_Tab_L/Firsttime_Reward/Text_Secret").gameObject;
 
-            if (m_QuestListType == CQuestList.Type.No)
+            if (m_QuestListType == CQuestList.Type.None)
             {
                 for (int i = 0; i < 3; i++)
                 {
@@ -906,7 +905,7 @@ namespace Galvarex.Home
                 }
 
                 OpenRewardIconAssetBundle(rewardList[index].reward);
-                work.InitReward(CRewardItemBox.State.QuestInfo, rewardList[index].reward, rewardList[index].n_num);
+                work.InitReward(CRewardItemBox.State.QuestInfo, rewardList[index].reward, rewardList[index].n_num, 0);
                 //クエストリストにクリアした場合はGETをオンにする
                 bool bClearFlag = CQuestList.ExistId(CQuestList.Category.Quest, CQuestList.Type.Clear, m_QuestData.m_sID);
                 work.SetGet(bClearFlag);

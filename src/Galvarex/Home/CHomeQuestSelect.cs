@@ -193,7 +193,7 @@ namespace Galvarex.Home
 
 
 			// マスターデータを取得
-			List< DQuestGroupData >	MasterDataList =  DQuestGroup.GetDataList( DQuestDefine.GROUP_MAIN );
+			List< DQuestGroupData >	MasterDataList =  DQuestGroup.GetDataList( DQuestDefine.GROUP_MAIN ).ConvertAll( DQuestGroup.GetData );
 
 
 			// データ領域を確保
@@ -365,7 +365,7 @@ namespace Galvarex.Home
 
 
 			// マスターデータを取得
-			List< DQuestGroupData >	MasterDataList =  DQuestGroup.GetDataList( DQuestDefine.GROUP_SUB );
+			List< DQuestGroupData >	MasterDataList =  DQuestGroup.GetDataList( DQuestDefine.GROUP_SUB ).ConvertAll( DQuestGroup.GetData );
 
 
 			// データ領域を確保
@@ -829,7 +829,7 @@ namespace Galvarex.Home
 
 
 			// マスターデータを取得
-			List< DQuestGroupData >	MasterDataList =  DQuestGroup.GetDataList( DQuestDefine.GROUP_EVENT );
+			List< DQuestGroupData >	MasterDataList =  DQuestGroup.GetDataList( DQuestDefine.GROUP_EVENT ).ConvertAll( DQuestGroup.GetData );
 
 
 			// データ領域を確保

@@ -54,7 +54,7 @@ namespace  Galvarex.Home
         Transform m_BonusFilterTrans = null;
         /// <summary>
         /// Static, so the event-bonus filter state outlives this screen. It is indexed by
-        /// CHomeSupportBonusFilter.BtnType (Name, Race, Job) and must keep at least three entries.
+        /// CHomeSupportBonusFilter.EType (Chara, Fragment, No) and must keep at least three entries.
         /// All three false means no bonus filter.
         /// </summary>
         public static bool[] m_bBonusFlg = new bool[3];
@@ -361,9 +361,9 @@ namespace  Galvarex.Home
 
             if( btn != null )
             {
-                if( m_bBonusFlg[(int)CHomeSupportBonusFilter.BtnType.Name]
-                 || m_bBonusFlg[(int)CHomeSupportBonusFilter.BtnType.Race]
-                 || m_bBonusFlg[(int)CHomeSupportBonusFilter.BtnType.Job] )
+                if( m_bBonusFlg[(int)CHomeSupportBonusFilter.EType.Chara]
+                 || m_bBonusFlg[(int)CHomeSupportBonusFilter.EType.Fragment]
+                 || m_bBonusFlg[(int)CHomeSupportBonusFilter.EType.No] )
                 {
                     btn.SetSwitch( true );
                     btn.ChangeAnimeClip( CBtnAnimeData.EAnimeType.Normal,      CBtnAnimeData.EAnimeType.Selected );
@@ -492,7 +492,7 @@ namespace  Galvarex.Home
                 {
                     switch( result )
                     {
-                        case CHomeSupportBonusFilter.Result.Ok:
+                        case CHomeSupportBonusFilter.Result.OK:
                             m_bBonusFilterCoroutine = true;
                             StartCoroutine( this.BonusFilterOkCoroutine() );
                         break;
@@ -551,11 +551,11 @@ namespace  Galvarex.Home
             // plays the normal push sound.
             if( i_Btn.m_Key == BackBtnKey )
             {
-                CSound.PlaySE( (int)CTextData.Common.SE_BUTTON_BACK );
+                CSound.PlaySE( CSnddef.SE_CANCEL );
             }
             else
             {
-                CSound.PlaySE( (int)CTextData.Common.SE_BUTTON_PUSH );
+                CSound.PlaySE( CSnddef.SE_OK );
             }
         }
 
@@ -930,7 +930,7 @@ namespace  Galvarex.Home
                                             data.m_UserIndex,
                                             m_Supports[i],
                                             m_SortMode,
-                                            ( data.m_Type == EType.Admin ) ? CFriendUI.UIType.SupportGuest : CFriendUI.UIType.SupportFriend,
+                                            ( data.m_Type == EType.Admin ) ? CFriendUI.UIType.Admin : CFriendUI.UIType.Support,
                                             is_add_admin_list );
                 // Staff-helper rows get no formation callback; only friend and other helper rows
                 // can open support settings.
@@ -982,19 +982,19 @@ namespace  Galvarex.Home
                 {
                     // The flags are tested in order Name, Race, Job, and the first matching branch
                     // decides visibility.
-                    if( m_bBonusFlg[(int)CHomeSupportBonusFilter.BtnType.Name] // N
+                    if( m_bBonusFlg[(int)CHomeSupportBonusFilter.EType.Chara] // N
                      && character_param != null
                      && CEvent.IsEventBonus(character_param) )
                     {
                         set_visible = true;
                     }
-                    else if( m_bBonusFlg[(int)CHomeSupportBonusFilter.BtnType.Race] // R
+                    else if( m_bBonusFlg[(int)CHomeSupportBonusFilter.EType.Fragment] // R
                           && fragment_param != null
                           && CEvent.IsEventBonus(fragment_param) )
                     {
                         set_visible = true;
                     }
-                    else if( m_bBonusFlg[(int)CHomeSupportBonusFilter.BtnType.Job] ) // J
+                    else if( m_bBonusFlg[(int)CHomeSupportBonusFilter.EType.No] ) // J
                     {
                         bool sw = false;
                         if( character_param != null

@@ -177,7 +177,7 @@ namespace Galvarex.Home {
 				// The flag follows the switch state the button already holds after the press, so
 				// the dialog never keeps a separate copy of it.
 				CHomeSupport.m_bBonusFlg[type] = i_Btn.m_bButtonSwitch;
-				CSound.PlaySE((int)CSoundDefine.EUISE.CM_SE_SlideIcon, false);
+				CSound.PlaySE(CSnddef.SE_SWIPE, false);
 				return;
 			}
 			// 「キャンセル」押下
@@ -192,7 +192,7 @@ namespace Galvarex.Home {
 					m_CloseCallBack.Invoke(Result.Cancel);
 					gameObject.SetActive(false);
 				});
-				CSound.PlaySE((int)CSoundDefine.EUISE.SE_SYS_CANCEL, false);
+				CSound.PlaySE(CSnddef.SE_CANCEL, false);
 			}
 			// 「すべてキャンセル」押下
 			else if(key == AllCancelBtnKey) {
@@ -203,7 +203,7 @@ namespace Galvarex.Home {
 					CHomeSupport.m_bBonusFlg[i] = false;
 					m_Button[i].SetSwitch(false);
 				}
-				CSound.PlaySE((int)CSoundDefine.EUISE.SE_SYS_SELECT, false);
+				CSound.PlaySE(CSnddef.SE_SELECT, false);
 			}
 			else if(key == OkBtnKey) {
 				m_InOutAnime.PlayOut(() =>
@@ -216,7 +216,7 @@ namespace Galvarex.Home {
 
 					m_CloseCallBack.Invoke(Result.OK);
 				});
-				CSound.PlaySE((int)CSoundDefine.EUISE.SE_SYS_SELECT, false);
+				CSound.PlaySE(CSnddef.SE_SELECT, false);
 			}
 		}
 	}

@@ -1019,7 +1019,7 @@ namespace Galvarex.Home
 					if ( m_bGuideOpen ) break;
 					m_bGuideOpen = true;
 					CGuideWindow.Create(GUIDE_ID, () => m_bGuideOpen = false);
-					CSound.PlaySE(CSoundDefine.SeId.Decision);
+					CSound.PlaySE(CSnddef.SE_OK);
 					break;
 				case CursorLeftBtnKey:
 				case CursorRightBtnKey:
@@ -1063,7 +1063,7 @@ namespace Galvarex.Home
 					{
 						m_BackupPartyName = m_Party[m_PartyNo].m_Name;
 						CScene.AddTask("HomeSupportSetName", _PartyNameSettingSceneEnd);
-						CSound.PlaySE(CSoundDefine.SeId.Decision);
+						CSound.PlaySE(CSnddef.SE_OK);
 					}
 					break;
 				case EmptyPanelBtnKey:
@@ -1112,7 +1112,7 @@ namespace Galvarex.Home
 							if (key != CharaPanelBtnKey) break;
 							_CallCharacterDetail(i_Btn);
 						}
-						CSound.PlaySE(CSoundDefine.SeId.Decision);
+						CSound.PlaySE(CSnddef.SE_OK);
 					}
 					break;
 				case EquipBtnKey:
@@ -1208,7 +1208,7 @@ namespace Galvarex.Home
 					{
 						_CallFragmentDetail(i_Btn);
 					}
-					CSound.PlaySE(CSoundDefine.SeId.Decision);
+					CSound.PlaySE(CSnddef.SE_OK);
 					break;
 				case CharaReleaseBtnKey:
 					new CDialog
@@ -1229,14 +1229,14 @@ namespace Galvarex.Home
 								SetCharacter(m_PartyNo, i);
 							}
 							m_Party[m_PartyNo].m_bDataChange = true;
-							CSound.PlaySE(CSoundDefine.SeId.Decision);
+							CSound.PlaySE(CSnddef.SE_OK);
 						}
 						else
 						{
-							CSound.PlaySE(CSoundDefine.SeId.Cancell);
+							CSound.PlaySE(CSnddef.SE_CANCEL);
 						}
 					}, "", "", true);
-					CSound.PlaySE(CSoundDefine.SeId.Decision);
+					CSound.PlaySE(CSnddef.SE_OK);
 					break;
 				case FragmentReleaseBtnKey:
 					new CDialog
@@ -1261,14 +1261,14 @@ namespace Galvarex.Home
 								}
 							}
 							m_Party[m_PartyNo].m_bDataChange = true;
-							CSound.PlaySE(CSoundDefine.SeId.Decision);
+							CSound.PlaySE(CSnddef.SE_OK);
 						}
 						else
 						{
-							CSound.PlaySE(CSoundDefine.SeId.Cancell);
+							CSound.PlaySE(CSnddef.SE_CANCEL);
 						}
 					}, "", "", true);
-					CSound.PlaySE(CSoundDefine.SeId.Decision);
+					CSound.PlaySE(CSnddef.SE_OK);
 					break;
 				case StatusBtnKey:
 					if ( m_bDrawStatus )
@@ -1279,34 +1279,34 @@ namespace Galvarex.Home
 					{
 						SetStatusDraw(true);
 					}
-					CSound.PlaySE(CSoundDefine.SeId.Decision);
+					CSound.PlaySE(CSnddef.SE_OK);
 					break;
 				case EnemyBtnKey:
 					m_EnemyInfoObj.SetActive(false);
 					m_BonusInfoObj.SetActive(true);
-					CSound.PlaySE(CSoundDefine.SeId.Decision);
+					CSound.PlaySE(CSnddef.SE_OK);
 					break;
 				case BonusBtnKey:
 					m_EnemyInfoObj.SetActive(true);
 					m_BonusInfoObj.SetActive(false);
-					CSound.PlaySE(CSoundDefine.SeId.Decision);
+					CSound.PlaySE(CSnddef.SE_OK);
 					break;
 				case DiagramBtnKey:
 					CHomeDiagram.SceneSetting(CCanvasOrder.EPriority.Home_Support_Diagram);
-					CSound.PlaySE(CSoundDefine.SeId.Decision);
+					CSound.PlaySE(CSnddef.SE_OK);
 					break;
 				case EnemyTypeBtnKey:
 					{
 						int index = i_Btn.GetParamInt();
 						CCommonUI.UpdateTypeButtonSwitch(m_EnemyTypeList, index);
 						UpdateTypeCompatibility();
-						CSound.PlaySE(CSoundDefine.SeId.Decision);
+						CSound.PlaySE(CSnddef.SE_OK);
 					}
 					break;
 				case BackBtnKey:
 					if (_OnBack() == true)
 					{
-						CSound.PlaySE(CSoundDefine.SeId.Cancell);
+						CSound.PlaySE(CSnddef.SE_CANCEL);
 					}
 					break;
 			}
@@ -1348,7 +1348,7 @@ namespace Galvarex.Home
 			if(formation.m_Person.m_Chara == null)
 				return;
 
-			CSound.PlaySE(CSoundDefine.SeId.READING);
+			CSound.PlaySE(CSnddef.SE_OK);
 			CCharacterDetail.SetCharacter(formation.m_Person.m_Chara, false);	// 第二引数　成長中のキャラを表示する必要がある場合のみtrueで呼ぶ.
 			// This reads m_bSendSkillLv1 rather than m_bSkillLv1, so it follows the latest
 			// SceneSetting* call.
@@ -1379,7 +1379,7 @@ namespace Galvarex.Home
 			if(formation.m_Person.m_Fragment == null)
 				return;
 
-			CSound.PlaySE(CSoundDefine.SeId.READING);
+			CSound.PlaySE(CSnddef.SE_OK);
 			CFragmentDetail.SetFragment(formation.m_Person.m_Fragment);
 			if(m_Type==Type.Confirmation_Battle)
 			{

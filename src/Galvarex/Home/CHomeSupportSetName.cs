@@ -11,7 +11,6 @@ using UnityEngine.Rendering;
 
 using SelbeDex;
 using Cinemachine;
-using SimpleAnimationComponent;
 using Galvarex.Game;
 using Galvarex.Home;
 using Galvarex.MD;
@@ -22,9 +21,6 @@ using Spine;
 
 using AnimationState = Spine.AnimationState;
 
-using SelbeDex.Net;
-using SelbeDex.Extension;
-using SelbeDex.Datapack;
 
 namespace Galvarex.Home
 {
@@ -64,8 +60,8 @@ namespace Galvarex.Home
 
 
             //パーティー名変更ウインドウの生成
-            m_NameSetWindowObj = CResource.LoadPrefab(file: "Window_Support_Name_Change.prefab", fileDir: "Window_Support_Name_Change",
-                        parent: m_CanvasTrans, assetBundleType: UtDefine.EAssetBundleType.UI_Support);
+            m_NameSetWindowObj = CResource.LoadPrefab(i_FilePath: "Window_Support_Name_Change.prefab", i_ObjName: "Window_Support_Name_Change",
+                        i_Parent: m_CanvasTrans, i_AbType: UtDefine.EAssetBundleType.UI_Support);
 
             //インプットフィールドのコンポーネント
             m_InputFieldComp = m_NameSetWindowObj.transform.Find("window/Input_Field")
@@ -192,8 +188,8 @@ namespace Galvarex.Home
             });
 
             CNetworkRequest.ReqApiWordCheck(
-                        pType:"support",
-                        word:set_name
+                        i_Type:"support",
+                        i_Word:set_name
                         );
 
 

@@ -1,14 +1,10 @@
 using UnityEngine;
 using UnityEngine.UI;
-using CommonDefinitionTable;
-using Galvarex.Data;
 using Galvarex.Game;
 using Galvarex.Network;
 using Obdanor.Feature;
-using Obdanor.Language;
 using SelbeDex;
-using SelbeDex.Text;
-using SelbeDex.UtDefine;
+using static SelbeDex.UtDefine;
 
 namespace Galvarex.Home
 {
@@ -51,7 +47,7 @@ namespace Galvarex.Home
 			int		flg	= 8;
 
 			CHomeMode.Initialize(CHomeMode.EMode.Top, null, flg);
-			CSound.PlayBGM((int)CSound.EBgmCueSheetIndex.SOUND_BGM, (int)CSound.EBGM.HOME, 0, true, false);
+			CSound.PlayBGM(0, 3, 0, true, false);
 			m_bGoBtl = false;
 			m_bInitModeStart = true;
 			m_bSceneSetting	= true;

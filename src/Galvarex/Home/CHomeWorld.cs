@@ -481,7 +481,7 @@ namespace Galvarex.Home {
 		int StageAppearInit() {
 			m_StageAppearWork.Clear();
 			foreach (CHomeWorldStageSymbol.CSymbolData data in m_StageSymbol.SymbolData) {
-				if (data.m_StatusType == CQuestList.Type.Next ||
+				if (data.m_StatusType == CQuestList.Type.Disp ||
 					data.m_StatusType == CQuestList.Type.Open) {
 					/* まだ出現してないステージだけ登録する */
 					if (CQuestList.IsStageFlag(data.m_StageData.m_sID, CQuestList.StageFlag.Appear) == false) {
@@ -681,7 +681,7 @@ namespace Galvarex.Home {
 			} else if (m_bFirstEff) {
 				// BGM is stopped before the effect plays; the world BGM is started again only
 				// after the effect coroutine finishes.
-				CSound.StopBGM();
+				CSound.StopBGM(0);
 				m_TransSeq = TransSeq.First_Eff_Start;
 
 			} else if (m_AppearCount > 0) {
@@ -765,7 +765,7 @@ namespace Galvarex.Home {
 					/* 終了を待つ */
 					if (CNetworkRequest.isStatusConnecting == false) {
 						if (m_bFirstEff) {
-							CSound.StopBGM();
+							CSound.StopBGM(0);
 							m_TransSeq = TransSeq.First_Eff_Start;
 							// Jumps straight into First_Eff_Start in the same frame instead of
 							// waiting a frame for the next Update.
@@ -880,7 +880,7 @@ namespace Galvarex.Home {
 				}
 			});
 			/* 暗転する */
-			CFade.FadeOut(Color.black);
+			CFade.FadeOut(Color.black, 0.5f);
 			yield return new WaitWhile(()=> {
 				return CFade.IsEnd() == false;
 			});
@@ -909,7 +909,7 @@ namespace Galvarex.Home {
 				m_TransSeq = TransSeq.Appear_Start;
 			} else {
 				m_TransSeq = TransSeq.None;
-				CFade.FadeIn(Color.black);
+				CFade.FadeIn(Color.black, 0.5f);
 			}
 		}
 		bool CheckWorldTutorial() {
@@ -962,7 +962,7 @@ namespace Galvarex.Home {
 			});
 			CTutorial.CursorBoxDeactivate(0);
 			yield return CTutorial.FixedBattleStart("tutorial_battle_02001");
-			yield return CHome.SetBattleSceneData();
+			yield return CHome.SetBattleSceneData(-1, true, false, true, false);
 			yield return new WaitWhile(() => {
 				return CNetworkRequest.isStatusConnecting;
 			});
@@ -1003,7 +1003,7 @@ namespace Galvarex.Home {
 			});
 			CTutorial.CursorBoxDeactivate(0);
 			yield return CTutorial.FixedBattleStart("tutorial_battle_03001");
-			yield return CHome.SetBattleSceneData();
+			yield return CHome.SetBattleSceneData(-1, true, false, true, false);
 			yield return new WaitWhile(() => {
 				return CNetworkRequest.isStatusConnecting;
 			});

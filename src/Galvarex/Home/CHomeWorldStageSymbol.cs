@@ -507,7 +507,7 @@ namespace Galvarex.Home
 			);
 
 			// ホームを隠す
-			CHome.SetCanvasActive( CanvasID.Home );
+			CHome.SetCanvasActive( 0 );
 			// Both canvases are hidden before the fade-in, so only the story scene shows.
 			CHomeWorld.SetCanvasActive( false );
 
@@ -518,7 +518,7 @@ namespace Galvarex.Home
 			yield return new WaitWhile( () => { return CScene.IsExist( "Adv" ); } );
 
 			// ホームを表示
-			CHome.SetCanvasActive( CanvasID.UI_Base );
+			CHome.SetCanvasActive( 26 );
 			// The flag is set only after the scene ends, so leaving before then leaves the stage
 			// unflagged for next time.
 			CHomeWorld.SetCanvasActive( true );
@@ -531,7 +531,7 @@ namespace Galvarex.Home
 
 			// セーブに反映
 			// stageにflagを指定してもちゃんと保存できないので、questID指定して、現在実行しているquestから保存する
-			CNetworkRequest.ReqApiQuestInform( null, (i_SymbolDSata.m_StageData.m_sID, flg_value) );
+			CNetworkRequest.ReqApiQuestInform( null, new (string, int)[] { (i_SymbolDSata.m_StageData.m_sID, flg_value) } );
 
 			// 終了待ち
 			yield return new WaitWhile( () => { return CNetworkRequest.isStatusConnecting; } );

@@ -5,7 +5,6 @@ using UnityEngine;
 using DG.Tweening;
 using TMPro;
 using UnityEngine.UI;
-using SelbeDex.UI;
 using SelbeDex;
 using Galvarex.Game;
 using Galvarex.MD;
@@ -277,7 +276,7 @@ namespace Galvarex.Home
 			_UpdateTab();
 			mFilteredItems = _GetFilteredItems();
 			mOnUpdate = true;
-			CSound.PlaySE((int)CSound.ESE.Window_Tap);
+			CSound.PlaySE(CSnddef.SE_OK);
 		}
 
 		private List<ItemPossession> _GetFilteredItems()
@@ -372,7 +371,7 @@ namespace Galvarex.Home
 		private void _OnItemButton(CButton btn)
 		{
 			int index = btn.GetParamInt();
-			CSound.PlaySE((int)CSound.ESE.Pause_Tap);
+			CSound.PlaySE(CSnddef.SE_OK);
 			// Index is into the current filtered list, so it must match the order the rows were
 			// filled in.
 			mItemDetailWindow.Open(mFilteredItems[index].mItem.m_Data);

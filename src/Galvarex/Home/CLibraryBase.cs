@@ -5,6 +5,7 @@ namespace Galvarex.Home
 	using UnityEngine;
 	using UnityEngine.UI;
 	using Galvarex.Game;
+	using Galvarex.MD;
 	using Obdanor.Feature;
 	using SelbeDex;
 
@@ -159,7 +160,7 @@ namespace Galvarex.Home
 			else
 			{
 				CSound.PlaySE(10001);
-				CHomeTop.SceneSetting(CHomeTop.SceneType.HOME);
+				CHomeTop.SceneSetting(0);
 			}
 		}
 

@@ -122,7 +122,7 @@ namespace Galvarex.Home
 				result = + 1;
 			else if( bData.mState == CLibraryBase.ContentState.Hide && mSortMethod != CSortDialog.Method.ID)
 				result = - 1;
-			else if( mSortMethod == CSortDialog.Method.Name || mSortMethod == CSortDialog.Method.Get)
+			else if( mSortMethod == CSortDialog.Method.Alphabetical || mSortMethod == CSortDialog.Method.Get)
 				result = ( int) aData.mState - ( int) bData.mState;
 
 			if( result != 0)

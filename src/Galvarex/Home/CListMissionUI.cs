@@ -309,17 +309,17 @@ namespace Galvarex.Home
                 // The item box is added the first time if the prefab does not have one. After that
                 // the same box is reused.
                 if (iconList == null) { iconList = rewardView.AddComponent<Galvarex.Game.CRewardItemBox>(); }
-                var state = mReward.mObtained ? Galvarex.Game.CRewardItemBox.State.Got : Galvarex.Game.CRewardItemBox.State.NotYet;
+                var state = mReward.mObtained ? Galvarex.Game.CRewardItemBox.State.Got : Galvarex.Game.CRewardItemBox.State.Opened;
 
                 // The icon bundle for this reward is opened before the item box is set up with the
                 // same reward ID.
                 mParentInstance.OpenRewardIconAssetBundle(mReward.mRewards[i].Item1);
 
-                iconList.InitReward(state, mReward.mRewards[i].Item1, mReward.mRewards[i].Item2);
+                iconList.InitReward(state, mReward.mRewards[i].Item1, mReward.mRewards[i].Item2, 0);
                 iconList.SetLevel();
                 if (state == Galvarex.Game.CRewardItemBox.State.Got)
                 {
-                    iconList.SetGet();
+                    iconList.SetGet(true);
                 }
                 else
                 {

@@ -81,7 +81,7 @@ namespace Galvarex.Home
             m_bFirst = true;
 
             //SE
-            CSound.PlaySE(CSound.eSE.Open2);
+            CSound.PlaySE(CSnddef.SE_OPEN);
         }
 
 
@@ -121,13 +121,13 @@ namespace Galvarex.Home
             switch (i_Btn.m_Key)
             {
                 case "button_cancel":
-                    CSound.PlaySE(CSound.eSE.Close);
+                    CSound.PlaySE(CSnddef.SE_CANCEL);
                     m_bClose = true;
                     gameObject.SetActive(false);
                     break;
 
                 case "button_change":
-                    CSound.PlaySE(CSound.eSE.Open);
+                    CSound.PlaySE(CSnddef.SE_OPEN);
 
                     //入力文章を新規適用
                     m_strMessage = m_InputFieldTmpCtr.GetDecidedText();

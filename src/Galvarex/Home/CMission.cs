@@ -363,7 +363,7 @@ namespace Galvarex.Home
 						if( mIsTutorial && mTutorlaiProgress == TutorialProgress.Confirm )
 						{
 							mTutorlaiProgress = TutorialProgress.Mes2;
-							mTutorialCursor = CTutorialCursor.Activate( mReturnButton, CTutorialCursor.Position.Bottom, maxFilterAlpha: 0.5f );
+							mTutorialCursor = CTutorialCursor.Activate( mReturnButton, CTutorialCursor.Position.Bottom, alpha: 0.5f );
 							mTutorialCursor.SetArrow( false );
 							mTutorialCursor.SetInteractable( false );
 							SetupTutorialAdv( TutorialMessageID2 );
@@ -389,7 +389,7 @@ namespace Galvarex.Home
 					{
 						mSequence = Sequence.TutorialMes1;
 						SetupTutorialAdv( TutorialMessageID1 );
-						mTutorialCursor = CTutorialCursor.Activate( CheckCanObtainButton(), CTutorialCursor.Position.Top, maxFilterAlpha: 0.5f );
+						mTutorialCursor = CTutorialCursor.Activate( CheckCanObtainButton(), CTutorialCursor.Position.Top, alpha: 0.5f );
 						mTutorialCursor.SetArrow( false );
 						mTutorialCursor.SetInteractable( false );
 					}
@@ -1003,7 +1003,7 @@ namespace Galvarex.Home
 				return;
 			}
 
-			CSound.PlaySE( CGameSound.EKey.System_Common_Tab_Push );
+			CSound.PlaySE( CSnddef.SE_OK );
 			int index = (int)button.GetParamInt();
 
 			mAnimator.SetInteger( "Mode", (int)mMissions[index].mMode );
@@ -1027,7 +1027,7 @@ namespace Galvarex.Home
 				return;
 			}
 			CGuideWindow.Create( GuideID, null );
-			CSound.PlaySE( CGameSound.EKey.Cursol_In );
+			CSound.PlaySE( CSnddef.SE_SELECT );
 		}
 
 		//戻る
@@ -1037,7 +1037,7 @@ namespace Galvarex.Home
 			{
 				return;
 			}
-			CSound.PlaySE( CGameSound.EKey.Back_Normal );
+			CSound.PlaySE( CSnddef.SE_CANCEL );
 
 			if( !mIsTutorial )
 			{
@@ -1061,7 +1061,7 @@ namespace Galvarex.Home
 
 			if( key == BackButtonKey )
 			{
-				CSound.PlaySE( CGameSound.EKey.Back_Normal );
+				CSound.PlaySE( CSnddef.SE_CANCEL );
 				CHomeTop.SceneSetting( 0 );
 			}
 			else if( key == DetailKey )
@@ -1100,7 +1100,7 @@ namespace Galvarex.Home
 			// sent; the next Update then treats the last request status as this one's result.
 			if( mTakenRewards.Count > 0 && !string.IsNullOrEmpty( mMissions[mSelectedMission].mMissionGroup.m_sID ) )
 			{
-				CSound.PlaySE( CGameSound.EKey.Cursol_In );
+				CSound.PlaySE( CSnddef.SE_SELECT );
 
 				string[] missionArray = new string[mTakenRewards.Count];
 				for( int i = 0; i < mTakenRewards.Count; i++ )
@@ -1127,13 +1127,13 @@ namespace Galvarex.Home
 			{
 			case DItemRewardData.RewardType.Item:
 				{
-					CSound.PlaySE( CGameSound.EKey.Cursol_In );
+					CSound.PlaySE( CSnddef.SE_SELECT );
 					mItemDetailWindow.Open( DItemSetting.GetData( rewards.m_rewardData.m_sItemID ) );
 					break;
 				}
 			case DItemRewardData.RewardType.IllusionStone:
 				{
-					CSound.PlaySE( CGameSound.EKey.Cursol_In );
+					CSound.PlaySE( CSnddef.SE_SELECT );
 					mItemDetailWindow.Open( DItemIllusionStone.GetData( rewards.m_rewardData.m_sIllsStnID ) );
 					break;
 				}
@@ -1173,7 +1173,7 @@ namespace Galvarex.Home
 			int index = (int)button.GetParamInt();
 
 			Reward missionReward = mMissions[mSelectedMission].mMissionSettings[index];
-			CSound.PlaySE( CGameSound.EKey.Cursol_In );
+			CSound.PlaySE( CSnddef.SE_SELECT );
 
 			// A tap on a task that cannot be claimed opens its information window instead.
 			if( missionReward.CanObtain() && !string.IsNullOrEmpty( mMissions[mSelectedMission].mMissionGroup.m_sID ) )

@@ -40,7 +40,7 @@ namespace Galvarex.Home
 		{
 			mAnimation = new CAnimation(GetComponent<Animator>(), false);
 			mInput = new CInput();
-			CSound.PlaySE(sound.se_10007);
+			CSound.PlaySE(CSnddef.SE_REWARD);
 		}
 
 		/// <summary>

@@ -152,7 +152,7 @@ namespace Galvarex.Home
 			mAnimation.Play("com_window_dialog_act_out");
 			mTutorialCursor?.Deactivate();
 			mState = State.Out;
-			CSound.PlaySE(sound.se_10000);
+			CSound.PlaySE(CSnddef.SE_OK);
 		}
 
 		void _Init(List<CMission.Reward> rewards, CMission collector)
@@ -239,7 +239,7 @@ namespace Galvarex.Home
 			switch (data.m_eRewardType)
 			{
 				case DItemRewardData.RewardType.Item:
-					box.InitItem(Galvarex.Game.CRewardItemBox.State.Opened, data.m_sItemID);
+					box.InitItem(Galvarex.Game.CRewardItemBox.State.Opened, data.m_sItemID, -1, 0);
 					{
 						var buttonIcon = box.transform.Find("Image").GetComponent<UnityEngine.UI.Button>().gameObject;
 						buttonIcon.SetActive(true);
@@ -253,17 +253,17 @@ namespace Galvarex.Home
 					// Character and fragment images need their asset bundles opened through the
 					// collector before the box is initialised.
 					mCollector.OpenCharacterImageAssetBundle(DCharacter.GetData(data.m_sCharaID));
-					box.InitCharacter(Galvarex.Game.CRewardItemBox.State.Opened, data.m_sCharaID);
+					box.InitCharacter(Galvarex.Game.CRewardItemBox.State.Opened, data.m_sCharaID, 0, 0, false, false);
 					break;
 
 				case DItemRewardData.RewardType.Fragment:
 					mCollector.OpenFragmentImageAssetBundle(DFragment.GetData(data.m_sFragmentID));
-					box.InitFragment(Galvarex.Game.CRewardItemBox.State.Opened, data.m_sFragmentID);
+					box.InitFragment(Galvarex.Game.CRewardItemBox.State.Opened, data.m_sFragmentID, false, false, false, -1, 0);
 					box.SetLevel();
 					break;
 
 				case DItemRewardData.RewardType.IllusionStone:
-					box.InitStone(Galvarex.Game.CRewardItemBox.State.Opened, data.m_sIllsStnID);
+					box.InitStone(Galvarex.Game.CRewardItemBox.State.Opened, data.m_sIllsStnID, -1, 0);
 					break;
 
 			}
@@ -285,12 +285,12 @@ namespace Galvarex.Home
 
 			if(mMission != null)
 			{
-				CSound.PlaySE(sound.se_10000);
+				CSound.PlaySE(CSnddef.SE_OK);
 				mMission.mItemDetailWindow.Open(data);
 			}
 			else
 			{
-				CSound.PlaySE(sound.se_10000);
+				CSound.PlaySE(CSnddef.SE_OK);
 				StartCoroutine(ItemDetailWindow(transform.parent, itemID));
 			}
 		}

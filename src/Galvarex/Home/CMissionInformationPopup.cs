@@ -62,11 +62,11 @@ namespace Galvarex.Home
 			switch (missionReward.mRewards[0].Item1.m_eRewardType)
 			{
 				case DItemRewardData.RewardType.Item:
-					rewardItemBox.InitItem(state, missionReward.mRewards[0].Item1.m_sItemID, missionReward.mRewards[0].Item2);
+					rewardItemBox.InitItem(state, missionReward.mRewards[0].Item1.m_sItemID, missionReward.mRewards[0].Item2, 0);
 					break;
 
 				case DItemRewardData.RewardType.IllusionStone:
-					rewardItemBox.InitStone(state, missionReward.mRewards[0].Item1.m_sIllsStnID, missionReward.mRewards[0].Item2);
+					rewardItemBox.InitStone(state, missionReward.mRewards[0].Item1.m_sIllsStnID, missionReward.mRewards[0].Item2, 0);
 					break;
 			}
 
@@ -82,9 +82,9 @@ namespace Galvarex.Home
 		{
 			// When the transition cannot run, the player is notified and the popup closes with
 			// false.
-			if( CTransition.Check(mTransition) == CTransition.ErrorType.None )
+			if( CTransition.Check(mTransition) == CTransition.Result.OK )
 			{
-				CSound.PlaySE(sound.se_10000);
+				CSound.PlaySE(CSnddef.SE_OK);
 				CTransition.Exec(mTransition);
 				_OnClose(true);
 			}

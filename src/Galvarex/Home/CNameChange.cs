@@ -83,7 +83,7 @@ namespace Galvarex.Home
             m_bFirst = true;
 
             //SE
-            CSound.PlaySE(CSound.eSE.Open2);
+            CSound.PlaySE(CSnddef.SE_OPEN);
         }
 
 
@@ -122,13 +122,13 @@ namespace Galvarex.Home
             switch (i_Btn.m_Key)
             {
                 case "button_cancel":
-                    CSound.PlaySE(CSound.eSE.Close);
+                    CSound.PlaySE(CSnddef.SE_CANCEL);
                     m_bClose = true;
                     gameObject.SetActive(false);
                     break;
 
                 case "button_change":
-                    CSound.PlaySE(CSound.eSE.Open);
+                    CSound.PlaySE(CSnddef.SE_OPEN);
 
                     //入力した名前を新規適用
                     m_strName = m_InputFieldTmpCtr.GetDecidedText();

@@ -266,7 +266,7 @@ namespace Galvarex.Home
       mPassword = mInputField2.text;
       mResult = Result.Ok;
       mAnimation.PlayOut();
-      CSound.PlaySE(SE.SeDecision01);
+      CSound.PlaySE(CSnddef.SE_OK);
     }
 
     private void _OnCancel(CButton b)
@@ -276,7 +276,7 @@ namespace Galvarex.Home
       mPassword = "";
       mResult = Result.Cancel;
       mAnimation.PlayOut();
-      CSound.PlaySE(SE.SeCancel01);
+      CSound.PlaySE(CSnddef.SE_CANCEL);
     }
   }
 
@@ -470,7 +470,7 @@ namespace Galvarex.Home
       mPassword = mInputField1.text;
       mResult = Result.Ok;
       mAnimation.PlayOut();
-      CSound.PlaySE(SE.SeDecision01);
+      CSound.PlaySE(CSnddef.SE_OK);
     }
 
     private void _OnCancel(CButton b)
@@ -479,7 +479,7 @@ namespace Galvarex.Home
       mPassword = "";
       mResult = Result.Cancel;
       mAnimation.PlayOut();
-      CSound.PlaySE(SE.SeCancel01);
+      CSound.PlaySE(CSnddef.SE_CANCEL);
     }
   }
 
@@ -586,7 +586,7 @@ namespace Galvarex.Home
       // Only the first press in Idle counts. This keeps repeated taps from replaying the
       // out-animation or overwriting the result.
       if (mSequence != Sequence.Idle){return;}
-      CSound.PlaySE(SE.SeCancel01);
+      CSound.PlaySE(CSnddef.SE_CANCEL);
       mResult = Result.Cancel;
 
       mSequence = Sequence.Out;
@@ -597,7 +597,7 @@ namespace Galvarex.Home
     {
       // Same one-shot guard as cancel.
       if (mSequence != Sequence.Idle){return;}
-      CSound.PlaySE(SE.SeDecision01);
+      CSound.PlaySE(CSnddef.SE_OK);
       mResult = Result.Ok;
 
       mSequence = Sequence.Out;
@@ -702,7 +702,7 @@ namespace Galvarex.Home
     private void _OnCancel(CButton b)
     {
       if (mSequence != Sequence.Idle){return;}
-      CSound.PlaySE(SE.SeCancel01);
+      CSound.PlaySE(CSnddef.SE_CANCEL);
       mResult = Result.Cancel;
 
       mSequence = Sequence.Out;
@@ -713,7 +713,7 @@ namespace Galvarex.Home
     {
       // One-shot guard: only the first choice made while Idle takes effect.
       if (mSequence != Sequence.Idle){return;}
-      CSound.PlaySE(SE.SeDecision01);
+      CSound.PlaySE(CSnddef.SE_OK);
       mResult = Result.Password;
 
       mSequence = Sequence.Out;
@@ -723,7 +723,7 @@ namespace Galvarex.Home
         private void _OnTorvatraAccount(CButton b)
     {
       if (mSequence != Sequence.Idle){return;}
-      CSound.PlaySE(SE.SeDecision01);
+      CSound.PlaySE(CSnddef.SE_OK);
       mResult = Result.Cancel;
 
       mSequence = Sequence.Out;

@@ -95,7 +95,7 @@ namespace Galvarex.Home
 
 			CRewardItemBox.State state = mReward.mObtained ? CRewardItemBox.State.Got : CRewardItemBox.State.Opened;
 			mParentInstance.OpenRewardIconAssetBundle(mReward.mRewards[0].Item1);
-			boxReward.InitReward(state, mReward.mRewards[0].Item1, mReward.mRewards[0].Item2);
+			boxReward.InitReward(state, mReward.mRewards[0].Item1, mReward.mRewards[0].Item2, 0);
 			boxReward.SetLevel();
 
 			if (state == CRewardItemBox.State.Got)

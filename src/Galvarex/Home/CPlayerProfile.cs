@@ -462,13 +462,13 @@ namespace Galvarex.Home
             switch(BtnKey)
             {
                 case m_strBackBtn:
-                    CSound.PlaySE(EClipIndex.SE_SELECT);
+                    CSound.PlaySE(CSnddef.SE_SELECT);
                     CHomeTop.SceneSetting(0);
                     break;
                     
                 case m_strGuideBtn:
                     CGuideWindow.Create(GENERAL_GUIDE_ID);
-                    CSound.PlaySE(EClipIndex.SE_CLICK);
+                    CSound.PlaySE(CSnddef.SE_OK);
                     break;
 
                 case m_strNameChangeBtn:
@@ -489,7 +489,7 @@ namespace Galvarex.Home
                 case m_strSexChangeBtn:
                     if(!CNetworkRequest.isStatusConnecting && m_Mode == MODE.MAIN)
                     {
-                        CSound.PlaySE(EClipIndex.SE_CLICK);
+                        CSound.PlaySE(CSnddef.SE_OK);
 
                         // Switches between 0 and 1. Local player data is updated right away,
                         // before any server reply, so the home image changes at once.
@@ -512,7 +512,7 @@ namespace Galvarex.Home
                     break;
                     
                 case m_strIDCopyBtn:
-                    CSound.PlaySE(EClipIndex.SE_CLICK);
+                    CSound.PlaySE(CSnddef.SE_OK);
                     // Padded with zeros to ten digits, so 1234 is copied as "0000001234", the same
                     // as the on-screen ID.
                     GUIUtility.systemCopyBuffer = CGameWork.m_PlayerData.m_PlayerShortID.ToString("0000000000");

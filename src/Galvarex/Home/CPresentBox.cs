@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using UnityEngine.Scripting;
 using TMPro;
-using SelbeDex.UtDefine;
+using static SelbeDex.UtDefine;
 using Galvarex.Game;
 using Galvarex.Network;
 using Galvarex.MD;
@@ -110,8 +110,8 @@ namespace Galvarex.Home
 										(btn)=>
 										{
 											if(mMode != Mode.Idle)		return;
-											CSound.PlaySE(CSound.ESE.se_menu_back);
-											CHomeTop.SceneSetting(CHomeTop.ESceneType.Top);
+											CSound.PlaySE(CSnddef.SE_CANCEL);
+											CHomeTop.SceneSetting(0);
 										});
 			mButtonControl.AddButton("PresentBox/Guide",	mSafeArea.Find("Object_PresentBox/Header_Title_PresentBox_v/Title/Btn_Guide").gameObject,			_OnGuide);
 			mButtonControl.AddButton("PresentBox/Switch",	mSafeArea.Find("Object_PresentBox/Window_Present_Box/Object/Base/Btn_History_Get").gameObject,		_OnSwitchViewMode);
@@ -429,7 +429,7 @@ namespace Galvarex.Home
 			switch(present.mType){
 			case Present.Type.Item:
 				OpenItemIconAssetBundle(DItemSetting.GetData(present.mItemID));
-				box.InitItem(CRewardItemBox.State.Opened,present.mItemID,-1);
+				box.InitItem(CRewardItemBox.State.Opened,present.mItemID,-1,0);
 			break;
 			case Present.Type.Character:
 				OpenCharacterImageAssetBundle(DCharacter.GetData(present.mCharacterID),0);
@@ -526,7 +526,7 @@ namespace Galvarex.Home
 
 		private void _OnSwitchViewMode(CButton btn){
 			if(btn != null){
-				CSound.PlaySE(CSound.ESE.se_menu_decide);
+				CSound.PlaySE(CSnddef.SE_OK);
 			}
 
 			mViewMode		= (mViewMode == ViewMode.Present) ? ViewMode.History : ViewMode.Present;
@@ -547,7 +547,7 @@ namespace Galvarex.Home
 		}
 
 		private void _OpenConfirmWindow(){
-			CSound.PlaySE(CSound.ESE.se_menu_results);
+			CSound.PlaySE(CSnddef.SE_OK);
 
 			JsonNode		jsonRecieved			= mNetworkResponse["received_present"];
 			JsonNode		jsonRejected			= mNetworkResponse["rejected_present"];
@@ -574,7 +574,7 @@ namespace Galvarex.Home
 
 		private void _OnGuide(CButton btn){
 			CGuideWindow.Create(GuideID,null);
-			CSound.PlaySE(CSound.ESE.se_menu_open_window_00);
+			CSound.PlaySE(CSnddef.SE_OPEN);
 		}
 
 		/// <summary>
@@ -586,7 +586,7 @@ namespace Galvarex.Home
 			// while a claim is in progress.
 			if(mMode != Mode.Idle)					return;
 			if(CNetworkRequest.isStatusConnecting)	return;
-			CSound.PlaySE(CSound.ESE.se_menu_open_window_00);
+			CSound.PlaySE(CSnddef.SE_OPEN);
 
 			mMode		= Mode.Networking;
 
@@ -607,7 +607,7 @@ namespace Galvarex.Home
 		private void _OnTakeUnit(CButton btn){
 			if(mMode != Mode.Idle)					return;
 			if(CNetworkRequest.isStatusConnecting)	return;
-			CSound.PlaySE(CSound.ESE.se_menu_open_window_00);
+			CSound.PlaySE(CSnddef.SE_OPEN);
 
 			int		index		= btn.GetParamInt();
 
@@ -639,11 +639,11 @@ namespace Galvarex.Home
 			switch(present.mType)
 			{
 				case Present.Type.Item:
-					CSound.PlaySE(CSound.ESE.se_menu_open_window_00);
+					CSound.PlaySE(CSnddef.SE_OPEN);
 					StartCoroutine(CItemDetailWindow.Open(DItemSetting.GetData(present.mItemID),mDialogNode.Find("SafeArea"),-1));
 					break;
 				case Present.Type.Stone:
-					CSound.PlaySE(CSound.ESE.se_menu_open_window_00);
+					CSound.PlaySE(CSnddef.SE_OPEN);
 					StartCoroutine(CItemDetailWindow.Open(DItemIllusionStone.GetData(present.mStoneID),mDialogNode.Find("SafeArea"),-1));
 					break;
 			}

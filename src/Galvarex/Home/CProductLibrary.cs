@@ -152,7 +152,7 @@ namespace Galvarex.Home
 		// バトンタッチ
 		private void _OnButton(CButton btn)
 		{
-			CSound.PlaySE(CSound.ESE.SE_SYS_BUTTON_OK);
+			CSound.PlaySE(CSnddef.SE_OK);
 
 			int paramInt = btn.GetParamInt();
 			// The two detail panels differ in layout; the flag computed at load picks which to
@@ -199,7 +199,7 @@ namespace Galvarex.Home
 
 		private void _OnEndButton()
 		{
-			CSound.PlaySE(CSound.ESE.SE_SYS_BUTTON_CANCEL);
+			CSound.PlaySE(CSnddef.SE_CANCEL);
 
 			mProductDetail1.gameObject.SetActive(false);
 			mProductDetail2.gameObject.SetActive(false);

@@ -7,7 +7,7 @@ namespace Galvarex.Home {
 		Obdanor.Feature.CButtonCtr m_BtnCtr = new Obdanor.Feature.CButtonCtr();
 
 		//購入情報
-		private CPurchaseConfirm.BUY_INFO m_BuyInfo = null;
+		private CPurchaseConfirm.BUY_INFO m_BuyInfo = default;
 
 		//ボタン名
 		private const string m_strOkBtn = "button_ok";

@@ -243,7 +243,7 @@ namespace Galvarex.Home
 							UnityEngine.Transform l_TransformObject = l_TransformItem.Find("Object");
 
 							// プレートの画像設定
-							Galvarex.Game.CIconUtility.ERarityColor l_Color = Galvarex.Game.CIconUtility.GetRarityColor(l_Data.m_sRarityID);
+							Galvarex.Game.CIconUtility.ERarityColor l_Color = Galvarex.Game.CIconUtility.GetRarityColor(l_Data.m_sRarityID, 0);
 							l_TransformObject.Find("Base").gameObject.GetComponent<UnityEngine.UI.Image>().sprite =
 									Galvarex.Game.CGameWork.GetSpriteAtlasParts(
 										"CommonUI",

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using System.Linq;
 using SelbeDex;
-using Obdanor.Sound;
 using Obdanor.Feature;
 using Galvarex.Game;
 using Galvarex.MD;
@@ -1573,7 +1572,7 @@ namespace Galvarex.Home
 			// A smaller minimum font size lets long sort values fit inside the icon.
 			text_sort.fontSizeMin	= 18;
 
-			CIconUtility.ChangeCharaIcon( obj_icon.transform, param.m_CParam );
+			CIconUtility.ChangeCharaIcon( obj_icon.transform, param.m_CParam, false, false );
 			CIconUtility.SetSortModeText( obj_icon.transform, m_SortMode, param.m_CParam );
 			if( param.m_CParam.m_bOfficialMember )
 			{
@@ -1775,7 +1774,7 @@ namespace Galvarex.Home
 
 		void SetMember( CEnhancementCharacters.CParameter param, Transform icon_t )
 		{
-			CIconUtility.ChangeCharaIcon( icon_t, param.m_CParam );
+			CIconUtility.ChangeCharaIcon( icon_t, param.m_CParam, false, false );
 			CIconUtility.SetSortModeText( icon_t, m_SortMode, param.m_CParam );
 		}
 

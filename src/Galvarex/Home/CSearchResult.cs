@@ -140,7 +140,7 @@ namespace Galvarex.Home
 			{
 				case MODE.IN_ANM_0:
 					{
-						m_Anm.PlayIndex((int)EventHome.SEARCH_RESULT, -1);
+						m_Anm.PlayIndex(3, -1);
 						// Buttons are registered only on the first Open; later opens reuse them
 						// and only hide them again.
 						if(m_BtnCtr.GetButton(m_strOkBtn) == null)
@@ -314,9 +314,9 @@ namespace Galvarex.Home
 						}
 						m_lstFrameCharaResultSearch.Clear();
 						m_Anm.m_Animator.enabled = false;
-						m_Anm.PlayIndex((int)EventHome.SEARCH_RESULT_OUT, -1);
+						m_Anm.PlayIndex(5, -1);
 						m_Mode = MODE.OUT_ANM;
-						CSound.PlaySE((int)ESE.WINDOW_CLOSE);
+						CSound.PlaySE(CSnddef.SE_CANCEL);
 					}
 					break;
 				case m_strChangeBtn:
@@ -332,7 +332,7 @@ namespace Galvarex.Home
 						{
 							obj.SetActive (!m_bGetOn);
 						}
-						CSound.PlaySE((int)ESE.SEARCH_ENEMY_DEFEAT);
+						CSound.PlaySE(CSnddef.SE_OK);
 					}
 					break;
 			}

@@ -205,7 +205,7 @@ namespace Galvarex.Home
 			switch(m_Mode)
 			{
 			case MODE.IN:
-				m_Anm.PlayIndex((int)EventHome.SEARCH_INTIMACY_UP);
+				m_Anm.PlayIndex(9);
 				m_Mode = MODE.STAY;
 				break;
 			case MODE.STAY:
@@ -216,7 +216,7 @@ namespace Galvarex.Home
 					if(!CAdv.IsPlaying() || CAdv.IsEnhanceAdvEnd())
 					{
 						m_TouchText.SetActive(true);
-						m_Anm.PlayIndex((int)EventHome.SEARCH_INTIMACY_UP_STAY);
+						m_Anm.PlayIndex(10);
 						m_Mode = MODE.OUT;
 					}
 				}
@@ -226,7 +226,7 @@ namespace Galvarex.Home
 				// takes at least two touches.
 				if(m_InfoMode == MODE.END && m_Input.IsTouchStart())
 				{
-					m_Anm.PlayIndex((int)EventHome.SEARCH_INTIMACY_UP_END);
+					m_Anm.PlayIndex(11);
 					if(CAdv.IsPlaying())
 					{
 						CAdv.SetEnd(10);

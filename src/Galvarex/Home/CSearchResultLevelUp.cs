@@ -10,8 +10,6 @@ namespace Galvarex.Home
 	using Galvarex.Adv;
 
 	using Game = Galvarex.Game.CGameDefine;
-	using Main = Galvarex.MD.CGameMain;
-	using AdvDef = Galvarex.Adv.ADV.STAdDefine;
 
 	/// <summary>
 	/// Drives the level-up result with separate state machines: m_Mode for the overall flow and
@@ -196,7 +194,7 @@ namespace Galvarex.Home
 						// would wait on it.
 						if( CAdv.IsPlaying() )
                     	{
-                    	    CAdv.SetEnd(ADV.PAGE.PAGE.テキスト終了);
+                    	    CAdv.SetEnd(0);
                     	}
 						m_InfoMode = MODE.END;
 						m_Mode = MODE.END;

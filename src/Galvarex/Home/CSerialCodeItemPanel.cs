@@ -73,19 +73,19 @@ namespace Galvarex.Home
                 case Type.Item:
                     {
                         OpenItemIconAssetBundle(DItemSetting.GetData(m_ItemID));
-                        t_ButtonIcon.InitItem(CRewardItemBox.State.Opened, m_ItemID, -1);
+                        t_ButtonIcon.InitItem(CRewardItemBox.State.Opened, m_ItemID, -1, 0);
                         break;
                     }
                 case Type.Character:
                     {
                         OpenCharacterImageAssetBundle(DCharacter.GetData(m_CharacterID), 0);
-                        t_ButtonIcon.InitCharacter(CRewardItemBox.State.Opened, m_CharacterID, 0, 0);
+                        t_ButtonIcon.InitCharacter(CRewardItemBox.State.Opened, m_CharacterID, 0, 0, false, false);
                         break;
                     }
                 case Type.Fragment:
                     {
                         OpenFragmentImageAssetBundle(DFragment.GetData(m_FragmentID));
-                        t_ButtonIcon.InitFragment(CRewardItemBox.State.Opened, m_FragmentID, false, false, false, -1);
+                        t_ButtonIcon.InitFragment(CRewardItemBox.State.Opened, m_FragmentID, false, false, false, -1, 0);
                         break;
                     }
                 case Type.Stone:

@@ -126,13 +126,13 @@ namespace Galvarex.Home
             if (i_Btn.m_Key == OKBtnKey)
             {
                 CallOkKey();
-                Galvarex.Game.CSound.PlaySE(Galvarex.Game.CSound.EEffectSE.WinOpen);
+                Galvarex.Game.CSound.PlaySE(Galvarex.Game.CSnddef.SE_OPEN);
             }
             else if (i_Btn.m_Key == PresentBoxBtnKey)
             {
                 // Only changes the home mode; this dialog is not deleted here.
                 CHomeMode.SetNextMode(EMode.PresentBox);
-                Galvarex.Game.CSound.PlaySE(Galvarex.Game.CSound.EEffectSE.WinOpen);
+                Galvarex.Game.CSound.PlaySE(Galvarex.Game.CSnddef.SE_OPEN);
             }
         }
 

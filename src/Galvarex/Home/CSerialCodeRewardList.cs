@@ -219,7 +219,7 @@ namespace Galvarex.Home
             if (i_Btn.m_Key == BackBtnKey)
             {
                 CallBackKey();
-                Galvarex.Game.CSound.PlaySE(Galvarex.Game.CSound.EEffectSE.WinClose);
+                Galvarex.Game.CSound.PlaySE(CSnddef.SE_CANCEL);
             }
         }
 

@@ -299,7 +299,7 @@ namespace Galvarex.Home
                             m_Mode = MODE.NET_API_RES;
                         }
                         else
-                            CHomeTop.SceneSetting(CHomeTop.ESetting.CLOSE);
+                            CHomeTop.SceneSetting(0);
                     }
                     break;
 
@@ -468,11 +468,11 @@ namespace Galvarex.Home
             if(m_AgeConfirm != null && this.m_AgeConfirm.gameObject.activeSelf)
                 return;
 
-            CSound.PlaySE( CSound.ESE.Cancel );
+            CSound.PlaySE( CSnddef.SE_CANCEL );
             if (m_DeleteSceneAtReturn)
             {
                 m_DeleteSceneAtReturn = false;
-                CHomeMode.DelSubMode(CHomeMode.ESubMode.SHOP);
+                CHomeMode.DelSubMode(0);
             }
             else if (m_BtlContinue)
             {
@@ -480,7 +480,7 @@ namespace Galvarex.Home
                 CBtlContinue.DelShopBilling();
             }
             else
-                CHomeTop.SceneSetting(CHomeTop.ESetting.CLOSE);
+                CHomeTop.SceneSetting(0);
         }
 
         // ボタン処理
@@ -514,7 +514,7 @@ namespace Galvarex.Home
                             }
                         
                         }                        
-                        CSound.PlaySE( CSound.ESE.Select );
+                        CSound.PlaySE( CSnddef.SE_SELECT );
                     }
                     break;
 
@@ -537,7 +537,7 @@ namespace Galvarex.Home
                             }
                         }
                     }
-                    CSound.PlaySE( CSound.ESE.Select );
+                    CSound.PlaySE( CSnddef.SE_SELECT );
                     break;
 
                 case m_strStoneBtn:
@@ -561,7 +561,7 @@ namespace Galvarex.Home
                         }
                         m_BtnCtr.Update();
 
-                        CSound.PlaySE( CSound.ESE.Select );
+                        CSound.PlaySE( CSnddef.SE_SELECT );
 
                         // Product buttons belong to the old tab's items. They are dropped so that
                         // SET_SCROLL registers the new tab's items.
@@ -572,7 +572,7 @@ namespace Galvarex.Home
 
                 case m_strGuideBtn: // ガイド（Yes/Noなし）
                     CGuideWindow.Create("guide_shop");
-                    CSound.PlaySE( CSound.ESE.Select );
+                    CSound.PlaySE( CSnddef.SE_SELECT );
                     break;
 
                 default:

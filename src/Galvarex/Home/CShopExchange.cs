@@ -6,14 +6,12 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Networking;
 using TMPro;
-using SelbeDex.UtDefine;
+using static SelbeDex.UtDefine;
 using SelbeDex;
 using Obdanor.Feature;
 using Galvarex.Game;
 using Galvarex.MD;
 using Galvarex.Network;
-using Cysharp.Threading.Tasks;
-using Galvarex.Event;
 
 namespace Galvarex.Home
 {

@@ -1,11 +1,7 @@
 namespace Galvarex.Home {
-  using Ext.UnityGUI;
   using Galvarex.Adv;
   using Galvarex.Game;
   using Galvarex.MD;
-  using Galvarex.Sys.Bridge;
-  using Newtonsoft.Json.Linq;
-  using Obdanor.Data;
   using Obdanor.Feature;
   using SelbeDex;
   using System;
@@ -335,7 +331,7 @@ using SelbeDex.Json;
         default:
           break;
         case LibraryMainStoryKey: {
-          Game.CSound.PlaySE(CSound.ESE.SE_SYS_10_DECIDE_002);
+          Game.CSound.PlaySE(CSnddef.SE_OK);
           if (mMainStories.Count >= 2) {
             SetupPartSelect(mMainStories);
           } else {
@@ -347,7 +343,7 @@ using SelbeDex.Json;
           break;
 
         case LibraryCharacterStoryKey: {
-          Game.CSound.PlaySE(CSound.ESE.SE_SYS_10_DECIDE_002);
+          Game.CSound.PlaySE(CSnddef.SE_OK);
           if (mCharacterStories.Count >= 2) {
             SetupPartSelect(mCharacterStories);
           } else {
@@ -359,7 +355,7 @@ using SelbeDex.Json;
           break;
 
         case LibraryEventStoryKey: {
-          Game.CSound.PlaySE(CSound.ESE.SE_SYS_10_DECIDE_002);
+          Game.CSound.PlaySE(CSnddef.SE_OK);
           if (mEventStories.Count >= 2) {
             SetupPartSelect(mEventStories);
           } else {
@@ -377,7 +373,7 @@ using SelbeDex.Json;
     /// open.
     /// </summary>
     private void _OnBackButtonChapterToMain() {
-      Game.CSound.PlaySE(CSound.ESE.SE_SYS_11_CANCEL);
+      Game.CSound.PlaySE(CSnddef.SE_CANCEL);
       mCategorySelect.gameObject.SetActive(true);
       mChapterSelect.gameObject.SetActive(false);
       mOnBackButtons.Clear();
@@ -389,7 +385,7 @@ using SelbeDex.Json;
     /// relies on SetupStorySelect having pushed above it.
     /// </summary>
     private void _OnBackButtonStoryToChapter() {
-      Game.CSound.PlaySE(CSound.ESE.SE_SYS_11_CANCEL);
+      Game.CSound.PlaySE(CSnddef.SE_CANCEL);
       mChapterSelect.gameObject.SetActive(true);
       mStorySelect.gameObject.SetActive(false);
       mOnBackButtons.Pop();
@@ -502,7 +498,7 @@ using SelbeDex.Json;
     }
 
     private void _OnChapterButton(CButton btn) {
-      CSound.PlaySE(CSound.ESE.SE_SYS_10_DECIDE_002);
+      CSound.PlaySE(CSnddef.SE_OK);
       int index = btn.GetParamInt();
       mParent.SetupStorySelect(mPartData.mChapterDatas[index]);
     }
@@ -578,7 +574,7 @@ using SelbeDex.Json;
     }
 
     private void _OnStoryButton(CButton btn) {
-      Game.CSound.PlaySE(CSound.ESE.SE_SYS_10_DECIDE_002);
+      Game.CSound.PlaySE(CSnddef.SE_OK);
       // Runs on a static coroutine host, so playback continues while this screen is disabled.
       CoroutineHandler.StartStaticCoroutine(ToStoryView(mChapterData.mStoryDatas[btn.GetParamInt()].mScriptNames));
     }
@@ -629,10 +625,10 @@ using SelbeDex.Json;
         if (scriptNames[i].StartsWith("joining-")){
           // Drops the 8-character "joining-" prefix. For example, "joining-x" becomes "x".
           var a_properties = scriptNames[i].Substring(8);
-          Game.CSound.PlayBGM(CSound.EBgmLoop.LOOP,CSound.ESound.GC_CONNECT,0,true);
-          CAdv.SceneSettingCharaJoining(ProtoWork.Proc.CProcScene.Type.LIBRARY_STORY,a_properties, null);
+          Game.CSound.PlayBGM(0,"GC_CONNECT",0,true);
+          CAdv.SceneSettingCharaJoining(2100,a_properties, null);
         } else {
-          CAdv.SceneSetting(ProtoWork.Proc.CProcScene.Type.LIBRARY_STORY, true);
+          CAdv.SceneSetting(2100, true);
           // For non-joining scripts the loop waits for mSignal, which OnReturn sets.
           endModeIsJoin = true;
         }
@@ -670,7 +666,7 @@ using SelbeDex.Json;
         
         Game.CFade.FadeIn(new Color(0, 0, 0, 0), 0.5f);
       }
-      Game.CSound.PlayBGM(CSound.EBgmLoop.LOOP,CSound.ESound.BGM_SYS12_03_STORY_SELECT);
+      Game.CSound.PlayBGM(0,"BGM_SYS12_03_STORY_SELECT");
     }
 
     /// <summary>

@@ -11,7 +11,6 @@ using Galvarex.Game;
 using Galvarex.MD;
 using Galvarex.Network;
 using SelbeDex;
-using SelbeDex.SE;
 using JsonNode = SelbeDex.Json.JsonNode;
 
 namespace Galvarex.Home

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Obdanor.Feature;
 using SelbeDex;
-using SelbeDex.UI;
 using DG.Tweening;
 using Galvarex.Game;
 using Galvarex.MD;

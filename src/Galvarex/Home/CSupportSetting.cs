@@ -1,7 +1,7 @@
 using System;
 using Galvarex.Game;
-using Galvarex.Game.CCharacters;
-using Galvarex.Game.CFragments;
+using static Galvarex.Game.CCharacters;
+using static Galvarex.Game.CFragments;
 using SelbeDex;
 using SelbeDex.Json;
 

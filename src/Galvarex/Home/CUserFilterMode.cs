@@ -11,7 +11,7 @@ namespace Galvarex.Home
 	/// </summary>
 	public class CUserFilterMode
 	{
-		[SerializeField]
+		[System.Serializable]
 		public struct Data
 		{
 			public int rarity;

@@ -8,7 +8,7 @@ namespace Galvarex.Home
     public class CUserRegistrationInfo
     {
         // データ構造
-        [SerializeField]
+        [System.Serializable]
         public struct Data
         {
             public string passwd;

@@ -11,7 +11,7 @@ namespace Galvarex.Home
 	/// </summary>
 	public class CUserSortMode
 	{
-		[SerializeField]
+		[System.Serializable]
 		public struct Data
 		{
 			public string method;

@@ -52,7 +52,7 @@ namespace Galvarex.Home
         {
             if (enableSe)
             {
-                Game.CSound.PlaySE(Game.CSound.eSE.Open);
+                Game.CSound.PlaySE(CSnddef.SE_OPEN);
             }
             mAnimation.PlayOut();
             mSequence = Sequence.Out;

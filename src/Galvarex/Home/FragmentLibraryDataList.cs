@@ -15,7 +15,7 @@ namespace Galvarex.Home
 		/// state difference decides before the method does.
 		/// </summary>
 		public int Compare(IGalvarexSortable a, IGalvarexSortable b) {
-			int order = mOrder == CSortOrderButton.Order.Increment ? 1 : -1;
+			int order = mOrder == CSortOrderButton.Order.Ascend ? 1 : -1;
 
 			FragmentLibraryData aa = a as FragmentLibraryData;
 			FragmentLibraryData bb = b as FragmentLibraryData;
@@ -26,7 +26,7 @@ namespace Galvarex.Home
 				result = 1;
 			} else if (bb.mState == CLibraryBase.ContentState.Disable && mSortMethod != CSortDialog.Method.ID) {
 				result = -1;
-			} else if (mSortMethod == CSortDialog.Method.None || mSortMethod == CSortDialog.Method.Get) {
+			} else if (mSortMethod == CSortDialog.Method.Unassign || mSortMethod == CSortDialog.Method.Get) {
 				result = aa.mState - bb.mState;
 			}
 

@@ -12,7 +12,7 @@ namespace Galvarex.Home
 	{
 		public int Compare(IGalvarexSortable a, IGalvarexSortable b)
 		{
-			int num = (this.mOrder == CSortOrderButton.Order.Ascending) ? 1 : -1;
+			int num = (this.mOrder == CSortOrderButton.Order.Ascend) ? 1 : -1;
 			CFriendData cfriendData = (CFriendData)a;
 			CFriendData cfriendData2 = (CFriendData)b;
 			// In support mode, a higher mAdmin comes first and friends come before others, before

@@ -43,7 +43,7 @@ namespace Galvarex.Home
 
         public static CGachaResult Create(CGachaMenu menu, List<CGachaPrize> prizes, Transform root)
         {
-            CSound.PlaySE((int)CSound.ESEID.UI_Gacha_Open);
+            CSound.PlaySE(CSnddef.SE_OPEN);
 
             CGachaResult script = CResource.LoadPrefab(
               "Gacha_Result_List.prefab",
@@ -237,7 +237,7 @@ namespace Galvarex.Home
 
             // Characters and fragments only get a detail button when they have a possession ID.
             // Entries without one have nothing to look up.
-            if (mPrizes[index].mType == CGachaPrize.Type.Character && !string.IsNullOrEmpty(mPrizes[index].mPossessionID))
+            if (mPrizes[index].mType == CGachaPrize.Type.Chara && !string.IsNullOrEmpty(mPrizes[index].mPossessionID))
             {
                 var button_obj = icon.transform.Find("Image").gameObject;
                 var button = button_obj.GetComponent<Button>();
@@ -313,7 +313,7 @@ namespace Galvarex.Home
         private void _OnOk(CButton btn)
         {
             mRestart = false;
-            CSound.PlaySE((int)CSound.ESEID.UI_OK);
+            CSound.PlaySE(CSnddef.SE_OK);
             mEndStatus = true;
             mTutorialCursor?.Deactivate();
         }
@@ -326,7 +326,7 @@ namespace Galvarex.Home
             {
                 return;
             }
-            CSound.PlaySE((int)CSound.ESEID.UI_OK);
+            CSound.PlaySE(CSnddef.SE_OK);
 
             CCharacterDetail.SetCharacter(character);
             CHomeMode.AddSubMode(CHomeMode.EMode.CharacterDetail, () => { }, null, () => { });
@@ -341,7 +341,7 @@ namespace Galvarex.Home
             {
                 return;
             }
-            CSound.PlaySE((int)CSound.ESEID.UI_OK);
+            CSound.PlaySE(CSnddef.SE_OK);
 
             CFragmentDetail.SetFragment(fragment);
             CHomeMode.AddSubMode(CHomeMode.EMode.FragmentDetail, () => { }, null, () => { });
@@ -384,7 +384,7 @@ namespace Galvarex.Home
             {
                 return;
             }
-            CSound.PlaySE((int)CSound.ESEID.UI_OK);
+            CSound.PlaySE(CSnddef.SE_OK);
 
             mConfirmActive = true;
             StartCoroutine(Confirm());
@@ -567,7 +567,7 @@ namespace Galvarex.Home
             mVfxNode?.gameObject.SetActive(true);
 
             // SE
-            CSound.PlaySE((int)CSound.ESEID.SE_1206_new_gacha16);
+            CSound.PlaySE("SE_1206_new_gacha16");
 
             // Starting the clock 2.5 s back puts the first frame at cycle time 2.5, the middle of
             // the fade-out. The character layer is already hidden and the item layer fully shown,
@@ -690,7 +690,7 @@ namespace Galvarex.Home
             mVfxNode?.gameObject.SetActive(true);
 
             // SE
-            CSound.PlaySE((int)CSound.ESEID.SE_1206_new_gacha16);
+            CSound.PlaySE("SE_1206_new_gacha16");
 
             // Uses the same 2.5 s head start and 5 s cycle as CGachaResultIconChange, so both
             // animations stay in step.

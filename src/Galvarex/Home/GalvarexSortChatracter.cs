@@ -1,5 +1,6 @@
 using SelbeDex;
 using Galvarex.Game;
+using Galvarex.MD;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,8 +18,8 @@ namespace Galvarex.Home
 		CSortOrderButton.Order mOrder;
 		public int Compare(Type a, Type b)
 		{
-			bool reverseSwitch = mOrder == CSortOrderButton.Order.Down;
-			// The item Compare is negated unless the order is Down.
+			bool reverseSwitch = mOrder == CSortOrderButton.Order.Ascend;
+			// The item Compare is negated unless the order is Ascend.
 			int rev = reverseSwitch ? 1 : -1;
 			int comp = a.Compare(mSortMethod, b);
 

@@ -5,7 +5,6 @@ namespace Galvarex.MD
 	using System;
 	using System.Collections.Generic;
 	using SelbeDex;
-	using ExEnum;
 
 	/****************************/
 	/*  イベント更新頻度データ  */

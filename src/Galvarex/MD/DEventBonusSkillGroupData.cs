@@ -3,7 +3,6 @@ namespace Galvarex.MD
 	using UnityEngine;
 	using SelbeDex.Json;
 	using SelbeDex;
-	using ExEnum;
 
 	/************************************************/
 	/*  イベント ボーナス効果グループデータ         */

@@ -4,7 +4,6 @@ namespace Galvarex.MD
 	using SelbeDex.Json;
 	using System.Collections.Generic;
 	using SelbeDex;
-	using ExEnum;
 
 	/**********************/
 	/*  イベント母データ  */

@@ -1,4 +1,3 @@
-using CjsUtility;
 using System;
 using System.Collections.Generic;
 using SelbeDex.Json;

@@ -1,4 +1,3 @@
-using CjsUtility;
 using System.Collections.Generic;
 using UnityEngine;
 using SelbeDex.Json;

@@ -1,4 +1,3 @@
-using CjsUtility;
 using UnityEngine;
 
 namespace Galvarex.MD

@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using DG.DemiLib;
-using DG.DemiLib.Json;
-using DG.DemiLib.External;
 using SelbeDex;
 using SelbeDex.Json;
 

@@ -1,9 +1,6 @@
 namespace Galvarex.MD
 {
 using System.Collections.Generic;
-using DG.DemiLib;
-using DG.DemiLib.Json;
-using DG.DemiLib.External;
 using SelbeDex;
 using SelbeDex.Json;
 

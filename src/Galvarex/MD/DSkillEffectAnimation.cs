@@ -1,5 +1,5 @@
-using SpreadSheet;
 using SelbeDex.Json;
+using _jsonNodeCtr = SelbeDex.CJsonNodeCtr;
 
 namespace Galvarex.MD
 {
@@ -53,8 +53,6 @@ namespace Galvarex.MD
         /// </summary>
         private DSkillEffectAnimationData DataInit( JsonNode i_JsonNode )
         {
-            // The same shared reader is used for both fields below.
-            var _jsonNodeCtr = SelbeDex.CJsonNodeCtr; // Static
             // Data
             DSkillEffectAnimationData t_Node	= new DSkillEffectAnimationData();
             // Base Load

@@ -1,5 +1,5 @@
-using SpreadSheet;
 using SelbeDex.Json;
+using _jsonNodeCtr = SelbeDex.CJsonNodeCtr;
 
 namespace Galvarex.MD
 {
@@ -40,8 +40,6 @@ namespace Galvarex.MD
         /// </summary>
         private DSkillEffectDetailData DataInit( JsonNode i_JsonNode )
         {
-            // The same shared reader is used for every field read below.
-            var _jsonNodeCtr = SelbeDex.CJsonNodeCtr; // Static
             // Data
             DSkillEffectDetailData t_Node	= new DSkillEffectDetailData();
             // Base Load

@@ -1,5 +1,5 @@
-using SpreadSheet;
 using SelbeDex.Json;
+using _jsonNodeCtr = SelbeDex.CJsonNodeCtr;
 
 namespace Galvarex.MD
 {
@@ -74,8 +74,6 @@ namespace Galvarex.MD
         /// </summary>
         private DSkillEffectDetailListData DataInit( JsonNode i_JsonNode )
         {
-            // The same shared reader is used for every field below.
-            var _jsonNodeCtr = SelbeDex.CJsonNodeCtr; // Static
             // Data
             DSkillEffectDetailListData t_Node	= new DSkillEffectDetailListData();
             // Base Load

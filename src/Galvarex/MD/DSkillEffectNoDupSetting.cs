@@ -1,5 +1,5 @@
-using SpreadSheet;
 using SelbeDex.Json;
+using _jsonNodeCtr = SelbeDex.CJsonNodeCtr;
 
 namespace Galvarex.MD
 {
@@ -52,8 +52,6 @@ namespace Galvarex.MD
         /// </summary>
         private DSkillEffectNoDupSettingData DataInit( JsonNode i_JsonNode )
         {
-            // The same shared reader is used for both fields below.
-            var _jsonNodeCtr = SelbeDex.CJsonNodeCtr; // Static
             // Data
             DSkillEffectNoDupSettingData t_Node	= new DSkillEffectNoDupSettingData();
             // Base Load

@@ -1,5 +1,5 @@
-using SpreadSheet;
 using SelbeDex.Json;
+using _jsonNodeCtr = SelbeDex.CJsonNodeCtr;
 
 namespace Galvarex.MD
 {
@@ -79,9 +79,6 @@ namespace Galvarex.MD
         /// </summary>
         private DSkillKillerEffectSettingData DataInit( JsonNode i_JsonNode )
         {
-            // The same shared reader is used for the top-level fields and for each condition
-            // entry.
-            var _jsonNodeCtr = SelbeDex.CJsonNodeCtr; // Static
             // Data
             DSkillKillerEffectSettingData t_Node	= new DSkillKillerEffectSettingData();
             // Base Load

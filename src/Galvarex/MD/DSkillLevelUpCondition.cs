@@ -1,5 +1,5 @@
-using SpreadSheet;
 using SelbeDex.Json;
+using _jsonNodeCtr = SelbeDex.CJsonNodeCtr;
 
 namespace Galvarex.MD
 {
@@ -87,8 +87,6 @@ namespace Galvarex.MD
         /// </summary>
         private DSkillLevelUpConditionData DataInit( JsonNode i_JsonNode )
         {
-            // The same shared reader is used for the threshold and for every condition row.
-            var _jsonNodeCtr = SelbeDex.CJsonNodeCtr; // Static
             // Data
             DSkillLevelUpConditionData t_Node	= new DSkillLevelUpConditionData();
             // Base Load

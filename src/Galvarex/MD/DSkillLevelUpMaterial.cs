@@ -1,5 +1,5 @@
-using SpreadSheet;
 using SelbeDex.Json;
+using _jsonNodeCtr = SelbeDex.CJsonNodeCtr;
 
 namespace Galvarex.MD
 {
@@ -66,8 +66,6 @@ namespace Galvarex.MD
         /// </summary>
         private DSkillLevelUpMaterialData DataInit( JsonNode i_JsonNode )
         {
-            // The same shared reader is used for the material list and for the EP value.
-            var _jsonNodeCtr = SelbeDex.CJsonNodeCtr; // Static
             // Data
             DSkillLevelUpMaterialData t_Node	= new DSkillLevelUpMaterialData();
             // Base Load

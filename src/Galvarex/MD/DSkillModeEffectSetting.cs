@@ -1,5 +1,5 @@
-using SpreadSheet;
 using SelbeDex.Json;
+using _jsonNodeCtr = SelbeDex.CJsonNodeCtr;
 
 namespace Galvarex.MD
 {
@@ -71,8 +71,6 @@ namespace Galvarex.MD
         /// </summary>
         private DSkillModeEffectSettingData DataInit( JsonNode i_JsonNode )
         {
-            // The same shared reader is used for the mode ID and for each effect entry.
-            var _jsonNodeCtr = SelbeDex.CJsonNodeCtr; // Static
             // Data
             DSkillModeEffectSettingData t_Node	= new DSkillModeEffectSettingData();
             // Base Load

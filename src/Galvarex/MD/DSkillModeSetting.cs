@@ -1,5 +1,5 @@
-using SpreadSheet;
 using SelbeDex.Json;
+using _jsonNodeCtr = SelbeDex.CJsonNodeCtr;
 
 namespace Galvarex.MD
 {
@@ -61,8 +61,6 @@ namespace Galvarex.MD
         /// </summary>
         private DSkillModeSettingData DataInit( JsonNode i_JsonNode )
         {
-            // The same shared reader is used for the four display fields below.
-            var _jsonNodeCtr = SelbeDex.CJsonNodeCtr; // Static
             // Data
             DSkillModeSettingData t_Node	= new DSkillModeSettingData();
             // Base Load

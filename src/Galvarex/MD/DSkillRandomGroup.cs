@@ -1,5 +1,5 @@
-using SpreadSheet;
 using SelbeDex.Json;
+using _jsonNodeCtr = SelbeDex.CJsonNodeCtr;
 
 namespace Galvarex.MD
 {
@@ -162,8 +162,6 @@ namespace Galvarex.MD
         /// </summary>
         private DSkillRandomGroupData DataInit( JsonNode i_JsonNode )
         {
-            // The same shared reader is used for every field below.
-            var _jsonNodeCtr = SelbeDex.CJsonNodeCtr; // Static
             // Data
             DSkillRandomGroupData t_Node	= new DSkillRandomGroupData();
             // Base Load

@@ -1,4 +1,3 @@
-using SpreadSheet;
 
 namespace Galvarex.MD
 {

@@ -1,5 +1,5 @@
-using SpreadSheet;
 using SelbeDex.Json;
+using _jsonNodeCtr = SelbeDex.CJsonNodeCtr;
 
 namespace Galvarex.MD
 {
@@ -86,8 +86,6 @@ namespace Galvarex.MD
         /// </summary>
         private DSkillTrgEffConditionData DataInit( JsonNode i_JsonNode )
         {
-            // The same shared reader is used for the header fields and for each condition entry.
-            var _jsonNodeCtr = SelbeDex.CJsonNodeCtr; // Static
             // Data
             DSkillTrgEffConditionData t_Node	= new DSkillTrgEffConditionData();
             // Base Load

@@ -16,6 +16,14 @@ namespace Galvarex.MD
 	public class DTutorial : CMasterRoot
 	{
 		public static DTutorial m_Instance = new DTutorial();
+
+		/// <summary>
+		/// チュートリアルカーソルの番号 (CTutorial のカーソル枠 0～4)
+		/// </summary>
+		public enum ETutorial
+		{
+			BattleStart,	// 出撃ボタン
+		}
 		
 		private Dictionary<string, DTutorialData> m_Data = new Dictionary<string, DTutorialData>();
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using Galvarex.Network;
 using SelbeDex.Json;

@@ -1,5 +1,4 @@
 using Galvarex;
-using Galvarex.IZ;
 using System;
 using System.Collections.Generic;
 using SelbeDex.Json;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine.Networking;
 using System;
 using UnityEngine;
-using st;
 using Galvarex.Game;
 using Galvarex.Battle;
 using Galvarex.Network;

@@ -169,7 +169,7 @@ namespace Galvarex.Network
 		/// page sets loop, which shows the dialog again, so the player cannot leave that case
 		/// except by a button that ends the loop.
 		/// </summary>
-		private IEnumerator	ErrorDialog(WebRequest.CompleteParam i_CompParam, string i_ErrorStr, string i_ErrorTitle, int informationLevel, string errorCode, ENetworkErrorBahaviour button1, ENetworkErrorBahaviour button2, string url)
+		private IEnumerator	ErrorDialog(WebRequest.CompleteParam i_CompParam, string i_ErrorStr, string i_ErrorTitle, int informationLevel, string errorCode, ENetworkErrorBahaviour button1 = ENetworkErrorBahaviour.Ok, ENetworkErrorBahaviour button2 = ENetworkErrorBahaviour.None, string url = "")
 		{
 			ENetworkErrorBahaviour result = ENetworkErrorBahaviour.None;
 			bool loop = false;
@@ -822,7 +822,7 @@ namespace Galvarex.Network
 
 		public static STACK_WEBREQ	ReqApiPlayerSets(
 			string	i_Name, int i_Sex,
-			string i_Message, string i_BirthDay, string i_PaymentBirthDay, bool i_bErrDialogBackBtn = false)
+			string i_Message, string i_BirthDay, string i_PaymentBirthDay = "", bool i_bErrDialogBackBtn = false)
 		{
 			if( m_Instance )
 			{

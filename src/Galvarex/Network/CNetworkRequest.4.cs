@@ -1,14 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Cinemachine;
 using Galvarex;
-using Galvarex.Sequence;
 using SelbeDex;
 using Galvarex.MD;
 using Galvarex.Battle;
 using Galvarex.Battle.Result;
-using Galvarex.Utility;
 using Galvarex.Unit;
 using Galvarex.Home;
 using Galvarex.Game;
@@ -492,7 +489,7 @@ public partial class CNetworkRequest : MonoBehaviour
 		Param["waves"] = WaveList;
 
 		List<object> CharacterList = new List<object>();
-		foreach (var Ally in CUnitManager.m_Instance.m_AllyUnits)
+		foreach (CAllyUnit Ally in CUnitManager.m_Instance.m_AllyUnits)
 		{ // foreach
 			if (Ally == null)
 			{ // 該当フォーメーション番目にキャラがいない場合。

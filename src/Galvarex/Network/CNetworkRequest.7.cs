@@ -4,12 +4,9 @@ using UnityEngine.Networking;
 using System;
 using UnityEngine;
 using Galvarex.Game;
-using Galvarex.StateTransition;
 using Galvarex.MD;
-using Galvarex.Grow;
 using Galvarex.Home;
 using DeviceKit;
-using Galvarex.UI;
 using SelbeDex.Json;
 
 namespace Galvarex.Network

@@ -1,4 +1,3 @@
-using Cysharp.Threading.Tasks;
 using DeviceKit;
 using Galvarex.Game;
 
@@ -241,9 +240,9 @@ namespace Galvarex.Network
 			}
 			return l_Req;
 		}
-		STACK_WEBREQ AddWebRequest( ResponseFunc _ResponseFunc, WebParam _param, WebRequest.CompleteCallback _completeCallBack = null, System.Action<WebRequestHandler> _getProgressCallback = null, bool drawConnect = true )
+		STACK_WEBREQ AddWebRequest( ResponseFunc _ResponseFunc, WebParam _param, WebRequest.CompleteCallback _completeCallBack = null, System.Action<WebRequestHandler> _getProgressCallback = null, bool i_bDrawConnect = true )
 		{
-			STACK_WEBREQ l_Req = new STACK_WEBREQ( _ResponseFunc, (ResponseFuncText)null, (ResponseFuncEmpty)null, _param, _completeCallBack, _getProgressCallback, drawConnect );
+			STACK_WEBREQ l_Req = new STACK_WEBREQ( _ResponseFunc, (ResponseFuncText)null, (ResponseFuncEmpty)null, _param, _completeCallBack, _getProgressCallback, i_bDrawConnect );
 			m_StackWebRequest.Add( l_Req );
 			if( m_StackWebRequest.Count == 1 && m_Mode == 0 )
 			{
@@ -454,11 +453,6 @@ namespace Galvarex.Network
 			{
 				CFile.Remove( CFile.EAccessType.Persisten, PlayerInfoSaveFileName );
 			}
-		}
-		public class CPlayerInfoSaveData
-		{
-			public string m_ShortID;
-			public bool m_bNameSetting	= false;
 		}
 		// プレーヤーID読み込み
 		public static CPlayerInfoSaveData LoadPlayerInfo()

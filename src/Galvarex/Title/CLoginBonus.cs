@@ -294,7 +294,7 @@ namespace Galvarex.Title
             if (!mHandleButtonSkip)
             {
                 mHandleButtonSkip = true;
-                CSound.PlaySE(CSoundEffectID.POSITIVE_UI);
+                CSound.PlaySE(CSnddef.SE_OK);
             }
         }
 
@@ -501,8 +501,8 @@ namespace Galvarex.Title
                 CMissionNotifyManager.Active();
             }
 
-            CSound.PlayBGM(CSoundBGMID.TITLE, CSound.CueSheetType.HOME);
-            CHomeTop.SceneSetting(CHome.TransType.PopUp);
+            CSound.PlayBGM(0, CSnddef.BGM_TITLE);
+            CHomeTop.SceneSetting();
         }
 
         /// <summary>
@@ -617,7 +617,7 @@ namespace Galvarex.Title
             }
             
             CRewardItemBox itembox = root.Find("Icon_Item_160x160").gameObject.GetComponent<CRewardItemBox>();
-            CSound.PlaySE(CSoundEffectID.LOGIN_CELEBRATE);
+            CSound.PlaySE(CSnddef.SE_REWARD);
             itembox?.PlayGet();
 
             yield return new WaitForSeconds(0.3f);
@@ -686,7 +686,7 @@ namespace Galvarex.Title
 
         private IEnumerator TaskLoginBonusCutin()
         {
-            CSound.PlaySE(CSoundEffectID.LOGIN_TITLE);
+            CSound.PlaySE(CSnddef.SE_OPEN);
             mCutin?.SetActive(true);
             yield return new WaitForSeconds(2.0f);
         }
@@ -875,7 +875,7 @@ namespace Galvarex.Title
         private void _SetIcon(CRewardItemBox itemBox, (DItemRewardData, long) rewardData, string wrapid, LoginBonusData.BonusState state)
         {
             // Any state other than NotYet is drawn as Got.
-            CRewardItemBox.State iconState = state == LoginBonusData.BonusState.NotYet ? CRewardItemBox.State.NotYet : CRewardItemBox.State.Got;
+            CRewardItemBox.State iconState = state == LoginBonusData.BonusState.NotYet ? CRewardItemBox.State.Opened : CRewardItemBox.State.Got;
             // A wrap image ID replaces the actual reward art with a thumbnail.
             if (string.IsNullOrEmpty(wrapid))
             {
@@ -883,19 +883,19 @@ namespace Galvarex.Title
                 {
                     case DItemRewardData.RewardType.Item:
                         OpenItemIconAssetBundle(DItemSetting.GetData(rewardData.Item1.m_sItemID));
-                        itemBox.InitItem(iconState, rewardData.Item1.m_sItemID, rewardData.Item2);
+                        itemBox.InitItem(iconState, rewardData.Item1.m_sItemID, rewardData.Item2, 0);
                         break;
                     case DItemRewardData.RewardType.Character:
                         OpenCharacterImageAssetBundle(DCharacter.GetData(rewardData.Item1.m_sCharaID), 0);
-                        itemBox.InitCharacter(iconState, rewardData.Item1.m_sCharaID, 0, 0);
+                        itemBox.InitCharacter(iconState, rewardData.Item1.m_sCharaID, 0, 0, false, false);
                         break;
                     case DItemRewardData.RewardType.Fragment:
                         OpenFragmentImageAssetBundle(DFragment.GetData(rewardData.Item1.m_sFragmentID));
-                        itemBox.InitFragment(iconState, rewardData.Item1.m_sFragmentID, false, true, true, rewardData.Item2);
+                        itemBox.InitFragment(iconState, rewardData.Item1.m_sFragmentID, false, true, true, rewardData.Item2, 0);
                         break;
                     case DItemRewardData.RewardType.IllusionStone:
                         OpenIllusionStoneAssetBundle(DItemIllusionStone.GetData(rewardData.Item1.m_sIllsStnID));
-                        itemBox.InitStone(iconState, rewardData.Item1.m_sIllsStnID, rewardData.Item2);
+                        itemBox.InitStone(iconState, rewardData.Item1.m_sIllsStnID, rewardData.Item2, 0);
                         break;
                 }
             }
@@ -1518,7 +1518,7 @@ namespace Galvarex.Title
             if (target)
             {
                 target.gameObject.GetComponent<CRewardItemBox>()?.PlayNext();
-                CSound.PlaySE(CSoundEffectID.LOGIN_NEXT_APP);
+                CSound.PlaySE(CSnddef.SE_SELECT);
             }
 
             // Turns on taps for every slot from the next reward until a slot is missing. Each tap

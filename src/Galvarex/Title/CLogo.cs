@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using SelbeDex;
-using SelbeDex.UtDefine;
+using static SelbeDex.UtDefine;
 using Galvarex.Game;
 
 namespace Galvarex.Title
@@ -38,6 +38,7 @@ namespace Galvarex.Title
             Attention_FadeOut,
             VELVOTOR_AnimePlay,
             TORVATRA_AnimePlay,
+            End,
         };
 
         Seq m_Seq;
@@ -152,9 +153,9 @@ namespace Galvarex.Title
                         m_Wait += speed;
                         if (m_Wait > 60f)
                         {
-                            // Called every frame after the limit is reached, because no state
-                            // follows this one.
+                            // The mode change is asked once; the logo waits in End until its scene is unloaded.
                             CScene.SetMode("OpMovie");
+                            m_Seq = Seq.End;
                         }
                     }
                     break;

@@ -29,7 +29,7 @@ namespace Galvarex.Title
         {
             // Movie volume is the master BGM volume times the option BGM volume. The end callback
             // moves on when playback finishes.
-            GameObject movie = CMovie.PlayUI("Movie/opening.usm", m_PlayTans, CSound.GetMasterVolumeBGM() * CSound.GetOptionVolumeBGM(), false, null, () =>
+            long movie = CMovie.PlayUI("Movie/opening.usm", m_PlayTans, CSound.GetMasterVolumeBGM() * CSound.GetOptionVolumeBGM(), false, null, () =>
             {
                 SetEnd();
             });

@@ -5,9 +5,7 @@ using Galvarex.Game;
 using Galvarex.Home;
 using Galvarex.MD;
 using Galvarex.Network;
-using Galvarex.Sound;
 using Galvarex.Title;
-using Galvarex.UI;
 using SelbeDex;
 using System.Collections;
 using TMPro;
@@ -318,7 +316,7 @@ namespace Galvarex.Title {
 			case ESeq.ContinueLoad:
 				// The dialog is polled each frame. The state holds until Yes or No is chosen; any
 				// other value keeps waiting.
-				if(m_Dialog.m_SelectBtn == (int)CDialog.ESelectBtn.Yes){
+				if(m_Dialog.m_SelectBtn == CDialog.BTN_OK){
 					// コンティニューロード
 					m_GotoBattle = true;
 					CGameWork.LoadContinueData(false);
@@ -330,7 +328,7 @@ namespace Galvarex.Title {
 					} else {
 						m_Seq = ESeq.ContinueLoadCallLogBo;
 					}
-				}else if(m_Dialog.m_SelectBtn == (int)CDialog.ESelectBtn.No){
+				}else if(m_Dialog.m_SelectBtn == CDialog.BTN_CANCEL){
 					// ファイルを削除して、通信に入る
 					m_GotoBattle = false;
 					// The battle result save file is removed together with the continue data, so a
@@ -464,7 +462,7 @@ namespace Galvarex.Title {
 				// A press during a request is dropped, so UserCheck never starts while a request
 				// is running.
 				if(CNetworkRequest.isStatusConnecting) return;
-				CSound.PlaySE((int)ESE.ID.MENU_DESIDE);
+				CSound.PlaySE(CSnddef.SE_OK);
 				WebRequest.ResetDateline();
 
 				//Touchでスリープしないようにする
@@ -478,16 +476,16 @@ namespace Galvarex.Title {
 				m_Seq = ESeq.UserCheck;
 				break;
 			case MenuBtnKey:
-				CSound.PlaySE((int)ESE.ID.MENU_CONFIRM);
+				CSound.PlaySE(CSnddef.SE_OK);
 				m_MenuObj.SetActive(true);
 				break;
 			case CoopBtnKey:
 				WebRequest.ResetDateline();
-				CSound.PlaySE((int)ESE.ID.MENU_CONFIRM);
+				CSound.PlaySE(CSnddef.SE_OK);
 				CDeviceRecover.SceneSetting();
 				break;
 			case CacheClearBtnKey:
-				CSound.PlaySE((int)ESE.ID.MENU_CONFIRM);
+				CSound.PlaySE(CSnddef.SE_OK);
 				CScene.AddTask("CacheClear", null);
 				break;
 			}
@@ -638,15 +636,15 @@ namespace Galvarex.Title {
 			switch(i_Btn.m_Key) {
 			case Menu_TwitterBtnKey:	// ツイッター
 				CSystem.OpenURL(DConstDef.GetString("twitter_url", ""));
-				CSound.PlaySE((int)ESE.ID.MENU_CONFIRM);
+				CSound.PlaySE(CSnddef.SE_OK);
 				break;
 			case Menu_OfficialHPBtnKey:	// 公式HP
 				CSystem.OpenURL(DConstDef.GetString("official_url", ""));
-				CSound.PlaySE((int)ESE.ID.MENU_CONFIRM);
+				CSound.PlaySE(CSnddef.SE_OK);
 				break;
 			case Menu_InquiryBtnKey:	// お問い合わせ
 				CHelpMainMenu.LaunchInquiryMail();
-				CSound.PlaySE((int)ESE.ID.MENU_CONFIRM);
+				CSound.PlaySE(CSnddef.SE_OK);
 				break;
 			case Menu_CloseBtnKey:		// ウィンドウを閉じる
 				m_MenuObj.SetActive(false);
@@ -847,7 +845,7 @@ namespace Galvarex.Title {
 			// tutorial list. Only this path sets m_bTutorialSkip. Any value other than 5 or 6 ends
 			// with nothing done.
 			if(dlg.m_SelectBtn == 5) {
-				CSound.PlaySE((int)ESE.ID.MENU_CONFIRM);
+				CSound.PlaySE(CSnddef.SE_OK);
 				//スキップ
 				yield return new WaitWhile(() => {
 					return CNetworkRequest.isStatusConnecting;

@@ -147,19 +147,19 @@ namespace Galvarex.Title
             {
                 case DItemRewardData.RewardType.Item:                       // アイテム
                     this.mResourceManager.OpenItemIconAssetBundle(DItemSetting.GetData(bonus.Item1.m_sItemID));
-                    item.InitItem(CRewardItemBox.State.Opened, bonus.Item1.m_sItemID, bonus.Item2);
+                    item.InitItem(CRewardItemBox.State.Opened, bonus.Item1.m_sItemID, bonus.Item2, 0);
                     break;
                 case DItemRewardData.RewardType.Character:                  // キャラクター
                     this.mResourceManager.OpenCharacterImageAssetBundle(DCharacter.GetData(bonus.Item1.m_sCharaID), 0);
-                    item.InitCharacter(CRewardItemBox.State.Opened, bonus.Item1.m_sCharaID, 0, 0, false);
+                    item.InitCharacter(CRewardItemBox.State.Opened, bonus.Item1.m_sCharaID, 0, 0, false, false);
                     break;
                 case DItemRewardData.RewardType.Fragment:                   // フラグメント
                     this.mResourceManager.OpenFragmentImageAssetBundle(DFragment.GetData(bonus.Item1.m_sFragmentID));
-                    item.InitFragment(CRewardItemBox.State.Opened, bonus.Item1.m_sFragmentID, false, false, false, bonus.Item2);
+                    item.InitFragment(CRewardItemBox.State.Opened, bonus.Item1.m_sFragmentID, false, false, false, bonus.Item2, 0);
                     break;
                 case DItemRewardData.RewardType.IllusionStone:              // 幻影石
                     this.mResourceManager.OpenIllusionStoneAssetBundle(DItemIllusionStone.GetData(bonus.Item1.m_sIllsStnID));
-                    item.InitStone(CRewardItemBox.State.Opened, bonus.Item1.m_sIllsStnID, bonus.Item2);
+                    item.InitStone(CRewardItemBox.State.Opened, bonus.Item1.m_sIllsStnID, bonus.Item2, 0);
                     break;
                 case DItemRewardData.RewardType.ParameterBonus:             // パラメータ一時効果
                     break;

@@ -196,7 +196,7 @@ namespace Galvarex.Title
 					// has been set before it is read.
 					if (!WebRequest.isStatusConnecting && !CScene.IsExist("TermsOfService"))
 					{
-						if (CTermsOfService.m_Result == CTermsOfService.Result.OK)
+						if (CTermsOfService.m_Result == CTermsOfService.Result.Agree)
 						{
 							WebRequest.ReqApiStart(WebRequest.nowServerUrl, WebRequest.nowServerAuthKeySuffix);
 							m_Seq = Seq.TORVATRA_NetworkStart;
@@ -458,7 +458,7 @@ namespace Galvarex.Title
 								Galvarex.Game.CBtnTapNg.Set(true);
 								m_Seq = Seq.PlayerGet;
 
-								Galvarex.Game.CSound.PlaySE(Galvarex.Game.CSound.ENo.SE_BtnOK, false);
+								Galvarex.Game.CSound.PlaySE(Galvarex.Game.CSnddef.SE_OK, false);
 							});
 
 							m_RegSeq = RegSeq.SetsDialog;
@@ -551,7 +551,7 @@ namespace Galvarex.Title
 						}
 						m_DecisionName = l_Text;
 
-						Galvarex.Game.CSound.PlaySE(Galvarex.Game.CSound.ENo.SE_BtnOK, false);
+						Galvarex.Game.CSound.PlaySE(Galvarex.Game.CSnddef.SE_OK, false);
 
 						WebRequest.ReqApiPlayerSets(m_DecisionName, m_DecisionSex, "", "", "", true);
 						m_RegSeq = RegSeq.PlayerSets;
@@ -559,11 +559,11 @@ namespace Galvarex.Title
 					break;
 				case "PlayerMaleBtnKey":
 					SexSetting(0);
-					Galvarex.Game.CSound.PlaySE(Galvarex.Game.CSound.ENo.SE_BtnOK, false);
+					Galvarex.Game.CSound.PlaySE(Galvarex.Game.CSnddef.SE_OK, false);
 					break;
 				case "PlayerFemaleBtnKey":
 					SexSetting(1);
-					Galvarex.Game.CSound.PlaySE(Galvarex.Game.CSound.ENo.SE_BtnOK, false);
+					Galvarex.Game.CSound.PlaySE(Galvarex.Game.CSnddef.SE_OK, false);
 					break;
 			}
 		}

@@ -20,7 +20,7 @@ namespace Galvarex.Title
 		/// The progress and index must be in range for mLoginBonus and its mRewardData, or the
 		/// indexer throws.
 		/// </summary>
-		public string GetBonusNameForDisplay(int progress, int index)
+		public string GetBonusNameForDisplay(int progress, int index = 0)
 		{
 			DItemRewardData   cell = mLoginBonus[progress].mRewardData[index].Item1;
 			return "<font=\"D_FOT-NewRodinProN-DB SDF_log\" material=\"D_FOT-NewRodinProN-DB SDF_Outline_Navy05_log\"> " + cell.GetNameAndDetail(out _) + " ×" + CString.ChangeCommaNumberL(mLoginBonus[progress].mRewardData[index].Item2) + " </font>";

@@ -7,10 +7,9 @@ using Galvarex.Battle.UI;
 using Galvarex.Game;
 using Galvarex.MD;
 using Galvarex.Unit;
-using Valvatro.Addressable;
 using Spine;
 using Spine.Unity;
-using SelbeDex.UtDefine;
+using static SelbeDex.UtDefine;
 using UnityEngine;
 using UnityEngine.Events;
 using SelbeDex.Json;
@@ -408,7 +407,7 @@ namespace Galvarex.Unit
             }));
         }
 
-        protected bool LoadSpine(string i_Path, Transform i_Parent, EAssetBundleType i_Type)
+        protected bool LoadSpine(string i_Path, Transform i_Parent, EAssetBundleType i_Type = EAssetBundleType.Character)
         {
             m_Spine = SelbeDex.CResource.LoadPrefab(i_Path, m_ID, i_Parent, i_Type);
             if (m_Spine == null)
@@ -443,7 +442,7 @@ namespace Galvarex.Unit
             return true;
         }
 
-        protected IEnumerator LoadSpineAsync(string i_Path, Transform i_Parent, EAssetBundleType i_Type)
+        protected IEnumerator LoadSpineAsync(string i_Path, Transform i_Parent, EAssetBundleType i_Type = EAssetBundleType.Character)
         {
             var resource = SelbeDex.CResource.LoadAsync(i_Path, i_Type, "");
 
@@ -514,9 +513,9 @@ namespace Galvarex.Unit
 
         public abstract void ShowHpDamageUI(long i_Val, bool i_bCritical, BattleDefine.AtkCategory i_AtkCat, BattleDefine.HitType i_HitType = BattleDefine.HitType.Hit, bool i_bSmash = false, bool i_Visible = true);
 
-        public abstract void ShowHpHealUI(long i_Val, bool i_bCritical, BattleDefine.HitType i_HitType = BattleDefine.HitType.Hit, bool i_Visible = true);
+        public abstract void ShowHpHealUI(long i_Val, bool i_bCritical = false, BattleDefine.HitType i_HitType = BattleDefine.HitType.Hit, bool i_Visible = true);
 
-        public abstract void EntryActDead(bool i_bSmash);
+        public abstract void EntryActDead(bool i_bSmash = false);
 
         public abstract long GetPhyDamage(CHitContext i_Context);
 
@@ -528,7 +527,7 @@ namespace Galvarex.Unit
 
         public abstract bool CheckCritical(AbstractUnit i_Target);
 
-        public void Play(string i_Name, bool i_Loop, float i_StartTime = 0.0f) // アニメーション再生
+        public void Play(string i_Name, bool i_Loop = true, float i_StartTime = 0.0f) // アニメーション再生
         {
             if (m_SkeletonAnimation == null)
                 return;
@@ -558,7 +557,7 @@ namespace Galvarex.Unit
             }
         }
 
-        public void PlayAdd(string i_Name, bool i_Loop) // アニメーション再生
+        public void PlayAdd(string i_Name, bool i_Loop = true) // アニメーション再生
         {
             if (m_SkeletonAnimation == null)
                 return;
@@ -779,7 +778,7 @@ namespace Galvarex.Unit
 
         public abstract void SetScale(float i_X, float i_Y);
 
-        public virtual GameObject PlayEffect(string i_EffName, string i_BoneName, Vector3 i_Scale, Vector3 i_Rotation, float i_Speed, string i_LayerName)
+        public virtual GameObject PlayEffect(string i_EffName, string i_BoneName, Vector3 i_Scale, Vector3 i_Rotation, float i_Speed, string i_LayerName = "BattleUnit")
         {
             if (m_SkeletonAnimation == null)
             {

@@ -1,4 +1,3 @@
-using Arbor;
 using System;
 using System.Collections.Generic;
 using System.Linq;

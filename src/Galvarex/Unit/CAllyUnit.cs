@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using UnityEngine;
-using SelbeDex.DataStore;
 using Galvarex.MD;
 using Galvarex.Game;
 using Galvarex.Battle;
@@ -13,7 +12,6 @@ using SelbeDex.Json;
 
 namespace Galvarex.Unit
 {
-	[SerializeField]
 	public class CAllyUnit : AbstractUnit
 	{
 		public Battle.UI.CBtlUiRotationPanel m_RotationPanel { get; set; }
@@ -544,7 +542,7 @@ namespace Galvarex.Unit
 		/// <param name="i_bCritical"></param>
 		/// <param name="i_HitType"></param>
 		/// <param name="i_Visible"></param>
-		public override void ShowHpHealUI(long i_Val, bool i_bCritical, BattleDefine.HitType i_HitType = BattleDefine.HitType.Hit, bool i_Visible = true)
+		public override void ShowHpHealUI(long i_Val, bool i_bCritical = false, BattleDefine.HitType i_HitType = BattleDefine.HitType.Hit, bool i_Visible = true)
 		{
 			// 前衛にいないユニットは非表示
 			if (CUnitManager.m_Instance.GetTmpFrontUnit().Contains(this) == false) {
@@ -569,7 +567,7 @@ namespace Galvarex.Unit
 		}
 
 		// 死亡演出
-		public override void EntryActDead(bool i_bSmash)
+		public override void EntryActDead(bool i_bSmash = false)
 		{
 			//死亡予約スキルを除外
 			if (m_Param.IsReserveSouvenirSkill()) {

@@ -562,7 +562,7 @@ using SelbeDex.Json;
 		* @param i_LayerName 再生するレイヤー名
         * @return effect object
 		*/
-        public override GameObject PlayEffect(string i_EffName, string i_BoneName, Vector3 i_Scale, Vector3 i_Rotation, float i_Speed, string i_LayerName)
+        public override GameObject PlayEffect(string i_EffName, string i_BoneName, Vector3 i_Scale, Vector3 i_Rotation, float i_Speed, string i_LayerName = "BattleUnit")
         {
             string tBoneName = i_BoneName;
             return base.PlayEffect(i_EffName, tBoneName, i_Scale, i_Rotation, i_Speed, i_LayerName);
@@ -616,7 +616,7 @@ using SelbeDex.Json;
         /**
 		* @brief HP回復を表示する
 		*/
-        public override void ShowHpHealUI(long i_Val, bool i_bCritical, BattleDefine.HitType i_HitType = BattleDefine.HitType.Hit, bool i_Visible = true)
+        public override void ShowHpHealUI(long i_Val, bool i_bCritical = false, BattleDefine.HitType i_HitType = BattleDefine.HitType.Hit, bool i_Visible = true)
         {
             // The displayed HP is kept within 0..max, apart from the real HP, which this method
             // does not change.
@@ -655,7 +655,7 @@ using SelbeDex.Json;
 		* @brief 死亡演出
 		* @param i_bSmash スマッシュヒットかどうか
 		*/
-        public override void EntryActDead(bool i_bSmash)
+        public override void EntryActDead(bool i_bSmash = false)
         {
             //スキル獲得演出待ち中は死を無視
             if (m_Param.IsReserveSouvenirSkill())

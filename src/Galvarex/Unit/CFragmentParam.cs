@@ -77,7 +77,7 @@ namespace Galvarex.Unit
         /// <summary>
         /// コンストラクタ
         /// </summary>
-        public CFragmentParam(AbstractUnit i_Unit, Game.CFragments.CParameter i_Param)
+        public CFragmentParam(AbstractUnit i_Unit, Game.CFragments.CParameter i_Param = null)
         {
             m_Unit = i_Unit;
 

@@ -68,7 +68,7 @@ namespace Galvarex.Unit
         /// <summary>
         /// 退場　文字のみのプレイヤは存在しない
         /// </summary>
-        public override void EntryActDead(bool i_bSmash)
+        public override void EntryActDead(bool i_bSmash = false)
         {
         }
 
@@ -89,7 +89,7 @@ namespace Galvarex.Unit
         {
 
         }
-        public override void ShowHpHealUI(long i_Val, bool i_bCritical, BattleDefine.HitType i_HitType = BattleDefine.HitType.Hit, bool i_Visible = true)
+        public override void ShowHpHealUI(long i_Val, bool i_bCritical = false, BattleDefine.HitType i_HitType = BattleDefine.HitType.Hit, bool i_Visible = true)
         {
 
         }

@@ -386,8 +386,8 @@ namespace Galvarex.Unit
                         DSkillCombinationLevelGroupData level_group = DSkillCombinationLevelGroup.GetData(skill_id);
                         CGameVoice.Category voice =
                             string.IsNullOrEmpty(DSkillCombinationEffect.GetData(level_group.m_sCsCondID).m_sSpecialEffectID)
-                                ? CGameVoice.Category.CombinationSkill
-                                : CGameVoice.Category.CombinationSpecialSkill;
+                                ? CGameVoice.Category.general_combination_skill
+                                : CGameVoice.Category.fix_combination_skill;
                         Dictionary<string, int> order = CCombinationCondition.GetOrder(
                             level_group.m_sCsCondID,
                             base_ids[0],
@@ -438,8 +438,8 @@ namespace Galvarex.Unit
                         DSkillCombinationLevelGroupData level_group = DSkillCombinationLevelGroup.GetData(skill_id);
                         CGameVoice.Category voice =
                             string.IsNullOrEmpty(DSkillCombinationEffect.GetData(level_group.m_sCsCondID).m_sSpecialEffectID)
-                                ? CGameVoice.Category.CombinationSkill
-                                : CGameVoice.Category.CombinationSpecialSkill;
+                                ? CGameVoice.Category.general_combination_skill
+                                : CGameVoice.Category.fix_combination_skill;
                         Dictionary<string, int> order = CCombinationCondition.GetOrder(
                             level_group.m_sCsCondID,
                             base_ids[0],
@@ -1333,7 +1333,7 @@ namespace Galvarex.Unit
                     continue;
                 }
 
-                CAllyParam param = unit.m_Param;
+                CAllyParam param = unit.m_Param as CAllyParam;
                 unit.ReserveRotationSkill();
             }
         }

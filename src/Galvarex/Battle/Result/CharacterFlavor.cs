@@ -1,12 +1,7 @@
 using UnityEngine;
-using DeviceKit.DataTypes;
-using DeviceKit.Foundation;
-using DeviceKit.Pair;
 using TMPro;
 using SelbeDex;
 using Galvarex.Battle;
-using Galvarex.Battle.PacketElement;
-using Galvarex.Characters.Parameter;
 using Galvarex.MD;
 
 namespace Galvarex.Battle.Result

@@ -3,20 +3,12 @@ using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.UI;
 using TMPro;
-using Galvarex.Battle.Quest;
-using Galvarex.Battle.MenuSelect;
-using Galvarex.Item;
 using Galvarex.MD;
 using SelbeDex;
-using Galvarex.Axis;
 using System.Linq;
-using Galvarex.Flag;
-using Galvarex.Widget;
 using Galvarex.Adv;
 using Galvarex.Game;
 using DG.Tweening;
-using Coffee.UIEffects;
-using LitJson;
 using SelbeDex.Json;
 
 namespace Galvarex.Battle.Result

@@ -1,10 +1,10 @@
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Galvarex.Characters.Parameter;
 using Galvarex.Game;
 using SelbeDex;
 using SelbeDex.Json;
+using static Galvarex.Battle.Result.Characters.Parameter;
 
 namespace Galvarex.Battle.Result
 {

@@ -1,16 +1,14 @@
 using System;
 using System.Collections.Generic;
-using DeviceKit.DataTypes;
-using DeviceKit.Foundation;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Timeline;
 using TMPro;
 using SelbeDex;
-using Galvarex.Characters.Parameter;
 using Galvarex.Game;
 using Galvarex.MD;
 using SelbeDex.Json;
+using static Galvarex.Battle.Result.Characters.Parameter;
 
 namespace Galvarex.Battle.Result
 {

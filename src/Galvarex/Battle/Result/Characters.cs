@@ -108,7 +108,7 @@ namespace Galvarex.Battle.Result
 			this.mProgressBars = new List<LevelUpProgressBar>();
 
 			// リザルトの開始設定
-			if (this.mBattleResult.mCurrentResultViewType == BattleResult.ResultViewType.View)
+			if (this.mBattleResult.mCurrentResultViewType == BattleResult.ResultViewType.Normal)
 			{
 				// Every child is cleared to inactive here; Update later turns back on only the
 				// parts each slot needs.

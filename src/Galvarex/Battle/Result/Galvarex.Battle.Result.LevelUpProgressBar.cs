@@ -32,7 +32,7 @@ namespace Galvarex.Battle.Result
         public long mCookie;
         public void Init(List<LeveledProgress> progress, float eachTime, 
             Action<LevelUpProgressBar, int> levelupCallback, 
-            Action<LevelUpProgressBar, long, bool> currentStateCallback)
+            Action<LevelUpProgressBar, long, bool> currentStateCallback = null)
         {
             mProgress = progress.ToArray();
             mEachTime = eachTime;

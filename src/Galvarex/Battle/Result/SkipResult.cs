@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using DeviceKit;
 using Galvarex;
+using Galvarex.Game;
 using Galvarex.MD;
 using Obdanor;
 using Obdanor.Feature;
@@ -306,7 +306,7 @@ namespace Galvarex.Battle.Result
 			mAnimation.SetInOut("com_window_dialog_act_in","com_window_dialog_act_out");
 			mAnimation.PlayIn();
 
-			CSound.PlaySE(SE.Name.COM_WINDOW_DIALOG_OPEN);
+			CSound.PlaySE(CSnddef.SE_OPEN);
 
 
 			//----
@@ -359,7 +359,7 @@ namespace Galvarex.Battle.Result
 			mBattleResult.SwitchTouchToNext(false);
 
 			//ワインドアップ.
-			CSound.PlaySE(SE.Name.INVOKE_WIND_UP);
+			CSound.PlaySE(CSnddef.SE_OPEN);
 
 			//---
 			mScrollRect = transform.Find("window/Base/Scroll View").GetComponent<ScrollRect>();
@@ -426,14 +426,14 @@ namespace Galvarex.Battle.Result
 			if(!mScrollStop)
 			{
 				//SE.
-				CSound.PlaySE(SE.Name.COM_CLICK_BTN_CHANGE);
+				CSound.PlaySE(CSnddef.SE_SELECT);
 
 				mScrollStop = true;
 				return;
 			}
 
 			//戦闘リザルト決定.
-			CSound.PlaySE(SE.Name.COM_DECISION);
+			CSound.PlaySE(CSnddef.SE_OK);
 
 			//---
 			mSequence = Sequence.Close;
@@ -525,15 +525,15 @@ namespace Galvarex.Battle.Result
 			switch(data.m_eRewardType)
 			{
 			case RewardType.Item:
-				CSound.PlaySE(SE.Name.COM_DECISION);
+				CSound.PlaySE(CSnddef.SE_OK);
 				StartCoroutine(CItemDetailWindow.Open(DItemSetting.GetData(data.m_sItemID), mBattleResult.mResultContents));
 				break;
 			case RewardType.IllusionStone:
-				CSound.PlaySE(SE.Name.COM_DECISION);
+				CSound.PlaySE(CSnddef.SE_OK);
 				StartCoroutine(CItemDetailWindow.Open(DItemIllusionStone.GetData(data.m_sIllsStnID), mBattleResult.mResultContents));
 				break;
 			case RewardType.Fragment:
-				CSound.PlaySE(SE.Name.COM_DECISION);
+				CSound.PlaySE(CSnddef.SE_OK);
 				Galvarex.Home.CFragmentDetail.SetPriority(sortingOrder + 1);
 				Galvarex.Home.CFragmentDetail.SetFragment(DFragment.GetData(data.m_sFragmentID));
 				Galvarex.Home.CFragmentDetail.SceneSettingFromBattle(null, null);//外観概念違うから

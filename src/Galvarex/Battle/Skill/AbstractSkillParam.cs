@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Galvarex.MD;
 using Galvarex.Game;
-using Galvarex.Game.CCharacters;
+using static Galvarex.Game.CCharacters;
 using Galvarex.Unit;
 /// <summary>
 /// スキルパラメーター
@@ -432,7 +432,7 @@ namespace Galvarex.Battle.Skill
             {
                 // Effect rows with an empty ID are skipped.
                 if (string.IsNullOrEmpty(effect.m_sID)) { continue; }
-                var effect_content = new CSkillEffect(effect.m_sID, this, null);
+                var effect_content = new CSkillEffect(effect.m_sID, this, (CSkillEffect)null);
                 EffectContext context = new EffectContext() { m_SkillEffect = effect_content, m_EffectName = effect.m_sAnime };
                 m_Effects.Add(context);
             }

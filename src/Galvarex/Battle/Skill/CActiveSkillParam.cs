@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using Galvarex.Game.CCharacters;
+using static Galvarex.Game.CCharacters;
 using Galvarex.MD;
 using Galvarex.Unit;
 

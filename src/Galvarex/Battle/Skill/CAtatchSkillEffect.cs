@@ -8,7 +8,7 @@ namespace Galvarex.Battle.Skill
     /// </summary>
     public class CAtatchSkillEffect : CSkillEffect
     {
-        public CAtatchSkillEffect( string i_ID, AbstractSkillParam i_SkillParam ) : base( i_ID, i_SkillParam, null )
+        public CAtatchSkillEffect( string i_ID, AbstractSkillParam i_SkillParam ) : base( i_ID, i_SkillParam, (CSkillEffect)null )
         {
         }
     }

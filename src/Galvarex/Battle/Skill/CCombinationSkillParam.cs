@@ -674,7 +674,7 @@ namespace Galvarex.Battle.Skill
             #endregion ⑥ クリティカル補正.
 
             #region ⑨ キラー補正 (特殊ダメージ).
-            var killerFix = 1f + i_Context.m_Killer;
+            var killerFix = 1f + (float)i_Context.m_Killer;
             if (killerFix < 0f)
             {
                 killerFix = 0f;

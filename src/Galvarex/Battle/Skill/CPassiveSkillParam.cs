@@ -1,10 +1,11 @@
 using System;
 using UnityEngine;
 using Galvarex.Unit;
-using Galvarex.Game.CCharacters.CParameter;
-using Galvarex.Game.CFragments.CParameter;
+using static Galvarex.Game.CCharacters.CParameter;
+using static Galvarex.Game.CFragments.CParameter;
 using Galvarex.MD;
-using Galvarex.Game.CGameVoice;
+using Galvarex.Game;
+using static Galvarex.Game.CGameVoice;
 
 namespace Galvarex.Battle.Skill
 {
@@ -28,7 +29,7 @@ namespace Galvarex.Battle.Skill
 		/// </summary>
 		private Type m_Type;
 
-		public CPassiveSkillParam( CPassiveSkill i_Skill, AbstractUnit i_Unit, int i_Level )
+		public CPassiveSkillParam( Galvarex.Game.CCharacters.CParameter.CPassiveSkill i_Skill, AbstractUnit i_Unit, int i_Level )
 			: this( i_Skill.m_SkillCandidates, i_Skill.m_strSkillID, i_Unit, i_Level, i_Skill.m_Enh, Type.Passive )
 		{
 			for(int i = 0; i < m_Candidate.Length; ++i)

@@ -1,9 +1,10 @@
 using System;
 using UnityEngine;
-using Galvarex.Game.CCharacters.CParameter;
+using static Galvarex.Game.CCharacters.CParameter;
 using Galvarex.Unit;
 using Galvarex.MD;
-using Galvarex.Game.CGameVoice;
+using Galvarex.Game;
+using static Galvarex.Game.CGameVoice;
 
 namespace Galvarex.Battle.Skill
 {

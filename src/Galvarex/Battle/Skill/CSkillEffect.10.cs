@@ -589,6 +589,28 @@ namespace Galvarex.Battle.Skill
 
         }
                 
+        /// <summary>
+        /// 対象条件で絞り込み
+        /// A row whose type is empty keeps every candidate; otherwise a unit stays when it meets the
+        /// row's type, value and range the way a trigger row of the same type is judged.
+        /// </summary>
+        private List<AbstractUnit> NarrowTargets(TargetCondition i_Cond, IEnumerable<AbstractUnit> i_Units)
+        {
+            if (string.IsNullOrEmpty(i_Cond.m_Type) || i_Cond.m_Type == "none")
+            {
+                return i_Units.ToList();
+            }
+            var trigger = new TargetTriggerEffectConditionTrigger()
+            {
+                m_Target    = i_Cond.m_Target,
+                m_Type      = i_Cond.m_Type,
+                m_DataType  = i_Cond.m_DataType,
+                m_Value     = i_Cond.m_Value,
+                m_Range     = i_Cond.m_Range,
+            };
+            return i_Units.Where(x => x != null && IsTrigger(trigger, x, null)).ToList();
+        }
+
         #endregion
     }
 }

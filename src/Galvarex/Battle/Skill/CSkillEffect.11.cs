@@ -6,8 +6,6 @@ using Galvarex.Unit;
 using Galvarex.MD;
 using Galvarex.Game;
 using GalvarexBatt = Galvarex.Battle;
-using static Galvarex.Battle.SpctrRelease;
-using static Galvarex.Battle.Skill.CSkillActivator.DLCancelMark;
 namespace Galvarex.Battle.Skill {
     public partial class CSkillEffect {
         #region 動作開始前
@@ -19,7 +17,7 @@ namespace Galvarex.Battle.Skill {
         public void ResettingTarget() {
             // An empty id or the system target has no stored conditions, so the current targets
             // are left as they are.
-            if (m_TargetID is "" or DSkillDefine.TARGET_SYSTEM) return;
+            if (m_TargetID == "" || m_TargetID == DSkillDefine.TARGET_SYSTEM) return;
             var tgtCond = DSkillTgtCondition.GetData( m_TargetID );
             // An id with no condition data also leaves the current targets unchanged.
             if ( tgtCond == null ) {
@@ -88,7 +86,7 @@ namespace Galvarex.Battle.Skill {
                         }
                     }
                 }
-                else if ( cond.m_Target is DSkillDefine.TARGET_SINGLE_BACK_ALLY ) {
+                else if ( cond.m_Target == DSkillDefine.TARGET_SINGLE_BACK_ALLY ) {
                     m_TargetUnits.Clear();
                     if ( m_SkillParam.m_Unit is CAllyUnit || m_SkillParam.m_Unit is CHeroUnit ) {
                         if ( m_SkillParam.m_TmpSingleTarget.ContainsKey( cond.m_Target ) ) {
@@ -125,7 +123,7 @@ namespace Galvarex.Battle.Skill {
                         }
                     }
                 }
-                else if ( cond.m_Target is DSkillDefine.TARGET_SINGLE_PARTY_ALLY ) {
+                else if ( cond.m_Target == DSkillDefine.TARGET_SINGLE_PARTY_ALLY ) {
                     m_TargetUnits.Clear();
                     if ( m_SkillParam.m_Unit is CAllyUnit || m_SkillParam.m_Unit is CHeroUnit ) {
                         if ( m_SkillParam.m_TmpSingleTarget.ContainsKey( cond.m_Target ) ) {
@@ -165,7 +163,7 @@ namespace Galvarex.Battle.Skill {
                         }
                     }
                 }
-                else if ( cond.m_Target is DSkillDefine.TARGET_SINGLE_ENEMY or "single_enemy_wn_self" ) {
+                else if ( cond.m_Target == DSkillDefine.TARGET_SINGLE_ENEMY || cond.m_Target == "single_enemy_wn_self" ) {
                     m_TargetUnits.Clear();
                     if ( m_SkillParam.m_TmpSingleTarget.ContainsKey( cond.m_Target ) ) {
                         Targets[ 0 ].Add( m_SkillParam.m_TmpSingleTarget[ cond.m_Target ] );

@@ -6,10 +6,7 @@ using System.Collections.Generic;
 using Galvarex.MD;
 using Galvarex.Unit;
 using Galvarex.Game;
-using Galvarex.Battle.Execute;
-using Galvarex.Battle.Animation;
 
-using NaninovelData;
 
 namespace Galvarex.Battle.Skill
 {
@@ -312,7 +309,7 @@ namespace Galvarex.Battle.Skill
                 // the operator named by m_Range. Per-unit checks are skipped in this mode.
                 if (trigger.m_Type == "count")
                 {
-                    long value = GetValue(trigger);
+                    long value = (long)GetValue(trigger);
 
                     if (!CCompare.GetCompare(trigger.m_Range).Invoke(targetlist.Count, value))
                     {

@@ -3,16 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Galvarex;
-using Galvarex.InGame;
-using static Galvarex.Battle.BuffEffect;
 using Galvarex.Unit;
 using static Galvarex.Unit.CCommonParam;
-using static Galvarex.Battle.FieldManager;
-using static Galvarex.Battle.DamageEffect;
-using static Galvarex.Battle.BuffEffect.CBuffEffect;
-using static Galvarex.Battle.SkillContentCommon;
 using Galvarex.Game;
-using static Galvarex.Battle.History.CBattleHistory;
+using static Galvarex.Battle.CBattleHistory;
 
 namespace Galvarex.Battle.Skill
 {

@@ -11,31 +11,8 @@ namespace Galvarex.Battle.Skill
 	/// </summary>
 	public partial class CSkillEffect
 	{
-		public enum SkillEffectGenre{
-			Parameter,
-			SkillCount,
-			Critical,
-			DamageCtrl,
-			TargetCtrl,
-			Condition,
-			Death,
-			Killer,
-			DefIgnore,
-			Except,
-			Attach,
-			Heal,
-			Damage,
-			Reward
-		}
-
 		//! 上限突破の上限値
 		public static readonly int	LimitBreakMax = 5;
-
-		//! ヒットNo
-		public int	m_HitNum					{ get; set; }
-
-		//! ヒットコールバック
-		private UnityAction m_HitCB { get; set; }
 
 		//! 状態異常付与関係
 		public static readonly Dictionary<string,AddRelation>	m_AddRelation = new Dictionary<string, AddRelation>()

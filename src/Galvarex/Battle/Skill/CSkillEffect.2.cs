@@ -1,4 +1,3 @@
-using Cysharp.Threading.Tasks;
 using Galvarex.Battle;
 using Galvarex.Unit;
 using System.Collections.Generic;

@@ -198,9 +198,9 @@ namespace Galvarex.Battle.Skill {
                             return AddResult.Success;
                         }
 
-                        // Immunity and the grant roll apply only when AddParam.Exec is set. In
+                        // Immunity and the grant roll apply only when AddParam.Normal is set. In
                         // other modes the add goes straight to i_AddFunc.
-                        if (i_AddParam == AddParam.Exec) {
+                        if (i_AddParam == AddParam.Normal) {
 
                             IEnumerable<CStatusEffect> Invalids = null;
 

@@ -5,11 +5,9 @@
 #define WIP
 using Galvarex.Unit;
 using Galvarex.MD;
-using React;
 using System.Collections.Generic;
 
 using UnityEngine;
-using usercontent;
 
 
 namespace Galvarex.Battle.Skill

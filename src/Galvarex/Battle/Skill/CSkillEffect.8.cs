@@ -150,7 +150,7 @@ namespace Galvarex.Battle.Skill
             // rule to its own line.
             if ( !( m_SkillParam is CPassiveSkillParam ) )
             {
-                CBattle.Log( log ,local: false);
+                CBattle.Log( log ,false);
             }
 
             return isSucceededGrant;
@@ -282,7 +282,7 @@ namespace Galvarex.Battle.Skill
 
             if ( !( m_SkillParam is CPassiveSkillParam ) )
             {
-                 CBattle.Log( log ,local: false);
+                 CBattle.Log( log ,false);
             }
 
             return isSucceededGrant;
@@ -415,7 +415,7 @@ namespace Galvarex.Battle.Skill
 
             if ( !( m_SkillParam is CPassiveSkillParam ) )
             {
-                CBattle.Log( log ,local: false);
+                CBattle.Log( log ,false);
             }
 
             return isSucceededGrant;
@@ -446,7 +446,7 @@ namespace Galvarex.Battle.Skill
 
             if ( !( m_SkillParam is CPassiveSkillParam ) )
             {
-                CBattle.Log( log,local: false );
+                CBattle.Log(log, false);
             }
             return isSucceededGrant;
         }
@@ -490,7 +490,7 @@ namespace Galvarex.Battle.Skill
                         string.Format("　└> 成功率[{0:F2}(％)] = 付与率[{1:F2}] + 補正値[{2:F2}]", prob * 0.01, (float)this.m_GrantProb, i_Offset);
             if ( !( m_SkillParam is CPassiveSkillParam ) )
             {
-               CBattle.Log(log,local: false);
+               CBattle.Log(log, false);
             }
             return (r <= prob);
         }
@@ -500,7 +500,7 @@ namespace Galvarex.Battle.Skill
         /// </summary>
         /// <param name="i_Target"></param>
         /// <returns></returns>
-        public bool LotOccur(AbstractUnit i_Target, AddParam i_AddParam = AddParam.Normal, bool i_LotOccRelationalEffect = true, float i_Offset = 0f)
+        public bool LotOccur(AbstractUnit i_Target, AddParam i_AddParam, bool i_LotOccRelationalEffect = true, float i_Offset = 0f)
         {
             // ForceNg fails at once, without a draw, without a log line, and without raising any
             // act count.
@@ -556,7 +556,7 @@ namespace Galvarex.Battle.Skill
                     string.Format("　└> 成功率[{0:F2}(％)] = 効果発生率[{1:F2}] + 強化成功率補正値[{2:F2}] + 補正値[{3:F2}]", prob * 0.01, (float)this.m_OccProb, occ_up, i_Offset);
             if ( !( m_SkillParam is CPassiveSkillParam ) )
             {
-                CBattle.Log(log,local: false);
+                CBattle.Log(log, false);
             }
             return (r <= prob);
         }

@@ -5,10 +5,8 @@ using UnityEngine;
 using UnityEngine.Events;
 using Galvarex.Unit;
 using Galvarex.MD;
-using Galvarex.UI;
 using Galvarex.Game;
 using System.Security.Cryptography;
-using Galvarex.Cut;
 
 namespace Galvarex.Battle.Skill
 {
@@ -36,82 +34,11 @@ namespace Galvarex.Battle.Skill
 			TargetCtrl,	// ターゲット選択
 			DefIgnore,	// 防御無視
 		}
-		public static readonly int LimitBreakMax;
 		public AbstractSkillParam	m_SkillParam { get; private set; }
 		// 付随スキルエフェクト
 		public CSkillEffect	m_AttachSkillEffect { get; private set; }
 		// スキル効果の種別
 		public SkillEffectGenre	m_SkillEffectGenre { get; protected set; }
-
-		/// <summary>
-		/// Each entry pairs an effect with its opposite, such as an up effect with its matching
-		/// down effect, and in the reverse direction as well. Add both directions when adding a new
-		/// pair.
-		/// </summary>
-		public static readonly Dictionary<string, AddRelation> m_AddRelation = new Dictionary<string, AddRelation> {
-            { "curse", new AddRelation( "blessing", "curse" ) },
-            { "blessing", new AddRelation( "curse", "blessing" ) },
-			{ "firebolt_pow_up_int", new AddRelation( "firebolt_pow_down_int", "firebolt_pow_up_int" ) },
-			{ "firebolt_pow_down_int", new AddRelation( "firebolt_pow_up_int", "firebolt_pow_down_int" ) },
-			{ "firebolt_def_up_int", new AddRelation( "firebolt_def_down_int", "firebolt_def_up_int" ) },
-			{ "firebolt_def_down_int", new AddRelation( "firebolt_def_up_int", "firebolt_def_down_int" ) },
-			{ "firebolt_cri_up_int", new AddRelation( "firebolt_cri_down_int", "firebolt_cri_up_int" ) },
-			{ "firebolt_cri_down_int", new AddRelation( "firebolt_cri_up_int", "firebolt_cri_down_int" ) },
-			{ "firebolt_avd_up_int", new AddRelation( "firebolt_avd_down_int", "firebolt_avd_up_int" ) },
-			{ "firebolt_avd_down_int", new AddRelation( "firebolt_avd_up_int", "firebolt_avd_down_int" ) },
-			{ "firebolt_hit_up_int", new AddRelation( "firebolt_hit_down_int", "firebolt_hit_up_int" ) },
-			{ "firebolt_hit_down_int", new AddRelation( "firebolt_hit_up_int", "firebolt_hit_down_int" ) },
-			{ "gustbolt_pow_up_int", new AddRelation( "gustbolt_pow_down_int", "gustbolt_pow_up_int" ) },
-			{ "gustbolt_pow_down_int", new AddRelation( "gustbolt_pow_up_int", "gustbolt_pow_down_int" ) },
-			{ "gustbolt_def_up_int", new AddRelation( "gustbolt_def_down_int", "gustbolt_def_up_int" ) },
-			{ "gustbolt_def_down_int", new AddRelation( "gustbolt_def_up_int", "gustbolt_def_down_int" ) },
-			{ "gustbolt_cri_up_int", new AddRelation( "gustbolt_cri_down_int", "gustbolt_cri_up_int" ) },
-			{ "gustbolt_cri_down_int", new AddRelation( "gustbolt_cri_up_int", "gustbolt_cri_down_int" ) },
-			{ "gustbolt_avd_up_int", new AddRelation( "gustbolt_avd_down_int", "gustbolt_avd_up_int" ) },
-			{ "gustbolt_avd_down_int", new AddRelation( "gustbolt_avd_up_int", "gustbolt_avd_down_int" ) },
-			{ "gustbolt_hit_up_int", new AddRelation( "gustbolt_hit_down_int", "gustbolt_hit_up_int" ) },
-			{ "gustbolt_hit_down_int", new AddRelation( "gustbolt_hit_up_int", "gustbolt_hit_down_int" ) },
-			{ "aquabolt_pow_up_int", new AddRelation( "aquabolt_pow_down_int", "aquabolt_pow_up_int" ) },
-			{ "aquabolt_pow_down_int", new AddRelation( "aquabolt_pow_up_int", "aquabolt_pow_down_int" ) },
-			{ "aquabolt_def_up_int", new AddRelation( "aquabolt_def_down_int", "aquabolt_def_up_int" ) },
-			{ "aquabolt_def_down_int", new AddRelation( "aquabolt_def_up_int", "aquabolt_def_down_int" ) },
-			{ "aquabolt_cri_up_int", new AddRelation( "aquabolt_cri_down_int", "aquabolt_cri_up_int" ) },
-			{ "aquabolt_cri_down_int", new AddRelation( "aquabolt_cri_up_int", "aquabolt_cri_down_int" ) },
-			{ "aquabolt_avd_up_int", new AddRelation( "aquabolt_avd_down_int", "aquabolt_avd_up_int" ) },
-			{ "aquabolt_avd_down_int", new AddRelation( "aquabolt_avd_up_int", "aquabolt_avd_down_int" ) },
-			{ "aquabolt_hit_up_int", new AddRelation( "aquabolt_hit_down_int", "aquabolt_hit_up_int" ) },
-			{ "aquabolt_hit_down_int", new AddRelation( "aquabolt_hit_up_int", "aquabolt_hit_down_int" ) },
-			{ "stonebolt_pow_up_int", new AddRelation( "stonebolt_pow_down_int", "stonebolt_pow_up_int" ) },
-			{ "stonebolt_pow_down_int", new AddRelation( "stonebolt_pow_up_int", "stonebolt_pow_down_int" ) },
-			{ "stonebolt_def_up_int", new AddRelation( "stonebolt_def_down_int", "stonebolt_def_up_int" ) },
-			{ "stonebolt_def_down_int", new AddRelation( "stonebolt_def_up_int", "stonebolt_def_down_int" ) },
-			{ "stonebolt_cri_up_int", new AddRelation( "stonebolt_cri_down_int", "stonebolt_cri_up_int" ) },
-			{ "stonebolt_cri_down_int", new AddRelation( "stonebolt_cri_up_int", "stonebolt_cri_down_int" ) },
-			{ "stonebolt_avd_up_int", new AddRelation( "stonebolt_avd_down_int", "stonebolt_avd_up_int" ) },
-			{ "stonebolt_avd_down_int", new AddRelation( "stonebolt_avd_up_int", "stonebolt_avd_down_int" ) },
-			{ "stonebolt_hit_up_int", new AddRelation( "stonebolt_hit_down_int", "stonebolt_hit_up_int" ) },
-			{ "stonebolt_hit_down_int", new AddRelation( "stonebolt_hit_up_int", "stonebolt_hit_down_int" ) },
-			{ "lightbolt_pow_up_int", new AddRelation( "lightbolt_pow_down_int", "lightbolt_pow_up_int" ) },
-			{ "lightbolt_pow_down_int", new AddRelation( "lightbolt_pow_up_int", "lightbolt_pow_down_int" ) },
-			{ "lightbolt_def_up_int", new AddRelation( "lightbolt_def_down_int", "lightbolt_def_up_int" ) },
-			{ "lightbolt_def_down_int", new AddRelation( "lightbolt_def_up_int", "lightbolt_def_down_int" ) },
-			{ "lightbolt_cri_up_int", new AddRelation( "lightbolt_cri_down_int", "lightbolt_cri_up_int" ) },
-			{ "lightbolt_cri_down_int", new AddRelation( "lightbolt_cri_up_int", "lightbolt_cri_down_int" ) },
-			{ "lightbolt_avd_up_int", new AddRelation( "lightbolt_avd_down_int", "lightbolt_avd_up_int" ) },
-			{ "lightbolt_avd_down_int", new AddRelation( "lightbolt_avd_up_int", "lightbolt_avd_down_int" ) },
-			{ "lightbolt_hit_up_int", new AddRelation( "lightbolt_hit_down_int", "lightbolt_hit_up_int" ) },
-			{ "lightbolt_hit_down_int", new AddRelation( "lightbolt_hit_up_int", "lightbolt_hit_down_int" ) },
-			{ "darkbolt_pow_up_int", new AddRelation( "darkbolt_pow_down_int", "darkbolt_pow_up_int" ) },
-			{ "darkbolt_pow_down_int", new AddRelation( "darkbolt_pow_up_int", "darkbolt_pow_down_int" ) },
-			{ "darkbolt_def_up_int", new AddRelation( "darkbolt_def_down_int", "darkbolt_def_up_int" ) },
-			{ "darkbolt_def_down_int", new AddRelation( "darkbolt_def_up_int", "darkbolt_def_down_int" ) },
-			{ "darkbolt_cri_up_int", new AddRelation( "darkbolt_cri_down_int", "darkbolt_cri_up_int" ) },
-			{ "darkbolt_cri_down_int", new AddRelation( "darkbolt_cri_up_int", "darkbolt_cri_down_int" ) },
-			{ "darkbolt_avd_up_int", new AddRelation( "darkbolt_avd_down_int", "darkbolt_avd_up_int" ) },
-			{ "darkbolt_avd_down_int", new AddRelation( "darkbolt_avd_up_int", "darkbolt_avd_down_int" ) },
-			{ "darkbolt_hit_up_int", new AddRelation( "darkbolt_hit_down_int", "darkbolt_hit_up_int" ) },
-			{ "darkbolt_hit_down_int", new AddRelation( "darkbolt_hit_up_int", "darkbolt_hit_down_int" ) },
-		};
 
 		// LB設定
 		public string	m_LimitBreak		{ get; private set; } = "";
@@ -625,25 +552,6 @@ namespace Galvarex.Battle.Skill
 		public void SetContinuationCount() {
 			m_ContinuationCount = GetContinuationCount();
 		}
-		
-		public enum AddResult{
-			None,
-			Success,
-			Failed,
-			Delay,
-			LbFailed,
-		};
-
-		public enum AddParam {
-			Normal,
-			ClampLimit,
-		}
-
-		public delegate CStatusEffect AddStatus(
-			CSkillEffect i_SkillInfo,
-			bool i_Prov = true,
-			AddParam i_AddParam = AddParam.Normal,
-			bool i_LotOccRelationalEffect = true );
 		
 		public AddResult ApplySkillEffect(
 			out CStatusEffect o_AddStatusEffect,

@@ -1,5 +1,5 @@
 using Galvarex.Battle.Skill;
-using Galvarex.Game.CCharacters.CParameter;
+using static Galvarex.Game.CCharacters.CParameter;
 using Galvarex.Unit;
 
 namespace Galvarex.Battle.Skill
@@ -14,7 +14,7 @@ namespace Galvarex.Battle.Skill
 		/// </summary>
 		/// <param name="i_Skill">スキルデータ</param>
 		/// <param name="i_Unit">ユニット</param>
-		public CSpecialSkillParam(CSpecialSkill i_Skill, AbstractUnit i_Unit) :
+		public CSpecialSkillParam(Galvarex.Game.CCharacters.CParameter.CSpecialSkill i_Skill, AbstractUnit i_Unit) :
 			this(i_Skill.m_SkillCandidates, i_Skill.m_strSkillID, i_Unit, i_Skill.m_Lv, i_Skill.m_Enh, false)
 		{
 			// Runs after the chained constructor, so it sees candidates already built from the

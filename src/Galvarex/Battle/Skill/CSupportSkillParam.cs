@@ -1,5 +1,5 @@
 using Galvarex.Battle.Skill;
-using Galvarex.Game.CCharacters.CParameter;
+using static Galvarex.Game.CCharacters.CParameter;
 using Galvarex.Unit;
 
 namespace Galvarex.Battle.Skill
@@ -15,7 +15,7 @@ namespace Galvarex.Battle.Skill
 		/// <param name="i_Skill">スキルデータ</param>
 		/// <param name="i_Unit">ユニット</param>
 		/// <param name="i_VoiceCategory">ボイスカテゴリ</param>
-		public CSupportSkillParam(CActiveSkill i_Skill, AbstractUnit i_Unit, Galvarex.Game.CGameVoice.Category i_VoiceCategory) :
+		public CSupportSkillParam(Galvarex.Game.CCharacters.CParameter.CActiveSkill i_Skill, AbstractUnit i_Unit, Galvarex.Game.CGameVoice.Category i_VoiceCategory) :
 			this(i_Skill.m_SkillCandidates, i_Skill.m_strSkillID, i_Unit, i_Skill.m_Lv, i_Skill.m_Enh, i_VoiceCategory)
 		{
 			// Runs after the chained constructor, so it clears enhancement on candidates the skill

@@ -1,4 +1,3 @@
-using Galvarex.MaBeautifier;
 using System.Collections.Generic;
 using System;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Galvarex.MaBeautifier;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -53,6 +52,42 @@ namespace Galvarex.Battle.Timeline
 		public bool m_bFlip { get; private set; } = false;
 		// エフェクト用のカメラ
 		public Camera m_Camera { get; private set; } = null;
+
+		/// <summary>
+		/// 再生する必殺技タイムラインの設定
+		/// The spines under the director's "spine_root" make up the stage. One named like a unit's
+		/// own skeleton stands for that unit; the others are dummies that HiddenDummySpines hides.
+		/// </summary>
+		public void SetData( CSpecialSkill i_SpecialSkill, PlayableDirector i_PlayableDirector, List<AbstractUnit> i_Units, IEnumerator i_PlayedEvent, UnityAction i_HitCallback, GameObject i_StartNamedCutIn, bool i_bFlip )
+		{
+			m_SpecialSkill = i_SpecialSkill;
+			m_PlayableDirector = i_PlayableDirector;
+			m_Units = i_Units;
+			m_PlayedEvent = i_PlayedEvent;
+			m_HitCallback = i_HitCallback;
+			m_StartNamedCutIn = i_StartNamedCutIn;
+			m_bFlip = i_bFlip;
+
+			m_DirectionUnit.Clear();
+			m_DummySpines = new List<GameObject>();
+			Transform spine_root = m_PlayableDirector.transform.Find( "spine_root" );
+			if( spine_root != null )
+			{
+				for( int i = 0; i < spine_root.childCount; i++ )
+				{
+					GameObject spine = spine_root.GetChild( i ).gameObject;
+					m_DirectionUnit.Add( new DirectionUnit(){ m_AnimationAssetPath = "", m_Spine = spine } );
+					bool is_unit = m_Units.Exists( x => x != null && x.m_SkeletonAnimation != null && x.m_SkeletonAnimation.name == spine.name );
+					if( !is_unit )
+					{
+						m_DummySpines.Add( spine );
+					}
+				}
+			}
+
+			//プレイヤー＆エネミーのボイスパターン変更
+			ChoiceVoicePattern( m_PlayableDirector, m_Units );
+		}
 
 		// ステージ構成用のスパインを取得
 		public IReadOnlyList<GameObject> GetDirectionSpines()

@@ -1,6 +1,5 @@
 using UnityEngine;
 using DG.Tweening;
-using Galvarex.Timer;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
 

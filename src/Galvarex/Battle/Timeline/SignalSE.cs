@@ -6,7 +6,6 @@ namespace Galvarex.Battle.Timeline
     public class SignalSE : MonoBehaviour
     {
         // 参照する情報の種類　数値・ファイル名
-        [HideInInspector]
         public enum InputType
         {
             Number,

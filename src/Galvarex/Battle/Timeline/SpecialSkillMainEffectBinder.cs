@@ -1,7 +1,4 @@
 using Cinemachine;
-using Galvarex.Battle.CameraSystem;
-using Galvarex.Extension;
-using Galvarex.Moe;
 using Galvarex.Unit;
 using Spine.Unity;
 using UnityEngine;
@@ -71,7 +68,7 @@ namespace Galvarex.Battle.Timeline
 
                 // Flipping is switched on or off to follow m_bFlip on each Start, so a prefab that
                 // reuses the camera does not keep an earlier setting.
-                var cameraFlip = transform.Find("timeline_root/camera_root/CameraSpkill").GetComponent<Galvarex.Battle.CameraSystem.CCameraFlip>();
+                var cameraFlip = transform.Find("timeline_root/camera_root/CameraSpkill").GetComponent<CCameraFlip>();
                 if (cameraFlip != null)
                 {
                     cameraFlip.enabled = m_MainEffectTimelineData.m_bFlip;

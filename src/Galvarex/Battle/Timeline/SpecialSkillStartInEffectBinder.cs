@@ -1,6 +1,3 @@
-using Galvarex.Battle.CameraSystem;
-using Galvarex.Extension;
-using Galvarex.Moe;
 using Galvarex.Unit;
 using Spine.Unity;
 using UnityEngine;

@@ -1,5 +1,3 @@
-using Galvarex.Extension;
-using Galvarex.Moe;
 using System;
 using System.Collections;
 using System.Collections.Generic;

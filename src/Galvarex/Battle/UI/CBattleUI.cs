@@ -470,7 +470,7 @@ namespace Galvarex.Battle.UI
         /// <summary>
         /// »¯…â¶ØÆ°´°Î»»þÇÚºÆÕÂª¯„@¥¯¥º„eÉ½¼¨
         /// </summary>
-        public void ShowTotalDamage(long i_Value, bool m_bAllAttack)
+        public void ShowTotalDamage(long i_Value, bool m_bAllAttack = false)
         {
             m_TotalDamageQueue.Add(i_Value);
 
@@ -654,7 +654,7 @@ namespace Galvarex.Battle.UI
         /// <summary>
         /// Hero units never get a status pop-up, and the method returns null for them.
         /// </summary>
-        public GameObject CreateAddStatusEffectUI(AbstractUnit i_Unit, string i_EffText, CBtlUiValue.FontType i_FontType, Sprite i_PopupIcon)
+        public GameObject CreateAddStatusEffectUI(AbstractUnit i_Unit, string i_EffText, CBtlUiValue.FontType i_FontType, Sprite i_PopupIcon = null)
         {
             // Ê£¹çËÜ¤ÏÉ½¼¨¤·¤Ê¤¤
 

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using SelbeDex.Json;
-using static Galvarex.Battle.CBattleUI;
+using static Galvarex.Battle.UI.CBattleUI;
 
 namespace Galvarex.Battle.UI
 {

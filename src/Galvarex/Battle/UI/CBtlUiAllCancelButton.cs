@@ -1,4 +1,5 @@
 using System.Linq;
+using Galvarex.Game;
 using Galvarex.Unit;
 using Obdanor.Feature;
 using UnityEngine;

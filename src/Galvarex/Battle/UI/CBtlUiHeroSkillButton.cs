@@ -7,7 +7,7 @@ using System.Linq;
 using Galvarex.Game;
 using Galvarex.Battle.Skill;
 using SelbeDex;
-using SelbeDex.UtDefine;
+using static SelbeDex.UtDefine;
 using UnityEngine.UI;
 using TMPro;
 
@@ -228,7 +228,7 @@ namespace Galvarex.Battle.UI
                 if (m_Opend)
                 {
                     Close();
-                    CSound.PlaySE(ESE.BS_HERO_CLICK_01);
+                    CSound.PlaySE(CSnddef.SE_SELECT);
                 }
                 else
                 {
@@ -240,7 +240,7 @@ namespace Galvarex.Battle.UI
                     OpenAnime();
                     m_Opend = true;
 
-                    CSound.PlaySE(ESE.BS_HERO_CLICK_02);
+                    CSound.PlaySE(CSnddef.SE_SELECT);
 
                     EnableHeroSkillBtn();
                 }
@@ -257,7 +257,7 @@ namespace Galvarex.Battle.UI
                 {
                     CreateConfirmation(0);
                     StartCoroutine(ConfirmWindowSubProcess(i_Btn));
-                    CSound.PlaySE(ESE.BS_HERO_CLICK_02);
+                    CSound.PlaySE(CSnddef.SE_SELECT);
 
                     // Skill buttons stay disabled until RemoveConfirmation re-enables them.
                     DisableHeroSkillBtn();
@@ -270,7 +270,7 @@ namespace Galvarex.Battle.UI
                     {
                         m_SkillIndex = 0;
                         HeroSkillPlayStart(m_SkillIndex);
-                        CSound.PlaySE(ESE.BS_USE_SKILL);
+                        CSound.PlaySE(CSnddef.SE_SKILL_ACTIVATION);
 
                         DisableHeroSkillBtn();
                     }
@@ -282,7 +282,7 @@ namespace Galvarex.Battle.UI
                 {
                     CreateConfirmation(1);
                     StartCoroutine(ConfirmWindowSubProcess(i_Btn));
-                    CSound.PlaySE(ESE.BS_HERO_CLICK_02);
+                    CSound.PlaySE(CSnddef.SE_SELECT);
 
                     DisableHeroSkillBtn();
 
@@ -293,7 +293,7 @@ namespace Galvarex.Battle.UI
                     {
                         m_SkillIndex = 1;
                         HeroSkillPlayStart(m_SkillIndex);
-                        CSound.PlaySE(ESE.BS_USE_SKILL);
+                        CSound.PlaySE(CSnddef.SE_SKILL_ACTIVATION);
 
                         DisableHeroSkillBtn();
                     }
@@ -305,7 +305,7 @@ namespace Galvarex.Battle.UI
                 {
                     CreateConfirmation(2);
                     StartCoroutine(ConfirmWindowSubProcess(i_Btn));
-                    CSound.PlaySE(ESE.BS_HERO_CLICK_02);
+                    CSound.PlaySE(CSnddef.SE_SELECT);
 
                     DisableHeroSkillBtn();
                 }
@@ -315,7 +315,7 @@ namespace Galvarex.Battle.UI
                     {
                         m_SkillIndex = 2;
                         HeroSkillPlayStart(m_SkillIndex);
-                        CSound.PlaySE(ESE.BS_USE_SKILL);
+                        CSound.PlaySE(CSnddef.SE_SKILL_ACTIVATION);
 
                         DisableHeroSkillBtn();
                     }
@@ -334,7 +334,7 @@ namespace Galvarex.Battle.UI
             {
                 CreateConfirmation(0);
                 StartCoroutine(ConfirmWindowSubProcess(i_Btn));
-                CSound.PlaySE(ESE.BS_HERO_CLICK_02);
+                CSound.PlaySE(CSnddef.SE_SELECT);
 
                 DisableHeroSkillBtn();
 
@@ -343,7 +343,7 @@ namespace Galvarex.Battle.UI
             {
                 CreateConfirmation(1);
                 StartCoroutine(ConfirmWindowSubProcess(i_Btn));
-                CSound.PlaySE(ESE.BS_HERO_CLICK_02);
+                CSound.PlaySE(CSnddef.SE_SELECT);
 
                 DisableHeroSkillBtn();
             }
@@ -351,7 +351,7 @@ namespace Galvarex.Battle.UI
             {
                 CreateConfirmation(2);
                 StartCoroutine(ConfirmWindowSubProcess(i_Btn));
-                CSound.PlaySE(ESE.BS_HERO_CLICK_02);
+                CSound.PlaySE(CSnddef.SE_SELECT);
 
                 DisableHeroSkillBtn();
             }
@@ -380,7 +380,7 @@ namespace Galvarex.Battle.UI
             }
         }
 
-        public void DisableHeroBtn(bool i_Visible)
+        public void DisableHeroBtn(bool i_Visible = true)
         {
             m_BtnCtr.Enable("HeroBtn", false);
 

@@ -7,7 +7,6 @@ using UnityEngine;
 using UnityEngine.UI;
 
 using Obdanor.Feature;
-using Galvarex.Extension;
 using Galvarex.Game;
 
 namespace Galvarex.Battle.UI
@@ -490,7 +489,7 @@ namespace Galvarex.Battle.UI
         }
 
         /// <summary> 情報パネルのスピードボタンを押せないようにする </summary>
-        public void DisableSpeedBtn(bool i_Visible)
+        public void DisableSpeedBtn(bool i_Visible = true)
         {
             if (i_Visible)
             {
@@ -517,7 +516,7 @@ namespace Galvarex.Battle.UI
 
         /// <summary> 情報パネルのオプションボタンを押せないようにする </summary>
         /// <param name="i_Visible"></param>
-        public void DisableOptionBtn(bool i_Visible)
+        public void DisableOptionBtn(bool i_Visible = true)
         {
             if (i_Visible)
             {

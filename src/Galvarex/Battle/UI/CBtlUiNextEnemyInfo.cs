@@ -1,5 +1,4 @@
 using DG.Tweening;
-using Galvarex.Extension;
 using System.Diagnostics;
 using UnityEngine;
 

@@ -612,7 +612,7 @@ namespace Galvarex.Battle.UI
                     StartCoroutine(ConfirmWindowSubProcess(i_Btn));
 
                     // 効果音再生.
-                    CSound.PlaySE(ESE.cmd_normal_1_in);
+                    CSound.PlaySE(CSnddef.SE_OPEN);
                 }
                 else
                 {
@@ -651,7 +651,7 @@ namespace Galvarex.Battle.UI
                         i_Btn.PlayAnime(Obdanor.Feature.CBtnAnimeData.EAnimeType.Normal);
 
                         // 効果音再生.
-                        CSound.PlaySE(ESE.skill_pickup_start_1_in);
+                        CSound.PlaySE(CSnddef.SE_SELECT);
                     }
                 }
             }
@@ -693,7 +693,7 @@ namespace Galvarex.Battle.UI
                 StartCoroutine(ConfirmWindowSubProcess(i_Btn));
 
                 // 効果音再生.
-                CSound.PlaySE(ESE.cmd_normal_1_in);
+                CSound.PlaySE(CSnddef.SE_OPEN);
             }
         }
 

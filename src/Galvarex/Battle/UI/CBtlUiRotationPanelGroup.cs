@@ -431,7 +431,7 @@ namespace Galvarex.Battle.UI
             return (m_CenterPanelStartIndex);
         }
 
-        public void PanelScrollOrder(int i_UnitIndex, bool i_bForced, bool i_bLock, bool i_bReserveSkill)
+        public void PanelScrollOrder(int i_UnitIndex, bool i_bForced = true, bool i_bLock = false, bool i_bReserveSkill = false)
         {
             // インデックスの範囲チェック
             if (i_UnitIndex < 0 || i_UnitIndex >= 7)
@@ -1570,7 +1570,7 @@ namespace Galvarex.Battle.UI
         public Vector3 GetScreenSpacePoint(int i_PanelIndex)
         {
 
-            return CCamera.ConvertWorldSpaceToScreenSpacePoint(m_CenterCamera, m_Panel[i_PanelIndex].transform.position, CBattleUI.m_CanvasRectTransform);
+            return CCamera.ConvertWorldSpaceToScreenSpacePoint(m_CenterCamera, m_Panel[i_PanelIndex].transform.position, CBattleUI.m_CanvasRectTransform, null);
         }
 
         private IEnumerator SetCharacterIcon()

@@ -32,7 +32,7 @@ namespace Galvarex.Battle.UI
 
         private void Start()
         {
-            OptionData  opD = CGameWork.m_OptionData;
+            CGameOption  opD = CGameWork.m_OptionData;
 
             //----------------------------------------------
             // BGM
@@ -140,7 +140,7 @@ namespace Galvarex.Battle.UI
         // ボタンが押された
         void _OnClick( CButton i_Btn )
         {
-            OptionData  opD = CGameWork.m_OptionData;
+            CGameOption  opD = CGameWork.m_OptionData;
 
             switch( i_Btn.m_Key )
             {

@@ -94,7 +94,7 @@ void Start() {
 		m_BtnCtr.EnableTouch( false );
 
 		// SE:cancel.
-		CSound.PlaySE( CSound.eSE.UI_Cancel );
+		CSound.PlaySE( CSnddef.SE_CANCEL );
 	});
 
 	m_CombSkillObjRoot = transform.Find( "ComboSkill" ).gameObject;
@@ -641,7 +641,7 @@ void _OnClick( Obdanor.Feature.CButton i_Btn ) {
 		m_BtnCtr.EnableTouch( false );
 
 		// SE:cancel.
-		CSound.PlaySE( CSound.eSE.UI_Cancel );
+		CSound.PlaySE( CSnddef.SE_CANCEL );
 
 	} else
 	if ( key == "SpSkillBtn" ) {
@@ -651,7 +651,7 @@ void _OnClick( Obdanor.Feature.CButton i_Btn ) {
 			StartCoroutine( ConfirmWindowSubProcess( i_Btn ) );
 
 			// SE:Confirm.
-			CSound.PlaySE( CSound.eSE.UI_Confirm );
+			CSound.PlaySE( CSnddef.SE_OK );
 
 		} else
 		if ( param.m_SpecialSkill.CanUse() ) {
@@ -661,7 +661,7 @@ void _OnClick( Obdanor.Feature.CButton i_Btn ) {
 			SkillPlayStart( m_ChoiceSkillType, m_SkillIndex );
 
 			// SE:OK.
-			CSound.PlaySE( CSound.eSE.UI_OK );
+			CSound.PlaySE( CSnddef.SE_OK );
 		}
 
 	} else
@@ -672,7 +672,7 @@ void _OnClick( Obdanor.Feature.CButton i_Btn ) {
 			StartCoroutine( ConfirmWindowSubProcess( i_Btn ) );
 
 			// SE:Confirm.
-			CSound.PlaySE( CSound.eSE.UI_Confirm );
+			CSound.PlaySE( CSnddef.SE_OK );
 
 		} else
 		if ( m_CanUseCombination[0] ) {
@@ -682,7 +682,7 @@ void _OnClick( Obdanor.Feature.CButton i_Btn ) {
 			SkillPlayStart( m_ChoiceSkillType, m_SkillIndex );
 
 			// SE:OK.
-			CSound.PlaySE( CSound.eSE.UI_OK );
+			CSound.PlaySE( CSnddef.SE_OK );
 		}
 
 	} else
@@ -693,7 +693,7 @@ void _OnClick( Obdanor.Feature.CButton i_Btn ) {
 			StartCoroutine( ConfirmWindowSubProcess( i_Btn ) );
 
 			// SE:Confirm.
-			CSound.PlaySE( CSound.eSE.UI_Confirm );
+			CSound.PlaySE( CSnddef.SE_OK );
 
 		} else
 		if ( m_CanUseCombination[1] ) {
@@ -703,7 +703,7 @@ void _OnClick( Obdanor.Feature.CButton i_Btn ) {
 			SkillPlayStart( m_ChoiceSkillType, m_SkillIndex );
 
 			// SE:OK.
-			CSound.PlaySE( CSound.eSE.UI_OK );
+			CSound.PlaySE( CSnddef.SE_OK );
 		}
 
 	} else
@@ -714,7 +714,7 @@ void _OnClick( Obdanor.Feature.CButton i_Btn ) {
 			StartCoroutine( ConfirmWindowSubProcess( i_Btn ) );
 
 			// SE:Confirm.
-			CSound.PlaySE( CSound.eSE.UI_Confirm );
+			CSound.PlaySE( CSnddef.SE_OK );
 
 		} else
 		if ( m_CanUseCombination[2] ) {
@@ -724,7 +724,7 @@ void _OnClick( Obdanor.Feature.CButton i_Btn ) {
 			SkillPlayStart( m_ChoiceSkillType, m_SkillIndex );
 
 			// SE:OK.
-			CSound.PlaySE( CSound.eSE.UI_OK );
+			CSound.PlaySE( CSnddef.SE_OK );
 		}
 
 	} else
@@ -735,7 +735,7 @@ void _OnClick( Obdanor.Feature.CButton i_Btn ) {
 			StartCoroutine( ConfirmWindowSubProcess( i_Btn ) );
 
 			// SE:Confirm.
-			CSound.PlaySE( CSound.eSE.UI_Confirm );
+			CSound.PlaySE( CSnddef.SE_OK );
 
 		} else
 		if ( m_CanUseCombination[3] ) {
@@ -745,7 +745,7 @@ void _OnClick( Obdanor.Feature.CButton i_Btn ) {
 			SkillPlayStart( m_ChoiceSkillType, m_SkillIndex );
 
 			// SE:OK.
-			CSound.PlaySE( CSound.eSE.UI_OK );
+			CSound.PlaySE( CSnddef.SE_OK );
 		}
 
 	} else
@@ -756,7 +756,7 @@ void _OnClick( Obdanor.Feature.CButton i_Btn ) {
 			StartCoroutine( ConfirmWindowSubProcess( i_Btn ) );
 
 			// SE:Confirm.
-			CSound.PlaySE( CSound.eSE.UI_Confirm );
+			CSound.PlaySE( CSnddef.SE_OK );
 
 		} else
 		if ( m_ActSptSkills[0].CanUse() ) {
@@ -766,7 +766,7 @@ void _OnClick( Obdanor.Feature.CButton i_Btn ) {
 			SkillPlayStart( m_ChoiceSkillType, m_SkillIndex );
 
 			// SE:OK.
-			CSound.PlaySE( CSound.eSE.UI_OK );
+			CSound.PlaySE( CSnddef.SE_OK );
 		}
 
 	} else
@@ -777,7 +777,7 @@ void _OnClick( Obdanor.Feature.CButton i_Btn ) {
 			StartCoroutine( ConfirmWindowSubProcess( i_Btn ) );
 
 			// SE:Confirm.
-			CSound.PlaySE( CSound.eSE.UI_Confirm );
+			CSound.PlaySE( CSnddef.SE_OK );
 
 		} else
 		if ( m_ActSptSkills[1].CanUse() ) {
@@ -787,7 +787,7 @@ void _OnClick( Obdanor.Feature.CButton i_Btn ) {
 			SkillPlayStart( m_ChoiceSkillType, m_SkillIndex );
 
 			// SE:OK.
-			CSound.PlaySE( CSound.eSE.UI_OK );
+			CSound.PlaySE( CSnddef.SE_OK );
 		}
 
 	} else
@@ -798,7 +798,7 @@ void _OnClick( Obdanor.Feature.CButton i_Btn ) {
 			StartCoroutine( ConfirmWindowSubProcess( i_Btn ) );
 
 			// SE:Confirm.
-			CSound.PlaySE( CSound.eSE.UI_Confirm );
+			CSound.PlaySE( CSnddef.SE_OK );
 
 		} else
 		if ( m_ActSptSkills[2].CanUse() ) {
@@ -808,7 +808,7 @@ void _OnClick( Obdanor.Feature.CButton i_Btn ) {
 			SkillPlayStart( m_ChoiceSkillType, m_SkillIndex );
 
 			// SE:OK.
-			CSound.PlaySE( CSound.eSE.UI_OK );
+			CSound.PlaySE( CSnddef.SE_OK );
 		}
 
 	} else
@@ -824,7 +824,7 @@ void _OnClick( Obdanor.Feature.CButton i_Btn ) {
 		m_bOpenedCombinationWindow = true;
 
 		// SE:OK.
-		CSound.PlaySE( CSound.eSE.UI_OK );
+		CSound.PlaySE( CSnddef.SE_OK );
 
 	} else
 	if ( key == "ChangeCharaSkillBtn" ) {
@@ -835,7 +835,7 @@ void _OnClick( Obdanor.Feature.CButton i_Btn ) {
 		m_bOpenedCombinationWindow = false;
 
 		// SE:OK.
-		CSound.PlaySE( CSound.eSE.UI_OK );
+		CSound.PlaySE( CSnddef.SE_OK );
 	}
 }
 
@@ -851,7 +851,7 @@ void _OnLongPress( Obdanor.Feature.CButton i_Btn ) {
 		StartCoroutine( ConfirmWindowSubProcess( i_Btn ) );
 
 		// SE:Confirm.
-		CSound.PlaySE( CSound.eSE.UI_Confirm );
+		CSound.PlaySE( CSnddef.SE_OK );
 
 	} else
 	if ( key == "CombSkillBtn01" ) {
@@ -859,7 +859,7 @@ void _OnLongPress( Obdanor.Feature.CButton i_Btn ) {
 		StartCoroutine( ConfirmWindowSubProcess( i_Btn ) );
 
 		// SE:Confirm.
-		CSound.PlaySE( CSound.eSE.UI_Confirm );
+		CSound.PlaySE( CSnddef.SE_OK );
 
 	} else
 	if ( key == "CombSkillBtn02" ) {
@@ -867,7 +867,7 @@ void _OnLongPress( Obdanor.Feature.CButton i_Btn ) {
 		StartCoroutine( ConfirmWindowSubProcess( i_Btn ) );
 
 		// SE:Confirm.
-		CSound.PlaySE( CSound.eSE.UI_Confirm );
+		CSound.PlaySE( CSnddef.SE_OK );
 
 	} else
 	if ( key == "CombSkillBtn03" ) {
@@ -875,7 +875,7 @@ void _OnLongPress( Obdanor.Feature.CButton i_Btn ) {
 		StartCoroutine( ConfirmWindowSubProcess( i_Btn ) );
 
 		// SE:Confirm.
-		CSound.PlaySE( CSound.eSE.UI_Confirm );
+		CSound.PlaySE( CSnddef.SE_OK );
 
 	} else
 	if ( key == "CombSkillBtn04" ) {
@@ -883,7 +883,7 @@ void _OnLongPress( Obdanor.Feature.CButton i_Btn ) {
 		StartCoroutine( ConfirmWindowSubProcess( i_Btn ) );
 
 		// SE:Confirm.
-		CSound.PlaySE( CSound.eSE.UI_Confirm );
+		CSound.PlaySE( CSnddef.SE_OK );
 
 	} else
 	if ( key == "ActiveSkillBtn01" ) {
@@ -891,7 +891,7 @@ void _OnLongPress( Obdanor.Feature.CButton i_Btn ) {
 		StartCoroutine( ConfirmWindowSubProcess( i_Btn ) );
 
 		// SE:Confirm.
-		CSound.PlaySE( CSound.eSE.UI_Confirm );
+		CSound.PlaySE( CSnddef.SE_OK );
 
 	} else
 	if ( key == "ActiveSkillBtn02" ) {
@@ -899,7 +899,7 @@ void _OnLongPress( Obdanor.Feature.CButton i_Btn ) {
 		StartCoroutine( ConfirmWindowSubProcess( i_Btn ) );
 
 		// SE:Confirm.
-		CSound.PlaySE( CSound.eSE.UI_Confirm );
+		CSound.PlaySE( CSnddef.SE_OK );
 
 	} else
 	if ( key == "ActiveSkillBtn03" ) {
@@ -907,7 +907,7 @@ void _OnLongPress( Obdanor.Feature.CButton i_Btn ) {
 		StartCoroutine( ConfirmWindowSubProcess( i_Btn ) );
 
 		// SE:Confirm.
-		CSound.PlaySE( CSound.eSE.UI_Confirm );
+		CSound.PlaySE( CSnddef.SE_OK );
 	}
 }
 

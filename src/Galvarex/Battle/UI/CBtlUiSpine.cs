@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using SelbeDex.StApi;
 using SelbeDex;
 using Galvarex.Unit;
 
@@ -97,7 +96,7 @@ namespace Galvarex.Battle.UI
               continue;
             }
 
-            param.m_InfoUI.UpdateStatusEffectIcon(enableEffect: true);
+            param.m_InfoUI.UpdateStatusEffectIcon(true);
           }
 
           // Resetting only after the pass keeps every enemy's icon on the same cycle; reaching

@@ -5,7 +5,7 @@ using Galvarex.MD;
 using Galvarex.Unit;
 using Obdanor.Feature;
 using SelbeDex;
-using SelbeDex.UtDefine;
+using static SelbeDex.UtDefine;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

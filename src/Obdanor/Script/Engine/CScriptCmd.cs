@@ -7,7 +7,6 @@ using Galvarex;
 using Galvarex.Game;
 using Galvarex.Adv;
 using Galvarex.Network;
-using Unity.Collections.LowLevel.Unsafe;
 using static Galvarex.Adv.CAdv;
 
 namespace Obdanor.Script.Engine
@@ -1176,7 +1175,7 @@ namespace Obdanor.Script.Engine
 
             // A sub sequence that ends itself stops for this update and returns 0. A Main sequence
             // that ends a sub continues past the 1-byte operand.
-            if (i_ScrSeq.GetSeqType() >= CScriptSeq.ESeqType.Sub_1)
+            if (i_ScrSeq.GetSeqType() >= CScriptSeq.ESeqType.SubTop)
             {
                 i_ScrSeq.Quit();
                 return 0;

@@ -29,7 +29,7 @@ namespace Obdanor.Script.Engine
 
 		// 数値データかどうか.
 		public bool IsNumber() {
-			if(this.GetDiscrimination()!=ENumber64Disc.Normal) {
+			if(this.GetDiscrimination()!=ENumber64Disc.Number) {
 				// 数値ではない.
 				return(false);
 			}

@@ -1,0 +1,89 @@
+// The scenes the game loads (CScene.SetMode/AddTask, SceneManager.LoadScene), each with the component
+// class at its root. Classes are named, not typeof'd, so the host still builds while a class's file is
+// left out of the build; such a scene is reported and loads as a blank root.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public static class Scenes
+{
+    static readonly string[,] List = {
+        { "GameManager",          "Galvarex.Game.CGameManager" },
+        { "BootLoad",             "Galvarex.Game.CBootLoad" },
+        { "Logo",                 "Galvarex.Title.CLogo" },
+        { "Title",                "Galvarex.Title.CTitle" },
+        { "UserCheck",            "Galvarex.Title.CUserCheck" },
+        { "TermsOfService",       "Galvarex.Title.CTermsOfService" },
+        { "Entry",                "Galvarex.Title.CEntry" },
+        { "CacheClear",           "Galvarex.Title.CCacheClear" },
+        { "OpMovie",              "Galvarex.Title.COpMovie" },
+        { "LoginBonus",           "Galvarex.Title.CLoginBonus" },
+        { "DeviceRecover",        "Galvarex.Home.CDeviceRecover" },
+        { "Download",             "Galvarex.DL.CDownload" },
+        { "Tutorial",             "Galvarex.Game.CTutorial" },
+        { "Home",                 "Galvarex.Home.CHome" },
+        { "HomeTop",              "Galvarex.Home.CHomeTop" },
+        { "HomeParty",            "Galvarex.Home.CHomeParty" },
+        { "HomePartySetting",     "Galvarex.Home.CHomePartySetting" },
+        { "HomePartyName",        "Galvarex.Home.CHomePartyName" },
+        { "HomeCharacterSelect",  "Galvarex.Home.CHomeCharacterSelect" },
+        { "HomeFragmentSelect",   "Galvarex.Home.CHomeFragmentSelect" },
+        { "HomeSupport",          "Galvarex.Home.CHomeSupport" },
+        { "HomeSupportSet",       "Galvarex.Home.CHomeSupportSet" },
+        { "HomeSupportSetName",   "Galvarex.Home.CHomeSupportSetName" },
+        { "HomePreparation",      "Galvarex.Home.CHomePreparation" },
+        { "HomeIllustTask",       "Galvarex.Home.CHomeIllust" },
+        { "HomeDiagramTask",      "Galvarex.Home.CHomeDiagram" },
+        { "CharacterDetail",      "Galvarex.Home.CCharacterDetail" },
+        { "CharacterEnhancement", "Galvarex.Home.CCharacterEnhancement" },
+        { "FragmentDetail",       "Galvarex.Home.CFragmentDetail" },
+        { "FragmentEnhancement",  "Galvarex.Home.CFragmentEnhancement" },
+        { "FragmentSell",         "Galvarex.Home.CFragmentSell" },
+        { "FragmentOverDialog",   "Galvarex.Home.CFragmentOverDialog" },
+        { "FriendList",           "Galvarex.Home.CFriendList" },
+        { "Mission",              "Galvarex.Home.CMission" },
+        { "GachaMenu",            "Galvarex.Home.CGachaMenu" },
+        { "GachaSequence",        "Galvarex.Home.CGachaSequence" },
+        { "Library",              "Galvarex.Home.CLibrary" },
+        { "ItemList",             "Galvarex.Home.CItemList" },
+        { "PresentBox",           "Galvarex.Home.CPresentBox" },
+        { "PlayerProfile",        "Galvarex.Home.CPlayerProfile" },
+        { "ShopBilling",          "Galvarex.Home.CShopBilling" },
+        { "ShopExchange",         "Galvarex.Home.CShopExchange" },
+        { "APRecovery",           "Galvarex.Home.CAPRecovery" },
+        { "SkipTicketDialogTask", "Galvarex.Home.CSkipTicketDialog" },
+        { "DeviceRegister",       "Galvarex.Home.CDeviceRegister" },
+        { "Search",               "Galvarex.Home.CSearch" },
+        { "SerialCode",           "Galvarex.Home.CSerialCode" },
+        { "SerialCodeReceiveDlg", "Galvarex.Home.CSerialCodeReceiveDlg" },
+        { "SerialCodeRewardList", "Galvarex.Home.CSerialCodeRewardList" },
+        { "EventMain",            "Galvarex.Game.CEventMain" },
+        { "Help",                 "Galvarex.Game.CHelp" },
+        { "Battle",               "Galvarex.Battle.CBattle" },
+        { "BtlStartTask",         "Galvarex.Battle.CBtlStart" },
+        { "BtlOptionTask",        "Galvarex.Battle.UI.CBtlUiOption" },
+        { "BtlPlayerInfoTask",    "Galvarex.Battle.CBtlPlayerInfo" },
+        { "BtlClearTask",         "Galvarex.Battle.CBtlClear" },
+        { "BtlFailedTask",        "Galvarex.Battle.CBtlFailed" },
+        { "BtlContinue",          "Galvarex.Battle.CBtlContinue" },
+        { "BtlResult",            "Galvarex.Battle.Result.BattleResult" },
+        { "Adv",                  "Galvarex.Adv.CAdv" },
+        { "AdvAfterResult",       "Galvarex.Adv.CAdvAfterResult" },
+        { "ContinueStart",        "Galvarex.Adv.CContinueStart" },
+        // HomeWorldMap, GameSetting, HeroFragment and Information (CHomeMode.m_ModeInfo) have no root
+        // class in the code: they load as blank roots.
+    };
+
+    /// <summary>Registers every scene; returns the scenes whose class is not in the build.</summary>
+    public static List<string> Register()
+    {
+        var missing = new List<string>();
+        var game = System.Reflection.Assembly.Load("Galvarex");
+        for (int i = 0; i < List.GetLength(0); i++) {
+            Type type = game.GetType(List[i, 1]);
+            if (type == null) { missing.Add(List[i, 0] + " (" + List[i, 1] + ")"); continue; }
+            Engine.RegisterScene(List[i, 0], type);
+        }
+        return missing;
+    }
+}

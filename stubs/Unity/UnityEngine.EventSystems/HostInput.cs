@@ -1,0 +1,124 @@
+// Stand-in for Unity's input module (StandaloneInputModule, stub-only entry point): not available here, so host/ sends its clicks and typing through this plain version.
+namespace UnityEngine.EventSystems {
+	public static class HostInput {
+		private static GameObject s_Hovered;
+
+		// As a mouse does: the pointer moves onto go (exit from the old hover, enter up go's parents), then pointer down,
+		// up and click, each bubbling up the parents to the first handler, as StandaloneInputModule sends them.
+		// Returns whether anything handled the press or the click.
+		public static bool Click(GameObject go) {
+			if (go == null || !go.activeInHierarchy || !BlocksRaycasts(go)) return false;
+			var es = EventSystem.current;
+			var data = new PointerEventData(es) {
+				pointerId = -1,
+				button = PointerEventData.InputButton.Left,
+				position = go.transform.position,
+			};
+			data.pointerCurrentRaycast = new RaycastResult { gameObject = go, screenPosition = data.position };
+
+			MoveHover(go, data);
+
+			// pointer down: the selection is dropped unless go selects; the first down handler up the parents is pressed
+			data.eligibleForClick = true;
+			data.pressPosition = data.position;
+			data.pointerPressRaycast = data.pointerCurrentRaycast;
+			if (es != null) {
+				var sel = ExecuteEvents.GetEventHandler<ISelectHandler>(go);
+				if (sel != es.currentSelectedGameObject) es.SetSelectedGameObject(null, data);
+			}
+			var pressed = ExecuteEvents.ExecuteHierarchy(go, data, ExecuteEvents.pointerDownHandler);
+			if (pressed == null) pressed = ExecuteEvents.GetEventHandler<IPointerClickHandler>(go);
+			data.clickCount = 1;
+			data.clickTime = Time.unscaledTime;
+			data.pointerPress = pressed;
+			data.rawPointerPress = go;
+			data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(go);
+			if (data.pointerDrag != null) ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.initializePotentialDrag);
+
+			// pointer up, then click when the press and release hit the same handler
+			ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+			var clickHandler = ExecuteEvents.GetEventHandler<IPointerClickHandler>(go);
+			bool clicked = false;
+			if (data.pointerPress != null && data.pointerPress == clickHandler && data.eligibleForClick) {
+				clicked = ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerClickHandler);
+			}
+			return pressed != null || clicked;
+		}
+
+		// A CanvasGroup above with blocksRaycasts off (up to one that ignores parent groups) hides go from the pointer.
+		private static bool BlocksRaycasts(GameObject go) {
+			for (var t = go.transform; t != null; t = t.parent) {
+				foreach (var g in t.gameObject.GetComponents<CanvasGroup>()) {
+					if (g.enabled && !g.blocksRaycasts) return false;
+					if (g.ignoreParentGroups) return true;
+				}
+			}
+			return true;
+		}
+
+		private static bool IsAncestorOrSelf(Transform t, GameObject of) {
+			for (var p = of != null ? of.transform : null; p != null; p = p.parent) if (p == t) return true;
+			return false;
+		}
+
+		private static void MoveHover(GameObject go, PointerEventData data) {
+			var old = s_Hovered;
+			if (old == go) { data.pointerEnter = go; return; }
+			for (var t = old != null ? old.transform : null; t != null; t = t.parent) {
+				if (IsAncestorOrSelf(t, go)) break;
+				ExecuteEvents.Execute(t.gameObject, data, ExecuteEvents.pointerExitHandler);
+				data.hovered.Remove(t.gameObject);
+			}
+			for (var t = go.transform; t != null; t = t.parent) {
+				if (old != null && IsAncestorOrSelf(t, old)) break;
+				ExecuteEvents.Execute(t.gameObject, data, ExecuteEvents.pointerEnterHandler);
+				data.hovered.Add(t.gameObject);
+			}
+			data.pointerEnter = go;
+			s_Hovered = go;
+		}
+
+		// TMP_InputField or InputField on go, as when the user selects it, types the text and leaves it: the field is
+		// selected (onSelect), its text set through its validation (onValueChanged when it changes), and it is left
+		// (onEndEdit, onDeselect).
+		public static bool Type(GameObject go, string text) {
+			if (go == null || !go.activeInHierarchy) return false;
+			TMPro.TMP_InputField tmp = null;
+			UI.InputField field = null;
+			UI.Selectable sel;
+			if (go.TryGetComponent(out tmp)) {
+				if (!tmp.IsActive() || !tmp.IsInteractable() || tmp.readOnly) return false;
+				sel = tmp;
+			}
+			else if (go.TryGetComponent(out field)) {
+				if (!field.IsActive() || !field.IsInteractable() || field.readOnly) return false;
+				sel = field;
+			}
+			else return false;
+
+			// As in Unity, where typing reaches the field through the event system, an exception in a listener is logged.
+			var es = EventSystem.current;
+			var data = new BaseEventData(es);
+			try {
+				if (es != null) es.SetSelectedGameObject(go, data);
+				else sel.OnSelect(data);
+				if (tmp != null) tmp.text = text;
+				else field.text = text;
+				if (es != null) es.SetSelectedGameObject(null, data);
+				else sel.OnDeselect(data);
+			}
+			catch (System.Exception e) { Debug.LogException(e); }
+			return true;
+		}
+
+		// The text shown by go (TMP_Text or Text on it), or null.
+		public static string TextOf(GameObject go) {
+			if (go == null) return null;
+			TMPro.TMP_Text tmp;
+			if (go.TryGetComponent(out tmp)) return tmp.text;
+			UI.Text text;
+			if (go.TryGetComponent(out text)) return text.text;
+			return null;
+		}
+	}
+}

@@ -1,0 +1,456 @@
+// Stand-in for Unity UI (auto layout: LayoutGroup, Horizontal/Vertical/GridLayoutGroup, ContentSizeFitter, LayoutElement, LayoutRebuilder, LayoutUtility): not available here, so the game's scripts run on this plain version. Layout follows Unity's rules: once a frame for every live layout root, and when ForceRebuildLayoutImmediate or SetLayoutHorizontal/Vertical is called.
+using System.Collections.Generic;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI {
+	public interface ILayoutElement {
+		void CalculateLayoutInputHorizontal();
+		void CalculateLayoutInputVertical();
+		float minWidth { get; }
+		float preferredWidth { get; }
+		float flexibleWidth { get; }
+		float minHeight { get; }
+		float preferredHeight { get; }
+		float flexibleHeight { get; }
+		int layoutPriority { get; }
+	}
+
+	public interface ILayoutController { void SetLayoutHorizontal(); void SetLayoutVertical(); }
+	public interface ILayoutGroup : ILayoutController { }
+	public interface ILayoutSelfController : ILayoutController { }
+	public interface ILayoutIgnorer { bool ignoreLayout { get; } }
+
+	public static class LayoutUtility {
+		public static float GetMinSize(RectTransform rect, int axis) { return axis == 0 ? GetMinWidth(rect) : GetMinHeight(rect); }
+		public static float GetPreferredSize(RectTransform rect, int axis) { return axis == 0 ? GetPreferredWidth(rect) : GetPreferredHeight(rect); }
+		public static float GetFlexibleSize(RectTransform rect, int axis) { return axis == 0 ? GetFlexibleWidth(rect) : GetFlexibleHeight(rect); }
+		public static float GetMinWidth(RectTransform rect) { return GetLayoutProperty(rect, e => e.minWidth, 0); }
+		public static float GetPreferredWidth(RectTransform rect) { return Mathf.Max(GetLayoutProperty(rect, e => e.minWidth, 0), GetLayoutProperty(rect, e => e.preferredWidth, 0)); }
+		public static float GetFlexibleWidth(RectTransform rect) { return GetLayoutProperty(rect, e => e.flexibleWidth, 0); }
+		public static float GetMinHeight(RectTransform rect) { return GetLayoutProperty(rect, e => e.minHeight, 0); }
+		public static float GetPreferredHeight(RectTransform rect) { return Mathf.Max(GetLayoutProperty(rect, e => e.minHeight, 0), GetLayoutProperty(rect, e => e.preferredHeight, 0)); }
+		public static float GetFlexibleHeight(RectTransform rect) { return GetLayoutProperty(rect, e => e.flexibleHeight, 0); }
+		// As Unity: the value of the live layout elements of the highest priority (the largest among them); negative is unset.
+		public static float GetLayoutProperty(RectTransform rect, System.Func<ILayoutElement, float> property, float defaultValue) {
+			if (rect == null) return 0;
+			float min = defaultValue;
+			int maxPriority = System.Int32.MinValue;
+			foreach (var layoutComp in rect.gameObject.GetComponents<ILayoutElement>()) {
+				var b = layoutComp as Behaviour;
+				if (b != null && !b.isActiveAndEnabled) continue;
+				int priority = layoutComp.layoutPriority;
+				if (priority < maxPriority) continue;
+				float prop = property(layoutComp);
+				if (prop < 0) continue;
+				if (priority > maxPriority) { min = prop; maxPriority = priority; }
+				else if (prop > min) min = prop;
+			}
+			return min;
+		}
+	}
+
+	public class LayoutRebuilder {
+		public static void MarkLayoutForRebuild(RectTransform rect) { }
+
+		// Unity lays out dirty layouts before each render; here every live layout root is laid out once a frame
+		// (on Engine.Ticking), so positions and sizes settle as they would on screen.
+		private static readonly List<Behaviour> s_Controllers = new List<Behaviour>();
+		private static bool s_Hooked;
+
+		internal static void Register(Behaviour controller) {
+			if (!s_Hooked) { s_Hooked = true; Engine.Ticking += LayoutAll; }
+			if (!s_Controllers.Contains(controller)) s_Controllers.Add(controller);
+		}
+		internal static void Unregister(Behaviour controller) { s_Controllers.Remove(controller); }
+
+		private static void LayoutAll() {
+			var roots = new List<RectTransform>();
+			foreach (var c in s_Controllers.ToArray()) {
+				if (c == null || !c.isActiveAndEnabled) continue;
+				var root = c.transform as RectTransform;
+				if (root == null) continue;
+				for (var p = root.parent as RectTransform; p != null; p = p.parent as RectTransform) {
+					bool group = false;
+					foreach (var g in p.gameObject.GetComponents<LayoutGroup>()) if (g.isActiveAndEnabled) { group = true; break; }
+					if (!group) break;
+					root = p;
+				}
+				if (!roots.Contains(root)) roots.Add(root);
+			}
+			foreach (var r in roots) {
+				try { ForceRebuildLayoutImmediate(r); }
+				catch (System.Exception e) { Debug.LogException(e); }
+			}
+		}
+
+		// As Unity: layout inputs children first, then controllers set layout parent first; horizontal, then vertical.
+		public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) {
+			if (layoutRoot == null) return;
+			CalcInput(layoutRoot, e => e.CalculateLayoutInputHorizontal());
+			SetLayout(layoutRoot, c => c.SetLayoutHorizontal());
+			CalcInput(layoutRoot, e => e.CalculateLayoutInputVertical());
+			SetLayout(layoutRoot, c => c.SetLayoutVertical());
+		}
+
+		private static bool Live(object c) { var b = c as Behaviour; return b == null || b.isActiveAndEnabled; }
+
+		private static void CalcInput(RectTransform rect, System.Action<ILayoutElement> action) {
+			if (rect == null || !rect.gameObject.activeInHierarchy) return;
+			for (int i = 0; i < rect.childCount; i++) CalcInput(rect.GetChild(i) as RectTransform, action);
+			foreach (var e in rect.gameObject.GetComponents<ILayoutElement>()) if (Live(e)) action(e);
+		}
+
+		private static void SetLayout(RectTransform rect, System.Action<ILayoutController> action) {
+			if (rect == null || !rect.gameObject.activeInHierarchy) return;
+			var controllers = rect.gameObject.GetComponents<ILayoutController>();
+			foreach (var c in controllers) if (Live(c) && c is ILayoutSelfController) action(c);
+			foreach (var c in controllers) if (Live(c) && !(c is ILayoutSelfController)) action(c);
+			for (int i = 0; i < rect.childCount; i++) SetLayout(rect.GetChild(i) as RectTransform, action);
+		}
+	}
+
+	[DisallowMultipleComponent]
+	[RequireComponent(typeof(RectTransform))]
+	public abstract class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutGroup {
+		[SerializeField] protected RectOffset m_Padding = new RectOffset();
+		[SerializeField] protected TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
+		private Vector2 m_TotalMinSize, m_TotalPreferredSize, m_TotalFlexibleSize;
+		private readonly List<RectTransform> m_RectChildren = new List<RectTransform>();
+
+		public RectOffset padding { get { return m_Padding; } set { m_Padding = value; } }
+		public TextAnchor childAlignment { get { return m_ChildAlignment; } set { m_ChildAlignment = value; } }
+		protected RectTransform rectTransform { get { return transform as RectTransform; } }
+		protected List<RectTransform> rectChildren { get { return m_RectChildren; } }
+
+		public virtual void CalculateLayoutInputHorizontal() {
+			m_RectChildren.Clear();
+			var rt = rectTransform;
+			for (int i = 0; i < rt.childCount; i++) {
+				var rect = rt.GetChild(i) as RectTransform;
+				if (rect == null || !rect.gameObject.activeInHierarchy) continue;
+				bool ignore = false;
+				foreach (var ig in rect.gameObject.GetComponents<ILayoutIgnorer>()) {
+					var b = ig as Behaviour;
+					if ((b == null || b.isActiveAndEnabled) && ig.ignoreLayout) { ignore = true; break; }
+				}
+				if (!ignore) m_RectChildren.Add(rect);
+			}
+		}
+		public abstract void CalculateLayoutInputVertical();
+		public virtual float minWidth { get { return GetTotalMinSize(0); } }
+		public virtual float preferredWidth { get { return GetTotalPreferredSize(0); } }
+		public virtual float flexibleWidth { get { return GetTotalFlexibleSize(0); } }
+		public virtual float minHeight { get { return GetTotalMinSize(1); } }
+		public virtual float preferredHeight { get { return GetTotalPreferredSize(1); } }
+		public virtual float flexibleHeight { get { return GetTotalFlexibleSize(1); } }
+		public virtual int layoutPriority { get { return 0; } }
+		public abstract void SetLayoutHorizontal();
+		public abstract void SetLayoutVertical();
+
+		protected float GetTotalMinSize(int axis) { return m_TotalMinSize[axis]; }
+		protected float GetTotalPreferredSize(int axis) { return m_TotalPreferredSize[axis]; }
+		protected float GetTotalFlexibleSize(int axis) { return m_TotalFlexibleSize[axis]; }
+
+		protected float GetStartOffset(int axis, float requiredSpaceWithoutPadding) {
+			float requiredSpace = requiredSpaceWithoutPadding + (axis == 0 ? padding.horizontal : padding.vertical);
+			float availableSpace = rectTransform.rect.size[axis];
+			float surplusSpace = availableSpace - requiredSpace;
+			float alignmentOnAxis = GetAlignmentOnAxis(axis);
+			return (axis == 0 ? padding.left : padding.top) + surplusSpace * alignmentOnAxis;
+		}
+
+		protected float GetAlignmentOnAxis(int axis) {
+			if (axis == 0) return ((int)childAlignment % 3) * 0.5f;
+			return ((int)childAlignment / 3) * 0.5f;
+		}
+
+		protected void SetLayoutInputForAxis(float totalMin, float totalPreferred, float totalFlexible, int axis) {
+			m_TotalMinSize[axis] = totalMin;
+			m_TotalPreferredSize[axis] = totalPreferred;
+			m_TotalFlexibleSize[axis] = totalFlexible;
+		}
+
+		protected void SetChildAlongAxis(RectTransform rect, int axis, float pos) { SetChildAlongAxisWithScale(rect, axis, pos, 1.0f); }
+		protected void SetChildAlongAxisWithScale(RectTransform rect, int axis, float pos, float scaleFactor) {
+			if (rect == null) return;
+			rect.anchorMin = Vector2.up;
+			rect.anchorMax = Vector2.up;
+			Vector2 anchoredPosition = rect.anchoredPosition;
+			anchoredPosition[axis] = (axis == 0) ? (pos + rect.sizeDelta[axis] * rect.pivot[axis] * scaleFactor) : (-pos - rect.sizeDelta[axis] * (1f - rect.pivot[axis]) * scaleFactor);
+			rect.anchoredPosition = anchoredPosition;
+		}
+		protected void SetChildAlongAxis(RectTransform rect, int axis, float pos, float size) { SetChildAlongAxisWithScale(rect, axis, pos, size, 1.0f); }
+		protected void SetChildAlongAxisWithScale(RectTransform rect, int axis, float pos, float size, float scaleFactor) {
+			if (rect == null) return;
+			rect.anchorMin = Vector2.up;
+			rect.anchorMax = Vector2.up;
+			Vector2 sizeDelta = rect.sizeDelta;
+			sizeDelta[axis] = size;
+			rect.sizeDelta = sizeDelta;
+			Vector2 anchoredPosition = rect.anchoredPosition;
+			anchoredPosition[axis] = (axis == 0) ? (pos + size * rect.pivot[axis] * scaleFactor) : (-pos - size * (1f - rect.pivot[axis]) * scaleFactor);
+			rect.anchoredPosition = anchoredPosition;
+		}
+
+		protected override void OnEnable() { base.OnEnable(); LayoutRebuilder.Register(this); }
+		protected override void OnDisable() { LayoutRebuilder.Unregister(this); base.OnDisable(); }
+	}
+
+	public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup {
+		[SerializeField] protected float m_Spacing;
+		[SerializeField] protected bool m_ChildForceExpandWidth = true;
+		[SerializeField] protected bool m_ChildForceExpandHeight = true;
+		[SerializeField] protected bool m_ChildControlWidth = true;
+		[SerializeField] protected bool m_ChildControlHeight = true;
+		[SerializeField] protected bool m_ChildScaleWidth;
+		[SerializeField] protected bool m_ChildScaleHeight;
+		[SerializeField] protected bool m_ReverseArrangement;
+
+		public float spacing { get { return m_Spacing; } set { m_Spacing = value; } }
+		public bool childForceExpandWidth { get { return m_ChildForceExpandWidth; } set { m_ChildForceExpandWidth = value; } }
+		public bool childForceExpandHeight { get { return m_ChildForceExpandHeight; } set { m_ChildForceExpandHeight = value; } }
+		public bool childControlWidth { get { return m_ChildControlWidth; } set { m_ChildControlWidth = value; } }
+		public bool childControlHeight { get { return m_ChildControlHeight; } set { m_ChildControlHeight = value; } }
+		public bool childScaleWidth { get { return m_ChildScaleWidth; } set { m_ChildScaleWidth = value; } }
+		public bool childScaleHeight { get { return m_ChildScaleHeight; } set { m_ChildScaleHeight = value; } }
+		public bool reverseArrangement { get { return m_ReverseArrangement; } set { m_ReverseArrangement = value; } }
+
+		protected void CalcAlongAxis(int axis, bool isVertical) {
+			float combinedPadding = (axis == 0 ? padding.horizontal : padding.vertical);
+			bool controlSize = (axis == 0 ? m_ChildControlWidth : m_ChildControlHeight);
+			bool useScale = (axis == 0 ? m_ChildScaleWidth : m_ChildScaleHeight);
+			bool childForceExpandSize = (axis == 0 ? m_ChildForceExpandWidth : m_ChildForceExpandHeight);
+			float totalMin = combinedPadding, totalPreferred = combinedPadding, totalFlexible = 0;
+			bool alongOtherAxis = (isVertical ^ (axis == 1));
+			var children = rectChildren;
+			for (int i = 0; i < children.Count; i++) {
+				float min, preferred, flexible;
+				GetChildSizes(children[i], axis, controlSize, childForceExpandSize, out min, out preferred, out flexible);
+				if (useScale) { float s = children[i].localScale[axis]; min *= s; preferred *= s; flexible *= s; }
+				if (alongOtherAxis) {
+					totalMin = Mathf.Max(min + combinedPadding, totalMin);
+					totalPreferred = Mathf.Max(preferred + combinedPadding, totalPreferred);
+					totalFlexible = Mathf.Max(flexible, totalFlexible);
+				}
+				else {
+					totalMin += min + spacing;
+					totalPreferred += preferred + spacing;
+					totalFlexible += flexible;
+				}
+			}
+			if (!alongOtherAxis && children.Count > 0) { totalMin -= spacing; totalPreferred -= spacing; }
+			totalPreferred = Mathf.Max(totalMin, totalPreferred);
+			SetLayoutInputForAxis(totalMin, totalPreferred, totalFlexible, axis);
+		}
+
+		protected void SetChildrenAlongAxis(int axis, bool isVertical) {
+			float size = rectTransform.rect.size[axis];
+			bool controlSize = (axis == 0 ? m_ChildControlWidth : m_ChildControlHeight);
+			bool useScale = (axis == 0 ? m_ChildScaleWidth : m_ChildScaleHeight);
+			bool childForceExpandSize = (axis == 0 ? m_ChildForceExpandWidth : m_ChildForceExpandHeight);
+			float alignmentOnAxis = GetAlignmentOnAxis(axis);
+			bool alongOtherAxis = (isVertical ^ (axis == 1));
+			var children = rectChildren;
+			int startIndex = m_ReverseArrangement ? children.Count - 1 : 0;
+			int endIndex = m_ReverseArrangement ? 0 : children.Count;
+			int increment = m_ReverseArrangement ? -1 : 1;
+			if (alongOtherAxis) {
+				float innerSize = size - (axis == 0 ? padding.horizontal : padding.vertical);
+				for (int i = startIndex; m_ReverseArrangement ? i >= endIndex : i < endIndex; i += increment) {
+					var child = children[i];
+					float min, preferred, flexible;
+					GetChildSizes(child, axis, controlSize, childForceExpandSize, out min, out preferred, out flexible);
+					float scaleFactor = useScale ? child.localScale[axis] : 1f;
+					float requiredSpace = Mathf.Clamp(innerSize, min, flexible > 0 ? size : preferred);
+					float startOffset = GetStartOffset(axis, requiredSpace * scaleFactor);
+					if (controlSize) SetChildAlongAxisWithScale(child, axis, startOffset, requiredSpace, scaleFactor);
+					else {
+						float offsetInCell = (requiredSpace - child.sizeDelta[axis]) * alignmentOnAxis;
+						SetChildAlongAxisWithScale(child, axis, startOffset + offsetInCell, scaleFactor);
+					}
+				}
+			}
+			else {
+				float pos = (axis == 0 ? padding.left : padding.top);
+				float itemFlexibleMultiplier = 0;
+				float surplusSpace = size - GetTotalPreferredSize(axis);
+				if (surplusSpace > 0) {
+					if (GetTotalFlexibleSize(axis) == 0) pos = GetStartOffset(axis, GetTotalPreferredSize(axis) - (axis == 0 ? padding.horizontal : padding.vertical));
+					else if (GetTotalFlexibleSize(axis) > 0) itemFlexibleMultiplier = surplusSpace / GetTotalFlexibleSize(axis);
+				}
+				float minMaxLerp = 0;
+				if (GetTotalMinSize(axis) != GetTotalPreferredSize(axis)) minMaxLerp = Mathf.Clamp01((size - GetTotalMinSize(axis)) / (GetTotalPreferredSize(axis) - GetTotalMinSize(axis)));
+				for (int i = startIndex; m_ReverseArrangement ? i >= endIndex : i < endIndex; i += increment) {
+					var child = children[i];
+					float min, preferred, flexible;
+					GetChildSizes(child, axis, controlSize, childForceExpandSize, out min, out preferred, out flexible);
+					float scaleFactor = useScale ? child.localScale[axis] : 1f;
+					float childSize = Mathf.Lerp(min, preferred, minMaxLerp);
+					childSize += flexible * itemFlexibleMultiplier;
+					if (controlSize) SetChildAlongAxisWithScale(child, axis, pos, childSize, scaleFactor);
+					else {
+						float offsetInCell = (childSize - child.sizeDelta[axis]) * alignmentOnAxis;
+						SetChildAlongAxisWithScale(child, axis, pos + offsetInCell, scaleFactor);
+					}
+					pos += childSize * scaleFactor + spacing;
+				}
+			}
+		}
+
+		private void GetChildSizes(RectTransform child, int axis, bool controlSize, bool childForceExpand, out float min, out float preferred, out float flexible) {
+			if (!controlSize) { min = child.sizeDelta[axis]; preferred = min; flexible = 0; }
+			else {
+				min = LayoutUtility.GetMinSize(child, axis);
+				preferred = LayoutUtility.GetPreferredSize(child, axis);
+				flexible = LayoutUtility.GetFlexibleSize(child, axis);
+			}
+			if (childForceExpand) flexible = Mathf.Max(flexible, 1);
+		}
+	}
+
+	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup {
+		public override void CalculateLayoutInputHorizontal() { base.CalculateLayoutInputHorizontal(); CalcAlongAxis(0, false); }
+		public override void CalculateLayoutInputVertical() { CalcAlongAxis(1, false); }
+		public override void SetLayoutHorizontal() { SetChildrenAlongAxis(0, false); }
+		public override void SetLayoutVertical() { SetChildrenAlongAxis(1, false); }
+	}
+
+	public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup {
+		public override void CalculateLayoutInputHorizontal() { base.CalculateLayoutInputHorizontal(); CalcAlongAxis(0, true); }
+		public override void CalculateLayoutInputVertical() { CalcAlongAxis(1, true); }
+		public override void SetLayoutHorizontal() { SetChildrenAlongAxis(0, true); }
+		public override void SetLayoutVertical() { SetChildrenAlongAxis(1, true); }
+	}
+
+	public class GridLayoutGroup : LayoutGroup {
+		public enum Corner { UpperLeft = 0, UpperRight = 1, LowerLeft = 2, LowerRight = 3 }
+		public enum Axis { Horizontal = 0, Vertical = 1 }
+		public enum Constraint { Flexible = 0, FixedColumnCount = 1, FixedRowCount = 2 }
+
+		[SerializeField] protected Corner m_StartCorner = Corner.UpperLeft;
+		[SerializeField] protected Axis m_StartAxis = Axis.Horizontal;
+		[SerializeField] protected Vector2 m_CellSize = new Vector2(100, 100);
+		[SerializeField] protected Vector2 m_Spacing = Vector2.zero;
+		[SerializeField] protected Constraint m_Constraint = Constraint.Flexible;
+		[SerializeField] protected int m_ConstraintCount = 2;
+
+		public Corner startCorner { get { return m_StartCorner; } set { m_StartCorner = value; } }
+		public Axis startAxis { get { return m_StartAxis; } set { m_StartAxis = value; } }
+		public Vector2 cellSize { get { return m_CellSize; } set { m_CellSize = value; } }
+		public Vector2 spacing { get { return m_Spacing; } set { m_Spacing = value; } }
+		public Constraint constraint { get { return m_Constraint; } set { m_Constraint = value; } }
+		public int constraintCount { get { return m_ConstraintCount; } set { m_ConstraintCount = Mathf.Max(1, value); } }
+
+		public override void CalculateLayoutInputHorizontal() {
+			base.CalculateLayoutInputHorizontal();
+			int minColumns, preferredColumns;
+			if (m_Constraint == Constraint.FixedColumnCount) minColumns = preferredColumns = m_ConstraintCount;
+			else if (m_Constraint == Constraint.FixedRowCount) minColumns = preferredColumns = Mathf.CeilToInt(rectChildren.Count / (float)m_ConstraintCount - 0.001f);
+			else { minColumns = 1; preferredColumns = Mathf.CeilToInt(Mathf.Sqrt(rectChildren.Count)); }
+			SetLayoutInputForAxis(
+				padding.horizontal + (cellSize.x + spacing.x) * minColumns - spacing.x,
+				padding.horizontal + (cellSize.x + spacing.x) * preferredColumns - spacing.x, -1, 0);
+		}
+
+		public override void CalculateLayoutInputVertical() {
+			int minRows;
+			if (m_Constraint == Constraint.FixedColumnCount) minRows = Mathf.CeilToInt(rectChildren.Count / (float)m_ConstraintCount - 0.001f);
+			else if (m_Constraint == Constraint.FixedRowCount) minRows = m_ConstraintCount;
+			else {
+				float width = rectTransform.rect.width;
+				int cellCountX = Mathf.Max(1, Mathf.FloorToInt((width - padding.horizontal + spacing.x + 0.001f) / (cellSize.x + spacing.x)));
+				minRows = Mathf.CeilToInt(rectChildren.Count / (float)cellCountX);
+			}
+			float minSpace = padding.vertical + (cellSize.y + spacing.y) * minRows - spacing.y;
+			SetLayoutInputForAxis(minSpace, minSpace, -1, 1);
+		}
+
+		public override void SetLayoutHorizontal() { SetCellsAlongAxis(0); }
+		public override void SetLayoutVertical() { SetCellsAlongAxis(1); }
+
+		private void SetCellsAlongAxis(int axis) {
+			var children = rectChildren;
+			if (axis == 0) {
+				foreach (var rect in children) { rect.anchorMin = Vector2.up; rect.anchorMax = Vector2.up; rect.sizeDelta = cellSize; }
+				return;
+			}
+			float width = rectTransform.rect.size.x, height = rectTransform.rect.size.y;
+			int cellCountX = 1, cellCountY = 1;
+			if (m_Constraint == Constraint.FixedColumnCount) { cellCountX = m_ConstraintCount; if (children.Count > cellCountX) cellCountY = children.Count / cellCountX + (children.Count % cellCountX > 0 ? 1 : 0); }
+			else if (m_Constraint == Constraint.FixedRowCount) { cellCountY = m_ConstraintCount; if (children.Count > cellCountY) cellCountX = children.Count / cellCountY + (children.Count % cellCountY > 0 ? 1 : 0); }
+			else {
+				cellCountX = cellSize.x + spacing.x <= 0 ? int.MaxValue : Mathf.Max(1, Mathf.FloorToInt((width - padding.horizontal + spacing.x + 0.001f) / (cellSize.x + spacing.x)));
+				cellCountY = cellSize.y + spacing.y <= 0 ? int.MaxValue : Mathf.Max(1, Mathf.FloorToInt((height - padding.vertical + spacing.y + 0.001f) / (cellSize.y + spacing.y)));
+			}
+			int cornerX = (int)startCorner % 2, cornerY = (int)startCorner / 2;
+			int cellsPerMainAxis, actualCellCountX, actualCellCountY;
+			if (startAxis == Axis.Horizontal) {
+				cellsPerMainAxis = cellCountX;
+				actualCellCountX = Mathf.Clamp(cellCountX, 1, children.Count);
+				actualCellCountY = m_Constraint == Constraint.FixedRowCount ? Mathf.Min(cellCountY, children.Count) : Mathf.Clamp(cellCountY, 1, Mathf.CeilToInt(children.Count / (float)cellsPerMainAxis));
+			}
+			else {
+				cellsPerMainAxis = cellCountY;
+				actualCellCountY = Mathf.Clamp(cellCountY, 1, children.Count);
+				actualCellCountX = m_Constraint == Constraint.FixedColumnCount ? Mathf.Min(cellCountX, children.Count) : Mathf.Clamp(cellCountX, 1, Mathf.CeilToInt(children.Count / (float)cellsPerMainAxis));
+			}
+			var requiredSpace = new Vector2(actualCellCountX * cellSize.x + (actualCellCountX - 1) * spacing.x, actualCellCountY * cellSize.y + (actualCellCountY - 1) * spacing.y);
+			var startOffset = new Vector2(GetStartOffset(0, requiredSpace.x), GetStartOffset(1, requiredSpace.y));
+			for (int i = 0; i < children.Count; i++) {
+				int positionX, positionY;
+				if (startAxis == Axis.Horizontal) { positionX = i % cellsPerMainAxis; positionY = i / cellsPerMainAxis; }
+				else { positionX = i / cellsPerMainAxis; positionY = i % cellsPerMainAxis; }
+				if (cornerX == 1) positionX = actualCellCountX - 1 - positionX;
+				if (cornerY == 1) positionY = actualCellCountY - 1 - positionY;
+				SetChildAlongAxis(children[i], 0, startOffset.x + (cellSize[0] + spacing[0]) * positionX, cellSize[0]);
+				SetChildAlongAxis(children[i], 1, startOffset.y + (cellSize[1] + spacing[1]) * positionY, cellSize[1]);
+			}
+		}
+	}
+
+	[RequireComponent(typeof(RectTransform))]
+	public class ContentSizeFitter : UIBehaviour, ILayoutSelfController {
+		public enum FitMode { Unconstrained, MinSize, PreferredSize }
+		[SerializeField] protected FitMode m_HorizontalFit = FitMode.Unconstrained;
+		[SerializeField] protected FitMode m_VerticalFit = FitMode.Unconstrained;
+		public FitMode horizontalFit { get { return m_HorizontalFit; } set { m_HorizontalFit = value; } }
+		public FitMode verticalFit { get { return m_VerticalFit; } set { m_VerticalFit = value; } }
+
+		private void HandleSelfFittingAlongAxis(int axis) {
+			var rt = transform as RectTransform;
+			if (rt == null) return;
+			var fitting = (axis == 0 ? horizontalFit : verticalFit);
+			if (fitting == FitMode.Unconstrained) return;
+			float size = fitting == FitMode.MinSize ? LayoutUtility.GetMinSize(rt, axis) : LayoutUtility.GetPreferredSize(rt, axis);
+			rt.SetSizeWithCurrentAnchors((RectTransform.Axis)axis, size);
+		}
+
+		public virtual void SetLayoutHorizontal() { HandleSelfFittingAlongAxis(0); }
+		public virtual void SetLayoutVertical() { HandleSelfFittingAlongAxis(1); }
+		protected override void OnEnable() { base.OnEnable(); LayoutRebuilder.Register(this); }
+		protected override void OnDisable() { LayoutRebuilder.Unregister(this); base.OnDisable(); }
+	}
+
+	[RequireComponent(typeof(RectTransform))]
+	public class LayoutElement : UIBehaviour, ILayoutElement, ILayoutIgnorer {
+		[SerializeField] private bool m_IgnoreLayout;
+		[SerializeField] private float m_MinWidth = -1;
+		[SerializeField] private float m_MinHeight = -1;
+		[SerializeField] private float m_PreferredWidth = -1;
+		[SerializeField] private float m_PreferredHeight = -1;
+		[SerializeField] private float m_FlexibleWidth = -1;
+		[SerializeField] private float m_FlexibleHeight = -1;
+		[SerializeField] private int m_LayoutPriority = 1;
+
+		public virtual bool ignoreLayout { get { return m_IgnoreLayout; } set { m_IgnoreLayout = value; } }
+		public virtual void CalculateLayoutInputHorizontal() { }
+		public virtual void CalculateLayoutInputVertical() { }
+		public virtual float minWidth { get { return m_MinWidth; } set { m_MinWidth = value; } }
+		public virtual float minHeight { get { return m_MinHeight; } set { m_MinHeight = value; } }
+		public virtual float preferredWidth { get { return m_PreferredWidth; } set { m_PreferredWidth = value; } }
+		public virtual float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; } }
+		public virtual float flexibleWidth { get { return m_FlexibleWidth; } set { m_FlexibleWidth = value; } }
+		public virtual float flexibleHeight { get { return m_FlexibleHeight; } set { m_FlexibleHeight = value; } }
+		public virtual int layoutPriority { get { return m_LayoutPriority; } set { m_LayoutPriority = value; } }
+	}
+}

@@ -1,0 +1,816 @@
+// Stand-in for Unity (the engine: frame loop, object registry, scenes, blanks): Unity can't run here, so the game's scripts run on this plain version.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading.Tasks;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    // Not Unity's: the calls host/ and the tests use to run the stand-in (see CONTRACT.md).
+    public static class Engine
+    {
+        // ---------- data root, scene registry, events ----------
+        public static string DataRoot
+        {
+            get
+            {
+                var env = Environment.GetEnvironmentVariable("GALVAREX_DATA");
+                var root = Path.GetFullPath(string.IsNullOrEmpty(env) ? "galvarex-data" : env);
+                Directory.CreateDirectory(root);
+                return root;
+            }
+        }
+
+        static readonly Dictionary<string, Type> s_sceneRegistry = new Dictionary<string, Type>();
+        public static void RegisterScene(string sceneName, Type rootComponent) { s_sceneRegistry[sceneName] = rootComponent; }
+        internal static bool TryGetSceneComponent(string sceneName, out Type type) { return s_sceneRegistry.TryGetValue(sceneName, out type) && type != null; }
+        internal static IEnumerable<string> RegisteredScenes => s_sceneRegistry.Keys;
+
+        public static event Action Ticking;
+        public static event Action<LogType, string> Logged;
+        public static bool QuitRequested { get; private set; }
+
+        internal static void RaiseLogged(LogType type, string message)
+        {
+            var h = Logged;
+            if (h != null) h(type, message);
+        }
+
+        // ---------- registry of objects ----------
+        static readonly List<GameObject> s_objects = new List<GameObject>();
+        static readonly HashSet<GameObject> s_objectSet = new HashSet<GameObject>();
+        static readonly List<Behaviour> s_behaviours = new List<Behaviour>();
+        static bool s_behavioursDirty;
+
+        internal static void Register(GameObject go)
+        {
+            if (s_objectSet.Add(go)) s_objects.Add(go);
+        }
+        internal static IEnumerable<GameObject> AllGameObjects()
+        {
+            foreach (var go in s_objects.ToArray()) if (!go.m_destroyed && !go.m_asset) yield return go;
+        }
+        internal static IEnumerable<Object> FindAll(Type type, bool includeInactive)
+        {
+            foreach (var go in AllGameObjects())
+            {
+                if (!includeInactive && !go.activeInHierarchy) continue;
+                if (type.IsInstanceOfType(go)) { yield return go; continue; }
+                foreach (var c in go.m_components.ToArray())
+                    if (!c.m_destroyed && type.IsInstanceOfType(c)) yield return c;
+            }
+        }
+        internal static bool PathEndsWith(Transform t, string path)
+        {
+            var parts = path.Split('/');
+            for (int i = parts.Length - 1; i >= 0; i--)
+            {
+                if (t == null || t.name != parts[i]) return false;
+                t = t.parent;
+            }
+            return true;
+        }
+
+        internal static void Attach(GameObject go, Component c)
+        {
+            c.m_gameObject = go;
+            go.m_components.Add(c);
+            if (c is Behaviour b) { s_behaviours.Add(b); }
+        }
+
+        // fill: a component of what a scene or prefab holds (its null serialized fields get blanks); false when the game's code adds it
+        internal static Component AddComponent(GameObject go, Type type, bool fill)
+        {
+            if (type == null) throw new ArgumentNullException(nameof(type));
+            if (type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type))
+            {
+                Debug.LogError("AddComponent: can't add abstract or non-component type " + type.FullName);
+                return null;
+            }
+            if (typeof(Transform).IsAssignableFrom(type))
+            {
+                if (type == typeof(RectTransform)) ToRectTransform(go);
+                return go.transform;
+            }
+            foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
+                foreach (var rt in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
+                {
+                    if (rt == typeof(RectTransform)) ToRectTransform(go);
+                    else if (rt != null && !rt.IsAbstract && !typeof(Transform).IsAssignableFrom(rt) && !go.TryGetComponent(rt, out _)) AddComponent(go, rt, fill);
+                }
+            Component c;
+            try { c = (Component)Activator.CreateInstance(type, true); }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); return null; }
+            catch (Exception e) { Debug.LogException(e); return null; }
+            Attach(go, c);
+            if (fill) Fill(c);
+            if (c is Behaviour b) RefreshOne(b);
+            return c;
+        }
+
+        // As in Unity, a GameObject whose Transform must be a RectTransform has it replaced, keeping its place and children.
+        internal static void ToRectTransform(GameObject go)
+        {
+            var old = go.transform;
+            if (old is RectTransform) return;
+            var rt = new RectTransform();
+            rt.m_gameObject = go;
+            rt.localPosition = old.localPosition; rt.localRotation = old.localRotation; rt.localScale = old.localScale;
+            rt.m_parent = old.m_parent;
+            if (old.m_parent != null) { int i = old.m_parent.m_children.IndexOf(old); old.m_parent.m_children[i] = rt; }
+            foreach (var c in old.m_children) { c.m_parent = rt; rt.m_children.Add(c); }
+            old.m_children.Clear();
+            go.m_components[0] = rt;
+            old.m_destroyed = true;
+        }
+
+        // ---------- the per-type magic methods ----------
+        sealed class Magic
+        {
+            public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy, OnApplicationPause, OnApplicationFocus, OnApplicationQuit;
+        }
+        static readonly Dictionary<Type, Magic> s_magic = new Dictionary<Type, Magic>();
+        static readonly Dictionary<(Type, string, int), MethodInfo> s_methods = new Dictionary<(Type, string, int), MethodInfo>();
+
+        // The method of that name on the type or its bases (any access); arity -1: none or one parameter, none preferred.
+        internal static MethodInfo FindMethod(Type type, string name, int arity = -1)
+        {
+            if (s_methods.TryGetValue((type, name, arity), out var m)) return m;
+            MethodInfo found = null;
+            for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(object) && found == null; t = t.BaseType)
+            {
+                foreach (var mi in t.GetMethods(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    int n = mi.GetParameters().Length;
+                    if (mi.Name != name || mi.IsGenericMethodDefinition || n > 1 || (arity >= 0 && n != arity)) continue;
+                    if (found == null || n == 0) found = mi;
+                }
+            }
+            s_methods[(type, name, arity)] = found;
+            return found;
+        }
+        static Magic MagicOf(Type t)
+        {
+            if (s_magic.TryGetValue(t, out var mg)) return mg;
+            mg = new Magic();
+            if (typeof(Behaviour).IsAssignableFrom(t))
+            {
+                MethodInfo F(string n) { return FindMethod(t, n, 0); }
+                MethodInfo F1(string n) { var m = FindMethod(t, n, 1); return m != null && m.GetParameters()[0].ParameterType == typeof(bool) ? m : null; }
+                mg.Awake = F("Awake"); mg.OnEnable = F("OnEnable"); mg.Start = F("Start"); mg.Update = F("Update");
+                mg.LateUpdate = F("LateUpdate"); mg.FixedUpdate = F("FixedUpdate"); mg.OnDisable = F("OnDisable"); mg.OnDestroy = F("OnDestroy");
+                mg.OnApplicationPause = F1("OnApplicationPause"); mg.OnApplicationFocus = F1("OnApplicationFocus"); mg.OnApplicationQuit = F("OnApplicationQuit");
+            }
+            s_magic[t] = mg;
+            return mg;
+        }
+        internal static object Call(Object target, MethodInfo m, object arg = null)
+        {
+            if (m == null) return null;
+            try
+            {
+                var ps = m.GetParameters();
+                return m.Invoke(target, ps.Length == 0 ? null : new[] { arg ?? (ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null) });
+            }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, target); }
+            catch (Exception e) { Debug.LogException(e, target); }
+            return null;
+        }
+        internal static bool CallByName(MonoBehaviour mb, string name, object arg)
+        {
+            var m = FindMethod(mb.GetType(), name);
+            if (m == null) return false;
+            Call(mb, m, arg);
+            return true;
+        }
+
+        // ---------- activation: Awake / OnEnable / OnDisable ----------
+        internal static void Refresh(GameObject go)
+        {
+            foreach (var c in go.m_components.ToArray())
+                if (c is Behaviour b && !b.m_destroyed) RefreshOne(b);
+            if (!go.activeInHierarchy) StopCoroutinesOf(go);
+            foreach (var ch in go.transform.m_children.ToArray()) Refresh(ch.gameObject);
+        }
+        internal static void RefreshOne(Behaviour b)
+        {
+            var go = b.m_gameObject;
+            if (go == null || b.m_destroyed) return;
+            bool active = go.activeInHierarchy;
+            var mg = MagicOf(b.GetType());
+            if (active && !b.m_awoken)
+            {
+                b.m_awoken = true;
+                Call(b, mg.Awake);
+                if (b.m_destroyed || !go.activeInHierarchy) return;
+            }
+            bool live = go.activeInHierarchy && b.m_enabled && !b.m_destroyed;
+            if (live && !b.m_live) { b.m_live = true; Call(b, mg.OnEnable); }
+            else if (!live && b.m_live) { b.m_live = false; Call(b, mg.OnDisable); }
+        }
+        internal static void OnParentChanged(Transform t) { }
+
+        // ---------- frame ----------
+        public static void Frame()
+        {
+            Time.Advance();
+            WaitPending();
+            SceneManager.ProcessPending();
+            StartPhase();
+            Phase(m => m.FixedUpdate);
+            Phase(m => m.Update);
+            RunInvokes();
+            RunCoroutines(false);
+            var tick = Ticking;
+            if (tick != null)
+                foreach (Action a in tick.GetInvocationList())
+                {
+                    try { a(); } catch (Exception e) { Debug.LogException(e); }
+                }
+            Phase(m => m.LateUpdate);
+            RunCoroutines(true);
+            RunDestroys();
+            Compact();
+        }
+        public static void RunFrames(int n) { for (int i = 0; i < n; i++) Frame(); }
+
+        static void StartPhase()
+        {
+            for (int pass = 0; pass < 10; pass++)
+            {
+                bool any = false;
+                foreach (var b in s_behaviours.ToArray())
+                {
+                    if (!b.m_live || b.m_started || b.m_destroyed) continue;
+                    b.m_started = true; any = true;
+                    var r = Call(b, MagicOf(b.GetType()).Start);
+                    if (r is IEnumerator e && b is MonoBehaviour mb) StartCoroutine(mb, e);
+                }
+                if (!any) break;
+            }
+        }
+        // calls the message on each started, enabled MonoBehaviour of an active object (one disabled meanwhile is skipped)
+        static void Phase(Func<Magic, MethodInfo> pick)
+        {
+            foreach (var b in s_behaviours.ToArray())
+            {
+                if (!b.m_live || !b.m_started || b.m_destroyed || !(b is MonoBehaviour)) continue;
+                var m = pick(MagicOf(b.GetType()));
+                if (m != null) Call(b, m);
+            }
+        }
+        static void Compact()
+        {
+            s_behaviours.RemoveAll(b => b.m_destroyed);
+            if (s_objects.Exists(g => g.m_destroyed))
+            {
+                s_objects.RemoveAll(g => g.m_destroyed);
+                s_objectSet.RemoveWhere(g => g.m_destroyed);
+            }
+        }
+
+        // ---------- pending real work (HTTP) ----------
+        // Real work (HTTP) runs on the thread pool; at the start of the next frame the engine waits for it and
+        // hands its result to the game on the main thread, so each request ends on the frame after it was sent.
+        static readonly List<(Task task, Action onMain)> s_pending = new List<(Task, Action)>();
+        internal static void AddPending(Task t, Action onMain) { lock (s_pending) s_pending.Add((t, onMain)); }
+        static void WaitPending()
+        {
+            (Task task, Action onMain)[] ts;
+            lock (s_pending) { ts = s_pending.ToArray(); s_pending.Clear(); }
+            foreach (var t in ts)
+            {
+                try { t.task.Wait(); } catch { }
+                try { t.onMain?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
+            }
+        }
+
+        // ---------- coroutines ----------
+        static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
+
+        internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine)
+        {
+            if (routine == null) throw new NullReferenceException("routine is null");
+            if (!mb.gameObject.activeInHierarchy)
+            {
+                Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
+                return null;
+            }
+            var c = new Coroutine { m_owner = mb, m_routine = routine };
+            c.m_stack.Push(routine);
+            s_coroutines.Add(c);
+            Step(c);
+            return c;
+        }
+        internal static void StopCoroutine(MonoBehaviour mb, IEnumerator routine)
+        {
+            foreach (var c in s_coroutines) if (c.m_owner == (object)mb && c.m_routine == routine) c.m_done = true;
+        }
+        internal static void StopCoroutine(MonoBehaviour mb, Coroutine routine)
+        {
+            if (routine != null && routine.m_owner == (object)mb) routine.m_done = true;
+        }
+        internal static void StopCoroutine(MonoBehaviour mb, string name)
+        {
+            foreach (var c in s_coroutines) if (c.m_owner == (object)mb && c.m_methodName == name) c.m_done = true;
+        }
+        internal static void StopAllCoroutines(MonoBehaviour mb)
+        {
+            foreach (var c in s_coroutines) if (c.m_owner == (object)mb) c.m_done = true;
+        }
+        static void StopCoroutinesOf(GameObject go)
+        {
+            foreach (var c in s_coroutines) if (c.m_owner.m_gameObject == go) c.m_done = true;
+        }
+        static bool Ready(Coroutine c)
+        {
+            switch (c.m_wait)
+            {
+                case null: return true;
+                case WaitForSeconds _: return Time.time >= c.m_until;
+                case WaitForEndOfFrame _: return true;
+                case Coroutine other: return other.m_done;
+                case AsyncOperation op: return op.isDone;
+                default: return true;
+            }
+        }
+        static void RunCoroutines(bool endOfFrame)
+        {
+            foreach (var c in s_coroutines.ToArray())
+            {
+                if (c.m_done) continue;
+                if ((c.m_wait is WaitForEndOfFrame) != endOfFrame) continue;
+                if (c.m_frame == Time.frameCount && !(endOfFrame && c.m_wait is WaitForEndOfFrame)) continue;
+                if (!Ready(c)) continue;
+                Step(c);
+            }
+            s_coroutines.RemoveAll(c => c.m_done);
+        }
+        static void Step(Coroutine c)
+        {
+            c.m_frame = Time.frameCount;
+            c.m_wait = null;
+            for (int guard = 0; guard < 100000; guard++)
+            {
+                if (c.m_done || c.m_owner.m_destroyed) { c.m_done = true; return; }
+                var top = c.m_stack.Peek();
+                bool moved;
+                try { moved = top.MoveNext(); }
+                catch (Exception e) { Debug.LogException(e, c.m_owner); c.m_done = true; return; }
+                if (c.m_done) return;
+                if (!moved)
+                {
+                    c.m_stack.Pop();
+                    if (c.m_stack.Count == 0) { c.m_done = true; return; }
+                    continue;
+                }
+                var cur = top.Current;
+                if (cur is IEnumerator nested)
+                {
+                    if (nested is CustomYieldInstruction ci)
+                    {
+                        bool wait;
+                        try { wait = ci.keepWaiting; } catch (Exception e) { Debug.LogException(e, c.m_owner); c.m_done = true; return; }
+                        if (!wait) continue;
+                    }
+                    c.m_stack.Push(nested);
+                    if (nested is CustomYieldInstruction) { c.m_wait = null; return; }
+                    continue;
+                }
+                if (cur is WaitForSeconds ws) c.m_until = Time.time + ws.m_Seconds;
+                c.m_wait = cur;
+                return;
+            }
+        }
+
+        // ---------- Invoke ----------
+        sealed class InvokeEntry { public MonoBehaviour mb; public string name; public float time, rate; public bool dead; }
+        static readonly List<InvokeEntry> s_invokes = new List<InvokeEntry>();
+        internal static void AddInvoke(MonoBehaviour mb, string name, float time, float rate)
+        {
+            s_invokes.Add(new InvokeEntry { mb = mb, name = name, time = Time.time + time, rate = rate });
+        }
+        internal static void CancelInvoke(MonoBehaviour mb, string name)
+        {
+            foreach (var e in s_invokes) if (e.mb == (object)mb && (name == null || e.name == name)) e.dead = true;
+        }
+        internal static bool IsInvoking(MonoBehaviour mb, string name)
+        {
+            foreach (var e in s_invokes) if (!e.dead && e.mb == (object)mb && (name == null || e.name == name)) return true;
+            return false;
+        }
+        static void RunInvokes()
+        {
+            foreach (var e in s_invokes.ToArray())
+            {
+                if (e.dead) continue;
+                if (e.mb.m_destroyed) { e.dead = true; continue; }
+                if (Time.time < e.time) continue;
+                if (e.rate > 0) e.time += e.rate; else if (e.rate == 0) e.time = Time.time; else e.dead = true;
+                var m = FindMethod(e.mb.GetType(), e.name, 0);
+                if (m == null) Debug.LogError("Trying to Invoke method: " + e.mb.GetType().Name + "." + e.name + " couldn't be called.");
+                else Call(e.mb, m);
+            }
+            s_invokes.RemoveAll(e => e.dead);
+        }
+
+        // ---------- Destroy ----------
+        sealed class DestroyEntry { public Object obj; public float time; }
+        static readonly List<DestroyEntry> s_destroys = new List<DestroyEntry>();
+        internal static void ScheduleDestroy(Object obj, float t) { s_destroys.Add(new DestroyEntry { obj = obj, time = Time.time + t }); }
+        static void RunDestroys()
+        {
+            foreach (var d in s_destroys.ToArray())
+            {
+                if (d.time > Time.time) continue;
+                s_destroys.Remove(d);
+                if (Object.IsAlive(d.obj)) DestroyNow(d.obj);
+            }
+        }
+        internal static void DestroyNow(Object obj)
+        {
+            if (obj is GameObject go) DestroyGameObject(go, true);
+            else if (obj is Transform tr) Debug.LogError("Can't destroy Transform component of '" + tr.name + "'. If you want to destroy the game object, please call 'Destroy' on the game object instead.");
+            else if (obj is Component c) DestroyComponent(c);
+            else
+            {
+                if (obj is ScriptableObject so)
+                {
+                    var t = so.GetType();
+                    Call(so, FindMethod(t, "OnDisable", 0));
+                    Call(so, FindMethod(t, "OnDestroy", 0));
+                }
+                obj.m_destroyed = true;
+            }
+        }
+        static void DestroyComponent(Component c)
+        {
+            if (c.m_destroyed) return;
+            if (c is Behaviour b)
+            {
+                var mg = MagicOf(b.GetType());
+                if (b.m_live) { b.m_live = false; Call(b, mg.OnDisable); }
+                if (b is MonoBehaviour mb) { StopAllCoroutines(mb); CancelInvoke(mb, null); }
+                c.m_destroyed = true;
+                if (b.m_awoken) Call(b, mg.OnDestroy);
+            }
+            c.m_destroyed = true;
+            c.m_gameObject?.m_components.Remove(c);
+        }
+        static void DestroyGameObject(GameObject go, bool detach)
+        {
+            if (go.m_destroyed) return;
+            var t = go.transform;
+            // OnDisable through the whole tree first, then OnDestroy, as Unity does
+            DisableTree(go);
+            foreach (var ch in t.m_children.ToArray()) DestroyGameObject(ch.gameObject, false);
+            foreach (var c in go.m_components.ToArray())
+                if (!(c is Transform)) DestroyComponent(c);
+            go.m_destroyed = true;
+            t.m_destroyed = true;
+            if (detach && t.m_parent != null) t.m_parent.m_children.Remove(t);
+        }
+        static void DisableTree(GameObject go)
+        {
+            foreach (var c in go.m_components.ToArray())
+                if (c is Behaviour b && b.m_live) { b.m_live = false; Call(b, MagicOf(b.GetType()).OnDisable); }
+            StopCoroutinesOf(go);
+            foreach (var ch in go.transform.m_children.ToArray()) DisableTree(ch.gameObject);
+        }
+
+        // ---------- DontDestroyOnLoad ----------
+        internal static void KeepOnLoad(Object target)
+        {
+            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
+            if (go == null) return;
+            go = go.transform.root.gameObject;
+            go.m_scene = SceneManager.DontDestroyScene;
+            SetScene(go.transform, SceneManager.DontDestroyScene);
+        }
+        internal static void SetScene(Transform t, Scene s)
+        {
+            t.gameObject.m_scene = s;
+            foreach (var ch in t.m_children) SetScene(ch, s);
+        }
+
+        // ---------- application events ----------
+        internal static void Quit()
+        {
+            if (QuitRequested) return;
+            QuitRequested = true;
+            foreach (var b in s_behaviours.ToArray()) if (!b.m_destroyed && b is MonoBehaviour) Call(b, MagicOf(b.GetType()).OnApplicationQuit);
+        }
+        public static void Pause(bool paused)
+        {
+            foreach (var b in s_behaviours.ToArray()) if (b.m_live && b is MonoBehaviour) Call(b, MagicOf(b.GetType()).OnApplicationPause, paused);
+            foreach (var b in s_behaviours.ToArray()) if (b.m_live && b is MonoBehaviour) Call(b, MagicOf(b.GetType()).OnApplicationFocus, !paused);
+        }
+
+        // ---------- Reset (tests) ----------
+        public static void Reset()
+        {
+            foreach (var go in s_objects.ToArray())
+                if (!go.m_destroyed && go.transform.parent == null) DestroyGameObject(go, true);
+            s_objects.Clear(); s_objectSet.Clear(); s_behaviours.Clear();
+            s_coroutines.Clear(); s_invokes.Clear(); s_destroys.Clear();
+            lock (s_pending) s_pending.Clear();
+            Time.Reset();
+            SceneManager.ResetAll();
+            Resources.ResetCache();
+            QuitRequested = false;
+        }
+
+        // ---------- Instantiate ----------
+        internal static Object Instantiate(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion? rotation)
+        {
+            if ((object)original == null) throw new ArgumentException("The Object you want to instantiate is null.");
+            GameObject srcGo = original as GameObject ?? (original as Component)?.gameObject;
+            if (srcGo == null)
+            {
+                var copy = original.CloneRaw();
+                if (original is ScriptableObject)
+                {
+                    copy = (Object)Activator.CreateInstance(original.GetType(), true);
+                    var map0 = new Dictionary<Object, Object>();
+                    CopyFields(original, copy, map0);
+                }
+                copy.name = original.name + "(Clone)";
+                return copy;
+            }
+            var map = new Dictionary<Object, Object>();
+            var cloneRoot = CloneTree(srcGo, map);
+            foreach (var kv in map)
+                if (kv.Key is Component sc && !(sc is Transform)) CopyFields(sc, kv.Value, map);
+            cloneRoot.name = srcGo.name + "(Clone)";
+            var t = cloneRoot.transform;
+            if (parent != null)
+            {
+                if (position.HasValue)
+                {
+                    t.SetParent(parent, false);
+                    t.position = position.Value; t.rotation = rotation ?? Quaternion.identity;
+                }
+                else if (worldStays)
+                {
+                    var wp = srcGo.transform.position; var wr = srcGo.transform.rotation;
+                    t.SetParent(parent, false);
+                    t.position = wp; t.rotation = wr;
+                }
+                else t.SetParent(parent, false);
+            }
+            else if (position.HasValue) { t.position = position.Value; t.rotation = rotation ?? Quaternion.identity; }
+            ActivateTree(cloneRoot);
+            if (original is GameObject) return cloneRoot;
+            return map[original];
+        }
+        static void ActivateTree(GameObject go)
+        {
+            // Awake/OnEnable for the copied tree, after all of it is built
+            if (go.activeInHierarchy) Refresh(go);
+        }
+        static GameObject CloneTree(GameObject src, Dictionary<Object, Object> map)
+        {
+            var go = new GameObject(src.name, src.transform is RectTransform ? new[] { typeof(RectTransform) } : null);
+            go.m_activeSelf = src.m_activeSelf;
+            go.m_sceneContent = src.m_sceneContent || src.m_asset;
+            go.layer = src.layer; go.tag = src.tag; go.isStatic = src.isStatic;
+            map[src] = go;
+            var st = src.transform; var dt = go.transform;
+            map[st] = dt;
+            CopyTransform(st, dt);
+            // the components are made before any Awake: the tree is inactive while it is built
+            bool keep = go.m_activeSelf; go.m_activeSelf = false;
+            foreach (var c in src.m_components)
+            {
+                if (c is Transform || c.m_destroyed) continue;
+                var nc = (Component)Activator.CreateInstance(c.GetType(), true);
+                Attach(go, nc);
+                if (c is Behaviour b) ((Behaviour)nc).m_enabled = b.m_enabled;
+                map[c] = nc;
+            }
+            foreach (var ch in st.m_children.ToArray())
+            {
+                if (ch.m_destroyed) continue;
+                var cc = CloneTree(ch.gameObject, map);
+                cc.transform.m_parent = dt; dt.m_children.Add(cc.transform);
+            }
+            go.m_activeSelf = keep;
+            return go;
+        }
+        static void CopyTransform(Transform s, Transform d)
+        {
+            if (s is RectTransform rs && d is RectTransform rd)
+            {
+                rd.anchorMin = rs.anchorMin; rd.anchorMax = rs.anchorMax; rd.pivot = rs.pivot; rd.sizeDelta = rs.sizeDelta;
+            }
+            d.localPosition = s.localPosition; d.localRotation = s.localRotation; d.localScale = s.localScale;
+        }
+
+        static readonly HashSet<Type> s_engineBases = new HashSet<Type> { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(Transform), typeof(ScriptableObject) };
+        static bool IsStubType(Type t) { return t.Assembly == typeof(Object).Assembly; }
+
+        static IEnumerable<FieldInfo> SerializedFields(Type type, bool all)
+        {
+            for (var t = type; t != null && !s_engineBases.Contains(t) && t != typeof(object); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    if (f.IsInitOnly || f.IsNotSerialized && !all) continue;
+                    if (typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+                    if (all && IsStubType(t)) { yield return f; continue; }
+                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true) && !f.IsDefined(typeof(SerializeReference), true)) continue;
+                    if (f.IsNotSerialized) continue;
+                    if (!Serializable(f.FieldType)) continue;
+                    yield return f;
+                }
+        }
+        static bool Serializable(Type t)
+        {
+            if (t.IsArray) return t.GetArrayRank() == 1 && SerializableElement(t.GetElementType());
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return SerializableElement(t.GetGenericArguments()[0]);
+            return SerializableElement(t);
+        }
+        static bool SerializableElement(Type t)
+        {
+            if (t.IsPrimitive || t.IsEnum || t == typeof(string)) return true;
+            if (typeof(Object).IsAssignableFrom(t)) return true;
+            if (IsStubType(t)) return !t.IsInterface && !typeof(Delegate).IsAssignableFrom(t);
+            if (t.IsGenericType) return t.IsSerializable && !t.Namespace.StartsWith("System");
+            return t.IsSerializable && !t.IsAbstract && !t.IsInterface && (t.Namespace == null || !t.Namespace.StartsWith("System"));
+        }
+
+        static void CopyFields(object src, object dst, Dictionary<Object, Object> map)
+        {
+            bool all = IsStubType(src.GetType());
+            foreach (var f in SerializedFields(src.GetType(), true))
+            {
+                bool stubField = IsStubType(f.DeclaringType);
+                if (!stubField && !(f.IsPublic || f.IsDefined(typeof(SerializeField), true) || f.IsDefined(typeof(SerializeReference), true))) continue;
+                f.SetValue(dst, CopyValue(f.GetValue(src), map, 0));
+            }
+        }
+        static object CopyValue(object v, Dictionary<Object, Object> map, int depth)
+        {
+            if (v == null) return null;
+            if (v is Object o) return map.TryGetValue(o, out var m) ? m : o;
+            var t = v.GetType();
+            if (t.IsPrimitive || t.IsEnum || v is string) return v;
+            if (v is Array a)
+            {
+                var na = (Array)a.Clone();
+                if (!t.GetElementType().IsPrimitive) for (int i = 0; i < na.Length; i++) na.SetValue(CopyValue(a.GetValue(i), map, depth + 1), i);
+                return na;
+            }
+            if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var nl = (IList)Activator.CreateInstance(t);
+                foreach (var e in (IList)v) nl.Add(CopyValue(e, map, depth + 1));
+                return nl;
+            }
+            if (t.IsValueType) return v;
+            if (depth > 10 || !t.IsSerializable) return v;
+            if (IsStubType(t)) { try { return Activator.CreateInstance(t, true); } catch { return v; } }
+            object copy;
+            try { copy = Activator.CreateInstance(t, true); } catch { return v; }
+            foreach (var f in SerializedFields(t, false)) f.SetValue(copy, CopyValue(f.GetValue(v), map, depth + 1));
+            return copy;
+        }
+
+        // ---------- blanks: what a scene or a prefab would hold ----------
+        static readonly List<Object> s_chain = new List<Object>();
+        // asking for one of these kinds names no particular component: no blank is made for it
+        static readonly HashSet<Type> s_baseKinds = new HashSet<Type> { typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(Renderer), typeof(Collider), typeof(Collider2D) };
+
+        internal static Component Blank(GameObject go, Type type)
+        {
+            if (type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type) || s_baseKinds.Contains(type)) return null;
+            return AddComponent(go, type, true);
+        }
+        internal static Transform BlankPath(Transform from, string path)
+        {
+            var t = from;
+            foreach (var part in path.Split('/'))
+            {
+                if (part.Length == 0) continue;
+                if (part == "..") { if (t.m_parent != null) t = t.m_parent; continue; }
+                var next = t.FindPath(part);
+                if (next == null)
+                {
+                    var go = new GameObject(part, t is RectTransform ? new[] { typeof(RectTransform) } : null);
+                    go.m_sceneContent = true;
+                    go.transform.SetParent(t, false);
+                    next = go.transform;
+                }
+                t = next;
+            }
+            return t;
+        }
+        internal static void Fill(Object target)
+        {
+            if (s_chain.Count > 12) return;
+            s_chain.Add(target);
+            try
+            {
+                var owner = (target as Component)?.gameObject;
+                foreach (var f in SerializedFields(target.GetType(), false))
+                {
+                    var v = f.GetValue(target);
+                    if (v is Object vo ? Object.IsAlive(vo) : v != null) continue;
+                    var filled = BlankValue(f.FieldType, owner, f.Name, 0);
+                    if (filled != null) f.SetValue(target, filled);
+                }
+            }
+            catch (Exception e) { Debug.LogException(e); }
+            finally { s_chain.RemoveAt(s_chain.Count - 1); }
+        }
+        static object BlankValue(Type ft, GameObject owner, string name, int depth)
+        {
+            if (ft.IsArray) return Array.CreateInstance(ft.GetElementType(), 0);
+            if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(ft);
+            if (ft == typeof(string)) return "";
+            if (typeof(Object).IsAssignableFrom(ft)) return BlankObject(ft, owner, name);
+            if (ft.IsClass && !ft.IsAbstract && depth < 6)
+            {
+                object o;
+                try { o = Activator.CreateInstance(ft, true); } catch { return null; }
+                if (!IsStubType(ft))
+                    foreach (var f in SerializedFields(ft, false))
+                    {
+                        var v = f.GetValue(o);
+                        if (v is Object vo ? Object.IsAlive(vo) : v != null) continue;
+                        var filled = BlankValue(f.FieldType, owner, f.Name, depth + 1);
+                        if (filled != null) f.SetValue(o, filled);
+                    }
+                return o;
+            }
+            return null;
+        }
+        static readonly Dictionary<Type, Object> s_assetBlanks = new Dictionary<Type, Object>();
+        internal static Object BlankObject(Type ft, GameObject owner, string name)
+        {
+            for (int i = s_chain.Count - 1; i >= 0; i--)
+            {
+                var o = s_chain[i];
+                if (ft.IsInstanceOfType(o)) return o;
+            }
+            if (ft.IsAbstract || ft.IsInterface) return null;
+            if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
+            {
+                bool prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || owner == null;
+                var go = new GameObject(name, typeof(RectTransform).IsAssignableFrom(ft) || owner?.transform is RectTransform ? new[] { typeof(RectTransform) } : null);
+                go.m_sceneContent = true;
+                if (prefab) { go.m_asset = true; }
+                else go.transform.SetParent(owner.transform, false);
+                if (ft == typeof(GameObject)) return go;
+                if (typeof(Transform).IsAssignableFrom(ft)) return go.transform;
+                return AddComponent(go, ft, true);
+            }
+            if (typeof(ScriptableObject).IsAssignableFrom(ft))
+            {
+                var so = ScriptableObject.CreateInstance(ft);
+                if (so != null) { so.name = name; Fill(so); }
+                return so;
+            }
+            try
+            {
+                var o = (Object)Activator.CreateInstance(ft, true);
+                o.name = name;
+                return o;
+            }
+            catch { return null; }
+        }
+        // An untyped load names no type: the file's extension tells it, and with none it is taken for a prefab.
+        internal static Type GuessAssetType(string path)
+        {
+            switch (Path.GetExtension(path ?? "").ToLowerInvariant())
+            {
+                case ".png": case ".jpg": case ".jpeg": case ".tga": case ".psd": case ".webp": return typeof(Texture2D);
+                case ".txt": case ".json": case ".bytes": case ".csv": case ".xml": case ".html": return typeof(TextAsset);
+                case ".mat": return typeof(Material);
+                case ".anim": return typeof(AnimationClip);
+                case ".controller": case ".overridecontroller": return typeof(RuntimeAnimatorController);
+                case ".wav": case ".ogg": case ".mp3": return typeof(AudioClip);
+                case ".ttf": case ".otf": return typeof(Font);
+                case ".shader": return typeof(Shader);
+                default: return typeof(GameObject);
+            }
+        }
+        internal static Object BlankAsset(Type type, string path)
+        {
+            if (type == typeof(Object)) type = GuessAssetType(path);
+            var name = Path.GetFileNameWithoutExtension(path ?? "");
+
+            if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+            {
+                var go = new GameObject(name);
+                go.m_asset = true; go.m_sceneContent = true;
+                if (type == typeof(GameObject)) return go;
+                if (typeof(Transform).IsAssignableFrom(type)) return go.transform;
+                return type.IsAbstract ? null : AddComponent(go, type, true);
+            }
+            return BlankObject(type, null, name);
+        }
+    }
+}

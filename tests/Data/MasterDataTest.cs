@@ -1,0 +1,119 @@
+using System.Collections;
+using System.IO;
+using Galvarex.DL;
+using Galvarex.MD;
+using SelbeDex;
+using UnityEngine;
+using Xunit;
+
+namespace Galvarex.Tests.Data
+{
+	[Collection("Engine")]
+	public class MasterDataTest
+	{
+		private const string Messages =
+			"[{\"id\":\"M0001\",\"message\":\"Connection failed.\"},"
+			+ "{\"id\":\"M_FMT\",\"message\":\"{0} got {1} stones.\"}]";
+
+		private const string Constants =
+			"[{\"id\":\"daily_start_time\",\"cast\":\"文字列\",\"value\":\"05:00:00\"},"
+			+ "{\"id\":\"stamina_max\",\"cast\":\"整数\",\"value\":\"120\"},"
+			+ "{\"id\":\"drop_rate\",\"cast\":\"小数点\",\"value\":\"0.25\"}]";
+
+		/// <summary>
+		/// Saves a table the way the download does: the CSecurity-encrypted text under
+		/// MasterData/, with its MD5 in the master file list.
+		/// </summary>
+		private static string SaveTable(string i_FileName, string i_Json)
+		{
+			string text = CSecurity.Encry(i_Json);
+			CDownloadData.SaveMasterFile(i_FileName, text, "server-hash");
+			return Path.Combine(Application.persistentDataPath, CMasterData.MASTER_SAVE_DIRECTORY + i_FileName);
+		}
+
+		private static void RunInitialize()
+		{
+			IEnumerator load = CMasterData.Initialize();
+			CoroutineHandler.StartStaticCoroutine(load);
+			for (int i = 0; i < 600 && CMasterData.GetInitializeLoadCount < CMasterData.GetInitializeLoadMax; i++)
+			{
+				Engine.Frame();
+				System.Threading.Thread.Sleep(1);
+			}
+			Assert.Equal(CMasterData.GetInitializeLoadMax, CMasterData.GetInitializeLoadCount);
+		}
+
+		[Fact]
+		public void InitializeLoadsEncryptedTablesFromTheDataRoot()
+		{
+			Engine.Reset();
+			CMasterData.RemoveAll();
+			SaveTable("system_message.json", Messages);
+			SaveTable("environment_parameter.json", Constants);
+
+			RunInitialize();
+
+			Assert.Equal("Connection failed.", DSystemMessage.GetMessage("M0001"));
+			Assert.Equal("05:00:00", DConstDef.GetString("daily_start_time"));
+			Assert.Equal(120, DConstDef.GetInteger("stamina_max"));
+		}
+
+		[Fact]
+		public void TableWhoseHashNoLongerMatchesIsDeletedAndNotLoaded()
+		{
+			Engine.Reset();
+			CMasterData.RemoveAll();
+			SaveTable("system_message.json", Messages);
+			RunInitialize();
+
+			// The file changes behind the master file list's back.
+			string path = SaveTable("system_message.json", "[{\"id\":\"M0001\",\"message\":\"Tampered.\"}]");
+			File.WriteAllText(path, CSecurity.Encry("[{\"id\":\"M0001\",\"message\":\"Changed again.\"}]"));
+
+			RunInitialize();
+
+			Assert.False(File.Exists(path));
+			Assert.Equal("Connection failed.", DSystemMessage.GetMessage("M0001"));
+		}
+
+		[Fact]
+		public void ReLoadReplacesOneTableAndIgnoresUnknownFiles()
+		{
+			CMasterData.ReLoad("system_message.json", CSecurity.Encry(Messages));
+			CMasterData.ReLoad("no_such_table.json", CSecurity.Encry("[]"));
+			Assert.Equal("Connection failed.", DSystemMessage.GetMessage("M0001"));
+
+			CMasterData.ReLoad("system_message.json", CSecurity.Encry("[{\"id\":\"M0002\",\"message\":\"Other.\"}]"));
+			Assert.Equal("Not Found", DSystemMessage.GetMessage("M0001"));
+			Assert.Equal("Other.", DSystemMessage.GetMessage("M0002"));
+
+			// Text that does not decrypt leaves the table as it was.
+			CMasterData.ReLoad("system_message.json", "not encrypted");
+			Assert.Equal("Other.", DSystemMessage.GetMessage("M0002"));
+		}
+
+		[Fact]
+		public void SystemMessageFormatFillsArgumentsAndFallsBack()
+		{
+			CMasterData.ReLoad("system_message.json", CSecurity.Encry(Messages));
+
+			Assert.Equal("Rena got 5 stones.", DSystemMessage.Format("M_FMT", "Rena", 5));
+			// Too few arguments for the format, and an unknown id, both give the fallback text.
+			Assert.Equal("Not Found", DSystemMessage.Format("M_FMT", "Rena"));
+			Assert.Equal("Not Found", DSystemMessage.Format("NOPE", 1));
+		}
+
+		[Fact]
+		public void ConstantsAnswerOnlyForTheirOwnTypeElseTheDefault()
+		{
+			CMasterData.ReLoad("environment_parameter.json", CSecurity.Encry(Constants));
+
+			Assert.Equal(120, DConstDef.GetInteger("stamina_max", 7));
+			Assert.Equal(0.25, DConstDef.GetFloat("drop_rate", 1.0));
+			// A constant read as another type than its cast, or a missing one, gives the default.
+			Assert.Equal("x", DConstDef.GetString("stamina_max", "x"));
+			Assert.Equal(7, DConstDef.GetInteger("drop_rate", 7));
+			Assert.Equal(7, DConstDef.GetInteger("no_such_const", 7));
+		}
+	}
+}

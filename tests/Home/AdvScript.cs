@@ -1,0 +1,156 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+
+namespace Galvarex.Tests.Home
+{
+	/// <summary>
+	/// Writes a small story script in the script engine's own binary form (plain header, no
+	/// compression or key) and wraps it in a pack file, as the game's tools would.
+	/// Commands: Mes / MesWait / Choice / ChoiceStart / JumpIf / Exit.
+	/// </summary>
+	internal class AdvScript
+	{
+		private const byte CMD_EXIT = 1, CMD_JUMPIF = 20, CMD_MES = 48, CMD_MESWAIT = 49, CMD_CHOICE = 51, CMD_CHOICESTART = 52;
+		private const short INFO_LOCAL_INT = (1 << 13) | 1;	// parameter, int, local variable
+
+		private readonly List<byte> m_Code = new List<byte>();
+		private readonly List<byte> m_Data = new List<byte>();
+		// code positions holding a data offset (patched once the code size is known)
+		private readonly List<(int pos, int dataOfs)> m_DataRefs = new List<(int, int)>();
+		private readonly Dictionary<string, int> m_Labels = new Dictionary<string, int>();
+		private readonly List<(int pos, string label)> m_LabelRefs = new List<(int, string)>();
+
+		public AdvScript Mes(string name, string message)
+		{
+			m_Code.Add(CMD_MES);
+			RefData(Tree(IntLeaf(0)));
+			RefData(Strings("", name, message));
+			m_Code.Add(CMD_MESWAIT);
+			return this;
+		}
+
+		public AdvScript Choice(int value, string message)
+		{
+			m_Code.Add(CMD_CHOICE);
+			RefData(Tree(IntLeaf(value)));
+			RefData(Strings("", "", message));
+			return this;
+		}
+
+		/// <summary>Opens the choices; the chosen value goes to variable i_Var.</summary>
+		public AdvScript ChoiceStart(int var)
+		{
+			m_Code.Add(CMD_CHOICESTART);
+			m_Code.AddRange(System.BitConverter.GetBytes((long)var));
+			m_Code.AddRange(System.BitConverter.GetBytes(INFO_LOCAL_INT));
+			return this;
+		}
+
+		/// <summary>Goes on when variable i_Var equals value, else jumps to the label.</summary>
+		public AdvScript JumpUnless(int var, int value, string label)
+		{
+			m_Code.Add(CMD_JUMPIF);
+			m_LabelRefs.Add((m_Code.Count, label));
+			m_Code.AddRange(new byte[4]);
+			// root "==" (operator 0), left = variable, right = constant
+			var root = Node(0x00, 0, 0, 2, 3);
+			var left = Node(0x80, var, INFO_LOCAL_INT, 0, 0);
+			var right = IntLeaf(value);
+			RefData(Tree(root, left, right));
+			return this;
+		}
+
+		public AdvScript Label(string label)
+		{
+			m_Labels[label] = m_Code.Count;
+			return this;
+		}
+
+		public AdvScript Exit()
+		{
+			m_Code.Add(CMD_EXIT);
+			return this;
+		}
+
+		/// <summary>The script file: a 24-byte header then the code and its data.</summary>
+		public byte[] Build()
+		{
+			var body = new List<byte>(m_Code);
+			foreach (var r in m_DataRefs) Put(body, r.pos, m_Code.Count + r.dataOfs);
+			foreach (var r in m_LabelRefs) Put(body, r.pos, m_Labels[r.label]);
+			body.AddRange(m_Data);
+
+			var file = new List<byte>();
+			file.AddRange(new byte[4]);						// chunk
+			file.AddRange(new byte[12]);					// tool version
+			file.AddRange(System.BitConverter.GetBytes(24u));	// header size
+			file.AddRange(new byte[4]);						// flags: none
+			file.AddRange(body);
+			return file.ToArray();
+		}
+
+		/// <summary>A pack holding the one file, in CPack's layout.</summary>
+		public static byte[] Pack(string fileName, byte[] file)
+		{
+			var ms = new MemoryStream();
+			var w = new BinaryWriter(ms);
+			w.Write(1u); w.Write(new byte[28]);
+			int headerEnd = 32 + (48 + 48 + 4 + 4 + 1 + 3 + 28);
+			w.Write(Fixed(fileName, 48));
+			w.Write(Fixed(Path.GetFileNameWithoutExtension(fileName), 48));
+			w.Write((uint)file.Length);
+			w.Write((uint)headerEnd);
+			w.Write((byte)0); w.Write(new byte[3]); w.Write(new byte[28]);
+			w.Write(file);
+			return ms.ToArray();
+		}
+
+		private static byte[] Fixed(string s, int size)
+		{
+			var b = new byte[size];
+			var src = Encoding.UTF8.GetBytes(s);
+			System.Array.Copy(src, b, src.Length);
+			return b;
+		}
+
+		private static void Put(List<byte> list, int pos, int value)
+		{
+			var b = System.BitConverter.GetBytes(value);
+			for (int i = 0; i < 4; i++) list[pos + i] = b[i];
+		}
+
+		private void RefData(byte[] data)
+		{
+			m_DataRefs.Add((m_Code.Count, m_Data.Count));
+			m_Code.AddRange(new byte[4]);
+			m_Data.AddRange(data);
+		}
+
+		private static byte[] IntLeaf(long value) => Node(0x80, value, 0, 0, 0);
+
+		private static byte[] Node(byte lead, long data, short info, short left, short right)
+		{
+			var b = new List<byte> { lead };
+			b.AddRange(System.BitConverter.GetBytes(data));
+			b.AddRange(System.BitConverter.GetBytes(info));
+			b.AddRange(System.BitConverter.GetBytes(left));
+			b.AddRange(System.BitConverter.GetBytes(right));
+			return b.ToArray();
+		}
+
+		private static byte[] Tree(params byte[][] nodes)
+		{
+			var b = new List<byte>(System.BitConverter.GetBytes((short)nodes.Length));
+			foreach (var n in nodes) b.AddRange(n);
+			return b.ToArray();
+		}
+
+		private static byte[] Strings(params string[] s)
+		{
+			var b = new List<byte>();
+			foreach (var x in s) { b.AddRange(Encoding.UTF8.GetBytes(x)); b.Add(0); }
+			return b.ToArray();
+		}
+	}
+}
