@@ -11,8 +11,8 @@ using UnityEngine.SceneManagement;
 
 public static class Program
 {
-    /// <summary>Frames --until runs at most when --frames doesn't say (100 s of game time).</summary>
-    const int UntilLimit = 3000;
+    /// <summary>Frames --until runs at most when --frames doesn't say (5 min of game time).</summary>
+    const int UntilLimit = 9000;
 
     public static int Main(string[] args)
     {

@@ -200,10 +200,8 @@ namespace SelbeDex
                     }
                     else
                     {
-                        // Unencrypted PlayerPrefs data is returned as the UTF-8 bytes of the
-                        // stored string, not decoded from Base64, so it differs from what Save
-                        // wrote.
-                        return CString.EncodeUtf8ToByte(l_Encry_LoadData);
+                        // Save stores unencrypted PlayerPrefs data as Base64.
+                        return CString.DecodeBase64(l_Encry_LoadData);
                     }
                 }
             }

@@ -31,15 +31,25 @@ namespace Galvarex.Tests.Data
 			return Path.Combine(Application.persistentDataPath, CMasterData.MASTER_SAVE_DIRECTORY + i_FileName);
 		}
 
+		private static IEnumerator Until(IEnumerator i_Routine, bool[] o_Done)
+		{
+			yield return i_Routine;
+			o_Done[0] = true;
+		}
+
+		/// <summary>
+		/// Runs CMasterData.Initialize as the boot does, a coroutine over frames, to its end.
+		/// </summary>
 		private static void RunInitialize()
 		{
-			IEnumerator load = CMasterData.Initialize();
-			CoroutineHandler.StartStaticCoroutine(load);
-			for (int i = 0; i < 600 && CMasterData.GetInitializeLoadCount < CMasterData.GetInitializeLoadMax; i++)
+			bool[] done = { false };
+			CoroutineHandler.StartStaticCoroutine(Until(CMasterData.Initialize(), done));
+			for (int i = 0; i < 600 && !done[0]; i++)
 			{
 				Engine.Frame();
 				System.Threading.Thread.Sleep(1);
 			}
+			Assert.True(done[0]);
 			Assert.Equal(CMasterData.GetInitializeLoadMax, CMasterData.GetInitializeLoadCount);
 		}
 
@@ -47,6 +57,8 @@ namespace Galvarex.Tests.Data
 		public void InitializeLoadsEncryptedTablesFromTheDataRoot()
 		{
 			Engine.Reset();
+			// As CGameManager does at start: the folder exists before any table is read.
+			CFile.MakeDirectory(CFile.EAccessType.Persisten, CMasterData.MASTER_SAVE_DIRECTORY);
 			CMasterData.RemoveAll();
 			SaveTable("system_message.json", Messages);
 			SaveTable("environment_parameter.json", Constants);
@@ -62,6 +74,8 @@ namespace Galvarex.Tests.Data
 		public void TableWhoseHashNoLongerMatchesIsDeletedAndNotLoaded()
 		{
 			Engine.Reset();
+			// As CGameManager does at start: the folder exists before any table is read.
+			CFile.MakeDirectory(CFile.EAccessType.Persisten, CMasterData.MASTER_SAVE_DIRECTORY);
 			CMasterData.RemoveAll();
 			SaveTable("system_message.json", Messages);
 			RunInitialize();

@@ -45,7 +45,7 @@ namespace Galvarex.Tests.Framework
 			Assert.Empty( CJsonNodeCtr.GetIntList( node, "b" ) );
 			Assert.Equal( 0, CJsonNodeCtr.GetListCount( node, "b" ) );
 			Assert.Equal( UnityEngine.Color.white, CJsonNodeCtr.GetColor( node, "b" ) );
-			Assert.Throws<KeyNotFoundException>( () => node["b"] );
+			Assert.Null( node["b"] );
 		}
 
 		[Fact]

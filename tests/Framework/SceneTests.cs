@@ -10,6 +10,7 @@ namespace Galvarex.Tests.Framework
 	public class SceneTestRoot : MonoBehaviour { }
 	public class SceneTestManager : MonoBehaviour { }
 
+	[Collection( "Engine" )]
 	public class SceneTests
 	{
 		static bool Loaded( string i_Name )

@@ -20,7 +20,17 @@ namespace Galvarex.Tests.Home
 		/// the line of the branch taken, then the end, which removes the scene and calls back.
 		/// </summary>
 		[Fact]
-		public void StoryPlaysMessagesInOrderTakesChoiceAndEnds()
+		public async System.Threading.Tasks.Task StoryPlaysMessagesInOrderTakesChoiceAndEnds()
+		{
+			// Played on a worker thread so a story that never ends fails the test instead of
+			// stopping the run.
+			var play = System.Threading.Tasks.Task.Run(PlayStory);
+			var first = await System.Threading.Tasks.Task.WhenAny(play, System.Threading.Tasks.Task.Delay(System.TimeSpan.FromSeconds(120)));
+			Assert.True(first == play, "the story did not end");
+			await play;
+		}
+
+		private void PlayStory()
 		{
 			Engine.Reset();
 			Engine.RegisterScene("Adv", typeof(CAdv));
@@ -44,20 +54,23 @@ namespace Galvarex.Tests.Home
 			CGameWork.m_AdvScriptFileName	= "test.bin";
 			CGameWork.m_AdvNextMode			= CGameWork.EAdvNextMode.Remove;
 
+			// What the Adv scene holds besides CAdv: its message, screen message, choice, log,
+			// menu, bust and monologue parts, there before the scene starts.
+			UnityEngine.Events.UnityAction<Scene, LoadSceneMode> addParts = (scene, mode) =>
+			{
+				if (scene.name != "Adv") return;
+				GameObject root = scene.GetRootGameObjects()[0];
+				root.AddComponent<CAdvMes>();
+				root.AddComponent<CAdvMesScreen>();
+				root.AddComponent<CAdvChoice>();
+				root.AddComponent<CAdvLog>();
+				root.AddComponent<CAdvMenu>();
+				root.AddComponent<CAdvBustMgr>();
+				root.AddComponent<CAdvMonologue>();
+			};
+			SceneManager.sceneLoaded += addParts;
 			bool ended = false;
 			CAdv.SceneSetting(0, true, () => ended = true);
-			Engine.Frame();
-
-			// What the Adv scene holds besides CAdv: its message, screen message, choice, log,
-			// menu and bust parts.
-			GameObject root = SceneManager.GetSceneByName("Adv").GetRootGameObjects()[0];
-			root.AddComponent<CAdvMes>();
-			root.AddComponent<CAdvMesScreen>();
-			root.AddComponent<CAdvChoice>();
-			root.AddComponent<CAdvLog>();
-			root.AddComponent<CAdvMenu>();
-			root.AddComponent<CAdvBustMgr>();
-			root.AddComponent<CAdvMonologue>();
 
 			var shown = new List<string>();
 			bool chose = false;
@@ -78,6 +91,7 @@ namespace Galvarex.Tests.Home
 				}
 			}
 
+			SceneManager.sceneLoaded -= addParts;
 			Assert.True(chose);
 			Assert.Equal(new[] { "The gate opens.", "Which way?", "We went right." }, shown);
 			Assert.True(ended);

@@ -103,3 +103,92 @@ namespace Galvarex.Tests.Home
 		}
 	}
 }
+
+namespace Galvarex.Tests.Home
+{
+	[Collection("MasterData")]
+	public class GachaProbabilityTest
+	{
+		private static SelbeDex.Json.JsonNode J(string s) => SelbeDex.Json.JsonNode.Parse(s.Replace('\'', '"'));
+
+		[Fact]
+		public void RatesListRarestFirstAndCategoryRatesAddUpPerRarity()
+		{
+			DFragmentRarity.m_Instance.Initialize(J("[{'id':'fr3','rarity_name':'***'},{'id':'fr5','rarity_name':'*****'}]"));
+			DFragment.m_Instance.Initialize(J("[{'id':'f1','fragm_rarity':'fr3'},{'id':'f2','fragm_rarity':'fr5'},{'id':'f3','fragm_rarity':'fr3'}]"));
+			DGachaCommonItem.m_Instance.Initialize(J("[{'id':'pool5','category':'fr5','item_id_table':[{'item_id':'f2','weight':1}]},"
+				+ "{'id':'pool3a','category':'fr3','item_id_table':[{'item_id':'f3','weight':1},{'item_id':'f1','weight':1}]},"
+				+ "{'id':'pool3b','category':'fr3','item_id_table':[]}]"));
+			DGachaCommon.m_Instance.Initialize(J("[{'id':'g1','cat_slct_table':[{'cat_slct':'pool3a','cat_prob':6000},{'cat_slct':'pool5','cat_prob':300},{'cat_slct':'pool3b','cat_prob':3700}]}]"));
+			CGachaProbability.mGachaCommonID = "g1";
+
+			CGachaProbability.SetGachaOddResult(J("{'common':{'normal':{'fragment':[{'id':'f1','prob':'30%'},{'id':'f2','prob':'3%'},{'id':'f3','prob':'30%'}]}}}"));
+
+			var common = CGachaProbability.mCommon;
+			// rarest first; equal rarity in the order of their pool's item list; the server's text kept
+			Assert.Equal(new[] { "f2", "f3", "f1" }, common.mFragments.Select(u => u.mName).ToArray());
+			Assert.Equal(new[] { "3%", "30%", "30%" }, common.mFragments.Select(u => u.mRatio).ToArray());
+			Assert.Equal(new[] { 5, 3, 3 }, common.mFragments.Select(u => u.mRarity).ToArray());
+			// category rates per rarity, ★5 first, the two ★3 pools added up
+			Assert.Equal(new[] { 5, 3 }, common.mCategoryFragmentRatio.Select(c => c.mRarity).ToArray());
+			Assert.Equal(0.03f, common.mCategoryFragmentRatio[0].mRatio, 4);
+			Assert.Equal(0.97f, common.mCategoryFragmentRatio[1].mRatio, 4);
+			// no confirmed-draw table in the answer: that tab stays empty
+			Assert.Equal(0, CGachaProbability.mConfirm.Count);
+		}
+	}
+}
+
+namespace Galvarex.Tests.Home
+{
+	[Collection("MasterData")]
+	public class FragmentEnhancementTest
+	{
+		private static SelbeDex.Json.JsonNode J(string s) => SelbeDex.Json.JsonNode.Parse(s.Replace('\'', '"'));
+
+		private static CEnhancementFragments.CParameter Setup()
+		{
+			DFragmentRarity.m_Instance.Initialize(J("[{'id':'fr3','rarity_name':'***','fr_max_level_table':[10,20]}]"));
+			DFragmentExp.m_Instance.Initialize(J("[{'id':'e1','fragm_exp_table':[0,10,30,60,100,150,210,280,360,450,550,660,780,910,1050,1200,1360,1530,1710,1900,2100]}]"));
+			DFragment.m_Instance.Initialize(J("[{'id':'f1','fragm_rarity':'fr3','exp_id':'e1','hp_min':100,'hp_max':290,'phy_atk_min':10,'phy_atk_max':48,"
+				+ "'phy_def_min':10,'phy_def_max':10,'spe_atk_min':0,'spe_atk_max':19,'spe_def_min':5,'spe_def_max':24}]"));
+			var frag = new CFragments.CParameter()
+			{
+				m_Data = DFragment.GetData("f1"), m_PossessionID = "p1", m_Lv = 1, m_Exp = 0, m_Release = 0, m_ReleaseMax = 1, m_LvMax = 20,
+			};
+			CEnhancementFragments.m_lstParam.Clear();
+			CEnhancementFragments.m_lstParam.Add(new CEnhancementFragments.CParameter(frag));
+			return CEnhancementFragments.m_lstParam[0];
+		}
+
+		[Fact]
+		public void MaterialExperienceRaisesLevelAndStatsOfThePreview()
+		{
+			var before = Setup();
+			CEnhancementFragments.MakeAfter("f1_p1", 35, 0);
+
+			var after = CEnhancementFragments.m_AfterParam;
+			Assert.Equal(3, after.m_Fragment.m_Lv);
+			Assert.Equal(35L, after.m_Fragment.m_Exp);
+			// stats rise evenly from min at level 1 to max at the last release's cap (20)
+			Assert.Equal(new[] { 120, 14, 10, 2, 7 }, after.GetParam());
+			// the owned piece itself is untouched until the server answers
+			Assert.Equal(1, before.m_Fragment.m_Lv);
+		}
+
+		[Fact]
+		public void LevelStopsAtTheCapOfTheReleaseAndSurplusIsDropped()
+		{
+			Setup();
+			CEnhancementFragments.MakeAfter("f1_p1", 10000, 0);
+			Assert.Equal(10, CEnhancementFragments.m_AfterParam.m_Fragment.m_Lv);
+			Assert.Equal(550L, CEnhancementFragments.m_AfterParam.m_Fragment.m_Exp);
+
+			// one release (limit break) lifts the cap to the next entry; releases past the max are clamped
+			CEnhancementFragments.MakeAfter("f1_p1", 10000, 3);
+			Assert.Equal(1, CEnhancementFragments.m_AfterParam.m_Fragment.m_Release);
+			Assert.Equal(20, CEnhancementFragments.m_AfterParam.m_Fragment.m_Lv);
+			Assert.Equal(290, CEnhancementFragments.m_AfterParam.GetParam()[0]);
+		}
+	}
+}

@@ -227,7 +227,7 @@ namespace Galvarex.Game
         /// <param name="i_Character">再生するキャラクタ</param>
         /// <param name="i_VoiceID">再生するボイスのID</param>
         /// <param name="i_CondCheck">条件をチェックするか</param>
-        public static long PlayVoiceID(CCharacters.CParameter i_Character ,string i_VoiceID, bool i_CondCheck = false, System.Action<long> i_CallBack = null, List<(string,string,bool)> i_ConditionData = null)
+        public static long PlayVoiceID(CCharacters.CParameter i_Character ,string i_VoiceID, bool i_CondCheck = true, System.Action<long> i_CallBack = null, List<(string,string,bool)> i_ConditionData = null)
         {
             if (m_Instance == null) return -1;
             return m_Instance._PlayVoiceID(i_Character,i_VoiceID, i_CondCheck, i_CallBack, i_ConditionData);

@@ -104,7 +104,7 @@ namespace Galvarex.Game
             _CommonInit(initialState);
         }
 
-        public void InitCharacter(State initialState, string characterId, int rebuildProgress, int exRebuild, bool isNew = false, bool isLocked = false, string dropImage = "")
+        public void InitCharacter(State initialState, string characterId, int rebuildProgress = 0, int exRebuild = 0, bool isNew = false, bool isLocked = false, string dropImage = "")
         {
             mIsOpen = false;
 

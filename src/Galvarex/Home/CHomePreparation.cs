@@ -951,14 +951,14 @@ namespace Galvarex.Home {
 
       CButton BattleStartBtn = m_BtnCtr.GetButton(BattleStartBtnKey);
       //カーソル出す
-      CTutorial.SetCursorBox(0, BattleStartBtn, new Vector2(0, 20), new Vector2(50, 50), new Vector2(), CTutorialCursor.Position.Top);
+      CTutorial.SetCursorBox((int)DTutorial.ETutorial.BattleStart, BattleStartBtn, new Vector2(0, 20), new Vector2(50, 50), new Vector2(), CTutorialCursor.Position.Top);
       bool IsPushBtn = false;
       // Pressing the button only dismisses the cursor and sets the flag; the wait below resumes
       // the tutorial.
       BattleStartBtn.SetPushCallBackAnoter(() =>
       {
         //カーソル外す
-        CTutorial.CursorBoxDeactivate(0);
+        CTutorial.CursorBoxDeactivate((int)DTutorial.ETutorial.BattleStart);
         IsPushBtn = true;
       });
 

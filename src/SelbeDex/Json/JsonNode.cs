@@ -99,10 +99,11 @@ namespace SelbeDex.Json
 		{
 			get
 			{
+				// 無いキーは null（KeyIsValid で確かめてから読む）
 				IDictionary t_Dic = m_Value as IDictionary;
-				if ( t_Dic == null || !t_Dic.Contains( i_Key ) )
+				if ( t_Dic == null || i_Key == null || !t_Dic.Contains( i_Key ) )
 				{
-					throw new KeyNotFoundException( "JsonNode: key not found: " + i_Key );
+					return null;
 				}
 				return new JsonNode( t_Dic[i_Key] );
 			}

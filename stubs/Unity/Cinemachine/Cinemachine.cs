@@ -87,7 +87,7 @@ namespace Cinemachine
             }
         }
 
-        public Camera OutputCamera { get { return GetComponent<Camera>(); } }
+        public Camera OutputCamera { get { Camera c; return TryGetComponent(out c) ? c : null; } }
     }
 
     public class CinemachineTargetGroup : MonoBehaviour
@@ -116,7 +116,7 @@ namespace Cinemachine
 
     public abstract class CinemachineExtension : MonoBehaviour
     {
-        public CinemachineVirtualCameraBase VirtualCamera { get { return GetComponent<CinemachineVirtualCameraBase>(); } }
+        public CinemachineVirtualCameraBase VirtualCamera { get { CinemachineVirtualCameraBase c; return TryGetComponent(out c) ? c : null; } }
     }
 
     public class CinemachineCameraOffset : CinemachineExtension

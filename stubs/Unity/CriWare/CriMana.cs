@@ -35,6 +35,7 @@ namespace CriMana
 
         private Status m_Status = Status.Stop;
         private bool m_Subscribed;
+        private bool m_StartAsked;
         private double m_Time;
 
         public string moviePath { get; private set; }
@@ -82,8 +83,6 @@ namespace CriMana
             Subscribe(true);
             m_StartAsked = true;
         }
-
-        private bool m_StartAsked;
 
         public void Stop()
         {

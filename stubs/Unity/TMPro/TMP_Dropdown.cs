@@ -23,7 +23,11 @@ namespace TMPro {
 		[SerializeField] private List<OptionData> m_Options = new List<OptionData>();
 		[SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-		public TMP_Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
+		// On scene content the caption is TMP's default "Label" child.
+		public TMP_Text captionText {
+			get { if (m_CaptionText == null) { m_CaptionText = UIUtil.BlankChild<TextMeshProUGUI>(this, "Label"); RefreshShownValue(); } return m_CaptionText; }
+			set { m_CaptionText = value; RefreshShownValue(); }
+		}
 		public List<OptionData> options { get { return m_Options; } set { m_Options = value; RefreshShownValue(); } }
 		public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public int value { get { return m_Value; } set { SetValue(value); } }
@@ -44,11 +48,6 @@ namespace TMPro {
 		public void AddOptions(List<string> options) { foreach (var s in options) this.options.Add(new OptionData(s)); RefreshShownValue(); }
 		public void ClearOptions() { options.Clear(); m_Value = 0; RefreshShownValue(); }
 
-		// On scene content the caption is TMP's default "Label" child.
-		protected override void Awake() {
-			base.Awake();
-			if (m_CaptionText == null) m_CaptionText = UIUtil.BlankChild<TextMeshProUGUI>(this, "Label");
-		}
 		protected override void Start() { base.Start(); RefreshShownValue(); }
 	}
 }

@@ -32,7 +32,11 @@ namespace TMPro {
 		private bool m_HasFocus;
 
 		public string text { get { return m_Text; } set { SetText(value); } }
-		public TMP_Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
+		// On scene content the text is TMP's default "Text Area/Text" child.
+		public TMP_Text textComponent {
+			get { if (m_TextComponent == null) m_TextComponent = UIUtil.BlankChild<TextMeshProUGUI>(this, "Text Area/Text"); return m_TextComponent; }
+			set { m_TextComponent = value; UpdateLabel(); }
+		}
 		public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; } }
 		public ContentType contentType { get { return m_ContentType; } set { m_ContentType = value; EnforceContentType(); } }
 		public LineType lineType { get { return m_LineType; } set { m_LineType = value; } }
@@ -111,11 +115,6 @@ namespace TMPro {
 			else { m_OnSubmit.Invoke(m_Text); DeactivateInputField(); }
 		}
 
-		// On scene content the text is TMP's default "Text Area/Text" child.
-		protected override void Awake() {
-			base.Awake();
-			if (m_TextComponent == null) m_TextComponent = UIUtil.BlankChild<TextMeshProUGUI>(this, "Text Area/Text");
-		}
 		protected override void OnEnable() { base.OnEnable(); UpdateLabel(); }
 		protected override void OnDisable() { m_HasFocus = false; base.OnDisable(); }
 	}

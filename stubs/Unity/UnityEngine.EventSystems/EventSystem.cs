@@ -9,7 +9,6 @@ namespace UnityEngine.EventSystems {
 
 		public static EventSystem current { get { return m_EventSystems.Count > 0 ? m_EventSystems[0] : null; } }
 		public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
-		public bool alreadySelecting { get { return m_SelectionGuard; } }
 
 		public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, new BaseEventData(this)); }
 
@@ -22,10 +21,6 @@ namespace UnityEngine.EventSystems {
 			ExecuteEvents.Execute(m_CurrentSelected, pointer, ExecuteEvents.selectHandler);
 			m_SelectionGuard = false;
 		}
-
-		// Nothing is drawn, so no pointer is ever over anything.
-		public bool IsPointerOverGameObject() { return false; }
-		public bool IsPointerOverGameObject(int pointerId) { return false; }
 
 		protected override void OnEnable() { base.OnEnable(); m_EventSystems.Add(this); }
 		protected override void OnDisable() { m_EventSystems.Remove(this); base.OnDisable(); }

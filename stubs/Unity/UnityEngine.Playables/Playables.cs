@@ -60,7 +60,7 @@ namespace UnityEngine.Playables
         internal PlayableData m_data;
         internal Playable(PlayableData d) { m_data = d; }
         public static Playable Null => new Playable();
-        public static Playable Create(PlayableGraph graph, int inputCount = 0) { return new Playable(new PlayableData { graph = graph, inputCount = inputCount }); }
+        public static Playable Create(PlayableGraph graph, int inputCount = 0) { var d = new PlayableData { graph = graph, inputCount = inputCount }; graph.Add(d); return new Playable(d); }
         public PlayableHandle GetHandle() { return new PlayableHandle { m_data = m_data }; }
         public bool IsValid() { return m_data != null; }
         public bool Equals(Playable other) { return m_data == other.m_data; }
@@ -154,7 +154,7 @@ namespace UnityEngine.Playables
 
     public struct PlayableGraph
     {
-        internal sealed class GraphData { public readonly List<PlayableData> playables = new List<PlayableData>(); public IExposedPropertyTable resolver; public string name; public bool playing, valid = true; public DirectorUpdateMode mode = DirectorUpdateMode.GameTime; }
+        internal sealed class GraphData { public readonly List<PlayableData> playables = new List<PlayableData>(), roots = new List<PlayableData>(); public IExposedPropertyTable resolver; public string name; public bool playing, valid = true; public DirectorUpdateMode mode = DirectorUpdateMode.GameTime; }
         internal GraphData m_data;
         public static PlayableGraph Create() { return Create(null); }
         public static PlayableGraph Create(string name) { return new PlayableGraph { m_data = new GraphData { name = name } }; }
@@ -171,8 +171,9 @@ namespace UnityEngine.Playables
         public void Destroy() { if (m_data != null) { m_data.valid = false; m_data.playing = false; } }
         public string GetEditorName() { return m_data?.name; }
         public int GetPlayableCount() { return m_data?.playables.Count ?? 0; }
-        public int GetRootPlayableCount() { return GetPlayableCount(); }
-        public Playable GetRootPlayable(int index) { return new Playable(m_data.playables[index]); }
+        public int GetRootPlayableCount() { return m_data?.roots.Count ?? 0; }
+        public Playable GetRootPlayable(int index) { return new Playable(m_data.roots[index]); }
+        internal void AddRoot(PlayableData d) { if (m_data != null && d != null && !m_data.roots.Contains(d)) { m_data.roots.Add(d); if (!m_data.playables.Contains(d)) m_data.playables.Add(d); } }
         public int GetOutputCount() { return 0; }
         public DirectorUpdateMode GetTimeUpdateMode() { return m_data?.mode ?? DirectorUpdateMode.GameTime; }
         public void SetTimeUpdateMode(DirectorUpdateMode value) { if (m_data != null) m_data.mode = value; }
@@ -222,6 +223,7 @@ namespace UnityEngine.Playables
         [SerializeField] PlayableAsset m_PlayableAsset;
         PlayableGraph m_graph;
         PlayState m_state = PlayState.Paused;
+        int m_playFrame = -1;
         bool m_playedOnce;
 
         public PlayableDirector()
@@ -259,11 +261,13 @@ namespace UnityEngine.Playables
         {
             s_all.RemoveAll(d => d.m_destroyed);
             foreach (var d in s_all.ToArray())
-                if (d.m_live && d.m_state == PlayState.Playing) d.Advance();
+                if (d.m_live && d.m_state == PlayState.Playing && d.m_playFrame != Time.frameCount) d.Advance();
         }
         void Advance()
         {
             float dt = timeUpdateMode == DirectorUpdateMode.UnscaledGameTime ? Time.unscaledDeltaTime : timeUpdateMode == DirectorUpdateMode.Manual ? 0f : Time.deltaTime;
+            var roots = m_graph.m_data?.roots;
+            if (roots != null && roots.Count > 0) dt *= (float)roots[0].speed;
             time += dt;
             double len = duration;
             if (time < len) return;
@@ -279,7 +283,12 @@ namespace UnityEngine.Playables
         {
             m_graph = PlayableGraph.Create(name);
             m_graph.SetResolver(this);
-            if (playableAsset != null) playableAsset.CreatePlayable(m_graph, gameObject);
+            if (playableAsset != null)
+            {
+                // the asset's playable is the graph's root: its speed is the speed the director plays at
+                var root = playableAsset.CreatePlayable(m_graph, gameObject);
+                m_graph.AddRoot(root.m_data);
+            }
         }
         public void Play()
         {
@@ -289,6 +298,7 @@ namespace UnityEngine.Playables
             if (!m_graph.IsValid()) RebuildGraph();
             m_graph.Play();
             m_state = PlayState.Playing;
+            m_playFrame = Time.frameCount;   // time runs from the next frame on
             played?.Invoke(this);
         }
         public void Play(PlayableAsset asset) { playableAsset = asset; m_graph = default(PlayableGraph); m_state = PlayState.Paused; Play(); }
@@ -321,7 +331,7 @@ namespace UnityEngine
     {
         internal int id;
         internal string m_name;
-        public PropertyName(string name) { m_name = name; id = name == null ? 0 : name.GetHashCode(); }
+        public PropertyName(string name) { m_name = name; id = name == null ? 0 : Shader.PropertyToID("PropertyName:" + name); }
         public PropertyName(int id) { this.id = id; m_name = null; }
         public static bool IsNullOrEmpty(PropertyName prop) { return prop.id == 0; }
         public static implicit operator PropertyName(string name) => new PropertyName(name);

@@ -170,7 +170,12 @@ namespace UnityEngine.SceneManagement
                 if (!p.op.allowSceneActivation) break;   // Unity holds the load (progress 0.9) until activation is allowed
                 s_pending.RemoveAt(0);
                 if (p.isUnload) { if (p.scene.IsValid()) Unload(p.scene); }
-                else if (p.scene.IsValid()) Load(p.scene, p.mode);
+                else if (p.scene.IsValid())
+                {
+                    Engine.RunInitializers(false);
+                    Load(p.scene, p.mode);
+                    Engine.RunInitializers(true);
+                }
                 p.op.Complete();
             }
         }
@@ -197,7 +202,7 @@ namespace UnityEngine.SceneManagement
             Data(scene).state = State.Loaded;
             if (mode == LoadSceneMode.Single || !s_active.isLoaded) { var old = s_active; s_active = scene; activeSceneChanged?.Invoke(old, scene); }
             var saved = s_active; s_active = scene;
-            var root = new GameObject(name);
+            var root = new GameObject(name, Engine.s_blankTransform);
             s_active = saved;
             root.m_sceneContent = true;
             Time.LevelLoaded();

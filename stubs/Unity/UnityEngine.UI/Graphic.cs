@@ -5,12 +5,14 @@ namespace UnityEngine {
 	public sealed class CanvasRenderer : Component {
 		private Color m_Color = Color.white;
 		private Material m_Material;
+		private Texture m_Texture;
 		public Color GetColor() { return m_Color; }
 		public void SetColor(Color color) { m_Color = color; }
 		public float GetAlpha() { return m_Color.a; }
 		public void SetAlpha(float alpha) { m_Color.a = alpha; }
 		public Material GetMaterial() { return m_Material; }
 		public void SetMaterial(Material material, int index) { m_Material = material; }
+		public void SetMaterial(Material material, Texture texture) { m_Material = material; m_Texture = texture; }
 	}
 }
 

@@ -20,7 +20,11 @@ namespace UnityEngine.UI {
 		private bool m_HasFocus;
 
 		public string text { get { return m_Text; } set { SetText(value); } }
-		public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; } }
+		// On scene content the text is Unity's default "Text" child.
+		public Text textComponent {
+			get { if (m_TextComponent == null) m_TextComponent = UIUtil.BlankChild<Text>(this, "Text"); return m_TextComponent; }
+			set { m_TextComponent = value; }
+		}
 		public CharacterValidation characterValidation { get { return m_CharacterValidation; } set { m_CharacterValidation = value; } }
 		public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = Mathf.Max(0, value); } }
 		public bool readOnly { get { return m_ReadOnly; } set { m_ReadOnly = value; } }
@@ -59,11 +63,5 @@ namespace UnityEngine.UI {
 		}
 		public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); ActivateInputField(); }
 		public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); base.OnDeselect(eventData); }
-
-		// On scene content the text is Unity's default "Text" child.
-		protected override void Awake() {
-			base.Awake();
-			if (m_TextComponent == null) m_TextComponent = UIUtil.BlankChild<Text>(this, "Text");
-		}
 	}
 }

@@ -22,8 +22,15 @@ namespace UnityEngine.UI {
 		private Vector2 m_PrevPosition;
 		private bool m_HasPrev;
 
-		public RectTransform content { get { return m_Content; } set { m_Content = value; } }
-		public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
+		// On scene content the viewport and content are Unity's default "Viewport" and "Viewport/Content" children.
+		public RectTransform content {
+			get { if (m_Content == null) m_Content = UIUtil.BlankChild<RectTransform>(this, "Viewport/Content"); return m_Content; }
+			set { m_Content = value; }
+		}
+		public RectTransform viewport {
+			get { if (m_Viewport == null) m_Viewport = UIUtil.BlankChild<RectTransform>(this, "Viewport"); return m_Viewport; }
+			set { m_Viewport = value; }
+		}
 		public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
 		public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
 		public MovementType movementType { get { return m_MovementType; } set { m_MovementType = value; } }
@@ -32,14 +39,14 @@ namespace UnityEngine.UI {
 		public float scrollSensitivity { get { return m_ScrollSensitivity; } set { m_ScrollSensitivity = value; } }
 		public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
-		private RectTransform viewRect { get { return m_Viewport != null ? m_Viewport : transform as RectTransform; } }
+		private RectTransform viewRect { get { return viewport != null ? viewport : transform as RectTransform; } }
 
 		// Content and view bounds in the view's space.
 		private void GetBounds(out Vector2 viewMin, out Vector2 viewMax, out Vector2 contentMin, out Vector2 contentMax) {
 			var vr = viewRect;
 			var v = vr != null ? vr.rect : new Rect();
 			viewMin = v.min; viewMax = v.max;
-			if (m_Content == null || vr == null) { contentMin = viewMin; contentMax = viewMax; return; }
+			if (content == null || vr == null) { contentMin = viewMin; contentMax = viewMax; return; }
 			var c = m_Content.rect;
 			Vector3 a = vr.InverseTransformPoint(m_Content.TransformPoint(new Vector3(c.xMin, c.yMin, 0)));
 			Vector3 b = vr.InverseTransformPoint(m_Content.TransformPoint(new Vector3(c.xMax, c.yMax, 0)));
@@ -57,7 +64,7 @@ namespace UnityEngine.UI {
 		}
 
 		private void SetNormalizedPosition(float value, int axis) {
-			if (m_Content == null) return;
+			if (content == null) return;
 			Vector2 viewMin, viewMax, contentMin, contentMax;
 			GetBounds(out viewMin, out viewMax, out contentMin, out contentMax);
 			float hiddenLength = (contentMax[axis] - contentMin[axis]) - (viewMax[axis] - viewMin[axis]);
@@ -81,12 +88,6 @@ namespace UnityEngine.UI {
 		public virtual void StopMovement() { m_Velocity = Vector2.zero; }
 		public virtual void SetLayoutHorizontal() { }
 		public virtual void SetLayoutVertical() { }
-
-		// On scene content the viewport and content are Unity's default "Viewport" and "Viewport/Content" children.
-		protected override void Awake() {
-			if (m_Viewport == null) m_Viewport = UIUtil.BlankChild<RectTransform>(this, "Viewport");
-			if (m_Content == null) m_Content = UIUtil.BlankChild<RectTransform>(this, "Viewport/Content");
-		}
 
 		protected override void OnEnable() { base.OnEnable(); m_HasPrev = false; }
 		protected override void OnDisable() { m_Velocity = Vector2.zero; base.OnDisable(); }

@@ -233,13 +233,6 @@ namespace UnityEngine.UI {
 		public void UnregisterToggle(Toggle toggle) { m_Toggles.Remove(toggle); }
 		public void RegisterToggle(Toggle toggle) { if (!m_Toggles.Contains(toggle)) m_Toggles.Add(toggle); }
 		public bool AnyTogglesOn() { return m_Toggles.Find(x => x.isOn) != null; }
-		public IEnumerable<Toggle> ActiveToggles() { return m_Toggles.FindAll(x => x.isOn); }
-		public void SetAllTogglesOff(bool sendCallback = true) {
-			bool old = m_AllowSwitchOff;
-			m_AllowSwitchOff = true;
-			foreach (var t in m_Toggles.ToArray()) { if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false); }
-			m_AllowSwitchOff = old;
-		}
 	}
 
 	public class Slider : Selectable {
@@ -256,20 +249,15 @@ namespace UnityEngine.UI {
 		public float maxValue { get { return m_MaxValue; } set { if (m_MaxValue == value) return; m_MaxValue = value; Set(m_Value); } }
 		public bool wholeNumbers { get { return m_WholeNumbers; } set { if (m_WholeNumbers == value) return; m_WholeNumbers = value; Set(m_Value); } }
 		public virtual float value { get { return wholeNumbers ? Mathf.Round(m_Value) : m_Value; } set { Set(value); } }
-		public float normalizedValue {
-			get { return Mathf.Approximately(minValue, maxValue) ? 0 : Mathf.InverseLerp(minValue, maxValue, value); }
-			set { this.value = Mathf.Lerp(minValue, maxValue, value); }
-		}
 		public SliderEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-		public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
 
 		// As Unity: clamped to min..max (rounded when whole numbers); onValueChanged only on a change.
-		protected virtual void Set(float input, bool sendCallback = true) {
+		protected virtual void Set(float input) {
 			float newValue = Mathf.Clamp(input, minValue, maxValue);
 			if (wholeNumbers) newValue = Mathf.Round(newValue);
 			if (m_Value == newValue) return;
 			m_Value = newValue;
-			if (sendCallback) m_OnValueChanged.Invoke(newValue);
+			m_OnValueChanged.Invoke(newValue);
 		}
 	}
 
@@ -284,12 +272,11 @@ namespace UnityEngine.UI {
 		public float value { get { return m_Value; } set { Set(value); } }
 		public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
 		public ScrollEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
-		public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
 
-		private void Set(float input, bool sendCallback = true) {
+		private void Set(float input) {
 			float old = m_Value;
 			m_Value = Mathf.Clamp01(input);
-			if (old != m_Value && sendCallback) m_OnValueChanged.Invoke(m_Value);
+			if (old != m_Value) m_OnValueChanged.Invoke(m_Value);
 		}
 	}
 }

@@ -111,6 +111,7 @@ namespace UnityEngine
         float m_elapsed;
         float m_stateLength;
         bool m_playing;
+        int m_playFrame = -1;   // a state runs from the frame after it was played
 
         public Animator()
         {
@@ -121,7 +122,7 @@ namespace UnityEngine
         {
             s_all.RemoveAll(a => a.m_destroyed);
             foreach (var a in s_all.ToArray())
-                if (a.m_live) a.Advance(a.updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime);
+                if (a.m_live && a.m_playFrame != Time.frameCount) a.Advance(a.updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime);
         }
         void OnEnable() { if (!m_playing || !keepAnimatorControllerStateOnDisable) Play(0, -1, 0f); }
         void Advance(float dt)
@@ -175,7 +176,7 @@ namespace UnityEngine
         public void Play(int stateNameHash, int layer) { Play(stateNameHash, layer, 0f); }
         public void Play(int stateNameHash, int layer, float normalizedTime)
         {
-            m_state = stateNameHash; m_playing = true;
+            m_state = stateNameHash; m_playing = true; m_playFrame = Time.frameCount;
             m_stateLength = 0f;
             m_elapsed = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime * m_stateLength;
             m_startNormalized = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
@@ -254,6 +255,7 @@ namespace UnityEngine
     {
         internal AnimationClip m_clip;
         internal Animation m_owner;
+        internal int m_playFrame = -1;
         public bool enabled { get; set; }
         public float weight { get; set; } = 1f;
         public WrapMode wrapMode { get; set; }
@@ -286,7 +288,7 @@ namespace UnityEngine
             foreach (var a in s_all.ToArray())
                 if (a.m_live)
                     foreach (var s in a.m_states)
-                        if (s.enabled)
+                        if (s.enabled && s.m_playFrame != Time.frameCount)
                         {
                             s.time += Time.deltaTime * s.speed;
                             var wm = s.wrapMode == WrapMode.Default ? a.wrapMode : s.wrapMode;
@@ -316,7 +318,7 @@ namespace UnityEngine
         {
             foreach (var s in m_states) s.enabled = false;
             var st = State(animation, true);
-            st.time = 0; st.enabled = true;
+            st.time = 0; st.enabled = true; st.m_playFrame = Time.frameCount;
             return true;
         }
         public void CrossFade(string animation, float fadeLength = 0.3f, PlayMode mode = PlayMode.StopSameLayer) { Play(animation, mode); }

@@ -165,7 +165,14 @@ namespace UnityEngine
     {
         Shader() { }
         public static Shader Find(string name) { return new Shader { name = name }; }
-        public static int PropertyToID(string name) { return name == null ? 0 : name.GetHashCode(); }
+        static readonly Dictionary<string, int> s_ids = new Dictionary<string, int>();
+        // one number per name for the session, handed out in order (the same from run to run)
+        public static int PropertyToID(string name)
+        {
+            if (name == null) return 0;
+            if (!s_ids.TryGetValue(name, out var id)) { id = s_ids.Count + 1; s_ids[name] = id; }
+            return id;
+        }
         public bool isSupported => true;
         public int maximumLOD { get; set; }
         public static int globalMaximumLOD { get; set; }

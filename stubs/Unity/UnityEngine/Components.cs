@@ -109,6 +109,12 @@ namespace UnityEngine
 
     public sealed class Canvas : Behaviour
     {
+        // a root canvas covers the screen, as Unity sizes it
+        void OnEnable()
+        {
+            if (isRootCanvas && renderMode != RenderMode.WorldSpace && transform is RectTransform rt)
+                rt.sizeDelta = new Vector2(Screen.width, Screen.height) / (scaleFactor > 0 ? scaleFactor : 1f);
+        }
         public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
         public float planeDistance { get; set; } = 100f;
@@ -123,7 +129,15 @@ namespace UnityEngine
         public int renderOrder => 0;
         public int targetDisplay { get; set; }
         public AdditionalCanvasShaderChannels additionalShaderChannels { get; set; }
-        public bool isRootCanvas { get { var p = transform.parent; return p == null || p.GetComponentInParent<Canvas>() == null; } }
+        public bool isRootCanvas
+        {
+            get
+            {
+                for (var t = transform.parent; t != null; t = t.parent)
+                    if (t.gameObject.TryGetComponent<Canvas>(out _)) return false;
+                return true;
+            }
+        }
         public Canvas rootCanvas
         {
             get

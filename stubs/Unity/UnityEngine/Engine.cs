@@ -1,4 +1,5 @@
 // Stand-in for Unity (the engine: frame loop, object registry, scenes, blanks): Unity can't run here, so the game's scripts run on this plain version.
+#pragma warning disable SYSLIB0050 // Type.IsSerializable / FieldInfo.IsNotSerialized are how [Serializable]/[NonSerialized] read, as Unity's serializer reads them
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -106,8 +107,16 @@ namespace UnityEngine
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); return null; }
             catch (Exception e) { Debug.LogException(e); return null; }
             Attach(go, c);
-            if (fill) Fill(c);
-            if (c is Behaviour b) RefreshOne(b);
+            // what a blank component makes for itself (while it is filled and while its Awake/OnEnable run) is one
+            // generation further from the scene's own objects
+            int saved = s_generation;
+            if (fill) s_generation = go.m_blankDepth + 1;
+            try
+            {
+                if (fill) Fill(c);
+                if (c is Behaviour b) RefreshOne(b);
+            }
+            finally { s_generation = saved; }
             return c;
         }
 
@@ -233,6 +242,7 @@ namespace UnityEngine
             Phase(m => m.LateUpdate);
             RunCoroutines(true);
             RunDestroys();
+            Input.EndFrame();
             Compact();
         }
         public static void RunFrames(int n) { for (int i = 0; i < n; i++) Frame(); }
@@ -496,6 +506,33 @@ namespace UnityEngine
             foreach (var ch in t.m_children) SetScene(ch, s);
         }
 
+        // ---------- [RuntimeInitializeOnLoadMethod] ----------
+        // As in Unity: the static methods so marked run once, around the first scene load (BeforeSceneLoad and
+        // earlier kinds before it, AfterSceneLoad after its Awake/OnEnable).
+        static bool s_initBefore, s_initAfter;
+        internal static void RunInitializers(bool afterSceneLoad)
+        {
+            if (afterSceneLoad ? s_initAfter : s_initBefore) return;
+            if (afterSceneLoad) s_initAfter = true; else s_initBefore = true;
+            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (asm.IsDynamic || asm == typeof(Engine).Assembly) continue;
+                var n = asm.GetName().Name;
+                if (n.StartsWith("System") || n.StartsWith("Microsoft") || n == "netstandard" || n == "mscorlib" || n.StartsWith("xunit")) continue;
+                Type[] types;
+                try { types = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { types = Array.FindAll(e.Types, t => t != null); }
+                foreach (var t in types)
+                    foreach (var m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        var a = (RuntimeInitializeOnLoadMethodAttribute)Attribute.GetCustomAttribute(m, typeof(RuntimeInitializeOnLoadMethodAttribute));
+                        if (a == null || m.GetParameters().Length != 0) continue;
+                        if ((a.loadType == RuntimeInitializeLoadType.AfterSceneLoad) != afterSceneLoad) continue;
+                        try { m.Invoke(null, null); }
+                        catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+                    }
+            }
+        }
+
         // ---------- application events ----------
         internal static void Quit()
         {
@@ -520,7 +557,12 @@ namespace UnityEngine
             Time.Reset();
             SceneManager.ResetAll();
             Resources.ResetCache();
+            PlayerPrefs.Reload();
+            Random.InitState(0);
+            Debug.unityLogger = new Logger(Debug.s_engineHandler);
+            Input.s_held.Clear(); Input.EndFrame();
             QuitRequested = false;
+            s_initBefore = s_initAfter = false;
         }
 
         // ---------- Instantiate ----------
@@ -530,7 +572,7 @@ namespace UnityEngine
             GameObject srcGo = original as GameObject ?? (original as Component)?.gameObject;
             if (srcGo == null)
             {
-                var copy = original.CloneRaw();
+                var copy = original is Material mat ? new Material(mat) : original.CloneRaw();
                 if (original is ScriptableObject)
                 {
                     copy = (Object)Activator.CreateInstance(original.GetType(), true);
@@ -576,6 +618,7 @@ namespace UnityEngine
             var go = new GameObject(src.name, src.transform is RectTransform ? new[] { typeof(RectTransform) } : null);
             go.m_activeSelf = src.m_activeSelf;
             go.m_sceneContent = src.m_sceneContent || src.m_asset;
+            go.m_blankDepth = src.m_blankDepth;
             go.layer = src.layer; go.tag = src.tag; go.isStatic = src.isStatic;
             map[src] = go;
             var st = src.transform; var dt = go.transform;
@@ -679,16 +722,42 @@ namespace UnityEngine
         }
 
         // ---------- blanks: what a scene or a prefab would hold ----------
+        // Blank objects get a RectTransform: most of what the game's scenes and prefabs hold is UI, and a
+        // RectTransform serves as a Transform too (code reads `transform as RectTransform` of scene objects).
+        internal static readonly Type[] s_blankTransform = { typeof(RectTransform) };
         static readonly List<Object> s_chain = new List<Object>();
+        static int s_generation = -1;
+        // GetComponent adds blanks on the scene's own objects and on what blanks made for themselves, not further:
+        // code that walks a tree asking each object for a component would otherwise grow it without end.
+        const int MaxBlankDepth = 1;
         // asking for one of these kinds names no particular component: no blank is made for it
         static readonly HashSet<Type> s_baseKinds = new HashSet<Type> { typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(Renderer), typeof(Collider), typeof(Collider2D) };
 
         internal static Component Blank(GameObject go, Type type)
         {
             if (type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type) || s_baseKinds.Contains(type)) return null;
+            if (go.m_blankDepth > MaxBlankDepth) return null;
             return AddComponent(go, type, true);
         }
-        internal static Transform BlankPath(Transform from, string path)
+        internal static GameObject BlankRoot(string path)
+        {
+            var parts = path.Split(new[] { '/' }, 2);
+            GameObject root = null;
+            foreach (var go in AllGameObjects())
+                if (go.transform.parent == null && go.name == parts[0] && go.activeInHierarchy) { root = go; break; }
+            if (root == null)
+            {
+                root = new GameObject(parts[0], s_blankTransform);
+                root.m_sceneContent = true;
+            }
+            if (parts.Length == 1) return root;
+            return BlankPath(root.transform, parts[1], true).gameObject;
+        }
+
+        // own: the game's code asked for the path (Transform.Find), so the objects are the scene's own; otherwise a
+        // blank component makes them for itself (one generation further)
+        internal static Transform BlankPath(Transform from, string path) { return BlankPath(from, path, false); }
+        internal static Transform BlankPath(Transform from, string path, bool own)
         {
             var t = from;
             foreach (var part in path.Split('/'))
@@ -698,8 +767,9 @@ namespace UnityEngine
                 var next = t.FindPath(part);
                 if (next == null)
                 {
-                    var go = new GameObject(part, t is RectTransform ? new[] { typeof(RectTransform) } : null);
+                    var go = new GameObject(part, s_blankTransform);
                     go.m_sceneContent = true;
+                    go.m_blankDepth = !own && s_generation >= 0 ? s_generation : t.gameObject.m_blankDepth;
                     go.transform.SetParent(t, false);
                     next = go.transform;
                 }
@@ -759,8 +829,9 @@ namespace UnityEngine
             if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
             {
                 bool prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || owner == null;
-                var go = new GameObject(name, typeof(RectTransform).IsAssignableFrom(ft) || owner?.transform is RectTransform ? new[] { typeof(RectTransform) } : null);
+                var go = new GameObject(name, s_blankTransform);
                 go.m_sceneContent = true;
+                go.m_blankDepth = s_generation >= 0 ? s_generation : (owner != null ? owner.m_blankDepth + 1 : 0);
                 if (prefab) { go.m_asset = true; }
                 else go.transform.SetParent(owner.transform, false);
                 if (ft == typeof(GameObject)) return go;
@@ -804,7 +875,7 @@ namespace UnityEngine
 
             if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
             {
-                var go = new GameObject(name);
+                var go = new GameObject(name, s_blankTransform);
                 go.m_asset = true; go.m_sceneContent = true;
                 if (type == typeof(GameObject)) return go;
                 if (typeof(Transform).IsAssignableFrom(type)) return go.transform;

@@ -14,6 +14,7 @@ namespace UnityEngine
         internal bool m_activeSelf = true;
         internal bool m_sceneContent;   // made by a scene load, a prefab load or instantiating a prefab
         internal bool m_asset;          // a prefab asset: never live, only copied
+        internal int m_blankDepth;      // 0: the scene's or prefab's own; n: made by a blank of depth n-1 for itself
         internal Scene m_scene;
         string m_tag = "Untagged";
 
@@ -213,7 +214,9 @@ namespace UnityEngine
                 if (rooted && go.transform.parent != null) continue;
                 if (Engine.PathEndsWith(go.transform, path)) return go;
             }
-            return null;
+            // what the game's scenes hold is not written here: an object the code looks up by name is made blank,
+            // a root of the active scene (the game's scripts use what GameObject.Find returns at once)
+            return Engine.BlankRoot(path);
         }
         public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
         public static GameObject FindGameObjectWithTag(string tag)

@@ -1,4 +1,5 @@
 // Stand-in for Unity (JsonUtility): Unity can't run here, so the game's scripts run on this plain version.
+#pragma warning disable SYSLIB0050 // Type.IsSerializable / FieldInfo.IsNotSerialized are how [Serializable]/[NonSerialized] read, as Unity's serializer reads them
 using System;
 using System.Collections;
 using System.Collections.Generic;

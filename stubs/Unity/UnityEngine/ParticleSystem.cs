@@ -13,6 +13,7 @@ namespace UnityEngine
 
     // Plays on game time for main.duration seconds (a blank system is 0 long and ends on the next frame);
     // a looping one plays until stopped.
+    [RequireComponent(typeof(ParticleSystemRenderer))]
     public sealed class ParticleSystem : Component
     {
         static readonly List<ParticleSystem> s_all = new List<ParticleSystem>();
@@ -21,6 +22,7 @@ namespace UnityEngine
         internal bool m_loop, m_playOnAwake = true, m_playing, m_paused, m_emitting = true, m_useUnscaled;
         internal Color m_startColor = Color.white;
         internal int m_maxParticles = 1000;
+        internal int m_playFrame = -1;   // plays from the frame after Play
         internal ParticleSystemSimulationSpace m_space;
         internal ParticleSystemScalingMode m_scaling;
         internal ParticleSystemStopAction m_stopAction;
@@ -35,7 +37,7 @@ namespace UnityEngine
             s_all.RemoveAll(p => p.m_destroyed);
             foreach (var p in s_all.ToArray())
             {
-                if (!p.m_playing || p.m_paused || p.gameObject == null || !p.gameObject.activeInHierarchy) continue;
+                if (!p.m_playing || p.m_paused || p.gameObject == null || !p.gameObject.activeInHierarchy || p.m_playFrame == Time.frameCount) continue;
                 p.m_time += (p.m_useUnscaled ? Time.unscaledDeltaTime : Time.deltaTime) * p.m_simulationSpeed;
                 if (!p.m_loop && p.m_time >= p.m_duration + p.m_startDelay) p.Finish();
             }
@@ -69,7 +71,7 @@ namespace UnityEngine
         public float totalTime => m_duration;
 
         public void Play() { Play(true); }
-        public void Play(bool withChildren) { foreach (var p in Tree(withChildren)) { if (!p.m_paused) p.m_time = 0; p.m_playing = true; p.m_paused = false; p.m_emitting = true; } }
+        public void Play(bool withChildren) { foreach (var p in Tree(withChildren)) { if (!p.m_paused) p.m_time = 0; p.m_playing = true; p.m_paused = false; p.m_emitting = true; p.m_playFrame = Time.frameCount; } }
         public void Stop() { Stop(true, ParticleSystemStopBehavior.StopEmitting); }
         public void Stop(bool withChildren) { Stop(withChildren, ParticleSystemStopBehavior.StopEmitting); }
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior) { foreach (var p in Tree(withChildren)) { if (p.m_playing) p.Finish(); p.m_paused = false; } }

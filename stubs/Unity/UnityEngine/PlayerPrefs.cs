@@ -25,6 +25,7 @@ namespace UnityEngine
                 return s_values;
             }
         }
+        internal static void Reload() { s_values = null; }
         static void Set(string key, string v) { Values[key] = v; Save(); }
         static bool Get(string key, char kind, out string v)
         {

@@ -95,6 +95,11 @@ namespace UnityEngine
         public static float GetAxis(string axisName) { return 0f; }
         public static float GetAxisRaw(string axisName) { return 0f; }
         public static void ResetInputAxes() { }
+
+        // for the stand-in's own input (host/ via HostInput): a key or mouse button goes down or up this frame
+        internal static void HostDown(KeyCode key) { if (s_held.Add(key)) s_down.Add(key); }
+        internal static void HostUp(KeyCode key) { if (s_held.Remove(key)) s_up.Add(key); }
+        internal static void EndFrame() { s_down.Clear(); s_up.Clear(); }
     }
     public enum IMECompositionMode { Auto, On, Off }
 

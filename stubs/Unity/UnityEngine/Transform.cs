@@ -115,6 +115,7 @@ namespace UnityEngine
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (p == m_parent) return;
+            if (p != null && p.IsChildOf(this)) { Debug.LogError("Can't set the parent of '" + name + "' to itself or one of its children."); return; }
             Vector3 wp = position; Quaternion wr = rotation; Vector3 ws = lossyScale;
             bool wasActive = gameObject.activeInHierarchy;
             if (m_parent != null) m_parent.m_children.Remove(this);
@@ -146,7 +147,7 @@ namespace UnityEngine
         public Transform Find(string n)
         {
             var t = FindPath(n);
-            if (t == null && gameObject.m_sceneContent && !m_destroyed) t = Engine.BlankPath(this, n);
+            if (t == null && gameObject.m_sceneContent && !m_destroyed) t = Engine.BlankPath(this, n, true);
             return t;
         }
         [System.Obsolete] public Transform FindChild(string n) { return Find(n); }

@@ -1,0 +1,160 @@
+using System.Collections;
+using Galvarex.Battle;
+using Galvarex.Game;
+using Galvarex.MD;
+using Galvarex.Unit;
+using SelbeDex.Json;
+using UnityEngine;
+using Xunit;
+
+namespace Galvarex.Tests.Battle
+{
+	/// <summary>
+	/// A small battle set up from master data of the tests' own: two allies (slots 2 and 3, the
+	/// front row) against two slimes in one wave, with a normal attack for each side, a
+	/// max-HP-up skill effect and an attack skill.
+	/// </summary>
+	internal static class BattleFixture
+	{
+		public const string AllyNormalAttack = "natk_ally";
+		public const string EnemyNormalAttack = "natk_enemy";
+		public const string HpUpDetail = "sed_hp_up";
+		public const string StrikeDetail = "sed_strike";
+		public const string StrikeSkill = "as_strike";
+
+		private const string StartResponse =
+			"{\"exec_id\":\"x\",\"waves\":[{\"wave_id\":\"wave_1\",\"groups\":[{\"enemy_gr\":\"g1\","
+			+ "\"grids\":[{\"grid_id\":\"pos_1\",\"enemy_id\":\"en_slime\",\"generate_id\":\"e1\",\"reward\":[]},"
+			+ "{\"grid_id\":\"pos_2\",\"enemy_id\":\"en_slime\",\"generate_id\":\"e2\",\"reward\":[]}],"
+			+ "\"waits\":[]}]}]}";
+
+		/// <summary>Errors and exceptions logged while the battle runs, shown when a step fails.</summary>
+		public static readonly System.Collections.Generic.List<string> Log = new System.Collections.Generic.List<string>();
+
+		private static void OnLogged(LogType i_Type, string i_Message)
+		{
+			if (i_Type == LogType.Exception || i_Type == LogType.Error)
+			{
+				Log.Add(i_Message);
+			}
+		}
+
+		private static void Table(CMasterRoot i_Table, string i_Json)
+		{
+			i_Table.Initialize(JsonNode.Parse(i_Json));
+		}
+
+		public static void LoadMasterData()
+		{
+			Table(DCharacter.m_Instance,
+				"[{\"id\":\"chr_ally\",\"type_id\":\"type_braver\",\"atk_cat\":\"phy\",\"hp_max\":1000,"
+				+ "\"phy_atk_max\":300,\"phy_def_max\":100,\"spe_atk_max\":100,\"spe_def_max\":100,"
+				+ "\"spi\":5,\"cou\":5,\"con\":5,\"res\":5,\"dex\":5,\"luc\":10,"
+				+ "\"chara_set_id_table\":[\"chr_ally_01\"],\"sph_basic_val\":100}]");
+			Table(DCharacterSetting.m_Instance,
+				"[{\"id\":\"chr_ally_01\",\"name\":\"Ally\",\"chara_img\":\"chr_ally_01_a01\",\"nor_atk_id\":\"" + AllyNormalAttack + "\"}]");
+			Table(DCharacterNormalAttack.m_Instance,
+				"[{\"id\":\"" + AllyNormalAttack + "\",\"atk_cat\":\"phy\",\"hit_cnt\":1}]");
+			Table(DEnemyNormalAttack.m_Instance,
+				"[{\"id\":\"" + EnemyNormalAttack + "\",\"atk_cat\":\"phy\",\"hit_cnt\":1}]");
+			// Same type on both sides, magnification 1.0 (10000 = 100%).
+			Table(DCharacterType.m_Instance,
+				"[{\"id\":\"type_braver\",\"braver_mag\":10000}]");
+			Table(DQuestBattleEnemyParam.m_Instance,
+				"[{\"id\":\"ep_slime\",\"name\":\"Slime\",\"type_id\":\"type_braver\",\"atk_cat\":\"phy\","
+				+ "\"enemy_bone\":\"ene_slime_a_001\",\"hp\":500,\"phy_atk\":200,\"phy_def\":100,\"spe_atk\":50,\"spe_def\":50,"
+				+ "\"nor_atk_id\":\"" + EnemyNormalAttack + "\",\"act_cnt\":1}]");
+			Table(DQuestBattleEnemy.m_Instance,
+				"[{\"id\":\"en_slime\",\"enemy_size\":\"m_size\",\"enemy_param_id_table\":[\"ep_slime\"]}]");
+			Table(DQuestBattle.m_Instance,
+				"[{\"id\":\"btl_test\",\"wave_id_table\":[\"wave_1\"]}]");
+			// param_1: max HP up by 200 for 2 turns; dir_dmg_1: one hit at 150% power.
+			Table(DSkillEffectDetail.m_Instance,
+				"[{\"id\":\"" + HpUpDetail + "\",\"skill_eff_tgt_id\":\"self\",\"skill_eff_slct\":\"param_1\","
+				+ "\"skill_eff_grant_prob\":10000,\"skill_eff_occ_prob\":10000,"
+				+ "\"skill_eff_qty_max\":200,\"skill_eff_qty_min\":200,\"skill_eff_turn_max\":2,\"skill_eff_turn_min\":2,"
+				+ "\"skill_hit_cnt\":1,\"skill_eff_mul_atk_cnt_max\":1,\"skill_eff_mul_atk_cnt_min\":1},"
+				+ "{\"id\":\"" + StrikeDetail + "\",\"skill_eff_tgt_id\":\"single_enemy\",\"skill_eff_slct\":\"dir_dmg_1\","
+				+ "\"skill_eff_grant_prob\":10000,\"skill_eff_occ_prob\":10000,"
+				+ "\"skill_eff_qty_max\":150,\"skill_eff_qty_min\":150,\"skill_eff_max\":999999,"
+				+ "\"skill_hit_cnt\":1,\"skill_eff_mul_atk_cnt_max\":1,\"skill_eff_mul_atk_cnt_min\":1}]");
+			// The stand-in rotation and special skills a character without its own get, and an
+			// active skill that strikes one enemy.
+			Table(DSkillSetting.m_Instance,
+				"[{\"id\":\"rot_tohka01_lv01\",\"skill_name\":\"Rotation\",\"skill_genre\":\"rs\",\"skill_prob\":10000},"
+				+ "{\"id\":\"spe_dal_tohka_001_lv01\",\"skill_name\":\"Special\",\"skill_genre\":\"ss\",\"skill_prob\":10000},"
+				+ "{\"id\":\"" + StrikeSkill + "\",\"skill_name\":\"Strike\",\"skill_genre\":\"as\",\"skill_atk_cat\":\"phy\",\"skill_prob\":10000,"
+				+ "\"skill_eff_id_table\":[{\"skill_eff_id\":\"" + StrikeDetail + "\",\"skill_anime\":\"\"}]}]");
+			Table(DSkillEffectDetailList.m_Instance,
+				"[{\"id\":\"param_1\",\"eff_class\":\"rfc\",\"disp_txt\":\"Max HP up\"},"
+				+ "{\"id\":\"dir_dmg_1\",\"eff_class\":\"dmg\",\"disp_txt\":\"Damage\"}]");
+		}
+
+		/// <summary>
+		/// Battle data as the quest start leaves it: the battle ID, the wave from the start
+		/// response, and the party built from master data.
+		/// </summary>
+		public static void SetBattleData()
+		{
+			CGameWork.m_BattleData = new CBattleData();
+			CGameWork.m_BattleData.m_BtlID = "btl_test";
+			CGameWork.m_BattleData.SetStartResponse(JsonNode.Parse(StartResponse));
+			// Every slot holds a unit entry, empty ones with no character, as the home screen
+			// leaves them.
+			for (int i = 0; i < CGameWork.m_BattleData.m_Units.Length; i++)
+			{
+				CGameWork.m_BattleData.m_Units[i] = new CBattleData.CUnit();
+			}
+			// Slots 2 and 3 come first in the unit manager's order, so they stand in the front.
+			CGameWork.m_BattleData.SetDebugCharacter(2, "chr_ally", 0, "chr_ally_01");
+			CGameWork.m_BattleData.SetDebugCharacter(3, "chr_ally", 0, "chr_ally_01");
+		}
+
+		/// <summary>
+		/// Starts the battle as the quest start leaves it (battle work saved, the start response
+		/// kept) and runs frames until CBattle has built the map, the units and the sequence.
+		/// </summary>
+		public static CBattle Start()
+		{
+			Engine.Reset();
+			Engine.Logged -= OnLogged;
+			Engine.Logged += OnLogged;
+			BattleFixture.Log.Clear();
+			LoadMasterData();
+			SetBattleData();
+			CGameWork.CreateContinueData();
+			CGameWork.m_SaveData.m_ResponseQuestStart = StartResponse;
+			// The slime's bundle is on the device (its assets load blank on the stand-in).
+			string bundles = System.IO.Path.Combine(Application.persistentDataPath, "AssetBundles");
+			System.IO.Directory.CreateDirectory(bundles);
+			System.IO.File.WriteAllBytes(System.IO.Path.Combine(bundles, "ene_slime_a_001.arc"), new byte[0]);
+			// The resident downloader answers which bundle holds an asset (none are downloaded).
+			var downloader = new GameObject("AssetDownloader");
+			Object.DontDestroyOnLoad(downloader);
+			downloader.AddComponent<Galvarex.DL.CAssetDownloader>();
+			// The Battle scene as the host loads it; the parts of the scene that the battle reaches
+			// through their own instances (UI canvas, tutorial, enemy spine UI) are put in it.
+			Scenes.Register();
+			UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> onLoaded = (scene, mode) =>
+			{
+				if (scene.name != "Battle") return;
+				Transform root = CBattle.m_Instance.transform;
+				root.Find("UICanvas").GetComponent<Galvarex.Battle.UI.CBattleUI>();
+				root.Find("Tutorial").GetComponent<CBattleTutorial>();
+				root.Find("BtlUiSpine").GetComponent<Galvarex.Battle.UI.CBtlUiSpine>();
+			};
+			UnityEngine.SceneManagement.SceneManager.sceneLoaded += onLoaded;
+			UnityEngine.SceneManagement.SceneManager.LoadScene("Battle");
+			Engine.Frame();
+			UnityEngine.SceneManagement.SceneManager.sceneLoaded -= onLoaded;
+			var battle = CBattle.m_Instance;
+			Assert.NotNull(battle);
+			for (int i = 0; i < 600 && !battle.m_bInitializeEnd; i++)
+			{
+				Engine.Frame();
+			}
+			Assert.True(battle.m_bInitializeEnd, string.Join("\n", BattleFixture.Log));
+			return battle;
+		}
+	}
+}
