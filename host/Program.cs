@@ -1,10 +1,12 @@
-// The start: does Unity's part for the game. Sets the data root, registers the scenes (Scenes.cs),
+// The start: does Unity's part for the game. Sets the data root and installs the app's build content (app/) there,
+// starts the stand-in server (stubs/Server) unless GALVAREX_SERVER names one, registers the scenes (Scenes.cs),
 // loads the GameManager scene (CGameManager) and runs frames on game time; prints each scene load and
 // unload and each logged error or exception. No game logic lives here.
 //   dotnet run --project host -- [--frames N] [--until SCENE] [--data DIR] [--server URL]
-//   stdin: frames N | click PATH | type PATH TEXT | tree [PATH] | quit     (PATH: Root/Child/...)
+//   stdin: frames N | until SCENE | click PATH | type PATH TEXT | tree [PATH] | quit   (PATH: Root/Child/...)
 using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -28,7 +30,14 @@ public static class Program
             }
         }
         Console.WriteLine("data root: " + Engine.DataRoot);
-        Console.WriteLine("server: " + (Environment.GetEnvironmentVariable("GALVAREX_SERVER") ?? "(none)"));
+        InstallApp();
+        GameServer.StandInServer server = null;
+        if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GALVAREX_SERVER"))) {
+            server = new GameServer.StandInServer();
+            Environment.SetEnvironmentVariable("GALVAREX_SERVER", server.Url);
+            Console.WriteLine("server: " + server.Url + " (stand-in, stubs/Server)");
+        }
+        else Console.WriteLine("server: " + Environment.GetEnvironmentVariable("GALVAREX_SERVER"));
 
         foreach (string name in Scenes.Register())
             Console.WriteLine("scene not in the build: " + name);
@@ -49,12 +58,15 @@ public static class Program
 
         SceneManager.LoadScene("GameManager");
 
-        if (until != null) {
-            int limit = frames >= 0 ? frames : UntilLimit;
+        void RunUntil(int limit)
+        {
+            limit += frame;
             while (!reached && frame < limit) { Engine.Frame(); frame++; }
             if (reached) { Engine.Frame(); frame++; }   // the scene's Start runs on the frame after its load
-            Console.WriteLine(reached ? $"reached {until} at frame {frame}" : $"{until} not reached in {frame} frames");
+            Console.WriteLine(reached ? $"reached {until} at frame {frame}" : $"{until} not reached by frame {frame}");
         }
+
+        if (until != null) RunUntil(frames >= 0 ? frames : UntilLimit);
         else {
             for (int n = 0; n < (frames >= 0 ? frames : 0); n++) { Engine.Frame(); frame++; }
         }
@@ -66,6 +78,12 @@ public static class Program
             GameObject go;
             switch (words[0]) {
                 case "quit": return until == null || reached ? 0 : 1;
+                case "until":
+                    if (words.Length < 2) break;
+                    until = words[1];
+                    reached = false;
+                    RunUntil(UntilLimit);
+                    break;
                 case "frames":
                     int n = words.Length > 1 ? int.Parse(words[1]) : 1;
                     for (int k = 0; k < n; k++) { Engine.Frame(); frame++; }
@@ -87,10 +105,24 @@ public static class Program
                     }
                     else foreach (Transform root in Roots()) Tree(root, 0);
                     break;
-                default: Console.WriteLine("commands: frames N | click PATH | type PATH TEXT | tree [PATH] | quit"); break;
+                default: Console.WriteLine("commands: frames N | until SCENE | click PATH | type PATH TEXT | tree [PATH] | quit"); break;
             }
         }
         return until == null || reached ? 0 : 1;
+    }
+
+    /// <summary>Installs the app's build content (app/ beside the host: Resources, StreamingAssets) into the data
+    /// root, as installing the player would; files already there are kept.</summary>
+    public static void InstallApp()
+    {
+        string app = Path.Combine(AppContext.BaseDirectory, "app");
+        if (!Directory.Exists(app)) return;
+        foreach (string file in Directory.GetFiles(app, "*", SearchOption.AllDirectories)) {
+            string target = Path.Combine(Engine.DataRoot, Path.GetRelativePath(app, file));
+            if (File.Exists(target)) continue;
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(file, target);
+        }
     }
 
     /// <summary>Active root objects, of every scene and of none (DontDestroyOnLoad, new GameObject).</summary>
@@ -104,7 +136,7 @@ public static class Program
 
     /// <summary>The active object at Root/Child/...; walks existing children only (no Transform.Find,
     /// which makes missing paths under scene content).</summary>
-    static GameObject Find(string path)
+    public static GameObject Find(string path)
     {
         string[] names = path.Split('/');
         Transform t = Roots().Find(r => r.name == names[0]);

@@ -117,6 +117,7 @@ namespace Galvarex.Tests.Battle
 		public static CBattle Start()
 		{
 			Engine.Reset();
+			SelbeDex.CAssetBundleMgr.CloseAll(true, true);
 			Engine.Logged -= OnLogged;
 			Engine.Logged += OnLogged;
 			BattleFixture.Log.Clear();
@@ -132,28 +133,17 @@ namespace Galvarex.Tests.Battle
 			var downloader = new GameObject("AssetDownloader");
 			Object.DontDestroyOnLoad(downloader);
 			downloader.AddComponent<Galvarex.DL.CAssetDownloader>();
-			// The Battle scene as the host loads it; the parts of the scene that the battle reaches
-			// through their own instances (UI canvas, tutorial, enemy spine UI) are put in it.
+			// The Battle scene as the host loads it.
 			Scenes.Register();
-			UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> onLoaded = (scene, mode) =>
-			{
-				if (scene.name != "Battle") return;
-				Transform root = CBattle.m_Instance.transform;
-				root.Find("UICanvas").GetComponent<Galvarex.Battle.UI.CBattleUI>();
-				root.Find("Tutorial").GetComponent<CBattleTutorial>();
-				root.Find("BtlUiSpine").GetComponent<Galvarex.Battle.UI.CBtlUiSpine>();
-			};
-			UnityEngine.SceneManagement.SceneManager.sceneLoaded += onLoaded;
 			UnityEngine.SceneManagement.SceneManager.LoadScene("Battle");
 			Engine.Frame();
-			UnityEngine.SceneManagement.SceneManager.sceneLoaded -= onLoaded;
 			var battle = CBattle.m_Instance;
 			Assert.NotNull(battle);
-			for (int i = 0; i < 600 && !battle.m_bInitializeEnd; i++)
+			for (int i = 0; i < 600 && !CUnitManager.m_Instance.m_bInitializeEnd; i++)
 			{
 				Engine.Frame();
 			}
-			Assert.True(battle.m_bInitializeEnd, string.Join("\n", BattleFixture.Log));
+			Assert.True(CUnitManager.m_Instance.m_bInitializeEnd, string.Join("\n", BattleFixture.Log));
 			return battle;
 		}
 	}

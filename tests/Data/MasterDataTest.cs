@@ -1,3 +1,4 @@
+using System;
 using System.Collections;
 using System.IO;
 using Galvarex.DL;
@@ -128,6 +129,41 @@ namespace Galvarex.Tests.Data
 			Assert.Equal("x", DConstDef.GetString("stamina_max", "x"));
 			Assert.Equal(7, DConstDef.GetInteger("drop_rate", 7));
 			Assert.Equal(7, DConstDef.GetInteger("no_such_const", 7));
+		}
+
+		private static string Banner(string i_ID, DateTime i_Start, DateTime i_End, string i_Tz, string i_Weekly)
+		{
+			return "{\"id\":\"" + i_ID + "\",\"disp_sd\":\"" + i_Start.ToString("yyyy-MM-dd HH:mm:ss")
+				+ "\",\"disp_ed\":\"" + i_End.ToString("yyyy-MM-dd HH:mm:ss") + "\",\"disp_tz\":\"" + i_Tz
+				+ "\",\"disp_weekly\":\"" + i_Weekly + "\"}";
+		}
+
+		[Fact]
+		public void HomeBannerShowsOnlyInsideItsPeriodHoursAndWeekday()
+		{
+			DateTime now = DateTime.Now;
+			string today = now.DayOfWeek.ToString().Substring(0, 3).ToLowerInvariant();
+			string otherDay = now.AddDays(1).DayOfWeek.ToString().Substring(0, 3).ToLowerInvariant();
+			string otherHours = now.Hour < 12 ? "13:00:00-14:00:00" : "01:00:00-02:00:00";
+			string json = "[" + string.Join(",",
+				Banner("open", now.AddDays(-1), now.AddDays(1), "", "all"),
+				Banner("ended", now.AddDays(-2), now.AddHours(-1), "", "all"),
+				Banner("not_yet", now.AddHours(1), now.AddDays(2), "", "all"),
+				Banner("today", now.AddDays(-1), now.AddDays(1), "", today),
+				Banner("other_day", now.AddDays(-1), now.AddDays(1), "", otherDay),
+				Banner("all_hours", now.AddDays(-1), now.AddDays(1), "00:00:00-23:59:59", "all"),
+				Banner("other_hours", now.AddDays(-1), now.AddDays(1), otherHours, "all")) + "]";
+			CMasterData.ReLoad("home_banner.json", CSecurity.Encry(json));
+
+			Assert.True(DHomeBanner.GetData("open").IsEnable());
+			Assert.False(DHomeBanner.GetData("ended").IsEnable());
+			Assert.False(DHomeBanner.GetData("not_yet").IsEnable());
+			Assert.True(DHomeBanner.GetData("today").IsEnable());
+			Assert.False(DHomeBanner.GetData("other_day").IsEnable());
+			Assert.True(DHomeBanner.GetData("all_hours").IsEnable());
+			Assert.False(DHomeBanner.GetData("other_hours").IsEnable());
+			Assert.Equal(6, DHomeBanner.GetData("other_hours").m_iIndex);
+			Assert.Null(DHomeBanner.GetData("none"));
 		}
 	}
 }

@@ -213,6 +213,37 @@ namespace Galvarex.Tests.Data
 		}
 
 		[Fact]
+		public void QueuedRequestsGoOutOneAtATimeInOrder()
+		{
+			m_Server.Answer("/api/tutorial/list", 200, "{\"tutorial_list\":[\"a\"]}", 500);
+			m_Server.Answer("/api/tips/get", 200, "{\"tips\":[]}");
+			WebRequest.mExpiredTime = DateTime.MaxValue;
+			var go = new GameObject("Network");
+			go.AddComponent<CNetworkRequest>();
+			Engine.Frame();
+
+			var first = CNetworkRequest.ReqApiTutorialList();
+			var second = CNetworkRequest.ReqApiTipsGet("home");
+			RunFramesUntil(() => m_Server.Requests.Count >= 1);
+			Thread.Sleep(200);
+			Engine.Frame();
+			// The second waits in the queue while the first is on the wire.
+			Assert.Single(m_Server.Requests);
+			Assert.True(second.isWait);
+			Assert.True(CNetworkRequest.isStatusConnecting);
+
+			RunFramesUntil(() => !CNetworkRequest.isStatusConnecting);
+			Assert.False(first.isStatusError);
+			Assert.False(second.isStatusError);
+			var paths = new List<string>();
+			foreach (var r in m_Server.Requests) paths.Add(r.Path);
+			Assert.Equal(new[] { "/api/tutorial/list", "/api/tips/get" }, paths);
+			Assert.Contains("\"timing\":\"home\"", m_Server.Last("/api/tips/get").Body);
+			UnityEngine.Object.Destroy(go);
+			Engine.Frame();
+		}
+
+		[Fact]
 		public void HttpErrorAndTimeoutReachTheCaller()
 		{
 			m_Server.Answer("/api/broken", 503, "{\"error_code\":\"SYS_503\"}");

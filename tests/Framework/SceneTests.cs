@@ -19,10 +19,21 @@ namespace Galvarex.Tests.Framework
 			return scene.IsValid() && scene.isLoaded;
 		}
 
+		/// <summary>CScene keeps its scene list for the whole process: start from an empty one.</summary>
+		static void FreshSceneList()
+		{
+			var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+			( (IList)typeof( CScene ).GetField( "m_DataList", flags ).GetValue( null ) ).Clear();
+			( (IList)typeof( CScene ).GetField( "m_DeleteWork", flags ).GetValue( null ) ).Clear();
+			typeof( CScene ).GetField( "m_ModeChangeAddTaskNg", flags ).SetValue( null, false );
+			CScene.IsModeChangePlaying = false;
+		}
+
 		[Fact]
 		public void ModeChangeDropsTheModeWithItsTasksThenLoadsTheNextMode()
 		{
 			Engine.Reset();
+			FreshSceneList();
 			foreach ( string name in new[] { "TModeA", "TModeB", "TTask1", "TTask2", "TManual" } )
 			{
 				Engine.RegisterScene( name, typeof( SceneTestRoot ) );

@@ -30,10 +30,27 @@ namespace Galvarex.Tests.Home
 			await play;
 		}
 
+		// The active object at the end of path in the Adv scene.
+		private static GameObject InAdv(string path)
+		{
+			foreach (var t in Object.FindObjectsOfType<Transform>())
+			{
+				if (t.root.name != "Adv" || !t.gameObject.activeInHierarchy) continue;
+				string full = t.name;
+				for (var p = t.parent; p != null; p = p.parent) full = p.name + "/" + full;
+				if (full.EndsWith("/" + path)) return t.gameObject;
+			}
+			return null;
+		}
+
 		private void PlayStory()
 		{
 			Engine.Reset();
 			Engine.RegisterScene("Adv", typeof(CAdv));
+			// the game's resident manager first, as at boot (sound, fade, scenes, frame rate, input)
+			Engine.RegisterScene("GameManager", typeof(CGameManager));
+			SceneManager.LoadScene("GameManager");
+			Engine.Frame();
 
 			byte[] script = new AdvScript()
 				.Mes("Rena", "The gate opens.")
@@ -55,18 +72,19 @@ namespace Galvarex.Tests.Home
 			CGameWork.m_AdvNextMode			= CGameWork.EAdvNextMode.Remove;
 
 			// What the Adv scene holds besides CAdv: its message, screen message, choice, log,
-			// menu, bust and monologue parts, there before the scene starts.
+			// menu, bust and monologue parts, there before the scene starts (asked for as scene
+			// content, so the stand-in makes them blank with their fields filled).
 			UnityEngine.Events.UnityAction<Scene, LoadSceneMode> addParts = (scene, mode) =>
 			{
 				if (scene.name != "Adv") return;
 				GameObject root = scene.GetRootGameObjects()[0];
-				root.AddComponent<CAdvMes>();
-				root.AddComponent<CAdvMesScreen>();
-				root.AddComponent<CAdvChoice>();
-				root.AddComponent<CAdvLog>();
-				root.AddComponent<CAdvMenu>();
-				root.AddComponent<CAdvBustMgr>();
-				root.AddComponent<CAdvMonologue>();
+				root.transform.Find("Mes").GetComponent<CAdvMes>();
+				root.transform.Find("MesScreen").GetComponent<CAdvMesScreen>();
+				root.transform.Find("Choice").GetComponent<CAdvChoice>();
+				root.transform.Find("Log").GetComponent<CAdvLog>();
+				root.transform.Find("Menu").GetComponent<CAdvMenu>();
+				root.transform.Find("BustMgr").GetComponent<CAdvBustMgr>();
+				root.transform.Find("Monologue").GetComponent<CAdvMonologue>();
 			};
 			SceneManager.sceneLoaded += addParts;
 			bool ended = false;
@@ -77,14 +95,15 @@ namespace Galvarex.Tests.Home
 			for (int frame = 0; frame < 3000 && !ended; frame++)
 			{
 				Engine.Frame();
-				GameObject text = GameObject.Find(MesPath + "Text_Message_Mask/Text_Message");
+				GameObject text = InAdv(MesPath + "Text_Message_Mask/Text_Message");
 				if (text != null && CAdvMes.IsNextJudge())
 				{
-					string line = HostInput.TextOf(text);
+					// the window wraps long lines itself; the line as written is the text without breaks
+					string line = HostInput.TextOf(text).Replace("\n", "");
 					if (shown.Count == 0 || shown[shown.Count - 1] != line) shown.Add(line);
-					HostInput.Click(GameObject.Find(MesPath + "MojiSendBtn"));
+					HostInput.Click(InAdv(MesPath + "MojiSendBtn"));
 				}
-				GameObject right = GameObject.Find("Window_Select/Content_Select_Answer_List/Content_Select_Answer2");
+				GameObject right = InAdv("Window_Select/Content_Select_Answer_List/Content_Select_Answer2");
 				if (!chose && right != null && right.activeInHierarchy)
 				{
 					chose = HostInput.Click(right);

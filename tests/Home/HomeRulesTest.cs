@@ -106,7 +106,7 @@ namespace Galvarex.Tests.Home
 
 namespace Galvarex.Tests.Home
 {
-	[Collection("MasterData")]
+	[Collection("Engine")]
 	public class GachaProbabilityTest
 	{
 		private static SelbeDex.Json.JsonNode J(string s) => SelbeDex.Json.JsonNode.Parse(s.Replace('\'', '"'));
@@ -141,7 +141,7 @@ namespace Galvarex.Tests.Home
 
 namespace Galvarex.Tests.Home
 {
-	[Collection("MasterData")]
+	[Collection("Engine")]
 	public class FragmentEnhancementTest
 	{
 		private static SelbeDex.Json.JsonNode J(string s) => SelbeDex.Json.JsonNode.Parse(s.Replace('\'', '"'));

@@ -60,9 +60,21 @@ namespace Galvarex.Tests.Start
 			return loaded.Contains(scene);
 		}
 
+		/// <summary>CScene keeps its scene list for the whole process (a Unity player starts once):
+		/// the start begins from an empty one, as other tests may have left theirs.</summary>
+		static void FreshSceneList()
+		{
+			var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+			((System.Collections.IList)typeof(SelbeDex.CScene).GetField("m_DataList", flags).GetValue(null)).Clear();
+			((System.Collections.IList)typeof(SelbeDex.CScene).GetField("m_DeleteWork", flags).GetValue(null)).Clear();
+			typeof(SelbeDex.CScene).GetField("m_ModeChangeAddTaskNg", flags).SetValue(null, false);
+			SelbeDex.CScene.IsModeChangePlaying = false;
+		}
+
 		/// <summary>Runs the start as host/ does, on a fresh data root, up to the Entry scene, then
 		/// the check; the player skips the opening movie (not on this machine: no StreamingAssets)
-		/// with a tap, which COpMovie takes after two seconds.</summary>
+		/// with a tap, which COpMovie takes after two seconds. Objects are looked up as host/ does
+		/// (Program.Find: existing active objects only).</summary>
 		static void RunStart(EntryServer server, Action<List<string>> check)
 		{
 			string oldRoot = Environment.GetEnvironmentVariable("GALVAREX_DATA");
@@ -74,13 +86,14 @@ namespace Galvarex.Tests.Start
 			Environment.SetEnvironmentVariable("GALVAREX_SERVER", server.Url);
 			try {
 				Engine.Reset();
+				FreshSceneList();
 				Scenes.Register();
 				SceneManager.sceneLoaded += onLoaded;
 				SceneManager.LoadScene("GameManager");
 
 				Assert.True(RunUntil(loaded, "OpMovie"), string.Join(",", loaded));
 				for (int i = 0; i < 70; i++) Engine.Frame();
-				Assert.True(HostInput.Click(GameObject.Find("OpMovie/m_TapBtn")));
+				Assert.True(HostInput.Click(Program.Find("OpMovie/m_TapBtn")));
 				Assert.True(RunUntil(loaded, "Entry"), string.Join(",", loaded));
 				check(loaded);
 			}
@@ -103,7 +116,7 @@ namespace Galvarex.Tests.Start
 				// The entry request fails: Entry holds behind the retry dialog.
 				for (int i = 0; i < 150; i++) Engine.Frame();
 				Assert.DoesNotContain("Title", loaded);
-				GameObject retry = GameObject.Find("GameManager/Dialog/Dialog/window/Btn/button_ok");
+				GameObject retry = Program.Find("GameManager/Dialog/Dialog/window/Btn/button_ok");
 				Assert.NotNull(retry);
 
 				server.EntryStatus = 200;
@@ -114,7 +127,7 @@ namespace Galvarex.Tests.Start
 				Assert.Equal(new[] { "GameManager", "BootLoad", "Logo", "OpMovie", "Entry", "Title" }, loaded);
 				lock (server.Paths) Assert.Equal(2, server.Paths.FindAll(p => p == "/pass/entry/index").Count);
 				Assert.NotNull(Galvarex.Title.CTitle.m_Instance);
-				Assert.NotNull(GameObject.Find("Title/m_MainTrans/Title_Base/Title_Objects/Btn_start"));
+				Assert.NotNull(Program.Find("Title/m_MainTrans/Title_Base/Title_Objects/Btn_start"));
 			});
 		}
 	}

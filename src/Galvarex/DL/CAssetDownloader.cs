@@ -197,15 +197,11 @@ namespace Galvarex.DL
 		public static bool CheckTask(System.Threading.Tasks.Task task, string method)
 		{
 			bool ret = true;
-			// The continuation runs later, so the returned value is fixed before the task's
-			// exception is looked at.
-			task.ContinueWith((t) =>
+			// A task that ended by throwing reports false.
+			if (task.Exception != null)
 			{
-				if (t.Exception != null)
-				{
-					ret = false;
-				}
-			});
+				ret = false;
+			}
 			return ret;
 		}
 
@@ -2540,9 +2536,7 @@ namespace Galvarex.DL
 
 							m_DownloadProgress = 1f;
 							string f = "CAssetDownloader.DOWNLOAD：Json.Parse(" + m_FileName + ")";
-							// CheckTask runs on a task that has already finished, but it reads the
-							// result from a continuation, so this can still report success for a
-							// task that failed.
+							// A parse that threw goes to ERROR_JSON.
 							if (CheckTask(m_Task, f))
 							{
 								m_Json = m_Task.Result;

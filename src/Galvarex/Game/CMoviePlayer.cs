@@ -33,7 +33,6 @@ namespace Galvarex.Game
 		private bool m_bUI = false;
 		private float m_OrthograhpicSize = 0.0f;
 		private Vector2 m_OriginalDispSize = Vector2.zero;
-		private float m_Speed = 1.0f;
 
 		/// <summary>描画タイプ</summary>
 		public DrawType NowDrawType { get; private set; } = DrawType.None;
@@ -191,11 +190,14 @@ namespace Galvarex.Game
 		}
 
 		/// <summary>
-		/// 再生スピード(次の再生から)
+		/// 再生スピード 1.0f = 通常
 		/// </summary>
 		public void SetSpeed(float i_Speed)
 		{
-			m_Speed = i_Speed;
+			if (m_PlayObject != null)
+			{
+				m_Controller.player.SetSpeed(i_Speed);
+			}
 		}
 
 		/// <summary>

@@ -16,7 +16,8 @@ namespace UnityEngine.Networking
     }
 
     // Real HTTP through HttpClient. When GALVAREX_SERVER is set (e.g. http://127.0.0.1:8765) every request goes to
-    // that scheme, host and port with its own path and query: the device's network is this machine.
+    // that scheme, host and port with its own path and query: the device's network is this machine (unset: only
+    // loopback addresses answer; others fail as an unresolved host).
     // The answer is handed over at the start of the next frame.
     public class UnityWebRequest : IDisposable
     {
@@ -116,13 +117,14 @@ namespace UnityEngine.Networking
         public static string UnEscapeURL(string s) { return s == null ? null : Uri.UnescapeDataString(s.Replace("+", " ")); }
         public static string UnEscapeURL(string s, Encoding e) { return UnEscapeURL(s); }
 
-        // null: not to be called (a fixed IP address while GALVAREX_SERVER is unset).
+        // null: not to be called. The device's network is this machine: with GALVAREX_SERVER unset only loopback
+        // addresses answer, so no run reaches a host the code names.
         internal static string Redirect(string url)
         {
             var server = Environment.GetEnvironmentVariable("GALVAREX_SERVER");
             if (!Uri.TryCreate(url, UriKind.Absolute, out var u) || (u.Scheme != "http" && u.Scheme != "https")) return url;
             if (string.IsNullOrEmpty(server))
-                return u.HostNameType != UriHostNameType.Dns && !u.IsLoopback ? null : url;
+                return u.IsLoopback ? url : null;
             var s = new Uri(server);
             var b = new UriBuilder(u) { Scheme = s.Scheme, Host = s.Host, Port = s.Port };
             return b.Uri.AbsoluteUri;
@@ -163,7 +165,7 @@ namespace UnityEngine.Networking
                     return new Response { kind = Result.Success, code = 0, data = File.ReadAllBytes(path), headers = new Dictionary<string, string>() };
                 }
                 var to = Redirect(target);
-                if (to == null) return new Response { kind = Result.ConnectionError, error = "Cannot connect to destination host" };
+                if (to == null) return new Response { kind = Result.ConnectionError, error = "Cannot resolve destination host" };
                 var req = new HttpRequestMessage(new HttpMethod(verb), to);
                 if (body != null)
                 {

@@ -131,7 +131,8 @@ namespace UnityEngine
             m_elapsed += dt * speed;
         }
 
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        [SerializeField] RuntimeAnimatorController m_Controller;   // serialized with the Animator, as in Unity
+        public RuntimeAnimatorController runtimeAnimatorController { get { return m_Controller; } set { m_Controller = value; } }
         public Avatar avatar { get; set; }
         public float speed { get; set; } = 1f;
         public float playbackTime { get; set; }

@@ -17,6 +17,7 @@ namespace UnityEngine
         {
             get
             {
+                s_all.RemoveAll(c => c.m_destroyed);
                 foreach (var c in s_all) if (c && c.m_live && c.CompareTag("MainCamera")) return c;
                 // a scene's own main camera is not written here: the first live camera stands for it
                 foreach (var c in s_all) if (c && c.m_live) return c;
@@ -195,7 +196,8 @@ namespace UnityEngine
     public enum SpriteMaskInteraction { None, VisibleInsideMask, VisibleOutsideMask }
     public sealed class SpriteRenderer : Renderer
     {
-        public Sprite sprite { get; set; }
+        [SerializeField] Sprite m_Sprite;   // serialized, as in Unity
+        public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
         public Color color { get; set; } = Color.white;
         public bool flipX { get; set; }
         public bool flipY { get; set; }

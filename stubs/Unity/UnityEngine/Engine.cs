@@ -96,6 +96,11 @@ namespace UnityEngine
                 if (type == typeof(RectTransform)) ToRectTransform(go);
                 return go.transform;
             }
+            if (type.IsDefined(typeof(DisallowMultipleComponent), true) && go.TryGetComponent(type, out _))
+            {
+                Debug.LogError("Can't add component '" + type.Name + "' to " + go.name + " because such a component is already added to the game object!");
+                return null;
+            }
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
                 foreach (var rt in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
                 {
@@ -733,8 +738,42 @@ namespace UnityEngine
         // asking for one of these kinds names no particular component: no blank is made for it
         static readonly HashSet<Type> s_baseKinds = new HashSet<Type> { typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(Renderer), typeof(Collider), typeof(Collider2D) };
 
+        // A kind asked for (a field's type, GetComponent<T>) that names no particular class stands for the one a prefab holds:
+        // a named default where Unity's UI has one, else the only concrete class of that kind in its assembly.
+        static readonly Dictionary<string, string> s_concreteNames = new Dictionary<string, string>
+        {
+            { "TMPro.TMP_Text", "TMPro.TextMeshProUGUI" },
+            { "UnityEngine.UI.Graphic", "UnityEngine.UI.Image" },
+            { "UnityEngine.UI.MaskableGraphic", "UnityEngine.UI.Image" },
+            { "UnityEngine.UI.Selectable", "UnityEngine.UI.Button" },
+            { "UnityEngine.UI.LayoutGroup", "UnityEngine.UI.VerticalLayoutGroup" },
+            { "UnityEngine.UI.HorizontalOrVerticalLayoutGroup", "UnityEngine.UI.VerticalLayoutGroup" },
+            { "UnityEngine.EventSystems.UIBehaviour", null },
+        };
+        static readonly Dictionary<Type, Type> s_concrete = new Dictionary<Type, Type>();
+        internal static Type Concrete(Type t)
+        {
+            if (t.IsInterface) return null;
+            if (s_concrete.TryGetValue(t, out var c)) return c;
+            c = t.IsAbstract ? null : t;
+            var asm = typeof(Engine).Assembly;
+            if (s_concreteNames.TryGetValue(t.FullName ?? "", out var name)) c = name == null ? c : asm.GetType(name) ?? c;
+            else if (t.IsAbstract)
+            {
+                Type only = null; int n = 0;
+                Type[] types;
+                try { types = t.Assembly.GetTypes(); } catch (ReflectionTypeLoadException e) { types = Array.FindAll(e.Types, x => x != null); }
+                foreach (var x in types)
+                    if (!x.IsAbstract && t.IsAssignableFrom(x) && x.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null) { only = x; n++; }
+                if (n == 1) c = only;
+            }
+            s_concrete[t] = c;
+            return c;
+        }
+
         internal static Component Blank(GameObject go, Type type)
         {
+            if (!type.IsInterface && typeof(Component).IsAssignableFrom(type)) type = Concrete(type) ?? type;
             if (type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type) || s_baseKinds.Contains(type)) return null;
             if (go.m_blankDepth > MaxBlankDepth) return null;
             return AddComponent(go, type, true);
@@ -825,7 +864,8 @@ namespace UnityEngine
                 var o = s_chain[i];
                 if (ft.IsInstanceOfType(o)) return o;
             }
-            if (ft.IsAbstract || ft.IsInterface) return null;
+            if (typeof(Component).IsAssignableFrom(ft) || ft.IsAbstract || ft.IsInterface) ft = Concrete(ft);
+            if (ft == null) return null;
             if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
             {
                 bool prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0 || owner == null;
