@@ -33,11 +33,15 @@ namespace Galvarex.Tests.Battle
 		{
 			BattleFixture.Start();
 			var ally = FrontAlly(0);
-			var cmd = new CNormalAttack(new CNormalAttackParam(ally.m_Param.m_NormalAttackID, ally));
-			var target = cmd.GetTarget().Values.First().First();
+			var prm = new CNormalAttackParam(ally.m_Param.m_NormalAttackID, ally);
+			var cmd = new CNormalAttack(prm);
+			// The marked enemy (the first front one) is the normal attack's target.
+			var target = CTarget.m_MarkingUnit;
 
 			cmd.PreCalc();
 
+			var eff = prm.m_Effects[0].m_SkillEffect;
+			Assert.True(false, $"targets={eff.GetTargets().Count} tid={eff.m_TargetID} mark={CTarget.m_MarkingUnit?.m_Param.m_Hp} res={cmd.GetTarget().Count} hp={target.m_Param.m_Hp} ally={ally.m_Param.m_PhyAtk} log=" + string.Join("\n", BattleFixture.Log.Where(x => !x.Contains("_SetCameraStatus")).Take(6)));
 			// 300 / (300 + 100) * 300 = 225, times the 0.90..1.05 roll of luck rank 10.
 			long taken = 500 - target.m_Param.m_Hp;
 			Assert.InRange(taken, 202, 236);
