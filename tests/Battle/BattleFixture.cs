@@ -46,6 +46,8 @@ namespace Galvarex.Tests.Battle
 
 		public static void LoadMasterData()
 		{
+			// Battle constants (coefficients 1 where a neutral value keeps the rule plain).
+			Table(DConstDef.m_Instance, "[{\"id\":\"critical_amplification\",\"cast\":\"小数点\",\"value\":\"1.5\"},{\"id\":\"enemy_critical_amplification\",\"cast\":\"小数点\",\"value\":\"1.5\"},{\"id\":\"sphere_correct_crit\",\"cast\":\"整数\",\"value\":\"2\"},{\"id\":\"sphere_correct_hit\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"sphere_pos_max\",\"cast\":\"整数\",\"value\":\"10\"},{\"id\":\"atk_cat_multiple_coefficient\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"smash_amplification\",\"cast\":\"小数点\",\"value\":\"1.5\"},{\"id\":\"sp_correct_area_all_target2\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"sp_correct_area_all_target3\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"sp_correct_area_all_target4\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"sp_correct_crit\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"sp_correct_overkill\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"sp_taken_acq_base\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"sp_taken_hit_correct\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"sphere_correct_area_all_target2\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"sphere_correct_area_all_target3\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"sphere_correct_area_all_target4\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"bp_hp_rcvr_val\",\"cast\":\"整数\",\"value\":\"100\"},{\"id\":\"fs_lv_lim\",\"cast\":\"整数\",\"value\":\"50\"},{\"id\":\"smash_character_num\",\"cast\":\"整数\",\"value\":\"3\"},{\"id\":\"ss_lv_lim\",\"cast\":\"整数\",\"value\":\"10\"},{\"id\":\"continue_skill_ct_reflesh\",\"cast\":\"整数\",\"value\":\"1\"}]");
 			Table(DCharacter.m_Instance,
 				"[{\"id\":\"chr_ally\",\"type_id\":\"type_braver\",\"atk_cat\":\"phy\",\"hp_max\":1000,"
 				+ "\"phy_atk_max\":300,\"phy_def_max\":100,\"spe_atk_max\":100,\"spe_def_max\":100,"
@@ -85,6 +87,11 @@ namespace Galvarex.Tests.Battle
 				+ "{\"id\":\"spe_dal_tohka_001_lv01\",\"skill_name\":\"Special\",\"skill_genre\":\"ss\",\"skill_prob\":10000},"
 				+ "{\"id\":\"" + StrikeSkill + "\",\"skill_name\":\"Strike\",\"skill_genre\":\"as\",\"skill_atk_cat\":\"phy\",\"skill_prob\":10000,"
 				+ "\"skill_eff_id_table\":[{\"skill_eff_id\":\"" + StrikeDetail + "\",\"skill_anime\":\"\"}]}]");
+			// Target conditions of the kinds used here, with no narrowing.
+			Table(DSkillTgtCondition.m_Instance,
+				"[{\"id\":\"single_enemy\",\"target_table\":[{\"target\":\"single_enemy\"}]},"
+				+ "{\"id\":\"single_front_chara\",\"target_table\":[{\"target\":\"single_front_chara\"}]},"
+				+ "{\"id\":\"self\",\"target_table\":[{\"target\":\"self\"}]}]");
 			Table(DSkillEffectDetailList.m_Instance,
 				"[{\"id\":\"param_1\",\"eff_class\":\"rfc\",\"disp_txt\":\"Max HP up\"},"
 				+ "{\"id\":\"dir_dmg_1\",\"eff_class\":\"dmg\",\"disp_txt\":\"Damage\"}]");
@@ -133,10 +140,19 @@ namespace Galvarex.Tests.Battle
 			var downloader = new GameObject("AssetDownloader");
 			Object.DontDestroyOnLoad(downloader);
 			downloader.AddComponent<Galvarex.DL.CAssetDownloader>();
-			// The Battle scene as the host loads it.
+			// The Battle scene as the host loads it, with the enemy-side UI the scene holds.
 			Scenes.Register();
+			UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> onLoaded = (scene, mode) =>
+			{
+				if (scene.name == "Battle")
+				{
+					CBattle.m_Instance.transform.Find("BtlUiSpine").GetComponent<Galvarex.Battle.UI.CBtlUiSpine>();
+				}
+			};
+			UnityEngine.SceneManagement.SceneManager.sceneLoaded += onLoaded;
 			UnityEngine.SceneManagement.SceneManager.LoadScene("Battle");
 			Engine.Frame();
+			UnityEngine.SceneManagement.SceneManager.sceneLoaded -= onLoaded;
 			var battle = CBattle.m_Instance;
 			Assert.NotNull(battle);
 			for (int i = 0; i < 600 && !CUnitManager.m_Instance.m_bInitializeEnd; i++)

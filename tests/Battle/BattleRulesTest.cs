@@ -40,11 +40,87 @@ namespace Galvarex.Tests.Battle
 
 			cmd.PreCalc();
 
-			var eff = prm.m_Effects[0].m_SkillEffect;
-			Assert.True(false, $"targets={eff.GetTargets().Count} tid={eff.m_TargetID} mark={CTarget.m_MarkingUnit?.m_Param.m_Hp} res={cmd.GetTarget().Count} hp={target.m_Param.m_Hp} ally={ally.m_Param.m_PhyAtk} log=" + string.Join("\n", BattleFixture.Log.Where(x => !x.Contains("_SetCameraStatus")).Take(6)));
 			// 300 / (300 + 100) * 300 = 225, times the 0.90..1.05 roll of luck rank 10.
 			long taken = 500 - target.m_Param.m_Hp;
 			Assert.InRange(taken, 202, 236);
+		}
+
+		[Fact]
+		public void ActiveSkillHitsHarderByItsEffectValue()
+		{
+			BattleFixture.Start();
+			var ally = FrontAlly(0);
+			var cmd = new CActiveSkill(new CActiveSkillParam(new[] { BattleFixture.StrikeSkill }, "", ally, 1, new[] { 0 },
+				Galvarex.Game.CGameVoice.Category.active_skill_1));
+			var target = CTarget.m_MarkingUnit;
+
+			cmd.PreCalc();
+
+			// The normal-attack base of 225 at an effect value of 150 (x1.5) = 337.5, then the roll.
+			long taken = 500 - target.m_Param.m_Hp;
+			Assert.InRange(taken, 303, 355);
+		}
+
+		[Fact]
+		public void MaxHpUpAppliesForItsTurnsAndThenExpires()
+		{
+			BattleFixture.Start();
+			var ally = FrontAlly(0);
+			var enemy = CUnitManager.m_Instance.m_FrontEnemyUnits[0];
+			var effect = new CSkillEffect(BattleFixture.HpUpDetail, ((CAllyParam)ally.m_Param).m_RotationSkill, (CSkillEffect)null);
+
+			var result = effect.ApplySkillEffect(out CStatusEffect added, new List<CStatusEffect>(), false, enemy);
+
+			Assert.Equal(CSkillEffect.AddResult.Success, result);
+			Assert.Contains(added, enemy.m_StatusEffectMgr.GetList());
+			Assert.Equal(700, enemy.m_Param.GetHpMax());
+
+			// Each turn start counts the effect down; after its 2 turns it is gone.
+			enemy.m_StatusEffectMgr.Update();
+			Assert.Equal(700, enemy.m_Param.GetHpMax());
+			enemy.m_StatusEffectMgr.Update();
+			Assert.DoesNotContain(added, enemy.m_StatusEffectMgr.GetList());
+			Assert.Equal(500, enemy.m_Param.GetHpMax());
+		}
+
+		[Fact]
+		public void EnemyNormalAttackTakesAllyHp()
+		{
+			BattleFixture.Start();
+			var enemy = CUnitManager.m_Instance.m_FrontEnemyUnits[0];
+			var cmd = new CNormalAttack(new CNormalAttackParam(enemy.m_Param.m_NormalAttackID, enemy));
+
+			cmd.PreCalc();
+
+			// 200 / (200 + 100) * 200 = 133 on one front ally, then the roll.
+			var hit = CUnitManager.m_Instance.GetTmpFrontUnit().Where(x => x != null && x.m_Param.m_Hp < 1000).ToList();
+			Assert.Single(hit);
+			Assert.InRange(1000 - hit[0].m_Param.m_Hp, 100, 140);
+		}
+
+		[Fact]
+		public void BattleIsClearedWhenTheWaveFallsAndLostWhenTheParty()
+		{
+			BattleFixture.Start();
+			var battle = CBattle.m_Instance;
+			// The wave start state opens wave 1.
+			battle.m_WaveNow = 1;
+			Assert.Equal(CWinCondition.BattleCondition.Continue, battle.m_WinCondition.CheckBattleCondition());
+
+			foreach (var enemy in CUnitManager.m_Instance.m_FrontEnemyUnits)
+			{
+				enemy.AddHp(-enemy.GetHp());
+			}
+			Assert.Equal(CWinCondition.BattleCondition.Win, battle.m_WinCondition.CheckBattleCondition());
+
+			BattleFixture.Start();
+			battle = CBattle.m_Instance;
+			battle.m_WaveNow = 1;
+			foreach (var ally in CUnitManager.m_Instance.m_AllyUnits.Where(x => x != null))
+			{
+				ally.AddHp(-ally.GetHp());
+			}
+			Assert.Equal(CWinCondition.BattleCondition.Lose, battle.m_WinCondition.CheckBattleCondition());
 		}
 	}
 }

@@ -251,7 +251,7 @@ namespace Galvarex.AdvTester
                 mode = 0;
 
                 //SE
-                CSound.PlaySE(CSnddef.SE_CANCEL);
+                CSound.PlaySE(CSnddef.SE_CLOSE);
                 return;
             }
 

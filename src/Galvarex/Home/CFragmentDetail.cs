@@ -455,7 +455,7 @@ namespace Galvarex.Home
 							i_Btn.SetAnimeForm(CButton.EAnimeForm.Switch);
 							i_Btn.SetSwitch(true);
 							m_StatusUI.transform.Find("Viewport/Content/Content_Status_Fragment/base_category/Icon_Fragment_280x280_Var_Info/Object/Icon_Lock").gameObject.SetActive(true);
-							CSound.PlaySE(CSnddef.SE_OK);
+							CSound.PlaySE(CSnddef.SE_LOCK);
 						}
 					}
 					break;

@@ -347,7 +347,7 @@ namespace Galvarex.Home
 				OnDisableWindow();
 				return;
 			} else {
-				CSound.PlaySE(CSnddef.SE_OK);
+				CSound.PlaySE(CSnddef.SE_DETAIL);
 			}
 
 			// フラグメント詳細ページへ遷移, フラグメント詳細ページ側で発生する戻るボタンのイベントは何も処理なし

@@ -309,7 +309,7 @@ namespace Galvarex.Home
         void _OnBack(CButton btn)
         {
             CHomeMode.DelSubMode(0);
-            CSound.PlaySE(CSnddef.SE_CANCEL);
+            CSound.PlaySE(CSnddef.SE_CLOSE);
         }
 
         enum Sequence

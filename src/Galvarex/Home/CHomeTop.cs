@@ -47,7 +47,7 @@ namespace Galvarex.Home
 			int		flg	= 8;
 
 			CHomeMode.Initialize(CHomeMode.EMode.Top, null, flg);
-			CSound.PlayBGM(0, 3, 0, true, false);
+			CSound.PlayBGM(0, CSnddef.BGM_HOME, 0, true, false);
 			m_bGoBtl = false;
 			m_bInitModeStart = true;
 			m_bSceneSetting	= true;

@@ -135,7 +135,7 @@ namespace Galvarex.Home
 				if(CFade.GetAlpha() != 0.0f) {
 					CFade.FadeIn(new Color(0.0f, 0.0f, 0.0f, 0.0f), 0.5f);
 				}
-				CHome.SetCanvasActive(4);
+				CHome.SetCanvasActive(CHome.CANVAS_FOOTER);
 				StorySelect.OnReturn();
 			}
 		}

@@ -121,7 +121,7 @@ namespace Galvarex.Home
             switch (i_Btn.m_Key)
             {
                 case "button_cancel":
-                    CSound.PlaySE(CSnddef.SE_CANCEL);
+                    CSound.PlaySE(CSnddef.SE_CLOSE);
                     m_bClose = true;
                     gameObject.SetActive(false);
                     break;

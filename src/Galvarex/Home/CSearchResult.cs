@@ -316,7 +316,7 @@ namespace Galvarex.Home
 						m_Anm.m_Animator.enabled = false;
 						m_Anm.PlayIndex(5, -1);
 						m_Mode = MODE.OUT_ANM;
-						CSound.PlaySE(CSnddef.SE_CANCEL);
+						CSound.PlaySE(CSnddef.SE_CLOSE);
 					}
 					break;
 				case m_strChangeBtn:

@@ -219,7 +219,7 @@ namespace Galvarex.Home
             if (i_Btn.m_Key == BackBtnKey)
             {
                 CallBackKey();
-                Galvarex.Game.CSound.PlaySE(CSnddef.SE_CANCEL);
+                Galvarex.Game.CSound.PlaySE(CSnddef.SE_CLOSE);
             }
         }
 

@@ -66,7 +66,7 @@ namespace MiniJSON
         {
             if (value == null) { sb.Append("null"); return; }
             string s = value as string;
-            if (s != null) { WriteString(s, sb); return; }
+            if (s != null) { UnityEngine.JsonUtility.WriteString(sb, s, true); return; }
             if (value is bool) { sb.Append((bool)value ? "true" : "false"); return; }
             IDictionary dict = value as IDictionary;
             if (dict != null)
@@ -76,7 +76,7 @@ namespace MiniJSON
                 foreach (object key in dict.Keys)
                 {
                     if (!first) sb.Append(',');
-                    WriteString(key.ToString(), sb);
+                    UnityEngine.JsonUtility.WriteString(sb, key.ToString(), true);
                     sb.Append(':');
                     Write(dict[key], sb);
                     first = false;
@@ -98,7 +98,7 @@ namespace MiniJSON
                 sb.Append(']');
                 return;
             }
-            if (value is char) { WriteString(value.ToString(), sb); return; }
+            if (value is char) { UnityEngine.JsonUtility.WriteString(sb, value.ToString(), true); return; }
             if (value is float) { sb.Append(((float)value).ToString("R", CultureInfo.InvariantCulture)); return; }
             if (value is double) { sb.Append(((double)value).ToString("R", CultureInfo.InvariantCulture)); return; }
             if (value is decimal) { sb.Append(Convert.ToDouble(value).ToString("R", CultureInfo.InvariantCulture)); return; }
@@ -107,30 +107,7 @@ namespace MiniJSON
                 sb.Append(Convert.ToString(value, CultureInfo.InvariantCulture));
                 return;
             }
-            WriteString(value.ToString(), sb);
-        }
-
-        private static void WriteString(string str, StringBuilder sb)
-        {
-            sb.Append('"');
-            foreach (char c in str)
-            {
-                switch (c)
-                {
-                    case '"': sb.Append("\\\""); break;
-                    case '\\': sb.Append("\\\\"); break;
-                    case '\b': sb.Append("\\b"); break;
-                    case '\f': sb.Append("\\f"); break;
-                    case '\n': sb.Append("\\n"); break;
-                    case '\r': sb.Append("\\r"); break;
-                    case '\t': sb.Append("\\t"); break;
-                    default:
-                        if (c < ' ' || c > '~') sb.Append("\\u").Append(((int)c).ToString("x4"));
-                        else sb.Append(c);
-                        break;
-                }
-            }
-            sb.Append('"');
+            UnityEngine.JsonUtility.WriteString(sb, value.ToString(), true);
         }
     }
 }

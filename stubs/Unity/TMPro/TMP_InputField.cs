@@ -64,24 +64,10 @@ namespace TMPro {
 			}
 		}
 
-		// As TMP's SetText: with a validator each character goes through it (and the limit cuts the input first);
-		// without one the limit cuts the text.
+		// As TMP's SetText (the filter is UIUtil.FilterText, shared with InputField).
 		protected virtual void SetText(string value, bool sendCallback = true) {
 			if (this.text == value) return;
-			if (value == null) value = "";
-			value = value.Replace("\0", string.Empty);
-			if (onValidateInput != null || characterValidation != CharacterValidation.None) {
-				m_Text = "";
-				OnValidateInput validatorMethod = onValidateInput ?? ((t, i, c) => UIUtil.Validate(m_CharacterValidation.ToString(), t, i, c));
-				int charactersToCheck = characterLimit > 0 ? Mathf.Min(characterLimit, value.Length) : value.Length;
-				for (int i = 0; i < charactersToCheck; ++i) {
-					char c = validatorMethod(m_Text, m_Text.Length, value[i]);
-					if (c != 0) m_Text += c;
-				}
-			}
-			else {
-				m_Text = characterLimit > 0 && value.Length > characterLimit ? value.Substring(0, characterLimit) : value;
-			}
+			UIUtil.FilterText(ref m_Text, value, characterLimit, onValidateInput == null ? null : new System.Func<string, int, char, char>(onValidateInput), m_CharacterValidation.ToString());
 			if (sendCallback) m_OnValueChanged.Invoke(m_Text);
 			UpdateLabel();
 		}

@@ -216,8 +216,7 @@ namespace UnityEngine.Playables
     // stopped (a blank asset is 0 long and ends on the next frame). Hold keeps the last frame, Loop wraps.
     public class PlayableDirector : Behaviour, IExposedPropertyTable
     {
-        static readonly List<PlayableDirector> s_all = new List<PlayableDirector>();
-        static bool s_hooked;
+        static readonly TickedSet<PlayableDirector> s_all = new TickedSet<PlayableDirector>(Tick);
         readonly Dictionary<Object, Object> m_bindings = new Dictionary<Object, Object>();
         readonly Dictionary<PropertyName, Object> m_references = new Dictionary<PropertyName, Object>();
         [SerializeField] PlayableAsset m_PlayableAsset;
@@ -229,7 +228,6 @@ namespace UnityEngine.Playables
         public PlayableDirector()
         {
             s_all.Add(this);
-            if (!s_hooked) { s_hooked = true; Engine.Ticking += TickAll; }
         }
         public event Action<PlayableDirector> played;
         public event Action<PlayableDirector> paused;
@@ -257,11 +255,9 @@ namespace UnityEngine.Playables
 
         void OnEnable() { if (playOnAwake && !m_playedOnce && playableAsset != null) Play(); }
 
-        static void TickAll()
+        static void Tick(PlayableDirector d)
         {
-            s_all.RemoveAll(d => d.m_destroyed);
-            foreach (var d in s_all.ToArray())
-                if (d.m_live && d.m_state == PlayState.Playing && d.m_playFrame != Time.frameCount) d.Advance();
+            if (d.m_live && d.m_state == PlayState.Playing && d.m_playFrame != Time.frameCount) d.Advance();
         }
         void Advance()
         {

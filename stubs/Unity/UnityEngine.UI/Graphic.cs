@@ -61,6 +61,26 @@ namespace UnityEngine.UI {
 				default: return ch;
 			}
 		}
+
+		// The text filter of InputField's and TMP_InputField's SetText, as Unity's: with a validator (onValidateInput, else
+		// the named validation unless "None") each character goes through it (and the limit cuts the input first);
+		// without one the limit cuts the text. text is written as it goes, as the field's own text is in Unity.
+		public static void FilterText(ref string text, string value, int characterLimit, System.Func<string, int, char, char> onValidateInput, string validation) {
+			if (value == null) value = "";
+			value = value.Replace("\0", string.Empty);
+			if (onValidateInput != null || validation != "None") {
+				text = "";
+				System.Func<string, int, char, char> validatorMethod = onValidateInput ?? ((t, i, c) => Validate(validation, t, i, c));
+				int charactersToCheck = characterLimit > 0 ? Mathf.Min(characterLimit, value.Length) : value.Length;
+				for (int i = 0; i < charactersToCheck; ++i) {
+					char c = validatorMethod(text, text.Length, value[i]);
+					if (c != 0) text += c;
+				}
+			}
+			else {
+				text = characterLimit > 0 && value.Length > characterLimit ? value.Substring(0, characterLimit) : value;
+			}
+		}
 	}
 
 	[DisallowMultipleComponent]

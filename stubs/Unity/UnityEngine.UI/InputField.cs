@@ -33,24 +33,10 @@ namespace UnityEngine.UI {
 		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public OnValidateInput onValidateInput { get { return m_OnValidateInput; } set { m_OnValidateInput = value; } }
 
-		// As Unity's SetText: with a validator each character goes through it (and the limit cuts the input first);
-		// without one the limit cuts the text.
+		// As Unity's SetText (the filter is UIUtil.FilterText, shared with TMP_InputField).
 		protected virtual void SetText(string value, bool sendCallback = true) {
 			if (this.text == value) return;
-			if (value == null) value = "";
-			value = value.Replace("\0", string.Empty);
-			if (onValidateInput != null || characterValidation != CharacterValidation.None) {
-				m_Text = "";
-				OnValidateInput validatorMethod = onValidateInput ?? ((t, i, c) => UIUtil.Validate(m_CharacterValidation.ToString(), t, i, c));
-				int charactersToCheck = characterLimit > 0 ? Mathf.Min(characterLimit, value.Length) : value.Length;
-				for (int i = 0; i < charactersToCheck; ++i) {
-					char c = validatorMethod(m_Text, m_Text.Length, value[i]);
-					if (c != 0) m_Text += c;
-				}
-			}
-			else {
-				m_Text = characterLimit > 0 && value.Length > characterLimit ? value.Substring(0, characterLimit) : value;
-			}
+			UIUtil.FilterText(ref m_Text, value, characterLimit, onValidateInput == null ? null : new System.Func<string, int, char, char>(onValidateInput), m_CharacterValidation.ToString());
 			if (sendCallback) m_OnValueChanged.Invoke(m_Text);
 			if (m_TextComponent != null) m_TextComponent.text = m_Text;
 		}

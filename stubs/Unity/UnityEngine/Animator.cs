@@ -104,8 +104,7 @@ namespace UnityEngine
     // A state plays on game time; with no clip written here a state is 0 long and ends on the next frame.
     public class Animator : Behaviour
     {
-        static readonly List<Animator> s_all = new List<Animator>();
-        static bool s_hooked;
+        static readonly TickedSet<Animator> s_all = new TickedSet<Animator>(Tick);
         readonly Dictionary<int, object> m_params = new Dictionary<int, object>();
         int m_state;
         float m_elapsed;
@@ -116,13 +115,10 @@ namespace UnityEngine
         public Animator()
         {
             s_all.Add(this);
-            if (!s_hooked) { s_hooked = true; Engine.Ticking += TickAll; }
         }
-        static void TickAll()
+        static void Tick(Animator a)
         {
-            s_all.RemoveAll(a => a.m_destroyed);
-            foreach (var a in s_all.ToArray())
-                if (a.m_live && a.m_playFrame != Time.frameCount) a.Advance(a.updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime);
+            if (a.m_live && a.m_playFrame != Time.frameCount) a.Advance(a.updateMode == AnimatorUpdateMode.UnscaledTime ? Time.unscaledDeltaTime : Time.deltaTime);
         }
         void OnEnable() { if (!m_playing || !keepAnimatorControllerStateOnDisable) Play(0, -1, 0f); }
         void Advance(float dt)
@@ -275,26 +271,22 @@ namespace UnityEngine
     // Legacy Animation: clips play on game time and stop after their length (a blank clip is 0 long).
     public sealed class Animation : Behaviour, IEnumerable
     {
-        static readonly List<Animation> s_all = new List<Animation>();
-        static bool s_hooked;
+        static readonly TickedSet<Animation> s_all = new TickedSet<Animation>(Tick);
         readonly List<AnimationState> m_states = new List<AnimationState>();
         public Animation()
         {
             s_all.Add(this);
-            if (!s_hooked) { s_hooked = true; Engine.Ticking += TickAll; }
         }
-        static void TickAll()
+        static void Tick(Animation a)
         {
-            s_all.RemoveAll(a => a.m_destroyed);
-            foreach (var a in s_all.ToArray())
-                if (a.m_live)
-                    foreach (var s in a.m_states)
-                        if (s.enabled && s.m_playFrame != Time.frameCount)
-                        {
-                            s.time += Time.deltaTime * s.speed;
-                            var wm = s.wrapMode == WrapMode.Default ? a.wrapMode : s.wrapMode;
-                            if (s.time >= s.length && wm != WrapMode.Loop && wm != WrapMode.PingPong && wm != WrapMode.ClampForever) s.enabled = false;
-                        }
+            if (a.m_live)
+                foreach (var s in a.m_states)
+                    if (s.enabled && s.m_playFrame != Time.frameCount)
+                    {
+                        s.time += Time.deltaTime * s.speed;
+                        var wm = s.wrapMode == WrapMode.Default ? a.wrapMode : s.wrapMode;
+                        if (s.time >= s.length && wm != WrapMode.Loop && wm != WrapMode.PingPong && wm != WrapMode.ClampForever) s.enabled = false;
+                    }
         }
         public AnimationClip clip { get; set; }
         public bool playAutomatically { get; set; } = true;

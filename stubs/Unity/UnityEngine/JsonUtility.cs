@@ -175,7 +175,8 @@ namespace UnityEngine
             }
             WriteObject(sb, v ?? New(t), pretty, depth);
         }
-        static void WriteString(StringBuilder sb, string s)
+        // Also MiniJSON's string writer (escapeNonAscii: it writes every character past '~' as \u escape too).
+        internal static void WriteString(StringBuilder sb, string s, bool escapeNonAscii = false)
         {
             sb.Append('"');
             foreach (var c in s)
@@ -190,7 +191,7 @@ namespace UnityEngine
                     case '\b': sb.Append("\\b"); break;
                     case '\f': sb.Append("\\f"); break;
                     default:
-                        if (c < 0x20) sb.Append("\\u").Append(((int)c).ToString("x4")); else sb.Append(c);
+                        if (c < 0x20 || (escapeNonAscii && c > '~')) sb.Append("\\u").Append(((int)c).ToString("x4")); else sb.Append(c);
                         break;
                 }
             }

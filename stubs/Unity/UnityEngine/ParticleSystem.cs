@@ -16,8 +16,7 @@ namespace UnityEngine
     [RequireComponent(typeof(ParticleSystemRenderer))]
     public sealed class ParticleSystem : Component
     {
-        static readonly List<ParticleSystem> s_all = new List<ParticleSystem>();
-        static bool s_hooked;
+        static readonly TickedSet<ParticleSystem> s_all = new TickedSet<ParticleSystem>(Tick);
         internal float m_duration, m_time, m_simulationSpeed = 1f, m_startDelay, m_startLifetime, m_startSpeed, m_startSize = 1f, m_startRotation, m_gravity;
         internal bool m_loop, m_playOnAwake = true, m_playing, m_paused, m_emitting = true, m_useUnscaled;
         internal Color m_startColor = Color.white;
@@ -30,17 +29,12 @@ namespace UnityEngine
         public ParticleSystem()
         {
             s_all.Add(this);
-            if (!s_hooked) { s_hooked = true; Engine.Ticking += TickAll; }
         }
-        static void TickAll()
+        static void Tick(ParticleSystem p)
         {
-            s_all.RemoveAll(p => p.m_destroyed);
-            foreach (var p in s_all.ToArray())
-            {
-                if (!p.m_playing || p.m_paused || p.gameObject == null || !p.gameObject.activeInHierarchy || p.m_playFrame == Time.frameCount) continue;
-                p.m_time += (p.m_useUnscaled ? Time.unscaledDeltaTime : Time.deltaTime) * p.m_simulationSpeed;
-                if (!p.m_loop && p.m_time >= p.m_duration + p.m_startDelay) p.Finish();
-            }
+            if (!p.m_playing || p.m_paused || p.gameObject == null || !p.gameObject.activeInHierarchy || p.m_playFrame == Time.frameCount) return;
+            p.m_time += (p.m_useUnscaled ? Time.unscaledDeltaTime : Time.deltaTime) * p.m_simulationSpeed;
+            if (!p.m_loop && p.m_time >= p.m_duration + p.m_startDelay) p.Finish();
         }
         void Finish()
         {
