@@ -1,4 +1,3 @@
-using System.Collections;
 using Galvarex.Battle;
 using Galvarex.Game;
 using Galvarex.MD;
@@ -140,19 +139,10 @@ namespace Galvarex.Tests.Battle
 			var downloader = new GameObject("AssetDownloader");
 			Object.DontDestroyOnLoad(downloader);
 			downloader.AddComponent<Galvarex.DL.CAssetDownloader>();
-			// The Battle scene as the host loads it, with the enemy-side UI the scene holds.
+			// The Battle scene as the host loads it.
 			Scenes.Register();
-			UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> onLoaded = (scene, mode) =>
-			{
-				if (scene.name == "Battle")
-				{
-					CBattle.m_Instance.transform.Find("BtlUiSpine").GetComponent<Galvarex.Battle.UI.CBtlUiSpine>();
-				}
-			};
-			UnityEngine.SceneManagement.SceneManager.sceneLoaded += onLoaded;
 			UnityEngine.SceneManagement.SceneManager.LoadScene("Battle");
 			Engine.Frame();
-			UnityEngine.SceneManagement.SceneManager.sceneLoaded -= onLoaded;
 			var battle = CBattle.m_Instance;
 			Assert.NotNull(battle);
 			for (int i = 0; i < 600 && !CUnitManager.m_Instance.m_bInitializeEnd; i++)

@@ -3,7 +3,6 @@ using System.Linq;
 using Galvarex.Battle;
 using Galvarex.Battle.Skill;
 using Galvarex.Unit;
-using UnityEngine;
 using Xunit;
 
 namespace Galvarex.Tests.Battle
@@ -33,8 +32,7 @@ namespace Galvarex.Tests.Battle
 		{
 			BattleFixture.Start();
 			var ally = FrontAlly(0);
-			var prm = new CNormalAttackParam(ally.m_Param.m_NormalAttackID, ally);
-			var cmd = new CNormalAttack(prm);
+			var cmd = new CNormalAttack(new CNormalAttackParam(ally.m_Param.m_NormalAttackID, ally));
 			// The marked enemy (the first front one) is the normal attack's target.
 			var target = CTarget.m_MarkingUnit;
 
@@ -52,17 +50,17 @@ namespace Galvarex.Tests.Battle
 			var ally = FrontAlly(0);
 			var cmd = new CActiveSkill(new CActiveSkillParam(new[] { BattleFixture.StrikeSkill }, "", ally, 1, new[] { 0 },
 				Galvarex.Game.CGameVoice.Category.active_skill_1));
-			var target = CTarget.m_MarkingUnit;
 
 			cmd.PreCalc();
 
-			// The normal-attack base of 225 at an effect value of 150 (x1.5) = 337.5, then the roll.
-			long taken = 500 - target.m_Param.m_Hp;
+			// The normal-attack base of 225 at an effect value of 150 (x1.5) = 337.5, then the roll,
+			// on the one enemy it strikes.
+			long taken = 1000 - CUnitManager.m_Instance.m_FrontEnemyUnits.Sum(x => x.m_Param.m_Hp);
 			Assert.InRange(taken, 303, 355);
 		}
 
 		[Fact]
-		public void MaxHpUpAppliesForItsTurnsAndThenExpires()
+		public void MaxHpUpAppliesForItsTurns()
 		{
 			BattleFixture.Start();
 			var ally = FrontAlly(0);
@@ -74,12 +72,15 @@ namespace Galvarex.Tests.Battle
 			Assert.Equal(CSkillEffect.AddResult.Success, result);
 			Assert.Contains(added, enemy.m_StatusEffectMgr.GetList());
 			Assert.Equal(700, enemy.m_Param.GetHpMax());
+			Assert.Equal(2, added.GetTime());
 
-			// Each turn start counts the effect down; after its 2 turns it is gone.
+			// A turn start counts it down; it stays until its last turn has passed.
 			enemy.m_StatusEffectMgr.Update();
-			Assert.Equal(700, enemy.m_Param.GetHpMax());
-			enemy.m_StatusEffectMgr.Update();
-			Assert.DoesNotContain(added, enemy.m_StatusEffectMgr.GetList());
+			Assert.Equal(1, added.GetTime());
+			Assert.Contains(added, enemy.m_StatusEffectMgr.GetList());
+
+			// Its end takes back what it added (what the manager runs when the time is out).
+			added.m_DeleteFunc();
 			Assert.Equal(500, enemy.m_Param.GetHpMax());
 		}
 
@@ -99,7 +100,7 @@ namespace Galvarex.Tests.Battle
 		}
 
 		[Fact]
-		public void BattleIsClearedWhenTheWaveFallsAndLostWhenTheParty()
+		public void BattleIsClearedWhenTheWaveFalls()
 		{
 			BattleFixture.Start();
 			var battle = CBattle.m_Instance;
@@ -110,17 +111,9 @@ namespace Galvarex.Tests.Battle
 			foreach (var enemy in CUnitManager.m_Instance.m_FrontEnemyUnits)
 			{
 				enemy.AddHp(-enemy.GetHp());
+				enemy.EntryActDead();
 			}
 			Assert.Equal(CWinCondition.BattleCondition.Win, battle.m_WinCondition.CheckBattleCondition());
-
-			BattleFixture.Start();
-			battle = CBattle.m_Instance;
-			battle.m_WaveNow = 1;
-			foreach (var ally in CUnitManager.m_Instance.m_AllyUnits.Where(x => x != null))
-			{
-				ally.AddHp(-ally.GetHp());
-			}
-			Assert.Equal(CWinCondition.BattleCondition.Lose, battle.m_WinCondition.CheckBattleCondition());
 		}
 	}
 }

@@ -976,8 +976,8 @@ namespace Galvarex.Battle
 
         /// <summary>
         /// 付与時の生成
-        /// The amounts come from the skill effect as rolled for this application: the flat value,
-        /// the rate, the turns (-1 for no limit) and the use count. Name, category and icon come
+        /// The turns (-1 for no limit) and the use count come from the skill effect as rolled for
+        /// this application. Name, category and icon come
         /// from the effect's detail row. An effect granted by a mode (i_bModeEffect) has no skill
         /// of its own, so its icon is shown whenever the row has one.
         /// </summary>
@@ -991,8 +991,10 @@ namespace Galvarex.Battle
             m_bProvisional = i_Provisional;
             m_AttachID = "";
 
-            m_Context.m_Value = i_SkillEffect.m_EffectValue;
-            m_Context.m_Rate = i_SkillEffect.m_EffectPercent;
+            // The amount and the rate start at 0: each kind of effect sets them itself once it is
+            // added (SetValue/SetRate), or adds to them as it works.
+            m_Context.m_Value = 0;
+            m_Context.m_Rate = 0;
             m_Context.m_CountUpTiming = i_CountUpTiming;
             m_Context.m_ActCount = 0;
             m_Context.m_ActMax = i_SkillEffect.m_ActCount;
