@@ -12,6 +12,15 @@ namespace Galvarex.Tests.Data
 	[Collection("Engine")]
 	public class MasterDataTest
 	{
+		public MasterDataTest()
+		{
+			Engine.Reset();
+			// Tables are read from files, not from asset bundles: as before the title, every bundle
+			// that an earlier run left open is closed (a stand-in bundle answers for any path).
+			CAssetBundleMgr.CloseAll(true, false);
+			CAssetBundleMgr.CacheClear();
+		}
+
 		private const string Messages =
 			"[{\"id\":\"M0001\",\"message\":\"Connection failed.\"},"
 			+ "{\"id\":\"M_FMT\",\"message\":\"{0} got {1} stones.\"}]";
@@ -57,7 +66,6 @@ namespace Galvarex.Tests.Data
 		[Fact]
 		public void InitializeLoadsEncryptedTablesFromTheDataRoot()
 		{
-			Engine.Reset();
 			// As CGameManager does at start: the folder exists before any table is read.
 			CFile.MakeDirectory(CFile.EAccessType.Persisten, CMasterData.MASTER_SAVE_DIRECTORY);
 			CMasterData.RemoveAll();
@@ -74,7 +82,6 @@ namespace Galvarex.Tests.Data
 		[Fact]
 		public void TableWhoseHashNoLongerMatchesIsDeletedAndNotLoaded()
 		{
-			Engine.Reset();
 			// As CGameManager does at start: the folder exists before any table is read.
 			CFile.MakeDirectory(CFile.EAccessType.Persisten, CMasterData.MASTER_SAVE_DIRECTORY);
 			CMasterData.RemoveAll();

@@ -117,6 +117,11 @@ namespace Galvarex.Tests.Data
 			Engine.Reset();
 			// Requests to the game's own server address go to the local server.
 			Environment.SetEnvironmentVariable("GALVAREX_SERVER", m_Server.Url);
+			// No earlier request, token or daily line carried over from another run.
+			WebRequest.ResetDateline();
+			WebRequest.mAccessToken = null;
+			WebRequest.mExpiredTime = DateTime.MaxValue;
+			WebRequest.mTimeoutMilliseconds = 60 * 1000;
 		}
 
 		public void Dispose()

@@ -85,7 +85,6 @@ namespace Galvarex.Game
 			transform.Find("NowConnect").GetComponent<CNowConnect>();
 			transform.Find("NowLoading").GetComponent<CNowLoading>();
 			transform.Find("BtnTapNg").GetComponent<CBtnTapNg>();
-			transform.Find("Tutorial").GetComponent<CTutorial>();
 		}
 
 
