@@ -162,7 +162,7 @@ namespace Galvarex.Game
                 return;
             }
 
-            CSound.PlaySE(CSnddef.SE_BACK);
+            CSound.PlaySE(CSnddef.SE_SELECT);
 			mAnimation.PlayOut();
 			// Moves to End before the close coroutine runs, so every later button press is
 			// ignored.

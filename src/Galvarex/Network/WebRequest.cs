@@ -885,7 +885,7 @@ namespace Galvarex.Network
 					if (!wr.isStatusError)
 					{
 						CNetworkRequest.SavePlayerID(CGameWork.m_PlayerData.m_PlayerShortID.ToString());
-						CNetworkRequest.SaveNameSetting(true);
+						CNetworkRequest.SaveNameSetting(false);
 					}
 				}
 
