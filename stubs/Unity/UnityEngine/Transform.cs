@@ -147,8 +147,16 @@ namespace UnityEngine
         public Transform Find(string n)
         {
             var t = FindPath(n);
-            if (t == null && gameObject.m_sceneContent && !m_destroyed) t = Engine.BlankPath(this, n, true);
+            if (t == null && gameObject.m_sceneContent && !m_destroyed && !PastNumberedRun(n)) t = Engine.BlankPath(this, n, true);
             return t;
+        }
+        // A prefab holds a finite run of numbered objects (Break01, Break02, ...): code that probes Find("Break{n}") until it
+        // gets null (CBtlUiEnemyUI.Start) would never stop, so a missing name numbered past 99 is not made blank.
+        static bool PastNumberedRun(string n)
+        {
+            int end = n.Length, i = end;
+            while (i > 0 && char.IsDigit(n[i - 1])) i--;
+            return i < end && int.TryParse(n.Substring(i), out int num) && num > 99;
         }
         [System.Obsolete] public Transform FindChild(string n) { return Find(n); }
         internal Transform FindPath(string n)
