@@ -43,7 +43,7 @@ namespace Galvarex.Tests.Battle
 			i_Table.Initialize(JsonNode.Parse(i_Json));
 		}
 
-		public static void LoadMasterData()
+		public static void LoadMasterData(long i_EnemyAttack)
 		{
 			// Battle constants (coefficients 1 where a neutral value keeps the rule plain).
 			Table(DConstDef.m_Instance, "[{\"id\":\"critical_amplification\",\"cast\":\"小数点\",\"value\":\"1.5\"},{\"id\":\"enemy_critical_amplification\",\"cast\":\"小数点\",\"value\":\"1.5\"},{\"id\":\"sphere_correct_crit\",\"cast\":\"整数\",\"value\":\"2\"},{\"id\":\"sphere_correct_hit\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"sphere_pos_max\",\"cast\":\"整数\",\"value\":\"10\"},{\"id\":\"atk_cat_multiple_coefficient\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"smash_amplification\",\"cast\":\"小数点\",\"value\":\"1.5\"},{\"id\":\"sp_correct_area_all_target2\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"sp_correct_area_all_target3\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"sp_correct_area_all_target4\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"sp_correct_crit\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"sp_correct_overkill\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"sp_taken_acq_base\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"sp_taken_hit_correct\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"sphere_correct_area_all_target2\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"sphere_correct_area_all_target3\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"sphere_correct_area_all_target4\",\"cast\":\"整数\",\"value\":\"1\"},{\"id\":\"bp_hp_rcvr_val\",\"cast\":\"整数\",\"value\":\"100\"},{\"id\":\"fs_lv_lim\",\"cast\":\"整数\",\"value\":\"50\"},{\"id\":\"smash_character_num\",\"cast\":\"整数\",\"value\":\"3\"},{\"id\":\"ss_lv_lim\",\"cast\":\"整数\",\"value\":\"10\"},{\"id\":\"continue_skill_ct_reflesh\",\"cast\":\"整数\",\"value\":\"1\"}]");
@@ -63,10 +63,12 @@ namespace Galvarex.Tests.Battle
 				"[{\"id\":\"type_braver\",\"braver_mag\":10000}]");
 			Table(DQuestBattleEnemyParam.m_Instance,
 				"[{\"id\":\"ep_slime\",\"name\":\"Slime\",\"type_id\":\"type_braver\",\"atk_cat\":\"phy\","
-				+ "\"enemy_bone\":\"ene_slime_a_001\",\"hp\":500,\"phy_atk\":200,\"phy_def\":100,\"spe_atk\":50,\"spe_def\":50,"
-				+ "\"nor_atk_id\":\"" + EnemyNormalAttack + "\",\"act_cnt\":1}]");
+				+ "\"enemy_bone\":\"ene_slime_a_001\",\"hp\":500,\"phy_atk\":" + i_EnemyAttack + ",\"phy_def\":100,\"spe_atk\":50,\"spe_def\":50,"
+				+ "\"nor_atk_id\":\"" + EnemyNormalAttack + "\",\"ss_id\":\"as_slime_special\",\"act_cnt\":1}]");
 			Table(DQuestBattleEnemy.m_Instance,
 				"[{\"id\":\"en_slime\",\"enemy_size\":\"m_size\",\"enemy_param_id_table\":[\"ep_slime\"]}]");
+			Table(DQuestBattleWave.m_Instance,
+				"[{\"id\":\"wave_1\",\"bgm\":\"\"}]");
 			Table(DQuestBattle.m_Instance,
 				"[{\"id\":\"btl_test\",\"wave_id_table\":[\"wave_1\"]}]");
 			// param_1: max HP up by 200 for 2 turns; dir_dmg_1: one hit at 150% power.
@@ -84,6 +86,8 @@ namespace Galvarex.Tests.Battle
 			Table(DSkillSetting.m_Instance,
 				"[{\"id\":\"rot_tohka01_lv01\",\"skill_name\":\"Rotation\",\"skill_genre\":\"rs\",\"skill_prob\":10000},"
 				+ "{\"id\":\"spe_dal_tohka_001_lv01\",\"skill_name\":\"Special\",\"skill_genre\":\"ss\",\"skill_prob\":10000},"
+				// The slime's special skill, charging longer than these battles last.
+				+ "{\"id\":\"as_slime_special\",\"skill_name\":\"Slime Special\",\"skill_genre\":\"as\",\"skill_cht\":99,\"skill_cot\":99,\"skill_prob\":10000},"
 				+ "{\"id\":\"" + StrikeSkill + "\",\"skill_name\":\"Strike\",\"skill_genre\":\"as\",\"skill_atk_cat\":\"phy\",\"skill_prob\":10000,"
 				+ "\"skill_eff_id_table\":[{\"skill_eff_id\":\"" + StrikeDetail + "\",\"skill_anime\":\"\"}]}]");
 			// Target conditions of the kinds used here, with no narrowing.
@@ -117,31 +121,69 @@ namespace Galvarex.Tests.Battle
 		}
 
 		/// <summary>
-		/// Starts the battle as the quest start leaves it (battle work saved, the start response
-		/// kept) and runs frames until CBattle has built the map, the units and the sequence.
+		/// The motions a unit's skeleton holds (its bundle loads blank here): the attack, with the
+		/// events the normal attack steps on in the order they come, and the damage motion, whose
+		/// Death event starts a fallen unit's death.
 		/// </summary>
-		public static CBattle Start()
+		private const string Motions =
+			"{\"animations\":{\"atk_a\":{\"events\":[{\"time\":0.1,\"name\":\"Motion_start\"},"
+			+ "{\"time\":0.2,\"name\":\"Attack_start\"},{\"time\":0.3,\"name\":\"Hit\"},"
+			+ "{\"time\":0.4,\"name\":\"Attack_end\"},{\"time\":0.5,\"name\":\"Motion_end\"}]},"
+			+ "\"dmg_a\":{\"events\":[{\"time\":0.1,\"name\":\"Death\"}]}}}";
+
+		private static void GiveMotions()
+		{
+			var units = new System.Collections.Generic.List<AbstractUnit>();
+			units.AddRange(CUnitManager.m_Instance.m_AllyUnits);
+			units.AddRange(CUnitManager.m_Instance.m_FrontEnemyUnits);
+			foreach (var unit in units)
+			{
+				if (unit == null) continue;
+				var data = unit.m_SkeletonAnimation.skeletonDataAsset.GetSkeletonData(true);
+				foreach (var motion in Spine.SkeletonData.ReadJson(Motions).Animations)
+				{
+					data.Animations.RemoveAll(x => x.Name == motion.Name);
+					data.Animations.Add(motion);
+				}
+			}
+		}
+
+		/// <summary>
+		/// Starts the battle as the quest start leaves it (battle work saved, the start response
+		/// kept) and runs frames until CBattle has built the map, the units and the sequence. The
+		/// slimes attack with i_EnemyAttack (physical).
+		/// </summary>
+		public static CBattle Start(long i_EnemyAttack = 200)
 		{
 			Engine.Reset();
 			SelbeDex.CAssetBundleMgr.CloseAll(true, true);
 			Engine.Logged -= OnLogged;
 			Engine.Logged += OnLogged;
 			BattleFixture.Log.Clear();
-			LoadMasterData();
+			// The game's resident managers first, as at boot (fade, scenes, sound).
+			Engine.RegisterScene("GameManager", typeof(CGameManager));
+			UnityEngine.SceneManagement.SceneManager.LoadScene("GameManager");
+			Engine.Frame();
+			// The player's save folder, as the login leaves it (the continue point is saved there).
+			System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Application.persistentDataPath, CGameDefine.SAVE_DATA_DIRECTORY));
+			LoadMasterData(i_EnemyAttack);
 			SetBattleData();
 			CGameWork.CreateContinueData();
 			CGameWork.m_SaveData.m_ResponseQuestStart = StartResponse;
-			// The slime's bundle is on the device (its assets load blank on the stand-in).
+			// The slime's and the common effects' bundles are on the device (their assets load blank on the stand-in).
 			string bundles = System.IO.Path.Combine(Application.persistentDataPath, "AssetBundles");
 			System.IO.Directory.CreateDirectory(bundles);
 			System.IO.File.WriteAllBytes(System.IO.Path.Combine(bundles, "ene_slime_a_001.arc"), new byte[0]);
+			System.IO.File.WriteAllBytes(System.IO.Path.Combine(bundles, "common_effects.arc"), new byte[0]);
 			// The resident downloader answers which bundle holds an asset (none are downloaded).
 			var downloader = new GameObject("AssetDownloader");
 			Object.DontDestroyOnLoad(downloader);
 			downloader.AddComponent<Galvarex.DL.CAssetDownloader>();
+			// Its loading canvas is not made here; only its bundle lookup is used.
+			BattleFixture.Log.Clear();
 			// The Battle scene as the host loads it.
 			Scenes.Register();
-			UnityEngine.SceneManagement.SceneManager.LoadScene("Battle");
+			UnityEngine.SceneManagement.SceneManager.LoadScene("Battle", UnityEngine.SceneManagement.LoadSceneMode.Additive);
 			Engine.Frame();
 			var battle = CBattle.m_Instance;
 			Assert.NotNull(battle);
@@ -150,6 +192,7 @@ namespace Galvarex.Tests.Battle
 				Engine.Frame();
 			}
 			Assert.True(CUnitManager.m_Instance.m_bInitializeEnd, string.Join("\n", BattleFixture.Log));
+			GiveMotions();
 			return battle;
 		}
 	}

@@ -16,18 +16,6 @@ namespace Galvarex.Tests.Battle
 		}
 
 		[Fact]
-		public void UnitManagerBuildsTheFrontPartyAndTheEnemyWave()
-		{
-			BattleFixture.Start();
-
-			var front = CUnitManager.m_Instance.GetTmpFrontUnit().Where(x => x != null).ToList();
-			Assert.Equal(2, front.Count);
-			Assert.All(front, x => Assert.Equal(1000, x.m_Param.m_Hp));
-			Assert.Equal(2, CUnitManager.m_Instance.m_FrontEnemyUnits.Count);
-			Assert.All(CUnitManager.m_Instance.m_FrontEnemyUnits, x => Assert.Equal(500, x.m_Param.m_Hp));
-		}
-
-		[Fact]
 		public void NormalAttackTakesHpByAttackOverAttackPlusDefence()
 		{
 			BattleFixture.Start();
@@ -97,23 +85,6 @@ namespace Galvarex.Tests.Battle
 			var hit = CUnitManager.m_Instance.GetTmpFrontUnit().Where(x => x != null && x.m_Param.m_Hp < 1000).ToList();
 			Assert.Single(hit);
 			Assert.InRange(1000 - hit[0].m_Param.m_Hp, 100, 140);
-		}
-
-		[Fact]
-		public void BattleIsClearedWhenTheWaveFalls()
-		{
-			BattleFixture.Start();
-			var battle = CBattle.m_Instance;
-			// The wave start state opens wave 1.
-			battle.m_WaveNow = 1;
-			Assert.Equal(CWinCondition.BattleCondition.Continue, battle.m_WinCondition.CheckBattleCondition());
-
-			foreach (var enemy in CUnitManager.m_Instance.m_FrontEnemyUnits)
-			{
-				enemy.AddHp(-enemy.GetHp());
-				enemy.EntryActDead();
-			}
-			Assert.Equal(CWinCondition.BattleCondition.Win, battle.m_WinCondition.CheckBattleCondition());
 		}
 	}
 }

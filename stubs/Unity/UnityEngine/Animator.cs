@@ -192,7 +192,7 @@ namespace UnityEngine
         {
             float n;
             if (!m_playing) n = 0f;
-            else if (m_stateLength <= 0f) n = m_elapsed > 0f ? Math.Max(1f, m_startNormalized) : m_startNormalized;
+            else if (m_stateLength <= 0f) n = m_elapsed > 0f ? Math.Max(1f, m_startNormalized) + m_elapsed : m_startNormalized;   // past its end, it goes on counting as in Unity
             else n = m_startNormalized + m_elapsed / m_stateLength;
             return new AnimatorStateInfo { m_hash = m_state, m_normalizedTime = n, m_length = m_stateLength, m_speed = speed };
         }

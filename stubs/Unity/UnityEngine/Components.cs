@@ -117,7 +117,8 @@ namespace UnityEngine
                 rt.sizeDelta = new Vector2(Screen.width, Screen.height) / (scaleFactor > 0 ? scaleFactor : 1f);
         }
         public RenderMode renderMode { get; set; }
-        public Camera worldCamera { get; set; }
+        [SerializeField] Camera m_Camera;   // serialized, as in Unity
+        public Camera worldCamera { get { return m_Camera; } set { m_Camera = value; } }
         public float planeDistance { get; set; } = 100f;
         public float scaleFactor { get; set; } = 1f;
         public float referencePixelsPerUnit { get; set; } = 100f;
