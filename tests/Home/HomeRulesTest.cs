@@ -192,3 +192,42 @@ namespace Galvarex.Tests.Home
 		}
 	}
 }
+
+namespace Galvarex.Tests.Home
+{
+	[Collection("Engine")]
+	public class CharacterSortTest
+	{
+		private static SelbeDex.Json.JsonNode J(string s) => SelbeDex.Json.JsonNode.Parse(s.Replace('\'', '"'));
+
+		private static GalvarexSortableChatracter Chara(string book, string rarity, long exp)
+		{
+			var p = new CCharacters.CParameter("no_such_chara", 0)
+			{
+				m_Data = new DCharacterData() { m_sBookID = book, m_sCharaSetID = new[] { "s_" + book } },
+				m_strRarityID = rarity,
+				m_Exp = exp,
+			};
+			var c = new GalvarexSortableChatracter() { m_Param = p };
+			c.SetSortParams();
+			return c;
+		}
+
+		[Fact]
+		public void RarityFilterThenRarestFirstWithTiesByBookIdThenHigherExperience()
+		{
+			DCharacterRarity.m_Instance.Initialize(J("[{'id':'cr3','rarity':'***'},{'id':'cr4','rarity':'****'},{'id':'cr5','rarity':'*****'}]"));
+			DCharacterSetting.m_Instance.Initialize(J("[{'id':'s_c1','name_sort':'a'},{'id':'s_c2','name_sort':'b'},{'id':'s_c3','name_sort':'c'},{'id':'s_c4','name_sort':'d'}]"));
+			var all = new[] { Chara("c2", "cr4", 10), Chara("c1", "cr3", 0), Chara("c3", "cr5", 0), Chara("c2", "cr4", 90), Chara("c4", "cr4", 0) };
+
+			// as the character select screen does: keep what passes the rarity filter, then sort
+			var list = new GalvarexSortbleList<GalvarexSortableChatracter>();
+			list.AddRange(all.Where(c => CFilterDialog.IsMatchRarity(CFilterDialog.RarityFlag.R4 | CFilterDialog.RarityFlag.R5, c.m_Param.m_strRarityID)));
+			list.Sort(CSortDialog.Method.Rarity, CSortOrderButton.Order.Descend);
+
+			// ★5 first; ★4 ties by book ID ascending, copies of one book by experience, highest first
+			Assert.Equal(new[] { "c3/0", "c2/90", "c2/10", "c4/0" }, list.Select(c => c.m_BookID + "/" + c.m_Param.m_Exp).ToArray());
+			Assert.Equal("ａ", all[1].m_Alphabetical);	// the name key is widened to full-width
+		}
+	}
+}
