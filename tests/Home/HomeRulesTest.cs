@@ -231,3 +231,61 @@ namespace Galvarex.Tests.Home
 		}
 	}
 }
+
+namespace Galvarex.Tests.Home
+{
+	[Collection("Engine")]
+	public class FragmentEnhancementCostTest
+	{
+		private static SelbeDex.Json.JsonNode J(string s) => SelbeDex.Json.JsonNode.Parse(s.Replace('\'', '"'));
+
+		private static void Set(object o, string name, object value)
+		{
+			var f = o.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			f.SetValue(o, f.FieldType.IsEnum ? System.Enum.Parse(f.FieldType, (string)value) : value);
+		}
+
+		// The picker closes with OK on these materials; the screen's next frame prices them.
+		private static long Pick(CFragmentEnhancement screen, params string[] ids)
+		{
+			var picker = (CFragmentMaterialSelect)screen.GetType().GetField("m_MaterialSelect", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(screen);
+			Set(picker, "m_lstSelected", ids.Select(id => new CFragmentMaterialSelect.INFO() { m_strUniqueID = id }).ToList());
+			Set(picker, "m_Result", "OK");
+			Set(screen, "m_Mode", "SELECT_MATERIAL");
+			UnityEngine.Engine.Frame();
+			return (long)screen.GetType().GetField("m_Cost", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(screen);
+		}
+
+		[Fact]
+		public void CostIsRarityBasePlusLevelRateTimesMaterialsAndTheHighestSameKindSetsIt()
+		{
+			UnityEngine.Engine.Reset();
+			DFragmentRarity.m_Instance.Initialize(J("[{'id':'fr3','fr_max_level_table':[10,20],'basic_exp':100,'rein_cost_lv_com':5},"
+				+ "{'id':'fr4','fr_max_level_table':[10,20],'basic_exp':300,'rein_cost_lv_com':20}]"));
+			DFragmentExp.m_Instance.Initialize(J("[{'id':'e1','fragm_exp_table':[0,10,30,60,100,150,210,280,360,450,550]}]"));
+			DFragment.m_Instance.Initialize(J("[{'id':'f1','fragm_rarity':'fr3','exp_id':'e1'},{'id':'f2','fragm_rarity':'fr4','exp_id':'e1'}]"));
+			CFragments.m_ListParam.Clear();
+			foreach (var (id, poss, lv) in new[] { ("f1", "p1", 5), ("f2", "p2", 1), ("f2", "p3", 1), ("f1", "p4", 8) })
+			{
+				CFragments.m_ListParam.Add(new CFragments.CParameter() { m_Data = DFragment.GetData(id), m_PossessionID = poss, m_Lv = lv, m_ReleaseMax = 1, m_LvMax = 20 });
+			}
+			// the screen finds its canvases among the scene's roots
+			foreach (var name in new[] { "Canvas", "CanvasList", "Canvas_Dialog" })
+			{
+				UnityEngine.Object.Instantiate(UnityEngine.Resources.Load<UnityEngine.GameObject>(name)).name = name;
+			}
+			var screen = new UnityEngine.GameObject("FragmentEnhancement").AddComponent<CFragmentEnhancement>();
+			// Start stops at the picker's blank icon template (no child to strip), after the picker and
+			// panels are in place but before the params are built and the screen marks itself started.
+			UnityEngine.Engine.RunFrames(2);
+			CEnhancementFragments.Set();
+			Set(screen, "m_bStartEnd", true);
+			Set(screen, "m_strSelectID", "f1_p1");
+
+			// other kinds: the target's own rarity and level, (100 + 5 × 5) × 2
+			Assert.Equal(250L, Pick(screen, "f2_p2", "f2_p3"));
+			// a same-kind material above the target's level prices by its level instead: (100 + 8 × 5) × 2
+			Assert.Equal(280L, Pick(screen, "f2_p2", "f1_p4"));
+		}
+	}
+}
