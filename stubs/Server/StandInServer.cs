@@ -149,7 +149,10 @@ namespace GameServer
                 handler = default;
                 foreach (var h in m_Handlers)   // a handler for a folder ("/res/") answers every path under it
                     if (h.Key.EndsWith("/") && path.StartsWith(h.Key)) { handler = h.Value; break; }
-                if (handler.method == null) throw new ApiError("NOT_FOUND", 404);
+                if (handler.method == null) {
+                    Console.Error.WriteLine("stand-in server: no handler for " + path);
+                    throw new ApiError("NOT_FOUND", 404);
+                }
             }
             var request = new Request { Path = path, Body = new JsonObject() };
             if (!string.IsNullOrEmpty(body)) {

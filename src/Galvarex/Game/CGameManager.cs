@@ -85,6 +85,7 @@ namespace Galvarex.Game
 			transform.Find("NowConnect").GetComponent<CNowConnect>();
 			transform.Find("NowLoading").GetComponent<CNowLoading>();
 			transform.Find("BtnTapNg").GetComponent<CBtnTapNg>();
+			transform.Find("AssetDownloader").GetComponent<Galvarex.DL.CAssetDownloader>();
 		}
 
 

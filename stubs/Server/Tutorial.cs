@@ -1,0 +1,76 @@
+// Stand-in for the game's server (see StandInServer.cs): tutorial progress. The progress ids are the rows of the
+// tutorial_progress table; register marks one done, skip ("version": "all") marks every row done, list answers the
+// ids done. Also the guest of the start (/api/quest/fixed, quest_fixed_guest rows): the character a fixed party id
+// names, built from its row.
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+    public sealed partial class StandInServer
+    {
+        [Api("/api/tutorial/list")]
+        object TutorialList(Request r)
+        {
+            var list = new JsonArray();
+            foreach (string id in r.Account.Tutorials) list.Add(id);
+            return new JsonObject { ["tutorial_list"] = list };
+        }
+
+        /// <summary>One step done; an id the tutorial_progress table doesn't hold is refused.</summary>
+        [Api("/api/tutorial/register")]
+        object TutorialRegister(Request r)
+        {
+            string id = r.Str("tutorial_id");
+            if (Master.Row("tutorial_progress.json", "id", id) == null) throw new ApiError("GHR.TUTORIAL.NOT_FOUND");
+            r.Account.Tutorials.Add(id);
+            return new JsonObject { ["tutorial_list"] = TutorialIds(r.Account) };
+        }
+
+        /// <summary>The skip the Title offers before the tutorial: every step done.</summary>
+        [Api("/api/tutorial/skip")]
+        object TutorialSkip(Request r)
+        {
+            if (r.Str("version") != "all") throw new ApiError("GHR.PARAMETER.INVALID");
+            foreach (JsonNode row in Master.Rows("tutorial_progress.json"))
+                if (row?["id"] != null) r.Account.Tutorials.Add(row["id"].ToString());
+            return new JsonObject { ["tutorial_list"] = TutorialIds(r.Account) };
+        }
+
+        static JsonArray TutorialIds(Account a)
+        {
+            var list = new JsonArray();
+            foreach (string id in a.Tutorials) list.Add(id);
+            return list;
+        }
+
+        /// <summary>A guest character (quest_fixed_guest row) in the form CCharacters.CParameter reads.</summary>
+        public static JsonObject GuestCharacter(JsonObject row)
+        {
+            return new JsonObject {
+                ["player_id"] = "",
+                ["possession_id"] = row["id"]?.ToString(),
+                ["character_id"] = row["chara_id"]?.ToString(),
+                ["lv"] = IntOf(row, "chara_lv"),
+                ["lv_max"] = IntOf(row, "chara_lv"),
+                ["enhanced_hp"] = IntOf(row, "ex_hp"),
+                ["enhanced_phy_atk"] = IntOf(row, "ex_phy_atk"),
+                ["enhanced_phy_def"] = IntOf(row, "ex_phy_def"),
+                ["enhanced_spe_atk"] = IntOf(row, "ex_spe_atk"),
+                ["enhanced_spe_def"] = IntOf(row, "ex_spe_def"),
+            };
+        }
+
+        /// <summary>The characters of fixed party ids (quest_fixed_guest rows); an unknown id is refused.</summary>
+        [Api("/api/quest/fixed")]
+        object QuestFixed(Request r)
+        {
+            var parties = new JsonArray();
+            foreach (string id in r.Strs("fixed_party")) {
+                JsonObject row = Master.Row("quest_fixed_guest.json", "id", id);
+                if (row == null) throw new ApiError("GHR.QUEST.NOT_FOUND");
+                parties.Add(new JsonObject { ["character"] = GuestCharacter(row), ["fragment"] = new JsonObject() });
+            }
+            return new JsonObject { ["fixed_party"] = parties };
+        }
+    }
+}
