@@ -17,12 +17,15 @@ using System.Threading;
 
 namespace GameServer
 {
-    /// <summary>Marks a handler: the path it answers. Auth false: the request needs no access token.</summary>
+    /// <summary>Marks a handler: the path it answers. Auth false: the request needs no access token. Fallback true:
+    /// the plainest answer the start needs (the core's, HomeStart.cs), used only while no area file has a handler
+    /// for that path.</summary>
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class ApiAttribute : Attribute
     {
         public readonly string Path;
         public bool Auth = true;
+        public bool Fallback;
         public ApiAttribute(string path) { Path = path; }
     }
 
@@ -86,7 +89,11 @@ namespace GameServer
         {
             foreach (MethodInfo m in typeof(StandInServer).GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
                 var api = m.GetCustomAttribute<ApiAttribute>();
-                if (api != null) m_Handlers.Add(api.Path, (m, api.Auth));
+                if (api != null && !api.Fallback) m_Handlers.Add(api.Path, (m, api.Auth));
+            }
+            foreach (MethodInfo m in typeof(StandInServer).GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
+                var api = m.GetCustomAttribute<ApiAttribute>();
+                if (api != null && api.Fallback) m_Handlers.TryAdd(api.Path, (m, api.Auth));
             }
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();

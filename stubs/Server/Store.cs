@@ -7,7 +7,7 @@ namespace GameServer
 {
     public sealed partial class StandInServer
     {
-        [Api("/pas/dmmgamesstore/v1/purchase/list")]
+        [Api("/pas/dmmgamesstore/v1/purchase/list", Fallback = true)]
         object StorePurchaseList(Request r) { return new JsonObject { ["purchase_infos"] = new JsonArray() }; }
     }
 }

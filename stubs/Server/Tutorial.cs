@@ -61,7 +61,7 @@ namespace GameServer
         }
 
         /// <summary>The characters of fixed party ids (quest_fixed_guest rows); an unknown id is refused.</summary>
-        [Api("/api/quest/fixed")]
+        [Api("/api/quest/fixed", Fallback = true)]
         object QuestFixed(Request r)
         {
             var parties = new JsonArray();
