@@ -95,6 +95,7 @@ namespace GameServer
                 var api = m.GetCustomAttribute<ApiAttribute>();
                 if (api != null && api.Fallback) m_Handlers.TryAdd(api.Path, (m, api.Auth));
             }
+            LoadState();
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -124,6 +125,7 @@ namespace GameServer
                     using (var reader = new System.IO.StreamReader(context.Request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
                     lock (m_Lock) {
                         object answer = Answer(path, context.Request.Headers["Authorization"], body);
+                        SaveState();
                         if (answer is byte[] raw) { bytes = raw; type = "application/octet-stream"; }
                         else bytes = Encoding.UTF8.GetBytes(answer.ToString());
                     }

@@ -1,0 +1,55 @@
+// Stand-in for the game's server (see StandInServer.cs): the accounts kept across runs. Where GALVAREX_SERVER_STATE
+// names a folder, the stand-in reads its accounts from accounts.json there when it starts and writes them back after
+// each request that went through, so a second host run (a new stand-in) knows the first run's accounts: the same data
+// root logs in again, and an ID/password brings the account to a fresh data root. Every field of Account (those the
+// area files add too) is kept, each written as System.Text.Json writes its type. Without the variable, the state
+// lives as long as the stand-in.
+using System;
+using System.IO;
+using System.Reflection;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+    public sealed partial class StandInServer
+    {
+        /// <summary>The file the accounts are kept in; null: memory only.</summary>
+        public string StateFile;
+
+        static readonly FieldInfo[] AccountFields =
+            typeof(Account).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+
+        /// <summary>Reads the accounts of GALVAREX_SERVER_STATE, if set.</summary>
+        void LoadState()
+        {
+            string folder = Environment.GetEnvironmentVariable("GALVAREX_SERVER_STATE");
+            if (string.IsNullOrEmpty(folder)) return;
+            Directory.CreateDirectory(folder);
+            StateFile = Path.Combine(folder, "accounts.json");
+            if (!File.Exists(StateFile)) return;
+            foreach (JsonNode node in JsonNode.Parse(File.ReadAllText(StateFile)).AsArray()) {
+                var a = new Account();
+                foreach (FieldInfo f in AccountFields)
+                    if (node[f.Name] != null) f.SetValue(a, node[f.Name].Deserialize(f.FieldType));
+                m_Accounts.Add(a);
+                foreach (string d in a.Devices) m_AccountsByDevice[d] = a;
+                if (a.AccessToken != null) m_AccountsByToken[a.AccessToken] = a;
+            }
+        }
+
+        /// <summary>Writes every account to the state file, if there is one.</summary>
+        void SaveState()
+        {
+            if (StateFile == null) return;
+            var list = new JsonArray();
+            foreach (Account a in m_Accounts) {
+                var o = new JsonObject();
+                foreach (FieldInfo f in AccountFields) o[f.Name] = JsonSerializer.SerializeToNode(f.GetValue(a), f.FieldType);
+                list.Add(o);
+            }
+            File.WriteAllText(StateFile + ".new", list.ToJsonString());
+            File.Move(StateFile + ".new", StateFile, true);
+        }
+    }
+}
