@@ -118,7 +118,7 @@ namespace GameServer
 
         object AssetFile(Request r, string folder)
         {
-            string name = r.Path.Substring(folder.Length + 2);
+            string name = r.Path.Substring(r.Path.LastIndexOf('/') + 1);   // under a platform folder (StandaloneWindows64/) or not
             if (name.StartsWith("!")) {
                 if (AssetLists()[folder]?[name] == null) throw new ApiError("NOT_FOUND", 404);
                 return Encoding.UTF8.GetBytes(AssetList(folder, name).ToJsonString());

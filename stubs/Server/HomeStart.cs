@@ -38,6 +38,26 @@ namespace GameServer
             return answer;
         }
 
+        /// <summary>The missions of the mission_group rows with whether each is cleared. Here only the missions
+        /// cleared by /api/condition/connect count: the game sends the md5 of the mission id (DeviceRegister's
+        /// "bp1_07", the ID/password set), so a mission is cleared when its hash was sent.</summary>
+        [Api("/api/mission/list", Fallback = true)]
+        object HomeStartMissionList(Request r)
+        {
+            var list = new JsonArray();
+            foreach (JsonNode n in Master.Rows("mission_group.json")) {
+                var missions = new JsonArray();
+                if (n?["mis_id_table"] is JsonArray ids)
+                    foreach (JsonNode id in ids)
+                        missions.Add(new JsonObject {
+                            ["mission_id"] = id.ToString(),
+                            ["cleared"] = r.Account.ConnectHashes.Contains(Md5(System.Text.Encoding.ASCII.GetBytes(id.ToString()))),
+                        });
+                list.Add(new JsonObject { ["mission_group"] = n["id"]?.ToString(), ["mission"] = missions });
+            }
+            return new JsonObject { ["mission_list"] = list };
+        }
+
         /// <summary>Drops of quests played: none here.</summary>
         [Api("/api/quest/drop", Fallback = true)]
         object HomeStartQuestDrop(Request r) { return new JsonObject { ["drops"] = new JsonArray() }; }

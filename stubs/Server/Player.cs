@@ -123,6 +123,13 @@ namespace GameServer
             a.GameStones = (int)Const("signup_game_stones");
             a.Coins = Const("signup_coins");
             a.LastLogin = Now();
+            // The parties the game keeps (CGameWork.m_PartyData: 10, each of 7 slots), all empty.
+            for (int p = 0; p < 10; p++) {
+                var formation = new JsonArray();
+                for (int slot = 0; slot < 7; slot++)
+                    formation.Add(new JsonObject { ["owner_id"] = "", ["chr_poss_id"] = "", ["frg_poss_id"] = "", ["support_type"] = "" });
+                a.Parties[p.ToString()] = new JsonObject { ["name"] = "", ["hero_fragm"] = "", ["formation"] = formation };
+            }
             return new JsonObject { ["player_id"] = a.PlayerId, ["player_short_id"] = a.ShortId };
         }
 
@@ -207,18 +214,19 @@ namespace GameServer
             return new JsonObject();
         }
 
-        /// <summary>The player link check of DeviceRegister: the hash the game sends is kept.</summary>
+        /// <summary>A condition the game reports done (DeviceRegister: the md5 of the mission id "bp1_07" once the
+        /// ID/password is set); kept, so the mission it names counts as cleared.</summary>
         [Api("/api/condition/connect")]
         object ConditionConnect(Request r)
         {
             if (r.Str("hash").Length == 0) throw new ApiError("GHR.PARAMETER.INVALID");
-            r.Account.ConnectHash = r.Str("hash");
+            r.Account.ConnectHashes.Add(r.Str("hash"));
             return new JsonObject();
         }
     }
 
     public sealed partial class Account
     {
-        public string ConnectHash;   // /api/condition/connect
+        public readonly HashSet<string> ConnectHashes = new HashSet<string>();   // /api/condition/connect
     }
 }

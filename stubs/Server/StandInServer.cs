@@ -76,6 +76,9 @@ namespace GameServer
         /// <summary>Paths asked so far, in order.</summary>
         public readonly List<string> Paths = new List<string>();
 
+        /// <summary>Prints each request's path (GALVAREX_SERVER_LOG=1).</summary>
+        public bool Log = Environment.GetEnvironmentVariable("GALVAREX_SERVER_LOG") == "1";
+
         /// <summary>A path set here answers that HTTP status (a server fault) until removed.</summary>
         public readonly ConcurrentDictionary<string, int> Faults = new ConcurrentDictionary<string, int>();
 
@@ -115,6 +118,7 @@ namespace GameServer
                 catch (InvalidOperationException) { return; }
                 string path = context.Request.Url.AbsolutePath;
                 lock (Paths) Paths.Add(path);
+                if (Log) Console.WriteLine("stand-in server: " + context.Request.HttpMethod + " " + path);
                 int status = 200;
                 byte[] bytes;
                 string type = "application/json";
