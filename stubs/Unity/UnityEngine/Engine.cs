@@ -385,12 +385,6 @@ namespace UnityEngine
                 var cur = top.Current;
                 if (cur is IEnumerator nested)
                 {
-                    if (nested is CustomYieldInstruction ci)
-                    {
-                        bool wait;
-                        try { wait = ci.keepWaiting; } catch (Exception e) { Debug.LogException(e, c.m_owner); c.m_done = true; return; }
-                        if (!wait) continue;
-                    }
                     c.m_stack.Push(nested);
                     if (nested is CustomYieldInstruction) { c.m_wait = null; return; }
                     continue;
