@@ -2,11 +2,13 @@
 // starts the stand-in server (stubs/Server) unless GALVAREX_SERVER names one, registers the scenes (Scenes.cs),
 // loads the GameManager scene (CGameManager) and runs frames on game time; prints each scene load and
 // unload and each logged error or exception. No game logic lives here.
-//   dotnet run --project host -- [--frames N] [--until SCENE] [--data DIR] [--server URL]
-//   stdin: frames N | until SCENE | click PATH | type PATH TEXT | tree [PATH] | quit   (PATH: Root/Child/...)
+//   dotnet run --project host -- [--scene NAME] [--frames N] [--until SCENE] [--data DIR] [--server URL]
+//   stdin: frames N | until SCENE | click PATH | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit
+//   (PATH: Root/Child/...)
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -20,10 +22,12 @@ public static class Program
     {
         int frames = -1;
         string until = null;
+        string first = "GameManager";
         for (int i = 0; i + 1 < args.Length; i += 2) {
             switch (args[i]) {
                 case "--frames": frames = int.Parse(args[i + 1]); break;
                 case "--until": until = args[i + 1]; break;
+                case "--scene": first = args[i + 1]; break;   // as opening that scene in Unity and pressing Play
                 case "--data": Environment.SetEnvironmentVariable("GALVAREX_DATA", args[i + 1]); break;
                 case "--server": Environment.SetEnvironmentVariable("GALVAREX_SERVER", args[i + 1]); break;
                 default: Console.Error.WriteLine("unknown argument " + args[i]); return 2;
@@ -56,7 +60,7 @@ public static class Program
                 Console.WriteLine($"[{frame}] {type}: {message}");
         };
 
-        SceneManager.LoadScene("GameManager");
+        SceneManager.LoadScene(first);
 
         void RunUntil(int limit)
         {
@@ -97,6 +101,11 @@ public static class Program
                     go = words.Length > 1 ? Find(words[1]) : null;
                     Console.WriteLine(go == null ? "no such object" : "type: " + HostInput.Type(go, words.Length > 2 ? words[2] : ""));
                     break;
+                case "call":
+                    string[] call = line.Trim().Split(' ', 4, StringSplitOptions.RemoveEmptyEntries);
+                    go = call.Length > 2 ? Find(call[1]) : null;
+                    Console.WriteLine(go == null ? "no such object" : "call: " + Call(go, call[2], call.Length > 3 ? call[3] : null));
+                    break;
                 case "tree":
                     if (words.Length > 1) {
                         go = Find(words[1]);
@@ -105,7 +114,7 @@ public static class Program
                     }
                     else foreach (Transform root in Roots()) Tree(root, 0);
                     break;
-                default: Console.WriteLine("commands: frames N | until SCENE | click PATH | type PATH TEXT | tree [PATH] | quit"); break;
+                default: Console.WriteLine("commands: frames N | until SCENE | click PATH | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit"); break;
             }
         }
         return until == null || reached ? 0 : 1;
@@ -147,6 +156,27 @@ public static class Program
             t = next;
         }
         return t == null ? null : t.gameObject;
+    }
+
+    /// <summary>Invokes go's component's public method, as a persistent listener wired in the scene's inspector
+    /// (a Button's OnClick, a Dropdown's or Toggle's change) would: ARG is the event's value or the listener's
+    /// fixed argument (int, float, bool or string); Component may be GameObject (SetActive); an exception is logged, as UnityEvent's invoke does.</summary>
+    public static string Call(GameObject go, string target, string arg)
+    {
+        int dot = target.LastIndexOf('.');
+        if (dot <= 0) return "Component.Method expected";
+        string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
+        object component = typeName == "GameObject" ? go : Array.Find(go.GetComponents<Component>(),
+            c => c != null && (c.GetType().Name == typeName || c.GetType().FullName == typeName));
+        if (component == null) return "no component " + typeName;
+        MethodInfo method = Array.Find(component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance),
+            m => m.Name == methodName && m.GetParameters().Length == (arg == null ? 0 : 1));
+        if (method == null) return "no public method " + methodName + (arg == null ? "()" : "(ARG)");
+        object[] values = arg == null ? Array.Empty<object>()
+            : new[] { Convert.ChangeType(arg, method.GetParameters()[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) };
+        try { method.Invoke(component, values); }
+        catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+        return component.GetType().Name + "." + method.Name + "(" + arg + ")";
     }
 
     static void Tree(Transform t, int depth)
