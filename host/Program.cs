@@ -81,7 +81,7 @@ public static class Program
             if (words.Length == 0) continue;
             GameObject go;
             switch (words[0]) {
-                case "quit": return until == null || reached ? 0 : 1;
+                case "quit": Application.Quit(); return until == null || reached ? 0 : 1;   // as stopping Play: OnApplicationQuit
                 case "until":
                     if (words.Length < 2) break;
                     until = words[1];
@@ -117,6 +117,7 @@ public static class Program
                 default: Console.WriteLine("commands: frames N | until SCENE | click PATH | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit"); break;
             }
         }
+        Application.Quit();
         return until == null || reached ? 0 : 1;
     }
 

@@ -70,6 +70,8 @@ public static class Scenes
         { "Adv",                  "Galvarex.Adv.CAdv" },
         { "AdvAfterResult",       "Galvarex.Adv.CAdvAfterResult" },
         { "ContinueStart",        "Galvarex.Adv.CContinueStart" },
+        { "BustupPositioningTest", "BustupPositioningTest" },                  // a developers' scene of its own
+        { "Adv_ScriptTester",     "Galvarex.AdvTester.CAdvScriptTester" },   // a prefab, loaded by CAdv.EnableScriptTester
         // HomeWorldMap, GameSetting, HeroFragment and Information (CHomeMode.m_ModeInfo) have no root
         // class in the code: they load as blank roots.
     };

@@ -134,11 +134,8 @@ namespace Galvarex.AdvTester
         //全てのスレッドを停止する
         private void StopAllThread()
         {
-            foreach (var th in m_threads)
-            {
-                if (null != th)
-                    th.Abort();
-            }
+            // Thread.Abort is not supported on .NET: clearing the flag ends each thread's loop.
+            m_addingStressOnSubThread = false;
         }
         private void SetAutoStopDate()
         {
@@ -176,7 +173,10 @@ namespace Galvarex.AdvTester
                 
                 //スレッド中断判定
                 if (isAddStress(index) == false)
+                {
                     StopAllThread();
+                    return;
+                }
             }
         }
 
@@ -233,7 +233,7 @@ namespace Galvarex.AdvTester
 
         private void OnApplicationQuit()
         {
-            // Background threads are not otherwise ended when play stops, so they are aborted
+            // Background threads are not otherwise ended when play stops, so they are stopped
             // here.
             StopAllThread();           
             m_addingStressOnCoroutine = false;

@@ -917,6 +917,8 @@ namespace UnityEngine
             {
                 var go = new GameObject(name, s_blankTransform);
                 go.m_asset = true; go.m_sceneContent = true;
+                // a prefab whose root class host/ registered under its name (as for a scene) holds that component
+                if (TryGetSceneComponent(name, out var root)) AddComponent(go, root, true);
                 if (type == typeof(GameObject)) return go;
                 if (typeof(Transform).IsAssignableFrom(type)) return go.transform;
                 return type.IsAbstract ? null : AddComponent(go, type, true);
