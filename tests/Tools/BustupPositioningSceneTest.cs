@@ -1,0 +1,54 @@
+using Galvarex.Game;
+using Galvarex.MD;
+using SelbeDex;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Galvarex.Tests.Tools
+{
+	/// <summary>The BustupPositioningTest scene: its two characters' bust sprites placed by their setting rows' offsets.</summary>
+	[Collection("Engine")]
+	public class BustupPositioningSceneTest
+	{
+		[Fact]
+		public void BothSpritesArePlacedAtTheirSettingOffsets()
+		{
+			Engine.Reset();
+			CAssetBundleMgr.CloseAll(true, false);
+			// The scene's two characters and their setting rows, loaded as the download loads tables.
+			CMasterData.ReLoad("character.json", CSecurity.Encry(
+				"[{\"id\":\"dal_tohka_001\",\"chara_set_id_table\":[\"dal_tohka_001_set\"]},"
+				+ "{\"id\":\"dal_kotri_001\",\"chara_set_id_table\":[\"dal_kotri_001_set\"]}]"));
+			CMasterData.ReLoad("character_setting.json", CSecurity.Encry(
+				"[{\"id\":\"dal_tohka_001_set\",\"chara_img\":\"dal_tohka_001\",\"offset_x\":160,\"offset_y\":-320},"
+				+ "{\"id\":\"dal_kotri_001_set\",\"chara_img\":\"dal_kotri_001\",\"offset_x\":-320,\"offset_y\":160}]"));
+			Engine.RegisterScene("BustupPositioningTest", typeof(BustupPositioningTest));
+			// The bust art (blank here) given a size once the scene is in, before its Start, so the
+			// sprite's pivot in pixels tells its place.
+			UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sizeArt = (scene, mode) =>
+			{
+				Object.FindObjectOfType<BustupPositioningTest>().OpenCharacterImageAssetBundle(DCharacter.GetData("dal_tohka_001"), 0);
+				Texture2D art = CResource.LoadTexture2D(CGameWork.GetCharaIllustFileName(CGameDefine.EIllust.All, "dal_tohka_001"), UtDefine.EAssetBundleType.UI_Charcter_Icon);
+				art.width = 800;
+				art.height = 1600;
+			};
+			SceneManager.sceneLoaded += sizeArt;
+			SceneManager.LoadScene("BustupPositioningTest");
+			Engine.Frame();
+			Engine.Frame();
+			SceneManager.sceneLoaded -= sizeArt;
+
+			var test = Object.FindObjectOfType<BustupPositioningTest>();
+			// offset (160, -320) -> pivot (0.5 - 160 * 0.5 / 1600, 0.5 - 320 * 0.5 / 1600)
+			Sprite sprite = test.SpriteRenderer.sprite;
+			Assert.NotNull(sprite);
+			Assert.Equal(0.45f, sprite.pivot.x / sprite.rect.width, 3);
+			Assert.Equal(0.40f, sprite.pivot.y / sprite.rect.height, 3);
+			Assert.Equal(100f, sprite.pixelsPerUnit);
+			Assert.NotNull(test.Image.sprite);
+			Assert.Equal(new Vector2(0.60f, 0.55f), test.Image.GetComponent<RectTransform>().pivot);
+			Engine.Reset();
+		}
+	}
+}
