@@ -67,6 +67,13 @@ namespace Galvarex.Tests.Home
 			return this;
 		}
 
+		/// <summary>A command with no parameters (e.g. 123, ScriptTester).</summary>
+		public AdvScript Command(byte cmd)
+		{
+			m_Code.Add(cmd);
+			return this;
+		}
+
 		public AdvScript Exit()
 		{
 			m_Code.Add(CMD_EXIT);

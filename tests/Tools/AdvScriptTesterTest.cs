@@ -1,0 +1,129 @@
+using System.Collections.Generic;
+using System.IO;
+using Galvarex.Adv;
+using Galvarex.AdvTester;
+using Galvarex.Game;
+using Galvarex.Tests.Home;
+using SelbeDex;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Galvarex.Tests.Tools
+{
+	/// <summary>The ADV script tester: a story's ScriptTester command (123) loads Adv_ScriptTester into the Adv scene;
+	/// its command buttons (ModeChange, wired in the prefab) slide the panels; the script reloads from its start.</summary>
+	[Collection("Engine")]
+	public class AdvScriptTesterTest
+	{
+		private const string MesPath = "Window_Message/Panel/Content_Message/";
+
+		private static GameObject InAdv(string path)
+		{
+			foreach (var t in Object.FindObjectsOfType<Transform>())
+			{
+				if (t.root.name != "Adv" || !t.gameObject.activeInHierarchy) continue;
+				string full = t.name;
+				for (var p = t.parent; p != null; p = p.parent) full = p.name + "/" + full;
+				if (full.EndsWith("/" + path)) return t.gameObject;
+			}
+			return null;
+		}
+
+		private static float PanelX(CAdvScriptTester tester, string field) =>
+			((Transform)typeof(CAdvScriptTester).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.GetValue(tester)).localPosition.x;
+
+		/// <summary>Plays frames, reading each line shown and sending it on, until the given line is shown.</summary>
+		private static void PlayUntilShown(List<string> shown, string line)
+		{
+			for (int frame = 0; frame < 600 && (shown.Count == 0 || shown[shown.Count - 1] != line); frame++)
+			{
+				Engine.Frame();
+				GameObject text = InAdv(MesPath + "Text_Message_Mask/Text_Message");
+				if (text == null || !CAdvMes.IsNextJudge()) continue;
+				string s = HostInput.TextOf(text).Replace("\n", "");
+				if (shown.Count == 0 || shown[shown.Count - 1] != s) shown.Add(s);
+				if (s != line) HostInput.Click(InAdv(MesPath + "MojiSendBtn"));
+			}
+		}
+
+		[Fact]
+		public void ScriptCommandOpensTheTesterItsPanelsSwitchAndTheScriptReloads()
+		{
+			Engine.Reset();
+			Engine.RegisterScene("Adv", typeof(CAdv));
+			Engine.RegisterScene("GameManager", typeof(CGameManager));
+			Engine.RegisterScene("Adv_ScriptTester", typeof(CAdvScriptTester));
+			SceneManager.LoadScene("GameManager");
+			Engine.Frame();
+
+			byte[] script = new AdvScript()
+				.Mes("Rena", "Before the tester.")
+				.Command(123)
+				.Mes("Rena", "With the tester.")
+				.Exit()
+				.Build();
+			File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "adv_tester.bytes"), AdvScript.Pack("tester.bin", script));
+			CGameWork.m_AdvScriptPack = new CPack("adv_tester.bytes", UtDefine.EAssetBundleType.AdvScript);
+			CGameWork.m_AdvScriptFileName = "tester.bin";
+			CGameWork.m_AdvNextMode = CGameWork.EAdvNextMode.Remove;
+			UnityEngine.Events.UnityAction<Scene, LoadSceneMode> addParts = (scene, mode) =>
+			{
+				if (scene.name != "Adv") return;
+				Transform root = scene.GetRootGameObjects()[0].transform;
+				root.Find("Mes").GetComponent<CAdvMes>();
+				root.Find("MesScreen").GetComponent<CAdvMesScreen>();
+				root.Find("Choice").GetComponent<CAdvChoice>();
+				root.Find("Log").GetComponent<CAdvLog>();
+				root.Find("Menu").GetComponent<CAdvMenu>();
+				root.Find("BustMgr").GetComponent<CAdvBustMgr>();
+				root.Find("Monologue").GetComponent<CAdvMonologue>();
+			};
+			SceneManager.sceneLoaded += addParts;
+			CAdv.SceneSetting(0, true, null);
+
+			var errors = new List<string>();
+			System.Action<LogType, string> onLog = (type, message) => { if (type == LogType.Exception || type == LogType.Error) errors.Add(message); };
+			Engine.Logged += onLog;
+			var shown = new List<string>();
+			PlayUntilShown(shown, "With the tester.");
+			SceneManager.sceneLoaded -= addParts;
+			Engine.Logged -= onLog;
+			Assert.True(shown.Count == 2, string.Join("\n", errors));
+			Assert.Equal(new[] { "Before the tester.", "With the tester." }, shown);
+
+			// loaded under the Adv scene's root, in debug mode
+			var tester = Object.FindObjectOfType<CAdvScriptTester>();
+			Assert.NotNull(tester);
+			Assert.Equal("Adv_ScriptTester", tester.name);
+			Assert.Equal("Adv", tester.transform.root.name);
+			Assert.True(CAdv.m_isDebugMode);
+
+			// the bust command from none open: its panel slides in, the others park
+			tester.ModeChange(2);
+			Engine.RunFrames(30);
+			Assert.Equal(350f, PanelX(tester, "m_Bust_Panel"), 1);
+			Assert.Equal(-300f, PanelX(tester, "m_BG_Panel"), 1);
+			// another command while one is open: all park
+			tester.ModeChange(3);
+			Engine.RunFrames(30);
+			Assert.Equal(-300f, PanelX(tester, "m_Bust_Panel"), 1);
+			Assert.Equal(-300f, PanelX(tester, "m_Screen_Panel"), 1);
+			// the same command again: all close
+			tester.ModeChange(3);
+			Engine.RunFrames(30);
+			Assert.Equal(0f, PanelX(tester, "m_Screen_Panel"), 1);
+			Assert.Equal(0f, PanelX(tester, "m_Bust_Panel"), 1);
+
+			// the tester's reload: the script plays again from its start
+			CAdv.ScriptReload("");
+			shown.Clear();
+			PlayUntilShown(shown, "Before the tester.");
+			Assert.Equal(new[] { "Before the tester." }, shown);
+			CAdv.m_isDebugMode = false;
+			Engine.Reset();
+		}
+	}
+}
