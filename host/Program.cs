@@ -1,7 +1,7 @@
 // The start: does Unity's part for the game. Sets the data root and installs the app's build content (app/) there,
 // starts the stand-in server (stubs/Server) unless GALVAREX_SERVER names one, registers the scenes (Scenes.cs),
 // loads the GameManager scene (CGameManager) and runs frames on game time; prints each scene load and
-// unload and each logged error or exception. No game logic lives here.
+// unload, each sound started (cue, length, volume) and each logged error or exception. No game logic lives here.
 //   dotnet run --project host -- [--scene NAME] [--frames N] [--until SCENE] [--data DIR] [--server URL]
 //   stdin: frames N | until SCENE | click PATH | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit
 //   (PATH: Root/Child/...)
@@ -59,6 +59,9 @@ public static class Program
             if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
                 Console.WriteLine($"[{frame}] {type}: {message}");
         };
+
+        CriAtomExPlayer.Started += (cue, length, volume) =>   // what would be heard
+            Console.WriteLine($"[{frame}] sound {cue} ({length} ms, volume {volume:0.##})");
 
         SceneManager.LoadScene(first);
 

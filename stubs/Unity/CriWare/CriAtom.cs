@@ -1,6 +1,7 @@
 // Stand-in for CRI ADX2 / CriWare Atom (sound cue sheets and players): not available here, so the game's scripts run on this plain version.
 // Nothing is heard. ACB files can't be read here, so a cue sheet is blank: every cue name or ID exists and is 0 ms long,
 // unless a JSON list sits beside the ACB file ("<acb path>.json": {"cues":[{"name":"bgm01","id":0,"length":120000}]}, length in ms).
+// A relative ACB path is read under Application.streamingAssetsPath, as the plug-in reads it.
 // Playbacks run on game time (Engine.Ticking): Prep, then Playing, then ended after the cue's length; a looping cue plays until stopped.
 using System;
 using System.Collections.Generic;
@@ -139,6 +140,10 @@ public class CriAtomExAcb : IDisposable
 
     private CriAtomExAcb(string acbPath)
     {
+        if (!string.IsNullOrEmpty(acbPath) && !Path.IsPathRooted(acbPath))
+        {
+            acbPath = Path.Combine(Application.streamingAssetsPath, acbPath);
+        }
         string listPath = acbPath + ".json";
         if (string.IsNullOrEmpty(acbPath) || !File.Exists(listPath))
         {
@@ -320,6 +325,9 @@ public class CriAtomExPlayer : IDisposable
 
     private static uint s_NextId;
 
+    /// <summary>Stand-in only, for host/ (what would be heard): each started cue's name, length in ms and volume.</summary>
+    public static event Action<string, long, float> Started;
+
     internal class Voice
     {
         public uint id;
@@ -427,6 +435,7 @@ public class CriAtomExPlayer : IDisposable
         m_Ended = false;
         m_Paused = false;
         Engine.Ticking += voice.Tick;
+        Started?.Invoke(info.name ?? m_CueName, info.length, volume);
         return new CriAtomExPlayback(voice);
     }
 
