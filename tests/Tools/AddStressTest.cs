@@ -22,7 +22,7 @@ namespace Galvarex.Tests.Tools
 			s.m_addStressOnSubThread = true;
 			Engine.Frame();
 			Assert.Equal(2, Threads(s).Count);
-			for (int i = 0; i < 200 && s.m_cnts.TrueForAll(c => c == 0); i++) Thread.Sleep(10);
+			for (int i = 0; i < 500 && s.m_cnts.Exists(c => c == 0); i++) Thread.Sleep(10);
 			Assert.True(s.m_cnts.TrueForAll(c => c > 0), "both threads work");
 			return s;
 		}
