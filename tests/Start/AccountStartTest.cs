@@ -1,0 +1,160 @@
+using System;
+using System.IO;
+using System.Linq;
+using GameServer;
+using Xunit;
+
+namespace Galvarex.Tests.Start
+{
+	/// <summary>The start's runs, as a player makes them in host/: sign-up, a second start, the cache clear, and
+	/// the ID/password set in Home and used on a fresh data root.</summary>
+	[Collection("Engine")]
+	public class AccountStartTest
+	{
+		static int Count(StandInServer server, string path) { lock (server.Paths) return server.Paths.Count(p => p == path); }
+
+		static void Cleanup(params string[] roots)
+		{
+			foreach (string r in roots) try { Directory.Delete(r, true); } catch (IOException) { }
+		}
+
+		/// <summary>A refused word in the name: the server's refusal shows in the game's dialog and sends it back to
+		/// Title; the next start asks the name again; a good name signs up, the tutorial is skipped, the master data
+		/// and assets are downloaded and the login bonus shows over Home.</summary>
+		[Fact]
+		public void NewPlayer_RefusedNameThenSignedUp_ReachesHome()
+		{
+			using var server = new StandInServer();
+			string root = GameRun.NewRoot();
+			try {
+				using (var run = new GameRun(root, server)) {
+					run.Click(GameRun.StartButton);
+					run.Click(GameRun.Terms + "Btn_Agreement/button_agreement");
+					run.Click(GameRun.Terms + "Btn/button_ok");
+					run.Type(GameRun.NameWindow + "Object/Window_HeroName/Input_Field", "my badword");
+					run.Click(GameRun.NameWindow + "Object/Window_HeroName/button_OK");
+					Assert.Contains("GHR.WORD.NG", run.Text("GameManager/Dialog/Dialog/window/Scroll View/Viewport/Content/Text_details"));
+					run.ClickDialog();
+					run.Until("Title");
+					Assert.Equal("", server.Accounts.Single().Name);
+
+					run.Click(GameRun.StartButton);
+					run.Name("Alice");
+					run.Until("LoginBonus");
+				}
+				Account a = server.Accounts.Single();
+				Assert.Equal("Alice", a.Name);
+				Assert.Contains("tutorial_dl_start", a.Tutorials);
+				Assert.Equal(1, a.LoginTotalDays);
+				Assert.Equal(1, a.Item("item_ap_potion"));
+				Assert.True(Count(server, "/master/system_message.json") == 1 && Count(server, "/movie/opening.usm") == 1);
+			}
+			finally { Cleanup(root); }
+		}
+
+		/// <summary>The same data root again: Title's start logs in to the account (no sign-up, no name) and goes to
+		/// Home; the login bonus of the day was given already.</summary>
+		[Fact]
+		public void SecondStart_LogsInAndGoesHome()
+		{
+			using var server = new StandInServer();
+			string root = GameRun.NewRoot();
+			try {
+				using (var run = new GameRun(root, server)) {
+					run.SignUp("Bob");
+					run.Until("LoginBonus");
+				}
+				using (var run = new GameRun(root, server)) {
+					run.Click(GameRun.StartButton);
+					run.Until("HomeTop");
+					Assert.DoesNotContain("LoginBonus", run.Loaded);
+				}
+				Assert.Single(server.Accounts);
+				Assert.Equal(1, Count(server, "/api/player/signup"));
+				Assert.Equal(2, Count(server, "/das/torvatra/v1/access_token"));
+				Assert.Equal(1, Count(server, "/master/system_message.json"));
+			}
+			finally { Cleanup(root); }
+		}
+
+		/// <summary>Title's cache clear removes the downloaded data: the next start downloads the master data and the
+		/// assets again.</summary>
+		[Fact]
+		public void CacheClear_DownloadsAgain()
+		{
+			using var server = new StandInServer();
+			string root = GameRun.NewRoot();
+			try {
+				using (var run = new GameRun(root, server)) run.SignUp("Carol");
+				using (var run = new GameRun(root, server)) {
+					run.Click("Title/m_MainTrans/Title_Base/Title_Objects/Btn_CacheClear/CacheClear");
+					run.Click("CacheClear/Window_Dialg_CacheClear/window/Btn/button_ok");
+					run.Click("CacheClear/Window_Dialg_CacheClear_Complete/window/Btn/button_ok");
+					run.Click(GameRun.StartButton);
+					run.ClickDialog();
+					run.Until("Download");
+					run.Until("Home");
+				}
+				Assert.Equal(2, Count(server, "/master/system_message.json"));
+				Assert.Equal(2, Count(server, "/assets/StandaloneWindows64/ui_title.arc"));
+			}
+			finally { Cleanup(root); }
+		}
+
+		/// <summary>Home's data link sets an ID/password; on a fresh data root, Title's recover refuses a wrong
+		/// password, then brings the account back with the right one: the next start is that player's Home.</summary>
+		[Fact]
+		public void DeviceRegister_ThenRecoverOnAFreshDataRoot()
+		{
+			using var server = new StandInServer();
+			string root = GameRun.NewRoot(), fresh = GameRun.NewRoot();
+			const string dlg = "mCanvasDialog/SafeArea/";
+			try {
+				using (var run = new GameRun(root, server)) {
+					run.SignUp("Dave");
+					run.Until("LoginBonus");
+				}
+				using (var run = new GameRun(root, server)) {
+					run.Click(GameRun.StartButton);
+					run.Until("HomeTop");
+					run.Click("Home/m_MenuBtnSafeArea/Btn_Menu");
+					run.Click("Home/m_MenuSafeArea/Window_Menu/MenuBtn/Btn_DataLinkage");
+					run.Click("DeviceRegister/" + dlg + "Window_Dialg_Cooperation/window/Btn/button_ok");
+					run.Click("DeviceRegister/" + dlg + "Window_Select_Cooperation/window/Btn_Use_Password");
+					run.Type("DeviceRegister/" + dlg + "Window_PasswordInput/window/Input_Field_1", "Secret123");
+					run.Type("DeviceRegister/" + dlg + "Window_PasswordInput/window/Input_Field_2", "Secret123");
+					run.Click("DeviceRegister/" + dlg + "Window_PasswordInput/window/Btn/button_setting");
+					run.WaitFor("DeviceRegister/" + dlg + "Window_CoopPassword_Complete");
+				}
+				Account dave = server.Accounts.Single();
+				Assert.Equal("Secret123", dave.Password);
+
+				using (var run = new GameRun(fresh, server)) {
+					run.Click(GameRun.StartButton);
+					run.Click(GameRun.Terms + "Btn_Agreement/button_agreement");
+					run.Click(GameRun.Terms + "Btn/button_recover");
+					run.Click("DeviceRecover/" + dlg + "Window_Dialg_Cooperation/window/Btn/button_ok");
+					run.Click("DeviceRecover/" + dlg + "Window_Select_Cooperation/window/Btn_Use_Password");
+					run.Type("DeviceRecover/" + dlg + "Window_CodeInput/window/Input_Field_1", dave.ShortId.ToString("0000000000"));
+					run.Type("DeviceRecover/" + dlg + "Window_CodeInput/window/Input_Field_2", "Wrong1234");
+					run.Click("DeviceRecover/" + dlg + "Window_CodeInput/window/Btn/button_ok");
+					Assert.Contains("間違っています", run.Text("GameManager/Dialog/Dialog/window/Scroll View/Viewport/Content/Text_details"));
+					run.ClickDialog();
+					run.Type("DeviceRecover/" + dlg + "Window_CodeInput/window/Input_Field_2", "Secret123");
+					run.Click("DeviceRecover/" + dlg + "Window_CodeInput/window/Btn/button_ok");
+					Assert.Equal("Dave", run.Text("DeviceRecover/" + dlg + "Window_Confirm_Cooperation_2/window/window_base/Text_HeroName/Text_HeroName_Name"));
+					run.Click("DeviceRecover/" + dlg + "Window_Confirm_Cooperation_2/window/Btn/button_ok");
+					run.Click("DeviceRecover/" + dlg + "Window_Cooperation_Complete/window/Btn/button_ok");
+					run.Frames(60);
+					run.Click(GameRun.StartButton);
+					run.ClickDialog();
+					run.Until("HomeTop");
+					Assert.Equal(dave.ShortId, Galvarex.Game.CGameWork.m_PlayerData.m_PlayerShortID);
+					Assert.Equal("Dave", Galvarex.Game.CGameWork.m_PlayerData.m_Name);
+				}
+				Assert.Equal(2, dave.Devices.Count);
+			}
+			finally { Cleanup(root, fresh); }
+		}
+	}
+}
