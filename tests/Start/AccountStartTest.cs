@@ -48,31 +48,62 @@ namespace Galvarex.Tests.Start
 				Assert.Equal(1, a.LoginTotalDays);
 				Assert.Equal(1, a.Item("item_ap_potion"));
 				Assert.True(Count(server, "/master/system_message.json") == 1 && Count(server, "/movie/opening.usm") == 1);
+				// the downloaded tables are what the game reads now
+				Assert.Equal(server.Master.Row("system_message.json", "id", "M0017_01")["message"].ToString(), Galvarex.MD.DSystemMessage.GetMessage("M0017_01"));
 			}
 			finally { Cleanup(root); }
 		}
 
-		/// <summary>The same data root again: Title's start logs in to the account (no sign-up, no name) and goes to
-		/// Home; the login bonus of the day was given already.</summary>
+		/// <summary>The same data root again, with a new stand-in as a new host run starts one, reading the accounts
+		/// the first kept (GALVAREX_SERVER_STATE): Title's start logs in to the account (no sign-up, no name) and goes
+		/// to Home; the login bonus of the day was given already.</summary>
 		[Fact]
 		public void SecondStart_LogsInAndGoesHome()
 		{
-			using var server = new StandInServer();
-			string root = GameRun.NewRoot();
+			string root = GameRun.NewRoot(), state = GameRun.NewRoot();
+			string old = Environment.GetEnvironmentVariable("GALVAREX_SERVER_STATE");
+			Environment.SetEnvironmentVariable("GALVAREX_SERVER_STATE", state);
 			try {
-				using (var run = new GameRun(root, server)) {
+				using (var first = new StandInServer())
+				using (var run = new GameRun(root, first)) {
 					run.SignUp("Bob");
 					run.Until("LoginBonus");
 				}
+				using var server = new StandInServer();
 				using (var run = new GameRun(root, server)) {
 					run.Click(GameRun.StartButton);
 					run.Until("HomeTop");
 					Assert.DoesNotContain("LoginBonus", run.Loaded);
+					Assert.Equal("Bob", Galvarex.Game.CGameWork.m_PlayerData.m_Name);
 				}
 				Assert.Single(server.Accounts);
-				Assert.Equal(1, Count(server, "/api/player/signup"));
-				Assert.Equal(2, Count(server, "/das/torvatra/v1/access_token"));
-				Assert.Equal(1, Count(server, "/master/system_message.json"));
+				Assert.Equal(0, Count(server, "/api/player/signup"));
+				Assert.Equal(1, Count(server, "/das/torvatra/v1/access_token"));
+				Assert.Equal(0, Count(server, "/master/system_message.json"));
+			}
+			finally {
+				Environment.SetEnvironmentVariable("GALVAREX_SERVER_STATE", old);
+				Cleanup(root, state);
+			}
+		}
+
+		/// <summary>A data root whose device the server doesn't know (its state lost): the token is refused, the
+		/// game shows its authentication error and stays at Title.</summary>
+		[Fact]
+		public void UnknownDevice_IsRefusedAtTitle()
+		{
+			string root = GameRun.NewRoot();
+			try {
+				using (var first = new StandInServer())
+				using (var run = new GameRun(root, first)) run.SignUp("Eve");
+				using var server = new StandInServer();
+				using (var run = new GameRun(root, server)) {
+					run.Click(GameRun.StartButton);
+					Assert.Contains("この端末のデータが見つかりません", run.Text("GameManager/Dialog/Dialog/window/Scroll View/Viewport/Content/Text_details"));
+					run.Frames(300);
+					Assert.DoesNotContain("Home", run.Loaded);
+				}
+				Assert.Empty(server.Accounts);
 			}
 			finally { Cleanup(root); }
 		}
