@@ -52,7 +52,23 @@ namespace Galvarex.Tests.Tools
 		[Fact]
 		public void ScriptCommandOpensTheTesterItsPanelsSwitchAndTheScriptReloads()
 		{
+			string oldRoot = System.Environment.GetEnvironmentVariable("GALVAREX_DATA");
+			System.Environment.SetEnvironmentVariable("GALVAREX_DATA", Path.Combine(Path.GetTempPath(), "gx-tester-" + System.Guid.NewGuid().ToString("N")));
+			try { PlayWithTester(); }
+			finally
+			{
+				CAdv.m_isDebugMode = false;
+				CSound.AllStop();
+				Engine.Reset();
+				System.Environment.SetEnvironmentVariable("GALVAREX_DATA", oldRoot);
+			}
+		}
+
+		private void PlayWithTester()
+		{
 			Engine.Reset();
+			// the voice the tester's first voice entry plays
+			SoundTest.Sheets(("dal_kagya_001_01", "dal_kagya_001_01_sys01_001", 1500));
 			Engine.RegisterScene("Adv", typeof(CAdv));
 			Engine.RegisterScene("GameManager", typeof(CGameManager));
 			Engine.RegisterScene("Adv_ScriptTester", typeof(CAdvScriptTester));
@@ -80,6 +96,7 @@ namespace Galvarex.Tests.Tools
 				root.Find("Menu").GetComponent<CAdvMenu>();
 				root.Find("BustMgr").GetComponent<CAdvBustMgr>();
 				root.Find("Monologue").GetComponent<CAdvMonologue>();
+				root.Find("Voice").GetComponent<CAdvVoice>();
 			};
 			SceneManager.sceneLoaded += addParts;
 			CAdv.SceneSetting(0, true, null);
@@ -117,12 +134,40 @@ namespace Galvarex.Tests.Tools
 			Assert.Equal(0f, PanelX(tester, "m_Screen_Panel"), 1);
 			Assert.Equal(0f, PanelX(tester, "m_Bust_Panel"), 1);
 
+			// the voice panel plays its first entry's voice, for its length
+			tester.PlayVoice();
+			Engine.RunFrames(2);
+			Assert.True(CAdvVoice.IsPlaying());
+			Engine.RunFrames(46);
+			Assert.False(CAdvVoice.IsPlaying());
+
+			// the builder's list: a new cell goes in above its add button
+			tester.AddBuilderCell();
+			Transform content = tester.transform.Find("Canvas/MainPanel/Builder/Panel/Image/Scroll View/Viewport/Content");
+			Assert.Equal(2, content.childCount);
+			Assert.Equal("AddButton", content.GetChild(1).name);
+
 			// the tester's reload: the script plays again from its start
 			CAdv.ScriptReload("");
 			shown.Clear();
 			PlayUntilShown(shown, "Before the tester.");
 			Assert.Equal(new[] { "Before the tester." }, shown);
-			CAdv.m_isDebugMode = false;
+		}
+
+		/// <summary>CAdvDebugManager keeps one debug id: the first manager holds it; a later one removes only
+		/// its own component.</summary>
+		[Fact]
+		public void DebugManagerKeepsOneId()
+		{
+			Engine.Reset();
+			var first = new GameObject("AdvDebug").AddComponent<CAdvDebugManager>();
+			var second = new GameObject("AdvDebug2").AddComponent<CAdvDebugManager>();
+			Engine.Frame();
+			Assert.True(second == null);
+			Assert.NotNull(GameObject.Find("AdvDebug2"));
+			Assert.Equal("_rfc01_001", CAdvDebugManager.GetMPP());
+			CAdvDebugManager.SetMPP("_rfc02_003");
+			Assert.Equal("_rfc02_003", CAdvDebugManager.GetMPP());
 			Engine.Reset();
 		}
 	}

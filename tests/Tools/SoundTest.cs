@@ -17,7 +17,7 @@ namespace Galvarex.Tests.Tools
 
 		/// <summary>Cue sheets as the app ships them in StreamingAssets/Sound (.acb/.awb, listed in the app's
 		/// StreamingAssetFileList), each with the stand-in's list of its cue and length.</summary>
-		private static void Sheets(params (string name, string cue, long lengthMs)[] sheets)
+		internal static void Sheets(params (string name, string cue, long lengthMs)[] sheets)
 		{
 			string dir = Path.Combine(Application.streamingAssetsPath, "Sound");
 			Directory.CreateDirectory(dir);
