@@ -173,11 +173,21 @@ public static class Program
         object component = typeName == "GameObject" ? go : Array.Find(go.GetComponents<Component>(),
             c => c != null && (c.GetType().Name == typeName || c.GetType().FullName == typeName));
         if (component == null) return "no component " + typeName;
-        MethodInfo method = Array.Find(component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance),
-            m => m.Name == methodName && m.GetParameters().Length == (arg == null ? 0 : 1));
-        if (method == null) return "no public method " + methodName + (arg == null ? "()" : "(ARG)");
-        object[] values = arg == null ? Array.Empty<object>()
-            : new[] { Convert.ChangeType(arg, method.GetParameters()[0].ParameterType, System.Globalization.CultureInfo.InvariantCulture) };
+        // the method of that name whose one parameter ARG reads as (int, float, bool, string, enum), or with none
+        MethodInfo method = null;
+        object[] values = null;
+        foreach (MethodInfo m in component.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance)) {
+            ParameterInfo[] ps = m.GetParameters();
+            if (m.Name != methodName || ps.Length != (arg == null ? 0 : 1)) continue;
+            if (arg == null) { method = m; values = Array.Empty<object>(); break; }
+            Type pt = ps[0].ParameterType;
+            try {
+                object v = pt.IsEnum ? Enum.Parse(pt, arg) : Convert.ChangeType(arg, pt, System.Globalization.CultureInfo.InvariantCulture);
+                method = m; values = new[] { v }; break;
+            }
+            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException || e is ArgumentException) { }
+        }
+        if (method == null) return "no public method " + methodName + (arg == null ? "()" : "(" + arg + ")");
         try { method.Invoke(component, values); }
         catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
         return component.GetType().Name + "." + method.Name + "(" + arg + ")";
