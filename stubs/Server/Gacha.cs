@@ -1,0 +1,485 @@
+// Stand-in for the game's server (see StandInServer.cs): the gacha. Its list (/api/gacha/list and the event's
+// /api/event/gacha/list), the odds (/api/gacha/odd), a draw of a normal gacha (/api/gacha/exec) and of a step-up one
+// (/api/gacha/stepup/common), the box gacha of an event (/api/gacha/stepup/box) and its reset (/api/gacha/stepup/reset),
+// all from the gacha_* master tables and the account's state.
+// The draw's rule lives only on the real server; the plainest rule the master data and the odds screen imply is taken:
+// a draw picks a category of the gacha_common row (cat_slct_table, by cat_prob; the last cf_num draws of a cf_cnt-draw
+// pick from cf_cat_slct_table instead), then one entry of that category's gacha_common_item row by its weight. The
+// random is the stand-in's own, seeded (GachaRandom), so a run repeats.
+using System;
+using System.Collections.Generic;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+    public sealed partial class Account
+    {
+        /// <summary>Draws made per gacha button: "gacha_common_id/index" -> times.</summary>
+        public readonly Dictionary<string, int> GachaDrawn = new Dictionary<string, int>();
+        /// <summary>The step a step-up gacha stands at: gacha_step_up id -> index into its table.</summary>
+        public readonly Dictionary<string, int> GachaStep = new Dictionary<string, int>();
+        /// <summary>What is left in a box gacha's current box: gacha_step_up id -> "pack/item" -> remain.</summary>
+        public readonly Dictionary<string, Dictionary<string, int>> GachaBox = new Dictionary<string, Dictionary<string, int>>();
+    }
+
+    public sealed partial class StandInServer
+    {
+        /// <summary>The random every draw takes; a test may seed it anew.</summary>
+        public Random GachaRandom = new Random(16);
+
+        /// <summary>A row's date field; empty means no bound.</summary>
+        static DateTime GachaDate(JsonObject row, string key, DateTime fallback)
+        {
+            DateTime d;
+            string s = row[key]?.ToString() ?? "";
+            return DateTime.TryParseExact(s.Replace("/", "-").Replace("_", " "), "yyyy-MM-dd HH:mm:ss",
+                System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out d) ? d : fallback;
+        }
+
+        bool GachaOpen(JsonObject row, string start, string end)
+        {
+            DateTime now = Now();
+            return GachaDate(row, start, DateTime.MinValue) <= now && now <= GachaDate(row, end, DateTime.MaxValue);
+        }
+
+        static List<string> GachaStrs(JsonObject row, string key)
+        {
+            var list = new List<string>();
+            if (row?[key] is JsonArray a) foreach (var n in a) if (n != null && n.ToString() != "") list.Add(n.ToString());
+            return list;
+        }
+
+        static int GachaInt(JsonNode n, string key) { int v; return n?[key] != null && int.TryParse(n[key].ToString(), out v) ? v : 0; }
+
+        // ============================================================ list
+        [Api("/api/gacha/list")]
+        object GachaList(Request r) { return new JsonObject { ["gachas"] = GachaGroups(r.Account, false) }; }
+
+        /// <summary>Each open group (gacha_sd..gacha_ed) as CGachaMenu.SetGachaListResponse reads it: its common gachas
+        /// with one executable flag and one gacha_cnt_table index per button (a button is spent once drawn lim_cnt
+        /// times), its step-ups at their current step, and, for a box step-up, the box's contents.</summary>
+        JsonArray GachaGroups(Account a, bool events)
+        {
+            var list = new JsonArray();
+            foreach (JsonNode node in Master.Rows("gacha_group.json")) {
+                var g = (JsonObject)node;
+                if (events == string.IsNullOrEmpty(g["event_id"]?.ToString())) continue;
+                if (events && !EventOpen(g["event_id"].ToString())) continue;
+                if (!GachaOpen(g, "gacha_sd", "gacha_ed")) continue;
+                var commons = new JsonArray();
+                foreach (string id in GachaStrs(g, "gacha_common_table")) {
+                    var c = Master.Row("gacha_common.json", "id", id);
+                    if (c == null) continue;
+                    var exec = new JsonArray();
+                    var index = new JsonArray();
+                    int n = (c["gacha_cnt_table"] as JsonArray)?.Count ?? 0;
+                    for (int i = 0; i < n; i++) {
+                        exec.Add(GachaButtonOpen(a, c, i));
+                        index.Add(i);
+                    }
+                    commons.Add(new JsonObject { ["id"] = id, ["executable"] = exec, ["index"] = index });
+                }
+                var steps = new JsonArray();
+                foreach (string id in GachaStrs(g, "gacha_step_up_table")) {
+                    var s = Master.Row("gacha_step_up.json", "id", id);
+                    if (s == null) continue;
+                    int step = GachaStepOf(a, id);
+                    var entry = new JsonObject { ["id"] = id, ["index"] = step, ["executable"] = GachaStepOpen(s, step) };
+                    if (((s["gacha_box_table"] as JsonArray)?.Count ?? 0) > 0) {
+                        var box = GachaBoxOf(a, s, step);
+                        entry["main_items"] = GachaBoxItems(box, GachaBoxRow(s, step), "main_rwd_slct_table");
+                        entry["common_items"] = GachaBoxItems(box, GachaBoxRow(s, step), "rwd_slct_table");
+                    }
+                    steps.Add(entry);
+                }
+                list.Add(new JsonObject {
+                    ["gacha_gr_id"] = g["id"].ToString(), ["executable"] = true,
+                    ["gacha_common"] = commons, ["gacha_step_up"] = steps,
+                });
+            }
+            return list;
+        }
+
+        bool GachaButtonOpen(Account a, JsonObject common, int index)
+        {
+            var button = (common["gacha_cnt_table"] as JsonArray)?[index];
+            int limit = GachaInt(button, "lim_cnt");
+            int drawn;
+            a.GachaDrawn.TryGetValue(common["id"] + "/" + index, out drawn);
+            return limit <= 0 || drawn < limit;
+        }
+
+        int GachaStepOf(Account a, string stepUpId) { int s; return a.GachaStep.TryGetValue(stepUpId, out s) ? s : 0; }
+
+        /// <summary>A step past the last of a step-up without loop is spent.</summary>
+        static bool GachaStepOpen(JsonObject stepUp, int step)
+        {
+            int n = Math.Max((stepUp["gacha_common_table"] as JsonArray)?.Count ?? 0, (stepUp["gacha_box_table"] as JsonArray)?.Count ?? 0);
+            return step < n;
+        }
+
+        // ============================================================ odds
+        /// <summary>The odds as CGachaProbability reads them: each entry's chance, its category's cat_prob times its share of
+        /// the category's weight, as a percent string; pickup_chara_table / pickup_fragment_table entries listed as pickup.</summary>
+        [Api("/api/gacha/odd")]
+        object GachaOdd(Request r)
+        {
+            var c = Master.Row("gacha_common.json", "id", r.Str("gacha_common_id"));
+            if (c == null) throw new ApiError("GAC_404");
+            var answer = new JsonObject { ["common"] = GachaOdds(c, "cat_slct_table", "cat_slct", "cat_prob") };
+            if (((c["cf_cat_slct_table"] as JsonArray)?.Count ?? 0) > 0)
+                answer["confirm"] = GachaOdds(c, "cf_cat_slct_table", "cf_cat_slct", "cf_cat_prob");
+            return answer;
+        }
+
+        JsonObject GachaOdds(JsonObject common, string table, string select, string prob)
+        {
+            var pickups = new HashSet<string>(GachaStrs(common, "pickup_chara_table"));
+            pickups.UnionWith(GachaStrs(common, "pickup_fragment_table"));
+            var pickup = new JsonObject { ["character"] = new JsonArray(), ["fragment"] = new JsonArray() };
+            var normal = new JsonObject { ["character"] = new JsonArray(), ["fragment"] = new JsonArray(), ["item"] = new JsonArray() };
+            foreach (JsonNode cat in common[table] as JsonArray ?? new JsonArray()) {
+                var pool = Master.Row("gacha_common_item.json", "id", cat[select]?.ToString() ?? "");
+                if (pool == null) continue;
+                double catProb = GachaInt(cat, prob) / 100.0;   // ten-thousandths -> percent
+                long total = 0;
+                foreach (JsonNode e in pool["item_id_table"] as JsonArray ?? new JsonArray()) total += GachaInt(e, "weight");
+                string kind = GachaKind(pool);
+                foreach (JsonNode e in pool["item_id_table"] as JsonArray ?? new JsonArray()) {
+                    string id = e["item_id"].ToString();
+                    var line = new JsonObject { ["id"] = id, ["prob"] = (catProb * GachaInt(e, "weight") / Math.Max(1, total)).ToString("0.000") + "%" };
+                    var into = pickups.Contains(id) && kind != "item" ? pickup : normal;
+                    ((JsonArray)into[kind]).Add(line);
+                }
+            }
+            return new JsonObject { ["pickup"] = pickup, ["normal"] = normal };
+        }
+
+        /// <summary>character, fragment or item, from the pool's category (cr*, fr*, ir*).</summary>
+        static string GachaKind(JsonObject pool)
+        {
+            string cat = pool["category"]?.ToString() ?? "";
+            return cat.StartsWith("c") ? "character" : cat.StartsWith("f") ? "fragment" : "item";
+        }
+
+        // ============================================================ draws
+        /// <summary>A draw of one button of a normal gacha: the price taken (see GachaPay), gacha_cnt prizes drawn.</summary>
+        [Api("/api/gacha/exec")]
+        object GachaExec(Request r)
+        {
+            var g = Master.Row("gacha_group.json", "id", r.Str("gacha_gr_id"));
+            string id = r.Str("gacha_common_id");
+            if (g == null || !GachaStrs(g, "gacha_common_table").Contains(id) || !GachaOpen(g, "gacha_sd", "gacha_ed")) throw new ApiError("GAC_404");
+            var c = Master.Row("gacha_common.json", "id", id);
+            int index = r.Int("index");
+            var buttons = c?["gacha_cnt_table"] as JsonArray;
+            if (buttons == null || index < 0 || index >= buttons.Count) throw new ApiError("GAC_404");
+            if (!GachaButtonOpen(r.Account, c, index)) throw new ApiError("GAC_402");
+            GachaPay(r.Account, c, (JsonObject)buttons[index]);
+            string key = id + "/" + index;
+            int drawn;
+            r.Account.GachaDrawn.TryGetValue(key, out drawn);
+            r.Account.GachaDrawn[key] = drawn + 1;
+            return GachaDraw(r.Account, c, GachaInt(buttons[index], "gacha_cnt"));
+        }
+
+        /// <summary>A draw of a step-up gacha's current step: the step's gacha_common row's first button, then the step
+        /// advances (after the last: back to the first with loop_flag, stays with self_loop_flag, else spent).</summary>
+        [Api("/api/gacha/stepup/common")]
+        object GachaStepUpCommon(Request r)
+        {
+            var s = GachaStepUpOf(r);
+            int step = GachaStepOf(r.Account, s["id"].ToString());
+            var steps = s["gacha_common_table"] as JsonArray ?? new JsonArray();
+            if (r.Int("index") != step || step >= steps.Count) throw new ApiError("GAC_402");
+            var c = Master.Row("gacha_common.json", "id", steps[step]["gacha_common"]?.ToString() ?? "");
+            var button = (c?["gacha_cnt_table"] as JsonArray)?[0] as JsonObject;
+            if (button == null) throw new ApiError("GAC_404");
+            GachaPay(r.Account, c, button);
+            r.Account.GachaStep[s["id"].ToString()] = GachaNextStep(steps, step);
+            return GachaDraw(r.Account, c, GachaInt(button, "gacha_cnt"));
+        }
+
+        JsonObject GachaStepUpOf(Request r)
+        {
+            var g = Master.Row("gacha_group.json", "id", r.Str("gacha_gr_id"));
+            string id = r.Str("gacha_step_up_id");
+            if (g == null || !GachaStrs(g, "gacha_step_up_table").Contains(id) || !GachaOpen(g, "gacha_sd", "gacha_ed")) throw new ApiError("GAC_404");
+            return Master.Row("gacha_step_up.json", "id", id) ?? throw new ApiError("GAC_404");
+        }
+
+        static int GachaNextStep(JsonArray steps, int step)
+        {
+            switch (steps[step]["select_flag"]?.ToString()) {
+                case "loop_flag": return step + 1 < steps.Count ? step + 1 : 0;
+                case "self_loop_flag": return step;
+                default: return step + 1;
+            }
+        }
+
+        /// <summary>Takes a button's price from the state, or refuses with GAC_401 when short. ills: free stones (paid stones
+        /// are never granted here); fills: free stones; pills: paid stones only, so always short; fp: friend points; op:
+        /// coins; item: ccy_id items; none: nothing. A 1-draw of a gacha with a ticket (gacha_tix) takes tix_num tickets
+        /// instead when the player holds them, as the game's button shows (CGachaButton.GetPrefab).</summary>
+        void GachaPay(Account a, JsonObject common, JsonObject button)
+        {
+            string ticket = common["gacha_tix"]?.ToString() ?? "";
+            string set = button["ccy_set"]?.ToString() ?? "";
+            int price = GachaInt(button, "price");
+            int tickets = GachaInt(button, "tix_num");
+            if (ticket != "" && (set == "none" || (set == "ills" && GachaInt(button, "gacha_cnt") == 1 && a.Item(ticket) >= tickets))) {
+                if (a.Item(ticket) < tickets) throw new ApiError("GAC_401");
+                a.AddItem(ticket, -tickets);
+                return;
+            }
+            switch (set) {
+                case "ills":
+                case "fills":
+                    if (a.GameStones + a.ExtraStones < price) throw new ApiError("GAC_401");
+                    int fromGame = Math.Min(a.GameStones, price);
+                    a.GameStones -= fromGame;
+                    a.ExtraStones -= price - fromGame;
+                    break;
+                case "pills": throw new ApiError("GAC_401");
+                case "fp":
+                    if (a.FriendPoints < price) throw new ApiError("GAC_401");
+                    a.FriendPoints -= price;
+                    break;
+                case "op":
+                    if (a.Coins < price) throw new ApiError("GAC_401");
+                    a.Coins -= price;
+                    break;
+                case "item":
+                    string item = button["ccy_id"]?.ToString() ?? "";
+                    if (a.Item(item) < price) throw new ApiError("GAC_401");
+                    a.AddItem(item, -price);
+                    break;
+                case "none": break;
+                default: throw new ApiError("GAC_404");
+            }
+        }
+
+        /// <summary>Draws count prizes into the possessions; the answer as CGachaPrize.CreatePrizes reads it.</summary>
+        JsonObject GachaDraw(Account a, JsonObject common, int count)
+        {
+            var lottery = new JsonArray();
+            var added = new JsonArray();
+            var updated = new JsonArray();
+            var fragments = new JsonArray();
+            int cfCount = GachaInt(common, "cf_cnt"), cfNum = GachaInt(common, "cf_num");
+            bool confirm = cfNum > 0 && count == cfCount && ((common["cf_cat_slct_table"] as JsonArray)?.Count ?? 0) > 0;
+            for (int i = 0; i < count; i++) {
+                var pool = confirm && i >= count - cfNum
+                    ? GachaPick(common["cf_cat_slct_table"] as JsonArray, "cf_cat_slct", "cf_cat_prob")
+                    : GachaPick(common["cat_slct_table"] as JsonArray, "cat_slct", "cat_prob");
+                if (pool == null) throw new ApiError("GAC_404");
+                string id = GachaPickItem(pool);
+                var prize = new JsonObject { ["category"] = pool["category"]?.ToString(), ["id"] = id };
+                switch (GachaKind(pool)) {
+                    case "character":
+                        JsonObject before = GachaFindCharacter(a, id);
+                        bool isNew = before == null;
+                        JsonObject after = isNew ? GachaNewCharacter(a, id) : before;
+                        JsonObject copy = before == null ? new JsonObject() : (JsonObject)before.DeepClone();
+                        if (!isNew) after["obtain"] = GachaInt(after, "obtain") + 1;
+                        prize["is_new"] = isNew;
+                        prize["obtain"] = GachaInt(after, "obtain");
+                        prize["possession_id"] = after["possession_id"]?.ToString();
+                        (isNew ? added : updated).Add(new JsonObject { ["before"] = copy, ["after"] = after.DeepClone(), ["item"] = new JsonArray(), ["obtain"] = new JsonArray() });
+                        break;
+                    case "fragment":
+                        var f = GachaNewFragment(a, id);
+                        prize["is_new"] = true;
+                        prize["possession_id"] = f["possession_id"].ToString();
+                        prize["item"] = new JsonArray();
+                        fragments.Add(f.DeepClone());
+                        break;
+                    default:
+                        a.AddItem(id, 1);
+                        prize["is_new"] = false;
+                        prize["item"] = new JsonArray { new JsonObject { ["id"] = id, ["number"] = 1 } };
+                        break;
+                }
+                lottery.Add(prize);
+            }
+            return new JsonObject {
+                ["lottery"] = lottery,
+                ["new_characters"] = new JsonObject { ["new"] = added, ["update"] = updated },
+                ["fragments"] = fragments,
+            };
+        }
+
+        /// <summary>A category row (gacha_common_item) picked by its probability among the table's.</summary>
+        JsonObject GachaPick(JsonArray table, string select, string prob)
+        {
+            if (table == null || table.Count == 0) return null;
+            long total = 0;
+            foreach (JsonNode cat in table) total += GachaInt(cat, prob);
+            long roll = (long)(GachaRandom.NextDouble() * Math.Max(1, total));
+            foreach (JsonNode cat in table) {
+                roll -= GachaInt(cat, prob);
+                if (roll < 0 || total == 0) return Master.Row("gacha_common_item.json", "id", cat[select]?.ToString() ?? "");
+            }
+            return Master.Row("gacha_common_item.json", "id", table[table.Count - 1][select]?.ToString() ?? "");
+        }
+
+        string GachaPickItem(JsonObject pool)
+        {
+            var items = pool["item_id_table"] as JsonArray ?? new JsonArray();
+            if (items.Count == 0) throw new ApiError("GAC_404");
+            long total = 0;
+            foreach (JsonNode e in items) total += GachaInt(e, "weight");
+            long roll = (long)(GachaRandom.NextDouble() * Math.Max(1, total));
+            foreach (JsonNode e in items) {
+                roll -= GachaInt(e, "weight");
+                if (roll < 0) return e["item_id"].ToString();
+            }
+            return items[items.Count - 1]["item_id"].ToString();
+        }
+
+        static JsonObject GachaFindCharacter(Account a, string characterId)
+        {
+            foreach (var c in a.Characters.Values) if (c["character_id"]?.ToString() == characterId) return c;
+            return null;
+        }
+
+        /// <summary>A character newly held, at level 1, in the form CCharacters.CParameter reads.</summary>
+        JsonObject GachaNewCharacter(Account a, string characterId)
+        {
+            string pid = a.NewPossessionId();
+            var c = new JsonObject {
+                ["player_id"] = a.PlayerId, ["possession_id"] = pid, ["character_id"] = characterId, ["heroine"] = 0,
+                ["exp"] = 0, ["obtain"] = 1, ["lv"] = 1, ["lv_max"] = 1, ["book_datetime"] = Now().ToString("yyyy-MM-dd HH:mm:ss"),
+            };
+            a.Characters[pid] = c;
+            return c;
+        }
+
+        /// <summary>A fragment newly held, at level 1, in the form CFragments.CParameter reads.</summary>
+        JsonObject GachaNewFragment(Account a, string fragmentId)
+        {
+            string pid = a.NewPossessionId();
+            var f = new JsonObject {
+                ["possession_id"] = pid, ["fragm_id"] = fragmentId, ["fragm_date"] = Now().ToString("yyyy-MM-dd HH:mm:ss"),
+                ["fragm_lv"] = 1, ["fragm_lvmax"] = 1, ["fragm_exp"] = 0,
+            };
+            a.Fragments[pid] = f;
+            return f;
+        }
+
+        // ============================================================ box
+        JsonObject GachaBoxRow(JsonObject stepUp, int step)
+        {
+            var boxes = stepUp["gacha_box_table"] as JsonArray ?? new JsonArray();
+            if (boxes.Count == 0) return null;
+            return Master.Row("gacha_box.json", "id", boxes[Math.Min(step, boxes.Count - 1)]["gacha_box"]?.ToString() ?? "");
+        }
+
+        /// <summary>The current box's contents, filled from its packs (gacha_box_item amounts) when first seen.</summary>
+        Dictionary<string, int> GachaBoxOf(Account a, JsonObject stepUp, int step)
+        {
+            string id = stepUp["id"].ToString();
+            Dictionary<string, int> box;
+            if (a.GachaBox.TryGetValue(id, out box)) return box;
+            box = new Dictionary<string, int>();
+            var row = GachaBoxRow(stepUp, step);
+            foreach (string table in new[] { "main_rwd_slct_table", "rwd_slct_table" })
+                foreach (string pack in GachaStrs(row, table))
+                    foreach (JsonNode e in Master.Row("gacha_box_item.json", "id", pack)?["item_id_table"] as JsonArray ?? new JsonArray())
+                        box[pack + "/" + e["item_id"]] = GachaInt(e, "amount");
+            a.GachaBox[id] = box;
+            return box;
+        }
+
+        /// <summary>A box's entries as CBoxGachaContent.CreateItems reads them: pack id, item id, remain_num.</summary>
+        JsonArray GachaBoxItems(Dictionary<string, int> box, JsonObject row, string table)
+        {
+            var list = new JsonArray();
+            foreach (string pack in GachaStrs(row, table))
+                foreach (JsonNode e in Master.Row("gacha_box_item.json", "id", pack)?["item_id_table"] as JsonArray ?? new JsonArray()) {
+                    int remain;
+                    box.TryGetValue(pack + "/" + e["item_id"], out remain);
+                    list.Add(new JsonObject { ["id"] = pack, ["item_id"] = e["item_id"].ToString(), ["remain_num"] = remain });
+                }
+            return list;
+        }
+
+        /// <summary>num draws from the box of the current step: each takes the box's price in its ccy_id item and draws one
+        /// of what is left, every left piece equally likely; refused with GAC_401 when the items are short and GAC_403 when
+        /// the box holds fewer than num.</summary>
+        [Api("/api/gacha/stepup/box")]
+        object GachaStepUpBox(Request r)
+        {
+            var s = GachaStepUpOf(r);
+            int step = GachaStepOf(r.Account, s["id"].ToString());
+            if (r.Int("index") != step || !GachaStepOpen(s, step)) throw new ApiError("GAC_402");
+            var row = GachaBoxRow(s, step);
+            var box = GachaBoxOf(r.Account, s, step);
+            int num = Math.Max(1, r.Int("num", 1));
+            int left = 0;
+            foreach (int n in box.Values) left += n;
+            if (left < num) throw new ApiError("GAC_403");
+            string currency = row["ccy_id"]?.ToString() ?? "";
+            int price = GachaInt(row, "price") * num;
+            if (r.Account.Item(currency) < price) throw new ApiError("GAC_401");
+            r.Account.AddItem(currency, -price);
+            var lottery = new JsonArray();
+            for (int i = 0; i < num; i++) {
+                int roll = GachaRandom.Next(left);
+                foreach (var pair in new List<KeyValuePair<string, int>>(box)) {
+                    roll -= pair.Value;
+                    if (roll >= 0) continue;
+                    box[pair.Key] = pair.Value - 1;
+                    left--;
+                    string[] parts = pair.Key.Split('/');
+                    var pack = Master.Row("gacha_box_item.json", "id", parts[0]);
+                    lottery.Add(GachaBoxGrant(r.Account, pack["relation"]?.ToString(), parts[1], pack, parts[0]));
+                    break;
+                }
+            }
+            return new JsonObject { ["lottery"] = lottery };
+        }
+
+        JsonObject GachaBoxGrant(Account a, string relation, string id, JsonObject pack, string packId)
+        {
+            int amount = 1;
+            foreach (JsonNode e in pack["item_id_table"] as JsonArray ?? new JsonArray())
+                if (e["item_id"]?.ToString() == id) amount = Math.Max(1, GachaInt(e, "pick_num"));
+            switch (relation) {
+                case "character":
+                    var c = GachaFindCharacter(a, id);
+                    if (c == null) GachaNewCharacter(a, id); else c["obtain"] = GachaInt(c, "obtain") + 1;
+                    break;
+                case "fragment": GachaNewFragment(a, id); break;
+                default: a.AddItem(id, amount); break;
+            }
+            return new JsonObject { ["id"] = packId, ["item_id"] = id, ["relation"] = relation };
+        }
+
+        /// <summary>The box of the current step refilled as the next step's box: allowed once its main prizes are drawn
+        /// (or, with none, the whole box), as CBoxGachaContent.mIsResetable shows; the step then moves on by the box
+        /// table's select_flag (loop_flag: to the first after the last; self_loop_flag: the same box again).</summary>
+        [Api("/api/gacha/stepup/reset")]
+        object GachaStepUpReset(Request r)
+        {
+            var s = GachaStepUpOf(r);
+            string id = s["id"].ToString();
+            int step = GachaStepOf(r.Account, id);
+            var boxes = s["gacha_box_table"] as JsonArray ?? new JsonArray();
+            if (r.Int("index") != step || step >= boxes.Count) throw new ApiError("GAC_402");
+            var row = GachaBoxRow(s, step);
+            var box = GachaBoxOf(r.Account, s, step);
+            var main = GachaStrs(row, "main_rwd_slct_table");
+            int left = 0;
+            foreach (var pair in box)
+                if (main.Count == 0 || main.Contains(pair.Key.Split('/')[0])) left += pair.Value;
+            if (left > 0) throw new ApiError("GAC_405");
+            int next = GachaNextStep(boxes, step);
+            if (next >= boxes.Count) next = boxes.Count - 1;
+            r.Account.GachaStep[id] = next;
+            r.Account.GachaBox.Remove(id);
+            GachaBoxOf(r.Account, s, next);
+            return new JsonObject { ["index"] = next };
+        }
+    }
+}
