@@ -28,9 +28,17 @@ namespace Galvarex.Tests.Gacha
 			"fragment_rarity.json", "event.json", "event_mother.json", "network_info.json", "environment_parameter.json",
 		};
 
+		/// <summary>Errors and exceptions logged while the fixture lives.</summary>
+		public readonly List<string> Log = new List<string>();
+		private void OnLogged( LogType i_Type, string i_Text )
+		{
+			if( i_Type == LogType.Error || i_Type == LogType.Exception ) Log.Add( i_Text );
+		}
+
 		public StoreFixture()
 		{
 			Engine.Reset();
+			Engine.Logged += OnLogged;
 			Environment.SetEnvironmentVariable( "GALVAREX_SERVER", Server.Url );
 			foreach( string table in Tables )
 			{
@@ -65,7 +73,7 @@ namespace Galvarex.Tests.Gacha
 				Engine.Frame();
 				System.Threading.Thread.Sleep( 1 );
 			}
-			Assert.False( i_Request.isStatusConnecting, "timed out" );
+			Assert.False( i_Request.isStatusConnecting, "timed out\n" + string.Join( "\n", Log ) );
 			return i_Request;
 		}
 
@@ -92,6 +100,7 @@ namespace Galvarex.Tests.Gacha
 
 		public void Dispose()
 		{
+			Engine.Logged -= OnLogged;
 			Server.Dispose();
 			Environment.SetEnvironmentVariable( "GALVAREX_SERVER", m_OldServer );
 			Engine.Reset();
