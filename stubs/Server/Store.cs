@@ -14,10 +14,10 @@ namespace GameServer
         /// <summary>One platform store payment: its product (the store's product id) and status.</summary>
         public sealed class StorePayment
         {
-            public string Id;
-            public string ProductId;
-            public string Status = "waiting";    // waiting, ok (paid: a test's own call only), fulfilled, exchanged
-            public bool Consumed;
+            public string Id { get; set; }
+            public string ProductId { get; set; }
+            public string Status { get; set; } = "waiting";    // waiting, ok (paid: a test's own call only), fulfilled, exchanged
+            public bool Consumed { get; set; }
         }
         public readonly List<StorePayment> StorePayments = new List<StorePayment>();
         /// <summary>Paid stones: granted only by fulfilling a payment a test marked paid.</summary>
@@ -26,8 +26,6 @@ namespace GameServer
 
     public sealed partial class StandInServer
     {
-        long m_NextPayment;
-
         /// <summary>Marks a payment paid, as the platform would once its money is taken. For tests only: no request of the
         /// game reaches this.</summary>
         public void StoreSetPaid(string paymentId)
@@ -44,7 +42,7 @@ namespace GameServer
         {
             string product = r.Str("product_id");
             if (product == "" || Master.Row("shop_buy_product_group.json", "product_torvatra", product) == null) throw new ApiError("PAS_404");
-            var payment = new Account.StorePayment { Id = "pay-" + (++m_NextPayment), ProductId = product };
+            var payment = new Account.StorePayment { Id = r.Account.PlayerId + "-pay-" + (r.Account.StorePayments.Count + 1), ProductId = product };
             r.Account.StorePayments.Add(payment);
             return new JsonObject { ["torvatra_payment_id"] = payment.Id };
         }
