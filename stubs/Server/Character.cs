@@ -146,17 +146,12 @@ namespace GameServer
             return list;
         }
 
-        /// <summary>Spends coins; refuses when they are short.</summary>
-        static void SpendCoins(Account a, long coins)
-        {
-            if (a.Coins < coins) throw new ApiError("CHA_402");
-            a.Coins -= coins;
-        }
-
-        /// <summary>Spends items; refuses, before spending any, when one is short.</summary>
-        static void SpendItems(Account a, Dictionary<string, long> items)
+        /// <summary>Spends coins and items; refuses, before spending any, when one is short.</summary>
+        static void Spend(Account a, long coins, Dictionary<string, long> items)
         {
             foreach (var kv in items) if (a.Item(kv.Key) < kv.Value) throw new ApiError("CHA_401");
+            if (a.Coins < coins) throw new ApiError("CHA_402");
+            a.Coins -= coins;
             foreach (var kv in items) a.AddItem(kv.Key, -kv.Value);
         }
 
@@ -214,8 +209,7 @@ namespace GameServer
             }
             if (exp > 0 && lv >= Growth.Num(ch["lv_max"])) throw new ApiError("CHA_403");
             JsonArray itemsBefore = ItemList(a, counts.Keys);
-            SpendCoins(a, coins);
-            SpendItems(a, counts);
+            Spend(a, coins, counts);
             var before = (JsonObject)ch.DeepClone();
             for (int i = 0; i < stats.Length; i++)
                 if (stats[i] > 0) ch["enhanced_" + Growth.Stats[i]] = Math.Min(limit, Growth.Num(ch["enhanced_" + Growth.Stats[i]]) + stats[i]);
@@ -259,8 +253,7 @@ namespace GameServer
                 items[id] = (items.ContainsKey(id) ? items[id] : 0) + Growth.Num(m["req_num"]);
             }
             JsonArray itemsBefore = ItemList(a, items.Keys);
-            SpendCoins(a, Growth.Num(cost["req_ep"]));
-            SpendItems(a, items);
+            Spend(a, Growth.Num(cost["req_ep"]), items);
             var before = (JsonObject)ch.DeepClone();
             skill["lv"] = lv + 1;
             return EnhanceAnswer(a, before, itemsBefore, ch, items.Keys);
@@ -287,8 +280,7 @@ namespace GameServer
             }
             if (items.Count == 0) throw new ApiError("CHA_403");
             JsonArray itemsBefore = ItemList(a, items.Keys);
-            SpendCoins(a, Growth.Num(ch["rebuild_cost"]));
-            SpendItems(a, items);
+            Spend(a, Growth.Num(ch["rebuild_cost"]), items);
             var before = (JsonObject)ch.DeepClone();
             ch["rebuild"] = rebuild + 1;
             Growth.Derive(Master, ch);
@@ -307,8 +299,7 @@ namespace GameServer
                 || Growth.Num(ch["lv_max"]) >= 100 || material == "") throw new ApiError("CHA_403");
             var items = new Dictionary<string, long> { [material] = 1 };
             JsonArray itemsBefore = ItemList(a, items.Keys);
-            SpendCoins(a, Growth.Num(ch["rebuild_ex_cost"]));
-            SpendItems(a, items);
+            Spend(a, Growth.Num(ch["rebuild_ex_cost"]), items);
             var before = (JsonObject)ch.DeepClone();
             ch["ex_lv"] = Growth.Num(ch["ex_lv"]) + 1;
             Growth.Derive(Master, ch);

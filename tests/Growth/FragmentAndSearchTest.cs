@@ -1,0 +1,102 @@
+using Galvarex.Game;
+using Galvarex.Home;
+using Galvarex.Network;
+using Xunit;
+
+namespace Galvarex.Tests.Growth
+{
+	/// <summary>The fragment and search jobs through the game's own requests and response handlers, against the
+	/// stand-in.</summary>
+	[Collection("Engine")]
+	public class FragmentAndSearchTest
+	{
+		[Fact]
+		public void FragmentEnhancementUsesUpItsMaterialsAndLevelsOnTheFragmentExpTable()
+		{
+			using var s = new GrowthSession();
+			string target = (string)s.AddFragment("fra901")["possession_id"];
+			string m1 = (string)s.AddFragment("fra901")["possession_id"];
+			string m2 = (string)s.AddFragment("fra901", exp: 240)["possession_id"];   // level 3
+			s.ToGame();
+
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiFragmentReinforce(target, new[] { m1, m2 })));
+
+			// 100 + (100 + 20 + 240) = 460 exp: level 3 (level 4 takes 480); release 0 + 1 + 1
+			var after = CGameWork.m_FragmentReinforce.m_After;
+			Assert.Equal(1, CGameWork.m_FragmentReinforce.m_Before.m_Lv);
+			Assert.Equal(460, after.m_Exp);
+			Assert.Equal(3, after.m_Lv);
+			Assert.Equal(2, after.m_Release);
+			Assert.Single(s.Account.Fragments);
+			// cost from the same fragment above the target: (100 + 3 × 10) × 2
+			Assert.Equal(100000 - 260, s.Account.Coins);
+		}
+
+		[Fact]
+		public void AProtectedFragmentIsRefusedForSaleAndAnUnprotectedOneSells()
+		{
+			using var s = new GrowthSession();
+			string kept = (string)s.AddFragment("fra901")["possession_id"];
+			string sold = (string)s.AddFragment("fra901")["possession_id"];
+			s.ToGame();
+
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiFragmentProtect(new[] { kept }, new string[0])));
+			Assert.Equal(1, CFragments.Get_ByPossID(kept).m_PrtcFlag);
+
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiFragmentSale(new[] { sold })));
+			Assert.Equal(100000 + 500, s.Account.Coins);
+			Assert.Equal(1, s.Account.Item("mat03030001"));
+
+			string message;
+			Assert.Equal("FRG_401", s.Refused(CNetworkRequest.ReqApiFragmentSale(new[] { kept }), out message));
+			Assert.Equal("保護中のフラグメントは売却・素材にできません。", message);
+			Assert.True(s.Account.Fragments.ContainsKey(kept));
+		}
+
+		[Fact]
+		public void SearchIsReceivedOnlyOnceItsTimeHasPassed()
+		{
+			using var s = new GrowthSession();
+			s.Server.Master.Row("search_setting.json", "id", "search_001")["time_req"] = "00:00:10";
+			string pid = (string)s.AddCharacter("chr901")["possession_id"];
+			s.ToGame();
+
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSearchList()));
+			Assert.Equal(0, CSearch.m_lstSearchGroup[0].m_Status);
+			Assert.Equal(1, CSearch.m_lstSearchGroup[0].m_lstSearch[1].m_Status);   // search_002 waits for rank 5
+
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSearchStart("search_gr_regular", "search_001", new[] { pid })));
+			Assert.Equal(2, CSearch.m_lstSearchGroup[0].m_Status);
+			Assert.Equal(new[] { "chr901" }, CSearch.m_lstSearchGroup[0].m_lstSearch[0].m_lstCharacterID);
+
+			s.Wait(10);
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSearchReceive("search_gr_regular", "search_001")));
+			Assert.Equal(0, CSearch.m_lstSearchGroup[0].m_Status);
+			Assert.Equal(2, CSearch.m_lstReward.Count);
+			Assert.Equal(100000 + 1000, s.Account.Coins);
+			Assert.Equal(2, s.GameItem("mat02010001"));
+			// 10 intimacy exp (int_rwd_min) and no minute of character exp for a 10-second search
+			Assert.Equal(1, CSearch.m_lstCharacterAfter[0].m_Intimacy);
+			Assert.Equal(10, CCharacters.Get_ByPossID(pid).m_IntExp);
+		}
+
+		[Fact]
+		public void ReceivingBeforeTheEndIsRefusedAndTicketsShortenTheWait()
+		{
+			using var s = new GrowthSession();
+			string pid = (string)s.AddCharacter("chr901")["possession_id"];
+			s.Account.AddItem("mat10030001", 5);
+			s.ToGame();
+
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSearchStart("search_gr_regular", "search_001", new[] { pid })));
+			Assert.Equal("SRC_401", s.Refused(CNetworkRequest.ReqApiSearchReceive("search_gr_regular", "search_001")));
+
+			// an hour left: 2 tickets; then the exp of the whole hour
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSearchShorten("search_gr_regular", "search_001", "ticket")));
+			Assert.Equal(3, s.GameItem("mat10030001"));
+			Assert.Equal(3, CSearch.m_lstSearchGroup[0].m_Status);
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSearchReceive("search_gr_regular", "search_001")));
+			Assert.Equal(60, CSearch.m_lstCharacterAfter[0].m_Exp);
+		}
+	}
+}

@@ -1,0 +1,166 @@
+using System;
+using System.Collections.Generic;
+using JsonArray = System.Text.Json.Nodes.JsonArray;
+using JsonObject = System.Text.Json.Nodes.JsonObject;
+using Galvarex.Game;
+using Galvarex.MD;
+using Galvarex.Network;
+using GameServer;
+using SelbeDex.Json;
+using UnityEngine;
+using Xunit;
+
+namespace Galvarex.Tests.Growth
+{
+	/// <summary>
+	/// The game's network manager (CNetworkRequest) signed in to a StandInServer whose clock follows game time, the
+	/// game's tables loaded from the server's master data, and the player's state read into the game as
+	/// /api/player/gets hands it on (CCharacters.Set, CFragments.Set, items, coins). Requests are the game's own.
+	/// </summary>
+	internal sealed class GrowthSession : IDisposable
+	{
+		public readonly StandInServer Server = new StandInServer();
+		public readonly Account Account;
+		private GameObject m_Network;
+		private readonly string m_OldServer = Environment.GetEnvironmentVariable("GALVAREX_SERVER");
+		private readonly DateTime m_Start = new DateTime(2030, 1, 1, 12, 0, 0);
+
+		/// <summary>A character of the tests: three-star rarity, its growth rows, a rotation skill and a voice pack
+		/// with one voice free and one released at level 4.</summary>
+		private static readonly string[] Rows = {
+			"character.json|{\"id\":\"chr901\",\"kind_id\":\"\",\"chara_set_id_table\":[\"chr901_set\",\"chr901_set\",\"chr901_set\",\"chr901_set\",\"chr901_set\"],\"rarity_id\":\"chara_rarity_3\",\"type_id\":\"type_braver\",\"sex_id\":\"\",\"int_exp_id\":\"int_exp_1\",\"chara_exp_id\":\"chara_exp_1\",\"growt_crv\":\"growth_crv_1\",\"hp_max\":1000,\"phy_atk_max\":500,\"phy_def_max\":400,\"spe_atk_max\":300,\"spe_def_max\":200,\"ex_hp_max\":1200,\"ex_phy_atk_max\":600,\"ex_phy_def_max\":480,\"ex_spe_atk_max\":360,\"ex_spe_def_max\":240,\"rs_id\":\"rot_chr901\",\"rebuild_material_id\":\"chr901\",\"atk_cat\":\"phy\"}",
+			"character_setting.json|{\"id\":\"chr901_set\",\"name\":\"テスト\",\"vo_pack_id\":\"vo_pack_chr901\",\"add_vo_pack_id_table\":[],\"vo_act_id_table\":[]}",
+			"character_rebuild_material.json|{\"id\":\"chr901\",\"matl_id_table\":[[{\"matl_id\":\"mat04010001\",\"matl_val\":3}],[{\"matl_id\":\"mat04010001\",\"matl_val\":5}]]}",
+			"skill_level_up_material.json|{\"id\":\"rot_chr901_lv02\",\"matl_id_table\":[{\"matl_id\":\"mat05010001\",\"req_num\":2}],\"req_ep\":1000}",
+			"character_voice_pack.json|{\"id\":\"vo_pack_chr901\",\"disp_priority\":1,\"voice_table\":[\"vo_chr901_home\",\"vo_chr901_lv4\"]}",
+			"character_voice.json|{\"id\":\"vo_chr901_home\",\"voice_category\":\"home\",\"voice_file_table\":[{\"voice_file\":\"chr901_home_01\",\"voice_pack_file\":\"chr901\"}],\"voice_rel_cond_table\":[],\"disp_category\":\"ホーム\"}",
+			"character_voice.json|{\"id\":\"vo_chr901_lv4\",\"voice_category\":\"enhance\",\"voice_file_table\":[{\"voice_file\":\"chr901_enh_01\",\"voice_pack_file\":\"chr901\"}],\"voice_rel_cond_table\":[\"cond_chr901_lv4\"],\"disp_category\":\"強化\"}",
+			"character_release_condition.json|{\"id\":\"cond_chr901_lv4\",\"total_point\":1,\"point_table\":[{\"point\":1,\"type\":\"chara_lv\",\"arg1\":\"4\"}]}",
+			"fragment.json|{\"id\":\"fra901\",\"fragm_name\":\"テストの記憶\",\"fragm_rarity\":\"frag_rarity_3\",\"hp_min\":100,\"phy_atk_min\":50,\"phy_def_min\":40,\"spe_atk_min\":30,\"spe_def_min\":20,\"hp_max\":500,\"phy_atk_max\":250,\"phy_def_max\":200,\"spe_atk_max\":150,\"spe_def_max\":100,\"exp_id\":\"frag_exp_1\",\"fs_id_table\":[]}",
+		};
+
+		public GrowthSession()
+		{
+			Engine.Reset();
+			Environment.SetEnvironmentVariable("GALVAREX_SERVER", Server.Url);
+			Server.Now = () => m_Start.AddSeconds(Time.time);
+			foreach (string row in Rows) {
+				string[] parts = row.Split('|', 2);
+				Server.Master.Rows(parts[0]).Add(System.Text.Json.Nodes.JsonNode.Parse(parts[1]));
+			}
+			foreach (string file in Server.Master.Files)
+				CMasterData.ReLoad(file, SelbeDex.CSecurity.Encry(Server.Master.Rows(file).ToJsonString()));
+
+			Account = new Account { PlayerId = "p-growth", AccessToken = "tok-growth", Coins = 100000 };
+			var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+			((Dictionary<string, Account>)typeof(StandInServer).GetField("m_AccountsByToken", flags).GetValue(Server))[Account.AccessToken] = Account;
+			WebRequest.ResetDateline();
+			WebRequest.mAccessToken = Account.AccessToken;
+			WebRequest.mExpiredTime = DateTime.MaxValue;
+			m_Network = new GameObject("Network");
+			m_Network.AddComponent<CNetworkRequest>();
+			// the game's dialogs, where its network errors are shown, as the GameManager scene holds them
+			Engine.RegisterScene("GrowthDialogs", typeof(CDialogMgr));
+			UnityEngine.SceneManagement.SceneManager.LoadScene("GrowthDialogs", UnityEngine.SceneManagement.LoadSceneMode.Additive);
+			Engine.Frame();
+			Engine.Frame();
+		}
+
+		/// <summary>A character record of the account, derived from its exp as the server keeps it.</summary>
+		public JsonObject AddCharacter(string id, long exp = 0)
+		{
+			string pid = Account.NewPossessionId();
+			var ch = new JsonObject {
+				["player_id"] = Account.PlayerId, ["possession_id"] = pid, ["character_id"] = id, ["heroine"] = 0, ["exp"] = exp,
+				["rebuild"] = 0, ["ex_lv"] = 0, ["intimacy"] = 0, ["int_exp"] = 0, ["obtain"] = 1,
+				["rs"] = new JsonObject { ["skill_group_id"] = "rot_" + id, ["lv"] = 1, ["enh"] = new JsonArray(0), ["skill_candidate"] = new JsonArray() },
+				["as"] = new JsonArray(), ["ps"] = new JsonArray(),
+			};
+			GameServer.Growth.Derive(Server.Master, ch);
+			Account.Characters[pid] = ch;
+			return ch;
+		}
+
+		public JsonObject AddFragment(string id, long exp = 0)
+		{
+			string pid = Account.NewPossessionId();
+			var f = new JsonObject { ["fragm_id"] = id, ["possession_id"] = pid, ["fragm_exp"] = exp, ["fragm_release"] = 0, ["prtc_flag"] = 0, ["fs"] = new JsonArray() };
+			Server.FragmentDerive(f);
+			Account.Fragments[pid] = f;
+			return f;
+		}
+
+		/// <summary>The player's state read into the game, as /api/player/gets hands it on.</summary>
+		public void ToGame()
+		{
+			CGameWork.m_PlayerData.m_Coins = Account.Coins;
+			CCharacters.Set(JsonNode.Parse(new JsonArray(new List<JsonObject>(Account.Characters.Values).ConvertAll(c => (System.Text.Json.Nodes.JsonNode)c.DeepClone()).ToArray()).ToJsonString()));
+			CFragments.Set(JsonNode.Parse(new JsonArray(new List<JsonObject>(Account.Fragments.Values).ConvertAll(c => (System.Text.Json.Nodes.JsonNode)c.DeepClone()).ToArray()).ToJsonString()));
+			CGameWork.m_PossessionItems.Clear();
+			foreach (var kv in Account.Items)
+				CGameWork.m_PossessionItems.Add(new CPossessionItem { m_Data = DItemSetting.GetData(kv.Key), m_Count = kv.Value });
+		}
+
+		public long GameItem(string id)
+		{
+			CPossessionItem item = CGameWork.m_PossessionItems.Find(i => i.m_Data.m_sID == id);
+			return item == null ? 0 : item.m_Count;
+		}
+
+		/// <summary>Runs frames until the request is answered; returns its error code ("" when it went through).</summary>
+		public string Run(CNetworkRequest.STACK_WEBREQ req)
+		{
+			var logs = new List<string>();
+			System.Action<LogType, string> log = (t, m) => { if (t == LogType.Exception || t == LogType.Error) logs.Add(m); };
+			Engine.Logged += log;
+			var watch = System.Diagnostics.Stopwatch.StartNew();
+			while (CNetworkRequest.isStatusConnecting && watch.ElapsedMilliseconds < 10000) {
+				Engine.Frame();
+				System.Threading.Thread.Sleep(1);
+			}
+			Engine.Logged -= log;
+			Assert.False(CNetworkRequest.isStatusConnecting, "no answer: " + string.Join("\n", logs));
+			return req.errorCode ?? "";
+		}
+
+		/// <summary>Runs a request the server refuses, until the game shows its error dialog (the network_info row of
+		/// the code). Returns the code and the dialog's text; the dialog is closed and the network manager started
+		/// anew, as the refused request holds the queue until the dialog is answered.</summary>
+		public string Refused(CNetworkRequest.STACK_WEBREQ req, out string message)
+		{
+			var watch = System.Diagnostics.Stopwatch.StartNew();
+			while (!CDialogMgr.IsOpen() && watch.ElapsedMilliseconds < 10000) {
+				Engine.Frame();
+				System.Threading.Thread.Sleep(1);
+			}
+			Assert.True(CDialogMgr.IsOpen(), "no error dialog");
+			string code = CNetworkRequest.errorCode;
+			message = DNetworkInfo.GetData(code)?.m_sInfoMessage;
+			CDialogMgr.Close();
+			UnityEngine.Object.Destroy(m_Network);
+			Engine.Frame();
+			m_Network = new GameObject("Network");
+			m_Network.AddComponent<CNetworkRequest>();
+			Engine.Frame();
+			return code;
+		}
+
+		public string Refused(CNetworkRequest.STACK_WEBREQ req) { string message; return Refused(req, out message); }
+
+		/// <summary>Game time passes: frames at 1/30 s.</summary>
+		public void Wait(double seconds)
+		{
+			Time.timeScale = 1;
+			for (int i = 0; i < seconds * 30; i++) Engine.Frame();
+		}
+
+		public void Dispose()
+		{
+			UnityEngine.Object.Destroy(m_Network);
+			Engine.Frame();
+			Engine.Reset();
+			Environment.SetEnvironmentVariable("GALVAREX_SERVER", m_OldServer);
+			Server.Dispose();
+		}
+	}
+}
