@@ -17,12 +17,15 @@ using System.Threading;
 
 namespace GameServer
 {
-    /// <summary>Marks a handler: the path it answers. Auth false: the request needs no access token.</summary>
+    /// <summary>Marks a handler: the path it answers. Auth false: the request needs no access token. Fallback true:
+    /// the plainest answer the start needs (the core's, HomeStart.cs), used only while no area file has a handler
+    /// for that path.</summary>
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class ApiAttribute : Attribute
     {
         public readonly string Path;
         public bool Auth = true;
+        public bool Fallback;
         public ApiAttribute(string path) { Path = path; }
     }
 
@@ -86,8 +89,13 @@ namespace GameServer
         {
             foreach (MethodInfo m in typeof(StandInServer).GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
                 var api = m.GetCustomAttribute<ApiAttribute>();
-                if (api != null) m_Handlers.Add(api.Path, (m, api.Auth));
+                if (api != null && !api.Fallback) m_Handlers.Add(api.Path, (m, api.Auth));
             }
+            foreach (MethodInfo m in typeof(StandInServer).GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
+                var api = m.GetCustomAttribute<ApiAttribute>();
+                if (api != null && api.Fallback) m_Handlers.TryAdd(api.Path, (m, api.Auth));
+            }
+            LoadState();
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -117,6 +125,7 @@ namespace GameServer
                     using (var reader = new System.IO.StreamReader(context.Request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
                     lock (m_Lock) {
                         object answer = Answer(path, context.Request.Headers["Authorization"], body);
+                        SaveState();
                         if (answer is byte[] raw) { bytes = raw; type = "application/octet-stream"; }
                         else bytes = Encoding.UTF8.GetBytes(answer.ToString());
                     }
@@ -149,7 +158,10 @@ namespace GameServer
                 handler = default;
                 foreach (var h in m_Handlers)   // a handler for a folder ("/res/") answers every path under it
                     if (h.Key.EndsWith("/") && path.StartsWith(h.Key)) { handler = h.Value; break; }
-                if (handler.method == null) throw new ApiError("NOT_FOUND", 404);
+                if (handler.method == null) {
+                    Console.Error.WriteLine("stand-in server: no handler for " + path);
+                    throw new ApiError("NOT_FOUND", 404);
+                }
             }
             var request = new Request { Path = path, Body = new JsonObject() };
             if (!string.IsNullOrEmpty(body)) {
