@@ -6,7 +6,7 @@ using Galvarex.Game;
 using Galvarex.MD;
 using Galvarex.Network;
 using GameServer;
-using SelbeDex.Json;
+using SelbeDex;
 using UnityEngine;
 using Xunit;
 
@@ -21,8 +21,9 @@ namespace Galvarex.Tests.Growth
 	{
 		public readonly StandInServer Server = new StandInServer();
 		public readonly Account Account;
-		private GameObject m_Network;
 		private readonly string m_OldServer = Environment.GetEnvironmentVariable("GALVAREX_SERVER");
+		private readonly string m_OldRoot = Environment.GetEnvironmentVariable("GALVAREX_DATA");
+		private readonly string m_Root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "gx-growth-" + Guid.NewGuid().ToString("N"));
 		private readonly DateTime m_Start = new DateTime(2030, 1, 1, 12, 0, 0);
 
 		/// <summary>A character of the tests: three-star rarity, its growth rows, a rotation skill and a voice pack
@@ -41,6 +42,7 @@ namespace Galvarex.Tests.Growth
 
 		public GrowthSession()
 		{
+			Environment.SetEnvironmentVariable("GALVAREX_DATA", m_Root);
 			Engine.Reset();
 			Environment.SetEnvironmentVariable("GALVAREX_SERVER", Server.Url);
 			Server.Now = () => m_Start.AddSeconds(Time.time);
@@ -48,22 +50,26 @@ namespace Galvarex.Tests.Growth
 				string[] parts = row.Split('|', 2);
 				Server.Master.Rows(parts[0]).Add(System.Text.Json.Nodes.JsonNode.Parse(parts[1]));
 			}
+			// the GameManager scene's residents (network, dialogs), and the game's tables from the server's master data
+			CAssetBundleMgr.CloseAll(true, true);
+			Engine.RegisterScene("GameManager", typeof(CGameManager));
+			UnityEngine.SceneManagement.SceneManager.LoadScene("GameManager");
+			Engine.Frame();
+			Engine.Frame();
+			CFile.MakeDirectory(CFile.EAccessType.Persisten, CGameDefine.SAVE_DATA_DIRECTORY);
+			CFile.MakeDirectory(CFile.EAccessType.Persisten, CMasterData.MASTER_SAVE_DIRECTORY);
 			foreach (string file in Server.Master.Files)
 				CMasterData.ReLoad(file, SelbeDex.CSecurity.Encry(Server.Master.Rows(file).ToJsonString()));
 
-			Account = new Account { PlayerId = "p-growth", AccessToken = "tok-growth", Coins = 100000 };
-			var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-			((Dictionary<string, Account>)typeof(StandInServer).GetField("m_AccountsByToken", flags).GetValue(Server))[Account.AccessToken] = Account;
-			WebRequest.ResetDateline();
-			WebRequest.mAccessToken = Account.AccessToken;
-			WebRequest.mExpiredTime = DateTime.MaxValue;
-			m_Network = new GameObject("Network");
-			m_Network.AddComponent<CNetworkRequest>();
-			// the game's dialogs, where its network errors are shown, as the GameManager scene holds them
-			Engine.RegisterScene("GrowthDialogs", typeof(CDialogMgr));
-			UnityEngine.SceneManagement.SceneManager.LoadScene("GrowthDialogs", UnityEngine.SceneManagement.LoadSceneMode.Additive);
-			Engine.Frame();
-			Engine.Frame();
+			// signed in as the title does: the device registers and takes its access token, then signs up
+			var web = UnityEngine.Object.FindObjectOfType<WebRequest>();
+			web.Init(Server.Url, "growth_test");
+			var watch = System.Diagnostics.Stopwatch.StartNew();
+			while (!WebRequest.isInitDone && watch.ElapsedMilliseconds < 10000) { Engine.Frame(); System.Threading.Thread.Sleep(1); }
+			Assert.False(WebRequest.isInitError);
+			Assert.Equal("", Run(CNetworkRequest.ReqApiSignUp()));
+			Account = Server.Accounts[Server.Accounts.Count - 1];
+			Account.Coins = 100000;
 		}
 
 		/// <summary>A character record of the account, derived from its exp as the server keeps it.</summary>
@@ -90,16 +96,8 @@ namespace Galvarex.Tests.Growth
 			return f;
 		}
 
-		/// <summary>The player's state read into the game, as /api/player/gets hands it on.</summary>
-		public void ToGame()
-		{
-			CGameWork.m_PlayerData.m_Coins = Account.Coins;
-			CCharacters.Set(JsonNode.Parse(new JsonArray(new List<JsonObject>(Account.Characters.Values).ConvertAll(c => (System.Text.Json.Nodes.JsonNode)c.DeepClone()).ToArray()).ToJsonString()));
-			CFragments.Set(JsonNode.Parse(new JsonArray(new List<JsonObject>(Account.Fragments.Values).ConvertAll(c => (System.Text.Json.Nodes.JsonNode)c.DeepClone()).ToArray()).ToJsonString()));
-			CGameWork.m_PossessionItems.Clear();
-			foreach (var kv in Account.Items)
-				CGameWork.m_PossessionItems.Add(new CPossessionItem { m_Data = DItemSetting.GetData(kv.Key), m_Count = kv.Value });
-		}
+		/// <summary>The player's state read into the game: /api/player/gets.</summary>
+		public void ToGame() { Assert.Equal("", Run(CNetworkRequest.ReqApiPlayerGets())); }
 
 		public long GameItem(string id)
 		{
@@ -124,24 +122,17 @@ namespace Galvarex.Tests.Growth
 		}
 
 		/// <summary>Runs a request the server refuses, until the game shows its error dialog (the network_info row of
-		/// the code). Returns the code and the dialog's text; the dialog is closed and the network manager started
-		/// anew, as the refused request holds the queue until the dialog is answered.</summary>
+		/// the code), whose OK the player taps. Returns the code and the dialog's text.</summary>
 		public string Refused(CNetworkRequest.STACK_WEBREQ req, out string message)
 		{
+			const string ok = "GameManager/Dialog/Dialog/window/Btn/button_ok";
 			var watch = System.Diagnostics.Stopwatch.StartNew();
-			while (!CDialogMgr.IsOpen() && watch.ElapsedMilliseconds < 10000) {
-				Engine.Frame();
-				System.Threading.Thread.Sleep(1);
-			}
-			Assert.True(CDialogMgr.IsOpen(), "no error dialog");
+			while (Program.Find(ok) == null && watch.ElapsedMilliseconds < 10000) { Engine.Frame(); System.Threading.Thread.Sleep(1); }
 			string code = CNetworkRequest.errorCode;
-			message = DNetworkInfo.GetData(code)?.m_sInfoMessage;
-			CDialogMgr.Close();
-			UnityEngine.Object.Destroy(m_Network);
-			Engine.Frame();
-			m_Network = new GameObject("Network");
-			m_Network.AddComponent<CNetworkRequest>();
-			Engine.Frame();
+			message = Program.Find("GameManager/Dialog/Dialog/window/Scroll View/Viewport/Content/Text_details")?.GetComponent<TMPro.TextMeshProUGUI>().text;
+			Assert.True(UnityEngine.EventSystems.HostInput.Click(Program.Find(ok)), "no error dialog");
+			Run(req);
+			Assert.False(CDialogMgr.IsOpen());
 			return code;
 		}
 
@@ -156,10 +147,10 @@ namespace Galvarex.Tests.Growth
 
 		public void Dispose()
 		{
-			UnityEngine.Object.Destroy(m_Network);
-			Engine.Frame();
 			Engine.Reset();
 			Environment.SetEnvironmentVariable("GALVAREX_SERVER", m_OldServer);
+			Environment.SetEnvironmentVariable("GALVAREX_DATA", m_OldRoot);
+			try { System.IO.Directory.Delete(m_Root, true); } catch (System.IO.IOException) { }
 			Server.Dispose();
 		}
 	}
