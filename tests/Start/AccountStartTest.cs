@@ -18,7 +18,7 @@ namespace Galvarex.Tests.Start
 			foreach (string r in roots) try { Directory.Delete(r, true); } catch (IOException) { }
 		}
 
-		/// <summary>A refused word in the name: the server's refusal shows in the game's dialog and sends it back to
+		/// <summary>A name of spaces only: the game's own check keeps it from being sent. A refused word in the name: the server's refusal shows in the game's dialog and sends it back to
 		/// Title; the next start asks the name again; a good name signs up, the tutorial is skipped, the master data
 		/// and assets are downloaded and the login bonus shows over Home.</summary>
 		[Fact]
@@ -31,6 +31,10 @@ namespace Galvarex.Tests.Start
 					run.Click(GameRun.StartButton);
 					run.Click(GameRun.Terms + "Btn_Agreement/button_agreement");
 					run.Click(GameRun.Terms + "Btn/button_ok");
+					// only spaces: the game's own check keeps OK from sending it
+					run.Type(GameRun.NameWindow + "Object/Window_HeroName/Input_Field", "\u3000 ");
+					run.Click(GameRun.NameWindow + "Object/Window_HeroName/button_OK");
+					Assert.Equal(0, Count(server, "/api/player/sets"));
 					run.Type(GameRun.NameWindow + "Object/Window_HeroName/Input_Field", "my badword");
 					run.Click(GameRun.NameWindow + "Object/Window_HeroName/button_OK");
 					Assert.Contains("GHR.WORD.NG", run.Text("GameManager/Dialog/Dialog/window/Scroll View/Viewport/Content/Text_details"));
