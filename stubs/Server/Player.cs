@@ -95,7 +95,7 @@ namespace GameServer
                 ["next_login_bonus_days"] = a.LoginTotalDays + 1,
                 ["fragm_max"] = Const("player_fragment_possession_max"),
                 ["fragm_over_max"] = Const("player_fragment_possession_overflow_max"),
-                ["paid_stones"] = 0,
+                ["paid_stones"] = a.PaidStones,   // granted only by a test's own call (Store.cs)
                 ["extra_stones"] = a.ExtraStones,
                 ["game_stones"] = a.GameStones,
                 ["coins"] = a.Coins,

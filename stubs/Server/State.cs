@@ -17,6 +17,9 @@ namespace GameServer
         /// <summary>The file the accounts are kept in; null: memory only.</summary>
         public string StateFile;
 
+        /// <summary>Fields of the area files' own record classes (e.g. a search run) are written too.</summary>
+        static readonly JsonSerializerOptions StateJson = new JsonSerializerOptions { IncludeFields = true };
+
         static readonly FieldInfo[] AccountFields =
             typeof(Account).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
 
@@ -31,7 +34,7 @@ namespace GameServer
             foreach (JsonNode node in JsonNode.Parse(File.ReadAllText(StateFile)).AsArray()) {
                 var a = new Account();
                 foreach (FieldInfo f in AccountFields)
-                    if (node[f.Name] != null) f.SetValue(a, node[f.Name].Deserialize(f.FieldType));
+                    if (node[f.Name] != null) f.SetValue(a, node[f.Name].Deserialize(f.FieldType, StateJson));
                 m_Accounts.Add(a);
                 foreach (string d in a.Devices) m_AccountsByDevice[d] = a;
                 if (a.AccessToken != null) m_AccountsByToken[a.AccessToken] = a;
@@ -45,7 +48,7 @@ namespace GameServer
             var list = new JsonArray();
             foreach (Account a in m_Accounts) {
                 var o = new JsonObject();
-                foreach (FieldInfo f in AccountFields) o[f.Name] = JsonSerializer.SerializeToNode(f.GetValue(a), f.FieldType);
+                foreach (FieldInfo f in AccountFields) o[f.Name] = JsonSerializer.SerializeToNode(f.GetValue(a), f.FieldType, StateJson);
                 list.Add(o);
             }
             File.WriteAllText(StateFile + ".new", list.ToJsonString());
