@@ -18,7 +18,14 @@ namespace UnityEngine
         public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
         public Transform root { get { var t = this; while (t.m_parent != null) t = t.m_parent; return t; } }
         public int childCount { get { return m_children.Count; } }
-        public Transform GetChild(int index) { return m_children[index]; }
+        // Under scene content, an index past the children makes blank children up to it: a prefab's rows (the
+        // template a list clones, the day slots of a page) are there in Unity.
+        public Transform GetChild(int index)
+        {
+            while (index >= m_children.Count && index >= 0 && gameObject.m_sceneContent && !m_destroyed)
+                Engine.BlankPath(this, "(row " + m_children.Count + ")", true);
+            return m_children[index];
+        }
         public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
 
         public virtual Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; hasChanged = true; } }
@@ -156,6 +163,7 @@ namespace UnityEngine
         {
             int end = n.Length, i = end;
             while (i > 0 && char.IsDigit(n[i - 1])) i--;
+            for (int k = 0; k < i; k++) if (char.IsDigit(n[k])) return false;   // a size (Icon_Item_160x160), not a run
             return i < end && int.TryParse(n.Substring(i), out int num) && num > 99;
         }
         [System.Obsolete] public Transform FindChild(string n) { return Find(n); }
