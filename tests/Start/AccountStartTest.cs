@@ -20,7 +20,7 @@ namespace Galvarex.Tests.Start
 
 		/// <summary>A name of spaces only: the game's own check keeps it from being sent. A refused word in the name: the server's refusal shows in the game's dialog and sends it back to
 		/// Title; the next start asks the name again; a good name signs up, the tutorial is skipped, the master data
-		/// and assets are downloaded and the login bonus shows over Home.</summary>
+		/// and assets are downloaded, the day's login bonus is given and Home shows the new player's stones.</summary>
 		[Fact]
 		public void NewPlayer_RefusedNameThenSignedUp_ReachesHome()
 		{
@@ -45,6 +45,15 @@ namespace Galvarex.Tests.Start
 					run.Click(GameRun.StartButton);
 					run.Name("Alice");
 					run.Until("LoginBonus");
+					// the day's bonus: the page, then the reward, then Home
+					run.Click("LoginBonus/mCanvasBase/TouchScreen");
+					run.Frames(90);
+					run.Click("LoginBonus/mCanvasBase/TouchScreen");
+					const string reward = "LoginBonus/mCanvasDialog/SafeArea/Window_Dialog_Total_Bonus_Confirm/window/";
+					Assert.Equal("×1", run.Text(reward + "Base/Scroll View/Viewport/Content/(row 0)/Base/Text_Reward_Name/Num_Count"));
+					run.Click(reward + "Btn/button_ok");
+					run.Until("HomeTop");
+					Assert.Equal("300", run.Text("Home/m_PlayerSafeArea/Window_MyData/BillingStone/Text_BillingStone"));
 				}
 				Account a = server.Accounts.Single();
 				Assert.Equal("Alice", a.Name);
