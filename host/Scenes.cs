@@ -31,6 +31,10 @@ public static class Scenes
         { "HomeSupport",          "Galvarex.Home.CHomeSupport" },
         { "HomeSupportSet",       "Galvarex.Home.CHomeSupportSet" },
         { "HomeSupportSetName",   "Galvarex.Home.CHomeSupportSetName" },
+        { "HomeWorldMap",         "Galvarex.Home.CHomeWorld" },
+        { "HeroFragment",         "Galvarex.Home.CHomeHeroFragment" },
+        { "GameSetting",          "Galvarex.Home.CHomeGameSetting" },
+        { "Information",          "Galvarex.Home.CInformation" },
         { "HomePreparation",      "Galvarex.Home.CHomePreparation" },
         { "HomeIllustTask",       "Galvarex.Home.CHomeIllust" },
         { "HomeDiagramTask",      "Galvarex.Home.CHomeDiagram" },
@@ -70,8 +74,8 @@ public static class Scenes
         { "Adv",                  "Galvarex.Adv.CAdv" },
         { "AdvAfterResult",       "Galvarex.Adv.CAdvAfterResult" },
         { "ContinueStart",        "Galvarex.Adv.CContinueStart" },
-        // HomeWorldMap, GameSetting, HeroFragment and Information (CHomeMode.m_ModeInfo) have no root
-        // class in the code: they load as blank roots.
+        // Information's root is CInformation, the plainest root written for it: no class of the code
+        // lists the notices.
     };
 
     /// <summary>Registers every scene; returns the scenes whose class is not in the build.</summary>

@@ -1,0 +1,133 @@
+// Stand-in for the game's server (see StandInServer.cs): the present box (/api/present/list, /api/present/receive)
+// and the granting of reward groups (item_reward_group.json -> item_reward.json) that presents, missions and serial
+// codes share. The real server's delivery rules are not known: the plainest rule the game's display implies is taken.
+//  - Login bonus rewards are delivered to the present box (the LoginBonus screen only shows them): on each present
+//    list, the login_bonus_normal rows for the days the account has logged in (at least the first) that were not yet
+//    sent are added, one present per reward row of their groups.
+//  - Serial code rewards are delivered to the present box too (SerialCodeReceiveDlg offers the box as the next step).
+//  - A present received goes to the possessions and to the history; none is rejected (no possession limit is kept).
+using System;
+using System.Collections.Generic;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+    public sealed partial class Account
+    {
+        /// <summary>Presents not yet received, in the form /api/present/list answers them.</summary>
+        public readonly List<JsonObject> Presents = new List<JsonObject>();
+        /// <summary>Presents received (present_history).</summary>
+        public readonly List<JsonObject> PresentHistory = new List<JsonObject>();
+        /// <summary>Login bonus days already sent to the present box.</summary>
+        public int LoginBonusDaysSent;
+        long m_NextPresent;
+        public string NewPresentId() { return PlayerId + "-present-" + (++m_NextPresent); }
+    }
+
+    public sealed partial class StandInServer
+    {
+        /// <summary>The constant rewards of a reward group (rate 100%, min == max), as (item_reward row, count).</summary>
+        List<(JsonObject reward, long count)> Rewards(string groupId)
+        {
+            var list = new List<(JsonObject, long)>();
+            JsonObject group = Master.Row("item_reward_group.json", "id", groupId);
+            if (group == null || !(group["rwd_table"] is JsonArray table)) return list;
+            foreach (JsonNode n in table) {
+                if (!(n is JsonObject e)) continue;
+                long min = Num(e, "min"), max = Num(e, "max");
+                if (Num(e, "rate") != 10000 || min != max) continue;
+                JsonObject reward = Master.Row("item_reward.json", "id", Str(e, "rwd"));
+                if (reward != null) list.Add((reward, min));
+            }
+            return list;
+        }
+
+        static string Str(JsonObject o, string key) { return o[key] == null ? "" : o[key].ToString(); }
+        static long Num(JsonObject o, string key) { long v; return o[key] != null && long.TryParse(o[key].ToString(), out v) ? v : 0; }
+
+        /// <summary>The present kind and id of an item_reward row, as CPresentBox's Present reads them; null for a
+        /// kind the stand-in does not grant (characters and fragments are the character and fragment areas' forms).</summary>
+        static (string kind, string id)? PresentKind(JsonObject reward)
+        {
+            if (Str(reward, "item_id") != "") return ("item", Str(reward, "item_id"));
+            if (Str(reward, "illusion_stone_id") != "") return ("stone", Str(reward, "illusion_stone_id"));
+            return null;
+        }
+
+        /// <summary>Gives one reward to the account's possessions: items by id, illusion stones as free stones.</summary>
+        void Grant(Account a, string kind, string id, long count)
+        {
+            if (kind == "stone") a.GameStones += (int)count;
+            else a.AddItem(id, count);
+        }
+
+        /// <summary>Sends a reward group's rewards to the account's present box, with the description shown.</summary>
+        void SendPresents(Account a, string groupId, string description)
+        {
+            foreach (var (reward, count) in Rewards(groupId)) {
+                var kind = PresentKind(reward);
+                if (kind == null) continue;
+                a.Presents.Add(new JsonObject {
+                    ["possession_id"] = a.NewPresentId(),
+                    ["present_kind"] = kind.Value.kind,
+                    ["present_id"] = kind.Value.id,
+                    ["present_num"] = count,
+                    ["description"] = description,
+                    ["start_str"] = Now().ToString("yyyy-MM-dd HH:mm:ss"),
+                    ["end_str"] = "",
+                });
+            }
+        }
+
+        /// <summary>Login bonus rewards not yet sent, one login_bonus_normal row a day.</summary>
+        void SendLoginBonus(Account a)
+        {
+            JsonArray days = Master.Rows("login_bonus_normal.json");
+            int upTo = Math.Min(days.Count, Math.Max(1, a.LoginTotalDays));
+            for (; a.LoginBonusDaysSent < upTo; a.LoginBonusDaysSent++) {
+                if (!(days[a.LoginBonusDaysSent] is JsonObject day) || !(day["rwd_gr_id_table"] is JsonArray groups)) continue;
+                foreach (JsonNode g in groups) {
+                    JsonObject group = Master.Row("item_reward_group.json", "id", g.ToString());
+                    SendPresents(a, g.ToString(), group == null ? "" : Str(group, "name"));
+                }
+            }
+        }
+
+        JsonObject PresentAnswer(Account a)
+        {
+            var box = new JsonArray();
+            foreach (JsonObject p in a.Presents) box.Add(p.DeepClone());
+            var history = new JsonArray();
+            foreach (JsonObject p in a.PresentHistory) history.Add(p.DeepClone());
+            return new JsonObject { ["present_box"] = box, ["present_history"] = history };
+        }
+
+        [Api("/api/present/list")]
+        object PresentList(Request r)
+        {
+            SendLoginBonus(r.Account);
+            return PresentAnswer(r.Account);
+        }
+
+        /// <summary>Receives the presents named by possession_id: each goes to the possessions and the history.</summary>
+        [Api("/api/present/receive")]
+        object PresentReceive(Request r)
+        {
+            Account a = r.Account;
+            var received = new JsonArray();
+            foreach (string id in r.Strs("possession_id")) {
+                JsonObject p = a.Presents.Find(x => Str(x, "possession_id") == id);
+                if (p == null) continue;
+                a.Presents.Remove(p);
+                Grant(a, Str(p, "present_kind"), Str(p, "present_id"), Num(p, "present_num"));
+                p["received_str"] = Now().ToString("yyyy-MM-dd HH:mm:ss");
+                a.PresentHistory.Add(p);
+                received.Add(p.DeepClone());
+            }
+            JsonObject answer = PresentAnswer(a);
+            answer["received_present"] = received;
+            answer["rejected_present"] = new JsonArray();
+            return answer;
+        }
+    }
+}
