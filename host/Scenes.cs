@@ -74,6 +74,8 @@ public static class Scenes
         { "Adv",                  "Galvarex.Adv.CAdv" },
         { "AdvAfterResult",       "Galvarex.Adv.CAdvAfterResult" },
         { "ContinueStart",        "Galvarex.Adv.CContinueStart" },
+        { "BustupPositioningTest", "BustupPositioningTest" },                  // a developers' scene of its own
+        { "Adv_ScriptTester",     "Galvarex.AdvTester.CAdvScriptTester" },   // a prefab, loaded by CAdv.EnableScriptTester
         // Information's root is CInformation, the plainest root written for it: no class of the code
         // lists the notices.
     };

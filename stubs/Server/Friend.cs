@@ -19,12 +19,6 @@ namespace GameServer
 
     public sealed partial class StandInServer
     {
-        Account AccountByShortId(long id)
-        {
-            foreach (Account a in Accounts) if (a.ShortId == id) return a;
-            return null;
-        }
-
         /// <summary>The friend limit of a player: hero_rank.json's frnd_reg_num for the rank, else 20.</summary>
         int FriendMax(Account a)
         {

@@ -1,9 +1,10 @@
 // Stand-in for the game's server (see StandInServer.cs): the present box (/api/present/list, /api/present/receive)
 // and the granting of reward groups (item_reward_group.json -> item_reward.json) that presents, missions and serial
 // codes share. The real server's delivery rules are not known: the plainest rule the game's display implies is taken.
-//  - Login bonus rewards are delivered to the present box (the LoginBonus screen only shows them): on each present
-//    list, the login_bonus_normal rows for the days the account has logged in (at least the first) that were not yet
-//    sent are added, one present per reward row of their groups.
+//  - The total-login rewards are delivered to the present box: on each present list, each login_bonus_total row whose
+//    day count (interval) the account's total login days have reached, and that was not yet sent, adds one present per
+//    reward of its groups. (The daily login bonus, login_bonus_normal through login_bonus_group, is given straight to
+//    the possessions by LoginBonus.cs; no login_bonus_group row names login_bonus_total, so nothing is given twice.)
 //  - Serial code rewards are delivered to the present box too (SerialCodeReceiveDlg offers the box as the next step).
 //  - A present received goes to the possessions and to the history; none is rejected (no possession limit is kept).
 using System;
@@ -18,8 +19,8 @@ namespace GameServer
         public readonly List<JsonObject> Presents = new List<JsonObject>();
         /// <summary>Presents received (present_history).</summary>
         public readonly List<JsonObject> PresentHistory = new List<JsonObject>();
-        /// <summary>Login bonus days already sent to the present box.</summary>
-        public int LoginBonusDaysSent;
+        /// <summary>login_bonus_total rows already sent to the present box.</summary>
+        public readonly HashSet<string> LoginTotalSent = new HashSet<string>();
         long m_NextPresent;
         public string NewPresentId() { return PlayerId + "-present-" + (++m_NextPresent); }
     }
@@ -79,13 +80,12 @@ namespace GameServer
             }
         }
 
-        /// <summary>Login bonus rewards not yet sent, one login_bonus_normal row a day.</summary>
-        void SendLoginBonus(Account a)
+        /// <summary>Total-login rewards reached and not yet sent (login_bonus_total: interval = total login days).</summary>
+        void SendLoginTotal(Account a)
         {
-            JsonArray days = Master.Rows("login_bonus_normal.json");
-            int upTo = Math.Min(days.Count, Math.Max(1, a.LoginTotalDays));
-            for (; a.LoginBonusDaysSent < upTo; a.LoginBonusDaysSent++) {
-                if (!(days[a.LoginBonusDaysSent] is JsonObject day) || !(day["rwd_gr_id_table"] is JsonArray groups)) continue;
+            foreach (JsonNode n in Master.Rows("login_bonus_total.json")) {
+                if (!(n is JsonObject row) || Num(row, "interval") > a.LoginTotalDays || !a.LoginTotalSent.Add(Str(row, "id"))) continue;
+                if (!(row["rwd_gr_id_table"] is JsonArray groups)) continue;
                 foreach (JsonNode g in groups) {
                     JsonObject group = Master.Row("item_reward_group.json", "id", g.ToString());
                     SendPresents(a, g.ToString(), group == null ? "" : Str(group, "name"));
@@ -105,7 +105,7 @@ namespace GameServer
         [Api("/api/present/list")]
         object PresentList(Request r)
         {
-            SendLoginBonus(r.Account);
+            SendLoginTotal(r.Account);
             return PresentAnswer(r.Account);
         }
 
