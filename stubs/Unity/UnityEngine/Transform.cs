@@ -18,7 +18,14 @@ namespace UnityEngine
         public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
         public Transform root { get { var t = this; while (t.m_parent != null) t = t.m_parent; return t; } }
         public int childCount { get { return m_children.Count; } }
-        public Transform GetChild(int index) { return m_children[index]; }
+        // A prefab's children are also reached by position (a list's empty-message and row template at 0 and 1): under
+        // scene content, a missing position is made blank, as Find makes a missing name blank.
+        public Transform GetChild(int index)
+        {
+            while (index >= m_children.Count && index >= 0 && gameObject.m_sceneContent && !m_destroyed)
+                Engine.BlankPath(this, "Child" + m_children.Count, true);
+            return m_children[index];
+        }
         public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
 
         public virtual Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; hasChanged = true; } }
@@ -147,8 +154,20 @@ namespace UnityEngine
         public Transform Find(string n)
         {
             var t = FindPath(n);
-            if (t == null && gameObject.m_sceneContent && !m_destroyed && !PastNumberedRun(n)) t = Engine.BlankPath(this, n, true);
-            return t;
+            if (t != null || m_destroyed || PastNumberedRun(n)) return t;
+            if (gameObject.m_sceneContent) return Engine.BlankPath(this, n, true);
+            // from an object the code made, a path that runs into scene content (a prefab instantiated under it) is made
+            // blank from there on
+            var parts = n.Split('/');
+            var from = this;
+            int i = 0;
+            for (; i < parts.Length; i++) {
+                var next = parts[i].Length == 0 ? from : from.FindPath(parts[i]);
+                if (next == null) break;
+                from = next;
+            }
+            if (from == this || !from.gameObject.m_sceneContent) return null;
+            return Engine.BlankPath(from, string.Join("/", parts, i, parts.Length - i), true);
         }
         // A prefab holds a finite run of numbered objects (Break01, Break02, ...): code that probes Find("Break{n}") until it
         // gets null (CBtlUiEnemyUI.Start) would never stop, so a missing name numbered past 99 is not made blank.
@@ -156,6 +175,8 @@ namespace UnityEngine
         {
             int end = n.Length, i = end;
             while (i > 0 && char.IsDigit(n[i - 1])) i--;
+            // a size (Icon_Item_160x160) is not a number in a run
+            if (i > 1 && n[i - 1] == 'x' && char.IsDigit(n[i - 2])) return false;
             return i < end && int.TryParse(n.Substring(i), out int num) && num > 99;
         }
         [System.Obsolete] public Transform FindChild(string n) { return Find(n); }
