@@ -65,7 +65,7 @@ namespace Galvarex.Home
 				yield break;
 			}
 
-			Transform content = transform.Find("Base/Scroll View/Viewport/Content");
+			Transform content = transform.Find("Base/List");
 			JsonNode list = m_Response["info_list"];
 			for (int i = 0; i < list.Count; i++)
 			{
