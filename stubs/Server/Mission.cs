@@ -6,7 +6,7 @@
 // by the entry's type:
 //   login_days: days logged in; hero_rank: the player's rank; character_count: characters held;
 //   present_received: presents received.
-// Progress stops at total_point. A mission is released when its group is; a group without a release condition is.
+// Progress stops at total_point. A mission whose id's md5 came by /api/condition/connect is cleared (HomeStart.cs). A mission is released when its group is; a group without a release condition is.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -38,6 +38,8 @@ namespace GameServer
         /// <summary>(all, progress) of a mission's clear condition.</summary>
         (long all, long progress) MissionProgress(Account a, JsonObject mission)
         {
+            // a mission the game clears itself by sending the md5 of its id (/api/condition/connect, DeviceRegister)
+            if (a.ConnectHashes.Contains(Md5(System.Text.Encoding.ASCII.GetBytes(Str(mission, "id"))))) return (1, 1);
             JsonObject cond = Master.Row("mission_condition.json", "id", Str(mission, "mis_clr_cond"));
             if (cond == null) return (0, 0);
             long all = Num(cond, "total_point"), progress = 0;
