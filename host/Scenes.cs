@@ -80,6 +80,11 @@ public static class Scenes
         // lists the notices.
     };
 
+    // Scenes whose script looks for its scene's other root objects by name (Scene.GetRootGameObjects): those roots.
+    static readonly string[][] Roots = {
+        new[] { "PlayerProfile",        "Canvas", "Canvas_Dialog" },
+    };
+
     /// <summary>Registers every scene; returns the scenes whose class is not in the build.</summary>
     public static List<string> Register()
     {
@@ -90,6 +95,7 @@ public static class Scenes
             if (type == null) { missing.Add(List[i, 0] + " (" + List[i, 1] + ")"); continue; }
             Engine.RegisterScene(List[i, 0], type);
         }
+        foreach (string[] roots in Roots) Engine.RegisterSceneRoots(roots[0], roots[1..]);
         return missing;
     }
 }

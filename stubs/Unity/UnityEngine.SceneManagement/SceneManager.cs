@@ -203,8 +203,9 @@ namespace UnityEngine.SceneManagement
             if (mode == LoadSceneMode.Single || !s_active.isLoaded) { var old = s_active; s_active = scene; activeSceneChanged?.Invoke(old, scene); }
             var saved = s_active; s_active = scene;
             var root = new GameObject(name, Engine.s_blankTransform);
-            s_active = saved;
             root.m_sceneContent = true;
+            foreach (var other in Engine.SceneRoots(name)) new GameObject(other, Engine.s_blankTransform).m_sceneContent = true;
+            s_active = saved;
             Time.LevelLoaded();
             if (Engine.TryGetSceneComponent(name, out var type)) Engine.AddComponent(root, type, true);
             else Debug.LogWarning("Scene '" + name + "' has no registered root component: it is loaded blank.");

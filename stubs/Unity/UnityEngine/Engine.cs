@@ -28,6 +28,11 @@ namespace UnityEngine
         static readonly Dictionary<string, Type> s_sceneRegistry = new Dictionary<string, Type>();
         public static void RegisterScene(string sceneName, Type rootComponent) { s_sceneRegistry[sceneName] = rootComponent; }
         internal static bool TryGetSceneComponent(string sceneName, out Type type) { return s_sceneRegistry.TryGetValue(sceneName, out type) && type != null; }
+        // A scene's other root objects that its script looks up among the scene's roots (Scene.GetRootGameObjects, by
+        // name): made blank beside the registered root when the scene loads.
+        static readonly Dictionary<string, string[]> s_sceneRoots = new Dictionary<string, string[]>();
+        public static void RegisterSceneRoots(string sceneName, params string[] roots) { s_sceneRoots[sceneName] = roots; }
+        internal static string[] SceneRoots(string sceneName) { return s_sceneRoots.TryGetValue(sceneName, out var r) ? r : Array.Empty<string>(); }
         internal static IEnumerable<string> RegisteredScenes => s_sceneRegistry.Keys;
 
         public static event Action Ticking;
