@@ -54,13 +54,12 @@ namespace Galvarex.Tests.Gacha
 			Engine.Frame();
 		}
 
-		/// <summary>An account with an access token, as the stand-in's sign-up leaves one.</summary>
+		/// <summary>A new account with its access token, made as the stand-in's device register and token paths make them.</summary>
 		private static Account SignIn( StandInServer i_Server )
 		{
 			var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-			var account = new Account { PlayerId = "p-test", AccessToken = "tok-test" };
-			( (List<Account>)typeof( StandInServer ).GetField( "m_Accounts", flags ).GetValue( i_Server ) ).Add( account );
-			( (Dictionary<string, Account>)typeof( StandInServer ).GetField( "m_AccountsByToken", flags ).GetValue( i_Server ) )[account.AccessToken] = account;
+			var account = (Account)typeof( StandInServer ).GetMethod( "NewAccount", flags ).Invoke( i_Server, null );
+			typeof( StandInServer ).GetMethod( "NewToken", flags ).Invoke( i_Server, new object[] { account } );
 			return account;
 		}
 
@@ -104,6 +103,8 @@ namespace Galvarex.Tests.Gacha
 			Server.Dispose();
 			Environment.SetEnvironmentVariable( "GALVAREX_SERVER", m_OldServer );
 			Engine.Reset();
+			// Bundles the managers opened are closed, as a later test expects none open.
+			SelbeDex.CAssetBundleMgr.CloseAll( true, true );
 		}
 	}
 }
