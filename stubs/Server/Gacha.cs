@@ -343,26 +343,29 @@ namespace GameServer
             return null;
         }
 
-        /// <summary>A character newly held, at level 1, in the form CCharacters.CParameter reads.</summary>
+        /// <summary>A character newly held, at no exp, in the form CCharacters.CParameter reads (its level, caps and stats
+        /// as the character area's Growth.Derive works them out).</summary>
         JsonObject GachaNewCharacter(Account a, string characterId)
         {
             string pid = a.NewPossessionId();
             var c = new JsonObject {
                 ["player_id"] = a.PlayerId, ["possession_id"] = pid, ["character_id"] = characterId, ["heroine"] = 0,
-                ["exp"] = 0, ["obtain"] = 1, ["lv"] = 1, ["lv_max"] = 1, ["book_datetime"] = Now().ToString("yyyy-MM-dd HH:mm:ss"),
+                ["exp"] = 0, ["obtain"] = 1, ["rebuild"] = 0, ["ex_lv"] = 0, ["book_datetime"] = Now().ToString("yyyy-MM-dd HH:mm:ss"),
             };
+            Growth.Derive(Master, c);
             a.Characters[pid] = c;
             return c;
         }
 
-        /// <summary>A fragment newly held, at level 1, in the form CFragments.CParameter reads.</summary>
+        /// <summary>A fragment newly held, at no exp, in the form CFragments.CParameter reads (FragmentDerive).</summary>
         JsonObject GachaNewFragment(Account a, string fragmentId)
         {
             string pid = a.NewPossessionId();
             var f = new JsonObject {
                 ["possession_id"] = pid, ["fragm_id"] = fragmentId, ["fragm_date"] = Now().ToString("yyyy-MM-dd HH:mm:ss"),
-                ["fragm_lv"] = 1, ["fragm_lvmax"] = 1, ["fragm_exp"] = 0,
+                ["fragm_exp"] = 0, ["fragm_release"] = 0,
             };
+            FragmentDerive(f);
             a.Fragments[pid] = f;
             return f;
         }
