@@ -17,6 +17,9 @@ namespace UnityEngine.EventSystems {
 			data.pointerCurrentRaycast = new RaycastResult { gameObject = go, screenPosition = data.position };
 
 			MoveHover(go, data);
+			// the mouse button itself goes down and up this frame, as a real click's does (Input.GetMouseButtonDown(0))
+			Input.HostDown(KeyCode.Mouse0);
+			Input.HostUp(KeyCode.Mouse0);
 
 			// pointer down: the selection is dropped unless go selects; the first down handler up the parents is pressed
 			data.eligibleForClick = true;

@@ -18,7 +18,14 @@ namespace UnityEngine
         public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
         public Transform root { get { var t = this; while (t.m_parent != null) t = t.m_parent; return t; } }
         public int childCount { get { return m_children.Count; } }
-        public Transform GetChild(int index) { return m_children[index]; }
+        // A prefab's children are also reached by position (a list's empty-message and row template at 0 and 1): under
+        // scene content, a missing position is made blank, as Find makes a missing name blank.
+        public Transform GetChild(int index)
+        {
+            while (index >= m_children.Count && index >= 0 && gameObject.m_sceneContent && !m_destroyed)
+                Engine.BlankPath(this, "Child" + m_children.Count, true);
+            return m_children[index];
+        }
         public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
 
         public virtual Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; hasChanged = true; } }
