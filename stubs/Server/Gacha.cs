@@ -351,7 +351,11 @@ namespace GameServer
             var c = new JsonObject {
                 ["player_id"] = a.PlayerId, ["possession_id"] = pid, ["character_id"] = characterId, ["heroine"] = 0,
                 ["exp"] = 0, ["obtain"] = 1, ["rebuild"] = 0, ["ex_lv"] = 0, ["book_datetime"] = Now().ToString("yyyy-MM-dd HH:mm:ss"),
+                ["intimacy"] = 0, ["int_exp"] = 0, ["as"] = new JsonArray(), ["ps"] = new JsonArray(),
             };
+            // its rotation skill (the character row's rs_id) at level 1
+            string rotation = Master.Row("character.json", "id", characterId)?["rs_id"]?.ToString() ?? "";
+            if (rotation != "") c["rs"] = new JsonObject { ["skill_group_id"] = rotation, ["lv"] = 1, ["enh"] = new JsonArray(0), ["skill_candidate"] = new JsonArray() };
             Growth.Derive(Master, c);
             a.Characters[pid] = c;
             return c;
@@ -363,7 +367,7 @@ namespace GameServer
             string pid = a.NewPossessionId();
             var f = new JsonObject {
                 ["possession_id"] = pid, ["fragm_id"] = fragmentId, ["fragm_date"] = Now().ToString("yyyy-MM-dd HH:mm:ss"),
-                ["fragm_exp"] = 0, ["fragm_release"] = 0,
+                ["fragm_exp"] = 0, ["fragm_release"] = 0, ["fs"] = new JsonArray(),
             };
             FragmentDerive(f);
             a.Fragments[pid] = f;

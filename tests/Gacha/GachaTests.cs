@@ -14,7 +14,7 @@ namespace Galvarex.Tests.Gacha
 		public void ListOddsAndDrawsOfOneAndTenSpendStonesAndAddThePrizes()
 		{
 			using var f = new StoreFixture();
-			f.Account.GameStones = 600;
+			f.Account.GameStones = 350;
 			f.Run( CNetworkRequest.ReqApiGachaList() );
 			// The normal gacha with its two buttons, and the step-up at its first step; the event's box is not listed here.
 			// (Two contents are listed twice over: the menu doubles a pair for its carousel.)
@@ -29,7 +29,7 @@ namespace Galvarex.Tests.Gacha
 
 			Assert.False( f.Run( CNetworkRequest.ReqApiGachaExec( "gg_normal", "gc_normal", 0, null ) ).isStatusError );
 			Assert.Single( CGachaSequence.mPrizes );
-			Assert.Equal( 550, f.Account.GameStones );
+			Assert.Equal( 300, f.Account.GameStones );
 
 			Assert.False( f.Run( CNetworkRequest.ReqApiGachaExec( "gg_normal", "gc_normal", 1, null ) ).isStatusError );
 			Assert.Equal( 10, CGachaSequence.mPrizes.Count );

@@ -25,7 +25,7 @@ namespace Galvarex.Tests.Gacha
 			"gacha_box_item.json", "item_setting.json", "item_rarity.json", "item_reward.json", "item_reward_group.json",
 			"shop_setting.json", "shop_product_group.json", "shop_buy_product_group.json", "shop_fifo_coin_product.json",
 			"shop_detail.json", "character.json", "character_setting.json", "character_rarity.json", "fragment.json",
-			"fragment_rarity.json", "character_exp.json", "character_growth_curve.json", "fragment_exp.json", "event.json", "event_mother.json", "network_info.json", "environment_parameter.json",
+			"fragment_rarity.json", "character_exp.json", "character_growth_curve.json", "fragment_exp.json", "event.json", "event_mother.json", "network_info.json", "environment_parameter.json", "item_illusion_stone.json",
 		};
 
 		/// <summary>Errors and exceptions logged while the fixture lives.</summary>
