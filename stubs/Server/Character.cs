@@ -131,10 +131,12 @@ namespace GameServer
 
     public sealed partial class StandInServer
     {
+        /// <summary>The player's character, its derived fields worked out anew (a record may come from another area).</summary>
         JsonObject OwnCharacter(Account a, string possessionId)
         {
             JsonObject ch;
             if (!a.Characters.TryGetValue(possessionId ?? "", out ch)) throw new ApiError("CHA_404");
+            Growth.Derive(Master, ch);
             return ch;
         }
 

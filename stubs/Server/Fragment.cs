@@ -44,6 +44,7 @@ namespace GameServer
         {
             JsonObject f;
             if (!a.Fragments.TryGetValue(possessionId ?? "", out f)) throw new ApiError("FRG_404");
+            FragmentDerive(f);
             return f;
         }
 

@@ -78,6 +78,22 @@ namespace Galvarex.Tests.Growth
 			Assert.Equal("", s.Run(CNetworkRequest.ReqApiCharacterVoiceRelease("chr901")));
 			Assert.Contains(CCharacterDetail.m_Param.m_lstVoiceRelease, v => v.m_strID == "vo_chr901_lv4" && v.m_bRelease);
 
+			// the released voice plays from its pack's cue sheet (downloaded: the stand-in's sheet with one 2 s cue)
+			string sound = System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, "Sound");
+			System.IO.Directory.CreateDirectory(sound);
+			System.IO.File.WriteAllBytes(System.IO.Path.Combine(sound, "chr901.acb"), new byte[0]);
+			System.IO.File.WriteAllBytes(System.IO.Path.Combine(sound, "chr901.awb"), new byte[0]);
+			System.IO.File.WriteAllText(System.IO.Path.Combine(sound, "chr901.acb.json"), "{\"cues\":[{\"name\":\"chr901_enh_01\",\"id\":0,\"length\":2000}]}");
+			var started = new List<string>();
+			System.Action<string, long, float> onStart = (cue, length, volume) => started.Add(cue);
+			CriAtomExPlayer.Started += onStart;
+			try {
+				Assert.NotEqual(-1, CGameVoice.PlayVoiceID_Direct(CCharacterDetail.m_Param.m_lstVoicePackID, "vo_chr901_lv4"));
+				UnityEngine.Engine.RunFrames(2);
+				Assert.Equal(new[] { "chr901_enh_01" }, started);
+			}
+			finally { CriAtomExPlayer.Started -= onStart; }
+
 			var result = new List<(string, string, bool)>();
 			Assert.Equal("", s.Run(CNetworkRequest.ReqApiConditionCharacter(new List<(string, string)> { ("chr901", "cond_chr901_lv4"), ("chr999", "") }, result)));
 			Assert.Equal(new[] { ("chr901", "cond_chr901_lv4", true), ("chr999", "", false) }, result);
