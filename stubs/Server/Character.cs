@@ -79,12 +79,13 @@ namespace GameServer
             }
             JsonObject curve = master.Row("character_growth_curve.json", "id", Str(data["growt_crv"])) ?? new JsonObject();
             JsonObject exCurve = master.Row("character_growth_curve.json", "id", Str(curve["exr_table"])) ?? new JsonObject();
-            double growth = At(curve["growth_curve_table"], level - 1) / 10000.0;
-            double ex = exLv > 0 ? At(exCurve["growth_curve_table"], level - 1) / 10000.0 : 0;
+            // in float, as the game works them out (CJsonNodeCtr.GetPercent, CParameter.CalcParam)
+            float growth = At(curve["growth_curve_table"], level - 1) / 10000.0f;
+            float ex = exLv > 0 ? At(exCurve["growth_curve_table"], level - 1) / 10000.0f : 0;
             string[] current = { "current_hp_max", "current_phy_atk", "current_phy_def", "current_spe_atk", "current_spe_def" };
             for (int i = 0; i < Stats.Length; i++) {
-                double max = Num(data[Stats[i] + "_max"]);
-                double exMax = Num(data["ex_" + Stats[i] + "_max"]);
+                float max = Num(data[Stats[i] + "_max"]);
+                float exMax = Num(data["ex_" + Stats[i] + "_max"]);
                 ch[current[i]] = (long)((exMax - max) * ex + max * growth);
             }
         }

@@ -128,5 +128,30 @@ namespace Galvarex.Tests.Growth
 			Assert.Equal(1, s.Account.Item("mat02010001"));
 			Assert.Equal(100000, s.Account.Coins);
 		}
+
+		[Fact]
+		public void TheEnhancementScreensOwnChecksAgreeWithTheServersRecords()
+		{
+			using var s = new GrowthSession();
+			s.AddCharacter("chr901", exp: 1000);   // level 5: the first cap
+			var ex = s.AddCharacter("chr901");
+			ex["rebuild"] = 4; ex["ex_lv"] = 1; ex["exp"] = 500000;
+			GameServer.Growth.Derive(s.Server.Master, ex);
+			s.Account.AddItem("mat04010001", 3);
+			s.ToGame();
+
+			bool chr, skill, rebuild, exRebuild;
+			CCharacterEnhancement.CheckEnhancement(out chr, out skill, out rebuild, out exRebuild);
+			Assert.False(chr);      // no exp material
+			Assert.True(rebuild);   // at the cap with the step's materials and coins
+			Assert.False(exRebuild);   // no ex material
+			foreach (var p in CEnhancementCharacters.GetList()) {
+				var record = s.Account.Characters[p.m_strPossessionID];
+				Assert.Equal((long)record["lv_max"], p.GetLevelLimit());
+				Assert.Equal((long)record["next_exp"], p.m_CParam.GetNextLevelExp());
+				p.CalcParam();
+				Assert.Equal(new[] { (long)record["current_hp_max"], (long)record["current_phy_atk"], (long)record["current_spe_def"] }, new long[] { p.m_Hp, p.m_PhyAtk, p.m_SpeDef });
+			}
+		}
 	}
 }

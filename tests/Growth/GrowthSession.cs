@@ -32,6 +32,8 @@ namespace Galvarex.Tests.Growth
 			"character.json|{\"id\":\"chr901\",\"kind_id\":\"\",\"chara_set_id_table\":[\"chr901_set\",\"chr901_set\",\"chr901_set\",\"chr901_set\",\"chr901_set\"],\"rarity_id\":\"chara_rarity_3\",\"type_id\":\"type_braver\",\"sex_id\":\"\",\"int_exp_id\":\"int_exp_1\",\"chara_exp_id\":\"chara_exp_1\",\"growt_crv\":\"growth_crv_1\",\"hp_max\":1000,\"phy_atk_max\":500,\"phy_def_max\":400,\"spe_atk_max\":300,\"spe_def_max\":200,\"ex_hp_max\":1200,\"ex_phy_atk_max\":600,\"ex_phy_def_max\":480,\"ex_spe_atk_max\":360,\"ex_spe_def_max\":240,\"rs_id\":\"rot_chr901\",\"rebuild_material_id\":\"chr901\",\"atk_cat\":\"phy\"}",
 			"character_setting.json|{\"id\":\"chr901_set\",\"name\":\"テスト\",\"vo_pack_id\":\"vo_pack_chr901\",\"add_vo_pack_id_table\":[],\"vo_act_id_table\":[]}",
 			"character_rebuild_material.json|{\"id\":\"chr901\",\"matl_id_table\":[[{\"matl_id\":\"mat04010001\",\"matl_val\":3}],[{\"matl_id\":\"mat04010001\",\"matl_val\":5}]]}",
+			"skill_setting.json|{\"id\":\"rot_chr901_lv01\",\"skill_name\":\"回転斬り\",\"skill_ow_id\":\"\"}",
+			"skill_setting.json|{\"id\":\"rot_chr901_lv02\",\"skill_name\":\"回転斬り\",\"skill_ow_id\":\"\"}",
 			"skill_level_up_material.json|{\"id\":\"rot_chr901_lv02\",\"matl_id_table\":[{\"matl_id\":\"mat05010001\",\"req_num\":2}],\"req_ep\":1000}",
 			"character_voice_pack.json|{\"id\":\"vo_pack_chr901\",\"disp_priority\":1,\"voice_table\":[\"vo_chr901_home\",\"vo_chr901_lv4\"]}",
 			"character_voice.json|{\"id\":\"vo_chr901_home\",\"voice_category\":\"home\",\"voice_file_table\":[{\"voice_file\":\"chr901_home_01\",\"voice_pack_file\":\"chr901\"}],\"voice_rel_cond_table\":[],\"disp_category\":\"ホーム\"}",
