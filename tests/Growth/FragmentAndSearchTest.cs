@@ -1,6 +1,7 @@
 using Galvarex.Game;
 using Galvarex.Home;
 using Galvarex.Network;
+using UnityEngine;
 using Xunit;
 
 namespace Galvarex.Tests.Growth
@@ -91,8 +92,20 @@ namespace Galvarex.Tests.Growth
 			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSearchStart("search_gr_regular", "search_001", new[] { pid })));
 			Assert.Equal("SRC_401", s.Refused(CNetworkRequest.ReqApiSearchReceive("search_gr_regular", "search_001")));
 
-			// an hour left: 2 tickets; then the exp of the whole hour
-			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSearchShorten("search_gr_regular", "search_001", "ticket")));
+			// the return dialog as the Search screen opens it: an hour left costs 2 tickets; the player takes the
+			// ticket button and confirms
+			Transform canvas = SelbeDex.CResource.LoadPrefab("Canvas.prefab", "Canvas", null, SelbeDex.UtDefine.EAssetBundleType.UI_Common).transform;
+			GameObject ui = SelbeDex.CResource.LoadPrefab("Window_Dialog_Confirm_Return.prefab", "Window_Dialog_Confirm_Return", canvas, SelbeDex.UtDefine.EAssetBundleType.UI_Search);
+			ui.SetActive(false);
+			var confirm = ui.AddComponent<CSearchConfirmReturn>();
+			confirm.Init(canvas, canvas);
+			confirm.Open("search_gr_regular", "search_001", CSearch.m_lstSearchGroup[0].m_lstSearch[0].m_EndTime - CNetworkRequest.serverTime);
+			Engine.RunFrames(2);
+			Assert.Equal("×2", Program.Find("Canvas/Window_Dialog_Confirm_Return/window/Btn_Select/Btn_Continue_Item/Btn_Active/Base_Active/Icon/Text_Use").GetComponent<TMPro.TextMeshProUGUI>().text);
+			Assert.True(UnityEngine.EventSystems.HostInput.Click(Program.Find("Canvas/Window_Dialog_Confirm_Return/window/Btn_Select/Btn_Continue_Item")));
+			s.Ok();
+			s.Run(null);
+			Assert.True(confirm.IsEnd() && !confirm.IsCancel());
 			Assert.Equal(3, s.GameItem("mat10030001"));
 			Assert.Equal(3, CSearch.m_lstSearchGroup[0].m_Status);
 			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSearchReceive("search_gr_regular", "search_001")));

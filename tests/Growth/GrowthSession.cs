@@ -120,7 +120,7 @@ namespace Galvarex.Tests.Growth
 			}
 			Engine.Logged -= log;
 			Assert.False(CNetworkRequest.isStatusConnecting, "no answer: " + string.Join("\n", logs));
-			return req.errorCode ?? "";
+			return req == null ? CNetworkRequest.errorCode ?? "" : req.errorCode ?? "";
 		}
 
 		/// <summary>Runs a request the server refuses, until the game shows its error dialog (the network_info row of
@@ -136,6 +136,17 @@ namespace Galvarex.Tests.Growth
 			Run(req);
 			Assert.False(CDialogMgr.IsOpen());
 			return code;
+		}
+
+		/// <summary>The player taps OK on the game's dialog (a confirmation) once it shows.</summary>
+		public void Ok()
+		{
+			const string ok = "GameManager/Dialog/Dialog/window/Btn/button_ok";
+			var watch = System.Diagnostics.Stopwatch.StartNew();
+			while (Program.Find(ok) == null && watch.ElapsedMilliseconds < 10000) { Engine.Frame(); System.Threading.Thread.Sleep(1); }
+			Engine.Frame();
+			Assert.True(UnityEngine.EventSystems.HostInput.Click(Program.Find(ok)), "no dialog");
+			Engine.RunFrames(2);
 		}
 
 		public string Refused(CNetworkRequest.STACK_WEBREQ req) { string message; return Refused(req, out message); }
