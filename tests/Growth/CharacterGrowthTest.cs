@@ -78,6 +78,22 @@ namespace Galvarex.Tests.Growth
 			Assert.Equal("", s.Run(CNetworkRequest.ReqApiCharacterVoiceRelease("chr901")));
 			Assert.Contains(CCharacterDetail.m_Param.m_lstVoiceRelease, v => v.m_strID == "vo_chr901_lv4" && v.m_bRelease);
 
+			// the released voice plays from its pack's cue sheet (downloaded: the stand-in's sheet with one 2 s cue)
+			string sound = System.IO.Path.Combine(UnityEngine.Application.persistentDataPath, "Sound");
+			System.IO.Directory.CreateDirectory(sound);
+			System.IO.File.WriteAllBytes(System.IO.Path.Combine(sound, "chr901.acb"), new byte[0]);
+			System.IO.File.WriteAllBytes(System.IO.Path.Combine(sound, "chr901.awb"), new byte[0]);
+			System.IO.File.WriteAllText(System.IO.Path.Combine(sound, "chr901.acb.json"), "{\"cues\":[{\"name\":\"chr901_enh_01\",\"id\":0,\"length\":2000}]}");
+			var started = new List<string>();
+			System.Action<string, long, float> onStart = (cue, length, volume) => started.Add(cue);
+			CriAtomExPlayer.Started += onStart;
+			try {
+				Assert.NotEqual(-1, CGameVoice.PlayVoiceID_Direct(CCharacterDetail.m_Param.m_lstVoicePackID, "vo_chr901_lv4"));
+				UnityEngine.Engine.RunFrames(2);
+				Assert.Equal(new[] { "chr901_enh_01" }, started);
+			}
+			finally { CriAtomExPlayer.Started -= onStart; }
+
 			var result = new List<(string, string, bool)>();
 			Assert.Equal("", s.Run(CNetworkRequest.ReqApiConditionCharacter(new List<(string, string)> { ("chr901", "cond_chr901_lv4"), ("chr999", "") }, result)));
 			Assert.Equal(new[] { ("chr901", "cond_chr901_lv4", true), ("chr999", "", false) }, result);
@@ -111,6 +127,31 @@ namespace Galvarex.Tests.Growth
 			Assert.Equal("CHA_401", s.Refused(CNetworkRequest.ReqApiCharacterRebuild(pid)));                              // no rebuild materials
 			Assert.Equal(1, s.Account.Item("mat02010001"));
 			Assert.Equal(100000, s.Account.Coins);
+		}
+
+		[Fact]
+		public void TheEnhancementScreensOwnChecksAgreeWithTheServersRecords()
+		{
+			using var s = new GrowthSession();
+			s.AddCharacter("chr901", exp: 1000);   // level 5: the first cap
+			var ex = s.AddCharacter("chr901");
+			ex["rebuild"] = 4; ex["ex_lv"] = 1; ex["exp"] = 500000;
+			GameServer.Growth.Derive(s.Server.Master, ex);
+			s.Account.AddItem("mat04010001", 3);
+			s.ToGame();
+
+			bool chr, skill, rebuild, exRebuild;
+			CCharacterEnhancement.CheckEnhancement(out chr, out skill, out rebuild, out exRebuild);
+			Assert.False(chr);      // no exp material
+			Assert.True(rebuild);   // at the cap with the step's materials and coins
+			Assert.False(exRebuild);   // no ex material
+			foreach (var p in CEnhancementCharacters.GetList()) {
+				var record = s.Account.Characters[p.m_strPossessionID];
+				Assert.Equal((long)record["lv_max"], p.GetLevelLimit());
+				Assert.Equal((long)record["next_exp"], p.m_CParam.GetNextLevelExp());
+				p.CalcParam();
+				Assert.Equal(new[] { (long)record["current_hp_max"], (long)record["current_phy_atk"], (long)record["current_spe_def"] }, new long[] { p.m_Hp, p.m_PhyAtk, p.m_SpeDef });
+			}
 		}
 	}
 }
