@@ -1,0 +1,40 @@
+// Stand-in for the game's server (see StandInServer.cs): items used from the AP recovery dialogs (/api/item/cure).
+// Rules, from the dialogs and the master data: an AP item (item_setting, item_cat_slct "ap_rcvr...") gives its qty
+// of AP per item used; stones give the constant stone_ap_cure of AP per stone (free stones only: paid stones are
+// never granted here). AP may rise past the max, as the dialogs show it.
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+    public sealed partial class StandInServer
+    {
+        [Api("/api/item/cure")]
+        object ItemCure(Request r)
+        {
+            Account a = r.Account;
+            int stones = r.Int("stones");
+            int gain = 0;
+            foreach (JsonNode use in r.List("items")) {
+                string id = Str(use, "id");
+                int n = Int(use, "number");
+                JsonObject item = Master.Row("item_setting.json", "id", id);
+                if (n <= 0 || item == null || !Str(item, "item_cat_slct").StartsWith("ap_rcvr")) throw new ApiError("ITEM_NG");
+                if (a.Item(id) < n) throw new ApiError("ITEM_SHORTAGE");
+                gain += Int(item, "qty") * n;
+            }
+            if (stones < 0 || stones > a.GameStones + a.ExtraStones) throw new ApiError("STONE_SHORTAGE");
+            foreach (JsonNode use in r.List("items")) a.AddItem(Str(use, "id"), -Int(use, "number"));
+            int fromExtra = System.Math.Min(a.ExtraStones, stones);
+            a.ExtraStones -= fromExtra;
+            a.GameStones -= stones - fromExtra;
+            gain += stones * int.Parse(ConstValue("stone_ap_cure", "0"));
+            a.Ap += gain;
+            return new JsonObject {
+                ["player_id"] = a.PlayerId, ["player_short_id"] = a.ShortId,
+                ["ap"] = a.Ap, ["ap_max"] = ApMax(a),
+                ["ap_use_datetime"] = a.ApUseTime.ToString("yyyy-MM-dd HH:mm:ss"),
+                ["ap_recover_time"] = a.ApUseTime.ToString("yyyy-MM-dd HH:mm:ss"),
+            };
+        }
+    }
+}
