@@ -18,22 +18,23 @@ namespace GameServer
                 string id = Str(use, "id");
                 int n = Int(use, "number");
                 JsonObject item = Master.Row("item_setting.json", "id", id);
-                if (n <= 0 || item == null || !Str(item, "item_cat_slct").StartsWith("ap_rcvr")) throw new ApiError("ITEM_NG");
-                if (a.Item(id) < n) throw new ApiError("ITEM_SHORTAGE");
+                if (n <= 0 || item == null || !Str(item, "item_cat_slct").StartsWith("ap_rcvr")) throw new ApiError("GHR.ITEM.NG");
+                if (a.Item(id) < n) throw new ApiError("GHR.ITEM.SHORTAGE");
                 gain += Int(item, "qty") * n;
             }
-            if (stones < 0 || stones > a.GameStones + a.ExtraStones) throw new ApiError("STONE_SHORTAGE");
+            if (stones < 0 || stones > a.GameStones + a.ExtraStones) throw new ApiError("GHR.STONE.SHORTAGE");
             foreach (JsonNode use in r.List("items")) a.AddItem(Str(use, "id"), -Int(use, "number"));
             int fromExtra = System.Math.Min(a.ExtraStones, stones);
             a.ExtraStones -= fromExtra;
             a.GameStones -= stones - fromExtra;
-            gain += stones * int.Parse(ConstValue("stone_ap_cure", "0"));
-            a.Ap += gain;
+            gain += stones * (int)Const("stone_ap_cure");
+            a.Ap = ApNow(a) + gain;
+            a.ApUseTime = Now();
             return new JsonObject {
                 ["player_id"] = a.PlayerId, ["player_short_id"] = a.ShortId,
-                ["ap"] = a.Ap, ["ap_max"] = ApMax(a),
+                ["ap"] = ApNow(a), ["ap_max"] = ApMax(a),
                 ["ap_use_datetime"] = a.ApUseTime.ToString("yyyy-MM-dd HH:mm:ss"),
-                ["ap_recover_time"] = a.ApUseTime.ToString("yyyy-MM-dd HH:mm:ss"),
+                ["ap_recover_time"] = PlayerRecord(a)["ap_recover_time"].ToString(),
             };
         }
     }

@@ -9,8 +9,6 @@ namespace GameServer
 {
     public sealed partial class Account
     {
-        /// <summary>The parties, each {"name", "hero_fragm", "formation": [7 x {owner_id, chr_poss_id, frg_poss_id, support_type}]}.</summary>
-        public JsonArray Parties;
         /// <summary>The party chosen (party_no).</summary>
         public int PartyNo;
     }
@@ -19,12 +17,14 @@ namespace GameServer
     {
         const int PartyCount = 10, PartySlots = 7;
 
+        /// <summary>The account's parties (Account.Parties, by party number), each {"name", "hero_fragm", "formation":
+        /// [7 x {owner_id, chr_poss_id, frg_poss_id, support_type}]}; a party not yet made is made as the rule says.</summary>
         JsonArray Parties(Account a)
         {
-            if (a.Parties != null) return a.Parties;
-            a.Parties = new JsonArray();
             var owned = new List<string>(a.Characters.Keys);
+            var list = new JsonArray();
             for (int p = 0; p < PartyCount; p++) {
+                if (a.Parties[p.ToString()] is JsonObject made) { list.Add(made.DeepClone()); continue; }
                 var formation = new JsonArray();
                 for (int i = 0; i < PartySlots; i++) {
                     string chr = p == 0 && i < PartySlots - 1 && i < owned.Count ? owned[i] : "";
@@ -32,14 +32,15 @@ namespace GameServer
                         ["owner_id"] = i < PartySlots - 1 ? a.PlayerId : "", ["chr_poss_id"] = chr, ["frg_poss_id"] = "", ["support_type"] = "",
                     });
                 }
-                a.Parties.Add(new JsonObject { ["name"] = "", ["hero_fragm"] = "", ["formation"] = formation });
+                a.Parties[p.ToString()] = new JsonObject { ["name"] = "", ["hero_fragm"] = "", ["formation"] = formation };
+                list.Add(a.Parties[p.ToString()].DeepClone());
             }
-            return a.Parties;
+            return list;
         }
 
         JsonObject PartyAnswer(Account a)
         {
-            return new JsonObject { ["party_no"] = a.PartyNo, ["parties"] = JsonNode.Parse(Parties(a).ToJsonString()) };
+            return new JsonObject { ["party_no"] = a.PartyNo, ["parties"] = Parties(a) };
         }
 
         [Api("/api/party/gets")]
@@ -51,19 +52,19 @@ namespace GameServer
         object PartySets(Request r)
         {
             Account a = r.Account;
-            JsonArray parties = Parties(a);
+            Parties(a);
             foreach (JsonNode p in r.List("parties")) {
                 int no = Int(p, "party_no");
-                if (no < 0 || no >= PartyCount) throw new ApiError("PARTY_NG");
+                if (no < 0 || no >= PartyCount) throw new ApiError("GHR.PARTY.NG");
                 JsonObject party = p["party"] as JsonObject ?? new JsonObject();
                 var formation = new JsonArray();
                 foreach (JsonNode f in party["formation"] as JsonArray ?? new JsonArray()) {
                     string owner = Str(f, "owner_id"), chr = Str(f, "chr_poss_id"), frg = Str(f, "frg_poss_id");
                     if (owner == a.PlayerId && ((chr != "" && !a.Characters.ContainsKey(chr)) || (frg != "" && !a.Fragments.ContainsKey(frg))))
-                        throw new ApiError("PARTY_NG");
+                        throw new ApiError("GHR.PARTY.NG");
                     formation.Add(new JsonObject { ["owner_id"] = owner, ["chr_poss_id"] = chr, ["frg_poss_id"] = frg, ["support_type"] = Str(f, "support_type") });
                 }
-                var slot = (JsonObject)parties[no];
+                var slot = (JsonObject)a.Parties[no.ToString()];
                 slot["name"] = Str(party, "name");
                 slot["formation"] = formation;
             }
@@ -78,8 +79,9 @@ namespace GameServer
             Account a = r.Account;
             int no = r.Int("party_no");
             string frag = Str(r.Obj("party"), "hero_fragm");
-            if (no < 0 || no >= PartyCount) throw new ApiError("PARTY_NG");
-            ((JsonObject)Parties(a)[no])["hero_fragm"] = frag;
+            if (no < 0 || no >= PartyCount) throw new ApiError("GHR.PARTY.NG");
+            Parties(a);
+            a.Parties[no.ToString()]["hero_fragm"] = frag;
             return PartyAnswer(a);
         }
     }

@@ -11,7 +11,8 @@
 // - Drops: every enemy carries, from each of its drop tables (item_reward_group), each reward at its "min" count.
 // - Exp: a clear gives the battle's clr_rwd_hero_exp to the hero rank; the rank is the highest hero_rank row whose
 //   req_exp the total reaches. Coins: the battle's clr_rwd_ep (the result screen's OP).
-// - AP: a start takes the battle's csm_ap; too little AP is refused (the game shows its own AP dialog before asking).
+// - AP: a start takes the battle's csm_ap (UseAp, Player.cs); too little AP is refused (the game shows its own AP
+//   dialog before asking).
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -96,12 +97,6 @@ namespace GameServer
             var battles = Strs(quest, "btl_id_table");
             foreach (string b in battles) if (!a.Quest(Str(quest, "id")).ClearedBattles.Contains(b)) return b;
             return battles.Count > 0 ? battles[battles.Count - 1] : "";
-        }
-
-        public int ApMax(Account a)
-        {
-            JsonObject row = Master.Row("hero_rank.json", "rank", a.Rank.ToString());
-            return row == null ? 0 : Int(row, "ap");
         }
 
         // ---- the quest list ----
@@ -284,8 +279,8 @@ namespace GameServer
         JsonObject QuestRow(Request r)
         {
             JsonObject quest = Master.Row("quest_quest.json", "id", r.Str("quest_id"));
-            if (quest == null || !Strs(quest, "btl_id_table").Contains(r.Str("battle_id"))) throw new ApiError("QUE_404");
-            if (!QuestOpen(r.Account, quest)) throw new ApiError("QUE_403");
+            if (quest == null || !Strs(quest, "btl_id_table").Contains(r.Str("battle_id"))) throw new ApiError("GHR.QUEST.NOT_FOUND");
+            if (!QuestOpen(r.Account, quest)) throw new ApiError("GHR.QUEST.LOCKED");
             return quest;
         }
 
@@ -296,10 +291,7 @@ namespace GameServer
             QuestRow(r);
             string battleId = r.Str("battle_id");
             JsonObject battle = Master.Row("quest_battle.json", "id", battleId);
-            int cost = Int(battle, "csm_ap");
-            if (a.Ap < cost) throw new ApiError("QUE_AP_SHORTAGE");
-            if (a.Ap >= ApMax(a)) a.ApUseTime = Now();   // recovery counts from the first AP spent below the max
-            a.Ap -= cost;
+            UseAp(a, Int(battle, "csm_ap"));
             string exec = a.PlayerId + "-q" + (++m_NextExec);
             a.Run = new QuestRun {
                 ExecId = exec, GroupId = r.Str("group_id"), WorldId = r.Str("world_id"), StageId = r.Str("stage_id"),
@@ -315,7 +307,7 @@ namespace GameServer
         QuestRun RunOf(Request r)
         {
             QuestRun run = r.Account.Run;
-            if (run == null || run.ExecId != r.Str("exec_id")) throw new ApiError("QUE_EXEC_NOT_FOUND");
+            if (run == null || run.ExecId != r.Str("exec_id")) throw new ApiError("GHR.QUEST.EXEC_NOT_FOUND");
             return run;
         }
 
@@ -383,7 +375,7 @@ namespace GameServer
                 int rank = Int(row, "rank");
                 if (rank > a.Rank && a.RankExp >= Int(row, "req_exp")) a.Rank = rank;
             }
-            if (a.Rank > rankBefore) a.Ap = Math.Max(a.Ap, ApMax(a));   // a rank up fills AP to the new max
+            if (a.Rank > rankBefore) { a.Ap = Math.Max(ApNow(a), ApMax(a)); a.ApUseTime = Now(); }   // a rank up fills AP to the new max
             return new JsonObject {
                 ["rank"] = new JsonObject { ["before"] = rankBefore, ["after"] = a.Rank },
                 ["rank_exp"] = new JsonObject { ["before"] = expBefore, ["after"] = a.RankExp },
@@ -408,19 +400,14 @@ namespace GameServer
 
         // ---- defeat: continue or retire ----
 
-        string ConstValue(string id, string fallback)
-        {
-            JsonObject row = Master.Row("environment_parameter.json", "id", id);
-            return row == null ? fallback : Str(row, "value");
-        }
-
         [Api("/api/quest/itemcontinue")]
         object QuestItemContinue(Request r)
         {
             QuestRun run = RunOf(r);
-            string item = ConstValue("continue_item_id", "");
-            int need = int.Parse(ConstValue("continue_ticket", "1"));
-            if (item == "" || r.Account.Item(item) < need) throw new ApiError("QUE_ITEM_SHORTAGE");
+            JsonObject itemRow = Master.Row("environment_parameter.json", "id", "continue_item_id");
+            string item = itemRow == null ? "" : Str(itemRow, "value");
+            int need = (int)Math.Max(1, Const("continue_ticket"));
+            if (item == "" || r.Account.Item(item) < need) throw new ApiError("GHR.ITEM.SHORTAGE");
             r.Account.AddItem(item, -need);
             run.ItemContinues++;
             return new JsonObject { ["result"] = "success" };
@@ -432,8 +419,8 @@ namespace GameServer
         {
             QuestRun run = RunOf(r);
             Account a = r.Account;
-            int need = int.Parse(ConstValue("continue_stone", "10"));
-            if (a.GameStones + a.ExtraStones < need) throw new ApiError("QUE_STONE_SHORTAGE");
+            int need = (int)(Const("continue_stone") > 0 ? Const("continue_stone") : 10);
+            if (a.GameStones + a.ExtraStones < need) throw new ApiError("GHR.STONE.SHORTAGE");
             int fromExtra = Math.Min(a.ExtraStones, need);
             a.ExtraStones -= fromExtra;
             a.GameStones -= need - fromExtra;
@@ -460,12 +447,9 @@ namespace GameServer
             JsonObject quest = QuestRow(r);
             int n = r.Int("number");
             string ticket = Str(quest, "skip_tix");
-            if (n <= 0 || ticket == "" || !a.Quest(Str(quest, "id")).ClearedBattles.Contains(r.Str("battle_id"))) throw new ApiError("QUE_SKIP_NG");
-            if (a.Item(ticket) < n) throw new ApiError("QUE_TICKET_SHORTAGE");
-            int cost = Int(Master.Row("quest_battle.json", "id", r.Str("battle_id")), "csm_ap") * n;
-            if (a.Ap < cost) throw new ApiError("QUE_AP_SHORTAGE");
-            if (a.Ap >= ApMax(a)) a.ApUseTime = Now();
-            a.Ap -= cost;
+            if (n <= 0 || ticket == "" || !a.Quest(Str(quest, "id")).ClearedBattles.Contains(r.Str("battle_id"))) throw new ApiError("GHR.QUEST.SKIP_NG");
+            if (a.Item(ticket) < n) throw new ApiError("GHR.ITEM.SHORTAGE");
+            UseAp(a, Int(Master.Row("quest_battle.json", "id", r.Str("battle_id")), "csm_ap") * n);
             a.AddItem(ticket, -n);
             var results = new JsonArray();
             for (int i = 0; i < n; i++) {
@@ -485,7 +469,7 @@ namespace GameServer
             var parties = new JsonArray();
             foreach (string id in r.Strs("fixed_party")) {
                 JsonObject guest = Master.Row("quest_fixed_guest.json", "id", id);
-                if (guest == null) throw new ApiError("QUE_404");
+                if (guest == null) throw new ApiError("GHR.QUEST.NOT_FOUND");
                 int lv = Math.Max(1, Int(guest, "chara_lv"));
                 parties.Add(new JsonObject {
                     ["character"] = new JsonObject {
