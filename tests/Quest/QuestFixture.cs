@@ -1,0 +1,183 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using Galvarex.Battle;
+using Galvarex.Game;
+using Galvarex.Network;
+using Galvarex.Unit;
+using Galvarex.Game;
+using GameServer;
+using SelbeDex;
+using UnityEngine;
+using Xunit;
+
+namespace Galvarex.Tests.Quest
+{
+	/// <summary>
+	/// A signed-up player against the server stand-in, as the game leaves it at Home: the game's
+	/// network resident signed in (register, access token, sign-up), the stand-in's master data
+	/// loaded into the game's tables the way its download does (encrypted text, CMasterData.ReLoad),
+	/// the player record, parties and quest list fetched.
+	/// </summary>
+	internal sealed class QuestFixture : IDisposable
+	{
+		public const string BattleQuest = "qq_01_01_01", StoryQuest = "qq_01_01_02", NextQuest = "qq_01_01_03";
+		public const string Group = "qg_main_01", World = "qw_01", Stage = "qs_01_01";
+
+		public readonly StandInServer Server = new StandInServer();
+		public Account Account;
+		public readonly List<string> Log = new List<string>();
+		private readonly string m_OldServer = Environment.GetEnvironmentVariable("GALVAREX_SERVER");
+
+		private void OnLogged(LogType i_Type, string i_Message)
+		{
+			if (i_Type == LogType.Exception || i_Type == LogType.Error) Log.Add(i_Message);
+		}
+
+		public QuestFixture()
+		{
+			Environment.SetEnvironmentVariable("GALVAREX_SERVER", Server.Url);
+			Engine.Reset();
+			CAssetBundleMgr.CloseAll(true, true);
+			Engine.Logged += OnLogged;
+			Engine.RegisterScene("GameManager", typeof(CGameManager));
+			UnityEngine.SceneManagement.SceneManager.LoadScene("GameManager");
+			Engine.Frame();
+			Engine.Frame();
+			Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, CGameDefine.SAVE_DATA_DIRECTORY));
+			CFile.MakeDirectory(CFile.EAccessType.Persisten, Galvarex.MD.CMasterData.MASTER_SAVE_DIRECTORY);
+			foreach (string file in Server.Master.Files)
+			{
+				Galvarex.MD.CMasterData.ReLoad(file, CSecurity.Encry(Server.Master.Text(file)));
+			}
+
+			// Sign in as the title does: the device registers and takes its access token, then signs up.
+			var web = UnityEngine.Object.FindObjectOfType<WebRequest>();
+			web.Init(Server.Url, "quest_test");
+			RunUntil(() => WebRequest.isInitDone);
+			Assert.False(WebRequest.isInitError, string.Join("\n", Log));
+			Request(CNetworkRequest.ReqApiSignUp());
+			Account = Server.Accounts[Server.Accounts.Count - 1];
+			// The party's two characters, as the player holds them after the tutorial's draw.
+			foreach (string id in new[] { "chr_rena", "chr_kai" })
+			{
+				string poss = Account.NewPossessionId();
+				Account.Characters[poss] = new System.Text.Json.Nodes.JsonObject
+				{
+					["player_id"] = Account.PlayerId, ["possession_id"] = poss, ["character_id"] = id,
+					["lv"] = 1, ["lv_max"] = 50, ["intimacy"] = 1, ["obtain"] = true,
+				};
+			}
+			Request(CNetworkRequest.ReqApiPlayerGets());
+			Request(CNetworkRequest.ReqApiPartyGets());
+			Request(CNetworkRequest.ReqApiQuestList(false));
+		}
+
+		public void Dispose()
+		{
+			Engine.Logged -= OnLogged;
+			Engine.Reset();
+			Environment.SetEnvironmentVariable("GALVAREX_SERVER", m_OldServer);
+			Server.Dispose();
+		}
+
+		public static void RunUntil(Func<bool> i_Done, int i_MaxMs = 20000)
+		{
+			var watch = System.Diagnostics.Stopwatch.StartNew();
+			while (!i_Done() && watch.ElapsedMilliseconds < i_MaxMs)
+			{
+				Engine.Frame();
+				Thread.Sleep(1);
+			}
+			Assert.True(i_Done(), "timed out");
+		}
+
+		/// <summary>The error code of the last refused request, as the game's error dialog showed it.</summary>
+		public string Refusal = "";
+
+		/// <summary>Runs one request to its answer; false if it was refused: the game's error dialog
+		/// is shown and the player taps its OK.</summary>
+		public bool Request(CNetworkRequest.STACK_WEBREQ i_Request)
+		{
+			Assert.NotNull(i_Request);
+			RunUntil(() => !CNetworkRequest.isStatusConnecting || CDialogMgr.IsOpen());
+			bool ok = !CDialogMgr.IsOpen() && !CNetworkRequest.isStatusError;
+			Refusal = ok ? "" : CNetworkRequest.errorCode;
+			if (CDialogMgr.IsOpen())
+			{
+				Assert.True(UnityEngine.EventSystems.HostInput.Click(Program.Find("GameManager/Dialog/Dialog/window/Btn/button_ok")));
+				RunUntil(() => !CNetworkRequest.isStatusConnecting && !CDialogMgr.IsOpen());
+			}
+			CNetworkRequest.StatusClear();
+			return ok;
+		}
+
+		/// <summary>The quest the player picked on the world map, as the quest detail leaves it in the battle work.</summary>
+		public static void Pick(string i_Quest, string i_Battle)
+		{
+			CGameWork.m_BattleData = new CBattleData();
+			CGameWork.m_BattleData.m_QuestGroupID = Group;
+			CGameWork.m_BattleData.m_WorldID = World;
+			CGameWork.m_BattleData.m_StageID = Stage;
+			CGameWork.m_BattleData.m_QuestID = i_Quest;
+			CGameWork.m_BattleData.m_BtlID = i_Battle;
+		}
+
+		private const string Motions =
+			"{\"animations\":{\"atk_a\":{\"events\":[{\"time\":0.1,\"name\":\"Motion_start\"},"
+			+ "{\"time\":0.2,\"name\":\"Attack_start\"},{\"time\":0.3,\"name\":\"Hit\"},"
+			+ "{\"time\":0.4,\"name\":\"Attack_end\"},{\"time\":0.5,\"name\":\"Motion_end\"}]},"
+			+ "\"dmg_a\":{\"events\":[{\"time\":0.1,\"name\":\"Death\"}]}}}";
+
+		/// <summary>
+		/// From the quest detail to the battle, as Home runs it: the battle scene data (quest start,
+		/// player record, units from the party, quest sure), the Battle scene, until its units stand.
+		/// </summary>
+		public CBattle StartBattle(string i_Quest, string i_Battle)
+		{
+			Pick(i_Quest, i_Battle);
+			string bundles = Path.Combine(Application.persistentDataPath, "AssetBundles");
+			Directory.CreateDirectory(bundles);
+			File.WriteAllBytes(Path.Combine(bundles, "ene_slime_a_001.arc"), new byte[0]);
+			File.WriteAllBytes(Path.Combine(bundles, "common_effects.arc"), new byte[0]);
+			if (UnityEngine.Object.FindObjectOfType<Galvarex.DL.CAssetDownloader>() == null)
+			{
+				var downloader = new GameObject("AssetDownloader");
+				UnityEngine.Object.DontDestroyOnLoad(downloader);
+				downloader.AddComponent<Galvarex.DL.CAssetDownloader>();
+			}
+			Scenes.Register();
+			CoroutineHandler.StartStaticCoroutine(Galvarex.Home.CHome.SetBattleSceneData(-1, false, false, true, true));
+			RunUntil(() => CBattle.m_Instance != null && CUnitManager.m_Instance != null && CUnitManager.m_Instance.m_bInitializeEnd);
+			var units = new List<AbstractUnit>();
+			units.AddRange(CUnitManager.m_Instance.m_AllyUnits);
+			units.AddRange(CUnitManager.m_Instance.m_FrontEnemyUnits);
+			foreach (var unit in units)
+			{
+				if (unit == null) continue;
+				var data = unit.m_SkeletonAnimation.skeletonDataAsset.GetSkeletonData(true);
+				foreach (var motion in Spine.SkeletonData.ReadJson(Motions).Animations)
+				{
+					data.Animations.RemoveAll(x => x.Name == motion.Name);
+					data.Animations.Add(motion);
+				}
+			}
+			return CBattle.m_Instance;
+		}
+
+		/// <summary>The player taps all-attack at each command until the battle ends.</summary>
+		public void Fight(CBattle i_Battle)
+		{
+			for (int i = 0; i < 3000 && !(i_Battle.m_PvESequence.m_State is BattleEndState); i++)
+			{
+				if (i_Battle.m_PvESequence.m_State is PlayerCommandState)
+				{
+					UnityEngine.EventSystems.HostInput.Click(Galvarex.Battle.UI.CBattleUI.m_Instance.m_BtlUiAllAttackButton.gameObject);
+				}
+				Engine.Frame();
+			}
+			Assert.True(i_Battle.m_PvESequence.m_State is BattleEndState, string.Join("\n", Log));
+		}
+	}
+}

@@ -1,0 +1,93 @@
+using Galvarex.Battle;
+using Galvarex.Battle.Result;
+using Galvarex.Game;
+using Galvarex.Network;
+using Xunit;
+using static Galvarex.Tests.Quest.QuestFixture;
+
+namespace Galvarex.Tests.Quest
+{
+	[Collection("Engine")]
+	public class QuestTest
+	{
+		/// <summary>
+		/// A battle quest from the quest start to the result: AP taken, the battle won by the
+		/// player's attacks, the quest end answered with exp, coins and the slime's drop, and the
+		/// quest its clear unlocks opened on the list.
+		/// </summary>
+		[Fact]
+		public void BattleQuestWonGivesExpAndDropsAndUnlocksTheNextQuest()
+		{
+			using var f = new QuestFixture();
+			Assert.Equal(CQuestList.Type.Open, CQuestList.GetType(CQuestList.Category.Quest, BattleQuest));
+			Assert.Equal(CQuestList.Type.Disp, CQuestList.GetType(CQuestList.Category.Quest, NextQuest));
+			int apBefore = CGameWork.m_PlayerData.m_Ap;
+
+			var battle = f.StartBattle(BattleQuest, "qb_01_01_01");
+			Assert.Equal(apBefore - 10, CGameWork.m_PlayerData.m_Ap);
+			f.Fight(battle);
+			Assert.Equal(CWinCondition.BattleCondition.Win, battle.m_WinCondition.m_NowCondition);
+			RunUntil(() => BattleResult.IsSaveFileExist());
+
+			Assert.Equal(60, f.Account.RankExp);
+			Assert.Equal(1, f.Account.Item("it_herb"));
+			Assert.Equal(1, f.Account.Item("it_skip_ticket"));   // the first clear's reward
+			Assert.True(f.Request(CNetworkRequest.ReqApiQuestList(false)));
+			Assert.Equal(CQuestList.Type.Clear, CQuestList.GetType(CQuestList.Category.Quest, BattleQuest));
+			Assert.Equal(CQuestList.Type.Open, CQuestList.GetType(CQuestList.Category.Quest, NextQuest));
+		}
+
+		/// <summary>A lost battle goes on with the continue item (spent), or is retired: the run ends, nothing gained.</summary>
+		[Fact]
+		public void LostBattleContinuesWithAnItemThenRetires()
+		{
+			using var f = new QuestFixture();
+			f.Account.AddItem("it_continue", 1);
+			Pick(BattleQuest, "qb_01_01_01");
+			Assert.True(f.Request(CNetworkRequest.ReqApiQuestStart(0, -1)));
+
+			CBtlContinue.m_ResponseResult = "";
+			Assert.True(f.Request(CNetworkRequest.ReqApiQuestContinueItem()));
+			Assert.Equal("success", CBtlContinue.m_ResponseResult);
+			Assert.Equal(0, f.Account.Item("it_continue"));
+			// No item left: the second continue is refused.
+			Assert.False(f.Request(CNetworkRequest.ReqApiQuestContinueItem()));
+
+			Assert.True(f.Request(CNetworkRequest.ReqApiQuestRetire()));
+			Assert.Null(f.Account.Run);
+			Assert.Equal(0, f.Account.RankExp);
+		}
+
+		/// <summary>Skip tickets on a cleared quest: n clears' rewards, n tickets and n times the AP spent; none without tickets.</summary>
+		[Fact]
+		public void SkipTicketsGiveTheRewardsOfNClears()
+		{
+			using var f = new QuestFixture();
+			Pick(BattleQuest, "qb_01_01_01");
+			Assert.True(f.Request(CNetworkRequest.ReqApiQuestStart(0, -1)));
+			Assert.True(f.Request(CNetworkRequest.ReqApiQuestClear()));
+			long exp = f.Account.RankExp;
+			int ap = f.Account.Ap;
+			f.Account.AddItem("it_skip_ticket", 1);   // two now, with the first clear's
+
+			Assert.True(f.Request(CNetworkRequest.ReqApiQuestSkip(2, Group, World, Stage, BattleQuest, "qb_01_01_01")));
+			Assert.Equal(0, f.Account.Item("it_skip_ticket"));
+			Assert.Equal(exp + 2 * 60, f.Account.RankExp);
+			Assert.Equal(ap - 20, f.Account.Ap);
+			Assert.Equal(3, f.Account.Item("it_herb"));
+			Assert.False(f.Request(CNetworkRequest.ReqApiQuestSkip(1, Group, World, Stage, BattleQuest, "qb_01_01_01")));
+		}
+
+		/// <summary>Too little AP: the quest start is refused and nothing is spent.</summary>
+		[Fact]
+		public void QuestStartWithTooLittleApIsRefused()
+		{
+			using var f = new QuestFixture();
+			f.Account.Ap = 5;
+			Pick(BattleQuest, "qb_01_01_01");
+			Assert.False(f.Request(CNetworkRequest.ReqApiQuestStart(0, -1)));
+			Assert.Null(f.Account.Run);
+			Assert.Equal(5, f.Account.Ap);
+		}
+	}
+}
