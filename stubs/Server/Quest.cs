@@ -1,6 +1,6 @@
 // Stand-in for the game's server (see StandInServer.cs): quests. The quest list and its flags, the battle run from
-// start to end (AP spent, enemies placed, drops, exp and rank), continues, retire, skip tickets, fixed parties and the
-// drop book, read from the quest master tables (quest_group/world/stage/quest, quest_battle and its waves, enemy group
+// start to end (AP spent, enemies placed, drops, exp and rank), continues, retire, skip tickets and the drop book
+// (fixed parties: Tutorial.cs), read from the quest master tables (quest_group/world/stage/quest, quest_battle and its waves, enemy group
 // sets, enemy groups, item_reward_group) and kept per account.
 //
 // Rules that live only on the real server, taken here as plainly as the master data and the game's screens imply:
@@ -457,29 +457,6 @@ namespace GameServer
                 results.Add(Clear(a, Str(quest, "id"), r.Str("battle_id"), BuildWaves(r.Str("battle_id"), "")));
             }
             return new JsonObject { ["results"] = results };
-        }
-
-        // ---- fixed parties ----
-
-        /// <summary>The fixed-party characters asked for (quest_fixed_guest rows), each as the character record the
-        /// game reads, with no fragment.</summary>
-        [Api("/api/quest/fixed")]
-        object QuestFixed(Request r)
-        {
-            var parties = new JsonArray();
-            foreach (string id in r.Strs("fixed_party")) {
-                JsonObject guest = Master.Row("quest_fixed_guest.json", "id", id);
-                if (guest == null) throw new ApiError("GHR.QUEST.NOT_FOUND");
-                int lv = Math.Max(1, Int(guest, "chara_lv"));
-                parties.Add(new JsonObject {
-                    ["character"] = new JsonObject {
-                        ["player_id"] = "", ["possession_id"] = id, ["character_id"] = Str(guest, "chara_id"),
-                        ["lv"] = lv, ["lv_max"] = lv, ["intimacy"] = 1, ["obtain"] = true,
-                    },
-                    ["fragment"] = new JsonObject(),
-                });
-            }
-            return new JsonObject { ["fixed_party"] = parties };
         }
     }
 }
