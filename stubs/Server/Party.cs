@@ -1,7 +1,8 @@
 // Stand-in for the game's server (see StandInServer.cs): parties. Ten parties of seven slots each (slot 6 is the
 // support's), their names and hero fragments, kept per account in the form the game's CPartyData reads.
 // Rule of the stand-in: until the player sets one, party 1 holds the characters the player owns, in the order they
-// were obtained, in slots 0..5, and the other parties are empty.
+// were obtained, in the battle's order of the own slots (2, 3, 4 stand in front, then 5, 0, 1: CUnitManager takes
+// slot (i + 2) % 7 for its i-th unit), and the other parties are empty.
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
 
@@ -16,6 +17,7 @@ namespace GameServer
     public sealed partial class StandInServer
     {
         const int PartyCount = 10, PartySlots = 7;
+        static readonly int[] SlotOrder = { 2, 3, 4, 5, 0, 1 };
 
         /// <summary>The account's parties (Account.Parties, by party number), each {"name", "hero_fragm", "formation":
         /// [7 x {owner_id, chr_poss_id, frg_poss_id, support_type}]}; a party not yet made is made as the rule says.</summary>
@@ -27,7 +29,8 @@ namespace GameServer
                 if (a.Parties[p.ToString()] is JsonObject made) { list.Add(made.DeepClone()); continue; }
                 var formation = new JsonArray();
                 for (int i = 0; i < PartySlots; i++) {
-                    string chr = p == 0 && i < PartySlots - 1 && i < owned.Count ? owned[i] : "";
+                    int nth = System.Array.IndexOf(SlotOrder, i);
+                    string chr = p == 0 && nth >= 0 && nth < owned.Count ? owned[nth] : "";
                     formation.Add(new JsonObject {
                         ["owner_id"] = i < PartySlots - 1 ? a.PlayerId : "", ["chr_poss_id"] = chr, ["frg_poss_id"] = "", ["support_type"] = "",
                     });

@@ -6,7 +6,6 @@ using Galvarex.Battle;
 using Galvarex.Game;
 using Galvarex.Network;
 using Galvarex.Unit;
-using Galvarex.Game;
 using GameServer;
 using SelbeDex;
 using UnityEngine;
@@ -29,6 +28,8 @@ namespace Galvarex.Tests.Quest
 		public Account Account;
 		public readonly List<string> Log = new List<string>();
 		private readonly string m_OldServer = Environment.GetEnvironmentVariable("GALVAREX_SERVER");
+		private readonly string m_OldRoot = Environment.GetEnvironmentVariable("GALVAREX_DATA");
+		private readonly string m_Root = Path.Combine(Path.GetTempPath(), "gx-quest-" + Guid.NewGuid().ToString("N"));
 
 		private void OnLogged(LogType i_Type, string i_Message)
 		{
@@ -38,7 +39,15 @@ namespace Galvarex.Tests.Quest
 		public QuestFixture()
 		{
 			Environment.SetEnvironmentVariable("GALVAREX_SERVER", Server.Url);
+			Environment.SetEnvironmentVariable("GALVAREX_DATA", m_Root);
+			s_Diagnose = () => string.Join("\n", Log) + "\npaths: " + string.Join(" ", Server.Paths);
 			Engine.Reset();
+			// CScene keeps its scene list for the whole process (a Unity player starts once): begin from an empty one.
+			var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+			((System.Collections.IList)typeof(CScene).GetField("m_DataList", flags).GetValue(null)).Clear();
+			((System.Collections.IList)typeof(CScene).GetField("m_DeleteWork", flags).GetValue(null)).Clear();
+			typeof(CScene).GetField("m_ModeChangeAddTaskNg", flags).SetValue(null, false);
+			CScene.IsModeChangePlaying = false;
 			CAssetBundleMgr.CloseAll(true, true);
 			Engine.Logged += OnLogged;
 			Engine.RegisterScene("GameManager", typeof(CGameManager));
@@ -66,10 +75,12 @@ namespace Galvarex.Tests.Quest
 				Account.Characters[poss] = new System.Text.Json.Nodes.JsonObject
 				{
 					["player_id"] = Account.PlayerId, ["possession_id"] = poss, ["character_id"] = id,
-					["lv"] = 1, ["lv_max"] = 50, ["intimacy"] = 1, ["obtain"] = true,
+					["lv"] = 1, ["lv_max"] = 50, ["exp"] = 0, ["next_exp"] = 100, ["intimacy"] = 1, ["obtain"] = true,
+					["current_hp_max"] = 1000, ["current_phy_atk"] = 300, ["current_phy_def"] = 100, ["current_spe_atk"] = 100, ["current_spe_def"] = 100,
 				};
 			}
 			Request(CNetworkRequest.ReqApiPlayerGets());
+			Request(CNetworkRequest.ReqApiGetBntry());
 			Request(CNetworkRequest.ReqApiPartyGets());
 			Request(CNetworkRequest.ReqApiQuestList(false));
 		}
@@ -79,8 +90,12 @@ namespace Galvarex.Tests.Quest
 			Engine.Logged -= OnLogged;
 			Engine.Reset();
 			Environment.SetEnvironmentVariable("GALVAREX_SERVER", m_OldServer);
+			Environment.SetEnvironmentVariable("GALVAREX_DATA", m_OldRoot);
 			Server.Dispose();
+			try { Directory.Delete(m_Root, true); } catch (IOException) { }
 		}
+
+		private static Func<string> s_Diagnose;
 
 		public static void RunUntil(Func<bool> i_Done, int i_MaxMs = 20000)
 		{
@@ -90,7 +105,7 @@ namespace Galvarex.Tests.Quest
 				Engine.Frame();
 				Thread.Sleep(1);
 			}
-			Assert.True(i_Done(), "timed out");
+			Assert.True(i_Done(), "timed out\n" + (s_Diagnose == null ? "" : s_Diagnose()));
 		}
 
 		/// <summary>The error code of the last refused request, as the game's error dialog showed it.</summary>
@@ -107,10 +122,40 @@ namespace Galvarex.Tests.Quest
 			if (CDialogMgr.IsOpen())
 			{
 				Assert.True(UnityEngine.EventSystems.HostInput.Click(Program.Find("GameManager/Dialog/Dialog/window/Btn/button_ok")));
+				for (int i = 0; i < 60; i++) Engine.Frame();
 				RunUntil(() => !CNetworkRequest.isStatusConnecting && !CDialogMgr.IsOpen());
 			}
 			CNetworkRequest.StatusClear();
 			return ok;
+		}
+
+		/// <summary>The active object whose path ends with i_Path; null if none.</summary>
+		public GameObject Active(string i_Path)
+		{
+			foreach (var t in UnityEngine.Object.FindObjectsOfType<Transform>())
+			{
+				if (!t.gameObject.activeInHierarchy) continue;
+				string full = t.name;
+				for (var p = t.parent; p != null; p = p.parent) full = p.name + "/" + full;
+				if (full.EndsWith("/" + i_Path)) return t.gameObject;
+			}
+			return null;
+		}
+
+		/// <summary>The player taps the object at i_Path once it shows.</summary>
+		public void Tap(string i_Path)
+		{
+			RunUntil(() => Active(i_Path) != null);
+			for (int i = 0; i < 10; i++) Engine.Frame();
+			Assert.True(UnityEngine.EventSystems.HostInput.Click(Active(i_Path)), i_Path);
+		}
+
+		/// <summary>A quest cleared on the server without its battle on screen (the start, then the clear).</summary>
+		public void ClearWithoutBattle(string i_Quest, string i_Battle)
+		{
+			Pick(i_Quest, i_Battle);
+			Assert.True(Request(CNetworkRequest.ReqApiQuestStart(0, -1)));
+			Assert.True(Request(CNetworkRequest.ReqApiQuestClear()));
 		}
 
 		/// <summary>The quest the player picked on the world map, as the quest detail leaves it in the battle work.</summary>
@@ -166,6 +211,19 @@ namespace Galvarex.Tests.Quest
 			return CBattle.m_Instance;
 		}
 
+		/// <summary>The quest a clear unlocks, against an enemy the party can't stand (the first quest cleared
+		/// beforehand): played to the defeat and the continue screen.</summary>
+		public CBattle LoseBattle()
+		{
+			ClearWithoutBattle(BattleQuest, "qb_01_01_01");
+			Assert.True(Request(CNetworkRequest.ReqApiQuestList(false)));
+			var battle = StartBattle(NextQuest, "qb_01_01_03");
+			Fight(battle);
+			Assert.Equal(CWinCondition.BattleCondition.Lose, battle.m_WinCondition.m_NowCondition);
+			RunUntil(() => Active("window/Btn/Btn_Retire") != null);
+			return battle;
+		}
+
 		/// <summary>The player taps all-attack at each command until the battle ends.</summary>
 		public void Fight(CBattle i_Battle)
 		{
@@ -177,7 +235,7 @@ namespace Galvarex.Tests.Quest
 				}
 				Engine.Frame();
 			}
-			Assert.True(i_Battle.m_PvESequence.m_State is BattleEndState, string.Join("\n", Log));
+			Assert.True(i_Battle.m_PvESequence.m_State is BattleEndState, (i_Battle.m_PvESequence.m_State?.GetType().Name ?? "no state") + "\n" + s_Diagnose());
 		}
 	}
 }

@@ -2,6 +2,7 @@ using Galvarex.Battle;
 using Galvarex.Battle.Result;
 using Galvarex.Game;
 using Galvarex.Network;
+using UnityEngine;
 using Xunit;
 using static Galvarex.Tests.Quest.QuestFixture;
 
@@ -37,25 +38,41 @@ namespace Galvarex.Tests.Quest
 			Assert.Equal(CQuestList.Type.Open, CQuestList.GetType(CQuestList.Category.Quest, NextQuest));
 		}
 
-		/// <summary>A lost battle goes on with the continue item (spent), or is retired: the run ends, nothing gained.</summary>
+		/// <summary>
+		/// A battle lost: on the continue screen the player goes on with the continue item, spent
+		/// on the server; the party stands again and the battle goes back to the player's command.
+		/// </summary>
 		[Fact]
-		public void LostBattleContinuesWithAnItemThenRetires()
+		public void LostBattleGoesOnWithTheContinueItem()
 		{
 			using var f = new QuestFixture();
 			f.Account.AddItem("it_continue", 1);
-			Pick(BattleQuest, "qb_01_01_01");
-			Assert.True(f.Request(CNetworkRequest.ReqApiQuestStart(0, -1)));
+			var battle = f.LoseBattle();
 
-			CBtlContinue.m_ResponseResult = "";
-			Assert.True(f.Request(CNetworkRequest.ReqApiQuestContinueItem()));
-			Assert.Equal("success", CBtlContinue.m_ResponseResult);
+			f.Tap("window/Btn/Btn_Continue_Item");
+			f.Tap("Dialog/window/Btn/button_ok");
+			RunUntil(() => battle.m_ItemContinueNum == 1 && !SelbeDex.CScene.IsExist("BtlContinue"));
 			Assert.Equal(0, f.Account.Item("it_continue"));
-			// No item left: the second continue is refused.
-			Assert.False(f.Request(CNetworkRequest.ReqApiQuestContinueItem()));
+			Assert.Equal(1, f.Account.Run.ItemContinues);
+			RunUntil(() => battle.m_PvESequence.m_State is PlayerCommandState);
+		}
 
-			Assert.True(f.Request(CNetworkRequest.ReqApiQuestRetire()));
+		/// <summary>A battle lost and retired: the run ends with nothing gained, the AP spent stays spent.</summary>
+		[Fact]
+		public void LostBattleRetiredEndsTheRunWithNothingGained()
+		{
+			using var f = new QuestFixture();
+			var battle = f.LoseBattle();
+			long exp = f.Account.RankExp;
+			int ap = f.Account.Ap;
+
+			f.Tap("window/Btn/Btn_Retire");
+			f.Tap("Dialog/window/Btn/button_ok");
+			RunUntil(() => battle.m_Retire);
 			Assert.Null(f.Account.Run);
-			Assert.Equal(0, f.Account.RankExp);
+			Assert.Equal(exp, f.Account.RankExp);
+			Assert.Equal(ap, f.Account.Ap);
+			Assert.Equal(0, f.Account.Item("it_herb"));
 		}
 
 		/// <summary>Skip tickets on a cleared quest: n clears' rewards, n tickets and n times the AP spent; none without tickets.</summary>
@@ -63,9 +80,7 @@ namespace Galvarex.Tests.Quest
 		public void SkipTicketsGiveTheRewardsOfNClears()
 		{
 			using var f = new QuestFixture();
-			Pick(BattleQuest, "qb_01_01_01");
-			Assert.True(f.Request(CNetworkRequest.ReqApiQuestStart(0, -1)));
-			Assert.True(f.Request(CNetworkRequest.ReqApiQuestClear()));
+			f.ClearWithoutBattle(BattleQuest, "qb_01_01_01");
 			long exp = f.Account.RankExp;
 			int ap = f.Account.Ap;
 			f.Account.AddItem("it_skip_ticket", 1);   // two now, with the first clear's

@@ -263,10 +263,15 @@ namespace Galvarex.Battle
 		{
 			// リタイアボタン押下
 			if( i_Btn.m_Key == "Retire" ){
-				// Only Retire and ContinueStone open dialogs here; ContinueItem clicks fall
-				// through with no effect in this method.
 				m_Dialog = new CDialog( CDialog.EType.OkCancel, DSystemMessage.GetMessage( "M0008_03" ), DSystemMessage.GetMessage( "M0008_04" ), null, "", "", false );
 				m_Seq = Seq.DialogRetire;
+				return;
+			}
+
+			// アイテムボタン押下
+			if( i_Btn.m_Key == "ContinueItem" ){
+				m_Dialog = new CDialog( CDialog.EType.OkCancel, CDialog.ETitle.Confirmation, DSystemMessage.Format( "M0008_02", DItemSetting.GetData( DConstDef.GetData( "continue_item_id" ).GetString( "" ) ).m_sName ), null, "", "", false );
+				m_Seq = Seq.DialogContinueItem;
 				return;
 			}
 
