@@ -10,8 +10,8 @@ namespace GameServer
 {
     public sealed partial class Account
     {
-        /// <summary>The party chosen (party_no).</summary>
-        public int PartyNo;
+        /// <summary>The player has set a party (/api/party/sets): the stand-in's first party is no longer filled.</summary>
+        public bool PartiesSet;
     }
 
     public sealed partial class StandInServer
@@ -19,26 +19,34 @@ namespace GameServer
         const int PartyCount = 10, PartySlots = 7;
         static readonly int[] SlotOrder = { 2, 3, 4, 5, 0, 1 };
 
-        /// <summary>The account's parties (Account.Parties, by party number), each {"name", "hero_fragm", "formation":
-        /// [7 x {owner_id, chr_poss_id, frg_poss_id, support_type}]}; a party not yet made is made as the rule says.</summary>
+        /// <summary>The account's parties (Account.Parties, by party number, seeded empty at sign-up), each {"name",
+        /// "hero_fragm", "formation": [7 x {owner_id, chr_poss_id, frg_poss_id, support_type}]}; until the player sets
+        /// one, an empty first party holds the owned characters as the rule says.</summary>
         JsonArray Parties(Account a)
         {
             var owned = new List<string>(a.Characters.Keys);
+            if (!a.PartiesSet && a.Parties["0"] is JsonObject first && owned.Count > 0) {
+                var formation = (JsonArray)first["formation"];
+                bool empty = true;
+                foreach (JsonNode f in formation) if (Str(f, "chr_poss_id") != "") empty = false;
+                for (int n = 0; empty && n < SlotOrder.Length && n < owned.Count; n++)
+                    formation[SlotOrder[n]] = new JsonObject { ["owner_id"] = a.PlayerId, ["chr_poss_id"] = owned[n], ["frg_poss_id"] = "", ["support_type"] = "" };
+            }
             var list = new JsonArray();
             for (int p = 0; p < PartyCount; p++) {
-                if (a.Parties[p.ToString()] is JsonObject made) { list.Add(made.DeepClone()); continue; }
-                var formation = new JsonArray();
-                for (int i = 0; i < PartySlots; i++) {
-                    int nth = System.Array.IndexOf(SlotOrder, i);
-                    string chr = p == 0 && nth >= 0 && nth < owned.Count ? owned[nth] : "";
-                    formation.Add(new JsonObject {
-                        ["owner_id"] = i < PartySlots - 1 ? a.PlayerId : "", ["chr_poss_id"] = chr, ["frg_poss_id"] = "", ["support_type"] = "",
-                    });
-                }
-                a.Parties[p.ToString()] = new JsonObject { ["name"] = "", ["hero_fragm"] = "", ["formation"] = formation };
+                if (a.Parties[p.ToString()] == null)
+                    a.Parties[p.ToString()] = new JsonObject { ["name"] = "", ["hero_fragm"] = "", ["formation"] = EmptyFormation() };
                 list.Add(a.Parties[p.ToString()].DeepClone());
             }
             return list;
+        }
+
+        static JsonArray EmptyFormation()
+        {
+            var formation = new JsonArray();
+            for (int i = 0; i < PartySlots; i++)
+                formation.Add(new JsonObject { ["owner_id"] = "", ["chr_poss_id"] = "", ["frg_poss_id"] = "", ["support_type"] = "" });
+            return formation;
         }
 
         JsonObject PartyAnswer(Account a)
@@ -71,6 +79,7 @@ namespace GameServer
                 slot["name"] = Str(party, "name");
                 slot["formation"] = formation;
             }
+            a.PartiesSet = true;
             a.PartyNo = r.Int("party_no", a.PartyNo);
             return PartyAnswer(a);
         }

@@ -17,12 +17,15 @@ using System.Threading;
 
 namespace GameServer
 {
-    /// <summary>Marks a handler: the path it answers. Auth false: the request needs no access token.</summary>
+    /// <summary>Marks a handler: the path it answers. Auth false: the request needs no access token. Fallback true:
+    /// the plainest answer the start needs (the core's, HomeStart.cs), used only while no area file has a handler
+    /// for that path.</summary>
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class ApiAttribute : Attribute
     {
         public readonly string Path;
         public bool Auth = true;
+        public bool Fallback;
         public ApiAttribute(string path) { Path = path; }
     }
 
@@ -73,6 +76,9 @@ namespace GameServer
         /// <summary>Paths asked so far, in order.</summary>
         public readonly List<string> Paths = new List<string>();
 
+        /// <summary>Prints each request's path (GALVAREX_SERVER_LOG=1).</summary>
+        public bool Log = Environment.GetEnvironmentVariable("GALVAREX_SERVER_LOG") == "1";
+
         /// <summary>A path set here answers that HTTP status (a server fault) until removed.</summary>
         public readonly ConcurrentDictionary<string, int> Faults = new ConcurrentDictionary<string, int>();
 
@@ -86,8 +92,13 @@ namespace GameServer
         {
             foreach (MethodInfo m in typeof(StandInServer).GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
                 var api = m.GetCustomAttribute<ApiAttribute>();
-                if (api != null) m_Handlers.Add(api.Path, (m, api.Auth));
+                if (api != null && !api.Fallback) m_Handlers.Add(api.Path, (m, api.Auth));
             }
+            foreach (MethodInfo m in typeof(StandInServer).GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)) {
+                var api = m.GetCustomAttribute<ApiAttribute>();
+                if (api != null && api.Fallback) m_Handlers.TryAdd(api.Path, (m, api.Auth));
+            }
+            LoadState();
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -107,6 +118,7 @@ namespace GameServer
                 catch (InvalidOperationException) { return; }
                 string path = context.Request.Url.AbsolutePath;
                 lock (Paths) Paths.Add(path);
+                if (Log) Console.WriteLine("stand-in server: " + context.Request.HttpMethod + " " + path);
                 int status = 200;
                 byte[] bytes;
                 string type = "application/json";
@@ -117,6 +129,7 @@ namespace GameServer
                     using (var reader = new System.IO.StreamReader(context.Request.InputStream, Encoding.UTF8)) body = reader.ReadToEnd();
                     lock (m_Lock) {
                         object answer = Answer(path, context.Request.Headers["Authorization"], body);
+                        SaveState();
                         if (answer is byte[] raw) { bytes = raw; type = "application/octet-stream"; }
                         else bytes = Encoding.UTF8.GetBytes(answer.ToString());
                     }

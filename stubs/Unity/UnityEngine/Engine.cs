@@ -385,12 +385,6 @@ namespace UnityEngine
                 var cur = top.Current;
                 if (cur is IEnumerator nested)
                 {
-                    if (nested is CustomYieldInstruction ci)
-                    {
-                        bool wait;
-                        try { wait = ci.keepWaiting; } catch (Exception e) { Debug.LogException(e, c.m_owner); c.m_done = true; return; }
-                        if (!wait) continue;
-                    }
                     c.m_stack.Push(nested);
                     if (nested is CustomYieldInstruction) { c.m_wait = null; return; }
                     continue;
@@ -917,6 +911,8 @@ namespace UnityEngine
             {
                 var go = new GameObject(name, s_blankTransform);
                 go.m_asset = true; go.m_sceneContent = true;
+                // a prefab whose root class host/ registered under its name (as for a scene) holds that component
+                if (TryGetSceneComponent(name, out var root)) AddComponent(go, root, true);
                 if (type == typeof(GameObject)) return go;
                 if (typeof(Transform).IsAssignableFrom(type)) return go.transform;
                 return type.IsAbstract ? null : AddComponent(go, type, true);
