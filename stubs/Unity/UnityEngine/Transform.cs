@@ -18,12 +18,12 @@ namespace UnityEngine
         public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
         public Transform root { get { var t = this; while (t.m_parent != null) t = t.m_parent; return t; } }
         public int childCount { get { return m_children.Count; } }
-        // A prefab's children are also reached by position (a list's empty-message and row template at 0 and 1): under
-        // scene content, a missing position is made blank, as Find makes a missing name blank.
+        // Under scene content, an index past the children makes blank children up to it: a prefab's rows (the
+        // template a list clones, the day slots of a page) are there in Unity.
         public Transform GetChild(int index)
         {
             while (index >= m_children.Count && index >= 0 && gameObject.m_sceneContent && !m_destroyed)
-                Engine.BlankPath(this, "Child" + m_children.Count, true);
+                Engine.BlankPath(this, "(row " + m_children.Count + ")", true);
             return m_children[index];
         }
         public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
@@ -154,20 +154,8 @@ namespace UnityEngine
         public Transform Find(string n)
         {
             var t = FindPath(n);
-            if (t != null || m_destroyed || PastNumberedRun(n)) return t;
-            if (gameObject.m_sceneContent) return Engine.BlankPath(this, n, true);
-            // from an object the code made, a path that runs into scene content (a prefab instantiated under it) is made
-            // blank from there on
-            var parts = n.Split('/');
-            var from = this;
-            int i = 0;
-            for (; i < parts.Length; i++) {
-                var next = parts[i].Length == 0 ? from : from.FindPath(parts[i]);
-                if (next == null) break;
-                from = next;
-            }
-            if (from == this || !from.gameObject.m_sceneContent) return null;
-            return Engine.BlankPath(from, string.Join("/", parts, i, parts.Length - i), true);
+            if (t == null && gameObject.m_sceneContent && !m_destroyed && !PastNumberedRun(n)) t = Engine.BlankPath(this, n, true);
+            return t;
         }
         // A prefab holds a finite run of numbered objects (Break01, Break02, ...): code that probes Find("Break{n}") until it
         // gets null (CBtlUiEnemyUI.Start) would never stop, so a missing name numbered past 99 is not made blank.
@@ -175,8 +163,7 @@ namespace UnityEngine
         {
             int end = n.Length, i = end;
             while (i > 0 && char.IsDigit(n[i - 1])) i--;
-            // a size (Icon_Item_160x160) is not a number in a run
-            if (i > 1 && n[i - 1] == 'x' && char.IsDigit(n[i - 2])) return false;
+            for (int k = 0; k < i; k++) if (char.IsDigit(n[k])) return false;   // a size (Icon_Item_160x160), not a run
             return i < end && int.TryParse(n.Substring(i), out int num) && num > 99;
         }
         [System.Obsolete] public Transform FindChild(string n) { return Find(n); }
