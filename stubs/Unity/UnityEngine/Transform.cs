@@ -154,8 +154,20 @@ namespace UnityEngine
         public Transform Find(string n)
         {
             var t = FindPath(n);
-            if (t == null && gameObject.m_sceneContent && !m_destroyed && !PastNumberedRun(n)) t = Engine.BlankPath(this, n, true);
-            return t;
+            if (t != null || m_destroyed || PastNumberedRun(n)) return t;
+            if (gameObject.m_sceneContent) return Engine.BlankPath(this, n, true);
+            // from an object the code made, a path that runs into scene content (a prefab row instantiated under it,
+            // CPresentBox's rows) is made blank from there on
+            var parts = n.Split('/');
+            var from = this;
+            int i = 0;
+            for (; i < parts.Length; i++) {
+                var next = parts[i].Length == 0 ? from : from.FindPath(parts[i]);
+                if (next == null) break;
+                from = next;
+            }
+            if (from == this || !from.gameObject.m_sceneContent) return null;
+            return Engine.BlankPath(from, string.Join("/", parts, i, parts.Length - i), true);
         }
         // A prefab holds a finite run of numbered objects (Break01, Break02, ...): code that probes Find("Break{n}") until it
         // gets null (CBtlUiEnemyUI.Start) would never stop, so a missing name numbered past 99 is not made blank.
