@@ -191,6 +191,16 @@ namespace Galvarex.Tests.HomeMenus
 		}
 
 		[Fact]
+		public void HomeTopTipsForTheTimingAndRank()
+		{
+			using var s = new GrowthSession();
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiTipsGet("login")));
+			Assert.Equal("Presents", Assert.Single(CTips.m_DataList).m_Title);
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiTipsGet("dl")));
+			Assert.Empty(CTips.m_DataList);
+		}
+
+		[Fact]
 		public void LibraryShowsWhatThePlayerHolds()
 		{
 			using var s = new GrowthSession();
