@@ -217,8 +217,8 @@ namespace GameServer
             }
         }
 
-        /// <summary>Takes a button's price from the state, or refuses with GAC_401 when short. ills: free stones (paid stones
-        /// are never granted here); fills: free stones; pills: paid stones only, so always short; fp: friend points; op:
+        /// <summary>Takes a button's price from the state, or refuses with GAC_401 when short, as CGachaButton.IsEnough and
+        /// the confirm popup count it. ills: any stones; fills: free stones; pills: paid stones only; fp: friend points; op:
         /// coins; item: ccy_id items; none: nothing. A 1-draw of a gacha with a ticket (gacha_tix) takes tix_num tickets
         /// instead when the player holds them, as the game's button shows (CGachaButton.GetPrefab).</summary>
         void GachaPay(Account a, JsonObject common, JsonObject button)
@@ -233,14 +233,20 @@ namespace GameServer
                 return;
             }
             switch (set) {
-                case "ills":
-                case "fills":
-                    if (a.GameStones + a.ExtraStones < price) throw new ApiError("GAC_401");
-                    int fromGame = Math.Min(a.GameStones, price);
+                case "ills":    // any stones, as the confirm shows them spent: extra, then game, then paid
+                case "fills":   // free stones only: extra, then game
+                    int paid = set == "ills" ? a.PaidStones : 0;
+                    if (a.ExtraStones + a.GameStones + paid < price) throw new ApiError("GAC_401");
+                    int fromExtra = Math.Min(a.ExtraStones, price);
+                    int fromGame = Math.Min(a.GameStones, price - fromExtra);
+                    a.ExtraStones -= fromExtra;
                     a.GameStones -= fromGame;
-                    a.ExtraStones -= price - fromGame;
+                    a.PaidStones -= price - fromExtra - fromGame;
                     break;
-                case "pills": throw new ApiError("GAC_401");
+                case "pills":   // paid stones only (granted by nothing but a test's own call)
+                    if (a.PaidStones < price) throw new ApiError("GAC_401");
+                    a.PaidStones -= price;
+                    break;
                 case "fp":
                     if (a.FriendPoints < price) throw new ApiError("GAC_401");
                     a.FriendPoints -= price;

@@ -69,7 +69,7 @@ namespace Galvarex.Tests.Gacha
 			var step = CGachaMenu.mGachaContents.First( c => c.mIsStepupCommon );
 			Assert.Equal( 1, step.mStepupIndex );
 			Assert.Equal( "gc_step2", step.mGachaID );
-			Assert.Equal( 70, f.Account.GameStones );
+			Assert.Equal( 100, f.Account.GameStones );   // its first step is free
 
 			// A draw of a step that is not the current one is refused.
 			string message;
@@ -78,7 +78,7 @@ namespace Galvarex.Tests.Gacha
 			f.Run( CNetworkRequest.ReqApiGachaStepupCommon( "gg_stepup", "gs_stepup", 1 ) );
 			f.Run( CNetworkRequest.ReqApiGachaList() );
 			Assert.Equal( 0, CGachaMenu.mGachaContents.First( c => c.mIsStepupCommon ).mStepupIndex );
-			Assert.Equal( 20, f.Account.GameStones );
+			Assert.Equal( 50, f.Account.GameStones );
 		}
 
 		[Fact]
