@@ -357,7 +357,7 @@ namespace GameServer
             var c = new JsonObject {
                 ["player_id"] = a.PlayerId, ["possession_id"] = pid, ["character_id"] = characterId, ["heroine"] = 0,
                 ["exp"] = 0, ["obtain"] = 1, ["rebuild"] = 0, ["ex_lv"] = 0, ["book_datetime"] = Now().ToString("yyyy-MM-dd HH:mm:ss"),
-                ["intimacy"] = 0, ["int_exp"] = 0, ["as"] = new JsonArray(), ["ps"] = new JsonArray(),
+                ["intimacy"] = 0, ["int_exp"] = 0, ["as"] = new JsonArray(), ["ps"] = new JsonArray(), ["official_member"] = true,
             };
             // its rotation skill (the character row's rs_id) at level 1
             string rotation = Master.Row("character.json", "id", characterId)?["rs_id"]?.ToString() ?? "";
