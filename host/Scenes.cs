@@ -31,6 +31,10 @@ public static class Scenes
         { "HomeSupport",          "Galvarex.Home.CHomeSupport" },
         { "HomeSupportSet",       "Galvarex.Home.CHomeSupportSet" },
         { "HomeSupportSetName",   "Galvarex.Home.CHomeSupportSetName" },
+        { "HomeWorldMap",         "Galvarex.Home.CHomeWorld" },
+        { "HeroFragment",         "Galvarex.Home.CHomeHeroFragment" },
+        { "GameSetting",          "Galvarex.Home.CHomeGameSetting" },
+        { "Information",          "Galvarex.Home.CInformation" },
         { "HomePreparation",      "Galvarex.Home.CHomePreparation" },
         { "HomeIllustTask",       "Galvarex.Home.CHomeIllust" },
         { "HomeDiagramTask",      "Galvarex.Home.CHomeDiagram" },
@@ -72,8 +76,13 @@ public static class Scenes
         { "ContinueStart",        "Galvarex.Adv.CContinueStart" },
         { "BustupPositioningTest", "BustupPositioningTest" },                  // a developers' scene of its own
         { "Adv_ScriptTester",     "Galvarex.AdvTester.CAdvScriptTester" },   // a prefab, loaded by CAdv.EnableScriptTester
-        // HomeWorldMap, GameSetting, HeroFragment and Information (CHomeMode.m_ModeInfo) have no root
-        // class in the code: they load as blank roots.
+        // Information's root is CInformation, the plainest root written for it: no class of the code
+        // lists the notices.
+    };
+
+    // Scenes whose script looks for its scene's other root objects by name (Scene.GetRootGameObjects): those roots.
+    static readonly string[][] Roots = {
+        new[] { "PlayerProfile",        "Canvas", "Canvas_Dialog" },
     };
 
     /// <summary>Registers every scene; returns the scenes whose class is not in the build.</summary>
@@ -86,6 +95,7 @@ public static class Scenes
             if (type == null) { missing.Add(List[i, 0] + " (" + List[i, 1] + ")"); continue; }
             Engine.RegisterScene(List[i, 0], type);
         }
+        foreach (string[] roots in Roots) Engine.RegisterSceneRoots(roots[0], roots[1..]);
         return missing;
     }
 }
