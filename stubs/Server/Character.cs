@@ -99,18 +99,19 @@ namespace GameServer
         }
 
         /// <summary>Adds intimacy exp: the intimacy level is how many entries of the character's
-        /// character_intimacy_exp table (int_exp_id) the total reaches.</summary>
-        public static void AddIntimacy(MasterData master, JsonObject ch, long exp)
+        /// character_intimacy_exp table (int_exp_id) the total reaches. Returns the level the old total had.</summary>
+        public static long AddIntimacy(MasterData master, JsonObject ch, long exp)
         {
-            long total = Num(ch["int_exp"]) + exp;
             JsonObject data = master.Row("character.json", "id", Str(ch["character_id"]))
                 ?? master.Row("heroine.json", "id", Str(ch["character_id"])) ?? new JsonObject();
             JsonArray table = Arr((master.Row("character_intimacy_exp.json", "id", Str(data["int_exp_id"])) ?? new JsonObject())["intimacy_exp_table"]);
-            long intimacy = 0;
-            while (intimacy < table.Count && Num(table[(int)intimacy]) <= total) intimacy++;
-            if (table.Count > 0 && total > Num(table[table.Count - 1])) total = Num(table[table.Count - 1]);
-            ch["int_exp"] = total;
-            ch["intimacy"] = intimacy;
+            Func<long, long> level = total => { long l = 0; while (l < table.Count && Num(table[(int)l]) <= total) l++; return l; };
+            long old = Num(ch["int_exp"]);
+            long now = old + exp;
+            if (table.Count > 0 && now > Num(table[table.Count - 1])) now = Num(table[table.Count - 1]);
+            ch["int_exp"] = now;
+            ch["intimacy"] = level(now);
+            return level(old);
         }
 
         /// <summary>A condition of character_release_condition, checked against a character record: met when the

@@ -171,20 +171,12 @@ namespace GameServer
             return answer;
         }
 
-        /// <summary>Receives a search whose end has passed (refused before it). The server's rule, taken plainly from
-        /// the master data and the result screens: each reward of the setting's reward group (item_reward, then its
-        /// item) at its min count (OP to the coins, FP to the friend points, others to the items); each member gets
-        /// int_rwd_min intimacy exp and, as character exp, the search's time in minutes (CSearchResultLevelUp shows
-        /// the level it reaches).</summary>
-        [Api("/api/search/receive")]
-        object SearchReceive(Request r)
+        /// <summary>Gives a reward group (item_reward_group): each reward (an item_reward row, keyed as its item) at its
+        /// min count, the floor the screens show; OP to the coins, FP to the friend points, others to the items. Each
+        /// is added to the answer's list as {id, number}.</summary>
+        void GrantRewards(Account a, string groupId, JsonArray answer)
         {
-            Account a = r.Account;
-            var (group, setting) = SearchRows(r);
-            SearchRun run = OwnRun(r);
-            if (Now() < run.End) throw new ApiError("SRC_401");
-            var items = new JsonArray();
-            JsonObject rewardGroup = Master.Row("item_reward_group.json", "id", Growth.Str(setting["rwd_gr_id"]));
+            JsonObject rewardGroup = Master.Row("item_reward_group.json", "id", groupId);
             foreach (JsonNode reward in Growth.Arr(rewardGroup?["rwd_table"])) {
                 string id = Growth.Str(reward["rwd"]);
                 long n = Growth.Num(reward["min"]);
@@ -195,8 +187,24 @@ namespace GameServer
                 if (category.StartsWith("op")) a.Coins += n;
                 else if (category.StartsWith("fp")) a.FriendPoints += n;
                 else if (item != "") a.AddItem(item, n);
-                items.Add(new JsonObject { ["id"] = id, ["number"] = n });
+                answer.Add(new JsonObject { ["id"] = id, ["number"] = n });
             }
+        }
+
+        /// <summary>Receives a search whose end has passed (refused before it). The server's rule, taken plainly from
+        /// the master data and the result screens: each reward of the setting's reward group (item_reward, then its
+        /// item) at its min count (GrantRewards); each member gets int_rwd_min intimacy exp (and the rewards of the
+        /// intimacy levels it reaches) and, as character exp, the search's time in minutes (CSearchResultLevelUp shows
+        /// the level it reaches).</summary>
+        [Api("/api/search/receive")]
+        object SearchReceive(Request r)
+        {
+            Account a = r.Account;
+            var (group, setting) = SearchRows(r);
+            SearchRun run = OwnRun(r);
+            if (Now() < run.End) throw new ApiError("SRC_401");
+            var items = new JsonArray();
+            GrantRewards(a, Growth.Str(setting["rwd_gr_id"]), items);
             TimeSpan time;
             if (!TimeSpan.TryParse(Growth.Str(setting["time_req"]), CultureInfo.InvariantCulture, out time)) time = TimeSpan.Zero;
             var characters = new JsonArray();
@@ -204,7 +212,14 @@ namespace GameServer
                 JsonObject ch;
                 if (!a.Characters.TryGetValue(p, out ch)) continue;
                 var before = ch.DeepClone();
-                Growth.AddIntimacy(Master, ch, Growth.Num(setting["int_rwd_min"]));
+                long from = Growth.AddIntimacy(Master, ch, Growth.Num(setting["int_rwd_min"]));
+                // each intimacy level reached gives its reward group (the character's int_reward_table, level 1 first),
+                // as the character detail's intimacy rewards show them
+                JsonObject data = Master.Row("character.json", "id", Growth.Str(ch["character_id"])) ?? Master.Row("heroine.json", "id", Growth.Str(ch["character_id"]));
+                for (long level = from + 1; level <= Growth.Num(ch["intimacy"]); level++) {
+                    JsonArray table = Growth.Arr(data?["int_reward_table"]);
+                    if (level - 1 < table.Count) GrantRewards(a, Growth.Str(table[(int)(level - 1)]), items);
+                }
                 Growth.AddExp(Master, ch, (long)time.TotalMinutes);
                 characters.Add(new JsonObject { ["before"] = before, ["after"] = ch.DeepClone() });
             }

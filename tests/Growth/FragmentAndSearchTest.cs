@@ -59,6 +59,7 @@ namespace Galvarex.Tests.Growth
 		{
 			using var s = new GrowthSession();
 			s.Server.Master.Row("search_setting.json", "id", "search_001")["time_req"] = "00:00:10";
+			s.Server.Master.Row("search_setting.json", "id", "search_001")["int_rwd_min"] = 20;
 			string pid = (string)s.AddCharacter("chr901")["possession_id"];
 			s.ToGame();
 
@@ -73,12 +74,13 @@ namespace Galvarex.Tests.Growth
 			s.Wait(10);
 			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSearchReceive("search_gr_regular", "search_001")));
 			Assert.Equal(0, CSearch.m_lstSearchGroup[0].m_Status);
-			Assert.Equal(2, CSearch.m_lstReward.Count);
+			// the group's rewards at their min, and intimacy level 2's reward: 20 intimacy exp (int_rwd_min) and no
+			// minute of character exp for a 10-second search
+			Assert.Equal(3, CSearch.m_lstReward.Count);
 			Assert.Equal(100000 + 1000, s.Account.Coins);
-			Assert.Equal(2, s.GameItem("mat02010001"));
-			// 10 intimacy exp (int_rwd_min) and no minute of character exp for a 10-second search
-			Assert.Equal(1, CSearch.m_lstCharacterAfter[0].m_Intimacy);
-			Assert.Equal(10, CCharacters.Get_ByPossID(pid).m_IntExp);
+			Assert.Equal(3, s.GameItem("mat02010001"));   // held up to player_exp_item_possession_max
+			Assert.Equal(2, CSearch.m_lstCharacterAfter[0].m_Intimacy);
+			Assert.Equal(20, CCharacters.Get_ByPossID(pid).m_IntExp);
 		}
 
 		[Fact]
