@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Galvarex.Game;
 using Galvarex.Home;
 using Galvarex.Network;
+using UnityEngine;
 using Xunit;
 
 namespace Galvarex.Tests.Growth
@@ -28,6 +29,20 @@ namespace Galvarex.Tests.Growth
 			Assert.Equal(3, s.GameItem("mat02010001"));
 			Assert.Equal(100000 - 200, CGameWork.m_PlayerData.m_Coins);
 			Assert.Equal(3, s.Account.Item("mat02010001"));
+
+			// the result screen as the enhancement screen opens it, on its (blank) prefab
+			bool chr, skill, rebuild, ex;
+			CCharacterEnhancement.CheckEnhancement(out chr, out skill, out rebuild, out ex);
+			GameObject ui = SelbeDex.CResource.LoadPrefab("Strengthen_Result_Character.prefab", "Strengthen_Result_Character", null, SelbeDex.UtDefine.EAssetBundleType.UI_Chara_Strength);
+			var result = ui.AddComponent<CEnhancementResult>();
+			result.InitCharacter(new CEnhancementResult.CharaParam { m_strID = "chr901", m_strSuccess = CCharacterEnhancement.m_strSuccess }, null);
+			result.Open();
+			Engine.RunFrames(2);
+			// what it shows as it opens: the exp gained and the level before, of its cap (the gauge to the level
+			// after runs with the character's voice scene)
+			string results = "Strengthen_Result_Character/Contents_R/Base/Results/";
+			Assert.Equal("600", Program.Find(results + "Contents_01/Img_Txt_Get_Exp/Num_Get_Exp_Num").GetComponent<TMPro.TextMeshProUGUI>().text);
+			Assert.Equal("1/5", Program.Find(results + "Contents_02/Content_Paramater/Lv/Base/Content_Status/Num_Total_Before").GetComponent<TMPro.TextMeshProUGUI>().text);
 		}
 
 		[Fact]
