@@ -43,6 +43,8 @@ namespace GameServer
                 ch["next_exp"] = lv < max && nextRow != null ? Num(nextRow["req_exp"]) : 0;
                 return;
             }
+            // a held character is a member for good unless it is a time-limited one (a limit_date)
+            if (ch["official_member"] == null) ch["official_member"] = ch["limit_date"] == null;
             JsonObject data = master.Row("character.json", "id", Str(ch["character_id"]));
             if (data == null) return;
             JsonObject rarity = master.Row("character_rarity.json", "id", Str(data["rarity_id"])) ?? new JsonObject();

@@ -113,5 +113,32 @@ namespace Galvarex.Tests.Growth
 			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSearchReceive("search_gr_regular", "search_001")));
 			Assert.Equal(60, CSearch.m_lstCharacterAfter[0].m_Exp);
 		}
+
+		[Fact]
+		public void TheSearchScreenSendsAPartyOut()
+		{
+			using var s = new GrowthSession();
+			var ch = s.AddCharacter("chr901");
+			s.AddCharacter("hrn901", heroine: 1);   // the player's heroine, who speaks as the party leaves
+			s.SkipTutorials();
+			s.ToGame();
+			s.Open("Search", typeof(CSearch), "Canvas", "Canvas_Dialog");
+			const string info = "Canvas/SafeArea/Object_Search_Basic/Set_Search/Content_Left/Information/Base/";
+			Assert.Equal("古書の森", s.Text(info + "Search_Place/Text_Place"));
+			Assert.Equal("01:00:00", s.Text(info + "Search_Place/Time_Required/Text_Time"));
+			// the player picks a character from the roster and starts
+			const string right = "Canvas/SafeArea/Object_Search_Basic/Set_Search/Content_Right/";
+			s.Click(right + "Scroll View_Select_Member/Viewport/Content/chr901/chr901");
+			s.Click(info + "Btn_Start");
+			s.Settle();
+			Assert.Equal(new[] { (string)ch["possession_id"] }, s.Account.Searches["search_gr_regular"].Party);
+			s.TapThrough(Object.FindObjectOfType<CSearchProduction>());   // the departure production waits for a tap
+			// back on the screen: the party is out for the setting's time, the return button offered
+			Assert.Equal("残り", s.Text(info + "Search_Place/Time_Required/Time_Limit"));
+			Assert.Equal("00:59:59", s.Text(info + "Search_Place/Time_Required/Text_Time"));
+			Assert.NotNull(Program.Find(info + "Btn_Return"));
+			Assert.Null(Program.Find(info + "Btn_Start"));
+			Assert.Equal(2, CSearch.m_lstSearchGroup[0].m_Status);
+		}
 	}
 }

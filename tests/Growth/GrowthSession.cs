@@ -40,13 +40,21 @@ namespace Galvarex.Tests.Growth
 			"character_voice.json|{\"id\":\"vo_chr901_home\",\"voice_category\":\"home\",\"voice_file_table\":[{\"voice_file\":\"chr901_home_01\",\"voice_pack_file\":\"chr901\"}],\"voice_rel_cond_table\":[],\"disp_category\":\"ホーム\"}",
 			"character_voice.json|{\"id\":\"vo_chr901_lv4\",\"voice_category\":\"enhance\",\"voice_file_table\":[{\"voice_file\":\"chr901_enh_01\",\"voice_pack_file\":\"chr901\"}],\"voice_rel_cond_table\":[\"cond_chr901_lv4\"],\"disp_category\":\"強化\"}",
 			"character_release_condition.json|{\"id\":\"cond_chr901_lv4\",\"total_point\":1,\"point_table\":[{\"point\":1,\"type\":\"chara_lv\",\"arg1\":\"4\"}]}",
+			"heroine.json|{\"id\":\"hrn901\",\"heroine_set_id_table\":[\"hrn901_set\"],\"type_id\":\"type_mystic\",\"growt_crv\":\"growth_crv_1\",\"hp_max\":900,\"phy_atk_max\":300,\"phy_def_max\":300,\"spe_atk_max\":500,\"spe_def_max\":400,\"rs_id\":\"rot_chr901\",\"atk_cat\":\"spe\"}",
+			"heroine_setting.json|{\"id\":\"hrn901_set\",\"name\":\"ヒロイン\",\"rarity_id\":\"chara_rarity_3\",\"chara_img\":\"hrn901_01\",\"vo_pack_id\":\"\",\"add_vo_pack_id_table\":[],\"vo_act_id_table\":[]}",
 			"fragment.json|{\"id\":\"fra901\",\"fragm_name\":\"テストの記憶\",\"fragm_rarity\":\"frag_rarity_3\",\"hp_min\":100,\"phy_atk_min\":50,\"phy_def_min\":40,\"spe_atk_min\":30,\"spe_def_min\":20,\"hp_max\":500,\"phy_atk_max\":250,\"phy_def_max\":200,\"spe_atk_max\":150,\"spe_def_max\":100,\"exp_id\":\"frag_exp_1\",\"fs_id_table\":[]}",
 		};
+
+		/// <summary>Exceptions and errors the game logged.</summary>
+		public readonly List<string> Log = new List<string>();
+		private void OnLogged(LogType type, string message) { if (type == LogType.Exception || type == LogType.Error) Log.Add(message); }
 
 		public GrowthSession()
 		{
 			Environment.SetEnvironmentVariable("GALVAREX_DATA", m_Root);
 			Engine.Reset();
+			CGameWork.m_TutorialProgress.Clear();   // a new player's, whatever an earlier test left in the process
+			Engine.Logged += OnLogged;
 			Environment.SetEnvironmentVariable("GALVAREX_SERVER", Server.Url);
 			Server.Now = () => m_Start.AddSeconds(Time.time);
 			foreach (string row in Rows) {
@@ -76,13 +84,13 @@ namespace Galvarex.Tests.Growth
 		}
 
 		/// <summary>A character record of the account, derived from its exp as the server keeps it.</summary>
-		public JsonObject AddCharacter(string id, long exp = 0)
+		public JsonObject AddCharacter(string id, long exp = 0, int heroine = 0)
 		{
 			string pid = Account.NewPossessionId();
 			var ch = new JsonObject {
-				["player_id"] = Account.PlayerId, ["possession_id"] = pid, ["character_id"] = id, ["heroine"] = 0, ["exp"] = exp,
+				["player_id"] = Account.PlayerId, ["possession_id"] = pid, ["character_id"] = id, ["heroine"] = heroine, ["exp"] = exp, ["lv_max"] = heroine != 0 ? 50 : 0,
 				["rebuild"] = 0, ["ex_lv"] = 0, ["intimacy"] = 0, ["int_exp"] = 0, ["obtain"] = 1,
-				["rs"] = new JsonObject { ["skill_group_id"] = "rot_" + id, ["lv"] = 1, ["enh"] = new JsonArray(0), ["skill_candidate"] = new JsonArray() },
+				["rs"] = new JsonObject { ["skill_group_id"] = "rot_chr901", ["lv"] = 1, ["enh"] = new JsonArray(0), ["skill_candidate"] = new JsonArray() },
 				["as"] = new JsonArray(), ["ps"] = new JsonArray(),
 			};
 			GameServer.Growth.Derive(Server.Master, ch);
@@ -101,6 +109,80 @@ namespace Galvarex.Tests.Growth
 
 		/// <summary>The player's state read into the game: /api/player/gets.</summary>
 		public void ToGame() { Assert.Equal("", Run(CNetworkRequest.ReqApiPlayerGets())); }
+
+		/// <summary>The tutorials done (the skip the Title offers) and read into the game.</summary>
+		public void SkipTutorials()
+		{
+			Assert.Equal("", Run(CNetworkRequest.ReqApiTutorialSkip()));
+			Assert.Equal("", Run(CNetworkRequest.ReqApiTutorialList()));
+		}
+
+		/// <summary>A Home screen's scene opened over Home as its menu opens it: the scene's root with its class,
+		/// the other roots its script finds by name (as host/'s Scenes declares them), and Home's menu button root.</summary>
+		public void Open(string scene, System.Type root, params string[] roots)
+		{
+			Engine.RegisterSceneRoots("Home", "Canvas_MenuBtn");
+			UnityEngine.SceneManagement.SceneManager.LoadScene("Home", UnityEngine.SceneManagement.LoadSceneMode.Additive);
+			Engine.RegisterScene(scene, root);
+			Engine.RegisterSceneRoots(scene, roots);
+			UnityEngine.SceneManagement.SceneManager.LoadScene(scene, UnityEngine.SceneManagement.LoadSceneMode.Additive);
+			Settle();
+		}
+
+		/// <summary>Frames until the requests are answered, then a few more for the screen to follow.</summary>
+		public void Settle()
+		{
+			Engine.RunFrames(3);
+			Run(null);
+			Engine.RunFrames(10);
+		}
+
+		/// <summary>A tap on the object at PATH (as host/ clicks).</summary>
+		public void Click(string path)
+		{
+			Obdanor.Feature.CButtonCtr.ClearMultiPush();   // as CGameManager does each frame
+			Assert.True(UnityEngine.EventSystems.HostInput.Click(Program.Find(path)), path);
+			Engine.RunFrames(2);
+		}
+
+		/// <summary>A tap on the screen where nothing but the screen's own touch check listens.</summary>
+		public void Tap(string path)
+		{
+			for (int i = 0; i < 600 && Program.Find(path) == null; i++) Engine.Frame();
+			Assert.NotNull(Program.Find(path));
+			UnityEngine.EventSystems.HostInput.Click(Program.Find(path));
+			Engine.RunFrames(2);
+		}
+
+		/// <summary>Taps a production through, as a player does once its animation waits for the tap (CSearchProduction).</summary>
+		public void TapThrough(Galvarex.Home.CSearchProduction production)
+		{
+			for (int i = 0; i < 60 && !production.IsEnd(); i++) {
+				Engine.RunFrames(10);
+				UnityEngine.EventSystems.HostInput.Click(production.gameObject);
+				Engine.RunFrames(2);
+			}
+			Assert.True(production.IsEnd());
+			Settle();
+		}
+
+		/// <summary>The active objects under PATH with their text, as host/'s tree prints them.</summary>
+		public string Tree(string path)
+		{
+			var dump = new System.Text.StringBuilder();
+			void Walk(Transform t, int d)
+			{
+				if (!t.gameObject.activeSelf) return;
+				var tm = t.GetComponent<TMPro.TextMeshProUGUI>();
+				dump.Append(new string(' ', d) + t.name + (tm != null && tm.text != "" ? "  \"" + tm.text + "\"" : "") + "\n");
+				foreach (Transform c in t) Walk(c, d + 1);
+			}
+			GameObject go = Program.Find(path);
+			if (go != null) Walk(go.transform, 0);
+			return dump.ToString();
+		}
+
+		public string Text(string path) { return Program.Find(path)?.GetComponent<TMPro.TextMeshProUGUI>().text; }
 
 		public long GameItem(string id)
 		{
@@ -161,6 +243,8 @@ namespace Galvarex.Tests.Growth
 
 		public void Dispose()
 		{
+			Engine.Logged -= OnLogged;
+			CGameWork.m_TutorialProgress.Clear();
 			Engine.Reset();
 			Environment.SetEnvironmentVariable("GALVAREX_SERVER", m_OldServer);
 			Environment.SetEnvironmentVariable("GALVAREX_DATA", m_OldRoot);
