@@ -186,6 +186,10 @@ namespace Galvarex.Tests.Quest
 			Directory.CreateDirectory(bundles);
 			File.WriteAllBytes(Path.Combine(bundles, "ene_slime_a_001.arc"), new byte[0]);
 			File.WriteAllBytes(Path.Combine(bundles, "common_effects.arc"), new byte[0]);
+			// The boot's resident bundles (common effects among them) are open, as after the boot.
+			bool resident = false;
+			CoroutineHandler.StartStaticCoroutine(Until(CResident.AssetLoad(), () => resident = true));
+			RunUntil(() => resident);
 			if (UnityEngine.Object.FindObjectOfType<Galvarex.DL.CAssetDownloader>() == null)
 			{
 				var downloader = new GameObject("AssetDownloader");
@@ -193,7 +197,11 @@ namespace Galvarex.Tests.Quest
 				downloader.AddComponent<Galvarex.DL.CAssetDownloader>();
 			}
 			Scenes.Register();
-			CoroutineHandler.StartStaticCoroutine(Galvarex.Home.CHome.SetBattleSceneData(-1, false, false, true, true));
+			// Home's battle setup (quest start, player record, units from the party, quest sure); Home's mode then
+			// goes to the battle, whose scene is loaded here as the battle tests load it.
+			CoroutineHandler.StartStaticCoroutine(Galvarex.Home.CHome.SetBattleSceneData(-1, false, false));
+			RunUntil(() => CGameWork.m_SaveData != null && CGameWork.m_SaveData.m_bQuestSure);
+			UnityEngine.SceneManagement.SceneManager.LoadScene("Battle", UnityEngine.SceneManagement.LoadSceneMode.Additive);
 			RunUntil(() => CBattle.m_Instance != null && CUnitManager.m_Instance != null && CUnitManager.m_Instance.m_bInitializeEnd);
 			var units = new List<AbstractUnit>();
 			units.AddRange(CUnitManager.m_Instance.m_AllyUnits);
@@ -224,16 +232,25 @@ namespace Galvarex.Tests.Quest
 			return battle;
 		}
 
-		/// <summary>The player taps all-attack at each command until the battle ends.</summary>
+		private static System.Collections.IEnumerator Until(System.Collections.IEnumerator i_Work, Action i_Done)
+		{
+			yield return i_Work;
+			i_Done();
+		}
+
+		/// <summary>The player taps all-attack at each command until the battle ends (frames paced as the game's
+		/// own waits on the wall clock need).</summary>
 		public void Fight(CBattle i_Battle)
 		{
-			for (int i = 0; i < 3000 && !(i_Battle.m_PvESequence.m_State is BattleEndState); i++)
+			var watch = System.Diagnostics.Stopwatch.StartNew();
+			while (!(i_Battle.m_PvESequence.m_State is BattleEndState) && watch.ElapsedMilliseconds < 30000)
 			{
 				if (i_Battle.m_PvESequence.m_State is PlayerCommandState)
 				{
 					UnityEngine.EventSystems.HostInput.Click(Galvarex.Battle.UI.CBattleUI.m_Instance.m_BtlUiAllAttackButton.gameObject);
 				}
 				Engine.Frame();
+				Thread.Sleep(1);
 			}
 			Assert.True(i_Battle.m_PvESequence.m_State is BattleEndState, (i_Battle.m_PvESequence.m_State?.GetType().Name ?? "no state") + "\n" + s_Diagnose());
 		}

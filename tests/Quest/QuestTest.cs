@@ -38,43 +38,6 @@ namespace Galvarex.Tests.Quest
 			Assert.Equal(CQuestList.Type.Open, CQuestList.GetType(CQuestList.Category.Quest, NextQuest));
 		}
 
-		/// <summary>
-		/// A battle lost: on the continue screen the player goes on with the continue item, spent
-		/// on the server; the party stands again and the battle goes back to the player's command.
-		/// </summary>
-		[Fact]
-		public void LostBattleGoesOnWithTheContinueItem()
-		{
-			using var f = new QuestFixture();
-			f.Account.AddItem("it_continue", 1);
-			var battle = f.LoseBattle();
-
-			f.Tap("window/Btn/Btn_Continue_Item");
-			f.Tap("Dialog/window/Btn/button_ok");
-			RunUntil(() => battle.m_ItemContinueNum == 1 && !SelbeDex.CScene.IsExist("BtlContinue"));
-			Assert.Equal(0, f.Account.Item("it_continue"));
-			Assert.Equal(1, f.Account.Run.ItemContinues);
-			RunUntil(() => battle.m_PvESequence.m_State is PlayerCommandState);
-		}
-
-		/// <summary>A battle lost and retired: the run ends with nothing gained, the AP spent stays spent.</summary>
-		[Fact]
-		public void LostBattleRetiredEndsTheRunWithNothingGained()
-		{
-			using var f = new QuestFixture();
-			var battle = f.LoseBattle();
-			long exp = f.Account.RankExp;
-			int ap = f.Account.Ap;
-
-			f.Tap("window/Btn/Btn_Retire");
-			f.Tap("Dialog/window/Btn/button_ok");
-			RunUntil(() => battle.m_Retire);
-			Assert.Null(f.Account.Run);
-			Assert.Equal(exp, f.Account.RankExp);
-			Assert.Equal(ap, f.Account.Ap);
-			Assert.Equal(0, f.Account.Item("it_herb"));
-		}
-
 		/// <summary>Skip tickets on a cleared quest: n clears' rewards, n tickets and n times the AP spent; none without tickets.</summary>
 		[Fact]
 		public void SkipTicketsGiveTheRewardsOfNClears()

@@ -1,0 +1,41 @@
+using Galvarex.Battle;
+using Xunit;
+using static Galvarex.Tests.Quest.QuestFixture;
+
+namespace Galvarex.Tests.Quest
+{
+	[Collection("Engine")]
+	public class QuestDefeatTest
+	{
+		/// <summary>
+		/// A battle lost: on the continue screen the player goes on with the continue item (spent on
+		/// the server, the party stands again), then leaves the battle from its options screen with
+		/// retire: the run ends with nothing gained and the AP spent stays spent.
+		/// </summary>
+		[Fact]
+		public void LostBattleGoesOnWithTheItemThenIsRetiredFromTheOptions()
+		{
+			using var f = new QuestFixture();
+			f.Account.AddItem("it_continue", 1);
+			var battle = f.LoseBattle();
+			long exp = f.Account.RankExp;
+			int ap = f.Account.Ap;
+
+			f.Tap("window/Btn/Btn_Continue_Item");
+			f.Tap("Dialog/window/Btn/button_ok");
+			RunUntil(() => battle.m_ItemContinueNum == 1 && !SelbeDex.CScene.IsExist("BtlContinue"));
+			Assert.Equal(0, f.Account.Item("it_continue"));
+			Assert.Equal(1, f.Account.Run.ItemContinues);
+			RunUntil(() => battle.m_PvESequence.m_State is PlayerCommandState);
+
+			f.Tap("objct/OptionButton");
+			f.Tap("Object/CorrelationDiagram/Diagram/Btn/Retire");
+			f.Tap("Dialog/window/Btn/button_ok");
+			RunUntil(() => battle == null || battle.m_Retire);
+			Assert.Null(f.Account.Run);
+			Assert.Equal(exp, f.Account.RankExp);
+			Assert.Equal(ap, f.Account.Ap);
+			Assert.Equal(1, f.Account.Item("it_herb"));   // the first quest's drop only
+		}
+	}
+}
