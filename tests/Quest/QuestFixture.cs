@@ -50,6 +50,7 @@ namespace Galvarex.Tests.Quest
 			CScene.IsModeChangePlaying = false;
 			CAssetBundleMgr.CloseAll(true, true);
 			Engine.Logged += OnLogged;
+			Program.InstallApp();
 			Engine.RegisterScene("GameManager", typeof(CGameManager));
 			UnityEngine.SceneManagement.SceneManager.LoadScene("GameManager");
 			Engine.Frame();
