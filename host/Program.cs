@@ -4,7 +4,7 @@
 // unload, each sound started (cue, length, volume) and each logged error or exception. No game logic lives here.
 //   dotnet run --project host -- [--scene NAME] [--frames N] [--until SCENE] [--data DIR] [--server URL]
 //   stdin: frames N | until SCENE | click PATH | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit
-//   (PATH: Root/Child/...)
+//   (PATH: Root/Child/..., in double quotes where a name holds a space; Name[N]: the Nth of same-named siblings)
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -97,21 +97,21 @@ public static class Program
                     Console.WriteLine($"frame {frame}");
                     break;
                 case "click":
-                    go = words.Length > 1 ? Find(words[1]) : null;
+                    go = Find(PathArg(line, out _));
                     Console.WriteLine(go == null ? "no such object" : "click: " + HostInput.Click(go));
                     break;
                 case "type":
-                    go = words.Length > 1 ? Find(words[1]) : null;
-                    Console.WriteLine(go == null ? "no such object" : "type: " + HostInput.Type(go, words.Length > 2 ? words[2] : ""));
+                    go = Find(PathArg(line, out string text));
+                    Console.WriteLine(go == null ? "no such object" : "type: " + HostInput.Type(go, text));
                     break;
                 case "call":
-                    string[] call = line.Trim().Split(' ', 4, StringSplitOptions.RemoveEmptyEntries);
-                    go = call.Length > 2 ? Find(call[1]) : null;
-                    Console.WriteLine(go == null ? "no such object" : "call: " + Call(go, call[2], call.Length > 3 ? call[3] : null));
+                    go = Find(PathArg(line, out string rest));
+                    string[] call = rest.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+                    Console.WriteLine(go == null || call.Length == 0 ? "no such object" : "call: " + Call(go, call[0], call.Length > 1 ? call[1] : null));
                     break;
                 case "tree":
                     if (words.Length > 1) {
-                        go = Find(words[1]);
+                        go = Find(PathArg(line, out _));
                         if (go == null) Console.WriteLine("no such object");
                         else Tree(go.transform, 0);
                     }
@@ -149,17 +149,35 @@ public static class Program
 
     /// <summary>The active object at Root/Child/...; walks existing children only (no Transform.Find,
     /// which makes missing paths under scene content).</summary>
+    /// A name may end in [N]: the Nth (from 0) active child of that name, where siblings share it.
     public static GameObject Find(string path)
     {
         string[] names = path.Split('/');
         Transform t = Roots().Find(r => r.name == names[0]);
         for (int i = 1; t != null && i < names.Length; i++) {
+            string name = names[i];
+            int nth = 0, open = name.LastIndexOf('[');
+            if (open > 0 && name.EndsWith("]") && int.TryParse(name.Substring(open + 1, name.Length - open - 2), out nth))
+                name = name.Substring(0, open);
             Transform next = null;
             for (int c = 0; c < t.childCount && next == null; c++)
-                if (t.GetChild(c).name == names[i] && t.GetChild(c).gameObject.activeSelf) next = t.GetChild(c);
+                if (t.GetChild(c).name == name && t.GetChild(c).gameObject.activeSelf && nth-- == 0) next = t.GetChild(c);
             t = next;
         }
         return t == null ? null : t.gameObject;
+    }
+
+    /// <summary>The PATH after a command's word: up to the next space, or within double quotes where it holds
+    /// spaces ("Root/Scroll View/Item"); rest is what follows it.</summary>
+    static string PathArg(string line, out string rest)
+    {
+        string s = line.Trim();
+        int start = s.IndexOf(' ');
+        s = start < 0 ? "" : s.Substring(start + 1).TrimStart();
+        int end = s.StartsWith("\"") ? s.IndexOf('"', 1) : s.IndexOf(' ');
+        if (end < 0) { rest = ""; return s.Trim('"'); }
+        rest = s.Substring(end + 1).Trim();
+        return s.StartsWith("\"") ? s.Substring(1, end - 1) : s.Substring(0, end);
     }
 
     /// <summary>Invokes go's component's public method, as a persistent listener wired in the scene's inspector

@@ -83,6 +83,9 @@ public static class Scenes
     // Scenes whose script looks for its scene's other root objects by name (Scene.GetRootGameObjects): those roots.
     static readonly string[][] Roots = {
         new[] { "PlayerProfile",        "Canvas", "Canvas_Dialog" },
+        new[] { "ShopExchange",         "Canvas", "Canvas_Dialog", "Canvas_Bg" },
+        new[] { "ShopBilling",          "Canvas", "Canvas_Dialog" },
+        new[] { "CharacterEnhancement", "Canvas", "CanvasList", "Canvas_Dialog" },
     };
 
     /// <summary>Registers every scene; returns the scenes whose class is not in the build.</summary>
