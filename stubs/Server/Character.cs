@@ -43,6 +43,8 @@ namespace GameServer
                 ch["next_exp"] = lv < max && nextRow != null ? Num(nextRow["req_exp"]) : 0;
                 return;
             }
+            // a held character is a member for good unless it is a time-limited one (a limit_date)
+            if (ch["official_member"] == null) ch["official_member"] = ch["limit_date"] == null;
             JsonObject data = master.Row("character.json", "id", Str(ch["character_id"]));
             if (data == null) return;
             JsonObject rarity = master.Row("character_rarity.json", "id", Str(data["rarity_id"])) ?? new JsonObject();
@@ -79,12 +81,13 @@ namespace GameServer
             }
             JsonObject curve = master.Row("character_growth_curve.json", "id", Str(data["growt_crv"])) ?? new JsonObject();
             JsonObject exCurve = master.Row("character_growth_curve.json", "id", Str(curve["exr_table"])) ?? new JsonObject();
-            double growth = At(curve["growth_curve_table"], level - 1) / 10000.0;
-            double ex = exLv > 0 ? At(exCurve["growth_curve_table"], level - 1) / 10000.0 : 0;
+            // in float, as the game works them out (CJsonNodeCtr.GetPercent, CParameter.CalcParam)
+            float growth = At(curve["growth_curve_table"], level - 1) / 10000.0f;
+            float ex = exLv > 0 ? At(exCurve["growth_curve_table"], level - 1) / 10000.0f : 0;
             string[] current = { "current_hp_max", "current_phy_atk", "current_phy_def", "current_spe_atk", "current_spe_def" };
             for (int i = 0; i < Stats.Length; i++) {
-                double max = Num(data[Stats[i] + "_max"]);
-                double exMax = Num(data["ex_" + Stats[i] + "_max"]);
+                float max = Num(data[Stats[i] + "_max"]);
+                float exMax = Num(data["ex_" + Stats[i] + "_max"]);
                 ch[current[i]] = (long)((exMax - max) * ex + max * growth);
             }
         }
@@ -98,18 +101,19 @@ namespace GameServer
         }
 
         /// <summary>Adds intimacy exp: the intimacy level is how many entries of the character's
-        /// character_intimacy_exp table (int_exp_id) the total reaches.</summary>
-        public static void AddIntimacy(MasterData master, JsonObject ch, long exp)
+        /// character_intimacy_exp table (int_exp_id) the total reaches. Returns the level the old total had.</summary>
+        public static long AddIntimacy(MasterData master, JsonObject ch, long exp)
         {
-            long total = Num(ch["int_exp"]) + exp;
             JsonObject data = master.Row("character.json", "id", Str(ch["character_id"]))
                 ?? master.Row("heroine.json", "id", Str(ch["character_id"])) ?? new JsonObject();
             JsonArray table = Arr((master.Row("character_intimacy_exp.json", "id", Str(data["int_exp_id"])) ?? new JsonObject())["intimacy_exp_table"]);
-            long intimacy = 0;
-            while (intimacy < table.Count && Num(table[(int)intimacy]) <= total) intimacy++;
-            if (table.Count > 0 && total > Num(table[table.Count - 1])) total = Num(table[table.Count - 1]);
-            ch["int_exp"] = total;
-            ch["intimacy"] = intimacy;
+            Func<long, long> level = total => { long l = 0; while (l < table.Count && Num(table[(int)l]) <= total) l++; return l; };
+            long old = Num(ch["int_exp"]);
+            long now = old + exp;
+            if (table.Count > 0 && now > Num(table[table.Count - 1])) now = Num(table[table.Count - 1]);
+            ch["int_exp"] = now;
+            ch["intimacy"] = level(now);
+            return level(old);
         }
 
         /// <summary>A condition of character_release_condition, checked against a character record: met when the
@@ -131,10 +135,12 @@ namespace GameServer
 
     public sealed partial class StandInServer
     {
+        /// <summary>The player's character, its derived fields worked out anew (a record may come from another area).</summary>
         JsonObject OwnCharacter(Account a, string possessionId)
         {
             JsonObject ch;
             if (!a.Characters.TryGetValue(possessionId ?? "", out ch)) throw new ApiError("CHA_404");
+            Growth.Derive(Master, ch);
             return ch;
         }
 

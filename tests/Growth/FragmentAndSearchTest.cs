@@ -1,6 +1,7 @@
 using Galvarex.Game;
 using Galvarex.Home;
 using Galvarex.Network;
+using UnityEngine;
 using Xunit;
 
 namespace Galvarex.Tests.Growth
@@ -58,6 +59,7 @@ namespace Galvarex.Tests.Growth
 		{
 			using var s = new GrowthSession();
 			s.Server.Master.Row("search_setting.json", "id", "search_001")["time_req"] = "00:00:10";
+			s.Server.Master.Row("search_setting.json", "id", "search_001")["int_rwd_min"] = 20;
 			string pid = (string)s.AddCharacter("chr901")["possession_id"];
 			s.ToGame();
 
@@ -72,12 +74,13 @@ namespace Galvarex.Tests.Growth
 			s.Wait(10);
 			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSearchReceive("search_gr_regular", "search_001")));
 			Assert.Equal(0, CSearch.m_lstSearchGroup[0].m_Status);
-			Assert.Equal(2, CSearch.m_lstReward.Count);
+			// the group's rewards at their min, and intimacy level 2's reward: 20 intimacy exp (int_rwd_min) and no
+			// minute of character exp for a 10-second search
+			Assert.Equal(3, CSearch.m_lstReward.Count);
 			Assert.Equal(100000 + 1000, s.Account.Coins);
-			Assert.Equal(2, s.GameItem("mat02010001"));
-			// 10 intimacy exp (int_rwd_min) and no minute of character exp for a 10-second search
-			Assert.Equal(1, CSearch.m_lstCharacterAfter[0].m_Intimacy);
-			Assert.Equal(10, CCharacters.Get_ByPossID(pid).m_IntExp);
+			Assert.Equal(3, s.GameItem("mat02010001"));   // held up to player_exp_item_possession_max
+			Assert.Equal(2, CSearch.m_lstCharacterAfter[0].m_Intimacy);
+			Assert.Equal(20, CCharacters.Get_ByPossID(pid).m_IntExp);
 		}
 
 		[Fact]
@@ -91,12 +94,51 @@ namespace Galvarex.Tests.Growth
 			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSearchStart("search_gr_regular", "search_001", new[] { pid })));
 			Assert.Equal("SRC_401", s.Refused(CNetworkRequest.ReqApiSearchReceive("search_gr_regular", "search_001")));
 
-			// an hour left: 2 tickets; then the exp of the whole hour
-			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSearchShorten("search_gr_regular", "search_001", "ticket")));
+			// the return dialog as the Search screen opens it: an hour left costs 2 tickets; the player takes the
+			// ticket button and confirms
+			Transform canvas = SelbeDex.CResource.LoadPrefab("Canvas.prefab", "Canvas", null, SelbeDex.UtDefine.EAssetBundleType.UI_Common).transform;
+			GameObject ui = SelbeDex.CResource.LoadPrefab("Window_Dialog_Confirm_Return.prefab", "Window_Dialog_Confirm_Return", canvas, SelbeDex.UtDefine.EAssetBundleType.UI_Search);
+			ui.SetActive(false);
+			var confirm = ui.AddComponent<CSearchConfirmReturn>();
+			confirm.Init(canvas, canvas);
+			confirm.Open("search_gr_regular", "search_001", CSearch.m_lstSearchGroup[0].m_lstSearch[0].m_EndTime - CNetworkRequest.serverTime);
+			Engine.RunFrames(2);
+			Assert.Equal("×2", Program.Find("Canvas/Window_Dialog_Confirm_Return/window/Btn_Select/Btn_Continue_Item/Btn_Active/Base_Active/Icon/Text_Use").GetComponent<TMPro.TextMeshProUGUI>().text);
+			Assert.True(UnityEngine.EventSystems.HostInput.Click(Program.Find("Canvas/Window_Dialog_Confirm_Return/window/Btn_Select/Btn_Continue_Item")));
+			s.Ok();
+			s.Run(null);
+			Assert.True(confirm.IsEnd() && !confirm.IsCancel());
 			Assert.Equal(3, s.GameItem("mat10030001"));
 			Assert.Equal(3, CSearch.m_lstSearchGroup[0].m_Status);
 			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSearchReceive("search_gr_regular", "search_001")));
 			Assert.Equal(60, CSearch.m_lstCharacterAfter[0].m_Exp);
+		}
+
+		[Fact]
+		public void TheSearchScreenSendsAPartyOut()
+		{
+			using var s = new GrowthSession();
+			var ch = s.AddCharacter("chr901");
+			s.AddCharacter("hrn901", heroine: 1);   // the player's heroine, who speaks as the party leaves
+			s.SkipTutorials();
+			s.ToGame();
+			s.Open("Search", typeof(CSearch), "Canvas", "Canvas_Dialog");
+			const string info = "Canvas/SafeArea/Object_Search_Basic/Set_Search/Content_Left/Information/Base/";
+			Assert.Equal("古書の森", s.Text(info + "Search_Place/Text_Place"));
+			Assert.Equal("01:00:00", s.Text(info + "Search_Place/Time_Required/Text_Time"));
+			// the player picks a character from the roster and starts
+			const string right = "Canvas/SafeArea/Object_Search_Basic/Set_Search/Content_Right/";
+			s.Click(right + "Scroll View_Select_Member/Viewport/Content/chr901/chr901");
+			s.Click(info + "Btn_Start");
+			s.Settle();
+			Assert.Equal(new[] { (string)ch["possession_id"] }, s.Account.Searches["search_gr_regular"].Party);
+			s.TapThrough(Object.FindObjectOfType<CSearchProduction>());   // the departure production waits for a tap
+			// back on the screen: the party is out for the setting's time, the return button offered
+			Assert.Equal("残り", s.Text(info + "Search_Place/Time_Required/Time_Limit"));
+			Assert.Equal("00:59:59", s.Text(info + "Search_Place/Time_Required/Text_Time"));
+			Assert.NotNull(Program.Find(info + "Btn_Return"));
+			Assert.Null(Program.Find(info + "Btn_Start"));
+			Assert.Equal(2, CSearch.m_lstSearchGroup[0].m_Status);
 		}
 	}
 }
