@@ -136,17 +136,21 @@ namespace GameServer
         [Api("/api/player/gets")]
         object PlayerGets(Request r) { return PlayerRecord(r.Account); }
 
-        /// <summary>Name, sex, message and birthdays; a name or message holding a refused word is refused.</summary>
+        /// <summary>Name, sex, message and birthdays; a name or message holding a refused word is refused. As the
+        /// callers imply (CPlayerProfile's comment, birthday and sex changes send an empty name, its name, comment and
+        /// birthday changes sex -1), an empty name, sex -1 or an empty birthday leave the stored one as it is; the
+        /// message is always sent, so it is always set.</summary>
         [Api("/api/player/sets")]
         object PlayerSets(Request r)
         {
             Account a = r.Account;
             string name = r.Str("name").Trim();
+            if (name.Length == 0) name = a.Name;
             if (name.Length == 0) throw new ApiError("GHR.PLAYER.NAME_EMPTY");
             CheckWords(name);
             CheckWords(r.Str("message"));
             a.Name = name;
-            a.Sex = r.Int("sex_id");
+            if (r.Int("sex_id") >= 0) a.Sex = r.Int("sex_id");
             a.Message = r.Str("message");
             if (r.Str("birthday").Length > 0) a.Birthday = r.Str("birthday");
             if (r.Str("payment_birthday").Length > 0) a.PaymentBirthday = r.Str("payment_birthday");

@@ -54,9 +54,14 @@ namespace Galvarex.Tests.Start
 					run.Click(reward + "Btn/button_ok");
 					run.Until("HomeTop");
 					Assert.Equal("300", run.Text("Home/m_PlayerSafeArea/Window_MyData/BillingStone/Text_BillingStone"));
+					// the profile's comment change, as CPlayerProfile sends it: an empty name and sex -1 keep both
+					Galvarex.Network.CNetworkRequest.ReqApiPlayerSets("", -1, "hello", "");
+					run.Frames(30);
+					Assert.Equal("Alice", Galvarex.Game.CGameWork.m_PlayerData.m_Name);
 				}
 				Account a = server.Accounts.Single();
 				Assert.Equal("Alice", a.Name);
+				Assert.True(a.Sex >= 0 && a.Message == "hello");
 				Assert.Contains("tutorial_dl_start", a.Tutorials);
 				Assert.Equal(1, a.LoginTotalDays);
 				Assert.Equal(1, a.Item("item_ap_potion"));
