@@ -178,11 +178,13 @@ namespace GameServer
             return new JsonObject();
         }
 
-        /// <summary>A word (party name, support name) checked against the refused words.</summary>
+        /// <summary>A word (party name, support name) checked against the refused words. Refused with the code the
+        /// asking screen keeps its window open for (CHomeParty: PAR_420, CHomeSupportSetName: SUP_410).</summary>
         [Api("/api/word/check")]
         object WordCheck(Request r)
         {
-            CheckWords(r.Str("word"));
+            try { CheckWords(r.Str("word")); }
+            catch (ApiError) { throw new ApiError(r.Str("type") == "support" ? "SUP_410" : "PAR_420"); }
             return new JsonObject { ["result"] = true };
         }
 
