@@ -51,7 +51,10 @@ namespace Galvarex.Tests.Quest
 			CAssetBundleMgr.CloseAll(true, true);
 			Engine.Logged += OnLogged;
 			Program.InstallApp();
+			// The game's residents, as at Home; the boot's own scenes (BootLoad, Logo, Title: done before Home) stay
+			// blank, whatever an earlier test registered for them.
 			Engine.RegisterScene("GameManager", typeof(CGameManager));
+			Engine.RegisterScene("BootLoad", null);
 			UnityEngine.SceneManagement.SceneManager.LoadScene("GameManager");
 			Engine.Frame();
 			Engine.Frame();

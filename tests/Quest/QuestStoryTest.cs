@@ -61,6 +61,7 @@ namespace Galvarex.Tests.Quest
 			try
 			{
 				// The quest detail's decision for a quest with no battle, then Home's battle start mode.
+				Scenes.Register();
 				Pick(StoryQuest, "qb_01_01_02");
 				Galvarex.Home.CHome.GoBattleContinueData(false);
 				Galvarex.Home.CHome.GoBattleSceneSetting(false);
@@ -85,7 +86,7 @@ namespace Galvarex.Tests.Quest
 					}
 				}
 
-				Assert.True(chose, "shown: " + string.Join(" | ", shown) + " adv=" + CScene.IsExist("Adv") + " modechange=" + CScene.IsModeChangePlaying + " mes=" + (f.Active("Window_Message") != null) + " text=" + (f.Active(MesPath + "Text_Message_Mask/Text_Message") != null) + " next=" + CAdvMes.IsNextJudge() + " playing=" + CAdv.IsPlaying() + " advroot=" + (GameObject.Find("Adv") != null) + "\n" + string.Join("\n", f.Log) + "\npaths: " + string.Join(" ", f.Server.Paths));
+				Assert.True(chose, "shown: " + string.Join(" | ", shown) + "\n" + string.Join("\n", f.Log));
 				Assert.Equal(new[] { "A voice calls from beyond the gate.", "Do we answer it?", "We answer, and the gate opens." }, shown);
 				Assert.Equal(1, f.Account.Quest(StoryQuest).Cleared);
 				Assert.Equal(20, f.Account.RankExp);
