@@ -217,8 +217,8 @@ namespace GameServer
             }
         }
 
-        /// <summary>Takes a button's price from the state, or refuses with GAC_401 when short. ills: free stones (paid stones
-        /// are never granted here); fills: free stones; pills: paid stones only, so always short; fp: friend points; op:
+        /// <summary>Takes a button's price from the state, or refuses with GAC_401 when short, as CGachaButton.IsEnough and
+        /// the confirm popup count it. ills: any stones; fills: free stones; pills: paid stones only; fp: friend points; op:
         /// coins; item: ccy_id items; none: nothing. A 1-draw of a gacha with a ticket (gacha_tix) takes tix_num tickets
         /// instead when the player holds them, as the game's button shows (CGachaButton.GetPrefab).</summary>
         void GachaPay(Account a, JsonObject common, JsonObject button)
@@ -233,14 +233,20 @@ namespace GameServer
                 return;
             }
             switch (set) {
-                case "ills":
-                case "fills":
-                    if (a.GameStones + a.ExtraStones < price) throw new ApiError("GAC_401");
-                    int fromGame = Math.Min(a.GameStones, price);
+                case "ills":    // any stones, as the confirm shows them spent: extra, then game, then paid
+                case "fills":   // free stones only: extra, then game
+                    int paid = set == "ills" ? a.PaidStones : 0;
+                    if (a.ExtraStones + a.GameStones + paid < price) throw new ApiError("GAC_401");
+                    int fromExtra = Math.Min(a.ExtraStones, price);
+                    int fromGame = Math.Min(a.GameStones, price - fromExtra);
+                    a.ExtraStones -= fromExtra;
                     a.GameStones -= fromGame;
-                    a.ExtraStones -= price - fromGame;
+                    a.PaidStones -= price - fromExtra - fromGame;
                     break;
-                case "pills": throw new ApiError("GAC_401");
+                case "pills":   // paid stones only (granted by nothing but a test's own call)
+                    if (a.PaidStones < price) throw new ApiError("GAC_401");
+                    a.PaidStones -= price;
+                    break;
                 case "fp":
                     if (a.FriendPoints < price) throw new ApiError("GAC_401");
                     a.FriendPoints -= price;
@@ -343,26 +349,33 @@ namespace GameServer
             return null;
         }
 
-        /// <summary>A character newly held, at level 1, in the form CCharacters.CParameter reads.</summary>
+        /// <summary>A character newly held, at no exp, in the form CCharacters.CParameter reads (its level, caps and stats
+        /// as the character area's Growth.Derive works them out).</summary>
         JsonObject GachaNewCharacter(Account a, string characterId)
         {
             string pid = a.NewPossessionId();
             var c = new JsonObject {
                 ["player_id"] = a.PlayerId, ["possession_id"] = pid, ["character_id"] = characterId, ["heroine"] = 0,
-                ["exp"] = 0, ["obtain"] = 1, ["lv"] = 1, ["lv_max"] = 1, ["book_datetime"] = Now().ToString("yyyy-MM-dd HH:mm:ss"),
+                ["exp"] = 0, ["obtain"] = 1, ["rebuild"] = 0, ["ex_lv"] = 0, ["book_datetime"] = Now().ToString("yyyy-MM-dd HH:mm:ss"),
+                ["intimacy"] = 0, ["int_exp"] = 0, ["as"] = new JsonArray(), ["ps"] = new JsonArray(), ["official_member"] = true,
             };
+            // its rotation skill (the character row's rs_id) at level 1
+            string rotation = Master.Row("character.json", "id", characterId)?["rs_id"]?.ToString() ?? "";
+            if (rotation != "") c["rs"] = new JsonObject { ["skill_group_id"] = rotation, ["lv"] = 1, ["enh"] = new JsonArray(0), ["skill_candidate"] = new JsonArray() };
+            Growth.Derive(Master, c);
             a.Characters[pid] = c;
             return c;
         }
 
-        /// <summary>A fragment newly held, at level 1, in the form CFragments.CParameter reads.</summary>
+        /// <summary>A fragment newly held, at no exp, in the form CFragments.CParameter reads (FragmentDerive).</summary>
         JsonObject GachaNewFragment(Account a, string fragmentId)
         {
             string pid = a.NewPossessionId();
             var f = new JsonObject {
                 ["possession_id"] = pid, ["fragm_id"] = fragmentId, ["fragm_date"] = Now().ToString("yyyy-MM-dd HH:mm:ss"),
-                ["fragm_lv"] = 1, ["fragm_lvmax"] = 1, ["fragm_exp"] = 0,
+                ["fragm_exp"] = 0, ["fragm_release"] = 0, ["fs"] = new JsonArray(),
             };
+            FragmentDerive(f);
             a.Fragments[pid] = f;
             return f;
         }

@@ -14,7 +14,7 @@ namespace Galvarex.Tests.Gacha
 		public void ListOddsAndDrawsOfOneAndTenSpendStonesAndAddThePrizes()
 		{
 			using var f = new StoreFixture();
-			f.Account.GameStones = 600;
+			f.Account.GameStones = 350;
 			f.Run( CNetworkRequest.ReqApiGachaList() );
 			// The normal gacha with its two buttons, and the step-up at its first step; the event's box is not listed here.
 			// (Two contents are listed twice over: the menu doubles a pair for its carousel.)
@@ -29,7 +29,7 @@ namespace Galvarex.Tests.Gacha
 
 			Assert.False( f.Run( CNetworkRequest.ReqApiGachaExec( "gg_normal", "gc_normal", 0, null ) ).isStatusError );
 			Assert.Single( CGachaSequence.mPrizes );
-			Assert.Equal( 550, f.Account.GameStones );
+			Assert.Equal( 300, f.Account.GameStones );
 
 			Assert.False( f.Run( CNetworkRequest.ReqApiGachaExec( "gg_normal", "gc_normal", 1, null ) ).isStatusError );
 			Assert.Equal( 10, CGachaSequence.mPrizes.Count );
@@ -69,7 +69,7 @@ namespace Galvarex.Tests.Gacha
 			var step = CGachaMenu.mGachaContents.First( c => c.mIsStepupCommon );
 			Assert.Equal( 1, step.mStepupIndex );
 			Assert.Equal( "gc_step2", step.mGachaID );
-			Assert.Equal( 70, f.Account.GameStones );
+			Assert.Equal( 100, f.Account.GameStones );   // its first step is free
 
 			// A draw of a step that is not the current one is refused.
 			string message;
@@ -78,7 +78,7 @@ namespace Galvarex.Tests.Gacha
 			f.Run( CNetworkRequest.ReqApiGachaStepupCommon( "gg_stepup", "gs_stepup", 1 ) );
 			f.Run( CNetworkRequest.ReqApiGachaList() );
 			Assert.Equal( 0, CGachaMenu.mGachaContents.First( c => c.mIsStepupCommon ).mStepupIndex );
-			Assert.Equal( 20, f.Account.GameStones );
+			Assert.Equal( 50, f.Account.GameStones );
 		}
 
 		[Fact]

@@ -25,7 +25,7 @@ namespace Galvarex.Tests.Gacha
 			"gacha_box_item.json", "item_setting.json", "item_rarity.json", "item_reward.json", "item_reward_group.json",
 			"shop_setting.json", "shop_product_group.json", "shop_buy_product_group.json", "shop_fifo_coin_product.json",
 			"shop_detail.json", "character.json", "character_setting.json", "character_rarity.json", "fragment.json",
-			"fragment_rarity.json", "event.json", "event_mother.json", "network_info.json", "environment_parameter.json",
+			"fragment_rarity.json", "character_exp.json", "character_growth_curve.json", "fragment_exp.json", "event.json", "event_mother.json", "network_info.json", "environment_parameter.json", "item_illusion_stone.json",
 		};
 
 		/// <summary>Errors and exceptions logged while the fixture lives.</summary>
@@ -54,13 +54,12 @@ namespace Galvarex.Tests.Gacha
 			Engine.Frame();
 		}
 
-		/// <summary>An account with an access token, as the stand-in's sign-up leaves one.</summary>
+		/// <summary>A new account with its access token, made as the stand-in's device register and token paths make them.</summary>
 		private static Account SignIn( StandInServer i_Server )
 		{
 			var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-			var account = new Account { PlayerId = "p-test", AccessToken = "tok-test" };
-			( (List<Account>)typeof( StandInServer ).GetField( "m_Accounts", flags ).GetValue( i_Server ) ).Add( account );
-			( (Dictionary<string, Account>)typeof( StandInServer ).GetField( "m_AccountsByToken", flags ).GetValue( i_Server ) )[account.AccessToken] = account;
+			var account = (Account)typeof( StandInServer ).GetMethod( "NewAccount", flags ).Invoke( i_Server, null );
+			typeof( StandInServer ).GetMethod( "NewToken", flags ).Invoke( i_Server, new object[] { account } );
 			return account;
 		}
 
@@ -104,6 +103,8 @@ namespace Galvarex.Tests.Gacha
 			Server.Dispose();
 			Environment.SetEnvironmentVariable( "GALVAREX_SERVER", m_OldServer );
 			Engine.Reset();
+			// Bundles the managers opened are closed, as a later test expects none open.
+			SelbeDex.CAssetBundleMgr.CloseAll( true, true );
 		}
 	}
 }
