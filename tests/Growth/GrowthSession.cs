@@ -28,10 +28,10 @@ namespace Galvarex.Tests.Growth
 
 		/// <summary>A character of the tests: three-star rarity, its growth rows, a rotation skill and a voice pack
 		/// with one voice free and one released at level 4.</summary>
-		private static readonly string[] Rows = {
-			"character.json|{\"id\":\"chr901\",\"kind_id\":\"\",\"chara_set_id_table\":[\"chr901_set\",\"chr901_set\",\"chr901_set\",\"chr901_set\",\"chr901_set\"],\"rarity_id\":\"chara_rarity_3\",\"type_id\":\"type_braver\",\"sex_id\":\"\",\"int_exp_id\":\"int_exp_1\",\"chara_exp_id\":\"chara_exp_1\",\"growt_crv\":\"growth_crv_1\",\"hp_max\":1000,\"phy_atk_max\":500,\"phy_def_max\":400,\"spe_atk_max\":300,\"spe_def_max\":200,\"ex_hp_max\":1200,\"ex_phy_atk_max\":600,\"ex_phy_def_max\":480,\"ex_spe_atk_max\":360,\"ex_spe_def_max\":240,\"rs_id\":\"rot_chr901\",\"rebuild_material_id\":\"chr901\",\"atk_cat\":\"phy\",\"int_reward_table\":[\"\",\"int_rwd_chr901_2\"]}",
+		internal static readonly string[] Rows = {
+			"character.json|{\"id\":\"chr901\",\"kind_id\":\"\",\"chara_set_id_table\":[\"st_chr901_01_1\",\"st_chr901_01_1\",\"st_chr901_01_1\",\"st_chr901_01_1\",\"st_chr901_01_1\"],\"rarity_id\":\"chara_rarity_3\",\"type_id\":\"type_braver\",\"sex_id\":\"\",\"int_exp_id\":\"int_exp_1\",\"chara_exp_id\":\"chara_exp_1\",\"growt_crv\":\"growth_crv_1\",\"hp_max\":1000,\"phy_atk_max\":500,\"phy_def_max\":400,\"spe_atk_max\":300,\"spe_def_max\":200,\"ex_hp_max\":1200,\"ex_phy_atk_max\":600,\"ex_phy_def_max\":480,\"ex_spe_atk_max\":360,\"ex_spe_def_max\":240,\"rs_id\":\"rot_chr901\",\"rebuild_material_id\":\"chr901\",\"atk_cat\":\"phy\",\"int_reward_table\":[\"\",\"int_rwd_chr901_2\"]}",
 			"item_reward_group.json|{\"id\":\"int_rwd_chr901_2\",\"rwd_table\":[{\"rwd\":\"mat02010001\",\"min\":1,\"max\":1}]}",
-			"character_setting.json|{\"id\":\"chr901_set\",\"name\":\"テスト\",\"vo_pack_id\":\"vo_pack_chr901\",\"add_vo_pack_id_table\":[],\"vo_act_id_table\":[]}",
+			"character_setting.json|{\"id\":\"st_chr901_01_1\",\"name\":\"テスト\",\"vo_pack_id\":\"vo_pack_chr901\",\"add_vo_pack_id_table\":[],\"vo_act_id_table\":[]}",
 			"character_rebuild_material.json|{\"id\":\"chr901\",\"matl_id_table\":[[{\"matl_id\":\"mat04010001\",\"matl_val\":3}],[{\"matl_id\":\"mat04010001\",\"matl_val\":5}]]}",
 			"skill_setting.json|{\"id\":\"rot_chr901_lv01\",\"skill_name\":\"回転斬り\",\"skill_ow_id\":\"\"}",
 			"skill_setting.json|{\"id\":\"rot_chr901_lv02\",\"skill_name\":\"回転斬り\",\"skill_ow_id\":\"\"}",
@@ -40,8 +40,8 @@ namespace Galvarex.Tests.Growth
 			"character_voice.json|{\"id\":\"vo_chr901_home\",\"voice_category\":\"home\",\"voice_file_table\":[{\"voice_file\":\"chr901_home_01\",\"voice_pack_file\":\"chr901\"}],\"voice_rel_cond_table\":[],\"disp_category\":\"ホーム\"}",
 			"character_voice.json|{\"id\":\"vo_chr901_lv4\",\"voice_category\":\"enhance\",\"voice_file_table\":[{\"voice_file\":\"chr901_enh_01\",\"voice_pack_file\":\"chr901\"}],\"voice_rel_cond_table\":[\"cond_chr901_lv4\"],\"disp_category\":\"強化\"}",
 			"character_release_condition.json|{\"id\":\"cond_chr901_lv4\",\"total_point\":1,\"point_table\":[{\"point\":1,\"type\":\"chara_lv\",\"arg1\":\"4\"}]}",
-			"heroine.json|{\"id\":\"hrn901\",\"heroine_set_id_table\":[\"hrn901_set\"],\"type_id\":\"type_mystic\",\"growt_crv\":\"growth_crv_1\",\"hp_max\":900,\"phy_atk_max\":300,\"phy_def_max\":300,\"spe_atk_max\":500,\"spe_def_max\":400,\"rs_id\":\"rot_chr901\",\"atk_cat\":\"spe\"}",
-			"heroine_setting.json|{\"id\":\"hrn901_set\",\"name\":\"ヒロイン\",\"rarity_id\":\"chara_rarity_3\",\"chara_img\":\"hrn901_01\",\"vo_pack_id\":\"\",\"add_vo_pack_id_table\":[],\"vo_act_id_table\":[]}",
+			"heroine.json|{\"id\":\"hrn901\",\"heroine_set_id_table\":[\"st_hrn901_01_1\"],\"type_id\":\"type_mystic\",\"growt_crv\":\"growth_crv_1\",\"hp_max\":900,\"phy_atk_max\":300,\"phy_def_max\":300,\"spe_atk_max\":500,\"spe_def_max\":400,\"rs_id\":\"rot_chr901\",\"atk_cat\":\"spe\"}",
+			"heroine_setting.json|{\"id\":\"st_hrn901_01_1\",\"name\":\"ヒロイン\",\"rarity_id\":\"chara_rarity_3\",\"chara_img\":\"hrn901_01\",\"vo_pack_id\":\"\",\"add_vo_pack_id_table\":[],\"vo_act_id_table\":[]}",
 			"fragment.json|{\"id\":\"fra901\",\"fragm_name\":\"テストの記憶\",\"fragm_rarity\":\"frag_rarity_3\",\"hp_min\":100,\"phy_atk_min\":50,\"phy_def_min\":40,\"spe_atk_min\":30,\"spe_def_min\":20,\"hp_max\":500,\"phy_atk_max\":250,\"phy_def_max\":200,\"spe_atk_max\":150,\"spe_def_max\":100,\"exp_id\":\"frag_exp_1\",\"fs_id_table\":[]}",
 		};
 
@@ -57,10 +57,7 @@ namespace Galvarex.Tests.Growth
 			Engine.Logged += OnLogged;
 			Environment.SetEnvironmentVariable("GALVAREX_SERVER", Server.Url);
 			Server.Now = () => m_Start.AddSeconds(Time.time);
-			foreach (string row in Rows) {
-				string[] parts = row.Split('|', 2);
-				Server.Master.Rows(parts[0]).Add(System.Text.Json.Nodes.JsonNode.Parse(parts[1]));
-			}
+			AddRows(Server);
 			// the GameManager scene's residents (network, dialogs), and the game's tables from the server's master data
 			CAssetBundleMgr.CloseAll(true, true);
 			Engine.RegisterScene("GameManager", typeof(CGameManager));
@@ -83,9 +80,22 @@ namespace Galvarex.Tests.Growth
 			Account.Coins = 100000;
 		}
 
-		/// <summary>A character record of the account, derived from its exp as the server keeps it.</summary>
-		public JsonObject AddCharacter(string id, long exp = 0, int heroine = 0)
+		/// <summary>The tests' rows added to the server's master data (before the game reads it).</summary>
+		internal static void AddRows(StandInServer server)
 		{
+			foreach (string row in Rows) {
+				string[] parts = row.Split('|', 2);
+				server.Master.Rows(parts[0]).Add(System.Text.Json.Nodes.JsonNode.Parse(parts[1]));
+			}
+		}
+
+		/// <summary>A character record of the account, derived from its exp as the server keeps it.</summary>
+		public JsonObject AddCharacter(string id, long exp = 0, int heroine = 0) { return NewCharacter(Server, Account, id, exp, heroine); }
+
+		internal static JsonObject NewCharacter(StandInServer server, Account account, string id, long exp = 0, int heroine = 0)
+		{
+			var Account = account;
+			var Server = server;
 			string pid = Account.NewPossessionId();
 			var ch = new JsonObject {
 				["player_id"] = Account.PlayerId, ["possession_id"] = pid, ["character_id"] = id, ["heroine"] = heroine, ["exp"] = exp, ["lv_max"] = heroine != 0 ? 50 : 0,
