@@ -150,6 +150,7 @@ namespace GameServer
                     context.Response.Close();
                 }
                 catch (HttpListenerException) { }
+                catch (ObjectDisposedException) { }   // the stand-in was stopped while answering
             }
         }
 
