@@ -91,6 +91,13 @@ namespace Galvarex.Tests.Quest
 
 		public void Dispose()
 		{
+			// The game's last requests are answered before the stand-in closes.
+			var watch = System.Diagnostics.Stopwatch.StartNew();
+			while (CNetworkRequest.isStatusConnecting && watch.ElapsedMilliseconds < 3000)
+			{
+				Engine.Frame();
+				Thread.Sleep(1);
+			}
 			Engine.Logged -= OnLogged;
 			Engine.Reset();
 			Environment.SetEnvironmentVariable("GALVAREX_SERVER", m_OldServer);
