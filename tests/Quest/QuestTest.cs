@@ -56,6 +56,21 @@ namespace Galvarex.Tests.Quest
 			Assert.False(f.Request(CNetworkRequest.ReqApiQuestSkip(1, Group, World, Stage, BattleQuest, "qb_01_01_01")));
 		}
 
+		/// <summary>AP recovery with an AP item (the AP recovery dialog's request): its AP given back, the item spent.</summary>
+		[Fact]
+		public void AnApItemGivesItsApBack()
+		{
+			using var f = new QuestFixture();
+			f.ClearWithoutBattle(BattleQuest, "qb_01_01_01");   // 10 AP spent
+			f.Account.AddItem("it_ap_potion", 1);
+			int ap = f.Account.Ap;
+			var item = new CNetworkRequest.CItemCureParam { m_strItemID = "it_ap_potion", m_Count = 1 };
+
+			Assert.True(f.Request(CNetworkRequest.ReqApiItemCure(0, new System.Collections.Generic.List<CNetworkRequest.CItemCureParam> { item })));
+			Assert.Equal(ap + 30, CGameWork.m_PlayerData.m_Ap);
+			Assert.Equal(0, f.Account.Item("it_ap_potion"));
+		}
+
 		/// <summary>Too little AP: the quest start is refused and nothing is spent.</summary>
 		[Fact]
 		public void QuestStartWithTooLittleApIsRefused()
