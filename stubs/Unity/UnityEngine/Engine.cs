@@ -774,8 +774,46 @@ namespace UnityEngine
         {
             if (!type.IsInterface && typeof(Component).IsAssignableFrom(type)) type = Concrete(type) ?? type;
             if (type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type) || s_baseKinds.Contains(type)) return null;
-            if (go.m_blankDepth > MaxBlankDepth) return null;
+            if (go.m_blankDepth > MaxBlankDepth || AddedByCode(type)) return null;
             return AddComponent(go, type, true);
+        }
+
+        // A game class that its own assembly adds with AddComponent<T> and that has no [SerializeField] (nothing a
+        // scene or prefab would set) is one the code makes itself: the game gets or adds it (GetComponent<T>, and
+        // AddComponent<T> and its set-up when none is there, e.g. CHomeQuestSelect's CHomeQuestDetail), so no scene
+        // or prefab is taken to hold one and GetComponent finds none rather than a blank. The added classes are read
+        // from the assembly's generic method instances (the MethodSpec table), once per assembly.
+        static readonly Dictionary<Assembly, HashSet<Type>> s_addedByCode = new Dictionary<Assembly, HashSet<Type>>();
+        static bool AddedByCode(Type type)
+        {
+            var asm = type.Assembly;
+            if (asm == typeof(Engine).Assembly || asm.IsDynamic || string.IsNullOrEmpty(asm.Location)) return false;
+            HashSet<Type> set;
+            lock (s_addedByCode)
+                if (!s_addedByCode.TryGetValue(asm, out set))
+                {
+                    s_addedByCode[asm] = set = new HashSet<Type>();
+                    using (var pe = new System.Reflection.PortableExecutable.PEReader(File.OpenRead(asm.Location)))
+                    {
+                        var md = System.Reflection.Metadata.PEReaderExtensions.GetMetadataReader(pe);
+                        int n = System.Reflection.Metadata.Ecma335.MetadataReaderExtensions.GetTableRowCount(md, System.Reflection.Metadata.Ecma335.TableIndex.MethodSpec);
+                        for (int i = 1; i <= n; i++)
+                        {
+                            var spec = md.GetMethodSpecification(System.Reflection.Metadata.Ecma335.MetadataTokens.MethodSpecificationHandle(i));
+                            if (spec.Method.Kind != System.Reflection.Metadata.HandleKind.MemberReference
+                                || md.GetString(md.GetMemberReference((System.Reflection.Metadata.MemberReferenceHandle)spec.Method).Name) != "AddComponent") continue;
+                            var blob = md.GetBlobReader(spec.Signature);
+                            blob.ReadByte();
+                            if (blob.ReadCompressedInteger() != 1 || blob.ReadSignatureTypeCode() != System.Reflection.Metadata.SignatureTypeCode.TypeHandle) continue;
+                            var t = blob.ReadTypeHandle();
+                            if (t.Kind == System.Reflection.Metadata.HandleKind.TypeDefinition)
+                                set.Add(asm.ManifestModule.ResolveType(System.Reflection.Metadata.Ecma335.MetadataTokens.GetToken(t)));
+                        }
+                    }
+                }
+            if (!set.Contains(type)) return false;
+            foreach (var f in SerializedFields(type, false)) if (!f.IsPublic) return false;   // a [SerializeField] is set in a scene/prefab
+            return true;
         }
         internal static GameObject BlankRoot(string path)
         {
