@@ -53,7 +53,13 @@ namespace Galvarex.Tests.Growth
 		{
 			Environment.SetEnvironmentVariable("GALVAREX_DATA", m_Root);
 			Engine.Reset();
-			CGameWork.m_TutorialProgress.Clear();   // a new player's, whatever an earlier test left in the process
+			// what lives as long as the process starts empty, as in a new one: the player's tutorials and CScene's list
+			CGameWork.m_TutorialProgress.Clear();
+			var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+			((System.Collections.IList)typeof(CScene).GetField("m_DataList", flags).GetValue(null)).Clear();
+			((System.Collections.IList)typeof(CScene).GetField("m_DeleteWork", flags).GetValue(null)).Clear();
+			typeof(CScene).GetField("m_ModeChangeAddTaskNg", flags).SetValue(null, false);
+			CScene.IsModeChangePlaying = false;
 			Engine.Logged += OnLogged;
 			Environment.SetEnvironmentVariable("GALVAREX_SERVER", Server.Url);
 			Server.Now = () => m_Start.AddSeconds(Time.time);
@@ -61,6 +67,7 @@ namespace Galvarex.Tests.Growth
 			// the GameManager scene's residents (network, dialogs), and the game's tables from the server's master data
 			CAssetBundleMgr.CloseAll(true, true);
 			Engine.RegisterScene("GameManager", typeof(CGameManager));
+			Engine.RegisterScene("BootLoad", null);   // the residents only: no start, whatever an earlier test registered
 			UnityEngine.SceneManagement.SceneManager.LoadScene("GameManager");
 			Engine.Frame();
 			Engine.Frame();
@@ -131,6 +138,7 @@ namespace Galvarex.Tests.Growth
 		/// the other roots its script finds by name (as host/'s Scenes declares them), and Home's menu button root.</summary>
 		public void Open(string scene, System.Type root, params string[] roots)
 		{
+			Engine.RegisterScene("Home", null);   // Home's scene stands by, blank: only the root the screen looks up
 			Engine.RegisterSceneRoots("Home", "Canvas_MenuBtn");
 			UnityEngine.SceneManagement.SceneManager.LoadScene("Home", UnityEngine.SceneManagement.LoadSceneMode.Additive);
 			Engine.RegisterScene(scene, root);
@@ -212,7 +220,7 @@ namespace Galvarex.Tests.Growth
 				System.Threading.Thread.Sleep(1);
 			}
 			Engine.Logged -= log;
-			Assert.False(CNetworkRequest.isStatusConnecting, "no answer: " + string.Join("\n", logs));
+			Assert.False(CNetworkRequest.isStatusConnecting, "no answer: " + CNetworkRequest.errorCode + " dialog " + CDialogMgr.IsOpen() + " " + string.Join("\n", logs));
 			return req == null ? CNetworkRequest.errorCode ?? "" : req.errorCode ?? "";
 		}
 
@@ -244,11 +252,11 @@ namespace Galvarex.Tests.Growth
 
 		public string Refused(CNetworkRequest.STACK_WEBREQ req) { string message; return Refused(req, out message); }
 
-		/// <summary>Game time passes: frames at 1/30 s.</summary>
+		/// <summary>Game time passes: frames until the game's clock has gone on by the seconds.</summary>
 		public void Wait(double seconds)
 		{
-			Time.timeScale = 1;
-			for (int i = 0; i < seconds * 30; i++) Engine.Frame();
+			float until = Time.time + (float)seconds;
+			for (int i = 0; i < 100000 && Time.time < until; i++) Engine.Frame();
 		}
 
 		public void Dispose()
