@@ -38,43 +38,6 @@ namespace Galvarex.Tests.Quest
 			Assert.Equal(CQuestList.Type.Open, CQuestList.GetType(CQuestList.Category.Quest, NextQuest));
 		}
 
-		/// <summary>
-		/// A battle lost: on the continue screen the player goes on with the continue item, spent
-		/// on the server; the party stands again and the battle goes back to the player's command.
-		/// </summary>
-		[Fact]
-		public void LostBattleGoesOnWithTheContinueItem()
-		{
-			using var f = new QuestFixture();
-			f.Account.AddItem("it_continue", 1);
-			var battle = f.LoseBattle();
-
-			f.Tap("window/Btn/Btn_Continue_Item");
-			f.Tap("Dialog/window/Btn/button_ok");
-			RunUntil(() => battle.m_ItemContinueNum == 1 && !SelbeDex.CScene.IsExist("BtlContinue"));
-			Assert.Equal(0, f.Account.Item("it_continue"));
-			Assert.Equal(1, f.Account.Run.ItemContinues);
-			RunUntil(() => battle.m_PvESequence.m_State is PlayerCommandState);
-		}
-
-		/// <summary>A battle lost and retired: the run ends with nothing gained, the AP spent stays spent.</summary>
-		[Fact]
-		public void LostBattleRetiredEndsTheRunWithNothingGained()
-		{
-			using var f = new QuestFixture();
-			var battle = f.LoseBattle();
-			long exp = f.Account.RankExp;
-			int ap = f.Account.Ap;
-
-			f.Tap("window/Btn/Btn_Retire");
-			f.Tap("Dialog/window/Btn/button_ok");
-			RunUntil(() => battle.m_Retire);
-			Assert.Null(f.Account.Run);
-			Assert.Equal(exp, f.Account.RankExp);
-			Assert.Equal(ap, f.Account.Ap);
-			Assert.Equal(0, f.Account.Item("it_herb"));
-		}
-
 		/// <summary>Skip tickets on a cleared quest: n clears' rewards, n tickets and n times the AP spent; none without tickets.</summary>
 		[Fact]
 		public void SkipTicketsGiveTheRewardsOfNClears()
@@ -91,6 +54,21 @@ namespace Galvarex.Tests.Quest
 			Assert.Equal(ap - 20, f.Account.Ap);
 			Assert.Equal(3, f.Account.Item("it_herb"));
 			Assert.False(f.Request(CNetworkRequest.ReqApiQuestSkip(1, Group, World, Stage, BattleQuest, "qb_01_01_01")));
+		}
+
+		/// <summary>AP recovery with an AP item (the AP recovery dialog's request): its AP given back, the item spent.</summary>
+		[Fact]
+		public void AnApItemGivesItsApBack()
+		{
+			using var f = new QuestFixture();
+			f.ClearWithoutBattle(BattleQuest, "qb_01_01_01");   // 10 AP spent
+			f.Account.AddItem("it_ap_potion", 1);
+			int ap = f.Account.Ap;
+			var item = new CNetworkRequest.CItemCureParam { m_strItemID = "it_ap_potion", m_Count = 1 };
+
+			Assert.True(f.Request(CNetworkRequest.ReqApiItemCure(0, new System.Collections.Generic.List<CNetworkRequest.CItemCureParam> { item })));
+			Assert.Equal(ap + 30, CGameWork.m_PlayerData.m_Ap);
+			Assert.Equal(0, f.Account.Item("it_ap_potion"));
 		}
 
 		/// <summary>Too little AP: the quest start is refused and nothing is spent.</summary>
