@@ -38,6 +38,8 @@ public static class Program
         GameServer.StandInServer server = null;
         if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("GALVAREX_SERVER"))) {
             server = new GameServer.StandInServer();
+            DateTime started = DateTime.Now;
+            server.Now = () => started + TimeSpan.FromSeconds(Time.time);   // the stand-in's clock runs on game time, as the frames do
             Environment.SetEnvironmentVariable("GALVAREX_SERVER", server.Url);
             Console.WriteLine("server: " + server.Url + " (stand-in, stubs/Server)");
         }

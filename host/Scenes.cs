@@ -86,6 +86,13 @@ public static class Scenes
         new[] { "ShopExchange",         "Canvas", "Canvas_Dialog", "Canvas_Bg" },
         new[] { "ShopBilling",          "Canvas", "Canvas_Dialog" },
         new[] { "CharacterEnhancement", "Canvas", "CanvasList", "Canvas_Dialog" },
+        new[] { "Home",                 "Canvas_MenuBtn" },
+        new[] { "Search",               "Canvas", "Canvas_Dialog" },
+        new[] { "CharacterDetail",      "Canvas_Chara_Info", "Canvas_Dialog" },
+        new[] { "FragmentEnhancement",  "Canvas", "CanvasList", "Canvas_Dialog" },
+        new[] { "FragmentSell",         "Canvas", "Canvas_Dialog" },
+        new[] { "FragmentDetail",       "Canvas" },
+        new[] { "APRecovery",           "Canvas" },
     };
 
     /// <summary>Registers every scene; returns the scenes whose class is not in the build.</summary>
