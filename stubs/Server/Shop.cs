@@ -57,7 +57,10 @@ namespace GameServer
                     ["paid_product"] = ShopProducts(a, s, "buy_product_table", "shop_buy_product_group.json"),
                 });
             }
-            return new JsonObject { ["shops"] = shops, ["chargeable_price"] = 0 };
+            // chargeable_price as CShopBilling and CPurchaseConfirm read it: -2 while the purchase birth date is unset (the
+            // shop asks it first), else -1, no cap: the cap by age lives only on the real server, and nothing is ever paid
+            // here to count against one.
+            return new JsonObject { ["shops"] = shops, ["chargeable_price"] = a.PaymentBirthday == "" ? -2 : -1 };
         }
 
         JsonArray ShopProducts(Account a, JsonObject shop, string table, string file)

@@ -24,18 +24,18 @@ namespace Galvarex.Tests.Gacha
 			using var f = new StoreFixture();
 			f.Account.Coins = 3000;
 			f.Run( CNetworkRequest.ReqApiShopList() );
-			Assert.Equal( 2, Product( "sh_exchange", "sp_gacha_tix" ).m_RemainCount );
+			Assert.Equal( 2, Product( "nsh_exchange", "sp_gacha_tix" ).m_RemainCount );
 
-			f.Run( CNetworkRequest.ReqApiShopExec( "sh_exchange", "sp_gacha_tix", 2 ) );
+			f.Run( CNetworkRequest.ReqApiShopExec( "nsh_exchange", "sp_gacha_tix", 2 ) );
 			var goods = CShops.m_ExecResponse.m_lstGoods.Single();
 			Assert.Equal( ("itm_gacha_tix", 2, "item"), (goods.m_strID, goods.m_Number, goods.m_strType) );
 			Assert.Equal( 1000, f.Account.Coins );
 			Assert.Equal( 2, f.Account.Item( "itm_gacha_tix" ) );
 
 			f.Run( CNetworkRequest.ReqApiShopList() );
-			Assert.True( Product( "sh_exchange", "sp_gacha_tix" ).m_bSoldOut );
+			Assert.True( Product( "nsh_exchange", "sp_gacha_tix" ).m_bSoldOut );
 			string message;
-			Assert.Equal( "SHO_401", f.Refused( CNetworkRequest.ReqApiShopExec( "sh_exchange", "sp_gacha_tix", 1 ), out message ) );
+			Assert.Equal( "SHO_401", f.Refused( CNetworkRequest.ReqApiShopExec( "nsh_exchange", "sp_gacha_tix", 1 ), out message ) );
 			Assert.Equal( "購入制限数を超えています。", message );
 			Assert.Equal( 1000, f.Account.Coins );
 		}
@@ -46,7 +46,7 @@ namespace Galvarex.Tests.Gacha
 			using var f = new StoreFixture();
 			f.Account.Coins = 400;
 			string message;
-			Assert.Equal( "SHO_402", f.Refused( CNetworkRequest.ReqApiShopExec( "sh_exchange", "sp_box_tix", 1 ), out message ) );
+			Assert.Equal( "SHO_402", f.Refused( CNetworkRequest.ReqApiShopExec( "nsh_exchange", "sp_box_tix", 1 ), out message ) );
 			Assert.Equal( 400, f.Account.Coins );
 			Assert.Empty( f.Account.Items );
 			Assert.Empty( f.Account.ShopBought );
@@ -63,8 +63,8 @@ namespace Galvarex.Tests.Gacha
 			// The billing screen's start: the store's products from the master data.
 			CShopBilling.PurchaseInit();
 			f.Run( CNetworkRequest.ReqApiShopList() );
-			Assert.Equal( "ストーン100個", Product( "sh_paid", "bp_stone_s" ).m_Name );
-			f.Run( CNetworkRequest.ReqApiShopCheck( "sh_paid", "bp_stone_s" ) );
+			Assert.Equal( "ストーン100個", Product( "fsh_stone", "bp_stone_s" ).m_Name );
+			f.Run( CNetworkRequest.ReqApiShopCheck( "fsh_stone", "bp_stone_s" ) );
 			Assert.True( CShops.m_bReponseShopCheck );
 
 			CDMMManager.Instance.Purchase( "gx_stone_100" );
@@ -82,7 +82,7 @@ namespace Galvarex.Tests.Gacha
 			Assert.Empty( f.Account.Items );
 			// Neither the shop nor a phone store's receipt grants the product.
 			string message;
-			Assert.Equal( "SHO_400", f.Refused( CNetworkRequest.ReqApiShopExec( "sh_paid", "bp_stone_s", 1 ), out message ) );
+			Assert.Equal( "SHO_400", f.Refused( CNetworkRequest.ReqApiShopExec( "fsh_stone", "bp_stone_s", 1 ), out message ) );
 			Assert.Equal( "PAS_400", f.Refused( CNetworkRequest.ReqApiTORVATRAGameStorePurchaseFulFill( f.Account.StorePayments[0].Id ), out message ) );
 
 			// Only the test's own call marks it paid; the game's resume then fulfils it and the shop grants it once.
