@@ -362,10 +362,14 @@ namespace GameServer
                             dropsReward.Add(JsonNode.Parse(rw.ToJsonString()));
                         }
             var firstReward = new JsonArray();
-            string firstId = Str(quest, "first_clr_rwd");
-            if (first && firstId != "" && rec.Cleared == 1) {
-                Grant(a, firstId, 1);
-                firstReward.Add(new JsonObject { ["objects"] = new JsonArray(new JsonObject { ["id"] = firstId, ["number"] = 1, ["addition"] = 0 }) });
+            JsonObject firstGroup = Master.Row("item_reward_group.json", "id", Str(quest, "first_clr_rwd"));   // the game reads it as a reward group
+            if (first && firstGroup != null && rec.Cleared == 1) {
+                var objects = new JsonArray();
+                foreach (JsonNode rw in firstGroup["rwd_table"] as JsonArray ?? new JsonArray()) {
+                    Grant(a, Str(rw, "rwd"), Math.Max(1, Int(rw, "min")));
+                    objects.Add(new JsonObject { ["id"] = Str(rw, "rwd"), ["number"] = Math.Max(1, Int(rw, "min")), ["addition"] = 0 });
+                }
+                firstReward.Add(new JsonObject { ["objects"] = objects });
             }
             int rankBefore = a.Rank;
             long expBefore = a.RankExp, coinBefore = a.Coins;
