@@ -362,6 +362,9 @@ namespace GameServer
             // its rotation skill (the character row's rs_id) at level 1
             string rotation = Master.Row("character.json", "id", characterId)?["rs_id"]?.ToString() ?? "";
             if (rotation != "") c["rs"] = new JsonObject { ["skill_group_id"] = rotation, ["lv"] = 1, ["enh"] = new JsonArray(0), ["skill_candidate"] = new JsonArray() };
+            // and its special skill (ss_id) at level 1: the screens read every held character's special skill level
+            string special = Master.Row("character.json", "id", characterId)?["ss_id"]?.ToString() ?? "";
+            if (special != "") c["ss"] = new JsonObject { ["skill_group_id"] = special, ["lv"] = 1, ["enh"] = new JsonArray(0), ["skill_candidate"] = new JsonArray() };
             Growth.Derive(Master, c);
             a.Characters[pid] = c;
             return c;
