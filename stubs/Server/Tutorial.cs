@@ -1,7 +1,7 @@
 // Stand-in for the game's server (see StandInServer.cs): tutorial progress. The progress ids are the rows of the
-// tutorial_progress table; register marks one done, skip ("version": "all") marks every row done, list answers the
-// ids done. Also the guest of the start (/api/quest/fixed, quest_fixed_guest rows): the character a fixed party id
-// names, built from its row.
+// tutorial_progress table; register marks one done, skip ("version": "all") marks every row done and gives the
+// characters the tutorial's battles lend (see TutorialSkip), list answers the ids done. Also the guest of the start
+// (/api/quest/fixed, quest_fixed_guest rows): the character a fixed party id names, built from its row.
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -26,13 +26,24 @@ namespace GameServer
             return new JsonObject { ["tutorial_list"] = TutorialIds(r.Account) };
         }
 
-        /// <summary>The skip the Title offers before the tutorial: every step done.</summary>
+        /// <summary>The skip the Title offers before the tutorial: every step done, and the characters the tutorial
+        /// would have given. Rule of the stand-in (the real server's lives only there): the tutorial gives the
+        /// characters its battles lend (tutorial_battle rows -> quest_battle adm_cre_party_id -> quest_fixed_party
+        /// frames -> quest_fixed_guest chara_id), each once, newly held; the first party then holds them (Party.cs).</summary>
         [Api("/api/tutorial/skip")]
         object TutorialSkip(Request r)
         {
             if (r.Str("version") != "all") throw new ApiError("GHR.PARAMETER.INVALID");
             foreach (JsonNode row in Master.Rows("tutorial_progress.json"))
                 if (row?["id"] != null) r.Account.Tutorials.Add(row["id"].ToString());
+            foreach (JsonNode t in Master.Rows("tutorial_battle.json")) {
+                JsonObject battle = Master.Row("quest_battle.json", "id", t?["tutorial_battle"]?.ToString() ?? "");
+                JsonObject party = battle == null ? null : Master.Row("quest_fixed_party.json", "id", battle["adm_cre_party_id"]?.ToString() ?? "");
+                foreach (JsonNode f in party?["frame_slct_table"] as JsonArray ?? new JsonArray()) {
+                    string chara = Master.Row("quest_fixed_guest.json", "id", f?["qst_fix_chara"]?.ToString() ?? "")?["chara_id"]?.ToString();
+                    if (chara != null && GachaFindCharacter(r.Account, chara) == null) GachaNewCharacter(r.Account, chara);
+                }
+            }
             return new JsonObject { ["tutorial_list"] = TutorialIds(r.Account) };
         }
 

@@ -19,8 +19,9 @@ namespace Galvarex.Tests.Start
 		}
 
 		/// <summary>A name of spaces only: the game's own check keeps it from being sent. A refused word in the name: the server's refusal shows in the game's dialog and sends it back to
-		/// Title; the next start asks the name again; a good name signs up, the tutorial is skipped, the master data
-		/// and assets are downloaded, the day's login bonus is given and Home shows the new player's stones.</summary>
+		/// Title; the next start asks the name again; a good name signs up, the tutorial is skipped (its characters
+		/// given, in the first party), the master data and assets are downloaded, the day's login bonus is given and
+		/// Home shows the new player's stones; the profile's comment change keeps the name.</summary>
 		[Fact]
 		public void NewPlayer_RefusedNameThenSignedUp_ReachesHome()
 		{
@@ -58,10 +59,13 @@ namespace Galvarex.Tests.Start
 					Galvarex.Network.CNetworkRequest.ReqApiPlayerSets("", -1, "hello", "");
 					run.Frames(30);
 					Assert.Equal("Alice", Galvarex.Game.CGameWork.m_PlayerData.m_Name);
+					// the skip gave the characters the tutorial's battles lend, and the first party holds them
+					Assert.Equal(2, Galvarex.Game.CGameWork.m_PartyData[0].m_Formation.Count(f => !string.IsNullOrEmpty(f.m_ChrPossID)));
 				}
 				Account a = server.Accounts.Single();
 				Assert.Equal("Alice", a.Name);
 				Assert.True(a.Sex >= 0 && a.Message == "hello");
+				Assert.Equal(new[] { "chr_gc03a", "chr_gc03b" }, a.Characters.Values.Select(c => c["character_id"].ToString()).OrderBy(id => id));
 				Assert.Contains("tutorial_dl_start", a.Tutorials);
 				Assert.Equal(1, a.LoginTotalDays);
 				Assert.Equal(1, a.Item("item_ap_potion"));
@@ -166,6 +170,7 @@ namespace Galvarex.Tests.Start
 				using (var run = new GameRun(root, server)) {
 					run.Click(GameRun.StartButton);
 					run.Until("HomeTop");
+					run.Frames(30);
 					run.Click("Home/m_MenuBtnSafeArea/Btn_Menu");
 					run.Click("Home/m_MenuSafeArea/Window_Menu/MenuBtn/Btn_DataLinkage");
 					run.Click("DeviceRegister/" + dlg + "Window_Dialg_Cooperation/window/Btn/button_ok");
