@@ -21,7 +21,8 @@ namespace Galvarex.Tests.Start
 		/// <summary>A name of spaces only: the game's own check keeps it from being sent. A refused word in the name: the server's refusal shows in the game's dialog and sends it back to
 		/// Title; the next start asks the name again; a good name signs up, the tutorial is skipped (its characters
 		/// given, in the first party), the master data and assets are downloaded, the day's login bonus is given and
-		/// Home shows the new player's stones; the profile's comment change keeps the name.</summary>
+		/// Home shows the new player's stones; the profile's comment change keeps the name; a party name's refused
+		/// word is refused with PAR_420 and its dialog leaves Home as it is.</summary>
 		[Fact]
 		public void NewPlayer_RefusedNameThenSignedUp_ReachesHome()
 		{
@@ -59,6 +60,15 @@ namespace Galvarex.Tests.Start
 					Galvarex.Network.CNetworkRequest.ReqApiPlayerSets("", -1, "hello", "");
 					run.Frames(30);
 					Assert.Equal("Alice", Galvarex.Game.CGameWork.m_PlayerData.m_Name);
+					// a party name's refused word: the code the party name window stays open for; its OK leaves the screen as
+					// it is (level 2's OK would load Home again)
+					Galvarex.Network.CNetworkRequest.ReqApiWordCheck("party", "my badword");
+					run.Frames(10);
+					Assert.Equal("PAR_420", Galvarex.Network.CNetworkRequest.errorCode);
+					int loaded = run.Loaded.Count;
+					run.ClickDialog();
+					run.Frames(60);
+					Assert.Equal(loaded, run.Loaded.Count);
 					// the skip gave the characters the tutorial's battles lend, and the first party holds them
 					Assert.Equal(2, Galvarex.Game.CGameWork.m_PartyData[0].m_Formation.Count(f => !string.IsNullOrEmpty(f.m_ChrPossID)));
 				}
