@@ -51,7 +51,10 @@ namespace Galvarex.Tests.Quest
 			CAssetBundleMgr.CloseAll(true, true);
 			Engine.Logged += OnLogged;
 			Program.InstallApp();
+			// The game's residents, as at Home; the boot's own scenes (BootLoad, Logo, Title: done before Home) stay
+			// blank, whatever an earlier test registered for them.
 			Engine.RegisterScene("GameManager", typeof(CGameManager));
+			Engine.RegisterScene("BootLoad", null);
 			UnityEngine.SceneManagement.SceneManager.LoadScene("GameManager");
 			Engine.Frame();
 			Engine.Frame();
@@ -88,6 +91,13 @@ namespace Galvarex.Tests.Quest
 
 		public void Dispose()
 		{
+			// The game's last requests are answered before the stand-in closes.
+			var watch = System.Diagnostics.Stopwatch.StartNew();
+			while (CNetworkRequest.isStatusConnecting && watch.ElapsedMilliseconds < 3000)
+			{
+				Engine.Frame();
+				Thread.Sleep(1);
+			}
 			Engine.Logged -= OnLogged;
 			Engine.Reset();
 			Environment.SetEnvironmentVariable("GALVAREX_SERVER", m_OldServer);
