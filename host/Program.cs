@@ -138,6 +138,14 @@ public static class Program
             Directory.CreateDirectory(Path.GetDirectoryName(target));
             File.Copy(file, target);
         }
+        // The app's own master tables (Resources/MasterData), which CMasterData reads until its first download: the
+        // stand-in server's tables, packed as the app's build packs them, encoded by the game's CSecurity.
+        foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "MasterData"), "*.json")) {
+            string target = Path.Combine(Engine.DataRoot, "Resources", "MasterData", Path.GetFileName(file));
+            if (File.Exists(target)) continue;
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.WriteAllText(target, SelbeDex.CSecurity.Encry(File.ReadAllText(file)));
+        }
     }
 
     /// <summary>Active root objects, of every scene and of none (DontDestroyOnLoad, new GameObject).</summary>

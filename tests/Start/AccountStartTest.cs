@@ -18,8 +18,8 @@ namespace Galvarex.Tests.Start
 			foreach (string r in roots) try { Directory.Delete(r, true); } catch (IOException) { }
 		}
 
-		/// <summary>A name of spaces only: the game's own check keeps it from being sent. A refused word in the name: the server's refusal shows in the game's dialog and sends it back to
-		/// Title; the next start asks the name again; a good name signs up, the tutorial is skipped (its characters
+		/// <summary>A name of spaces only: the game's own check keeps it from being sent. A refused word in the name: the server's refusal shows in the game's dialog (its text from the app's
+		/// own tables) and the name entry stays; a good name signs up, the tutorial is skipped (its characters
 		/// given, in the first party), the master data and assets are downloaded, the day's login bonus is given and
 		/// Home shows the new player's stones; the profile's comment change keeps the name; a party name's refused
 		/// word is refused with PAR_420 and its dialog leaves Home as it is.</summary>
@@ -39,12 +39,10 @@ namespace Galvarex.Tests.Start
 					Assert.Equal(0, Count(server, "/api/player/sets"));
 					run.Type(GameRun.NameWindow + "Object/Window_HeroName/Input_Field", "my badword");
 					run.Click(GameRun.NameWindow + "Object/Window_HeroName/button_OK");
-					Assert.Contains("GHR.WORD.NG", run.Text("GameManager/Dialog/Dialog/window/Scroll View/Viewport/Content/Text_details"));
-					run.ClickDialog();
-					run.Until("Title");
+					Assert.Equal("使用できない言葉が含まれています。", run.Text("GameManager/Dialog/Dialog/window/Scroll View/Viewport/Content/Text_details"));
+					run.ClickDialog();   // level 8: OK, and the name entry stays
 					Assert.Equal("", server.Accounts.Single().Name);
 
-					run.Click(GameRun.StartButton);
 					run.Name("Alice");
 					run.Until("LoginBonus");
 					// the day's bonus: the page, then the reward, then Home
