@@ -54,9 +54,10 @@ namespace Galvarex.Tests.Growth
 			run.Click("Home/m_FooterSafeArea/GlobalMenu_new/Btn/Strengthen");
 			run.Click("Home/m_SubMenuSafeArea/Window_SubMenu/Strengthen/Object/Base/Frame/Btn/CharacterEnhancement");
 			run.Frames(300);
-			// the roster: both held, the character at level 1 of its first cap (the exp table and rarity rows)
+			// the roster: both held (and the two the tutorial skip gives), the character at level 1 of its first cap
+			// (the exp table and rarity rows)
 			const string list = "CanvasList/SafeArea/Object_List/";
-			Assert.Equal("所持 2", run.Text(list + "Title_List_Chara/Base_possession/Text_possession"));
+			Assert.Equal("所持 4", run.Text(list + "Title_List_Chara/Base_possession/Text_possession"));
 			Assert.Equal("Lv.1/5", run.Text(list + "Scroll View/Viewport/Content/chr901/chr901/Object/Text_Sort"));
 			// picked: its materials as held and its stats on the growth curve, as the server's record has them
 			run.Click(list + "Scroll View/Viewport/Content/chr901/chr901");
