@@ -2,7 +2,8 @@
 // supporters offered for a quest (/api/support/list), and the form in which another player is shown (friends, search,
 // supporters): name, rank, comment, last login and, for each class slot, the character and fragment of the player's
 // selected support set, in the records' own form. A player who never set one shows the first character held in
-// the "all" slot (the plainest rule: someone is always offered). /api/support/list offers the friends first, then the
+// the "all" slot (the plainest rule: someone is always offered). /api/support/list offers the battle's staff helpers
+// (quest_fixed_guest rows the battle names), then the friends, then the
 // other players the stand-in holds, up to support_max (10) in all.
 using System;
 using System.Collections.Generic;
@@ -66,11 +67,30 @@ namespace GameServer
             };
         }
 
+        JsonObject GuestSkill(string chara, string column) => new JsonObject {
+            ["skill_group_id"] = Master.Row("character.json", "id", chara)?[column]?.ToString() ?? "", ["lv"] = 1, ["enh"] = new JsonArray(0), ["skill_candidate"] = new JsonArray() };
+
         [Api("/api/support/list")]
         object SupportList(Request r)
         {
             Account a = r.Account;
             var list = new JsonArray();
+            // The battle's staff helpers (its adm_cre_gst, sent as admin_support): each a quest_fixed_guest row, offered
+            // first as kind "admin", its character at no exp under the id the battle names (the screen matches on it).
+            foreach (string id in r.Strs("admin_support")) {
+                JsonObject guest = Master.Row("quest_fixed_guest.json", "id", id);
+                if (guest == null) continue;
+                var c = new JsonObject { ["possession_id"] = id, ["character_id"] = Str(guest, "chara_id"), ["exp"] = 0, ["obtain"] = 1, ["rebuild"] = 0,
+                    ["ex_lv"] = 0, ["intimacy"] = 0, ["as"] = new JsonArray(), ["ps"] = new JsonArray(),
+                    // its special and rotation skills (the character row's ss_id, rs_id) at level 1: the party screen shows their levels
+                    ["ss"] = GuestSkill(Str(guest, "chara_id"), "ss_id"), ["rs"] = GuestSkill(Str(guest, "chara_id"), "rs_id") };
+                Growth.Derive(Master, c);
+                var characters = new JsonObject();
+                foreach (string slot in SupportSlots)
+                    characters[slot] = new JsonObject { ["character"] = slot == "all" ? c : new JsonObject(), ["fragment"] = new JsonObject() };
+                list.Add(new JsonObject { ["index"] = list.Count, ["owner_id"] = "", ["name"] = "", ["herorank"] = 1, ["login_dt"] = Now().ToString("yyyy-MM-dd HH:mm:ss"),
+                    ["comment"] = "", ["kind"] = "admin", ["short_id"] = 0, ["characters"] = characters });
+            }
             var others = new List<Account>();
             foreach (Account o in Accounts) if (o != a && a.Friends.Contains(o.ShortId)) others.Add(o);
             foreach (Account o in Accounts) if (o != a && !a.Friends.Contains(o.ShortId)) others.Add(o);
