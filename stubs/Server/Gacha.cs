@@ -362,6 +362,8 @@ namespace GameServer
             // its rotation skill (the character row's rs_id) at level 1
             string rotation = Master.Row("character.json", "id", characterId)?["rs_id"]?.ToString() ?? "";
             if (rotation != "") c["rs"] = new JsonObject { ["skill_group_id"] = rotation, ["lv"] = 1, ["enh"] = new JsonArray(0), ["skill_candidate"] = new JsonArray() };
+            // its special skill (the row's ss_id) at level 1: the party screen shows its level for every character
+            c["ss"] = new JsonObject { ["skill_group_id"] = Master.Row("character.json", "id", characterId)?["ss_id"]?.ToString() ?? "", ["lv"] = 1, ["enh"] = new JsonArray(0), ["skill_candidate"] = new JsonArray() };
             Growth.Derive(Master, c);
             a.Characters[pid] = c;
             return c;
