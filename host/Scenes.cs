@@ -95,6 +95,28 @@ public static class Scenes
         new[] { "APRecovery",           "Canvas" },
     };
 
+    // Scenes that hold, under their root, objects with components of their own (in Unity, the scene's content):
+    // the scene, then each "Child:Class". The Adv scene's windows set their statics in Awake; CAdv finds them so.
+    static readonly string[][] Parts = {
+        new[] { "Adv", "Mes:Galvarex.Adv.CAdvMes", "MesScreen:Galvarex.Adv.CAdvMesScreen", "Choice:Galvarex.Adv.CAdvChoice",
+                "Log:Galvarex.Adv.CAdvLog", "Menu:Galvarex.Adv.CAdvMenu", "BustMgr:Galvarex.Adv.CAdvBustMgr", "Monologue:Galvarex.Adv.CAdvMonologue" },
+    };
+
+    /// <summary>Puts a scene's parts under its root as it loads (before the root's Start), as the scene holds them in Unity.</summary>
+    public static void AddParts(UnityEngine.SceneManagement.Scene scene)
+    {
+        var game = System.Reflection.Assembly.Load("Galvarex");
+        foreach (string[] parts in Parts) {
+            if (parts[0] != scene.name || scene.GetRootGameObjects().Length == 0) continue;
+            Transform root = scene.GetRootGameObjects()[0].transform;
+            foreach (string part in parts[1..]) {
+                string[] p = part.Split(':');
+                Type type = game.GetType(p[1]);
+                if (type != null) root.Find(p[0]).GetComponent(type);
+            }
+        }
+    }
+
     /// <summary>Registers every scene; returns the scenes whose class is not in the build.</summary>
     public static List<string> Register()
     {
