@@ -79,7 +79,9 @@ namespace GameServer
                 }
                 break;
             }
-            JsonObject curve = master.Row("character_growth_curve.json", "id", Str(data["growt_crv"])) ?? new JsonObject();
+            // a row that names no growth curve keeps the stats its record holds
+            JsonObject curve = master.Row("character_growth_curve.json", "id", Str(data["growt_crv"]));
+            if (curve == null) return;
             JsonObject exCurve = master.Row("character_growth_curve.json", "id", Str(curve["exr_table"])) ?? new JsonObject();
             // in float, as the game works them out (CJsonNodeCtr.GetPercent, CParameter.CalcParam)
             float growth = At(curve["growth_curve_table"], level - 1) / 10000.0f;
@@ -135,6 +137,14 @@ namespace GameServer
 
     public sealed partial class StandInServer
     {
+        /// <summary>The possessions as the player record sends them (/api/player/gets): every character and fragment,
+        /// whichever area made it (sign-up, gacha, quests), goes out derived.</summary>
+        public void GrowthHeld(Account a)
+        {
+            foreach (JsonObject c in a.Characters.Values) Growth.Derive(Master, c);
+            foreach (JsonObject f in a.Fragments.Values) FragmentDerive(f);
+        }
+
         /// <summary>The player's character, its derived fields worked out anew (a record may come from another area).</summary>
         JsonObject OwnCharacter(Account a, string possessionId)
         {

@@ -73,6 +73,7 @@ namespace GameServer
             JsonObject rank = RankRow(a.Rank);
             int ap = ApNow(a), apMax = ApMax(a);
             DateTime full = Now().AddSeconds((apMax - ap) * ApCureSeconds());
+            GrowthHeld(a);
             return new JsonObject {
                 ["player_id"] = a.PlayerId,
                 ["player_short_id"] = a.ShortId,
