@@ -138,9 +138,25 @@ namespace GameServer
     public sealed partial class StandInServer
     {
         /// <summary>The possessions as the player record sends them (/api/player/gets): every character and fragment,
-        /// whichever area made it (sign-up, gacha, quests), goes out derived.</summary>
+        /// whichever area made it (sign-up, gacha, quests), goes out derived. The player's heroine (CCharacters.GetHeroine:
+        /// the search's departure, the party's partner) is the first heroine.json row, held from sign-up on (seeded the
+        /// first time the signed-up player's record is sent, the answer WebRequest asks for right after sign-up).</summary>
         public void GrowthHeld(Account a)
         {
+            bool held = false;
+            foreach (JsonObject c in a.Characters.Values) if (Growth.Num(c["heroine"]) != 0) held = true;
+            JsonArray heroines = Master.Rows("heroine.json");
+            if (!held && a.SignedUp && heroines.Count > 0) {
+                JsonObject heroine = (JsonObject)heroines[0];
+                string pid = a.NewPossessionId();
+                a.Characters[pid] = new JsonObject {
+                    ["player_id"] = a.PlayerId, ["possession_id"] = pid, ["character_id"] = Growth.Str(heroine["id"]), ["heroine"] = 1,
+                    ["exp"] = 0, ["lv_max"] = (long)Master.Rows("heroine_level.json").Count, ["obtain"] = 1, ["rebuild"] = 0, ["ex_lv"] = 0,
+                    ["book_datetime"] = Now().ToString("yyyy-MM-dd HH:mm:ss"), ["intimacy"] = 0, ["int_exp"] = 0,
+                    ["as"] = new JsonArray(), ["ps"] = new JsonArray(), ["official_member"] = true,
+                    ["rs"] = new JsonObject { ["skill_group_id"] = Growth.Str(heroine["rs_id"]), ["lv"] = 1, ["enh"] = new JsonArray(0), ["skill_candidate"] = new JsonArray() },
+                };
+            }
             foreach (JsonObject c in a.Characters.Values) Growth.Derive(Master, c);
             foreach (JsonObject f in a.Fragments.Values) FragmentDerive(f);
         }

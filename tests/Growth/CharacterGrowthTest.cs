@@ -127,7 +127,8 @@ namespace Galvarex.Tests.Growth
 
 			Assert.Equal("", s.Run(CNetworkRequest.ReqApiCharacterExpired()));
 			Assert.True(CEventRemoveNotification.HasRemoveCharacter());
-			Assert.Single(s.Account.Characters);
+			Assert.True(s.Account.Characters.ContainsKey(pid));
+			Assert.DoesNotContain(s.Account.Characters.Values, c => c["limit_date"] != null);
 		}
 
 		[Fact]
@@ -161,6 +162,7 @@ namespace Galvarex.Tests.Growth
 			Assert.True(rebuild);   // at the cap with the step's materials and coins
 			Assert.False(exRebuild);   // no ex material
 			foreach (var p in CEnhancementCharacters.GetList()) {
+				if (p.m_CParam.m_Heroine != 0) continue;   // the heroine's level follows heroine_level
 				var record = s.Account.Characters[p.m_strPossessionID];
 				Assert.Equal((long)record["lv_max"], p.GetLevelLimit());
 				Assert.Equal((long)record["next_exp"], p.m_CParam.GetNextLevelExp());

@@ -44,7 +44,6 @@ namespace Galvarex.Tests.Growth
 				Galvarex.MD.CMasterData.ReLoad(file, SelbeDex.CSecurity.Encry(server.Master.Rows(file).ToJsonString()));
 			// what the player holds by now (drawn and dropped in the game): a character, exp books, coins
 			string pid = (string)GrowthSession.NewCharacter(server, a, "chr901")["possession_id"];
-			GrowthSession.NewCharacter(server, a, "hrn901", heroine: 1);
 			a.AddItem("mat02010001", 5);
 			a.Coins = 100000;
 			CNetworkRequest.ReqApiPlayerGets();
@@ -54,9 +53,9 @@ namespace Galvarex.Tests.Growth
 			run.Click("Home/m_FooterSafeArea/GlobalMenu_new/Btn/Strengthen");
 			run.Click("Home/m_SubMenuSafeArea/Window_SubMenu/Strengthen/Object/Base/Frame/Btn/CharacterEnhancement");
 			run.Frames(300);
-			// the roster: both held, the character at level 1 of its first cap (the exp table and rarity rows)
+			// the roster: all held (the heroine and what sign-up gives too), the character at level 1 of its first cap (the exp table and rarity rows)
 			const string list = "CanvasList/SafeArea/Object_List/";
-			Assert.Equal("所持 2", run.Text(list + "Title_List_Chara/Base_possession/Text_possession"));
+			Assert.Equal("所持 " + a.Characters.Count, run.Text(list + "Title_List_Chara/Base_possession/Text_possession"));
 			Assert.Equal("Lv.1/5", run.Text(list + "Scroll View/Viewport/Content/chr901/chr901/Object/Text_Sort"));
 			// picked: its materials as held and its stats on the growth curve, as the server's record has them
 			run.Click(list + "Scroll View/Viewport/Content/chr901/chr901");

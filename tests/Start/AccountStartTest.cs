@@ -67,13 +67,13 @@ namespace Galvarex.Tests.Start
 					run.ClickDialog();
 					run.Frames(60);
 					Assert.Equal(loaded, run.Loaded.Count);
-					// the skip gave the characters the tutorial's battles lend, and the first party holds them
-					Assert.Equal(2, Galvarex.Game.CGameWork.m_PartyData[0].m_Formation.Count(f => !string.IsNullOrEmpty(f.m_ChrPossID)));
+					// the skip gave the characters the tutorial's battles lend, and the first party holds them (beside the heroine)
+					Assert.Equal(2, Galvarex.Game.CGameWork.m_PartyData[0].m_Formation.Count(f => !string.IsNullOrEmpty(f.m_ChrPossID) && Galvarex.Game.CCharacters.Get_ByPossID(f.m_ChrPossID).m_Heroine == 0));
 				}
 				Account a = server.Accounts.Single();
 				Assert.Equal("Alice", a.Name);
 				Assert.True(a.Sex >= 0 && a.Message == "hello");
-				Assert.Equal(new[] { "chr_gc03a", "chr_gc03b" }, a.Characters.Values.Select(c => c["character_id"].ToString()).OrderBy(id => id));
+				Assert.Equal(new[] { "chr_gc03a", "chr_gc03b", "hrn_01" }, a.Characters.Values.Select(c => c["character_id"].ToString()).OrderBy(id => id));
 				Assert.Contains("tutorial_dl_start", a.Tutorials);
 				Assert.Equal(1, a.LoginTotalDays);
 				Assert.Equal(1, a.Item("item_ap_potion"));
