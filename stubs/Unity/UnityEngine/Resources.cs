@@ -154,7 +154,32 @@ namespace UnityEngine
             return new AssetBundleRecompressOperation();
         }
 
-        public bool Contains(string name) { return true; }
+        // A blank bundle holds whatever is asked of it, save a file the app has of its own (under StreamingAssets, the
+        // persistent or the cache folder, at the name's end): that one is not in a bundle (in Unity, Contains is false
+        // for it), so the game's loaders go on to read the file.
+        public bool Contains(string name)
+        {
+            if (name == null) return true;
+            string[] parts = name.Split('/');
+            for (int i = 0; i < parts.Length; i++)
+                foreach (string root in new[] { Application.streamingAssetsPath, Application.persistentDataPath, Application.temporaryCachePath })
+                    if (FileIn(root, parts, i)) return false;
+            return true;
+        }
+        // The file parts[from..] under root, its names in any case (the game asks for bundle paths in lower case).
+        static bool FileIn(string dir, string[] parts, int from)
+        {
+            for (int k = from; k < parts.Length; k++) {
+                if (!Directory.Exists(dir)) return false;
+                string found = null;
+                foreach (string e in Directory.EnumerateFileSystemEntries(dir))
+                    if (string.Equals(Path.GetFileName(e), parts[k], StringComparison.OrdinalIgnoreCase)) { found = e; break; }
+                if (found == null) return false;
+                if (k == parts.Length - 1) return File.Exists(found);
+                dir = found;
+            }
+            return false;
+        }
         public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
         public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
         public Object LoadAsset(string name, Type type)
