@@ -71,6 +71,17 @@ namespace Galvarex.Tests.Quest
 			Assert.Equal(0, f.Account.Item("it_ap_potion"));
 		}
 
+		/// <summary>The support list of a battle that names a staff helper: the helper comes first, as kind admin, under the id the battle names.</summary>
+		[Fact]
+		public void TheBattlesStaffHelperIsOfferedAsSupport()
+		{
+			using var f = new QuestFixture();
+			Assert.True(f.Request(CNetworkRequest.ReqApiSupportList(new[] { "gst_gate_rena" }, null)));
+			Assert.Equal("admin", CSupportGuestUsers.m_ListParam[0].m_Kind);
+			Assert.Equal("gst_gate_rena", CSupportGuestUsers.m_ListParam[0].m_All.m_Character.m_PossessionID);
+			Assert.NotNull(CSupportGuestUsers.m_ListParam[0].m_All.m_Character.m_SSkill);
+		}
+
 		/// <summary>Too little AP: the quest start is refused and nothing is spent.</summary>
 		[Fact]
 		public void QuestStartWithTooLittleApIsRefused()
