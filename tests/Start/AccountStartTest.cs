@@ -18,9 +18,11 @@ namespace Galvarex.Tests.Start
 			foreach (string r in roots) try { Directory.Delete(r, true); } catch (IOException) { }
 		}
 
-		/// <summary>A name of spaces only: the game's own check keeps it from being sent. A refused word in the name: the server's refusal shows in the game's dialog and sends it back to
-		/// Title; the next start asks the name again; a good name signs up, the tutorial is skipped, the master data
-		/// and assets are downloaded, the day's login bonus is given and Home shows the new player's stones.</summary>
+		/// <summary>A name of spaces only: the game's own check keeps it from being sent. A refused word in the name: the server's refusal shows in the game's dialog (its text from the app's
+		/// own tables) and the name entry stays; a good name signs up, the tutorial is skipped (its characters
+		/// given, in the first party), the master data and assets are downloaded, the day's login bonus is given and
+		/// Home shows the new player's stones; the profile's comment change keeps the name; a party name's refused
+		/// word is refused with PAR_420 and its dialog leaves Home as it is.</summary>
 		[Fact]
 		public void NewPlayer_RefusedNameThenSignedUp_ReachesHome()
 		{
@@ -37,12 +39,10 @@ namespace Galvarex.Tests.Start
 					Assert.Equal(0, Count(server, "/api/player/sets"));
 					run.Type(GameRun.NameWindow + "Object/Window_HeroName/Input_Field", "my badword");
 					run.Click(GameRun.NameWindow + "Object/Window_HeroName/button_OK");
-					Assert.Contains("GHR.WORD.NG", run.Text("GameManager/Dialog/Dialog/window/Scroll View/Viewport/Content/Text_details"));
-					run.ClickDialog();
-					run.Until("Title");
+					Assert.Equal("使用できない言葉が含まれています。", run.Text("GameManager/Dialog/Dialog/window/Scroll View/Viewport/Content/Text_details"));
+					run.ClickDialog();   // level 8: OK, and the name entry stays
 					Assert.Equal("", server.Accounts.Single().Name);
 
-					run.Click(GameRun.StartButton);
 					run.Name("Alice");
 					run.Until("LoginBonus");
 					// the day's bonus: the page, then the reward, then Home
@@ -58,10 +58,22 @@ namespace Galvarex.Tests.Start
 					Galvarex.Network.CNetworkRequest.ReqApiPlayerSets("", -1, "hello", "");
 					run.Frames(30);
 					Assert.Equal("Alice", Galvarex.Game.CGameWork.m_PlayerData.m_Name);
+					// a party name's refused word: the code the party name window stays open for; its OK leaves the screen as
+					// it is (level 2's OK would load Home again)
+					Galvarex.Network.CNetworkRequest.ReqApiWordCheck("party", "my badword");
+					run.Frames(10);
+					Assert.Equal("PAR_420", Galvarex.Network.CNetworkRequest.errorCode);
+					int loaded = run.Loaded.Count;
+					run.ClickDialog();
+					run.Frames(60);
+					Assert.Equal(loaded, run.Loaded.Count);
+					// the skip gave the characters the tutorial's battles lend, and the first party holds them (beside the heroine)
+					Assert.Equal(2, Galvarex.Game.CGameWork.m_PartyData[0].m_Formation.Count(f => !string.IsNullOrEmpty(f.m_ChrPossID) && Galvarex.Game.CCharacters.Get_ByPossID(f.m_ChrPossID).m_Heroine == 0));
 				}
 				Account a = server.Accounts.Single();
 				Assert.Equal("Alice", a.Name);
 				Assert.True(a.Sex >= 0 && a.Message == "hello");
+				Assert.Equal(new[] { "chr_gc03a", "chr_gc03b", "hrn_01" }, a.Characters.Values.Select(c => c["character_id"].ToString()).OrderBy(id => id));
 				Assert.Contains("tutorial_dl_start", a.Tutorials);
 				Assert.Equal(1, a.LoginTotalDays);
 				Assert.Equal(1, a.Item("item_ap_potion"));
@@ -166,6 +178,7 @@ namespace Galvarex.Tests.Start
 				using (var run = new GameRun(root, server)) {
 					run.Click(GameRun.StartButton);
 					run.Until("HomeTop");
+					run.Frames(30);
 					run.Click("Home/m_MenuBtnSafeArea/Btn_Menu");
 					run.Click("Home/m_MenuSafeArea/Window_Menu/MenuBtn/Btn_DataLinkage");
 					run.Click("DeviceRegister/" + dlg + "Window_Dialg_Cooperation/window/Btn/button_ok");
