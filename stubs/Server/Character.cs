@@ -138,7 +138,8 @@ namespace GameServer
     public sealed partial class StandInServer
     {
         /// <summary>The possessions as the player record sends them (/api/player/gets): every character and fragment,
-        /// whichever area made it (sign-up, gacha, quests), goes out derived. The player's heroine (CCharacters.GetHeroine:
+        /// whichever area made it (sign-up, gacha, quests), goes out derived (a record no area derived yet,
+        /// with no level, is derived here; the areas derive the records they change). The player's heroine (CCharacters.GetHeroine:
         /// the search's departure, the party's partner) is the first heroine.json row, held from sign-up on (seeded the
         /// first time the signed-up player's record is sent, the answer WebRequest asks for right after sign-up).</summary>
         public void GrowthHeld(Account a)
@@ -157,8 +158,8 @@ namespace GameServer
                     ["rs"] = new JsonObject { ["skill_group_id"] = Growth.Str(heroine["rs_id"]), ["lv"] = 1, ["enh"] = new JsonArray(0), ["skill_candidate"] = new JsonArray() },
                 };
             }
-            foreach (JsonObject c in a.Characters.Values) Growth.Derive(Master, c);
-            foreach (JsonObject f in a.Fragments.Values) FragmentDerive(f);
+            foreach (JsonObject c in a.Characters.Values) if (c["lv"] == null) Growth.Derive(Master, c);
+            foreach (JsonObject f in a.Fragments.Values) if (f["fragm_lv"] == null) FragmentDerive(f);
         }
 
         /// <summary>The player's character, its derived fields worked out anew (a record may come from another area).</summary>
