@@ -155,14 +155,14 @@ namespace UnityEngine
         }
 
         // A blank bundle holds whatever is asked of it, save a file the app has of its own (under StreamingAssets, the
-        // persistent or the cache folder, at the name's end): that one is not in a bundle (in Unity, Contains is false
+        // persistent or the cache folder or Resources, at the name's end): that one is not in a bundle (in Unity, Contains is false
         // for it), so the game's loaders go on to read the file.
         public bool Contains(string name)
         {
             if (name == null) return true;
             string[] parts = name.Split('/');
             for (int i = 0; i < parts.Length; i++)
-                foreach (string root in new[] { Application.streamingAssetsPath, Application.persistentDataPath, Application.temporaryCachePath })
+                foreach (string root in new[] { Application.streamingAssetsPath, Application.persistentDataPath, Application.temporaryCachePath, Path.Combine(Engine.DataRoot, "Resources") })
                     if (FileIn(root, parts, i)) return false;
             return true;
         }
