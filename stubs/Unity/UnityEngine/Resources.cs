@@ -11,7 +11,7 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> s_cache = new Dictionary<string, Object>();
         internal static void ResetCache() { s_cache.Clear(); AssetBundle.ResetAll(); }
 
-        static string ResourcesDir => Path.Combine(Engine.DataRoot, "Resources");
+        internal static string ResourcesDir => Path.Combine(Engine.DataRoot, "Resources");
 
         internal static Object LoadFile(string file, Type type, string name)
         {
@@ -154,15 +154,15 @@ namespace UnityEngine
             return new AssetBundleRecompressOperation();
         }
 
-        // A blank bundle holds whatever is asked of it, save a file the app has of its own (under StreamingAssets, the
-        // persistent or the cache folder, at the name's end): that one is not in a bundle (in Unity, Contains is false
+        // A blank bundle holds whatever is asked of it, save a file the app has of its own (under Resources, StreamingAssets,
+        // the persistent or the cache folder, at the name's end): that one is not in a bundle (in Unity, Contains is false
         // for it), so the game's loaders go on to read the file.
         public bool Contains(string name)
         {
             if (name == null) return true;
             string[] parts = name.Split('/');
             for (int i = 0; i < parts.Length; i++)
-                foreach (string root in new[] { Application.streamingAssetsPath, Application.persistentDataPath, Application.temporaryCachePath })
+                foreach (string root in new[] { Resources.ResourcesDir, Application.streamingAssetsPath, Application.persistentDataPath, Application.temporaryCachePath })
                     if (FileIn(root, parts, i)) return false;
             return true;
         }
