@@ -1,6 +1,6 @@
 // Stand-in for the game's server (see StandInServer.cs): parties. Ten parties of seven slots each (slot 6 is the
 // support's), their names and hero fragments, kept per account in the form the game's CPartyData reads.
-// Rule of the stand-in: until the player sets one, party 1 holds the characters the player owns, in the order they
+// Rule of the stand-in: until the player sets one, party 1 holds the characters the player owns (not the heroine), in the order they
 // were obtained, in the battle's order of the own slots (2, 3, 4 stand in front, then 5, 0, 1: CUnitManager takes
 // slot (i + 2) % 7 for its i-th unit), and the other parties are empty.
 using System.Collections.Generic;
@@ -24,7 +24,8 @@ namespace GameServer
         /// one, an empty first party holds the owned characters as the rule says.</summary>
         JsonArray Parties(Account a)
         {
-            var owned = new List<string>(a.Characters.Keys);
+            var owned = new List<string>();
+            foreach (var c in a.Characters) if (Num(c.Value, "heroine") == 0) owned.Add(c.Key);   // the heroine is the party's partner, no member
             if (!a.PartiesSet && a.Parties["0"] is JsonObject first && owned.Count > 0) {
                 var formation = (JsonArray)first["formation"];
                 bool empty = true;
