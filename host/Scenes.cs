@@ -99,7 +99,8 @@ public static class Scenes
     // the scene, then each "Child:Class". The Adv scene's windows set their statics in Awake; CAdv finds them so.
     static readonly string[][] Parts = {
         new[] { "Adv", "Mes:Galvarex.Adv.CAdvMes", "MesScreen:Galvarex.Adv.CAdvMesScreen", "Choice:Galvarex.Adv.CAdvChoice",
-                "Log:Galvarex.Adv.CAdvLog", "Menu:Galvarex.Adv.CAdvMenu", "BustMgr:Galvarex.Adv.CAdvBustMgr", "Monologue:Galvarex.Adv.CAdvMonologue" },
+                "Log:Galvarex.Adv.CAdvLog", "Menu:Galvarex.Adv.CAdvMenu", "BustMgr:Galvarex.Adv.CAdvBustMgr", "Monologue:Galvarex.Adv.CAdvMonologue",
+                "Voice:Galvarex.Adv.CAdvVoice" },
     };
 
     /// <summary>Puts a scene's parts under its root as it loads (before the root's Start), as the scene holds them in Unity.</summary>

@@ -74,18 +74,7 @@ namespace Galvarex.Tests.Home
 			// What the Adv scene holds besides CAdv: its message, screen message, choice, log,
 			// menu, bust and monologue parts, there before the scene starts (asked for as scene
 			// content, so the stand-in makes them blank with their fields filled).
-			UnityEngine.Events.UnityAction<Scene, LoadSceneMode> addParts = (scene, mode) =>
-			{
-				if (scene.name != "Adv") return;
-				GameObject root = scene.GetRootGameObjects()[0];
-				root.transform.Find("Mes").GetComponent<CAdvMes>();
-				root.transform.Find("MesScreen").GetComponent<CAdvMesScreen>();
-				root.transform.Find("Choice").GetComponent<CAdvChoice>();
-				root.transform.Find("Log").GetComponent<CAdvLog>();
-				root.transform.Find("Menu").GetComponent<CAdvMenu>();
-				root.transform.Find("BustMgr").GetComponent<CAdvBustMgr>();
-				root.transform.Find("Monologue").GetComponent<CAdvMonologue>();
-			};
+			UnityEngine.Events.UnityAction<Scene, LoadSceneMode> addParts = (scene, mode) => Scenes.AddParts(scene);
 			SceneManager.sceneLoaded += addParts;
 			bool ended = false;
 			CAdv.SceneSetting(0, true, () => ended = true);

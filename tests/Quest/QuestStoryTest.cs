@@ -45,18 +45,7 @@ namespace Galvarex.Tests.Quest
 			using var f = new QuestFixture();
 			Assert.Equal(StoryPack(), File.ReadAllBytes(Path.Combine(Application.streamingAssetsPath, "adv_main01.bytes")));
 			// What the Adv scene holds besides CAdv (its windows), there before the scene starts, as the story test adds them.
-			UnityEngine.Events.UnityAction<Scene, LoadSceneMode> addParts = (scene, mode) =>
-			{
-				if (scene.name != "Adv") return;
-				GameObject root = scene.GetRootGameObjects()[0];
-				root.transform.Find("Mes").GetComponent<CAdvMes>();
-				root.transform.Find("MesScreen").GetComponent<CAdvMesScreen>();
-				root.transform.Find("Choice").GetComponent<CAdvChoice>();
-				root.transform.Find("Log").GetComponent<CAdvLog>();
-				root.transform.Find("Menu").GetComponent<CAdvMenu>();
-				root.transform.Find("BustMgr").GetComponent<CAdvBustMgr>();
-				root.transform.Find("Monologue").GetComponent<CAdvMonologue>();
-			};
+			UnityEngine.Events.UnityAction<Scene, LoadSceneMode> addParts = (scene, mode) => Scenes.AddParts(scene);
 			SceneManager.sceneLoaded += addParts;
 			try
 			{

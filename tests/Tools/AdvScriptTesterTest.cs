@@ -85,19 +85,7 @@ namespace Galvarex.Tests.Tools
 			CGameWork.m_AdvScriptPack = new CPack("adv_tester.bytes", UtDefine.EAssetBundleType.AdvScript);
 			CGameWork.m_AdvScriptFileName = "tester.bin";
 			CGameWork.m_AdvNextMode = CGameWork.EAdvNextMode.Remove;
-			UnityEngine.Events.UnityAction<Scene, LoadSceneMode> addParts = (scene, mode) =>
-			{
-				if (scene.name != "Adv") return;
-				Transform root = scene.GetRootGameObjects()[0].transform;
-				root.Find("Mes").GetComponent<CAdvMes>();
-				root.Find("MesScreen").GetComponent<CAdvMesScreen>();
-				root.Find("Choice").GetComponent<CAdvChoice>();
-				root.Find("Log").GetComponent<CAdvLog>();
-				root.Find("Menu").GetComponent<CAdvMenu>();
-				root.Find("BustMgr").GetComponent<CAdvBustMgr>();
-				root.Find("Monologue").GetComponent<CAdvMonologue>();
-				root.Find("Voice").GetComponent<CAdvVoice>();
-			};
+			UnityEngine.Events.UnityAction<Scene, LoadSceneMode> addParts = (scene, mode) => Scenes.AddParts(scene);
 			SceneManager.sceneLoaded += addParts;
 			CAdv.SceneSetting(0, true, null);
 
