@@ -131,7 +131,8 @@ namespace Galvarex.Tests.Battle
 			+ "{\"time\":0.4,\"name\":\"Attack_end\"},{\"time\":0.5,\"name\":\"Motion_end\"}]},"
 			+ "\"dmg_a\":{\"events\":[{\"time\":0.1,\"name\":\"Death\"}]}}}";
 
-		private static void GiveMotions()
+		/// <summary>Gives every unit the motions a blank skeleton lacks, with the events the battle waits on.</summary>
+		internal static void GiveMotions()
 		{
 			var units = new System.Collections.Generic.List<AbstractUnit>();
 			units.AddRange(CUnitManager.m_Instance.m_AllyUnits);

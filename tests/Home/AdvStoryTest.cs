@@ -31,7 +31,7 @@ namespace Galvarex.Tests.Home
 		}
 
 		// The active object at the end of path in the Adv scene.
-		private static GameObject InAdv(string path)
+		internal static GameObject InAdv(string path)
 		{
 			foreach (var t in Object.FindObjectsOfType<Transform>())
 			{

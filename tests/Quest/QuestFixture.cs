@@ -180,12 +180,6 @@ namespace Galvarex.Tests.Quest
 			CGameWork.m_BattleData.m_BtlID = i_Battle;
 		}
 
-		private const string Motions =
-			"{\"animations\":{\"atk_a\":{\"events\":[{\"time\":0.1,\"name\":\"Motion_start\"},"
-			+ "{\"time\":0.2,\"name\":\"Attack_start\"},{\"time\":0.3,\"name\":\"Hit\"},"
-			+ "{\"time\":0.4,\"name\":\"Attack_end\"},{\"time\":0.5,\"name\":\"Motion_end\"}]},"
-			+ "\"dmg_a\":{\"events\":[{\"time\":0.1,\"name\":\"Death\"}]}}}";
-
 		/// <summary>
 		/// From the quest detail to the battle, as Home runs it: the battle scene data (quest start,
 		/// player record, units from the party, quest sure), the Battle scene, until its units stand.
@@ -214,19 +208,7 @@ namespace Galvarex.Tests.Quest
 			RunUntil(() => CGameWork.m_SaveData != null && CGameWork.m_SaveData.m_bQuestSure);
 			UnityEngine.SceneManagement.SceneManager.LoadScene("Battle", UnityEngine.SceneManagement.LoadSceneMode.Additive);
 			RunUntil(() => CBattle.m_Instance != null && CUnitManager.m_Instance != null && CUnitManager.m_Instance.m_bInitializeEnd);
-			var units = new List<AbstractUnit>();
-			units.AddRange(CUnitManager.m_Instance.m_AllyUnits);
-			units.AddRange(CUnitManager.m_Instance.m_FrontEnemyUnits);
-			foreach (var unit in units)
-			{
-				if (unit == null) continue;
-				var data = unit.m_SkeletonAnimation.skeletonDataAsset.GetSkeletonData(true);
-				foreach (var motion in Spine.SkeletonData.ReadJson(Motions).Animations)
-				{
-					data.Animations.RemoveAll(x => x.Name == motion.Name);
-					data.Animations.Add(motion);
-				}
-			}
+			Galvarex.Tests.Battle.BattleFixture.GiveMotions();
 			return CBattle.m_Instance;
 		}
 

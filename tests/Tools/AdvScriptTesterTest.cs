@@ -19,18 +19,6 @@ namespace Galvarex.Tests.Tools
 	{
 		private const string MesPath = "Window_Message/Panel/Content_Message/";
 
-		private static GameObject InAdv(string path)
-		{
-			foreach (var t in Object.FindObjectsOfType<Transform>())
-			{
-				if (t.root.name != "Adv" || !t.gameObject.activeInHierarchy) continue;
-				string full = t.name;
-				for (var p = t.parent; p != null; p = p.parent) full = p.name + "/" + full;
-				if (full.EndsWith("/" + path)) return t.gameObject;
-			}
-			return null;
-		}
-
 		private static float PanelX(CAdvScriptTester tester, string field) =>
 			((Transform)typeof(CAdvScriptTester).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
 				.GetValue(tester)).localPosition.x;
@@ -41,11 +29,11 @@ namespace Galvarex.Tests.Tools
 			for (int frame = 0; frame < 600 && (shown.Count == 0 || shown[shown.Count - 1] != line); frame++)
 			{
 				Engine.Frame();
-				GameObject text = InAdv(MesPath + "Text_Message_Mask/Text_Message");
+				GameObject text = AdvStoryTest.InAdv(MesPath + "Text_Message_Mask/Text_Message");
 				if (text == null || !CAdvMes.IsNextJudge()) continue;
 				string s = HostInput.TextOf(text).Replace("\n", "");
 				if (shown.Count == 0 || shown[shown.Count - 1] != s) shown.Add(s);
-				if (s != line) HostInput.Click(InAdv(MesPath + "MojiSendBtn"));
+				if (s != line) HostInput.Click(AdvStoryTest.InAdv(MesPath + "MojiSendBtn"));
 			}
 		}
 
