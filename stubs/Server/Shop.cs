@@ -42,15 +42,18 @@ namespace GameServer
         }
 
         /// <summary>The open shops (sale_sd..sale_ed) with each product's count bought, as CShops.CData reads them;
-        /// the event's list holds its exchanges (shop_type event_exchange) only, the other list all others.</summary>
+        /// the event's list holds its exchanges (shop_type event_exchange) only, the other list all of them (the exchange's
+        /// event tab lists the event shops it holds, CShops.GetEventShopID), an event's while the event is held: its
+        /// shop_event_id names the event's mother row (event_mother), as the tab's banner reads it.</summary>
         JsonObject ShopAnswer(Account a, bool events)
         {
             var shops = new JsonArray();
             foreach (JsonNode node in Master.Rows("shop_setting.json")) {
                 var s = (JsonObject)node;
-                if (events != (s["shop_type"]?.ToString() ?? "").StartsWith("event_exchange")) continue;
+                bool eventShop = (s["shop_type"]?.ToString() ?? "").StartsWith("event_exchange");
+                if (events && !eventShop) continue;
                 if (!GachaOpen(s, "sale_sd", "sale_ed")) continue;
-                if (events && !EventOpen(s["shop_event_id"]?.ToString() ?? "")) continue;
+                if (eventShop && !EventOpen(Master.Row("event_mother.json", "id", s["shop_event_id"]?.ToString() ?? "")?["event_id"]?.ToString() ?? "")) continue;
                 shops.Add(new JsonObject {
                     ["id"] = s["id"].ToString(),
                     ["normal_product"] = ShopProducts(a, s, "product_table", "shop_product_group.json"),

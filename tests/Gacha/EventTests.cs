@@ -1,6 +1,7 @@
 using System.Linq;
 using Galvarex.Game;
 using Galvarex.Home;
+using Galvarex.MD;
 using Galvarex.Network;
 using UnityEngine;
 using Xunit;
@@ -49,6 +50,17 @@ namespace Galvarex.Tests.Gacha
 			string message;
 			Assert.Equal( "SHO_402", f.Refused( CNetworkRequest.ReqApiShopExecForEvent( "sh_event", "sp_ev_gem", 1 ), out message ) );
 			Object.Destroy( root );
+		}
+
+		[Fact]
+		public void TheShopListHoldsTheEventShopWhoseBannerNamesTheEvent()
+		{
+			using var f = new StoreFixture();
+			f.Run( CNetworkRequest.ReqApiShopList() );
+			// The exchange's event tab lists the event shops of the shop list, and its banner opens the event its
+			// shop_event_id names through the event's mother row (CShopExchange._PushEventBanner).
+			Assert.Equal( new[] { "sh_event" }, CShops.GetEventShopID().ToArray() );
+			Assert.Equal( "ev_box01", DEventMother.GetData( CShops.GetData( "sh_event" ).m_SettingData.m_sEventID ).m_sEventID );
 		}
 	}
 }

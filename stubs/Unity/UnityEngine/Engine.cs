@@ -910,7 +910,7 @@ namespace UnityEngine
                 go.m_sceneContent = true;
                 go.m_blankDepth = s_generation >= 0 ? s_generation : (owner != null ? owner.m_blankDepth + 1 : 0);
                 if (prefab) { go.m_asset = true; }
-                else go.transform.SetParent(owner.transform, false);
+                else go.transform.SetParent(UIParent(ft, owner), false);
                 if (ft == typeof(GameObject)) return go;
                 if (typeof(Transform).IsAssignableFrom(ft)) return go.transform;
                 return AddComponent(go, ft, true);
@@ -928,6 +928,18 @@ namespace UnityEngine
                 return o;
             }
             catch { return null; }
+        }
+        // UI is drawn only under a Canvas, and a scene's root object is none (its canvases are its children): a UI
+        // component that the root's script names sits under a blank Canvas of the root's, so hiding the UI's parent
+        // (CGachaMenu.SetVisible) hides that canvas and not the root and its script's coroutines.
+        static Transform UIParent(Type ft, GameObject owner)
+        {
+            var root = owner.transform;
+            if (root.parent != null || owner.m_asset || !typeof(UnityEngine.EventSystems.UIBehaviour).IsAssignableFrom(ft)) return root;
+            foreach (var c in owner.m_components) if (c is Canvas) return root;
+            var canvas = BlankPath(root, "Canvas");
+            if (!canvas.gameObject.TryGetComponent<Canvas>(out _)) AddComponent(canvas.gameObject, typeof(Canvas), true);
+            return canvas;
         }
         // An untyped load names no type: the file's extension tells it, and with none it is taken for a prefab.
         internal static Type GuessAssetType(string path)
