@@ -193,14 +193,16 @@ public static class Program
 
     /// <summary>Invokes go's component's public method, as a persistent listener wired in the scene's inspector
     /// (a Button's OnClick, a Dropdown's or Toggle's change) would: ARG is the event's value or the listener's
-    /// fixed argument (int, float, bool or string); Component may be GameObject (SetActive); an exception is logged, as UnityEvent's invoke does.</summary>
+    /// fixed argument (int, float, bool or string); Component may be GameObject (SetActive); an exception is logged, as UnityEvent's invoke does;
+    /// a value it returns is printed (a property's getter, get_NAME, reads what the inspector shows).</summary>
     public static string Call(GameObject go, string target, string arg)
     {
         int dot = target.LastIndexOf('.');
         if (dot <= 0) return "Component.Method expected";
         string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
         object component = typeName == "GameObject" ? go : Array.Find(go.GetComponents<Component>(),
-            c => c != null && (c.GetType().Name == typeName || c.GetType().FullName == typeName));
+            c => c != null && (c.GetType().Name == typeName || c.GetType().FullName == typeName))
+            ?? (typeName == "Transform" || go.transform.GetType().Name == typeName ? go.transform : null);   // the object's Transform (or RectTransform)
         if (component == null) return "no component " + typeName;
         // the method of that name whose one parameter ARG reads as (int, float, bool, string, enum), or with none
         MethodInfo method = null;
@@ -217,9 +219,11 @@ public static class Program
             catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException || e is ArgumentException) { }
         }
         if (method == null) return "no public method " + methodName + (arg == null ? "()" : "(" + arg + ")");
-        try { method.Invoke(component, values); }
+        object result = null;
+        try { result = method.Invoke(component, values); }
         catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
-        return component.GetType().Name + "." + method.Name + "(" + arg + ")";
+        // a value the method returns (a getter: get_localPosition), as the inspector would show it
+        return component.GetType().Name + "." + method.Name + "(" + arg + ")" + (method.ReturnType == typeof(void) ? "" : " = " + result);
     }
 
     static void Tree(Transform t, int depth)

@@ -3,7 +3,9 @@ using System.IO;
 using Galvarex.Adv;
 using Galvarex.AdvTester;
 using Galvarex.Game;
+using Galvarex.Home;
 using Galvarex.Tests.Home;
+using Galvarex.Tests.Quest;
 using SelbeDex;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -37,49 +39,46 @@ namespace Galvarex.Tests.Tools
 			}
 		}
 
-		[Fact]
-		public void ScriptCommandOpensTheTesterItsPanelsSwitchAndTheScriptReloads()
+		/// <summary>The developers' story the app ships (app/StreamingAssets/adv_debug.bytes): a line, the tester's
+		/// command, a line, the end. The quest "Script Tester" (qq_01_01_04) plays it.</summary>
+		internal static byte[] TesterPack()
 		{
-			string oldRoot = System.Environment.GetEnvironmentVariable("GALVAREX_DATA");
-			System.Environment.SetEnvironmentVariable("GALVAREX_DATA", Path.Combine(Path.GetTempPath(), "gx-tester-" + System.Guid.NewGuid().ToString("N")));
-			try { PlayWithTester(); }
-			finally
-			{
-				CAdv.m_isDebugMode = false;
-				CSound.AllStop();
-				Engine.Reset();
-				System.Environment.SetEnvironmentVariable("GALVAREX_DATA", oldRoot);
-			}
-		}
-
-		private void PlayWithTester()
-		{
-			Engine.Reset();
-			// the voice the tester's first voice entry plays
-			SoundTest.Sheets(("dal_kagya_001_01", "dal_kagya_001_01_sys01_001", 1500));
-			Engine.RegisterScene("Adv", typeof(CAdv));
-			Engine.RegisterScene("GameManager", typeof(CGameManager));
-			Engine.RegisterScene("Adv_ScriptTester", typeof(CAdvScriptTester));
-			SceneManager.LoadScene("GameManager");
-			Engine.Frame();
-
 			byte[] script = new AdvScript()
 				.Mes("Rena", "Before the tester.")
 				.Command(123)
 				.Mes("Rena", "With the tester.")
 				.Exit()
 				.Build();
-			File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "adv_tester.bytes"), AdvScript.Pack("tester.bin", script));
-			CGameWork.m_AdvScriptPack = new CPack("adv_tester.bytes", UtDefine.EAssetBundleType.AdvScript);
-			CGameWork.m_AdvScriptFileName = "tester.bin";
-			CGameWork.m_AdvNextMode = CGameWork.EAdvNextMode.Remove;
+			return AdvScript.Pack("script_tester.bin", script);
+		}
+
+		[Fact]
+		public void ScriptCommandOpensTheTesterItsPanelsSwitchAndTheScriptReloads()
+		{
+			using var f = new QuestFixture();
+			try { PlayWithTester(f); }
+			finally
+			{
+				CAdv.m_isDebugMode = false;
+				CSound.AllStop();
+			}
+		}
+
+		private void PlayWithTester(QuestFixture f)
+		{
+			Assert.Equal(TesterPack(), File.ReadAllBytes(Path.Combine(Application.streamingAssetsPath, "adv_debug.bytes")));
+			Scenes.Register();
 			UnityEngine.Events.UnityAction<Scene, LoadSceneMode> addParts = (scene, mode) => Scenes.AddParts(scene);
 			SceneManager.sceneLoaded += addParts;
-			CAdv.SceneSetting(0, true, null);
+			// The quest detail's decision for the story quest, then Home's battle start mode.
+			QuestFixture.Pick("qq_01_01_04", "qb_01_01_04");
+			CHome.GoBattleContinueData(false);
+			CHome.GoBattleSceneSetting(false);
 
 			var errors = new List<string>();
 			System.Action<LogType, string> onLog = (type, message) => { if (type == LogType.Exception || type == LogType.Error) errors.Add(message); };
 			Engine.Logged += onLog;
+			QuestFixture.RunUntil(() => AdvStoryTest.InAdv(MesPath + "Text_Message_Mask/Text_Message") != null);
 			var shown = new List<string>();
 			PlayUntilShown(shown, "With the tester.");
 			SceneManager.sceneLoaded -= addParts;
@@ -110,7 +109,7 @@ namespace Galvarex.Tests.Tools
 			Assert.Equal(0f, PanelX(tester, "m_Screen_Panel"), 1);
 			Assert.Equal(0f, PanelX(tester, "m_Bust_Panel"), 1);
 
-			// the voice panel plays its first entry's voice, for its length
+			// the voice panel plays its first entry's voice (the app's sheet Sound/dal_kagya_001_01), for its length
 			tester.PlayVoice();
 			Engine.RunFrames(2);
 			Assert.True(CAdvVoice.IsPlaying());
