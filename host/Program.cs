@@ -3,7 +3,7 @@
 // loads the GameManager scene (CGameManager) and runs frames on game time; prints each scene load and
 // unload, each sound started (cue, length, volume) and each logged error or exception. No game logic lives here.
 //   dotnet run --project host -- [--scene NAME] [--frames N] [--until SCENE] [--data DIR] [--server URL]
-//   stdin: frames N | until SCENE | click PATH | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit
+//   stdin: frames N | until SCENE | load SCENE | click PATH | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit
 //   (PATH: Root/Child/..., in double quotes where a name holds a space; Name[N]: the Nth of same-named siblings)
 using System;
 using System.Collections.Generic;
@@ -94,6 +94,9 @@ public static class Program
                     reached = false;
                     RunUntil(UntilLimit);
                     break;
+                case "load":   // as adding a scene in the editor during Play (EditorSceneManager.LoadSceneInPlayMode, additive)
+                    if (words.Length > 1) SceneManager.LoadScene(words[1], LoadSceneMode.Additive);
+                    break;
                 case "frames":
                     int n = words.Length > 1 ? int.Parse(words[1]) : 1;
                     for (int k = 0; k < n; k++) { Engine.Frame(); frame++; }
@@ -120,7 +123,7 @@ public static class Program
                     }
                     else foreach (Transform root in Roots()) Tree(root, 0);
                     break;
-                default: Console.WriteLine("commands: frames N | until SCENE | click PATH | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit"); break;
+                default: Console.WriteLine("commands: frames N | until SCENE | load SCENE | click PATH | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit"); break;
             }
         }
         Application.Quit();

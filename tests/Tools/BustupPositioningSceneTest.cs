@@ -7,7 +7,8 @@ using Xunit;
 
 namespace Galvarex.Tests.Tools
 {
-	/// <summary>The BustupPositioningTest scene: its two characters' bust sprites placed by their setting rows' offsets.</summary>
+	/// <summary>The BustupPositioningTest scene: its two characters' bust sprites placed by their setting rows' offsets
+	/// (stubs/Server/MasterData: st_dal_tohka_001_1 (160, -320), st_dal_kotri_001_1 (-320, 160)).</summary>
 	[Collection("Engine")]
 	public class BustupPositioningSceneTest
 	{
@@ -16,13 +17,12 @@ namespace Galvarex.Tests.Tools
 		{
 			Engine.Reset();
 			CAssetBundleMgr.CloseAll(true, false);
-			// The scene's two characters and their setting rows, loaded as the download loads tables.
-			CMasterData.ReLoad("character.json", CSecurity.Encry(
-				"[{\"id\":\"dal_tohka_001\",\"chara_set_id_table\":[\"dal_tohka_001_set\"]},"
-				+ "{\"id\":\"dal_kotri_001\",\"chara_set_id_table\":[\"dal_kotri_001_set\"]}]"));
-			CMasterData.ReLoad("character_setting.json", CSecurity.Encry(
-				"[{\"id\":\"dal_tohka_001_set\",\"chara_img\":\"dal_tohka_001\",\"offset_x\":160,\"offset_y\":-320},"
-				+ "{\"id\":\"dal_kotri_001_set\",\"chara_img\":\"dal_kotri_001\",\"offset_x\":-320,\"offset_y\":160}]"));
+			// The scene's two characters and their setting rows: the stand-in's tables, as the app ships them and the boot loads them.
+			var master = new GameServer.MasterData(System.IO.Path.Combine(System.AppContext.BaseDirectory, "MasterData"));
+			foreach (string table in new[] { "character.json", "character_setting.json" })
+			{
+				CMasterData.ReLoad(table, CSecurity.Encry(master.Text(table)));
+			}
 			Engine.RegisterScene("BustupPositioningTest", typeof(BustupPositioningTest));
 			// The bust art (blank here) given a size once the scene is in, before its Start, so the
 			// sprite's pivot in pixels tells its place.
