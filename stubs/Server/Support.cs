@@ -1,8 +1,9 @@
 // Stand-in for the game's server (see StandInServer.cs): support sets (/api/support/gets, /api/support/sets) and the
 // supporters offered for a quest (/api/support/list), and the form in which another player is shown (friends, search,
 // supporters): name, rank, comment, last login and, for each class slot, the character and fragment of the player's
-// selected support set, in the records' own form. A player who never set one shows the first character held in
-// the "all" slot (the plainest rule: someone is always offered). /api/support/list offers the battle's staff helpers
+// selected support set, in the records' own form. A player who never set one shows the first character held but
+// the heroine in the "all" slot (the plainest rule: someone is always offered; the heroine, the party's partner, has
+// no special skill, which the support frames read of every character they show). /api/support/list offers the battle's staff helpers
 // (quest_fixed_guest rows the battle names), then the friends, then the
 // other players the stand-in holds, up to support_max (10) in all.
 using System;
@@ -36,7 +37,7 @@ namespace GameServer
                         foreach (string slot in SupportSlots)
                             if (slots[slot] is JsonObject s) deck[slot] = (Str(s, "character"), Str(s, "fragment"));
             if (a.SupportDecks == null)
-                foreach (string id in a.Characters.Keys) { deck["all"] = (id, ""); break; }
+                foreach (var held in a.Characters) if (Num(held.Value, "heroine") == 0) { deck["all"] = (held.Key, ""); break; }
             return deck;
         }
 

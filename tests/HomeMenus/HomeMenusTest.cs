@@ -150,6 +150,7 @@ namespace Galvarex.Tests.HomeMenus
 		public void SupportSetIsKeptAndOfferedToOthers()
 		{
 			using var s = new GrowthSession();
+			s.ToGame();   // the heroine held from sign-up, as the title's start has it: the default set leaves her out
 			JsonObject chara = s.AddCharacter("chr901");
 			s.ToGame();
 			var other = new OtherPlayer(s.Server);
