@@ -3,7 +3,7 @@
 // loads the GameManager scene (CGameManager) and runs frames on game time; prints each scene load and
 // unload, each sound started (cue, length, volume) and each logged error or exception. No game logic lives here.
 //   dotnet run --project host -- [--scene NAME] [--frames N] [--until SCENE] [--data DIR] [--server URL]
-//   stdin: frames N | until SCENE | click PATH | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit
+//   stdin: frames N | until SCENE | load SCENE | click PATH | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit
 //   (PATH: Root/Child/..., in double quotes where a name holds a space; Name[N]: the Nth of same-named siblings)
 using System;
 using System.Collections.Generic;
@@ -94,6 +94,9 @@ public static class Program
                     reached = false;
                     RunUntil(UntilLimit);
                     break;
+                case "load":   // as adding a scene in the editor during Play (EditorSceneManager.LoadSceneInPlayMode, additive)
+                    if (words.Length > 1) SceneManager.LoadScene(words[1], LoadSceneMode.Additive);
+                    break;
                 case "frames":
                     int n = words.Length > 1 ? int.Parse(words[1]) : 1;
                     for (int k = 0; k < n; k++) { Engine.Frame(); frame++; }
@@ -120,7 +123,7 @@ public static class Program
                     }
                     else foreach (Transform root in Roots()) Tree(root, 0);
                     break;
-                default: Console.WriteLine("commands: frames N | until SCENE | click PATH | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit"); break;
+                default: Console.WriteLine("commands: frames N | until SCENE | load SCENE | click PATH | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit"); break;
             }
         }
         Application.Quit();
@@ -193,14 +196,16 @@ public static class Program
 
     /// <summary>Invokes go's component's public method, as a persistent listener wired in the scene's inspector
     /// (a Button's OnClick, a Dropdown's or Toggle's change) would: ARG is the event's value or the listener's
-    /// fixed argument (int, float, bool or string); Component may be GameObject (SetActive); an exception is logged, as UnityEvent's invoke does.</summary>
+    /// fixed argument (int, float, bool or string); Component may be GameObject (SetActive); an exception is logged, as UnityEvent's invoke does;
+    /// a value it returns is printed (a property's getter, get_NAME, reads what the inspector shows).</summary>
     public static string Call(GameObject go, string target, string arg)
     {
         int dot = target.LastIndexOf('.');
         if (dot <= 0) return "Component.Method expected";
         string typeName = target.Substring(0, dot), methodName = target.Substring(dot + 1);
         object component = typeName == "GameObject" ? go : Array.Find(go.GetComponents<Component>(),
-            c => c != null && (c.GetType().Name == typeName || c.GetType().FullName == typeName));
+            c => c != null && (c.GetType().Name == typeName || c.GetType().FullName == typeName))
+            ?? (typeName == "Transform" || go.transform.GetType().Name == typeName ? go.transform : null);   // the object's Transform (or RectTransform)
         if (component == null) return "no component " + typeName;
         // the method of that name whose one parameter ARG reads as (int, float, bool, string, enum), or with none
         MethodInfo method = null;
@@ -217,9 +222,11 @@ public static class Program
             catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException || e is ArgumentException) { }
         }
         if (method == null) return "no public method " + methodName + (arg == null ? "()" : "(" + arg + ")");
-        try { method.Invoke(component, values); }
+        object result = null;
+        try { result = method.Invoke(component, values); }
         catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
-        return component.GetType().Name + "." + method.Name + "(" + arg + ")";
+        // a value the method returns (a getter: get_localPosition), as the inspector would show it
+        return component.GetType().Name + "." + method.Name + "(" + arg + ")" + (method.ReturnType == typeof(void) ? "" : " = " + result);
     }
 
     static void Tree(Transform t, int depth)
