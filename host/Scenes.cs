@@ -80,7 +80,7 @@ public static class Scenes
         // lists the notices.
     };
 
-    // Scenes whose script looks for its scene's other root objects by name (Scene.GetRootGameObjects): those roots.
+    // Scenes whose script looks for its scene's other root objects by name (Scene.GetRootGameObjects, GameObject.Find): those roots.
     static readonly string[][] Roots = {
         new[] { "PlayerProfile",        "Canvas", "Canvas_Dialog" },
         new[] { "ShopExchange",         "Canvas", "Canvas_Dialog", "Canvas_Bg" },
@@ -93,6 +93,8 @@ public static class Scenes
         new[] { "FragmentSell",         "Canvas", "Canvas_Dialog" },
         new[] { "FragmentDetail",       "Canvas" },
         new[] { "APRecovery",           "Canvas" },
+        new[] { "Battle",               "Bg" },
+        new[] { "BtlResult",            "ResultCanvas" },
     };
 
     // Scenes that hold, under their root, objects with components of their own (in Unity, the scene's content):

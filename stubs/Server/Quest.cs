@@ -11,6 +11,7 @@
 // - Drops: every enemy carries, from each of its drop tables (item_reward_group), each reward at its "min" count.
 // - Exp: a clear gives the battle's clr_rwd_hero_exp to the hero rank; the rank is the highest hero_rank row whose
 //   req_exp the total reaches. Coins: the battle's clr_rwd_ep (the result screen's OP).
+// - Stories: a clear marks its battle's story scenes (btl_start_adv, btl_end_adv) seen, for the library (Book.cs).
 // - AP: a start takes the battle's csm_ap (UseAp, Player.cs); too little AP is refused (the game shows its own AP
 //   dialog before asking).
 using System;
@@ -350,6 +351,8 @@ namespace GameServer
             QuestRecord rec = a.Quest(questId);
             bool first = !rec.ClearedBattles.Contains(battleId);
             rec.ClearedBattles.Add(battleId);
+            foreach (string adv in new[] { Str(battle, "btl_start_adv"), Str(battle, "btl_end_adv") })
+                if (adv != "") a.StoriesSeen.Add(adv);   // the battle's story scenes are seen (the library shows them)
             JsonObject quest = Master.Row("quest_quest.json", "id", questId);
             if (Strs(quest, "btl_id_table").TrueForAll(b => rec.ClearedBattles.Contains(b))) rec.Cleared++;
 
@@ -361,15 +364,13 @@ namespace GameServer
                             foreach (JsonNode o in (JsonArray)rw["objects"]) Grant(a, Str(o, "id"), Int(o, "number"));
                             dropsReward.Add(JsonNode.Parse(rw.ToJsonString()));
                         }
-            var firstReward = new JsonArray();
+            var firstReward = new JsonArray();   // a plain list of rewards, as the result's first-clear popup reads it
             JsonObject firstGroup = Master.Row("item_reward_group.json", "id", Str(quest, "first_clr_rwd"));   // the game reads it as a reward group
             if (first && firstGroup != null && rec.Cleared == 1) {
-                var objects = new JsonArray();
                 foreach (JsonNode rw in firstGroup["rwd_table"] as JsonArray ?? new JsonArray()) {
                     Grant(a, Str(rw, "rwd"), Math.Max(1, Int(rw, "min")));
-                    objects.Add(new JsonObject { ["id"] = Str(rw, "rwd"), ["number"] = Math.Max(1, Int(rw, "min")), ["addition"] = 0 });
+                    firstReward.Add(new JsonObject { ["id"] = Str(rw, "rwd"), ["number"] = Math.Max(1, Int(rw, "min")), ["addition"] = 0 });
                 }
-                firstReward.Add(new JsonObject { ["objects"] = objects });
             }
             int rankBefore = a.Rank;
             long expBefore = a.RankExp, coinBefore = a.Coins;

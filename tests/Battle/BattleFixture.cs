@@ -120,20 +120,11 @@ namespace Galvarex.Tests.Battle
 			CGameWork.m_BattleData.SetDebugCharacter(3, "chr_ally", 0, "chr_ally_01");
 		}
 
-		/// <summary>
-		/// The motions a unit's skeleton holds (its bundle loads blank here): the attack, with the
-		/// events the normal attack steps on in the order they come, and the damage motion, whose
-		/// Death event starts a fallen unit's death.
-		/// </summary>
-		private const string Motions =
-			"{\"animations\":{\"atk_a\":{\"events\":[{\"time\":0.1,\"name\":\"Motion_start\"},"
-			+ "{\"time\":0.2,\"name\":\"Attack_start\"},{\"time\":0.3,\"name\":\"Hit\"},"
-			+ "{\"time\":0.4,\"name\":\"Attack_end\"},{\"time\":0.5,\"name\":\"Motion_end\"}]},"
-			+ "\"dmg_a\":{\"events\":[{\"time\":0.1,\"name\":\"Death\"}]}}}";
-
-		/// <summary>Gives every unit the motions a blank skeleton lacks, with the events the battle waits on.</summary>
+		/// <summary>Gives every unit the motions a blank skeleton lacks (its bundle loads blank here), with the events the
+		/// battle waits on: those of the skeleton the app ships for the slime.</summary>
 		internal static void GiveMotions()
 		{
+			string motions = System.IO.File.ReadAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "app", "StreamingAssets", "ene_slime_a_001", "ene_slime_a_001.json"));
 			var units = new System.Collections.Generic.List<AbstractUnit>();
 			units.AddRange(CUnitManager.m_Instance.m_AllyUnits);
 			units.AddRange(CUnitManager.m_Instance.m_FrontEnemyUnits);
@@ -141,7 +132,7 @@ namespace Galvarex.Tests.Battle
 			{
 				if (unit == null) continue;
 				var data = unit.m_SkeletonAnimation.skeletonDataAsset.GetSkeletonData(true);
-				foreach (var motion in Spine.SkeletonData.ReadJson(Motions).Animations)
+				foreach (var motion in Spine.SkeletonData.ReadJson(motions).Animations)
 				{
 					data.Animations.RemoveAll(x => x.Name == motion.Name);
 					data.Animations.Add(motion);

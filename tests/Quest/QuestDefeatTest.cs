@@ -16,8 +16,7 @@ namespace Galvarex.Tests.Quest
 		public void LostBattleGoesOnWithTheItemThenIsRetiredFromTheOptions()
 		{
 			using var f = new QuestFixture();
-			f.Account.AddItem("it_continue", 1);
-			var battle = f.LoseBattle();
+			var battle = f.LoseBattle();   // the first quest's first clear gives the continue item
 			long exp = f.Account.RankExp;
 			int ap = f.Account.Ap;
 

@@ -208,7 +208,6 @@ namespace Galvarex.Tests.Quest
 			RunUntil(() => CGameWork.m_SaveData != null && CGameWork.m_SaveData.m_bQuestSure);
 			UnityEngine.SceneManagement.SceneManager.LoadScene("Battle", UnityEngine.SceneManagement.LoadSceneMode.Additive);
 			RunUntil(() => CBattle.m_Instance != null && CUnitManager.m_Instance != null && CUnitManager.m_Instance.m_bInitializeEnd);
-			Galvarex.Tests.Battle.BattleFixture.GiveMotions();
 			return CBattle.m_Instance;
 		}
 

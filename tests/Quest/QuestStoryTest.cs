@@ -37,7 +37,7 @@ namespace Galvarex.Tests.Quest
 		/// <summary>
 		/// The story quest from the world map: no battle, so its story plays in the Adv scene from
 		/// the app's script pack (two lines, a choice, the line of the branch taken, the end), then
-		/// the quest clear, the story quest cleared on the server with its exp.
+		/// the quest clear, the story quest cleared on the server with its exp, and the story in the library.
 		/// </summary>
 		[Fact]
 		public void StoryQuestPlaysItsScriptWithAChoiceAndIsCleared()
@@ -79,6 +79,9 @@ namespace Galvarex.Tests.Quest
 				Assert.Equal(new[] { "A voice calls from beyond the gate.", "Do we answer it?", "We answer, and the gate opens." }, shown);
 				Assert.Equal(1, f.Account.Quest(StoryQuest).Cleared);
 				Assert.Equal(20, f.Account.RankExp);
+				// The story library then lists the story the quest played (its book row, released by the story seen).
+				Assert.True(f.Request(Galvarex.Network.CNetworkRequest.ReqApiBookStory()));
+				Assert.Contains(Galvarex.Home.CStoryLibrary.mRegisteredStories, b => b.id == "story_01_01_02");
 			}
 			finally
 			{

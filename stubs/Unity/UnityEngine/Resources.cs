@@ -159,26 +159,33 @@ namespace UnityEngine
         // for it), so the game's loaders go on to read the file.
         public bool Contains(string name)
         {
-            if (name == null) return true;
+            return name == null || AppFile(name) == null;
+        }
+        // The app's own file at the name's end, or null.
+        static string AppFile(string name)
+        {
             string[] parts = name.Split('/');
             for (int i = 0; i < parts.Length; i++)
                 foreach (string root in new[] { Resources.ResourcesDir, Application.streamingAssetsPath, Application.persistentDataPath, Application.temporaryCachePath })
-                    if (FileIn(root, parts, i)) return false;
-            return true;
+                {
+                    string file = FileIn(root, parts, i);
+                    if (file != null) return file;
+                }
+            return null;
         }
         // The file parts[from..] under root, its names in any case (the game asks for bundle paths in lower case).
-        static bool FileIn(string dir, string[] parts, int from)
+        static string FileIn(string dir, string[] parts, int from)
         {
             for (int k = from; k < parts.Length; k++) {
-                if (!Directory.Exists(dir)) return false;
+                if (!Directory.Exists(dir)) return null;
                 string found = null;
                 foreach (string e in Directory.EnumerateFileSystemEntries(dir))
                     if (string.Equals(Path.GetFileName(e), parts[k], StringComparison.OrdinalIgnoreCase)) { found = e; break; }
-                if (found == null) return false;
-                if (k == parts.Length - 1) return File.Exists(found);
+                if (found == null) return null;
+                if (k == parts.Length - 1) return File.Exists(found) ? found : null;
                 dir = found;
             }
-            return false;
+            return null;
         }
         public Object LoadAsset(string name) { return LoadAsset(name, typeof(Object)); }
         public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
@@ -188,6 +195,12 @@ namespace UnityEngine
             var key = type.FullName + "|" + name;
             if (m_assets.TryGetValue(key, out var o) && o) return o;
             o = Engine.BlankAsset(type, name);
+            // A prefab is blank too, but a Spine skeleton the app ships beside it (the prefab's path with .json, as Spine
+            // exports it) is its SkeletonAnimation's skeleton, as the prefab's skeleton data would be.
+            string skeleton = o is GameObject ? AppFile(Path.ChangeExtension(name, ".json")) : null;
+            if (skeleton != null)
+                ((Spine.Unity.SkeletonAnimation)Engine.AddComponent((GameObject)o, typeof(Spine.Unity.SkeletonAnimation), true)).skeletonDataAsset.skeletonJSON
+                    = (TextAsset)Resources.LoadFile(skeleton, typeof(TextAsset), Path.GetFileNameWithoutExtension(skeleton));
             m_assets[key] = o;
             return o;
         }
