@@ -7,12 +7,14 @@ namespace Galvarex.Tests.Home
 	/// <summary>
 	/// Writes a small story script in the script engine's own binary form (plain header, no
 	/// compression or key) and wraps it in a pack file, as the game's tools would.
-	/// Commands: Mes / MesWait / Choice / ChoiceStart / JumpIf / Exit.
+	/// Commands: Mes / MesWait / Choice / ChoiceStart / JumpIf / TalkVoice / Exit.
 	/// </summary>
 	internal class AdvScript
 	{
 		private const byte CMD_EXIT = 1, CMD_JUMPIF = 20, CMD_MES = 48, CMD_MESWAIT = 49, CMD_CHOICE = 51, CMD_CHOICESTART = 52;
 		private const short INFO_LOCAL_INT = (1 << 13) | 1;	// parameter, int, local variable
+		private const short INFO_LOCAL_STR = (1 << 13) | (3 << 8) | 1;	// parameter, string, local variable
+		private const byte CMD_PLAYVOICECHARA = 128, CMD_GETVOICEID = 130, CMD_CHARAVOICEPLAYENDWAIT = 131;
 
 		private readonly List<byte> m_Code = new List<byte>();
 		private readonly List<byte> m_Data = new List<byte>();
@@ -64,6 +66,19 @@ namespace Galvarex.Tests.Home
 		public AdvScript Label(string label)
 		{
 			m_Labels[label] = m_Code.Count;
+			return this;
+		}
+
+		/// <summary>A character talk's line: the voice the talk's category picks (into string variable s_Var),
+		/// played, and waited for (commands 130, 128, 131).</summary>
+		public AdvScript TalkVoice(int strVar)
+		{
+			m_Code.Add(CMD_GETVOICEID);
+			m_Code.AddRange(System.BitConverter.GetBytes((long)strVar));
+			m_Code.AddRange(System.BitConverter.GetBytes(INFO_LOCAL_STR));
+			m_Code.Add(CMD_PLAYVOICECHARA);
+			RefData(Tree(Node(0x80, strVar, INFO_LOCAL_STR, 0, 0)));
+			m_Code.Add(CMD_CHARAVOICEPLAYENDWAIT);
 			return this;
 		}
 
