@@ -156,6 +156,7 @@ namespace GameServer
                     ["book_datetime"] = Now().ToString("yyyy-MM-dd HH:mm:ss"), ["intimacy"] = 0, ["int_exp"] = 0,
                     ["as"] = new JsonArray(), ["ps"] = new JsonArray(), ["official_member"] = true,
                     ["rs"] = new JsonObject { ["skill_group_id"] = Growth.Str(heroine["rs_id"]), ["lv"] = 1, ["enh"] = new JsonArray(0), ["skill_candidate"] = new JsonArray() },
+                    ["ss"] = new JsonObject { ["skill_group_id"] = Growth.Str(heroine["ss_id"]), ["lv"] = 1, ["enh"] = new JsonArray(0), ["skill_candidate"] = new JsonArray() },
                 };
             }
             foreach (JsonObject c in a.Characters.Values) if (c["lv"] == null) Growth.Derive(Master, c);

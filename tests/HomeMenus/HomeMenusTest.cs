@@ -180,6 +180,34 @@ namespace Galvarex.Tests.HomeMenus
 		}
 
 		[Fact]
+		public void TheHeroineHeldFromSignUpStandsInASupportFrame()
+		{
+			using var s = new GrowthSession();
+			s.ToGame();   // the heroine held from sign-up
+			string heroine = null;
+			foreach (var c in s.Account.Characters) if (c.Value["heroine"].GetValue<int>() != 0) heroine = c.Key;
+			// her in the first set's braver slot, as the screen's set sends it
+			var slots = new JsonObject();
+			foreach (string slot in new[] { "all", "braver", "shooter", "penetrator", "mystic", "strider", "crusher", "trickstar", "ignite", "extend" })
+				slots[slot] = new JsonObject { ["character"] = slot == "braver" ? heroine : "", ["fragment"] = "" };
+			s.Account.SupportDecks = new JsonArray(new JsonObject { ["index"] = 0, ["name"] = "", ["deck"] = slots });
+
+			// the screen's sets filled from /api/support/gets, as CHomeSupportSet.SceneSetting has them before it opens
+			CHomeSupportSet.m_SendType = CHomeSupportSet.Type.Formation;
+			CHomeSupportSet.m_SendPriority = 1000;
+			CHomeSupportSet.m_SendSupportPartyMax = 3;
+			CHomeSupportSet.m_SendParty = new CHomeSupportSet.CParty[3];
+			for (int i = 0; i < 3; i++) {
+				CHomeSupportSet.m_SendParty[i] = new CHomeSupportSet.CParty();
+				for (int j = 0; j < 10; j++) CHomeSupportSet.m_SendParty[i].m_Formation[j] = new CHomeSupportSet.CParty.CFormation();
+			}
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSupportGets()));
+			s.Open("HomeSupportSet", typeof(CHomeSupportSet));
+			Assert.True(s.Log.Count == 0, string.Join("\n", s.Log));
+			Assert.Equal("Lv.1", s.Text("HomeSupportSet/m_SafeArea/Object_Support_Set/Support_Set/SupportPanel/Support_Arrangement00/Organization/Frame02/Frame_Chara/Status_Character/Area_Skill_Lv/Text_Lv_Sp/Text_Lv"));
+		}
+
+		[Fact]
 		public void NoticesListedAndRead_UnknownRefused()
 		{
 			using var s = new GrowthSession();
