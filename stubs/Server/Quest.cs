@@ -418,19 +418,22 @@ namespace GameServer
             return new JsonObject { ["result"] = "success" };
         }
 
-        /// <summary>Free stones are spent (paid stones are never granted here, so none are there to spend).</summary>
+        /// <summary>Stones are spent as the continue screen counts them (paid + extra + game): free stones first (extra,
+        /// then game), then paid ones, which only a test's own call grants (Store.cs). The answer carries the balances left.</summary>
         [Api("/api/quest/stonecontinue")]
         object QuestStoneContinue(Request r)
         {
             QuestRun run = RunOf(r);
             Account a = r.Account;
             int need = (int)(Const("continue_stone") > 0 ? Const("continue_stone") : 10);
-            if (a.GameStones + a.ExtraStones < need) throw new ApiError("GHR.STONE.SHORTAGE");
+            if (a.GameStones + a.ExtraStones + a.PaidStones < need) throw new ApiError("GHR.STONE.SHORTAGE");
             int fromExtra = Math.Min(a.ExtraStones, need);
+            int fromGame = Math.Min(a.GameStones, need - fromExtra);
             a.ExtraStones -= fromExtra;
-            a.GameStones -= need - fromExtra;
+            a.GameStones -= fromGame;
+            a.PaidStones -= need - fromExtra - fromGame;
             run.StoneContinues++;
-            return new JsonObject { ["result"] = "success", ["paid_stones"] = 0, ["extra_stones"] = a.ExtraStones, ["game_stones"] = a.GameStones };
+            return new JsonObject { ["result"] = "success", ["paid_stones"] = a.PaidStones, ["extra_stones"] = a.ExtraStones, ["game_stones"] = a.GameStones };
         }
 
         /// <summary>The run ends with nothing gained; the AP spent stays spent.</summary>

@@ -36,5 +36,29 @@ namespace Galvarex.Tests.Quest
 			Assert.Equal(ap, f.Account.Ap);
 			Assert.Equal(1, f.Account.Item("it_herb"));   // the first quest's drop only
 		}
+
+		/// <summary>
+		/// A battle lost and continued with stones: the continue screen counts paid, extra and game
+		/// stones together; the server spends the free ones first (extra, then game), then paid ones
+		/// (here the test's own grant), and the game takes the balances it answers.
+		/// </summary>
+		[Fact]
+		public void LostBattleGoesOnWithStonesSpendingFreeOnesFirst()
+		{
+			using var f = new QuestFixture();
+			var battle = f.LoseBattle();
+			var player = Galvarex.Game.CGameWork.m_PlayerData;
+			player.m_ExtraStones = f.Account.ExtraStones = 4;
+			player.m_GameStones = f.Account.GameStones = 3;
+			player.m_PaidStones = f.Account.PaidStones = 5;
+
+			f.Tap("window/Btn/Btn_Continue_Stone");
+			f.Tap("Dialog/window/Btn/button_ok");
+			RunUntil(() => battle.m_StoneContinueNum == 1 && !SelbeDex.CScene.IsExist("BtlContinue"));
+			Assert.Equal(1, f.Account.Run.StoneContinues);
+			Assert.Equal((0, 0, 2), (f.Account.ExtraStones, f.Account.GameStones, f.Account.PaidStones));
+			Assert.Equal((0, 0, 2), (player.m_ExtraStones, player.m_GameStones, player.m_PaidStones));
+			RunUntil(() => battle.m_PvESequence.m_State is PlayerCommandState);
+		}
 	}
 }
