@@ -201,6 +201,12 @@ namespace UnityEngine
             if (skeleton != null)
                 ((Spine.Unity.SkeletonAnimation)Engine.AddComponent((GameObject)o, typeof(Spine.Unity.SkeletonAnimation), true)).skeletonDataAsset.skeletonJSON
                     = (TextAsset)Resources.LoadFile(skeleton, typeof(TextAsset), Path.GetFileNameWithoutExtension(skeleton));
+            // Parts a prefab holds hidden (saved inactive, shown by the code when needed) are named by a list the app ships
+            // beside it (the prefab's path with .hidden.txt, a path from the prefab's root a line): blank, they start inactive.
+            string hidden = o is GameObject ? AppFile(Path.ChangeExtension(name, ".hidden.txt")) : null;
+            if (hidden != null)
+                foreach (string part in File.ReadAllLines(hidden))
+                    if (part.Trim() != "") ((GameObject)o).transform.Find(part.Trim()).gameObject.SetActive(false);
             m_assets[key] = o;
             return o;
         }
