@@ -65,7 +65,8 @@ public static class Scenes
         { "Help",                 "Galvarex.Game.CHelp" },
         { "Battle",               "Galvarex.Battle.CBattle" },
         { "BtlStartTask",         "Galvarex.Battle.CBtlStart" },
-        { "BtlOptionTask",        "Galvarex.Battle.UI.CBtlUiOption" },
+        { "BtlOptionTask",        "Galvarex.Battle.UI.CBtlOption" },
+        { "BattleOption",         "Galvarex.Battle.UI.CBtlUiOption" },       // a prefab, loaded by CBtlOption
         { "BtlPlayerInfoTask",    "Galvarex.Battle.CBtlPlayerInfo" },
         { "BtlClearTask",         "Galvarex.Battle.CBtlClear" },
         { "BtlFailedTask",        "Galvarex.Battle.CBtlFailed" },

@@ -6,7 +6,11 @@ namespace UnityEngine.EventSystems {
 		// As a mouse does: the pointer moves onto go (exit from the old hover, enter up go's parents), then pointer down,
 		// up and click, each bubbling up the parents to the first handler, as StandaloneInputModule sends them.
 		// Returns whether anything handled the press or the click.
-		public static bool Click(GameObject go) {
+		public static bool Click(GameObject go) { return Hold(go, 0, null); }
+
+		// As a press held for `frames` frames (run by `frame`) before the release: the mouse button stays down meanwhile
+		// (Input.GetMouseButton), as a long press's. With 0 frames, a click.
+		public static bool Hold(GameObject go, int frames, System.Action frame) {
 			if (go == null || !go.activeInHierarchy || !BlocksRaycasts(go)) return false;
 			var es = EventSystem.current;
 			var data = new PointerEventData(es) {
@@ -19,7 +23,7 @@ namespace UnityEngine.EventSystems {
 			MoveHover(go, data);
 			// the mouse button itself goes down and up this frame, as a real click's does (Input.GetMouseButtonDown(0))
 			Input.HostDown(KeyCode.Mouse0);
-			Input.HostUp(KeyCode.Mouse0);
+			if (frames == 0) Input.HostUp(KeyCode.Mouse0);
 
 			// pointer down: the selection is dropped unless go selects; the first down handler up the parents is pressed
 			data.eligibleForClick = true;
@@ -37,6 +41,9 @@ namespace UnityEngine.EventSystems {
 			data.rawPointerPress = go;
 			data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(go);
 			if (data.pointerDrag != null) ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.initializePotentialDrag);
+
+			for (int k = 0; k < frames; k++) frame();
+			if (frames > 0) Input.HostUp(KeyCode.Mouse0);
 
 			// pointer up, then click when the press and release hit the same handler
 			ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
