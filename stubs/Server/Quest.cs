@@ -12,6 +12,9 @@
 // - Exp: a clear gives the battle's clr_rwd_hero_exp to the hero rank; the rank is the highest hero_rank row whose
 //   req_exp the total reaches. Coins: the battle's clr_rwd_ep (the result screen's OP).
 // - Stories: a clear marks its battle's story scenes (btl_start_adv, btl_end_adv) seen, for the library (Book.cs).
+// - Continues: an item continue takes continue_ticket of continue_item_id; a stone continue takes continue_stone stones,
+//   free ones first (extra, then game), then paid ones (granted only by a test's own call), as the continue screen counts
+//   all three.
 // - AP: a start takes the battle's csm_ap (UseAp, Player.cs); too little AP is refused (the game shows its own AP
 //   dialog before asking).
 using System;
