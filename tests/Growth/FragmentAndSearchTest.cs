@@ -139,6 +139,9 @@ namespace Galvarex.Tests.Growth
 			Assert.NotNull(Program.Find(info + "Btn_Return"));
 			Assert.Null(Program.Find(info + "Btn_Start"));
 			Assert.Equal(2, CSearch.m_lstSearchGroup[0].m_Status);
+			// the group lets a search be shortened (sc_permit "available"), so the return button opens the return dialog
+			s.Click(info + "Btn_Return");
+			Assert.Equal("×10", s.Text("Canvas_Dialog/SafeArea/Window_Dialog_Confirm_Return/window/Btn_Select/Btn_Continue_Stone/Btn_Active/Base_Active/Icon/Text_Use"));
 		}
 	}
 }
