@@ -95,6 +95,17 @@ public static class Scenes
         new[] { "APRecovery",           "Canvas" },
     };
 
+    // Prefabs whose script finds its parts only by walking a child's children (foreach, childCount): the prefab, then
+    // the paths it holds. The enhancement screen's material row (CCharacterEnhancementList.SetListItem) wires its count
+    // buttons so; its rebuild and skill panels (CRebuild, CSkillEnhancement) show their materials in the slots they
+    // count (one slot each here: the stand-in's rows need one material).
+    static readonly string[][] Prefabs = {
+        new[] { "Content_Material_Count", "Object/Area_Count/Use_Count/Num_Use", "Object/Area_Count/Btn_Reset",
+                "Object/Area_Count/Btn_Decreease", "Object/Area_Count/Btn_Add", "Object/Area_Count/Btn_Max" },
+        new[] { "Object_Chara_Strengthen", "Chara_Strengthen/Material_List/Content_Rebuild/Content_Need_Material/Object/Slot",
+                "Chara_Strengthen/Material_List/Content_Skill_Strengthen/Content_Need_Material/Object/Slot" },
+    };
+
     // Scenes that hold, under their root, objects with components of their own (in Unity, the scene's content):
     // the scene, then each "Child:Class". The Adv scene's windows set their statics in Awake; CAdv finds them so.
     static readonly string[][] Parts = {
@@ -129,6 +140,7 @@ public static class Scenes
             Engine.RegisterScene(List[i, 0], type);
         }
         foreach (string[] roots in Roots) Engine.RegisterSceneRoots(roots[0], roots[1..]);
+        foreach (string[] prefab in Prefabs) Engine.RegisterPrefabContent(prefab[0], prefab[1..]);
         return missing;
     }
 }

@@ -53,6 +53,7 @@ namespace Galvarex.Tests.Growth
 		{
 			Environment.SetEnvironmentVariable("GALVAREX_DATA", m_Root);
 			Engine.Reset();
+			Program.InstallApp();   // the app's own files (its enhancement scripts), as host/ installs them
 			// what lives as long as the process starts empty, as in a new one: the player's tutorials and CScene's list
 			CGameWork.m_TutorialProgress.Clear();
 			var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;

@@ -7,11 +7,11 @@ namespace Galvarex.Tests.Home
 	/// <summary>
 	/// Writes a small story script in the script engine's own binary form (plain header, no
 	/// compression or key) and wraps it in a pack file, as the game's tools would.
-	/// Commands: Mes / MesWait / Choice / ChoiceStart / JumpIf / Exit.
+	/// Commands: Mes / MesWait / Choice / ChoiceStart / JumpIf / VWait / Exit.
 	/// </summary>
 	internal class AdvScript
 	{
-		private const byte CMD_EXIT = 1, CMD_JUMPIF = 20, CMD_MES = 48, CMD_MESWAIT = 49, CMD_CHOICE = 51, CMD_CHOICESTART = 52;
+		private const byte CMD_EXIT = 1, CMD_VWAIT = 4, CMD_JUMPIF = 20, CMD_MES = 48, CMD_MESWAIT = 49, CMD_CHOICE = 51, CMD_CHOICESTART = 52;
 		private const short INFO_LOCAL_INT = (1 << 13) | 1;	// parameter, int, local variable
 
 		private readonly List<byte> m_Code = new List<byte>();
@@ -74,6 +74,14 @@ namespace Galvarex.Tests.Home
 			return this;
 		}
 
+		/// <summary>Waits the frames given.</summary>
+		public AdvScript VWait(int frames)
+		{
+			m_Code.Add(CMD_VWAIT);
+			RefData(Tree(IntLeaf(frames)));
+			return this;
+		}
+
 		public AdvScript Exit()
 		{
 			m_Code.Add(CMD_EXIT);
@@ -98,18 +106,24 @@ namespace Galvarex.Tests.Home
 		}
 
 		/// <summary>A pack holding the one file, in CPack's layout.</summary>
-		public static byte[] Pack(string fileName, byte[] file)
+		public static byte[] Pack(string fileName, byte[] file) { return Pack((fileName, file)); }
+
+		/// <summary>A pack holding the files, in CPack's layout: the count, then a header a file, then the files.</summary>
+		public static byte[] Pack(params (string name, byte[] file)[] files)
 		{
 			var ms = new MemoryStream();
 			var w = new BinaryWriter(ms);
-			w.Write(1u); w.Write(new byte[28]);
-			int headerEnd = 32 + (48 + 48 + 4 + 4 + 1 + 3 + 28);
-			w.Write(Fixed(fileName, 48));
-			w.Write(Fixed(Path.GetFileNameWithoutExtension(fileName), 48));
-			w.Write((uint)file.Length);
-			w.Write((uint)headerEnd);
-			w.Write((byte)0); w.Write(new byte[3]); w.Write(new byte[28]);
-			w.Write(file);
+			w.Write((uint)files.Length); w.Write(new byte[28]);
+			int at = 32 + files.Length * (48 + 48 + 4 + 4 + 1 + 3 + 28);
+			foreach (var (name, file) in files) {
+				w.Write(Fixed(name, 48));
+				w.Write(Fixed(Path.GetFileNameWithoutExtension(name), 48));
+				w.Write((uint)file.Length);
+				w.Write((uint)at);
+				w.Write((byte)0); w.Write(new byte[3]); w.Write(new byte[28]);
+				at += file.Length;
+			}
+			foreach (var (name, file) in files) w.Write(file);
 			return ms.ToArray();
 		}
 

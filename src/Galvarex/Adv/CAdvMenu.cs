@@ -309,6 +309,10 @@ public class CAdvMenu : MonoBehaviour
     }
     private void _SetFastModeEnd()
     {
+        if(CAdv.IsSimpleAdv())
+        {
+            return;
+        }
         m_bAutoMode = false;
         m_bFastMode = false;
         Time.timeScale = 1.0f;

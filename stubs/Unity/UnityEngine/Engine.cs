@@ -34,6 +34,10 @@ namespace UnityEngine
         public static void RegisterSceneRoots(string sceneName, params string[] roots) { s_sceneRoots[sceneName] = roots; }
         internal static string[] SceneRoots(string sceneName) { return s_sceneRoots.TryGetValue(sceneName, out var r) ? r : Array.Empty<string>(); }
         internal static IEnumerable<string> RegisteredScenes => s_sceneRegistry.Keys;
+        // What a prefab holds under its root that its script finds only by walking the children by name (foreach over
+        // a transform): paths made blank under the prefab when it loads, as host/ declares them.
+        static readonly Dictionary<string, string[]> s_prefabContent = new Dictionary<string, string[]>();
+        public static void RegisterPrefabContent(string prefabName, params string[] paths) { s_prefabContent[prefabName] = paths; }
 
         public static event Action Ticking;
         public static event Action<LogType, string> Logged;
@@ -956,6 +960,7 @@ namespace UnityEngine
                 go.m_asset = true; go.m_sceneContent = true;
                 // a prefab whose root class host/ registered under its name (as for a scene) holds that component
                 if (TryGetSceneComponent(name, out var root)) AddComponent(go, root, true);
+                if (s_prefabContent.TryGetValue(name, out var paths)) foreach (var p in paths) BlankPath(go.transform, p, true);
                 if (type == typeof(GameObject)) return go;
                 if (typeof(Transform).IsAssignableFrom(type)) return go.transform;
                 return type.IsAbstract ? null : AddComponent(go, type, true);
