@@ -95,8 +95,8 @@ public static class Scenes
         new[] { "APRecovery",           "Canvas" },
     };
 
-    // Prefabs whose script finds its parts only by walking a child's children (foreach, childCount): the prefab, then
-    // the paths it holds. The enhancement screen's material row (CCharacterEnhancementList.SetListItem) wires its count
+    // Prefabs whose script finds its parts only by walking a child's children (foreach, childCount), or by a name the
+    // stand-in makes no blank for: the prefab, then the paths it holds. The enhancement screen's material row (CCharacterEnhancementList.SetListItem) wires its count
     // buttons so; its rebuild and skill panels (CRebuild, CSkillEnhancement) show their materials in the slots they
     // count (one slot each here: the stand-in's rows need one material).
     static readonly string[][] Prefabs = {
@@ -104,6 +104,12 @@ public static class Scenes
                 "Object/Area_Count/Btn_Decreease", "Object/Area_Count/Btn_Add", "Object/Area_Count/Btn_Max" },
         new[] { "Object_Chara_Strengthen", "Chara_Strengthen/Material_List/Content_Rebuild/Content_Need_Material/Object/Slot",
                 "Chara_Strengthen/Material_List/Content_Skill_Strengthen/Content_Need_Material/Object/Slot" },
+        // the character detail's passive list separator it renames, and its special-skill gauges, whose names end in
+        // numbers past the stand-in's numbered run
+        new[] { "Object_Chara_Info", "ScrollView_Skill/Viewport/Content/Content_Skill_Pa_List/Brake_Line_01",
+                "ScrollView_Skill/Viewport/Content/Content_Skill_Sp/Skill_Information/Sp_Charge/Base/Base_Gauge_100",
+                "ScrollView_Skill/Viewport/Content/Content_Skill_Sp/Skill_Information/Sp_Charge/Base/Base_Gauge_200",
+                "ScrollView_Skill/Viewport/Content/Content_Skill_Sp/Skill_Information/Sp_Charge/Base/Base_Gauge_300" },
     };
 
     // Scenes that hold, under their root, objects with components of their own (in Unity, the scene's content):
