@@ -104,6 +104,8 @@ public static class Scenes
                 "Object/Area_Count/Btn_Decreease", "Object/Area_Count/Btn_Add", "Object/Area_Count/Btn_Max" },
         new[] { "Object_Chara_Strengthen", "Chara_Strengthen/Material_List/Content_Rebuild/Content_Need_Material/Object/Slot",
                 "Chara_Strengthen/Material_List/Content_Skill_Strengthen/Content_Need_Material/Object/Slot" },
+        // the exchange shop's currency slot (CShopExchange.SetCurrency records the held currency only in the slots it counts)
+        new[] { "Object_Shop", "Header_Title_Glow_v/Possess_Item/Event/Slot" },
         // the character detail's passive list separator it renames, and its special-skill gauges, whose names end in
         // numbers past the stand-in's numbered run
         new[] { "Object_Chara_Info", "ScrollView_Skill/Viewport/Content/Content_Skill_Pa_List/Brake_Line_01",

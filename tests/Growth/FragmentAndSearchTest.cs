@@ -12,6 +12,19 @@ namespace Galvarex.Tests.Growth
 	public class FragmentAndSearchTest
 	{
 		[Fact]
+		public void TheExchangeShopGivesANewPlayerFragments()
+		{
+			using var s = new GrowthSession();
+			s.ToGame();
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiShopList()));
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiShopExec("nsh_exchange", "sp_fragment", 2)));
+			Assert.Equal(2, s.Account.Fragments.Count);
+			Assert.Equal(2, CFragments.m_ListParam.Count);
+			Assert.Equal("fra_gc03", CFragments.m_ListParam[0].m_Data.m_sID);
+			Assert.Equal(100000 - 1000, s.Account.Coins);
+		}
+
+		[Fact]
 		public void FragmentEnhancementUsesUpItsMaterialsAndLevelsOnTheFragmentExpTable()
 		{
 			using var s = new GrowthSession();

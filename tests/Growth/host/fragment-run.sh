@@ -1,0 +1,11 @@
+#!/bin/bash
+# The fragment runs: part 1 from the start on a fresh data root (sign-up, four fragments from the exchange shop),
+# part 2 on the same root and state; its rows are named by the fragments' possession ids, which hold the player id
+# the stand-in gave at sign-up (read from the state). Usage: run.sh DIR (a fresh dir).
+D=$(realpath "$1"); mkdir -p $D
+H=$(cd "$(dirname "$0")" && pwd)
+cd "$H/../../.."
+GALVAREX_SERVER_LOG=1 GALVAREX_SERVER_STATE=$D/st dotnet run --no-build --project host -- --data $D/data --until Title < $H/fragment-1.txt > $D/part1.out 2>&1
+PID=$(python3 -c "import json,sys; print(json.load(open(sys.argv[1]))[0]['PlayerId'])" $D/st/accounts.json)
+sed "s/PID/$PID/g" $H/fragment-2.txt > $D/fragment-2.txt
+GALVAREX_SERVER_LOG=1 GALVAREX_SERVER_STATE=$D/st dotnet run --no-build --project host -- --data $D/data --until Title < $D/fragment-2.txt > $D/part2.out 2>&1
