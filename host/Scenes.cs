@@ -65,7 +65,8 @@ public static class Scenes
         { "Help",                 "Galvarex.Game.CHelp" },
         { "Battle",               "Galvarex.Battle.CBattle" },
         { "BtlStartTask",         "Galvarex.Battle.CBtlStart" },
-        { "BtlOptionTask",        "Galvarex.Battle.UI.CBtlUiOption" },
+        { "BtlOptionTask",        "Galvarex.Battle.UI.CBtlOption" },
+        { "BattleOption",         "Galvarex.Battle.UI.CBtlUiOption" },       // a prefab, loaded by CBtlOption
         { "BtlPlayerInfoTask",    "Galvarex.Battle.CBtlPlayerInfo" },
         { "BtlClearTask",         "Galvarex.Battle.CBtlClear" },
         { "BtlFailedTask",        "Galvarex.Battle.CBtlFailed" },
@@ -80,7 +81,7 @@ public static class Scenes
         // lists the notices.
     };
 
-    // Scenes whose script looks for its scene's other root objects by name (Scene.GetRootGameObjects): those roots.
+    // Scenes whose script looks for its scene's other root objects by name (Scene.GetRootGameObjects, GameObject.Find): those roots.
     static readonly string[][] Roots = {
         new[] { "PlayerProfile",        "Canvas", "Canvas_Dialog" },
         new[] { "ShopExchange",         "Canvas", "Canvas_Dialog", "Canvas_Bg" },
@@ -93,6 +94,8 @@ public static class Scenes
         new[] { "FragmentSell",         "Canvas", "Canvas_Dialog" },
         new[] { "FragmentDetail",       "Canvas" },
         new[] { "APRecovery",           "Canvas" },
+        new[] { "Battle",               "Bg" },
+        new[] { "BtlResult",            "ResultCanvas" },
     };
 
     // Prefabs whose script finds its parts only by walking a child's children (foreach, childCount), or by a name the
