@@ -12,6 +12,19 @@ namespace Galvarex.Tests.Growth
 	public class FragmentAndSearchTest
 	{
 		[Fact]
+		public void TheExchangeShopGivesANewPlayerFragments()
+		{
+			using var s = new GrowthSession();
+			s.ToGame();
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiShopList()));
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiShopExec("nsh_exchange", "sp_fragment", 2)));
+			Assert.Equal(2, s.Account.Fragments.Count);
+			Assert.Equal(2, CFragments.m_ListParam.Count);
+			Assert.Equal("fra_gc03", CFragments.m_ListParam[0].m_Data.m_sID);
+			Assert.Equal(100000 - 1000, s.Account.Coins);
+		}
+
+		[Fact]
 		public void FragmentEnhancementUsesUpItsMaterialsAndLevelsOnTheFragmentExpTable()
 		{
 			using var s = new GrowthSession();
@@ -74,9 +87,9 @@ namespace Galvarex.Tests.Growth
 			s.Wait(10);
 			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSearchReceive("search_gr_regular", "search_001")));
 			Assert.Equal(0, CSearch.m_lstSearchGroup[0].m_Status);
-			// the group's rewards at their min, and intimacy level 2's reward: 20 intimacy exp (int_rwd_min) and no
+			// the group's four rewards at their min, and intimacy level 2's reward: 20 intimacy exp (int_rwd_min) and no
 			// minute of character exp for a 10-second search
-			Assert.Equal(3, CSearch.m_lstReward.Count);
+			Assert.Equal(5, CSearch.m_lstReward.Count);
 			Assert.Equal(100000 + 1000, s.Account.Coins);
 			Assert.Equal(3, s.GameItem("mat02010001"));   // held up to player_exp_item_possession_max
 			Assert.Equal(2, CSearch.m_lstCharacterAfter[0].m_Intimacy);
@@ -139,6 +152,9 @@ namespace Galvarex.Tests.Growth
 			Assert.NotNull(Program.Find(info + "Btn_Return"));
 			Assert.Null(Program.Find(info + "Btn_Start"));
 			Assert.Equal(2, CSearch.m_lstSearchGroup[0].m_Status);
+			// the group lets a search be shortened (sc_permit "available"), so the return button opens the return dialog
+			s.Click(info + "Btn_Return");
+			Assert.Equal("×10", s.Text("Canvas_Dialog/SafeArea/Window_Dialog_Confirm_Return/window/Btn_Select/Btn_Continue_Stone/Btn_Active/Base_Active/Icon/Text_Use"));
 		}
 	}
 }
