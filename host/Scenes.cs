@@ -98,6 +98,13 @@ public static class Scenes
         new[] { "BtlResult",            "ResultCanvas" },
     };
 
+    // Parts of a scene's roots that the scene holds empty (the scene, then the paths): the code loads its dialogs into
+    // them, looking first for one it loaded before (CFragmentMaterialSelect: Find("Window_Dialog_Filter2"), else the
+    // prefab loaded under that name), so a Find there misses until the code has loaded it, as in Unity.
+    static readonly string[][] Empty = {
+        new[] { "FragmentEnhancement",  "Canvas_Dialog/SafeArea" },
+    };
+
     // Prefabs whose script finds its parts only by walking a child's children (foreach, childCount), or by a name the
     // stand-in makes no blank for: the prefab, then the paths it holds. The enhancement screen's material row (CCharacterEnhancementList.SetListItem) wires its count
     // buttons so; its rebuild and skill panels (CRebuild, CSkillEnhancement) show their materials in the slots they
@@ -151,6 +158,7 @@ public static class Scenes
             Engine.RegisterScene(List[i, 0], type);
         }
         foreach (string[] roots in Roots) Engine.RegisterSceneRoots(roots[0], roots[1..]);
+        foreach (string[] empty in Empty) Engine.RegisterEmptyParts(empty[0], empty[1..]);
         foreach (string[] prefab in Prefabs) Engine.RegisterPrefabContent(prefab[0], prefab[1..]);
         return missing;
     }

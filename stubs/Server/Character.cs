@@ -26,7 +26,7 @@ namespace GameServer
         /// the enhancement screen says), lv_max (the rarity's rebuild_max_level_table entry for the rebuild, plus 2 a
         /// ex level once fully rebuilt, up to 100), next_exp, rebuild_max, rebuild_cost, the ex rebuild material and
         /// cost, and current_* (the stats on the growth curve at the level, as CParameter.CalcParam works them out).
-        /// A heroine's level follows heroine_level (the exp each level needs).</summary>
+        /// A heroine's level follows heroine_level (the exp each level needs), her stats her heroine.json row on its curve.</summary>
         public static void Derive(MasterData master, JsonObject ch)
         {
             long exp = Num(ch["exp"]);
@@ -41,6 +41,9 @@ namespace GameServer
                 ch["lv"] = lv;
                 var nextRow = master.Row("heroine_level.json", "id", (lv + 1).ToString());
                 ch["next_exp"] = lv < max && nextRow != null ? Num(nextRow["req_exp"]) : 0;
+                // her stats: her heroine.json maxima on her growth curve (no ex levels: CParameter.GetExMaxParamF)
+                JsonObject heroine = master.Row("heroine.json", "id", Str(ch["character_id"]));
+                if (heroine != null) CurrentStats(master, ch, heroine, lv, 0);
                 return;
             }
             // a held character is a member for good unless it is a time-limited one (a limit_date)
@@ -79,6 +82,12 @@ namespace GameServer
                 }
                 break;
             }
+            CurrentStats(master, ch, data, level, exLv);
+        }
+
+        /// <summary>current_* of a record at a level: the character's (or heroine's) row maxima on its growth curve.</summary>
+        static void CurrentStats(MasterData master, JsonObject ch, JsonObject data, long level, long exLv)
+        {
             // a row that names no growth curve keeps the stats its record holds
             JsonObject curve = master.Row("character_growth_curve.json", "id", Str(data["growt_crv"]));
             if (curve == null) return;

@@ -204,7 +204,15 @@ namespace UnityEngine.SceneManagement
             var saved = s_active; s_active = scene;
             var root = new GameObject(name, Engine.s_blankTransform);
             root.m_sceneContent = true;
-            foreach (var other in Engine.SceneRoots(name)) new GameObject(other, Engine.s_blankTransform).m_sceneContent = true;
+            var roots = new List<GameObject> { root };
+            foreach (var other in Engine.SceneRoots(name)) { var go = new GameObject(other, Engine.s_blankTransform); go.m_sceneContent = true; roots.Add(go); }
+            // the parts the scene holds empty, for the code to load its prefabs into (Transform.Find under them misses)
+            foreach (var path in Engine.EmptyParts(name))
+            {
+                var parts = path.Split(new[] { '/' }, 2);
+                var r = roots.Find(g => g.name == parts[0]);
+                if (r != null) (parts.Length == 1 ? r.transform : Engine.BlankPath(r.transform, parts[1], true)).gameObject.m_heldEmpty = true;
+            }
             s_active = saved;
             Time.LevelLoaded();
             if (Engine.TryGetSceneComponent(name, out var type)) Engine.AddComponent(root, type, true);

@@ -34,6 +34,12 @@ namespace UnityEngine
         public static void RegisterSceneRoots(string sceneName, params string[] roots) { s_sceneRoots[sceneName] = roots; }
         internal static string[] SceneRoots(string sceneName) { return s_sceneRoots.TryGetValue(sceneName, out var r) ? r : Array.Empty<string>(); }
         internal static IEnumerable<string> RegisteredScenes => s_sceneRegistry.Keys;
+        // Parts of a scene's roots that the scene holds empty: the code loads its dialogs there itself, looking first for
+        // one it loaded before (Find, else load the prefab under that name), so Find of a missing child there misses as
+        // in Unity instead of making a blank.
+        static readonly Dictionary<string, string[]> s_emptyParts = new Dictionary<string, string[]>();
+        public static void RegisterEmptyParts(string sceneName, params string[] paths) { s_emptyParts[sceneName] = paths; }
+        internal static string[] EmptyParts(string sceneName) { return s_emptyParts.TryGetValue(sceneName, out var r) ? r : Array.Empty<string>(); }
         // What a prefab holds under its root that its script finds only by walking the children by name (foreach over
         // a transform): paths made blank under the prefab when it loads, as host/ declares them.
         static readonly Dictionary<string, string[]> s_prefabContent = new Dictionary<string, string[]>();

@@ -155,9 +155,6 @@ namespace UnityEngine
         {
             var t = FindPath(n);
             if (t != null || m_destroyed || PastNumberedRun(n)) return t;
-            if (gameObject.m_sceneContent) return Engine.BlankPath(this, n, true);
-            // from an object the code made, a path that runs into scene content (a prefab row instantiated under it,
-            // CPresentBox's rows) is made blank from there on
             var parts = n.Split('/');
             var from = this;
             int i = 0;
@@ -166,6 +163,11 @@ namespace UnityEngine
                 if (next == null) break;
                 from = next;
             }
+            // a part the scene holds empty has only what the code loaded into it
+            if (from.gameObject.m_heldEmpty) return null;
+            if (gameObject.m_sceneContent) return Engine.BlankPath(this, n, true);
+            // from an object the code made, a path that runs into scene content (a prefab row instantiated under it,
+            // CPresentBox's rows) is made blank from there on
             if (from == this || !from.gameObject.m_sceneContent) return null;
             return Engine.BlankPath(from, string.Join("/", parts, i, parts.Length - i), true);
         }

@@ -9,3 +9,5 @@ GALVAREX_SERVER_LOG=1 GALVAREX_SERVER_STATE=$D/st dotnet run --no-build --projec
 PID=$(python3 -c "import json,sys; print(json.load(open(sys.argv[1]))[0]['PlayerId'])" $D/st/accounts.json)
 sed "s/PID/$PID/g" $H/fragment-2.txt > $D/fragment-2.txt
 GALVAREX_SERVER_LOG=1 GALVAREX_SERVER_STATE=$D/st dotnet run --no-build --project host -- --data $D/data --until Title < $D/fragment-2.txt > $D/part2.out 2>&1
+# the fragments and coins the state holds after part 2 (the material spent by the enhancement is gone)
+python3 -c "import json,sys; a=json.load(open(sys.argv[1]))[0]; print('coins', a['Coins']); [print(k, 'lv', f['fragm_lv'], 'exp', f['fragm_exp'], 'lvmax', f['fragm_lvmax'], 'release', f['fragm_release']) for k, f in a['Fragments'].items()]" $D/st/accounts.json > $D/state.txt
