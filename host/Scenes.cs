@@ -99,12 +99,25 @@ public static class Scenes
     };
 
     // Scenes that hold, under their root, objects with components of their own (in Unity, the scene's content):
-    // the scene, then each "Child:Class". The Adv scene's windows set their statics in Awake; CAdv finds them so.
+    // the scene, then each "Child:Class" (a game class, or a Unity one). The Adv scene's windows set their statics in Awake; CAdv finds them so.
     static readonly string[][] Parts = {
         new[] { "Adv", "Mes:Galvarex.Adv.CAdvMes", "MesScreen:Galvarex.Adv.CAdvMesScreen", "Choice:Galvarex.Adv.CAdvChoice",
                 "Log:Galvarex.Adv.CAdvLog", "Menu:Galvarex.Adv.CAdvMenu", "BustMgr:Galvarex.Adv.CAdvBustMgr", "Monologue:Galvarex.Adv.CAdvMonologue",
                 "Voice:Galvarex.Adv.CAdvVoice" },
+        new[] { "Battle", "m_TargetCanvasRectTransform:UnityEngine.Canvas" },
     };
+
+    // Fields of a scene's objects that its inspector points at another object of the scene: the scene, then each
+    // "field:Path" (from the scene's root). The battle's UI canvas (CBattle's, the rotation panel group's) is BattleUI,
+    // which holds CBattleUI; the target selection's canvas (CBattleUI's) is a canvas of its own beside it (a Part), which
+    // CBtlUiTargetSelect copies as its top canvas.
+    static readonly string[][] Links = {
+        new[] { "Battle", "m_UICanvas:BattleUI", "m_TargetCanvasRectTransform:m_TargetCanvasRectTransform" },
+    };
+
+    // Scenes whose root object holds no canvas (its canvases are its children) while their code climbs to the outermost
+    // canvas (SearchParentCanvas) and reads its components: the battle's skill choice finds CBattleUI on BattleUI so.
+    static readonly string[] CanvaslessRoots = { "Battle" };
 
     /// <summary>Puts a scene's parts under its root as it loads (before the root's Start), as the scene holds them in Unity.</summary>
     public static void AddParts(UnityEngine.SceneManagement.Scene scene)
@@ -115,7 +128,7 @@ public static class Scenes
             Transform root = scene.GetRootGameObjects()[0].transform;
             foreach (string part in parts[1..]) {
                 string[] p = part.Split(':');
-                Type type = game.GetType(p[1]);
+                Type type = game.GetType(p[1]) ?? typeof(Canvas).Assembly.GetType(p[1]);
                 if (type != null) root.Find(p[0]).GetComponent(type);
             }
         }
@@ -132,6 +145,9 @@ public static class Scenes
             Engine.RegisterScene(List[i, 0], type);
         }
         foreach (string[] roots in Roots) Engine.RegisterSceneRoots(roots[0], roots[1..]);
+        foreach (string scene in CanvaslessRoots) Engine.RegisterCanvaslessRoot(scene);
+        foreach (string[] links in Links)
+            foreach (string link in links[1..]) Engine.RegisterSceneLink(links[0], link.Split(':')[0], link.Split(':')[1]);
         return missing;
     }
 }

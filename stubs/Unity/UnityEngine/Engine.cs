@@ -34,6 +34,18 @@ namespace UnityEngine
         public static void RegisterSceneRoots(string sceneName, params string[] roots) { s_sceneRoots[sceneName] = roots; }
         internal static string[] SceneRoots(string sceneName) { return s_sceneRoots.TryGetValue(sceneName, out var r) ? r : Array.Empty<string>(); }
         internal static IEnumerable<string> RegisteredScenes => s_sceneRegistry.Keys;
+        // Scenes whose root object is no Canvas (its canvases are its children), where code climbs to the outermost canvas.
+        static readonly HashSet<string> s_canvaslessRoots = new HashSet<string>();
+        public static void RegisterCanvaslessRoot(string sceneName) { s_canvaslessRoots.Add(sceneName); }
+        internal static bool IsCanvaslessRoot(GameObject go) { return go.m_sceneContent && !go.m_asset && go.name == go.scene.name && s_canvaslessRoots.Contains(go.name); }
+        // A scene's fields that its inspector points at another object of the scene (by the field's name, on the scene's
+        // objects): the field is filled with the object at that path under the scene's root, not a blank of its own.
+        static readonly Dictionary<string, Dictionary<string, string>> s_sceneLinks = new Dictionary<string, Dictionary<string, string>>();
+        public static void RegisterSceneLink(string sceneName, string field, string path)
+        {
+            if (!s_sceneLinks.TryGetValue(sceneName, out var links)) s_sceneLinks[sceneName] = links = new Dictionary<string, string>();
+            links[field] = path;
+        }
 
         public static event Action Ticking;
         public static event Action<LogType, string> Logged;
@@ -864,12 +876,24 @@ namespace UnityEngine
                 {
                     var v = f.GetValue(target);
                     if (v is Object vo ? Object.IsAlive(vo) : v != null) continue;
-                    var filled = BlankValue(f.FieldType, owner, f.Name, 0);
+                    var filled = Linked(owner, f) ?? BlankValue(f.FieldType, owner, f.Name, 0);
                     if (filled != null) f.SetValue(target, filled);
                 }
             }
             catch (Exception e) { Debug.LogException(e); }
             finally { s_chain.RemoveAt(s_chain.Count - 1); }
+        }
+        static object Linked(GameObject owner, FieldInfo f)
+        {
+            if (owner == null || owner.m_asset || !s_sceneLinks.TryGetValue(owner.scene.name ?? "", out var links) || !links.TryGetValue(f.Name, out var path)) return null;
+            foreach (var root in owner.scene.GetRootGameObjects())
+            {
+                if (root.name != owner.scene.name) continue;
+                var go = BlankPath(root.transform, path, true).gameObject;
+                if (f.FieldType == typeof(GameObject)) return go;
+                return typeof(Component).IsAssignableFrom(f.FieldType) ? go.GetComponent(f.FieldType) : null;
+            }
+            return null;
         }
         static object BlankValue(Type ft, GameObject owner, string name, int depth)
         {

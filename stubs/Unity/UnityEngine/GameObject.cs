@@ -142,6 +142,9 @@ namespace UnityEngine
                 if (!includeInactive && !t.gameObject.activeInOwnTree) continue;
                 foreach (var c in t.gameObject.m_components) if (Alive(c) && type.IsInstanceOfType(c)) return c;
             }
+            // the root object of a scene registered as holding no canvas (its canvases are its children): a search for the
+            // canvas above ends there
+            if (type == typeof(Canvas) && transform.parent == null && Engine.IsCanvaslessRoot(this)) return null;
             if (m_sceneContent && !m_destroyed) return Engine.Blank(this, type);
             return null;
         }

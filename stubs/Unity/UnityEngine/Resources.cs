@@ -207,8 +207,54 @@ namespace UnityEngine
             if (hidden != null)
                 foreach (string part in File.ReadAllLines(hidden))
                     if (part.Trim() != "") ((GameObject)o).transform.Find(part.Trim()).gameObject.SetActive(false);
+            // Values a prefab's components hold, set in the inspector (a list of the game's own classes, a reference to a
+            // part), are named by a file the app ships beside it (the prefab's path with .fields.json):
+            // {"Namespace.Class": {"field": value, ...}}, a part given by its path from the prefab's root.
+            string fields = o is GameObject ? AppFile(Path.ChangeExtension(name, ".fields.json")) : null;
+            if (fields != null)
+                foreach (var c in System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(fields)).AsObject())
+                {
+                    Type holder = null;
+                    foreach (var asm in AppDomain.CurrentDomain.GetAssemblies()) holder ??= asm.GetType(c.Key);
+                    if (holder != null) SetFields(((GameObject)o).GetComponent(holder), c.Value.AsObject(), ((GameObject)o).transform);
+                }
             m_assets[key] = o;
             return o;
+        }
+        static void SetFields(object target, System.Text.Json.Nodes.JsonObject values, Transform root)
+        {
+            foreach (var v in values)
+            {
+                System.Reflection.FieldInfo f = null;
+                for (var t = target.GetType(); f == null && t != null; t = t.BaseType)
+                    f = t.GetField(v.Key, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                if (f != null) f.SetValue(target, FieldValue(f.FieldType, f.GetValue(target), v.Value, root));
+            }
+        }
+        static object FieldValue(Type type, object old, System.Text.Json.Nodes.JsonNode v, Transform root)
+        {
+            if (typeof(Object).IsAssignableFrom(type))
+            {
+                var part = Engine.BlankPath(root, (string)v, true);
+                return type == typeof(GameObject) ? part.gameObject : part.GetComponent(type);
+            }
+            if (v is System.Text.Json.Nodes.JsonArray items)
+            {
+                var element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+                var list = (System.Collections.IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
+                foreach (var item in items) list.Add(FieldValue(element, null, item, root));
+                if (!type.IsArray) return list;
+                var array = Array.CreateInstance(element, list.Count);
+                list.CopyTo(array, 0);
+                return array;
+            }
+            if (v is System.Text.Json.Nodes.JsonObject o)
+            {
+                var value = old ?? Activator.CreateInstance(type, true);
+                SetFields(value, o, root);
+                return value;
+            }
+            return System.Text.Json.JsonSerializer.Deserialize(v, type);
         }
         public AssetBundleRequest LoadAssetAsync(string name) { return LoadAssetAsync(name, typeof(Object)); }
         public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object { return LoadAssetAsync(name, typeof(T)); }
