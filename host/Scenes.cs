@@ -122,6 +122,8 @@ public static class Scenes
                 "ScrollView_Skill/Viewport/Content/Content_Skill_Sp/Skill_Information/Sp_Charge/Base/Base_Gauge_100",
                 "ScrollView_Skill/Viewport/Content/Content_Skill_Sp/Skill_Information/Sp_Charge/Base/Base_Gauge_200",
                 "ScrollView_Skill/Viewport/Content/Content_Skill_Sp/Skill_Information/Sp_Charge/Base/Base_Gauge_300" },
+        // the event screen's tab buttons (CEventMenu.CreateTabGroup makes a tab of each child of Tab, up to the mother's tab count)
+        new[] { "Object_Box_Gacha", "Tab/Btn_Tab_01", "Tab/Btn_Tab_02" },
     };
 
     // Scenes that hold, under their root, objects with components of their own (in Unity, the scene's content):
