@@ -126,6 +126,8 @@ public static class Scenes
         new[] { "Object_Library", "Library_Character/Scroll View/Viewport/Content/Icon/Icon_Chara", "Library_Character/Scroll View/Viewport/Content/Icon/Limited" },
         // the receipt's template rows, icon then total (CConfirmPresentGet counts the rows it cloned as childCount - 2)
         new[] { "Object_PresentBox", "Window_Dialog_Confirm_Present_Get/window/Base/Scroll View/Viewport/Content/Row_Icon", "Window_Dialog_Confirm_Present_Get/window/Base/Scroll View/Viewport/Content/Row_Total" },
+        // the event screen's tab buttons (CEventMenu.CreateTabGroup makes a tab of each child of Tab, up to the mother's tab count)
+        new[] { "Object_Box_Gacha", "Tab/Btn_Tab_01", "Tab/Btn_Tab_02" },
     };
 
     // Scenes that hold, under their root, objects with components of their own (in Unity, the scene's content):
