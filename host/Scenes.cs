@@ -108,7 +108,7 @@ public static class Scenes
     // Prefabs whose script finds its parts only by walking a child's children (foreach, childCount), or by a name the
     // stand-in makes no blank for: the prefab, then the paths it holds. The enhancement screen's material row (CCharacterEnhancementList.SetListItem) wires its count
     // buttons so; its rebuild and skill panels (CRebuild, CSkillEnhancement) show their materials in the slots they
-    // count (one slot each here: the stand-in's rows need one material).
+    // count (one slot each here: the stand-in's rows need one material). A path "Path:Class" holds that component, as in Parts.
     static readonly string[][] Prefabs = {
         new[] { "Content_Material_Count", "Object/Area_Count/Use_Count/Num_Use", "Object/Area_Count/Btn_Reset",
                 "Object/Area_Count/Btn_Decreease", "Object/Area_Count/Btn_Add", "Object/Area_Count/Btn_Max" },
@@ -128,6 +128,9 @@ public static class Scenes
         new[] { "Object_PresentBox", "Window_Dialog_Confirm_Present_Get/window/Base/Scroll View/Viewport/Content/Row_Icon", "Window_Dialog_Confirm_Present_Get/window/Base/Scroll View/Viewport/Content/Row_Total" },
         // the event screen's tab buttons (CEventMenu.CreateTabGroup makes a tab of each child of Tab, up to the mother's tab count)
         new[] { "Object_Box_Gacha", "Tab/Btn_Tab_01", "Tab/Btn_Tab_02" },
+        // the help's group and row templates (CHelpGameSystem clones child 0 and 1, and titles the copies' text components, GetComponentsInChildren)
+        new[] { "Window_Dialg_GameSystem_Help", "window/Dialog_Help/Scroll View/Viewport/Content/List_Help_Group/Row_Group/Header_Help_LargeGroup/Text:TMPro.TextMeshProUGUI",
+                "window/Dialog_Help/Scroll View/Viewport/Content/List_Help_Group/Row_Help/Header_Help_Small_Group/Text:TMPro.TextMeshProUGUI" },
     };
 
     // Scenes that hold, under their root, objects with components of their own (in Unity, the scene's content):

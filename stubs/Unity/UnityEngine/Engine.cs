@@ -53,7 +53,7 @@ namespace UnityEngine
             links[field] = path;
         }
         // What a prefab holds under its root that its script finds only by walking the children by name (foreach over
-        // a transform): paths made blank under the prefab when it loads, as host/ declares them.
+        // a transform): paths made blank under the prefab when it loads, as host/ declares them ("Path:Class" holding that component).
         static readonly Dictionary<string, string[]> s_prefabContent = new Dictionary<string, string[]>();
         public static void RegisterPrefabContent(string prefabName, params string[] paths) { s_prefabContent[prefabName] = paths; }
 
@@ -1002,7 +1002,14 @@ namespace UnityEngine
                 go.m_asset = true; go.m_sceneContent = true;
                 // a prefab whose root class host/ registered under its name (as for a scene) holds that component
                 if (TryGetSceneComponent(name, out var root)) AddComponent(go, root, true);
-                if (s_prefabContent.TryGetValue(name, out var paths)) foreach (var p in paths) BlankPath(go.transform, p, true);
+                if (s_prefabContent.TryGetValue(name, out var paths))
+                    foreach (var p in paths)
+                    {
+                        // "Path:Class": the object there holds that component (a game class or a Unity one)
+                        var part = BlankPath(go.transform, p.Split(':')[0], true);
+                        if (p.Contains(':')) foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+                            if (asm.GetType(p.Split(':')[1]) is Type t) { AddComponent(part.gameObject, t, true); break; }
+                    }
                 if (type == typeof(GameObject)) return go;
                 if (typeof(Transform).IsAssignableFrom(type)) return go.transform;
                 return type.IsAbstract ? null : AddComponent(go, type, true);
