@@ -122,8 +122,9 @@ public static class Scenes
                 "ScrollView_Skill/Viewport/Content/Content_Skill_Sp/Skill_Information/Sp_Charge/Base/Base_Gauge_100",
                 "ScrollView_Skill/Viewport/Content/Content_Skill_Sp/Skill_Information/Sp_Charge/Base/Base_Gauge_200",
                 "ScrollView_Skill/Viewport/Content/Content_Skill_Sp/Skill_Information/Sp_Charge/Base/Base_Gauge_300" },
-        // the library's template slot (CCharacterLibrary._SetupResource copies its icon and lock nodes, by index, into the slots it makes)
-        new[] { "Object_Library", "Library_Character/Scroll View/Viewport/Content/Icon/Icon_Chara", "Library_Character/Scroll View/Viewport/Content/Icon/Limited" },
+        // the library's template slots (CCharacterLibrary._SetupResource and CFragmentLibrary's copy their icon and lock nodes, by index, into the slots they make)
+        new[] { "Object_Library", "Library_Character/Scroll View/Viewport/Content/Icon/Icon_Chara", "Library_Character/Scroll View/Viewport/Content/Icon/Limited",
+                "Library_Fragment/Scroll View/Viewport/Content/Icon/Icon_Fragment", "Library_Fragment/Scroll View/Viewport/Content/Icon/Limited" },
         // the receipt's template rows, icon then total (CConfirmPresentGet counts the rows it cloned as childCount - 2)
         new[] { "Object_PresentBox", "Window_Dialog_Confirm_Present_Get/window/Base/Scroll View/Viewport/Content/Row_Icon", "Window_Dialog_Confirm_Present_Get/window/Base/Scroll View/Viewport/Content/Row_Total" },
         // the event screen's tab buttons (CEventMenu.CreateTabGroup makes a tab of each child of Tab, up to the mother's tab count)

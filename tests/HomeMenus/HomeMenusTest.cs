@@ -241,6 +241,23 @@ namespace Galvarex.Tests.HomeMenus
 			Assert.Equal(CLibraryBase.ContentState.Enable, LibraryState("book_chr901"));
 		}
 
+		[Fact]
+		public void OpusLibraryListsAWorkOnceItsFragmentIsHeld()
+		{
+			using var s = new GrowthSession();
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiBookOpus()));
+			Assert.Empty(ProductLibrary());
+			s.AddFragment("fra_gc03");
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiBookOpus()));
+			Assert.Equal("1", Assert.Single(ProductLibrary()).mData.m_sID);
+		}
+
+		static System.Collections.Generic.List<ProductLibraryData> ProductLibrary()
+		{
+			var field = typeof(CProductLibrary).GetField("mMyLibrary", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+			return (System.Collections.Generic.List<ProductLibraryData>)field.GetValue(null);
+		}
+
 		static CLibraryBase.ContentState LibraryState(string id)
 		{
 			var field = typeof(CCharacterLibrary).GetField("mResponse", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
