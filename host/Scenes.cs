@@ -158,13 +158,12 @@ public static class Scenes
     /// <summary>Puts a scene's parts under its root as it loads (before the root's Start), as the scene holds them in Unity.</summary>
     public static void AddParts(UnityEngine.SceneManagement.Scene scene)
     {
-        var game = System.Reflection.Assembly.Load("Galvarex");
         foreach (string[] parts in Parts) {
             if (parts[0] != scene.name || scene.GetRootGameObjects().Length == 0) continue;
             Transform root = scene.GetRootGameObjects()[0].transform;
             foreach (string part in parts[1..]) {
                 string[] p = part.Split(':');
-                Type type = game.GetType(p[1]) ?? typeof(Canvas).Assembly.GetType(p[1]);
+                Type type = Engine.TypeNamed(p[1]);
                 if (type != null) root.Find(p[0]).GetComponent(type);
             }
         }

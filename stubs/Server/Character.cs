@@ -15,6 +15,9 @@ namespace GameServer
     {
         public static long Num(JsonNode n) { long v; return n != null && long.TryParse(n.ToString(), out v) ? v : 0; }
         public static string Str(JsonNode n) { return n == null ? "" : n.ToString(); }
+        /// <summary>A skill record at level 1 (rotation, special, active or passive), in the form CCharacters reads.</summary>
+        public static JsonObject NewSkill(string group, params JsonNode[] candidates) =>
+            new JsonObject { ["skill_group_id"] = group, ["lv"] = 1, ["enh"] = new JsonArray(0), ["skill_candidate"] = new JsonArray(candidates) };
         public static JsonArray Arr(JsonNode n) { return n as JsonArray ?? new JsonArray(); }
         public static long At(JsonNode list, long i) { var a = Arr(list); return 0 <= i && i < a.Count ? Num(a[(int)i]) : 0; }
 
@@ -164,8 +167,8 @@ namespace GameServer
                     ["exp"] = 0, ["lv_max"] = (long)Master.Rows("heroine_level.json").Count, ["obtain"] = 1, ["rebuild"] = 0, ["ex_lv"] = 0,
                     ["book_datetime"] = Now().ToString("yyyy-MM-dd HH:mm:ss"), ["intimacy"] = 0, ["int_exp"] = 0,
                     ["as"] = new JsonArray(), ["ps"] = new JsonArray(), ["official_member"] = true,
-                    ["rs"] = new JsonObject { ["skill_group_id"] = Growth.Str(heroine["rs_id"]), ["lv"] = 1, ["enh"] = new JsonArray(0), ["skill_candidate"] = new JsonArray() },
-                    ["ss"] = new JsonObject { ["skill_group_id"] = Growth.Str(heroine["ss_id"]), ["lv"] = 1, ["enh"] = new JsonArray(0), ["skill_candidate"] = new JsonArray() },
+                    ["rs"] = Growth.NewSkill(Growth.Str(heroine["rs_id"])),
+                    ["ss"] = Growth.NewSkill(Growth.Str(heroine["ss_id"])),
                 };
             }
             foreach (JsonObject c in a.Characters.Values) if (c["lv"] == null) Growth.Derive(Master, c);

@@ -361,18 +361,19 @@ namespace GameServer
             };
             // its rotation skill (the character row's rs_id) at level 1
             string rotation = Master.Row("character.json", "id", characterId)?["rs_id"]?.ToString() ?? "";
-            if (rotation != "") c["rs"] = new JsonObject { ["skill_group_id"] = rotation, ["lv"] = 1, ["enh"] = new JsonArray(0), ["skill_candidate"] = new JsonArray() };
+            if (rotation != "") c["rs"] = Growth.NewSkill(rotation);
             // and its special skill (ss_id) at level 1: the screens read every held character's special skill level
             string special = Master.Row("character.json", "id", characterId)?["ss_id"]?.ToString() ?? "";
-            if (special != "") c["ss"] = new JsonObject { ["skill_group_id"] = special, ["lv"] = 1, ["enh"] = new JsonArray(0), ["skill_candidate"] = new JsonArray() };
+            if (special != "") c["ss"] = Growth.NewSkill(special);
             // and its active skills (as_id_table) at level 1, each with its level group's first skill, released where the row
             // names no release condition, as the game's own CCharacters makes a record from master data
             foreach (JsonNode s in Master.Row("character.json", "id", characterId)?["as_id_table"] as JsonArray ?? new JsonArray()) {
                 string group = s?["as_id"]?.ToString() ?? "";
                 string first = (Master.Row("skill_sup_act_level_group.json", "id", group)?["as_id_table"] as JsonArray)?[0]?["as_id"]?.ToString();
                 if (first == null) continue;
-                ((JsonArray)c["as"]).Add(new JsonObject { ["skill_group_id"] = group, ["lv"] = 1, ["enh"] = new JsonArray(0), ["skill_candidate"] = new JsonArray(first),
-                    ["released"] = string.IsNullOrEmpty(s?["as_rel_cond_type"]?.ToString()) });
+                JsonObject skill = Growth.NewSkill(group, first);
+                skill["released"] = string.IsNullOrEmpty(s?["as_rel_cond_type"]?.ToString());
+                ((JsonArray)c["as"]).Add(skill);
             }
             Growth.Derive(Master, c);
             a.Characters[pid] = c;

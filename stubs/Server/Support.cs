@@ -2,9 +2,8 @@
 // supporters offered for a quest (/api/support/list), and the form in which another player is shown (friends, search,
 // supporters): name, rank, comment, last login and, for each class slot, the character and fragment of the player's
 // selected support set, in the records' own form. A player who never set one shows the first character held but
-// the heroine in the "all" slot (the plainest rule: someone is always offered; the heroine, the party's partner, has
-// no special skill, which the support frames read of every character they show). /api/support/list offers the battle's staff helpers
-// (quest_fixed_guest rows the battle names), then the friends, then the
+// the heroine in the "all" slot (the plainest rule: someone is always offered; the heroine is the party's partner).
+// /api/support/list offers the battle's staff helpers (quest_fixed_guest rows the battle names), then the friends, then the
 // other players the stand-in holds, up to support_max (10) in all.
 using System;
 using System.Collections.Generic;
@@ -68,8 +67,7 @@ namespace GameServer
             };
         }
 
-        JsonObject GuestSkill(string chara, string column) => new JsonObject {
-            ["skill_group_id"] = Master.Row("character.json", "id", chara)?[column]?.ToString() ?? "", ["lv"] = 1, ["enh"] = new JsonArray(0), ["skill_candidate"] = new JsonArray() };
+        JsonObject GuestSkill(string chara, string column) => Growth.NewSkill(Master.Row("character.json", "id", chara)?[column]?.ToString() ?? "");
 
         [Api("/api/support/list")]
         object SupportList(Request r)

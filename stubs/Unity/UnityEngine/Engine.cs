@@ -56,6 +56,13 @@ namespace UnityEngine
         // a transform): paths made blank under the prefab when it loads, as host/ declares them ("Path:Class" holding that component).
         static readonly Dictionary<string, string[]> s_prefabContent = new Dictionary<string, string[]>();
         public static void RegisterPrefabContent(string prefabName, params string[] paths) { s_prefabContent[prefabName] = paths; }
+        // A class by its full name, in whichever loaded assembly holds it (the game's or Unity's), as host/ and the app's files name them.
+        public static Type TypeNamed(string fullName)
+        {
+            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+                if (asm.GetType(fullName) is Type t) return t;
+            return null;
+        }
 
         public static event Action Ticking;
         public static event Action<LogType, string> Logged;
@@ -1006,9 +1013,9 @@ namespace UnityEngine
                     foreach (var p in paths)
                     {
                         // "Path:Class": the object there holds that component (a game class or a Unity one)
-                        var part = BlankPath(go.transform, p.Split(':')[0], true);
-                        if (p.Contains(':')) foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
-                            if (asm.GetType(p.Split(':')[1]) is Type t) { AddComponent(part.gameObject, t, true); break; }
+                        var pc = p.Split(':');
+                        var part = BlankPath(go.transform, pc[0], true);
+                        if (pc.Length > 1 && TypeNamed(pc[1]) is Type t) AddComponent(part.gameObject, t, true);
                     }
                 if (type == typeof(GameObject)) return go;
                 if (typeof(Transform).IsAssignableFrom(type)) return go.transform;

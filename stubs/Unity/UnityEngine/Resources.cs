@@ -213,11 +213,7 @@ namespace UnityEngine
             string fields = o is GameObject ? AppFile(Path.ChangeExtension(name, ".fields.json")) : null;
             if (fields != null)
                 foreach (var c in System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(fields)).AsObject())
-                {
-                    Type holder = null;
-                    foreach (var asm in AppDomain.CurrentDomain.GetAssemblies()) holder ??= asm.GetType(c.Key);
-                    if (holder != null) SetFields(((GameObject)o).GetComponent(holder), c.Value.AsObject(), ((GameObject)o).transform);
-                }
+                    if (Engine.TypeNamed(c.Key) is Type holder) SetFields(((GameObject)o).GetComponent(holder), c.Value.AsObject(), ((GameObject)o).transform);
             m_assets[key] = o;
             return o;
         }
