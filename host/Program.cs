@@ -61,6 +61,7 @@ public static class Program
         Engine.Logged += (type, message) => {
             if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert)
                 Console.WriteLine($"[{frame}] {type}: {message}");
+            else if (message.StartsWith("Application.OpenURL: ")) Console.WriteLine($"[{frame}] {message}");   // what the browser would open
         };
 
         CriAtomExPlayer.Started += (cue, length, volume) =>   // what would be heard

@@ -1,7 +1,8 @@
 // Stand-in for the game's server (see StandInServer.cs): items used from the AP recovery dialogs (/api/item/cure).
 // Rules, from the dialogs and the master data: an AP item (item_setting, item_cat_slct "ap_rcvr...") gives its qty
-// of AP per item used; stones give the constant stone_ap_cure of AP per stone (free stones only: paid stones are
-// never granted here). AP may rise past the max, as the dialogs show it.
+// of AP per item used; stones give the constant stone_ap_cure of AP per 5 stones, the stone dialog's step
+// (CAPRecovery.NEED_STONE; free stones only: paid stones are never granted here). AP may rise past the max, as the
+// dialogs show it.
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -27,7 +28,7 @@ namespace GameServer
             int fromExtra = System.Math.Min(a.ExtraStones, stones);
             a.ExtraStones -= fromExtra;
             a.GameStones -= stones - fromExtra;
-            gain += stones * (int)Const("stone_ap_cure");
+            gain += stones / 5 * (int)Const("stone_ap_cure");
             a.Ap = ApNow(a) + gain;
             a.ApUseTime = Now();
             return new JsonObject {

@@ -56,7 +56,8 @@ namespace Galvarex.Tests.Quest
 			Assert.False(f.Request(CNetworkRequest.ReqApiQuestSkip(1, Group, World, Stage, BattleQuest, "qb_01_01_01")));
 		}
 
-		/// <summary>AP recovery with an AP item (the AP recovery dialog's request): its AP given back, the item spent.</summary>
+		/// <summary>AP recovery with an AP item and with stones (the AP recovery dialogs' requests): the item's AP given back,
+		/// the item spent; 5 stones (the stone dialog's step) give stone_ap_cure (100) AP, as the dialog previews.</summary>
 		[Fact]
 		public void AnApItemGivesItsApBack()
 		{
@@ -69,6 +70,11 @@ namespace Galvarex.Tests.Quest
 			Assert.True(f.Request(CNetworkRequest.ReqApiItemCure(0, new System.Collections.Generic.List<CNetworkRequest.CItemCureParam> { item })));
 			Assert.Equal(ap + 30, CGameWork.m_PlayerData.m_Ap);
 			Assert.Equal(0, f.Account.Item("it_ap_potion"));
+
+			int stones = f.Account.GameStones;
+			Assert.True(f.Request(CNetworkRequest.ReqApiItemCure(5, new System.Collections.Generic.List<CNetworkRequest.CItemCureParam>())));
+			Assert.Equal(ap + 30 + 100, CGameWork.m_PlayerData.m_Ap);
+			Assert.Equal(stones - 5, f.Account.GameStones);
 		}
 
 		/// <summary>The support list of a battle that names a staff helper: the helper comes first, as kind admin, under the id the battle names.</summary>
