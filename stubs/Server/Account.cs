@@ -22,7 +22,7 @@ namespace GameServer
         public string Name = "";
         public int Sex;
         public string Message = "";
-        public string Birthday = "";
+        public string Birthday = "1970-01-01 00:00:00";   // unset, in the form CPlayerProfile reads as unset
         public string PaymentBirthday = "";
         public int Rank = 1;
         public long RankExp;

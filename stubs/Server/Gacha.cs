@@ -294,8 +294,8 @@ namespace GameServer
                         (isNew ? added : updated).Add(new JsonObject { ["before"] = copy, ["after"] = after.DeepClone(), ["item"] = new JsonArray(), ["obtain"] = new JsonArray() });
                         break;
                     case "fragment":
+                        prize["is_new"] = !HoldsFragment(a, id);
                         var f = GachaNewFragment(a, id);
-                        prize["is_new"] = true;
                         prize["possession_id"] = f["possession_id"].ToString();
                         prize["item"] = new JsonArray();
                         fragments.Add(f.DeepClone());
@@ -381,12 +381,20 @@ namespace GameServer
         }
 
         /// <summary>A fragment newly held, at no exp, in the form CFragments.CParameter reads (FragmentDerive).</summary>
+        /// <summary>A new fragment record, every grant's (draws, exchanges, rewards). The Game Setting's locks
+        /// (/api/option/set system) protect it as it comes (prtc_flag 1): frag_auto_lock "only_five" a fragment of
+        /// five stars, "four_five" of four or five (the stars of its rarity's rarity_name, as the screens show them);
+        /// new_frag_lock one of an id the player held none of.</summary>
         JsonObject GachaNewFragment(Account a, string fragmentId)
         {
+            string lockBy = Str(a.Options["system"], "frag_auto_lock");
+            int stars = Str(FragmentRarity(new JsonObject { ["fragm_id"] = fragmentId }), "rarity_name").Split('★').Length - 1;
+            bool locked = (lockBy == "only_five" && stars >= 5) || (lockBy == "four_five" && stars >= 4)
+                || (Str(a.Options["system"], "new_frag_lock") == "true" && !HoldsFragment(a, fragmentId));
             string pid = a.NewPossessionId();
             var f = new JsonObject {
                 ["possession_id"] = pid, ["fragm_id"] = fragmentId, ["fragm_date"] = Now().ToString("yyyy-MM-dd HH:mm:ss"),
-                ["fragm_exp"] = 0, ["fragm_release"] = 0, ["fs"] = new JsonArray(),
+                ["fragm_exp"] = 0, ["fragm_release"] = 0, ["fs"] = new JsonArray(), ["prtc_flag"] = locked ? 1 : 0,
             };
             FragmentDerive(f);
             a.Fragments[pid] = f;

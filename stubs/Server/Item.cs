@@ -1,7 +1,8 @@
 // Stand-in for the game's server (see StandInServer.cs): items used from the AP recovery dialogs (/api/item/cure).
 // Rules, from the dialogs and the master data: an AP item (item_setting, item_cat_slct "ap_rcvr...") gives its qty
-// of AP per item used; stones give the constant stone_ap_cure of AP per stone (free stones only: paid stones are
-// never granted here). AP may rise past the max, as the dialogs show it.
+// of AP per item used; stones give the constant stone_ap_cure of AP per step of CAPRecovery.NEED_STONE stones, the
+// step the stone dialog (CAPRecoveryDialog3) counts and previews; a count that is no whole number of steps is refused
+// (free stones only: paid stones are never granted here). AP may rise past the max, as the dialogs show it.
 using System.Text.Json.Nodes;
 
 namespace GameServer
@@ -22,12 +23,14 @@ namespace GameServer
                 if (a.Item(id) < n) throw new ApiError("GHR.ITEM.SHORTAGE");
                 gain += Int(item, "qty") * n;
             }
-            if (stones < 0 || stones > a.GameStones + a.ExtraStones) throw new ApiError("GHR.STONE.SHORTAGE");
+            int step = Galvarex.Home.CAPRecovery.NEED_STONE;
+            if (stones < 0 || stones % step != 0) throw new ApiError("GHR.ITEM.NG");
+            if (stones > a.GameStones + a.ExtraStones) throw new ApiError("GHR.STONE.SHORTAGE");
             foreach (JsonNode use in r.List("items")) a.AddItem(Str(use, "id"), -Int(use, "number"));
             int fromExtra = System.Math.Min(a.ExtraStones, stones);
             a.ExtraStones -= fromExtra;
             a.GameStones -= stones - fromExtra;
-            gain += stones * (int)Const("stone_ap_cure");
+            gain += stones / step * (int)Const("stone_ap_cure");
             a.Ap = ApNow(a) + gain;
             a.ApUseTime = Now();
             return new JsonObject {

@@ -6,7 +6,11 @@
 // by the entry's type:
 //   login_days: days logged in; hero_rank: the player's rank; character_count: characters held;
 //   present_received: presents received.
-// Progress stops at total_point. A mission whose id's md5 came by /api/condition/connect is cleared (HomeStart.cs). A mission is released when its group is; a group without a release condition is.
+// Progress stops at total_point. A mission whose id's md5 came by /api/condition/connect is cleared (HomeStart.cs).
+// Release: a group is released between its mis_gr_sd and mis_gr_ed (an empty date: no bound) when its mis_rel_cond
+// is empty or names a mission_release_condition row whose points, counted as a clear condition's, reach its
+// total_point; a mission is released when its group is and its own mis_rel_cond is met the same way. A mission not
+// released is not received.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -42,11 +46,31 @@ namespace GameServer
             if (a.ConnectHashes.Contains(Md5(System.Text.Encoding.ASCII.GetBytes(Str(mission, "id"))))) return (1, 1);
             JsonObject cond = Master.Row("mission_condition.json", "id", Str(mission, "mis_clr_cond"));
             if (cond == null) return (0, 0);
-            long all = Num(cond, "total_point"), progress = 0;
+            long all = Num(cond, "total_point");
+            return (all, Math.Min(all, MissionPoints(a, cond)));
+        }
+
+        /// <summary>The points of a condition row's point_table, each entry `point` per unit of its count.</summary>
+        static long MissionPoints(Account a, JsonObject cond)
+        {
+            long points = 0;
             if (cond["point_table"] is JsonArray table)
                 foreach (JsonNode n in table)
-                    if (n is JsonObject e) progress += Num(e, "point") * MissionCount(a, Str(e, "type"));
-            return (all, Math.Min(all, progress));
+                    if (n is JsonObject e) points += Num(e, "point") * MissionCount(a, Str(e, "type"));
+            return points;
+        }
+
+        /// <summary>A release condition (mission_release_condition) met; an empty one is.</summary>
+        bool MissionReleaseMet(Account a, string condId)
+        {
+            if (condId == "") return true;
+            JsonObject cond = Master.Row("mission_release_condition.json", "id", condId);
+            return cond != null && MissionPoints(a, cond) >= Num(cond, "total_point");
+        }
+
+        bool MissionGroupReleased(Account a, JsonObject group)
+        {
+            return GachaOpen(group, "mis_gr_sd", "mis_gr_ed") && MissionReleaseMet(a, Str(group, "mis_rel_cond"));
         }
 
         static IEnumerable<string> MissionIds(JsonObject group)
@@ -61,7 +85,7 @@ namespace GameServer
                 if (!(g is JsonObject group)) continue;
                 string groupId = Str(group, "id");
                 var missions = new JsonArray();
-                bool completed = true;
+                bool completed = true, released = MissionGroupReleased(a, group);
                 foreach (string id in MissionIds(group)) {
                     JsonObject mission = Master.Row("mission_setting.json", "id", id);
                     if (mission == null) continue;
@@ -72,7 +96,7 @@ namespace GameServer
                         ["mission_id"] = id,
                         ["possession_id"] = "m-" + id,
                         ["received"] = received,
-                        ["released"] = true,
+                        ["released"] = released && MissionReleaseMet(a, Str(mission, "mis_rel_cond")),
                         ["cleared"] = all != 0 && progress == all,
                         ["end_dt"] = Str(mission, "mis_ed"),
                         ["all"] = all,
@@ -83,7 +107,7 @@ namespace GameServer
                 list.Add(new JsonObject {
                     ["mission_group"] = groupId,
                     ["possession_id"] = "mg-" + groupId,
-                    ["released"] = true,
+                    ["released"] = released,
                     ["completed"] = completed,
                     ["received"] = a.MissionGroupsReceived.Contains(groupId),
                     ["is_new"] = false,
@@ -130,7 +154,9 @@ namespace GameServer
                 JsonObject mission = ids.Contains(id) ? Master.Row("mission_setting.json", "id", id) : null;
                 if (mission == null) throw new ApiError("GHR.MISSION.NOT_FOUND");
                 var (all, progress) = MissionProgress(a, mission);
-                if (a.MissionsReceived.Contains(id) || all == 0 || progress < all) throw new ApiError("GHR.MISSION.NOT_RECEIVABLE");
+                if (a.MissionsReceived.Contains(id) || all == 0 || progress < all
+                    || !MissionGroupReleased(a, group) || !MissionReleaseMet(a, Str(mission, "mis_rel_cond")))
+                    throw new ApiError("GHR.MISSION.NOT_RECEIVABLE");
             }
             foreach (string possession in asked) {
                 string id = possession.StartsWith("m-") ? possession.Substring(2) : possession;

@@ -36,17 +36,19 @@ namespace GameServer
             var list = new JsonArray();
             for (int p = 0; p < PartyCount; p++) {
                 if (a.Parties[p.ToString()] == null)
-                    a.Parties[p.ToString()] = new JsonObject { ["name"] = "", ["hero_fragm"] = "", ["formation"] = EmptyFormation() };
+                    a.Parties[p.ToString()] = new JsonObject { ["name"] = "", ["hero_fragm"] = "", ["formation"] = EmptyFormation(a) };
                 list.Add(a.Parties[p.ToString()].DeepClone());
             }
             return list;
         }
 
-        static JsonArray EmptyFormation()
+        /// <summary>Seven empty slots: the own slots (0-5) are the player's (CPartyData.IsGuestSupport reads a slot of
+        /// another owner as the guest's), the support's slot 6 has no owner.</summary>
+        public static JsonArray EmptyFormation(Account a)
         {
             var formation = new JsonArray();
             for (int i = 0; i < PartySlots; i++)
-                formation.Add(new JsonObject { ["owner_id"] = "", ["chr_poss_id"] = "", ["frg_poss_id"] = "", ["support_type"] = "" });
+                formation.Add(new JsonObject { ["owner_id"] = i == PartySlots - 1 ? "" : a.PlayerId, ["chr_poss_id"] = "", ["frg_poss_id"] = "", ["support_type"] = "" });
             return formation;
         }
 
@@ -82,6 +84,12 @@ namespace GameServer
             }
             a.PartiesSet = true;
             a.PartyNo = r.Int("party_no", a.PartyNo);
+            // a fragment in an own slot of any party is equipped (Fragment.cs refuses to use it up)
+            var equipped = new HashSet<string>();
+            foreach (var p in a.Parties)
+                foreach (JsonNode f in p.Value["formation"] as JsonArray ?? new JsonArray())
+                    if (Str(f, "owner_id") == a.PlayerId) equipped.Add(Str(f, "frg_poss_id"));
+            foreach (var f in a.Fragments) f.Value["fragm_equip"] = equipped.Contains(f.Key);
             return PartyAnswer(a);
         }
 

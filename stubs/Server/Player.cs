@@ -125,12 +125,8 @@ namespace GameServer
             a.Coins = Const("signup_coins");
             a.LastLogin = Now();
             // The parties the game keeps (CGameWork.m_PartyData: 10, each of 7 slots), all empty.
-            for (int p = 0; p < 10; p++) {
-                var formation = new JsonArray();
-                for (int slot = 0; slot < 7; slot++)
-                    formation.Add(new JsonObject { ["owner_id"] = "", ["chr_poss_id"] = "", ["frg_poss_id"] = "", ["support_type"] = "" });
-                a.Parties[p.ToString()] = new JsonObject { ["name"] = "", ["hero_fragm"] = "", ["formation"] = formation };
-            }
+            for (int p = 0; p < 10; p++)
+                a.Parties[p.ToString()] = new JsonObject { ["name"] = "", ["hero_fragm"] = "", ["formation"] = EmptyFormation(a) };
             return new JsonObject { ["player_id"] = a.PlayerId, ["player_short_id"] = a.ShortId };
         }
 
@@ -198,9 +194,13 @@ namespace GameServer
             catch (ArgumentOutOfRangeException) { throw new ApiError("GHR.BIRTHDATE.INVALID"); }
             DateTime today = Now().Date;
             if (birth > today) throw new ApiError("GHR.BIRTHDATE.INVALID");
-            int age = today.Year - birth.Year - (today < birth.AddYears(today.Year - birth.Year) ? 1 : 0);
             r.Account.PaymentBirthday = birth.ToString("yyyy-MM-dd");
-            return new JsonObject { ["age"] = age };
+            return new JsonObject { ["age"] = AgeOn(birth, today) };
+        }
+
+        static int AgeOn(DateTime birth, DateTime day)
+        {
+            return day.Year - birth.Year - (day < birth.AddYears(day.Year - birth.Year) ? 1 : 0);
         }
 
         [Api("/api/option/get")]

@@ -11,6 +11,9 @@
 // - Drops: every enemy carries, from each of its drop tables (item_reward_group), each reward at its "min" count.
 // - Exp: a clear gives the battle's clr_rwd_hero_exp to the hero rank; the rank is the highest hero_rank row whose
 //   req_exp the total reaches. Coins: the battle's clr_rwd_ep (the result screen's OP).
+// - Intimacy: each character of the player who fought (the end's character_infos; a clear or skip without them: the
+//   own slots of the party in use) gains the battle's clr_rwd_int_exp (Growth.AddIntimacy); no bonus. The battle's
+//   clr_rwd_hero_flag_exp would go to hero fragments, which the stand-in's accounts hold none of.
 // - Stories: a clear marks its battle's story scenes (btl_start_adv, btl_end_adv) seen, for the library (Book.cs).
 // - Continues: an item continue takes continue_ticket of continue_item_id; a stone continue takes continue_stone stones,
 //   free ones first (extra, then game), then paid ones (granted only by a test's own call), as the continue screen counts
@@ -325,7 +328,9 @@ namespace GameServer
         {
             QuestRun run = RunOf(r);
             r.Account.Run = null;
-            JsonObject answer = Clear(r.Account, run.QuestId, run.BattleId, run.Waves);
+            var fought = new List<string>();
+            foreach (JsonNode c in r.List("character_infos")) fought.Add(Str(c, "possession_id"));
+            JsonObject answer = Clear(r.Account, run.QuestId, run.BattleId, run.Waves, fought);
             if (run.Support.Count > 0) answer["support"] = new JsonObject { ["kind"] = Str(run.Support, "kind"), ["support_type"] = Str(run.Support, "support_type") };
             return answer;
         }
@@ -348,7 +353,7 @@ namespace GameServer
         }
 
         /// <summary>One clear: drops into the items, exp into the rank, coins; the answer the result screen reads.</summary>
-        JsonObject Clear(Account a, string questId, string battleId, JsonArray waves)
+        JsonObject Clear(Account a, string questId, string battleId, JsonArray waves, List<string> fought = null)
         {
             JsonObject battle = Master.Row("quest_battle.json", "id", battleId);
             QuestRecord rec = a.Quest(questId);
@@ -384,6 +389,19 @@ namespace GameServer
                 if (rank > a.Rank && a.RankExp >= Int(row, "req_exp")) a.Rank = rank;
             }
             if (a.Rank > rankBefore) { a.Ap = Math.Max(ApNow(a), ApMax(a)); a.ApUseTime = Now(); }   // a rank up fills AP to the new max
+            if (fought == null) {
+                fought = new List<string>();
+                foreach (JsonNode f in a.Parties[a.PartyNo.ToString()]?["formation"] as JsonArray ?? new JsonArray())
+                    if (Str(f, "owner_id") == a.PlayerId) fought.Add(Str(f, "chr_poss_id"));
+            }
+            var characters = new JsonArray();   // the result's character page (Characters.Parameter): before, after, bonus
+            foreach (string id in fought) {
+                JsonObject ch;
+                if (!a.Characters.TryGetValue(id, out ch)) continue;
+                var before = ch.DeepClone();
+                Growth.AddIntimacy(Master, ch, Int(battle, "clr_rwd_int_exp"));
+                characters.Add(new JsonObject { ["before"] = before, ["after"] = ch.DeepClone(), ["bonus_exp"] = 0 });
+            }
             return new JsonObject {
                 ["rank"] = new JsonObject { ["before"] = rankBefore, ["after"] = a.Rank },
                 ["rank_exp"] = new JsonObject { ["before"] = expBefore, ["after"] = a.RankExp },
@@ -392,7 +410,7 @@ namespace GameServer
                 ["first_clear_reward"] = firstReward,
                 ["common_clear_reward"] = new JsonArray(),
                 ["battle_first_clear"] = first,
-                ["characters"] = new JsonArray(),
+                ["characters"] = characters,
             };
         }
 
@@ -428,7 +446,7 @@ namespace GameServer
         {
             QuestRun run = RunOf(r);
             Account a = r.Account;
-            int need = (int)(Const("continue_stone") > 0 ? Const("continue_stone") : 10);
+            int need = (int)Const("continue_stone");
             if (a.GameStones + a.ExtraStones + a.PaidStones < need) throw new ApiError("GHR.STONE.SHORTAGE");
             int fromExtra = Math.Min(a.ExtraStones, need);
             int fromGame = Math.Min(a.GameStones, need - fromExtra);

@@ -146,13 +146,13 @@ namespace GameServer
                 long common = Math.Min(a.GameStones, stones);
                 a.GameStones -= (int)common;
                 a.ExtraStones -= (int)(stones - common);
-                answer["stone"] = new JsonObject { ["paid_stones"] = 0, ["free_stones"] = a.ExtraStones, ["common_stones"] = a.GameStones };
+                answer["stone"] = new JsonObject { ["paid_stones"] = a.PaidStones, ["free_stones"] = a.ExtraStones, ["common_stones"] = a.GameStones };
                 answer["ticket"] = new JsonArray();
             }
             else {
                 JsonObject normalRow = Master.Row("environment_parameter.json", "id", "search_ticket");
                 var kinds = new List<string>();
-                foreach (string t in new[] { Growth.Str(group["event_ticket"]), Growth.Str(group["limited_ticket"]), normalRow != null ? Growth.Str(normalRow["value"]) : "mat10030001" })
+                foreach (string t in new[] { Growth.Str(group["event_ticket"]), Growth.Str(group["limited_ticket"]), Growth.Str(normalRow?["value"]) })
                     if (t != "") kinds.Add(t);
                 long have = 0;
                 foreach (string t in kinds) have += a.Item(t);

@@ -5,6 +5,10 @@
 // (buy_product_table) is granted only against a store payment made and fulfilled (Store.cs), which the stand-in never
 // makes itself. The reward rule lives only on the real server: each reward of the group is granted at its max, the
 // plainest reading of the group's min/max that the shop's own holding checks use (CShops.CProduct.CheckDoNotHave).
+// The purchase cap by age lives only on the real server; the stand-in's plain rule, by the age on the purchase birth
+// date: under 16, 5,000 a month; 16 to 19, 10,000 a month; 20 and over, none. What was paid this month (the prices of
+// the month's store payments a test marked paid, Store.cs) counts against it. A product is new until the player has
+// looked at it (/api/shop/view); a character or fragment bought is new when the player held none of it before.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -33,12 +37,30 @@ namespace GameServer
             return ShopAnswer(r.Account, false);
         }
 
-        /// <summary>Before a store purchase: ok while the product's buy limit is not reached.</summary>
+        /// <summary>Before a store purchase: ok while the product's buy limit is not reached and its price is within the
+        /// purchase cap.</summary>
         [Api("/api/shop/check")]
         object ShopCheck(Request r)
         {
             var product = ShopProductOf(r.Str("shop_id"), r.Str("product_id"));
-            return new JsonObject { ["ok"] = ShopLeft(r.Account, product) != 0 };
+            long cap = ChargeablePrice(r.Account);
+            bool withinCap = product["paid"] == null || cap < 0 || GachaInt(product, "ccy_qty") <= cap;
+            return new JsonObject { ["ok"] = ShopLeft(r.Account, product) != 0 && withinCap };
+        }
+
+        /// <summary>chargeable_price as CShopBilling and CPurchaseConfirm read it: -2 while the purchase birth date is
+        /// unset (the shop asks it first), -1 for no cap, else what may still be paid this month (the file's top).</summary>
+        long ChargeablePrice(Account a)
+        {
+            DateTime birth;
+            if (!DateTime.TryParse(a.PaymentBirthday, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out birth)) return -2;
+            int age = AgeOn(birth, Now().Date);
+            long cap = age < 16 ? 5000 : age < 20 ? 10000 : -1;
+            if (cap < 0) return -1;
+            foreach (var p in a.StorePayments)
+                if (p.Status != "waiting" && p.Date.Year == Now().Year && p.Date.Month == Now().Month)
+                    cap -= GachaInt(Master.Row("shop_buy_product_group.json", "product_torvatra", p.ProductId), "ccy_qty");
+            return Math.Max(0, cap);
         }
 
         /// <summary>The open shops (sale_sd..sale_ed) with each product's count bought, as CShops.CData reads them;
@@ -60,10 +82,7 @@ namespace GameServer
                     ["paid_product"] = ShopProducts(a, s, "buy_product_table", "shop_buy_product_group.json"),
                 });
             }
-            // chargeable_price as CShopBilling and CPurchaseConfirm read it: -2 while the purchase birth date is unset (the
-            // shop asks it first), else -1, no cap: the cap by age lives only on the real server, and nothing is ever paid
-            // here to count against one.
-            return new JsonObject { ["shops"] = shops, ["chargeable_price"] = a.PaymentBirthday == "" ? -2 : -1 };
+            return new JsonObject { ["shops"] = shops, ["chargeable_price"] = ChargeablePrice(a) };
         }
 
         JsonArray ShopProducts(Account a, JsonObject shop, string table, string file)
@@ -180,6 +199,7 @@ namespace GameServer
             }
             else if (Field("character_id") != "") {
                 string id = Field("character_id");
+                bool isNew = GachaFindCharacter(a, id) == null;
                 for (int i = 0; i < n; i++) {
                     var before = GachaFindCharacter(a, id);
                     var copy = before == null ? new JsonObject() : (JsonObject)before.DeepClone();
@@ -187,11 +207,12 @@ namespace GameServer
                     if (before != null) after["obtain"] = GachaInt(after, "obtain") + 1;
                     ((JsonArray)answer["new_characters"][before == null ? "new" : "update"]).Add(new JsonObject { ["before"] = copy, ["after"] = after.DeepClone() });
                 }
-                goods.Add(new JsonObject { ["id"] = id, ["number"] = n, ["type"] = "character", ["is_new"] = false });
+                goods.Add(new JsonObject { ["id"] = id, ["number"] = n, ["type"] = "character", ["is_new"] = isNew });
             }
             else if (Field("fragment_id") != "") {
+                bool isNew = !HoldsFragment(a, Field("fragment_id"));
                 for (int i = 0; i < n; i++) ((JsonArray)answer["fragments"]).Add(GachaNewFragment(a, Field("fragment_id")).DeepClone());
-                goods.Add(new JsonObject { ["id"] = Field("fragment_id"), ["number"] = n, ["type"] = "fragment", ["is_new"] = true });
+                goods.Add(new JsonObject { ["id"] = Field("fragment_id"), ["number"] = n, ["type"] = "fragment", ["is_new"] = isNew });
             }
             else if (Field("illusion_stone_id") != "") {
                 // Only free stones are granted by an exchange; paid stones come only from a fulfilled store payment.

@@ -8,6 +8,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -67,7 +68,7 @@ namespace GameServer
 
     public sealed partial class StandInServer : IDisposable
     {
-        readonly HttpListener m_Listener = new HttpListener();
+        HttpListener m_Listener = new HttpListener();
         readonly Dictionary<string, (MethodInfo method, bool auth)> m_Handlers = new Dictionary<string, (MethodInfo, bool)>();
 
         /// <summary>Base address, e.g. http://127.0.0.1:40123 (a free port).</summary>
@@ -99,13 +100,27 @@ namespace GameServer
                 if (api != null && api.Fallback) m_Handlers.TryAdd(api.Path, (m, api.Auth));
             }
             LoadState();
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            m_Listener.Prefixes.Add(Url + "/");
-            m_Listener.Start();
+            // the port the state's last run listened on (State.cs), so the master and asset URLs stay the same; a free one
+            // when there is none or it is taken
+            int port = KeptPort();
+            try { Listen(port); }
+            catch (HttpListenerException) when (port != 0) { m_Listener = new HttpListener(); Listen(port = 0); }
+            Url = m_Listener.Prefixes.First().TrimEnd('/');
+            KeepPort(Url);
             new Thread(Serve) { IsBackground = true, Name = "StandInServer" }.Start();
+        }
+
+        /// <summary>Listens on 127.0.0.1 at the port; 0: a free one.</summary>
+        void Listen(int port)
+        {
+            if (port == 0) {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
+            m_Listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            m_Listener.Start();
         }
 
         void Serve()

@@ -2,8 +2,10 @@
 // names a folder, the stand-in reads its accounts from accounts.json there when it starts and writes them back after
 // each request that went through, so a second host run (a new stand-in) knows the first run's accounts: the same data
 // root logs in again, and an ID/password brings the account to a fresh data root. Every field of Account (those the
-// area files add too) is kept, each written as System.Text.Json writes its type. Without the variable, the state
-// lives as long as the stand-in.
+// area files add too) is kept, each written as System.Text.Json writes its type. The port is kept beside them (port),
+// and the next run listens on it again while it is free, so the master and asset URLs of common_info stay the same and
+// a game that skips the Download scene (a battle resumed at the start) finds its data current. Without the variable, the
+// state lives as long as the stand-in.
 using System;
 using System.IO;
 using System.Reflection;
@@ -40,6 +42,20 @@ namespace GameServer
                 if (a.AccessToken != null) m_AccountsByToken[a.AccessToken] = a;
             }
         }
+
+        /// <summary>The port the state's last run listened on; 0 if none.</summary>
+        int KeptPort()
+        {
+            int port;
+            return StateFile != null && File.Exists(PortFile) && int.TryParse(File.ReadAllText(PortFile), out port) ? port : 0;
+        }
+
+        void KeepPort(string url)
+        {
+            if (StateFile != null) File.WriteAllText(PortFile, new Uri(url).Port.ToString());
+        }
+
+        string PortFile { get { return Path.Combine(Path.GetDirectoryName(StateFile), "port"); } }
 
         /// <summary>Writes every account to the state file, if there is one.</summary>
         void SaveState()

@@ -2,7 +2,8 @@
 // stays closed: a payment started here (/pas/dmmgamesstore/v1/purchase) stays "waiting" for ever, as no platform takes any money, so /purchase/update reports
 // it waiting, /fulfill refuses it, and /api/shop/exec grants nothing for its product. The receipts of the other stores
 // (/pas/googleplay/v2/fulfill, /pas/appstore/v2/fulfill, /pas/amazonappstore/v1/fulfill) cannot be checked here and are
-// refused. Only a test's own call (StoreSetPaid) may mark a payment paid; nothing in the game's requests can.
+// refused. Only a test's own call (StoreSetPaid) may mark a payment paid; nothing in the game's requests can. A payment
+// past the purchase cap by age (Shop.cs) is refused before it starts.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -18,6 +19,7 @@ namespace GameServer
             public string ProductId { get; set; }
             public string Status { get; set; } = "waiting";    // waiting, ok (paid: a test's own call only), fulfilled, exchanged
             public bool Consumed { get; set; }
+            public DateTime Date { get; set; }   // when the payment was started
         }
         public readonly List<StorePayment> StorePayments = new List<StorePayment>();
         /// <summary>Paid stones: granted only by fulfilling a payment a test marked paid.</summary>
@@ -41,8 +43,11 @@ namespace GameServer
         object StorePurchase(Request r)
         {
             string product = r.Str("product_id");
-            if (product == "" || Master.Row("shop_buy_product_group.json", "product_torvatra", product) == null) throw new ApiError("PAS_404");
-            var payment = new Account.StorePayment { Id = r.Account.PlayerId + "-pay-" + (r.Account.StorePayments.Count + 1), ProductId = product };
+            JsonObject row = product == "" ? null : Master.Row("shop_buy_product_group.json", "product_torvatra", product);
+            if (row == null) throw new ApiError("PAS_404");
+            long cap = ChargeablePrice(r.Account);   // the purchase cap by age (Shop.cs)
+            if (cap >= 0 && GachaInt(row, "ccy_qty") > cap) throw new ApiError("PAS_400");
+            var payment = new Account.StorePayment { Id = r.Account.PlayerId + "-pay-" + (r.Account.StorePayments.Count + 1), ProductId = product, Date = Now() };
             r.Account.StorePayments.Add(payment);
             return new JsonObject { ["torvatra_payment_id"] = payment.Id };
         }
