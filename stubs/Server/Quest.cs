@@ -398,6 +398,9 @@ namespace GameServer
             foreach (string id in fought) {
                 JsonObject ch;
                 if (!a.Characters.TryGetValue(id, out ch)) continue;
+                Growth.AddIntimacy(Master, ch, 0);   // its level as the rule counts its exp (a new record holds 0)
+                foreach (string stat in Growth.Stats)   // a full record holds its enhanced stats (CCharacters.CParameter.Get)
+                    if (ch["enhanced_" + stat] == null) ch["enhanced_" + stat] = 0;
                 var before = ch.DeepClone();
                 Growth.AddIntimacy(Master, ch, Int(battle, "clr_rwd_int_exp"));
                 characters.Add(new JsonObject { ["before"] = before, ["after"] = ch.DeepClone(), ["bonus_exp"] = 0 });
