@@ -11,8 +11,9 @@
 // - Drops: every enemy carries, from each of its drop tables (item_reward_group), each reward at its "min" count.
 // - Exp: a clear gives the battle's clr_rwd_hero_exp to the hero rank; the rank is the highest hero_rank row whose
 //   req_exp the total reaches. Coins: the battle's clr_rwd_ep (the result screen's OP).
-// - Intimacy: each character of the player who fought (the end's character_infos; a clear or skip without them: the
-//   own slots of the party in use) gains the battle's clr_rwd_int_exp (Growth.AddIntimacy); no bonus. The battle's
+// - Intimacy: each character of the player who fought (those the end's character_infos name; where they name none, as
+//   a battle resumed from the game's continue point sends no possession ids, and for a clear or skip: the own slots of
+//   the party in use) gains the battle's clr_rwd_int_exp (Growth.AddIntimacy); no bonus. The battle's
 //   clr_rwd_hero_flag_exp would go to hero fragments, which the stand-in's accounts hold none of.
 // - Stories: a clear marks its battle's story scenes (btl_start_adv, btl_end_adv) seen, for the library (Book.cs).
 // - Continues: an item continue takes continue_ticket of continue_item_id; a stone continue takes continue_stone stones,
@@ -329,8 +330,9 @@ namespace GameServer
             QuestRun run = RunOf(r);
             r.Account.Run = null;
             var fought = new List<string>();
-            foreach (JsonNode c in r.List("character_infos")) fought.Add(Str(c, "possession_id"));
-            JsonObject answer = Clear(r.Account, run.QuestId, run.BattleId, run.Waves, fought);
+            foreach (JsonNode c in r.List("character_infos"))
+                if (r.Account.Characters.ContainsKey(Str(c, "possession_id"))) fought.Add(Str(c, "possession_id"));
+            JsonObject answer = Clear(r.Account, run.QuestId, run.BattleId, run.Waves, fought.Count > 0 ? fought : null);
             if (run.Support.Count > 0) answer["support"] = new JsonObject { ["kind"] = Str(run.Support, "kind"), ["support_type"] = Str(run.Support, "support_type") };
             return answer;
         }
