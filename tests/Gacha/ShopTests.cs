@@ -101,6 +101,46 @@ namespace Galvarex.Tests.Gacha
 			Assert.True( f.Account.StorePayments[0].Consumed );
 		}
 
+		/// <summary>A minor's purchase cap (under 16: 5,000 a month) less the month's paid payments, as the shop list
+		/// answers it to CShopBilling's check; the store refuses a payment past it, and an adult has none.</summary>
+		[Fact]
+		public void AMinorsCapIsLessWhatWasPaidThisMonthAndAPaymentPastItIsRefused()
+		{
+			using var f = new StoreFixture();
+			if( CDMMManager.Instance == null )
+			{
+				new GameObject( "DMM" ).AddComponent<CDMMManager>();
+			}
+			CShopBilling.PurchaseInit();
+			void Purchase( string i_Product )
+			{
+				CDMMManager.Instance.Purchase( i_Product );
+				for( int i = 0; i < 2000 && !CDMMManager.Instance.IsDone(); i++ )
+				{
+					Engine.Frame();
+					System.Threading.Thread.Sleep( 1 );
+				}
+			}
+			f.Account.PaymentBirthday = f.Server.Now().AddYears( -14 ).ToString( "yyyy-MM-dd" );
+			f.Run( CNetworkRequest.ReqApiShopList() );
+			Assert.Equal( 5000, CShops.m_ChargeablePrice );
+
+			Purchase( "gx_stone_100" );
+			f.Server.StoreSetPaid( f.Account.StorePayments.Single().Id );   // the test's own call: 120 paid
+			f.Run( CNetworkRequest.ReqApiShopList() );
+			Assert.Equal( 5000 - 120, CShops.m_ChargeablePrice );
+
+			Purchase( "gx_stone_10000" );
+			Assert.False( CDMMManager.Instance.IsPurchaseSuccess() );
+			Assert.Single( f.Account.StorePayments );
+			Assert.True( Galvarex.Game.CDialogMgr.IsOpen() );   // the game's error dialog (PAS_400), closed as a player does
+			UnityEngine.EventSystems.HostInput.Click( Program.Find( "GameManager/Dialog/Dialog/window/Btn/button_ok" ) );
+
+			f.Account.PaymentBirthday = f.Server.Now().AddYears( -20 ).ToString( "yyyy-MM-dd" );
+			f.Run( CNetworkRequest.ReqApiShopList() );
+			Assert.Equal( -1, CShops.m_ChargeablePrice );
+		}
+
 		[Fact]
 		public void PhoneStoreReceiptsAreRefused()
 		{

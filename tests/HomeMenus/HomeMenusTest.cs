@@ -92,6 +92,20 @@ namespace Galvarex.Tests.HomeMenus
 			Assert.Equal(1, s.GameItem(Exp));
 		}
 
+		/// <summary>A group with a release condition (home_mis_next: hero rank 2) is not released before it is met: its
+		/// cleared mission is refused, then received once the rank is reached.</summary>
+		[Fact]
+		public void AMissionOfAGroupNotReleasedIsRefusedUntilItsConditionIsMet()
+		{
+			using var s = new GrowthSession();
+			s.Account.LoginTotalDays = 1;
+			Assert.Equal("GHR.MISSION.NOT_RECEIVABLE", s.Refused(CNetworkRequest.ReqApiMissionReceive("mg-home_mis_next", "m-home_mis_next_login")));
+
+			s.Account.Rank = 2;
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiMissionReceive("mg-home_mis_next", "m-home_mis_next_login")));
+			Assert.Contains("home_mis_next_login", s.Account.MissionsReceived);
+		}
+
 		[Fact]
 		public void SerialCodeGivesItsRewardOnce_UnknownAndSecondUseRefused()
 		{
