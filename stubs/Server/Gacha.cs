@@ -42,14 +42,6 @@ namespace GameServer
             return GachaDate(row, start, DateTime.MinValue) <= now && now <= GachaDate(row, end, DateTime.MaxValue);
         }
 
-        static List<string> GachaStrs(JsonObject row, string key)
-        {
-            var list = new List<string>();
-            if (row?[key] is JsonArray a) foreach (var n in a) if (n != null && n.ToString() != "") list.Add(n.ToString());
-            return list;
-        }
-
-        static int GachaInt(JsonNode n, string key) { int v; return n?[key] != null && int.TryParse(n[key].ToString(), out v) ? v : 0; }
 
         // ============================================================ list
         [Api("/api/gacha/list")]
@@ -67,7 +59,7 @@ namespace GameServer
                 if (events && !EventOpen(g["event_id"].ToString())) continue;
                 if (!GachaOpen(g, "gacha_sd", "gacha_ed")) continue;
                 var commons = new JsonArray();
-                foreach (string id in GachaStrs(g, "gacha_common_table")) {
+                foreach (string id in Strs(g, "gacha_common_table")) {
                     var c = Master.Row("gacha_common.json", "id", id);
                     if (c == null) continue;
                     var exec = new JsonArray();
@@ -80,7 +72,7 @@ namespace GameServer
                     commons.Add(new JsonObject { ["id"] = id, ["executable"] = exec, ["index"] = index });
                 }
                 var steps = new JsonArray();
-                foreach (string id in GachaStrs(g, "gacha_step_up_table")) {
+                foreach (string id in Strs(g, "gacha_step_up_table")) {
                     var s = Master.Row("gacha_step_up.json", "id", id);
                     if (s == null) continue;
                     int step = GachaStepOf(a, id);
@@ -103,7 +95,7 @@ namespace GameServer
         bool GachaButtonOpen(Account a, JsonObject common, int index)
         {
             var button = (common["gacha_cnt_table"] as JsonArray)?[index];
-            int limit = GachaInt(button, "lim_cnt");
+            int limit = Int(button, "lim_cnt");
             int drawn;
             a.GachaDrawn.TryGetValue(common["id"] + "/" + index, out drawn);
             return limit <= 0 || drawn < limit;
@@ -134,20 +126,20 @@ namespace GameServer
 
         JsonObject GachaOdds(JsonObject common, string table, string select, string prob)
         {
-            var pickups = new HashSet<string>(GachaStrs(common, "pickup_chara_table"));
-            pickups.UnionWith(GachaStrs(common, "pickup_fragment_table"));
+            var pickups = new HashSet<string>(Strs(common, "pickup_chara_table"));
+            pickups.UnionWith(Strs(common, "pickup_fragment_table"));
             var pickup = new JsonObject { ["character"] = new JsonArray(), ["fragment"] = new JsonArray() };
             var normal = new JsonObject { ["character"] = new JsonArray(), ["fragment"] = new JsonArray(), ["item"] = new JsonArray() };
             foreach (JsonNode cat in common[table] as JsonArray ?? new JsonArray()) {
                 var pool = Master.Row("gacha_common_item.json", "id", cat[select]?.ToString() ?? "");
                 if (pool == null) continue;
-                double catProb = GachaInt(cat, prob) / 100.0;   // ten-thousandths -> percent
+                double catProb = Int(cat, prob) / 100.0;   // ten-thousandths -> percent
                 long total = 0;
-                foreach (JsonNode e in pool["item_id_table"] as JsonArray ?? new JsonArray()) total += GachaInt(e, "weight");
+                foreach (JsonNode e in pool["item_id_table"] as JsonArray ?? new JsonArray()) total += Int(e, "weight");
                 string kind = GachaKind(pool);
                 foreach (JsonNode e in pool["item_id_table"] as JsonArray ?? new JsonArray()) {
                     string id = e["item_id"].ToString();
-                    var line = new JsonObject { ["id"] = id, ["prob"] = (catProb * GachaInt(e, "weight") / Math.Max(1, total)).ToString("0.000") + "%" };
+                    var line = new JsonObject { ["id"] = id, ["prob"] = (catProb * Int(e, "weight") / Math.Max(1, total)).ToString("0.000") + "%" };
                     var into = pickups.Contains(id) && kind != "item" ? pickup : normal;
                     ((JsonArray)into[kind]).Add(line);
                 }
@@ -169,7 +161,7 @@ namespace GameServer
         {
             var g = Master.Row("gacha_group.json", "id", r.Str("gacha_gr_id"));
             string id = r.Str("gacha_common_id");
-            if (g == null || !GachaStrs(g, "gacha_common_table").Contains(id) || !GachaOpen(g, "gacha_sd", "gacha_ed")) throw new ApiError("GAC_404");
+            if (g == null || !Strs(g, "gacha_common_table").Contains(id) || !GachaOpen(g, "gacha_sd", "gacha_ed")) throw new ApiError("GAC_404");
             var c = Master.Row("gacha_common.json", "id", id);
             int index = r.Int("index");
             var buttons = c?["gacha_cnt_table"] as JsonArray;
@@ -180,7 +172,7 @@ namespace GameServer
             int drawn;
             r.Account.GachaDrawn.TryGetValue(key, out drawn);
             r.Account.GachaDrawn[key] = drawn + 1;
-            return GachaDraw(r.Account, c, GachaInt(buttons[index], "gacha_cnt"));
+            return GachaDraw(r.Account, c, Int(buttons[index], "gacha_cnt"));
         }
 
         /// <summary>A draw of a step-up gacha's current step: the step's gacha_common row's first button, then the step
@@ -197,14 +189,14 @@ namespace GameServer
             if (button == null) throw new ApiError("GAC_404");
             GachaPay(r.Account, c, button);
             r.Account.GachaStep[s["id"].ToString()] = GachaNextStep(steps, step);
-            return GachaDraw(r.Account, c, GachaInt(button, "gacha_cnt"));
+            return GachaDraw(r.Account, c, Int(button, "gacha_cnt"));
         }
 
         JsonObject GachaStepUpOf(Request r)
         {
             var g = Master.Row("gacha_group.json", "id", r.Str("gacha_gr_id"));
             string id = r.Str("gacha_step_up_id");
-            if (g == null || !GachaStrs(g, "gacha_step_up_table").Contains(id) || !GachaOpen(g, "gacha_sd", "gacha_ed")) throw new ApiError("GAC_404");
+            if (g == null || !Strs(g, "gacha_step_up_table").Contains(id) || !GachaOpen(g, "gacha_sd", "gacha_ed")) throw new ApiError("GAC_404");
             return Master.Row("gacha_step_up.json", "id", id) ?? throw new ApiError("GAC_404");
         }
 
@@ -225,9 +217,9 @@ namespace GameServer
         {
             string ticket = common["gacha_tix"]?.ToString() ?? "";
             string set = button["ccy_set"]?.ToString() ?? "";
-            int price = GachaInt(button, "price");
-            int tickets = GachaInt(button, "tix_num");
-            if (ticket != "" && (set == "none" || (set == "ills" && GachaInt(button, "gacha_cnt") == 1 && a.Item(ticket) >= tickets))) {
+            int price = Int(button, "price");
+            int tickets = Int(button, "tix_num");
+            if (ticket != "" && (set == "none" || (set == "ills" && Int(button, "gacha_cnt") == 1 && a.Item(ticket) >= tickets))) {
                 if (a.Item(ticket) < tickets) throw new ApiError("GAC_401");
                 a.AddItem(ticket, -tickets);
                 return;
@@ -272,7 +264,7 @@ namespace GameServer
             var added = new JsonArray();
             var updated = new JsonArray();
             var fragments = new JsonArray();
-            int cfCount = GachaInt(common, "cf_cnt"), cfNum = GachaInt(common, "cf_num");
+            int cfCount = Int(common, "cf_cnt"), cfNum = Int(common, "cf_num");
             bool confirm = cfNum > 0 && count == cfCount && ((common["cf_cat_slct_table"] as JsonArray)?.Count ?? 0) > 0;
             for (int i = 0; i < count; i++) {
                 var pool = confirm && i >= count - cfNum
@@ -287,9 +279,9 @@ namespace GameServer
                         bool isNew = before == null;
                         JsonObject after = isNew ? GachaNewCharacter(a, id) : before;
                         JsonObject copy = before == null ? new JsonObject() : (JsonObject)before.DeepClone();
-                        if (!isNew) after["obtain"] = GachaInt(after, "obtain") + 1;
+                        if (!isNew) after["obtain"] = Int(after, "obtain") + 1;
                         prize["is_new"] = isNew;
-                        prize["obtain"] = GachaInt(after, "obtain");
+                        prize["obtain"] = Int(after, "obtain");
                         prize["possession_id"] = after["possession_id"]?.ToString();
                         (isNew ? added : updated).Add(new JsonObject { ["before"] = copy, ["after"] = after.DeepClone(), ["item"] = new JsonArray(), ["obtain"] = new JsonArray() });
                         break;
@@ -320,10 +312,10 @@ namespace GameServer
         {
             if (table == null || table.Count == 0) return null;
             long total = 0;
-            foreach (JsonNode cat in table) total += GachaInt(cat, prob);
+            foreach (JsonNode cat in table) total += Int(cat, prob);
             long roll = (long)(GachaRandom.NextDouble() * Math.Max(1, total));
             foreach (JsonNode cat in table) {
-                roll -= GachaInt(cat, prob);
+                roll -= Int(cat, prob);
                 if (roll < 0 || total == 0) return Master.Row("gacha_common_item.json", "id", cat[select]?.ToString() ?? "");
             }
             return Master.Row("gacha_common_item.json", "id", table[table.Count - 1][select]?.ToString() ?? "");
@@ -334,10 +326,10 @@ namespace GameServer
             var items = pool["item_id_table"] as JsonArray ?? new JsonArray();
             if (items.Count == 0) throw new ApiError("GAC_404");
             long total = 0;
-            foreach (JsonNode e in items) total += GachaInt(e, "weight");
+            foreach (JsonNode e in items) total += Int(e, "weight");
             long roll = (long)(GachaRandom.NextDouble() * Math.Max(1, total));
             foreach (JsonNode e in items) {
-                roll -= GachaInt(e, "weight");
+                roll -= Int(e, "weight");
                 if (roll < 0) return e["item_id"].ToString();
             }
             return items[items.Count - 1]["item_id"].ToString();
@@ -417,9 +409,9 @@ namespace GameServer
             box = new Dictionary<string, int>();
             var row = GachaBoxRow(stepUp, step);
             foreach (string table in new[] { "main_rwd_slct_table", "rwd_slct_table" })
-                foreach (string pack in GachaStrs(row, table))
+                foreach (string pack in Strs(row, table))
                     foreach (JsonNode e in Master.Row("gacha_box_item.json", "id", pack)?["item_id_table"] as JsonArray ?? new JsonArray())
-                        box[pack + "/" + e["item_id"]] = GachaInt(e, "amount");
+                        box[pack + "/" + e["item_id"]] = Int(e, "amount");
             a.GachaBox[id] = box;
             return box;
         }
@@ -428,7 +420,7 @@ namespace GameServer
         JsonArray GachaBoxItems(Dictionary<string, int> box, JsonObject row, string table)
         {
             var list = new JsonArray();
-            foreach (string pack in GachaStrs(row, table))
+            foreach (string pack in Strs(row, table))
                 foreach (JsonNode e in Master.Row("gacha_box_item.json", "id", pack)?["item_id_table"] as JsonArray ?? new JsonArray()) {
                     int remain;
                     box.TryGetValue(pack + "/" + e["item_id"], out remain);
@@ -453,7 +445,7 @@ namespace GameServer
             foreach (int n in box.Values) left += n;
             if (left < num) throw new ApiError("GAC_403");
             string currency = row["ccy_id"]?.ToString() ?? "";
-            int price = GachaInt(row, "price") * num;
+            int price = Int(row, "price") * num;
             if (r.Account.Item(currency) < price) throw new ApiError("GAC_401");
             r.Account.AddItem(currency, -price);
             var lottery = new JsonArray();
@@ -477,11 +469,11 @@ namespace GameServer
         {
             int amount = 1;
             foreach (JsonNode e in pack["item_id_table"] as JsonArray ?? new JsonArray())
-                if (e["item_id"]?.ToString() == id) amount = Math.Max(1, GachaInt(e, "pick_num"));
+                if (e["item_id"]?.ToString() == id) amount = Math.Max(1, Int(e, "pick_num"));
             switch (relation) {
                 case "character":
                     var c = GachaFindCharacter(a, id);
-                    if (c == null) GachaNewCharacter(a, id); else c["obtain"] = GachaInt(c, "obtain") + 1;
+                    if (c == null) GachaNewCharacter(a, id); else c["obtain"] = Int(c, "obtain") + 1;
                     break;
                 case "fragment": GachaNewFragment(a, id); break;
                 default: a.AddItem(id, amount); break;
@@ -502,7 +494,7 @@ namespace GameServer
             if (r.Int("index") != step || step >= boxes.Count) throw new ApiError("GAC_402");
             var row = GachaBoxRow(s, step);
             var box = GachaBoxOf(r.Account, s, step);
-            var main = GachaStrs(row, "main_rwd_slct_table");
+            var main = Strs(row, "main_rwd_slct_table");
             int left = 0;
             foreach (var pair in box)
                 if (main.Count == 0 || main.Contains(pair.Key.Split('/')[0])) left += pair.Value;

@@ -37,10 +37,10 @@ namespace GameServer
             JsonObject group = Master.Row("item_reward_group.json", "id", groupId);
             if (!(group?["rwd_table"] is JsonArray rewards)) return;
             foreach (JsonNode n in rewards) {
-                if (!(n is JsonObject rw) || IntOf(rw, "rate") != 10000 || IntOf(rw, "min") != IntOf(rw, "max")) continue;
+                if (!(n is JsonObject rw) || Int(rw, "rate") != 10000 || Int(rw, "min") != Int(rw, "max")) continue;
                 JsonObject reward = Master.Row("item_reward.json", "id", rw["rwd"]?.ToString());
                 string item = reward?["item_id"]?.ToString();
-                if (!string.IsNullOrEmpty(item)) a.AddItem(item, IntOf(rw, "max"));
+                if (!string.IsNullOrEmpty(item)) a.AddItem(item, Int(rw, "max"));
             }
         }
 

@@ -26,12 +26,6 @@ namespace GameServer
             return row ?? new JsonObject();
         }
 
-        static int IntOf(JsonObject row, string key)
-        {
-            int v;
-            return row != null && row[key] != null && int.TryParse(row[key].ToString(), out v) ? v : 0;
-        }
-
         /// <summary>An environment_parameter (DConstDef) value as a number; 0 if the table has none.</summary>
         long Const(string id)
         {
@@ -40,7 +34,7 @@ namespace GameServer
             return row != null && long.TryParse(row["value"]?.ToString(), out v) ? v : 0;
         }
 
-        public int ApMax(Account a) { return IntOf(RankRow(a.Rank), "ap"); }
+        public int ApMax(Account a) { return Int(RankRow(a.Rank), "ap"); }
 
         /// <summary>AP now: the AP at the last use, plus what came back since.</summary>
         public int ApNow(Account a)
@@ -89,8 +83,8 @@ namespace GameServer
                 ["ap_max"] = apMax,
                 ["ap_use_datetime"] = a.ApUseTime.ToString("yyyy-MM-dd HH:mm:ss"),
                 ["ap_recover_time"] = full.ToString("yyyy-MM-dd HH:mm:ss"),
-                ["party_cost"] = IntOf(rank, "cost"),
-                ["friend_max"] = IntOf(rank, "frnd_reg_num"),
+                ["party_cost"] = Int(rank, "cost"),
+                ["friend_max"] = Int(rank, "frnd_reg_num"),
                 ["login_continuous_days"] = a.LoginContinuousDays,
                 ["login_total_days"] = a.LoginTotalDays,
                 ["next_login_bonus_days"] = a.LoginTotalDays + 1,

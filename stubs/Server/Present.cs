@@ -43,9 +43,6 @@ namespace GameServer
             return list;
         }
 
-        static string Str(JsonObject o, string key) { return o[key] == null ? "" : o[key].ToString(); }
-        static long Num(JsonObject o, string key) { long v; return o[key] != null && long.TryParse(o[key].ToString(), out v) ? v : 0; }
-
         /// <summary>The present kind and id of an item_reward row, as CPresentBox's Present reads them; null for a
         /// kind the stand-in does not grant (characters and fragments are the character and fragment areas' forms).</summary>
         static (string kind, string id)? PresentKind(JsonObject reward)

@@ -88,15 +88,6 @@ namespace GameServer
             return points >= Int(row, "total_point");
         }
 
-        static string Str(JsonNode n, string key) { var v = n?[key]; return v == null ? "" : v.ToString(); }
-        static int Int(JsonNode n, string key) { int i; return int.TryParse(Str(n, key), out i) ? i : 0; }
-        static List<string> Strs(JsonNode n, string key)
-        {
-            var list = new List<string>();
-            if (n?[key] is JsonArray arr) foreach (var v in arr) if (v != null && v.ToString() != "") list.Add(v.ToString());
-            return list;
-        }
-
         bool QuestOpen(Account a, JsonObject quest) { return ConditionMet(a, Str(quest, "rel_cond_id")); }
 
         /// <summary>The battle of a quest the player fights next: the first not yet cleared, else the last.</summary>

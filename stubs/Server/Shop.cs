@@ -44,7 +44,7 @@ namespace GameServer
         {
             var product = ShopProductOf(r.Str("shop_id"), r.Str("product_id"));
             long cap = ChargeablePrice(r.Account);
-            bool withinCap = product["paid"] == null || cap < 0 || GachaInt(product, "ccy_qty") <= cap;
+            bool withinCap = product["paid"] == null || cap < 0 || Int(product, "ccy_qty") <= cap;
             return new JsonObject { ["ok"] = ShopLeft(r.Account, product) != 0 && withinCap };
         }
 
@@ -59,7 +59,7 @@ namespace GameServer
             if (cap < 0) return -1;
             foreach (var p in a.StorePayments)
                 if (p.Status != "waiting" && p.Date.Year == Now().Year && p.Date.Month == Now().Month)
-                    cap -= GachaInt(Master.Row("shop_buy_product_group.json", "product_torvatra", p.ProductId), "ccy_qty");
+                    cap -= Int(Master.Row("shop_buy_product_group.json", "product_torvatra", p.ProductId), "ccy_qty");
             return Math.Max(0, cap);
         }
 
@@ -88,7 +88,7 @@ namespace GameServer
         JsonArray ShopProducts(Account a, JsonObject shop, string table, string file)
         {
             var list = new JsonArray();
-            foreach (string id in GachaStrs(shop, table)) {
+            foreach (string id in Strs(shop, table)) {
                 var p = Master.Row(file, "id", id);
                 if (p == null || !GachaOpen(p, "sale_sd", "sale_ed")) continue;
                 int bought;
@@ -106,8 +106,8 @@ namespace GameServer
             var shop = Master.Row("shop_setting.json", "id", shopId);
             if (shop == null || !GachaOpen(shop, "sale_sd", "sale_ed")) throw new ApiError("SHO_404");
             JsonObject p = null;
-            if (GachaStrs(shop, "product_table").Contains(productId)) p = Master.Row("shop_product_group.json", "id", productId);
-            else if (GachaStrs(shop, "buy_product_table").Contains(productId)) {
+            if (Strs(shop, "product_table").Contains(productId)) p = Master.Row("shop_product_group.json", "id", productId);
+            else if (Strs(shop, "buy_product_table").Contains(productId)) {
                 p = (JsonObject)Master.Row("shop_buy_product_group.json", "id", productId)?.DeepClone();
                 if (p != null) p["paid"] = true;
             }
@@ -118,7 +118,7 @@ namespace GameServer
         /// <summary>Pieces still to be had; -1 without a limit.</summary>
         static int ShopLeft(Account a, JsonObject product)
         {
-            int limit = GachaInt(product, "buy_lim");
+            int limit = Int(product, "buy_lim");
             if (limit <= 0) return -1;
             int bought;
             a.ShopBought.TryGetValue(product["id"].ToString(), out bought);
@@ -141,7 +141,7 @@ namespace GameServer
             }
             else {
                 string currency = product["ccy_id"]?.ToString() ?? "";
-                long price = (long)GachaInt(product, "ccy_qty") * number;
+                long price = (long)Int(product, "ccy_qty") * number;
                 if (ShopHeld(a, currency) < price) throw new ApiError("SHO_402");
                 ShopTake(a, currency, price);
             }
@@ -153,7 +153,7 @@ namespace GameServer
             var answer = new JsonObject { ["goods"] = new JsonArray(), ["new_characters"] = new JsonObject { ["new"] = new JsonArray(), ["update"] = new JsonArray() }, ["fragments"] = new JsonArray() };
             foreach (string group in new[] { product["item_rwd_gr_id"]?.ToString(), product["bns_item_rwd_gr_id"]?.ToString() })
                 foreach (JsonNode reward in Master.Row("item_reward_group.json", "id", group ?? "")?["rwd_table"] as JsonArray ?? new JsonArray())
-                    ShopGrant(a, reward["rwd"]?.ToString() ?? "", GachaInt(reward, "max") * number, answer);
+                    ShopGrant(a, reward["rwd"]?.ToString() ?? "", Int(reward, "max") * number, answer);
             return answer;
         }
 
@@ -204,7 +204,7 @@ namespace GameServer
                     var before = GachaFindCharacter(a, id);
                     var copy = before == null ? new JsonObject() : (JsonObject)before.DeepClone();
                     var after = before ?? GachaNewCharacter(a, id);
-                    if (before != null) after["obtain"] = GachaInt(after, "obtain") + 1;
+                    if (before != null) after["obtain"] = Int(after, "obtain") + 1;
                     ((JsonArray)answer["new_characters"][before == null ? "new" : "update"]).Add(new JsonObject { ["before"] = copy, ["after"] = after.DeepClone() });
                 }
                 goods.Add(new JsonObject { ["id"] = id, ["number"] = n, ["type"] = "character", ["is_new"] = isNew });

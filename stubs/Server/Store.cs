@@ -46,7 +46,7 @@ namespace GameServer
             JsonObject row = product == "" ? null : Master.Row("shop_buy_product_group.json", "product_torvatra", product);
             if (row == null) throw new ApiError("PAS_404");
             long cap = ChargeablePrice(r.Account);   // the purchase cap by age (Shop.cs)
-            if (cap >= 0 && GachaInt(row, "ccy_qty") > cap) throw new ApiError("PAS_400");
+            if (cap >= 0 && Int(row, "ccy_qty") > cap) throw new ApiError("PAS_400");
             var payment = new Account.StorePayment { Id = r.Account.PlayerId + "-pay-" + (r.Account.StorePayments.Count + 1), ProductId = product, Date = Now() };
             r.Account.StorePayments.Add(payment);
             return new JsonObject { ["torvatra_payment_id"] = payment.Id };
@@ -85,8 +85,8 @@ namespace GameServer
                 if (p == null || p.Status != "ok") throw new ApiError("PAS_400");
                 p.Status = "fulfilled";
                 var coin = Master.Row("shop_fifo_coin_product.json", "product_id", p.ProductId);
-                a.PaidStones += GachaInt(coin, "paid_coin");
-                a.ExtraStones += GachaInt(coin, "free_coin");
+                a.PaidStones += Int(coin, "paid_coin");
+                a.ExtraStones += Int(coin, "free_coin");
             }
             return new JsonObject { ["current_paid_coin"] = a.PaidStones, ["current_free_coin"] = a.ExtraStones, ["current_common_coin"] = a.GameStones };
         }
