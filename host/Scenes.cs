@@ -107,13 +107,14 @@ public static class Scenes
 
     // Prefabs whose script finds its parts only by walking a child's children (foreach, childCount), or by a name the
     // stand-in makes no blank for: the prefab, then the paths it holds. The enhancement screen's material row (CCharacterEnhancementList.SetListItem) wires its count
-    // buttons so; its rebuild and skill panels (CRebuild, CSkillEnhancement) show their materials in the slots they
+    // buttons so; its rebuild, ex rebuild and skill panels (CRebuild, CExRebuild, CSkillEnhancement) show their materials in the slots they
     // count (one slot each here: the stand-in's rows need one material). A path "Path:Class" holds that component, as in Parts.
     static readonly string[][] Prefabs = {
         new[] { "Content_Material_Count", "Object/Area_Count/Use_Count/Num_Use", "Object/Area_Count/Btn_Reset",
                 "Object/Area_Count/Btn_Decreease", "Object/Area_Count/Btn_Add", "Object/Area_Count/Btn_Max" },
         new[] { "Object_Chara_Strengthen", "Chara_Strengthen/Material_List/Content_Rebuild/Content_Need_Material/Object/Slot",
-                "Chara_Strengthen/Material_List/Content_Skill_Strengthen/Content_Need_Material/Object/Slot" },
+                "Chara_Strengthen/Material_List/Content_Skill_Strengthen/Content_Need_Material/Object/Slot",
+                "Chara_Strengthen/Material_List/Content_Ex_Rebuild/Content_Need_Material/Object/Slot" },
         // the exchange shop's currency slot (CShopExchange.SetCurrency records the held currency only in the slots it counts)
         new[] { "Object_Shop", "Header_Title_Glow_v/Possess_Item/Event/Slot" },
         // the character detail's passive list separator it renames, and its special-skill gauges, whose names end in

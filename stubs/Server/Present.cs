@@ -55,10 +55,11 @@ namespace GameServer
             return null;
         }
 
-        /// <summary>Gives one reward to the account's possessions: items by id, illusion stones as free stones.</summary>
+        /// <summary>Gives one reward to the account's possessions: items by id (OP, op_id, to the coins), illusion stones as free stones.</summary>
         void Grant(Account a, string kind, string id, long count)
         {
             if (kind == "stone") a.GameStones += (int)count;
+            else if (ShopCurrencyKind(id) == "op") a.Coins += count;
             else a.AddItem(id, count);
         }
 

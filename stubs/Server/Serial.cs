@@ -22,6 +22,7 @@ namespace GameServer
         /// <summary>The stand-in's serial codes (16 characters, as the game's input asks): code -> serial_code_detail id.</summary>
         public static readonly Dictionary<string, string> SerialCodes = new Dictionary<string, string> {
             { "GALVAREXWELCOME1", "serial_welcome_01" },
+            { "GALVAREXREBUILD1", "serial_rebuild_01" },
         };
 
         /// <summary>Times each code was used over all players, by serial_code_detail id.</summary>
