@@ -432,7 +432,8 @@ namespace GameServer
 
         /// <summary>num draws from the box of the current step: each takes the box's price in its ccy_id item and draws one
         /// of what is left, every left piece equally likely; refused with GAC_401 when the items are short and GAC_403 when
-        /// the box holds fewer than num.</summary>
+        /// the box holds fewer than num. Each piece drawn is answered as "lottery" (pack id, item id, relation; is_new for a
+        /// character the player didn't hold).</summary>
         [Api("/api/gacha/stepup/box")]
         object GachaStepUpBox(Request r)
         {
@@ -471,15 +472,17 @@ namespace GameServer
             int amount = 1;
             foreach (JsonNode e in pack["item_id_table"] as JsonArray ?? new JsonArray())
                 if (e["item_id"]?.ToString() == id) amount = Math.Max(1, GachaInt(e, "pick_num"));
+            var prize = new JsonObject { ["id"] = packId, ["item_id"] = id, ["relation"] = relation };
             switch (relation) {
                 case "character":
                     var c = GachaFindCharacter(a, id);
+                    prize["is_new"] = c == null;
                     if (c == null) GachaNewCharacter(a, id); else c["obtain"] = GachaInt(c, "obtain") + 1;
                     break;
                 case "fragment": GachaNewFragment(a, id); break;
                 default: a.AddItem(id, amount); break;
             }
-            return new JsonObject { ["id"] = packId, ["item_id"] = id, ["relation"] = relation };
+            return prize;
         }
 
         /// <summary>The box of the current step refilled as the next step's box: allowed once its main prizes are drawn

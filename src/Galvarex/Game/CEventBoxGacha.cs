@@ -261,6 +261,9 @@ namespace Galvarex.Game
 
         /// <summary>
         /// ボックスガチャを回す
+        /// The draw's answer lists what was drawn ("lottery": pack id, item id; is_new for a character newly
+        /// held). After the draw every tab is fetched again, a new character plays its join story as a
+        /// gacha draw's does (CGachaNewJoin), and the prizes are listed (one piece a draw) until OK is pressed.
         /// </summary>
         public IEnumerator _ExecBoxGacha(int count, string gachaID)
         {
@@ -272,21 +275,87 @@ namespace Galvarex.Game
             DisableGachaButtons();
             CBtnTapNg.Set(true);
 
+            var drawn = new List<CBoxGachaItem>();
+            var joined = new List<string>();
             yield return new WaitWhile(() => CNetworkRequest.isStatusConnecting);
-            CNetworkRequest.ReqApiGachaStepupBox(mBoxGacha.mGachaGroupID, mBoxGacha.mGachaStepupData.m_sID, mBoxGacha.mCurrentProgress, count, null);
+            CNetworkRequest.ReqApiGachaStepupBox(mBoxGacha.mGachaGroupID, mBoxGacha.mGachaStepupData.m_sID, mBoxGacha.mCurrentProgress, count, json =>
+            {
+                int num = CJsonNodeCtr.GetListCount(json, "lottery");
+                for (int i = 0; i < num; i++)
+                {
+                    JsonNode prize = json["lottery"][i];
+                    var item = new CBoxGachaItem(gachaID, prize["id"].GetString(), prize["item_id"].GetString());
+                    drawn.Add(item);
+                    if (item.mType == CBoxGachaItem.Type.Character && CJsonNodeCtr.GetBool(prize, "is_new"))
+                    {
+                        joined.Add(prize["item_id"].GetString());
+                    }
+                }
+            });
             yield return new WaitWhile(() => CNetworkRequest.isStatusConnecting);
 
             if (!CNetworkRequest.isStatusError)
             {
-                // 所持アイテムとボックスの中身を取り直す
+                // 所持アイテムと全タブを取り直す
                 CNetworkRequest.ReqApiPlayerGets(true);
-                CNetworkRequest.ReqApiGachaListForEvent(OnListResponseGacha);
-                yield return new WaitWhile(() => CNetworkRequest.isStatusConnecting);
+                yield return _LoadAll();
+            }
+            CBtnTapNg.Set(false);
+
+            // 新規キャラの加入イベント
+            foreach (string chara_id in joined)
+            {
+                CGachaNewJoin.Create(mEventMain.mCanvasDialog, chara_id, 100);
+                while (!Galvarex.Adv.CAdv.IsPlaying())
+                {
+                    yield return null;
+                }
+                yield return new WaitUntil(() => CGachaNewJoin.IsEnd());
+            }
+            // 引いた景品
+            if (drawn.Count > 0)
+            {
+                yield return _ShowPrizes(drawn);
             }
 
-            CBtnTapNg.Set(false);
             EnableGachaButtons(mBoxGacha);
             mEnableBack = true;
+        }
+
+        /// <summary>
+        /// 引いた景品の一覧 (景品ごとに名前と個数)。OKで閉じる
+        /// </summary>
+        IEnumerator _ShowPrizes(List<CBoxGachaItem> drawn)
+        {
+            GameObject window = CResource.LoadPrefab("Window_Dialog_Box_Gacha_Result.prefab", "Window_Dialog_Box_Gacha_Result", mEventMain.mCanvasDialog.Find("SafeArea"));
+            // 1回に1個: 同じ景品はまとめて個数を出す (引いた順)
+            var names = new List<string>();
+            var counts = new Dictionary<string, int>();
+            foreach (var item in drawn)
+            {
+                if (!counts.ContainsKey(item.Name))
+                {
+                    names.Add(item.Name);
+                    counts[item.Name] = 0;
+                }
+                counts[item.Name]++;
+            }
+            var lines = new List<string>();
+            foreach (string name in names)
+            {
+                lines.Add(string.Format("{0} ×{1}", name, counts[name]));
+            }
+            window.transform.Find("window/Text_Result").GetComponent<TMPro.TMP_Text>().text = string.Join("\n", lines);
+            bool closed = false;
+            var buttons = new Obdanor.Feature.CButtonCtr();
+            buttons.Initialize(window.GetComponentInParent<Canvas>().transform as RectTransform);
+            buttons.AddButton("ok", window.transform.Find("window/Btn/button_ok").gameObject, _ => closed = true);
+            while (!closed)
+            {
+                buttons.Update();
+                yield return null;
+            }
+            Destroy(window);
         }
 
         /// <summary>
