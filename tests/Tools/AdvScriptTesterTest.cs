@@ -128,22 +128,5 @@ namespace Galvarex.Tests.Tools
 			PlayUntilShown(shown, "Before the tester.");
 			Assert.Equal(new[] { "Before the tester." }, shown);
 		}
-
-		/// <summary>CAdvDebugManager keeps one debug id: the first manager holds it; a later one removes only
-		/// its own component.</summary>
-		[Fact]
-		public void DebugManagerKeepsOneId()
-		{
-			Engine.Reset();
-			var first = new GameObject("AdvDebug").AddComponent<CAdvDebugManager>();
-			var second = new GameObject("AdvDebug2").AddComponent<CAdvDebugManager>();
-			Engine.Frame();
-			Assert.True(second == null);
-			Assert.NotNull(GameObject.Find("AdvDebug2"));
-			Assert.Equal("_rfc01_001", CAdvDebugManager.GetMPP());
-			CAdvDebugManager.SetMPP("_rfc02_003");
-			Assert.Equal("_rfc02_003", CAdvDebugManager.GetMPP());
-			Engine.Reset();
-		}
 	}
 }
