@@ -37,7 +37,7 @@ namespace Galvarex.Tests.Gacha
 			Assert.True( main.mEventMenu is CEventBoxGacha, string.Join( "\n", f.Log ) );
 			// Its box: the event's gacha group at its first box, full.
 			var box = Field<CBoxGachaContent>( main.mEventMenu, "mBoxGacha" );
-			Assert.Equal( ("gg_event_box", "gb_box1", 3), (box.mGachaGroupID, box.mGachaData.m_sID, box.mBoxRemain) );
+			Assert.Equal( ("gg_event_box", "gb_box1", 20), (box.mGachaGroupID, box.mGachaData.m_sID, box.mBoxRemain) );
 			// Its exchange: the event's shop only.
 			var exchange = Field<CEventExchangeItemList>( main.mEventMenu, "mExchange" );
 			Assert.Equal( "sh_event", exchange.mShopSettingData.m_sID );
@@ -49,6 +49,47 @@ namespace Galvarex.Tests.Gacha
 			Assert.Equal( 0, f.Account.Item( "itm_ev_point" ) );
 			string message;
 			Assert.Equal( "SHO_402", f.Refused( CNetworkRequest.ReqApiShopExecForEvent( "sh_event", "sp_ev_gem", 1 ), out message ) );
+			Object.Destroy( root );
+		}
+
+		[Fact]
+		public void ATenDrawListsWhatWasDrawnAndFetchesEveryTabAgain()
+		{
+			using var f = new StoreFixture();
+			f.Account.AddItem( "itm_ev_box_tix", 10 );
+			// the box's character already held: no join story here (JoinStoryTest plays one)
+			f.Account.Characters["held"] = new System.Text.Json.Nodes.JsonObject { ["possession_id"] = "held", ["character_id"] = "chr_gc04", ["exp"] = 0, ["rebuild"] = 0, ["ex_lv"] = 0, ["obtain"] = 1 };
+			typeof( CEventMain ).GetField( "mEventID", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static ).SetValue( null, "ev_box01" );
+			var root = Object.Instantiate( Resources.Load<GameObject>( "EventMain" ) );
+			var main = root.GetComponent<CEventMain>();
+			for( int i = 0; i < 600 && ( !( main.mEventMenu is CEventBoxGacha ) || Field<CBoxGachaContent>( main.mEventMenu, "mBoxGacha" ) == null || CNetworkRequest.isStatusConnecting ); i++ )
+			{
+				Engine.Frame();
+				System.Threading.Thread.Sleep( 1 );
+			}
+			var menu = (CEventBoxGacha)main.mEventMenu;
+			Assert.False( Field<CEventExchangeItemList>( menu, "mExchange" ).mItems.Single().mBuyable );   // no points yet
+
+			menu.StartCoroutine( menu._ExecBoxGacha( 10, "gb_box1" ) );
+			GameObject window = null;
+			for( int i = 0; i < 600 && window == null; i++ )
+			{
+				Engine.Frame();
+				System.Threading.Thread.Sleep( 1 );
+				foreach( Transform child in main.mCanvasDialog.Find( "SafeArea" ) )
+				{
+					if( child.name == "Window_Dialog_Box_Gacha_Result" ) window = child.gameObject;
+				}
+			}
+			Assert.True( window != null, string.Join( "\n", f.Log ) );
+			// each prize once with the pieces drawn, as many as the points the draw gave
+			long points = f.Account.Item( "itm_ev_point" );
+			string text = window.transform.Find( "window/Text_Result" ).GetComponent<TMPro.TMP_Text>().text;
+			Assert.Contains( "イベントポイント ×" + points, text );
+			Assert.Equal( 10, Field<CBoxGachaContent>( menu, "mBoxGacha" ).mBoxRemain );
+			// the exchange tab fetched again: its price (2 points) is now held
+			Assert.True( points >= 2 );
+			Assert.True( Field<CEventExchangeItemList>( menu, "mExchange" ).mItems.Single().mBuyable );
 			Object.Destroy( root );
 		}
 

@@ -85,7 +85,7 @@ namespace Galvarex.Tests.Gacha
 		public void BoxEmptiesAndAResetRefillsItAsTheNextBox()
 		{
 			using var f = new StoreFixture();
-			f.Account.AddItem( "itm_ev_box_tix", 4 );
+			f.Account.AddItem( "itm_ev_box_tix", 21 );
 			CBoxGachaContent box = null;
 			System.Action<SelbeDex.Json.JsonNode> read = json => {
 				var step = json["gachas"][0]["gacha_step_up"][0];
@@ -94,19 +94,19 @@ namespace Galvarex.Tests.Gacha
 				box.mCurrentBoxCommonItems = CBoxGachaContent.CreateItems( step["common_items"] );
 			};
 			f.Run( CNetworkRequest.ReqApiGachaListForEvent( read ) );
-			Assert.Equal( 3, box.mBoxRemain );
+			Assert.Equal( 20, box.mBoxRemain );
 			Assert.False( box.mIsResetable );
 
 			// Not resettable while its main prize is in it.
 			string message;
 			Assert.Equal( "GAC_405", f.Refused( CNetworkRequest.ReqApiGachaStepupReset( "gg_event_box", "gs_box", 0 ), out message ) );
 
-			f.Run( CNetworkRequest.ReqApiGachaStepupBox( "gg_event_box", "gs_box", 0, 3, null ) );
+			f.Run( CNetworkRequest.ReqApiGachaStepupBox( "gg_event_box", "gs_box", 0, 20, null ) );
 			f.Run( CNetworkRequest.ReqApiGachaListForEvent( read ) );
 			Assert.Equal( 0, box.mBoxRemain );
 			Assert.True( box.mIsResetable );
 			Assert.Equal( 1, f.Account.Item( "itm_ev_box_tix" ) );
-			Assert.Equal( 2, f.Account.Item( "itm_ev_point" ) );
+			Assert.Equal( 19, f.Account.Item( "itm_ev_point" ) );
 
 			// An empty box draws nothing.
 			Assert.Equal( "GAC_403", f.Refused( CNetworkRequest.ReqApiGachaStepupBox( "gg_event_box", "gs_box", 0, 1, null ), out message ) );
@@ -115,7 +115,7 @@ namespace Galvarex.Tests.Gacha
 			f.Run( CNetworkRequest.ReqApiGachaListForEvent( read ) );
 			Assert.Equal( 1, box.mCurrentProgress );
 			Assert.Equal( "gb_box2", box.mGachaData.m_sID );
-			Assert.Equal( 3, box.mBoxRemain );
+			Assert.Equal( 20, box.mBoxRemain );
 		}
 	}
 }

@@ -112,6 +112,22 @@ namespace Galvarex.Tests.HomeMenus
 		}
 
 		[Fact]
+		public void TheRebuildCodesOpPresentGoesToTheCoins()
+		{
+			using var s = new GrowthSession();
+			long coins = s.Account.Coins;
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSerialCodeReceive("GALVAREXREBUILD1")));
+			Assert.Equal("OK", CSerialCodeReceive.m_Status);
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiPresentList()));
+			foreach (var present in s.Account.Presents.ToArray())
+				Assert.Equal("", s.Run(CNetworkRequest.ReqApiPresentReceive(present["possession_id"].ToString())));
+			s.ToGame();
+			Assert.Equal(coins + 150000, CGameWork.m_PlayerData.m_Coins);
+			Assert.Equal(0, s.GameItem("mat01000001"));
+			Assert.Equal(1, s.GameItem("mat04020001"));
+		}
+
+		[Fact]
 		public void ProfileNameAndCommentAreKept()
 		{
 			using var s = new GrowthSession();
