@@ -43,9 +43,6 @@ namespace GameServer
             return list;
         }
 
-        static string Str(JsonObject o, string key) { return o[key] == null ? "" : o[key].ToString(); }
-        static long Num(JsonObject o, string key) { long v; return o[key] != null && long.TryParse(o[key].ToString(), out v) ? v : 0; }
-
         /// <summary>The present kind and id of an item_reward row, as CPresentBox's Present reads them; null for a
         /// kind the stand-in does not grant (characters and fragments are the character and fragment areas' forms).</summary>
         static (string kind, string id)? PresentKind(JsonObject reward)
@@ -55,10 +52,11 @@ namespace GameServer
             return null;
         }
 
-        /// <summary>Gives one reward to the account's possessions: items by id, illusion stones as free stones.</summary>
+        /// <summary>Gives one reward to the account's possessions: items by id (OP, op_id, to the coins), illusion stones as free stones.</summary>
         void Grant(Account a, string kind, string id, long count)
         {
             if (kind == "stone") a.GameStones += (int)count;
+            else if (ShopCurrencyKind(id) == "op") a.Coins += count;
             else a.AddItem(id, count);
         }
 

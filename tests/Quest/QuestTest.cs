@@ -56,8 +56,7 @@ namespace Galvarex.Tests.Quest
 			Assert.False(f.Request(CNetworkRequest.ReqApiQuestSkip(1, Group, World, Stage, BattleQuest, "qb_01_01_01")));
 		}
 
-		/// <summary>AP recovery with an AP item and with stones (the AP recovery dialogs' requests): the item's AP given back,
-		/// the item spent; 5 stones (the stone dialog's step) give stone_ap_cure (100) AP, as the dialog previews.</summary>
+		/// <summary>AP recovery with an AP item (the AP recovery dialog's request): its AP given back, the item spent.</summary>
 		[Fact]
 		public void AnApItemGivesItsApBack()
 		{
@@ -70,11 +69,24 @@ namespace Galvarex.Tests.Quest
 			Assert.True(f.Request(CNetworkRequest.ReqApiItemCure(0, new System.Collections.Generic.List<CNetworkRequest.CItemCureParam> { item })));
 			Assert.Equal(ap + 30, CGameWork.m_PlayerData.m_Ap);
 			Assert.Equal(0, f.Account.Item("it_ap_potion"));
+		}
 
-			int stones = f.Account.GameStones;
-			Assert.True(f.Request(CNetworkRequest.ReqApiItemCure(5, new System.Collections.Generic.List<CNetworkRequest.CItemCureParam>())));
-			Assert.Equal(ap + 30 + 100, CGameWork.m_PlayerData.m_Ap);
-			Assert.Equal(stones - 5, f.Account.GameStones);
+		/// <summary>Stones give stone_ap_cure (100) AP a step of the stone dialog's NEED_STONE stones, the AP its preview
+		/// shows; a count that is no whole step is refused and nothing is spent.</summary>
+		[Fact]
+		public void StonesGiveApPerStepAsTheDialogPreviews()
+		{
+			using var f = new QuestFixture();
+			int ap = f.Account.Ap, stones = f.Account.GameStones;
+			var none = new System.Collections.Generic.List<CNetworkRequest.CItemCureParam>();
+
+			Assert.True(f.Request(CNetworkRequest.ReqApiItemCure(2 * Galvarex.Home.CAPRecovery.NEED_STONE, none)));
+			Assert.Equal(ap + 2 * 100, CGameWork.m_PlayerData.m_Ap);
+			Assert.Equal(stones - 2 * Galvarex.Home.CAPRecovery.NEED_STONE, f.Account.GameStones);
+
+			Assert.False(f.Request(CNetworkRequest.ReqApiItemCure(Galvarex.Home.CAPRecovery.NEED_STONE + 1, none)));
+			Assert.Equal("GHR.ITEM.NG", f.Refusal);
+			Assert.Equal(stones - 2 * Galvarex.Home.CAPRecovery.NEED_STONE, f.Account.GameStones);
 		}
 
 		/// <summary>The support list of a battle that names a staff helper: the helper comes first, as kind admin, under the id the battle names.</summary>
