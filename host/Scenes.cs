@@ -125,10 +125,24 @@ public static class Scenes
         // the library's template slots (CCharacterLibrary._SetupResource and CFragmentLibrary's copy their icon and lock nodes, by index, into the slots they make)
         new[] { "Object_Library", "Library_Character/Scroll View/Viewport/Content/Icon/Icon_Chara", "Library_Character/Scroll View/Viewport/Content/Icon/Limited",
                 "Library_Fragment/Scroll View/Viewport/Content/Icon/Icon_Fragment", "Library_Fragment/Scroll View/Viewport/Content/Icon/Limited" },
-        // the receipt's template rows, icon then total (CConfirmPresentGet counts the rows it cloned as childCount - 2)
-        new[] { "Object_PresentBox", "Window_Dialog_Confirm_Present_Get/window/Base/Scroll View/Viewport/Content/Row_Icon", "Window_Dialog_Confirm_Present_Get/window/Base/Scroll View/Viewport/Content/Row_Total" },
-        // the event screen's tab buttons (CEventMenu.CreateTabGroup makes a tab of each child of Tab, up to the mother's tab count)
-        new[] { "Object_Box_Gacha", "Tab/Btn_Tab_01", "Tab/Btn_Tab_02" },
+        // the present box's rows: the empty-box note, then the row template (CPresentBox copies child 1's size into the rows it makes
+        // from child 2 on); their sizes, the scroll view's and the list's layout are in the app's Object_PresentBox.fields.json.
+        // The receipt's template rows, icon then total (CConfirmPresentGet counts the rows it cloned as childCount - 2)
+        new[] { "Object_PresentBox", "Window_Present_Box/Object/Base/Scroll View/Viewport/Content/Present_None",
+                "Window_Present_Box/Object/Base/Scroll View/Viewport/Content/Present_Row",
+                "Window_Dialog_Confirm_Present_Get/window/Base/Scroll View/Viewport/Content/Row_Icon",
+                "Window_Dialog_Confirm_Present_Get/window/Base/Scroll View/Viewport/Content/Row_Total" },
+        // the event screen's tab buttons (CEventMenu.CreateTabGroup makes a tab of each child of Tab, up to the mother's tab count);
+        // the event box's prize list: the special heading, its row template, the normal heading, its row template and the closing
+        // text (CEventMenu.ContentInitBoxGacha copies the row after each heading and counts the rows between the headings)
+        new[] { "Object_Box_Gacha", "Tab/Btn_Tab_01", "Tab/Btn_Tab_02",
+                "Content_Box_Gacha/Scroll View_Box_Gacha/Viewport/Content/Special_Achievement",
+                "Content_Box_Gacha/Scroll View_Box_Gacha/Viewport/Content/Special_Row/Object/Base_04",
+                "Content_Box_Gacha/Scroll View_Box_Gacha/Viewport/Content/Normal_Achievement",
+                "Content_Box_Gacha/Scroll View_Box_Gacha/Viewport/Content/Normal_Row/Object/Base_03",
+                "Content_Box_Gacha/Scroll View_Box_Gacha/Viewport/Content/Text_Complete" },
+        // the fragment icon: its content "Object" first (CFragmentList.SetIconLock walks child 0's child 0 for the lock mark)
+        new[] { "Icon_Fragment_224x224", "Object/Icon_Lock" },
         // the help's group and row templates (CHelpGameSystem clones child 0 and 1, and titles the copies' text components, GetComponentsInChildren)
         new[] { "Window_Dialg_GameSystem_Help", "window/Dialog_Help/Scroll View/Viewport/Content/List_Help_Group/Row_Group/Header_Help_LargeGroup/Text:TMPro.TextMeshProUGUI",
                 "window/Dialog_Help/Scroll View/Viewport/Content/List_Help_Group/Row_Help/Header_Help_Small_Group/Text:TMPro.TextMeshProUGUI" },
@@ -137,10 +151,17 @@ public static class Scenes
     // Scenes that hold, under their root, objects with components of their own (in Unity, the scene's content):
     // the scene, then each "Child:Class" (a game class, or a Unity one). The Adv scene's windows set their statics in Awake; CAdv finds them so.
     static readonly string[][] Parts = {
+        // the managers that stay for the whole game (each sets its instance in Awake)
+        new[] { "GameManager", "Sound:Galvarex.Game.CSound", "Sound:Galvarex.Game.CGameVoice", "Movie:Galvarex.Game.CMovie",
+                "Network:Galvarex.Network.CNetworkRequest", "Fade:Galvarex.Game.CFade", "Dialog:Galvarex.Game.CDialogMgr",
+                "NowConnect:Galvarex.Game.CNowConnect", "NowLoading:Galvarex.Game.CNowLoading", "BtnTapNg:Galvarex.Game.CBtnTapNg",
+                "AssetDownloader:Galvarex.DL.CAssetDownloader" },
         new[] { "Adv", "Mes:Galvarex.Adv.CAdvMes", "MesScreen:Galvarex.Adv.CAdvMesScreen", "Choice:Galvarex.Adv.CAdvChoice",
                 "Log:Galvarex.Adv.CAdvLog", "Menu:Galvarex.Adv.CAdvMenu", "BustMgr:Galvarex.Adv.CAdvBustMgr", "Monologue:Galvarex.Adv.CAdvMonologue",
-                "Voice:Galvarex.Adv.CAdvVoice" },
-        new[] { "Battle", "m_TargetCanvasRectTransform:UnityEngine.Canvas" },
+                "Voice:Galvarex.Adv.CAdvVoice", "BgMgr:Galvarex.Adv.CAdvBgMgr", "MapMgr:Galvarex.Adv.CAdvMapMgr", "Screen:Galvarex.Adv.CAdvScreen",
+                "Still:Galvarex.Adv.CAdvStill" },
+        new[] { "Battle", "m_TargetCanvasRectTransform:UnityEngine.Canvas", "BattleUI:Galvarex.Battle.UI.CBattleUI",
+                "BattleUI:Galvarex.Battle.UI.CBtlUiSpine", "Tutorial:Galvarex.Battle.CBattleTutorial" },
     };
 
     // Fields of a scene's objects that its inspector points at another object of the scene: the scene, then each

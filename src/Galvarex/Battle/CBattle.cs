@@ -260,12 +260,6 @@ namespace Galvarex.Battle
         {
             m_Instance = this;
 
-            // The battle UI and the tutorial are other objects of the Battle scene, reached by
-            // their object names; looking them up here makes sure each one has run its Awake.
-            transform.Find("BattleUI").GetComponent<CBattleUI>();
-            transform.Find("BattleUI").GetComponent<CBtlUiSpine>();
-            transform.Find("Tutorial").GetComponent<CBattleTutorial>();
-
             //	データの生成
             CUnitManager.CreateInstance();
             CDelaySkillManager.CreateInstance();

@@ -44,9 +44,6 @@ namespace Galvarex.Game
 			// ログをすべて無効化する(uGUIのためにManagedStrippinglevelをoffにしているため).
 			Debug.unityLogger.logEnabled = false;
 
-			// GameManager シーンに常駐するマネージャーを起こす.
-			SetupResidentManager();
-
 			// メインスレッド ID を場合
 			m_MainThreadID = System.Threading.Thread.CurrentThread.ManagedThreadId;
 
@@ -65,27 +62,6 @@ namespace Galvarex.Game
 
 			// 時間管理初期化.
 			CSystem.Initialize(30, this);
-		}
-
-
-
-		/// <summary>
-		/// The managers that stay for the whole game sit on child objects of the GameManager scene,
-		/// each one reached by its object name; looking each of them up here makes sure every one has
-		/// run its Awake (and set its instance) before the rest of this Awake and Start use them.
-		/// </summary>
-		private void SetupResidentManager()
-		{
-			transform.Find("Sound").GetComponent<CSound>();
-			transform.Find("Sound").GetComponent<CGameVoice>();
-			transform.Find("Movie").GetComponent<CMovie>();
-			transform.Find("Network").GetComponent<Galvarex.Network.CNetworkRequest>();
-			transform.Find("Fade").GetComponent<CFade>();
-			transform.Find("Dialog").GetComponent<CDialogMgr>();
-			transform.Find("NowConnect").GetComponent<CNowConnect>();
-			transform.Find("NowLoading").GetComponent<CNowLoading>();
-			transform.Find("BtnTapNg").GetComponent<CBtnTapNg>();
-			transform.Find("AssetDownloader").GetComponent<Galvarex.DL.CAssetDownloader>();
 		}
 
 

@@ -215,9 +215,13 @@ namespace UnityEngine
             s_magic[t] = mg;
             return mg;
         }
+        // The object whose script runs now (a message or a coroutine step): what its script finds blank belongs to its scene.
+        static GameObject s_running;
         internal static object Call(Object target, MethodInfo m, object arg = null)
         {
             if (m == null) return null;
+            var saved = s_running;
+            if (target is Component rc) s_running = rc.m_gameObject;
             try
             {
                 var ps = m.GetParameters();
@@ -225,6 +229,7 @@ namespace UnityEngine
             }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, target); }
             catch (Exception e) { Debug.LogException(e, target); }
+            finally { s_running = saved; }
             return null;
         }
         internal static bool CallByName(MonoBehaviour mb, string name, object arg)
@@ -399,6 +404,13 @@ namespace UnityEngine
             s_coroutines.RemoveAll(c => c.m_done);
         }
         static void Step(Coroutine c)
+        {
+            var saved = s_running;
+            s_running = c.m_owner.m_gameObject;
+            try { StepOn(c); }
+            finally { s_running = saved; }
+        }
+        static void StepOn(Coroutine c)
         {
             c.m_frame = Time.frameCount;
             c.m_wait = null;
@@ -854,6 +866,10 @@ namespace UnityEngine
             {
                 root = new GameObject(parts[0], s_blankTransform);
                 root.m_sceneContent = true;
+                // as in Unity, what a scene's script finds is that scene's and goes with its unload (a script kept across
+                // loads finds it in the active scene)
+                var running = s_running != null && !s_running.m_destroyed ? s_running.scene : default(Scene);
+                if (running.isLoaded && running != SceneManager.DontDestroyScene) root.m_scene = running;
             }
             if (parts.Length == 1) return root;
             return BlankPath(root.transform, parts[1], true).gameObject;
@@ -998,6 +1014,8 @@ namespace UnityEngine
                 default: return typeof(GameObject);
             }
         }
+        internal const int BlankImageSize = 256;
+        internal static Texture2D BlankImage(string name) { return new Texture2D(BlankImageSize, BlankImageSize) { name = name }; }
         internal static Object BlankAsset(Type type, string path)
         {
             if (type == typeof(Object)) type = GuessAssetType(path);
@@ -1021,6 +1039,9 @@ namespace UnityEngine
                 if (typeof(Transform).IsAssignableFrom(type)) return go.transform;
                 return type.IsAbstract ? null : AddComponent(go, type, true);
             }
+            // missing art is a blank placeholder: a blank image of a plain size, so sprites made of it have a size and a pivot
+            if (type == typeof(Texture2D) || type == typeof(Texture)) return BlankImage(name);
+            if (type == typeof(Sprite)) return Sprite.Create(BlankImage(name), new Rect(0, 0, BlankImageSize, BlankImageSize), new Vector2(0.5f, 0.5f));
             return BlankObject(type, null, name);
         }
     }

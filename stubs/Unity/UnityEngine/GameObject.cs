@@ -219,7 +219,7 @@ namespace UnityEngine
                 if (Engine.PathEndsWith(go.transform, path)) return go;
             }
             // what the game's scenes hold is not written here: an object the code looks up by name is made blank,
-            // a root of the active scene (the game's scripts use what GameObject.Find returns at once)
+            // a root of the scene whose script looks it up (the game's scripts use what GameObject.Find returns at once)
             return Engine.BlankRoot(path);
         }
         public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }

@@ -209,11 +209,17 @@ namespace UnityEngine
                     if (part.Trim() != "") ((GameObject)o).transform.Find(part.Trim()).gameObject.SetActive(false);
             // Values a prefab's components hold, set in the inspector (a list of the game's own classes, a reference to a
             // part), are named by a file the app ships beside it (the prefab's path with .fields.json):
-            // {"Namespace.Class": {"field": value, ...}}, a part given by its path from the prefab's root.
+            // {"Namespace.Class": {"field": value, ...}}, a part given by its path from the prefab's root; a key
+            // "Path:Namespace.Class" sets that component of the part at Path (a slider's range, a RectTransform's m_SizeDelta).
             string fields = o is GameObject ? AppFile(Path.ChangeExtension(name, ".fields.json")) : null;
             if (fields != null)
                 foreach (var c in System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(fields)).AsObject())
-                    if (Engine.TypeNamed(c.Key) is Type holder) SetFields(((GameObject)o).GetComponent(holder), c.Value.AsObject(), ((GameObject)o).transform);
+                {
+                    var pc = c.Key.Split(':');
+                    var holderRoot = ((GameObject)o).transform;
+                    var part = pc.Length > 1 ? Engine.BlankPath(holderRoot, pc[0], true) : holderRoot;
+                    if (Engine.TypeNamed(pc[pc.Length - 1]) is Type holder) SetFields(part.gameObject.GetComponent(holder), c.Value.AsObject(), holderRoot);
+                }
             m_assets[key] = o;
             return o;
         }

@@ -1,5 +1,6 @@
 // Stand-in for unity-webp (WebP image decoding into a Texture2D): not available here, so the game's scripts run on this plain version.
-// Nothing is drawn here, so no pixels are decoded: a valid WebP header gives a blank texture of the image's size.
+// Nothing is drawn here, so no pixels are decoded: a valid WebP header gives a blank texture of the image's size,
+// and a blank asset's empty bytes (missing art) a blank texture of the stand-in's plain size.
 using UnityEngine;
 
 namespace WebP
@@ -18,6 +19,12 @@ namespace WebP
         public static Texture2D CreateTexture2DFromWebP(byte[] lData, bool lMipmaps, bool lLinear, out Error lError)
         {
             int width, height;
+            // no bytes: a blank asset, the placeholder of missing art, is a blank image of the stand-in's plain size
+            if (lData != null && lData.Length == 0)
+            {
+                lError = Error.Success;
+                return Engine.BlankImage("");
+            }
             if (!GetSize(lData, out width, out height))
             {
                 lError = Error.InvalidHeader;

@@ -433,7 +433,7 @@ namespace Galvarex.Battle.UI
             CEnemyParam param = ( CEnemyParam )m_EnemyUnit.m_Param;
             TextMeshProUGUI tesxt = gameObject.transform.Find( target ).GetComponent<TextMeshProUGUI>();
             int time = ( i_Time < 0 ) ? param.m_SpecialSkill.GetCoolTime() : i_Time;
-            if( tesxt.text == time.ToString() )
+            if( int.Parse(tesxt.text) == time )
             {
                 target = "Enemy/ChargeCountr/obj";
                 Animator anim = gameObject.transform.Find( target ).GetComponent<Animator>();
