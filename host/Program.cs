@@ -230,7 +230,8 @@ public static class Program
         object result = null;
         try { result = method.Invoke(component, values); }
         catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
-        // a value the method returns (a getter: get_localPosition), as the inspector would show it
+        // a value the method returns (a getter: get_localPosition), as the inspector would show it (a sprite with its rect and pivot)
+        if (result is Sprite sprite) result = sprite + ", rect " + sprite.rect + ", pivot " + sprite.pivot;
         return component.GetType().Name + "." + method.Name + "(" + arg + ")" + (method.ReturnType == typeof(void) ? "" : " = " + result);
     }
 
