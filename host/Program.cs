@@ -52,7 +52,6 @@ public static class Program
         bool reached = false;
         SceneManager.sceneLoaded += (scene, mode) => {
             Console.WriteLine($"[{frame}] load {scene.name}");
-            Scenes.AddParts(scene);
             if (scene.name == until) reached = true;
         };
         SceneManager.sceneUnloaded += scene => {

@@ -176,18 +176,11 @@ public static class Scenes
     // canvas (SearchParentCanvas) and reads its components: the battle's skill choice finds CBattleUI on BattleUI so.
     static readonly string[] CanvaslessRoots = { "Battle" };
 
-    /// <summary>Puts a scene's parts under its root as it loads (before the root's Start), as the scene holds them in Unity.</summary>
-    public static void AddParts(UnityEngine.SceneManagement.Scene scene)
+    /// <summary>Registers the scenes' parts (Parts), which the stand-in puts under a scene's root as it loads, before the
+    /// root's component wakes, as the scene holds them in Unity.</summary>
+    public static void RegisterParts()
     {
-        foreach (string[] parts in Parts) {
-            if (parts[0] != scene.name || scene.GetRootGameObjects().Length == 0) continue;
-            Transform root = scene.GetRootGameObjects()[0].transform;
-            foreach (string part in parts[1..]) {
-                string[] p = part.Split(':');
-                Type type = Engine.TypeNamed(p[1]);
-                if (type != null) root.Find(p[0]).GetComponent(type);
-            }
-        }
+        foreach (string[] parts in Parts) Engine.RegisterSceneParts(parts[0], parts[1..]);
     }
 
     /// <summary>Registers every scene; returns the scenes whose class is not in the build.</summary>
@@ -206,6 +199,7 @@ public static class Scenes
         foreach (string[] links in Links)
             foreach (string link in links[1..]) Engine.RegisterSceneLink(links[0], link.Split(':')[0], link.Split(':')[1]);
         foreach (string[] prefab in Prefabs) Engine.RegisterPrefabContent(prefab[0], prefab[1..]);
+        RegisterParts();
         return missing;
     }
 }

@@ -154,6 +154,7 @@ namespace Galvarex.Tests.Battle
 			BattleFixture.Log.Clear();
 			// The game's resident managers first, as at boot (fade, scenes, sound).
 			Engine.RegisterScene("GameManager", typeof(CGameManager));
+			Scenes.RegisterParts();   // the objects the scenes hold under their roots (host/Scenes.cs Parts), as host registers them
 			UnityEngine.SceneManagement.SceneManager.LoadScene("GameManager");
 			Engine.Frame();
 			// The player's save folder, as the login leaves it (the continue point is saved there).
@@ -167,6 +168,10 @@ namespace Galvarex.Tests.Battle
 			System.IO.Directory.CreateDirectory(bundles);
 			System.IO.File.WriteAllBytes(System.IO.Path.Combine(bundles, "ene_slime_a_001.arc"), new byte[0]);
 			System.IO.File.WriteAllBytes(System.IO.Path.Combine(bundles, "common_effects.arc"), new byte[0]);
+			// The enemy UI prefab's values (its counter's text), beside it as the app ships them.
+			System.IO.Directory.CreateDirectory(Application.streamingAssetsPath);
+			System.IO.File.Copy(System.IO.Path.Combine(System.AppContext.BaseDirectory, "app", "StreamingAssets", "EnemyUI.fields.json"),
+				System.IO.Path.Combine(Application.streamingAssetsPath, "EnemyUI.fields.json"), true);
 			// The resident downloader answers which bundle holds an asset (none are downloaded).
 			var downloader = new GameObject("AssetDownloader");
 			Object.DontDestroyOnLoad(downloader);

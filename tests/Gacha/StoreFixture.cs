@@ -50,6 +50,7 @@ namespace Galvarex.Tests.Gacha
 			WebRequest.mExpiredTime = DateTime.MaxValue;
 			// The game's resident managers, as at boot: the request queue, dialogs, fades, the tap guard.
 			Engine.RegisterScene( "GameManager", typeof( Galvarex.Game.CGameManager ) );
+			Scenes.RegisterParts();   // the objects the scenes hold under their roots (host/Scenes.cs Parts), as host registers them
 			UnityEngine.SceneManagement.SceneManager.LoadScene( "GameManager" );
 			Engine.Frame();
 		}

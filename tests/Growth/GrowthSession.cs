@@ -69,6 +69,7 @@ namespace Galvarex.Tests.Growth
 			CAssetBundleMgr.CloseAll(true, true);
 			Engine.RegisterScene("GameManager", typeof(CGameManager));
 			Engine.RegisterScene("BootLoad", null);   // the residents only: no start, whatever an earlier test registered
+			Scenes.RegisterParts();   // the objects the scenes hold under their roots (host/Scenes.cs Parts), as host registers them
 			UnityEngine.SceneManagement.SceneManager.LoadScene("GameManager");
 			Engine.Frame();
 			Engine.Frame();

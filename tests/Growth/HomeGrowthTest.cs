@@ -80,11 +80,8 @@ namespace Galvarex.Tests.Growth
 			run.Click(row + "Area_Count/Btn_Add");
 			Assert.Equal("2", run.Text(row + "Area_Count/Use_Count/Num_Use"));
 			Assert.Equal("<color=#FDE247>4</color>/5", TextUnder(stats, "Lv", "Num_Total_After"));
-			// the Adv scene's windows, there as it loads, as host/ puts them (its menu ends the script's scene)
-			UnityEngine.Events.UnityAction<UnityEngine.SceneManagement.Scene, UnityEngine.SceneManagement.LoadSceneMode> addParts = (scene, mode) => Scenes.AddParts(scene);
-			UnityEngine.SceneManagement.SceneManager.sceneLoaded += addParts;
-			try { EnhanceAndClose(run, a, pid); }
-			finally { UnityEngine.SceneManagement.SceneManager.sceneLoaded -= addParts; }
+			// the Adv scene's windows, there as it loads (GrowthSession registers the scenes' parts; its menu ends the script's scene)
+			EnhanceAndClose(run, a, pid);
 		}
 
 		static void EnhanceAndClose(GameRun run, Account a, string pid)

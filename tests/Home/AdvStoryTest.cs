@@ -49,6 +49,7 @@ namespace Galvarex.Tests.Home
 			Engine.RegisterScene("Adv", typeof(CAdv));
 			// the game's resident manager first, as at boot (sound, fade, scenes, frame rate, input)
 			Engine.RegisterScene("GameManager", typeof(CGameManager));
+			Scenes.RegisterParts();   // the objects the scenes hold under their roots (host/Scenes.cs Parts), as host registers them
 			SceneManager.LoadScene("GameManager");
 			Engine.Frame();
 
@@ -71,11 +72,6 @@ namespace Galvarex.Tests.Home
 			CGameWork.m_AdvScriptFileName	= "test.bin";
 			CGameWork.m_AdvNextMode			= CGameWork.EAdvNextMode.Remove;
 
-			// What the Adv scene holds besides CAdv: its message, screen message, choice, log,
-			// menu, bust and monologue parts, there before the scene starts (asked for as scene
-			// content, so the stand-in makes them blank with their fields filled).
-			UnityEngine.Events.UnityAction<Scene, LoadSceneMode> addParts = (scene, mode) => Scenes.AddParts(scene);
-			SceneManager.sceneLoaded += addParts;
 			bool ended = false;
 			CAdv.SceneSetting(0, true, () => ended = true);
 
@@ -99,7 +95,6 @@ namespace Galvarex.Tests.Home
 				}
 			}
 
-			SceneManager.sceneLoaded -= addParts;
 			Assert.True(chose);
 			Assert.Equal(new[] { "The gate opens.", "Which way?", "We went right." }, shown);
 			Assert.True(ended);

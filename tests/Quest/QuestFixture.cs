@@ -55,6 +55,7 @@ namespace Galvarex.Tests.Quest
 			// blank, whatever an earlier test registered for them.
 			Engine.RegisterScene("GameManager", typeof(CGameManager));
 			Engine.RegisterScene("BootLoad", null);
+			Scenes.RegisterParts();   // the objects the scenes hold under their roots (host/Scenes.cs Parts), as host registers them
 			UnityEngine.SceneManagement.SceneManager.LoadScene("GameManager");
 			Engine.Frame();
 			Engine.Frame();

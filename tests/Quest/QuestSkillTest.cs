@@ -27,35 +27,26 @@ namespace Galvarex.Tests.Quest
 			foreach (var c in f.Account.Characters.Values.Where(c => (string)c["character_id"] == "chr_kai"))
 				c["as"] = new JsonArray(new JsonObject { ["skill_group_id"] = "as_gc03b", ["lv"] = 1, ["enh"] = new JsonArray(0),
 					["skill_candidate"] = new JsonArray("as_gc03b_lv01"), ["released"] = true });
-			UnityEngine.Events.UnityAction<Scene, LoadSceneMode> addParts = (scene, mode) => Scenes.AddParts(scene);
-			SceneManager.sceneLoaded += addParts;
-			try
-			{
-				var battle = f.StartBattle(BattleQuest, "qb_01_01_01");
-				RunUntil(() => battle.m_PvESequence.m_State is PlayerCommandState);
-				var unit = CUnitManager.m_Instance.GetTmpFrontUnit().First(u => u != null && (u.m_Param as CAllyParam).m_ActiveSkill.Count > 0);
-				var skill = (unit.m_Param as CAllyParam).m_ActiveSkill[0];
+			var battle = f.StartBattle(BattleQuest, "qb_01_01_01");
+			RunUntil(() => battle.m_PvESequence.m_State is PlayerCommandState);
+			var unit = CUnitManager.m_Instance.GetTmpFrontUnit().First(u => u != null && (u.m_Param as CAllyParam).m_ActiveSkill.Count > 0);
+			var skill = (unit.m_Param as CAllyParam).m_ActiveSkill[0];
 
-				Assert.True(HostInput.Click(unit.m_RotationPanel.transform.Find("Button").gameObject));
-				RunUntil(() => CBattleUI.m_Instance.m_SkillChoiceWindow != null);
-				for (int i = 0; i < 5; i++) Engine.Frame();
-				Assert.True(HostInput.Click(CBattleUI.m_Instance.m_SkillChoiceWindow.transform.Find("CharaSkill/Window/Skill_01/On/SkillIcon/Icon_Ac_200x200").gameObject));
-				RunUntil(() => unit.m_ReserveCmds.OfType<CActiveSkill>().Any());
-				Assert.True(unit.m_ReserveCmds.OfType<CActiveSkill>().Any(), f.Log.FirstOrDefault());
+			Assert.True(HostInput.Click(unit.m_RotationPanel.transform.Find("Button").gameObject));
+			RunUntil(() => CBattleUI.m_Instance.m_SkillChoiceWindow != null);
+			for (int i = 0; i < 5; i++) Engine.Frame();
+			Assert.True(HostInput.Click(CBattleUI.m_Instance.m_SkillChoiceWindow.transform.Find("CharaSkill/Window/Skill_01/On/SkillIcon/Icon_Ac_200x200").gameObject));
+			RunUntil(() => unit.m_ReserveCmds.OfType<CActiveSkill>().Any());
+			Assert.True(unit.m_ReserveCmds.OfType<CActiveSkill>().Any(), f.Log.FirstOrDefault());
 
-				var enemies = CUnitManager.m_Instance.m_FrontEnemyUnits.Where(e => e != null).ToList();
-				Assert.True(HostInput.Click(CBattleUI.m_Instance.m_BtlUiAllAttackButton.gameObject));
-				RunUntil(() => !(battle.m_PvESequence.m_State is PlayerCommandState));
-				RunUntil(() => battle.m_PvESequence.m_State is PlayerCommandState || battle.m_PvESequence.m_State is BattleEndState);
-				Assert.Equal(2, enemies.Count);
-				Assert.All(enemies, e => Assert.True(e.m_Param.m_Hp < 200, f.Log.FirstOrDefault()));
-				Assert.Equal(3, skill.GetCoolTime());
-				Assert.DoesNotContain(f.Log, l => l.Contains("RotationPanelGroup._OnClick") || l.Contains("CBtlUiSkillChoice") || l.Contains("CBtlUiTargetSelect") || l.Contains("CSkillCommand"));
-			}
-			finally
-			{
-				SceneManager.sceneLoaded -= addParts;
-			}
+			var enemies = CUnitManager.m_Instance.m_FrontEnemyUnits.Where(e => e != null).ToList();
+			Assert.True(HostInput.Click(CBattleUI.m_Instance.m_BtlUiAllAttackButton.gameObject));
+			RunUntil(() => !(battle.m_PvESequence.m_State is PlayerCommandState));
+			RunUntil(() => battle.m_PvESequence.m_State is PlayerCommandState || battle.m_PvESequence.m_State is BattleEndState);
+			Assert.Equal(2, enemies.Count);
+			Assert.All(enemies, e => Assert.True(e.m_Param.m_Hp < 200, f.Log.FirstOrDefault()));
+			Assert.Equal(3, skill.GetCoolTime());
+			Assert.DoesNotContain(f.Log, l => l.Contains("RotationPanelGroup._OnClick") || l.Contains("CBtlUiSkillChoice") || l.Contains("CBtlUiTargetSelect") || l.Contains("CSkillCommand"));
 		}
 	}
 }

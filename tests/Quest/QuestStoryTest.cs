@@ -44,49 +44,39 @@ namespace Galvarex.Tests.Quest
 		{
 			using var f = new QuestFixture();
 			Assert.Equal(StoryPack(), File.ReadAllBytes(Path.Combine(Application.streamingAssetsPath, "adv_main01.bytes")));
-			// What the Adv scene holds besides CAdv (its windows), there before the scene starts, as the story test adds them.
-			UnityEngine.Events.UnityAction<Scene, LoadSceneMode> addParts = (scene, mode) => Scenes.AddParts(scene);
-			SceneManager.sceneLoaded += addParts;
-			try
-			{
-				// The quest detail's decision for a quest with no battle, then Home's battle start mode.
-				Scenes.Register();
-				Pick(StoryQuest, "qb_01_01_02");
-				Galvarex.Home.CHome.GoBattleContinueData(false);
-				Galvarex.Home.CHome.GoBattleSceneSetting(false);
+			// The quest detail's decision for a quest with no battle, then Home's battle start mode.
+			Scenes.Register();
+			Pick(StoryQuest, "qb_01_01_02");
+			Galvarex.Home.CHome.GoBattleContinueData(false);
+			Galvarex.Home.CHome.GoBattleSceneSetting(false);
 
-				var shown = new List<string>();
-				bool chose = false;
-				for (int frame = 0; frame < 6000 && f.Account.Quest(StoryQuest).Cleared == 0; frame++)
+			var shown = new List<string>();
+			bool chose = false;
+			for (int frame = 0; frame < 6000 && f.Account.Quest(StoryQuest).Cleared == 0; frame++)
+			{
+				Engine.Frame();
+				System.Threading.Thread.Sleep(1);
+				GameObject text = f.Active(MesPath + "Text_Message_Mask/Text_Message");
+				if (text != null && CAdvMes.IsNextJudge())
 				{
-					Engine.Frame();
-					System.Threading.Thread.Sleep(1);
-					GameObject text = f.Active(MesPath + "Text_Message_Mask/Text_Message");
-					if (text != null && CAdvMes.IsNextJudge())
-					{
-						string line = UnityEngine.EventSystems.HostInput.TextOf(text).Replace("\n", "");
-						if (shown.Count == 0 || shown[shown.Count - 1] != line) shown.Add(line);
-						UnityEngine.EventSystems.HostInput.Click(f.Active(MesPath + "MojiSendBtn"));
-					}
-					GameObject answer = f.Active("Window_Select/Content_Select_Answer_List/Content_Select_Answer1");
-					if (!chose && answer != null)
-					{
-						chose = UnityEngine.EventSystems.HostInput.Click(answer);
-					}
+					string line = UnityEngine.EventSystems.HostInput.TextOf(text).Replace("\n", "");
+					if (shown.Count == 0 || shown[shown.Count - 1] != line) shown.Add(line);
+					UnityEngine.EventSystems.HostInput.Click(f.Active(MesPath + "MojiSendBtn"));
 				}
+				GameObject answer = f.Active("Window_Select/Content_Select_Answer_List/Content_Select_Answer1");
+				if (!chose && answer != null)
+				{
+					chose = UnityEngine.EventSystems.HostInput.Click(answer);
+				}
+			}
 
-				Assert.True(chose, "shown: " + string.Join(" | ", shown) + "\n" + string.Join("\n", f.Log));
-				Assert.Equal(new[] { "A voice calls from beyond the gate.", "Do we answer it?", "We answer, and the gate opens." }, shown);
-				Assert.Equal(1, f.Account.Quest(StoryQuest).Cleared);
-				Assert.Equal(20, f.Account.RankExp);
-				// The story library then lists the story the quest played (its book row, released by the story seen).
-				Assert.True(f.Request(Galvarex.Network.CNetworkRequest.ReqApiBookStory()));
-				Assert.Contains(Galvarex.Home.CStoryLibrary.mRegisteredStories, b => b.id == "story_01_01_02");
-			}
-			finally
-			{
-				SceneManager.sceneLoaded -= addParts;
-			}
+			Assert.True(chose, "shown: " + string.Join(" | ", shown) + "\n" + string.Join("\n", f.Log));
+			Assert.Equal(new[] { "A voice calls from beyond the gate.", "Do we answer it?", "We answer, and the gate opens." }, shown);
+			Assert.Equal(1, f.Account.Quest(StoryQuest).Cleared);
+			Assert.Equal(20, f.Account.RankExp);
+			// The story library then lists the story the quest played (its book row, released by the story seen).
+			Assert.True(f.Request(Galvarex.Network.CNetworkRequest.ReqApiBookStory()));
+			Assert.Contains(Galvarex.Home.CStoryLibrary.mRegisteredStories, b => b.id == "story_01_01_02");
 		}
 	}
 }

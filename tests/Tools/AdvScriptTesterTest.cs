@@ -68,8 +68,6 @@ namespace Galvarex.Tests.Tools
 		{
 			Assert.Equal(TesterPack(), File.ReadAllBytes(Path.Combine(Application.streamingAssetsPath, "adv_debug.bytes")));
 			Scenes.Register();
-			UnityEngine.Events.UnityAction<Scene, LoadSceneMode> addParts = (scene, mode) => Scenes.AddParts(scene);
-			SceneManager.sceneLoaded += addParts;
 			// The quest detail's decision for the story quest, then Home's battle start mode.
 			QuestFixture.Pick("qq_01_01_04", "qb_01_01_04");
 			CHome.GoBattleContinueData(false);
@@ -81,7 +79,6 @@ namespace Galvarex.Tests.Tools
 			QuestFixture.RunUntil(() => AdvStoryTest.InAdv(MesPath + "Text_Message_Mask/Text_Message") != null);
 			var shown = new List<string>();
 			PlayUntilShown(shown, "With the tester.");
-			SceneManager.sceneLoaded -= addParts;
 			Engine.Logged -= onLog;
 			Assert.True(shown.Count == 2, string.Join("\n", errors));
 			Assert.Equal(new[] { "Before the tester.", "With the tester." }, shown);

@@ -39,6 +39,7 @@ namespace Galvarex.Tests.Tools
 			Engine.Reset();
 			Sheets(("BGM", "BGM_000060", 90000), ("dal_kagya_001_01", "dal_kagya_001_01_sys01_001", 1500));
 			Engine.RegisterScene("GameManager", typeof(CGameManager));
+			Scenes.RegisterParts();   // the objects the scenes hold under their roots (host/Scenes.cs Parts), as host registers them
 			SceneManager.LoadScene("GameManager");
 			Engine.Frame();
 			CResident.LoadSound();

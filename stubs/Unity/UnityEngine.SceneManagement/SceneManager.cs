@@ -213,6 +213,7 @@ namespace UnityEngine.SceneManagement
                 var r = roots.Find(g => g.name == parts[0]);
                 if (r != null) (parts.Length == 1 ? r.transform : Engine.BlankPath(r.transform, parts[1], true)).gameObject.m_heldEmpty = true;
             }
+            Engine.AddSceneParts(name, root.transform);
             s_active = saved;
             Time.LevelLoaded();
             if (Engine.TryGetSceneComponent(name, out var type)) Engine.AddComponent(root, type, true);

@@ -40,6 +40,19 @@ namespace UnityEngine
         static readonly Dictionary<string, string[]> s_emptyParts = new Dictionary<string, string[]>();
         public static void RegisterEmptyParts(string sceneName, params string[] paths) { s_emptyParts[sceneName] = paths; }
         internal static string[] EmptyParts(string sceneName) { return s_emptyParts.TryGetValue(sceneName, out var r) ? r : Array.Empty<string>(); }
+        // Objects with components of their own that a scene holds under its root ("Path:Class"): made as the scene loads,
+        // before its root's component, as the scene's content is there when its scripts wake.
+        static readonly Dictionary<string, string[]> s_sceneParts = new Dictionary<string, string[]>();
+        public static void RegisterSceneParts(string sceneName, params string[] parts) { s_sceneParts[sceneName] = parts; }
+        internal static void AddSceneParts(string sceneName, Transform root)
+        {
+            if (!s_sceneParts.TryGetValue(sceneName, out var parts)) return;
+            foreach (var part in parts)
+            {
+                var pc = part.Split(':');
+                if (TypeNamed(pc[1]) is Type type) BlankPath(root, pc[0], true).gameObject.GetComponent(type);
+            }
+        }
         // Scenes whose root object is no Canvas (its canvases are its children), where code climbs to the outermost canvas.
         static readonly HashSet<string> s_canvaslessRoots = new HashSet<string>();
         public static void RegisterCanvaslessRoot(string sceneName) { s_canvaslessRoots.Add(sceneName); }
