@@ -26,12 +26,6 @@ namespace GameServer
             return row ?? new JsonObject();
         }
 
-        static int IntOf(JsonObject row, string key)
-        {
-            int v;
-            return row != null && row[key] != null && int.TryParse(row[key].ToString(), out v) ? v : 0;
-        }
-
         /// <summary>An environment_parameter (DConstDef) value as a number; 0 if the table has none.</summary>
         long Const(string id)
         {
@@ -40,7 +34,7 @@ namespace GameServer
             return row != null && long.TryParse(row["value"]?.ToString(), out v) ? v : 0;
         }
 
-        public int ApMax(Account a) { return IntOf(RankRow(a.Rank), "ap"); }
+        public int ApMax(Account a) { return Int(RankRow(a.Rank), "ap"); }
 
         /// <summary>AP now: the AP at the last use, plus what came back since.</summary>
         public int ApNow(Account a)
@@ -89,8 +83,8 @@ namespace GameServer
                 ["ap_max"] = apMax,
                 ["ap_use_datetime"] = a.ApUseTime.ToString("yyyy-MM-dd HH:mm:ss"),
                 ["ap_recover_time"] = full.ToString("yyyy-MM-dd HH:mm:ss"),
-                ["party_cost"] = IntOf(rank, "cost"),
-                ["friend_max"] = IntOf(rank, "frnd_reg_num"),
+                ["party_cost"] = Int(rank, "cost"),
+                ["friend_max"] = Int(rank, "frnd_reg_num"),
                 ["login_continuous_days"] = a.LoginContinuousDays,
                 ["login_total_days"] = a.LoginTotalDays,
                 ["next_login_bonus_days"] = a.LoginTotalDays + 1,
@@ -125,12 +119,8 @@ namespace GameServer
             a.Coins = Const("signup_coins");
             a.LastLogin = Now();
             // The parties the game keeps (CGameWork.m_PartyData: 10, each of 7 slots), all empty.
-            for (int p = 0; p < 10; p++) {
-                var formation = new JsonArray();
-                for (int slot = 0; slot < 7; slot++)
-                    formation.Add(new JsonObject { ["owner_id"] = "", ["chr_poss_id"] = "", ["frg_poss_id"] = "", ["support_type"] = "" });
-                a.Parties[p.ToString()] = new JsonObject { ["name"] = "", ["hero_fragm"] = "", ["formation"] = formation };
-            }
+            for (int p = 0; p < 10; p++)
+                a.Parties[p.ToString()] = new JsonObject { ["name"] = "", ["hero_fragm"] = "", ["formation"] = EmptyFormation(a) };
             return new JsonObject { ["player_id"] = a.PlayerId, ["player_short_id"] = a.ShortId };
         }
 
@@ -198,9 +188,13 @@ namespace GameServer
             catch (ArgumentOutOfRangeException) { throw new ApiError("GHR.BIRTHDATE.INVALID"); }
             DateTime today = Now().Date;
             if (birth > today) throw new ApiError("GHR.BIRTHDATE.INVALID");
-            int age = today.Year - birth.Year - (today < birth.AddYears(today.Year - birth.Year) ? 1 : 0);
             r.Account.PaymentBirthday = birth.ToString("yyyy-MM-dd");
-            return new JsonObject { ["age"] = age };
+            return new JsonObject { ["age"] = AgeOn(birth, today) };
+        }
+
+        static int AgeOn(DateTime birth, DateTime day)
+        {
+            return day.Year - birth.Year - (day < birth.AddYears(day.Year - birth.Year) ? 1 : 0);
         }
 
         [Api("/api/option/get")]
