@@ -1,6 +1,7 @@
 // Stand-in for the game's server (see StandInServer.cs): tutorial progress. The progress ids are the rows of the
-// tutorial_progress table; register marks one done, skip ("version": "all") marks every row done and gives the
-// characters the tutorial's battles lend (see TutorialSkip), list answers the ids done. Also the guest of the start
+// tutorial_progress table; register marks one done, skip ("version": "all") marks every row done, list answers the
+// ids done. The tutorial's characters (see TutorialGift) come with the skip, or with "tutorial_dl_start", the step the
+// game registers once the tutorial's last story has played (its download and Home follow). Also the guest of the start
 // (/api/quest/fixed, quest_fixed_guest rows): the character a fixed party id names, built from its row.
 using System.Text.Json.Nodes;
 
@@ -23,28 +24,34 @@ namespace GameServer
             string id = r.Str("tutorial_id");
             if (Master.Row("tutorial_progress.json", "id", id) == null) throw new ApiError("GHR.TUTORIAL.NOT_FOUND");
             r.Account.Tutorials.Add(id);
+            if (id == "tutorial_dl_start") TutorialGift(r.Account);
             return new JsonObject { ["tutorial_list"] = TutorialIds(r.Account) };
         }
 
-        /// <summary>The skip the Title offers before the tutorial: every step done, and the characters the tutorial
-        /// would have given. Rule of the stand-in (the real server's lives only there): the tutorial gives the
-        /// characters its battles lend (tutorial_battle rows -> quest_battle adm_cre_party_id -> quest_fixed_party
-        /// frames -> quest_fixed_guest chara_id), each once, newly held; the first party then holds them (Party.cs).</summary>
+        /// <summary>The skip the Title offers before the tutorial: every step done, and the tutorial's characters.</summary>
         [Api("/api/tutorial/skip")]
         object TutorialSkip(Request r)
         {
             if (r.Str("version") != "all") throw new ApiError("GHR.PARAMETER.INVALID");
             foreach (JsonNode row in Master.Rows("tutorial_progress.json"))
                 if (row?["id"] != null) r.Account.Tutorials.Add(row["id"].ToString());
-            foreach (JsonNode t in Master.Rows("tutorial_battle.json")) {
-                JsonObject battle = Master.Row("quest_battle.json", "id", t?["tutorial_battle"]?.ToString() ?? "");
-                JsonObject party = battle == null ? null : Master.Row("quest_fixed_party.json", "id", battle["adm_cre_party_id"]?.ToString() ?? "");
-                foreach (JsonNode f in party?["frame_slct_table"] as JsonArray ?? new JsonArray()) {
-                    string chara = Master.Row("quest_fixed_guest.json", "id", f?["qst_fix_chara"]?.ToString() ?? "")?["chara_id"]?.ToString();
-                    if (chara != null && GachaFindCharacter(r.Account, chara) == null) GachaNewCharacter(r.Account, chara);
-                }
-            }
+            TutorialGift(r.Account);
             return new JsonObject { ["tutorial_list"] = TutorialIds(r.Account) };
+        }
+
+        /// <summary>Rule of the stand-in (the real server's lives only there): the tutorial gives the characters its
+        /// last battle lends, the party the story goes on with (the last tutorial_battle row -> quest_battle
+        /// adm_cre_party_id -> quest_fixed_party frames -> quest_fixed_guest chara_id), each once, newly held; the
+        /// first party then holds them (Party.cs). The first battle's prologue party is lent only.</summary>
+        void TutorialGift(Account a)
+        {
+            JsonArray rows = Master.Rows("tutorial_battle.json");
+            JsonObject battle = rows.Count == 0 ? null : Master.Row("quest_battle.json", "id", rows[rows.Count - 1]?["tutorial_battle"]?.ToString() ?? "");
+            JsonObject party = battle == null ? null : Master.Row("quest_fixed_party.json", "id", battle["adm_cre_party_id"]?.ToString() ?? "");
+            foreach (JsonNode f in party?["frame_slct_table"] as JsonArray ?? new JsonArray()) {
+                string chara = Master.Row("quest_fixed_guest.json", "id", f?["qst_fix_chara"]?.ToString() ?? "")?["chara_id"]?.ToString();
+                if (chara != null && GachaFindCharacter(a, chara) == null) GachaNewCharacter(a, chara);
+            }
         }
 
         static JsonArray TutorialIds(Account a)
@@ -54,21 +61,16 @@ namespace GameServer
             return list;
         }
 
-        /// <summary>A guest character (quest_fixed_guest row) in the form CCharacters.CParameter reads.</summary>
-        public static JsonObject GuestCharacter(JsonObject row)
+        /// <summary>A guest character (quest_fixed_guest row) in the form CCharacters.CParameter reads: the record a newly
+        /// held character of its chara_id has (skills and stats from master data, at level 1; the rows' chara_lv are 1),
+        /// held by no player, under the row's id, with the row's enhancements.</summary>
+        JsonObject GuestCharacter(JsonObject row)
         {
-            return new JsonObject {
-                ["player_id"] = "",
-                ["possession_id"] = row["id"]?.ToString(),
-                ["character_id"] = row["chara_id"]?.ToString(),
-                ["lv"] = IntOf(row, "chara_lv"),
-                ["lv_max"] = IntOf(row, "chara_lv"),
-                ["enhanced_hp"] = IntOf(row, "ex_hp"),
-                ["enhanced_phy_atk"] = IntOf(row, "ex_phy_atk"),
-                ["enhanced_phy_def"] = IntOf(row, "ex_phy_def"),
-                ["enhanced_spe_atk"] = IntOf(row, "ex_spe_atk"),
-                ["enhanced_spe_def"] = IntOf(row, "ex_spe_def"),
-            };
+            JsonObject c = GachaNewCharacter(new Account(), row["chara_id"]?.ToString());
+            c["player_id"] = "";
+            c["possession_id"] = row["id"]?.ToString();
+            foreach (string stat in Growth.Stats) c["enhanced_" + stat] = IntOf(row, "ex_" + stat);
+            return c;
         }
 
         /// <summary>The characters of fixed party ids (quest_fixed_guest rows); an unknown id is refused.</summary>
