@@ -11,6 +11,10 @@
 // - Drops: every enemy carries, from each of its drop tables (item_reward_group), each reward at its "min" count.
 // - Exp: a clear gives the battle's clr_rwd_hero_exp to the hero rank; the rank is the highest hero_rank row whose
 //   req_exp the total reaches. Coins: the battle's clr_rwd_ep (the result screen's OP).
+// - Intimacy: each character of the player who fought (those the end's character_infos name; where they name none, as
+//   a battle resumed from the game's continue point sends no possession ids, and for a clear or skip: the own slots of
+//   the party in use) gains the battle's clr_rwd_int_exp (Growth.AddIntimacy); no bonus. The battle's
+//   clr_rwd_hero_flag_exp would go to hero fragments, which the stand-in's accounts hold none of.
 // - Stories: a clear marks its battle's story scenes (btl_start_adv, btl_end_adv) seen, for the library (Book.cs).
 // - Continues: an item continue takes continue_ticket of continue_item_id; a stone continue takes continue_stone stones,
 //   free ones first (extra, then game), then paid ones (granted only by a test's own call), as the continue screen counts
@@ -82,15 +86,6 @@ namespace GameServer
                 if (met) points += Int(c, "point");
             }
             return points >= Int(row, "total_point");
-        }
-
-        static string Str(JsonNode n, string key) { var v = n?[key]; return v == null ? "" : v.ToString(); }
-        static int Int(JsonNode n, string key) { int i; return int.TryParse(Str(n, key), out i) ? i : 0; }
-        static List<string> Strs(JsonNode n, string key)
-        {
-            var list = new List<string>();
-            if (n?[key] is JsonArray arr) foreach (var v in arr) if (v != null && v.ToString() != "") list.Add(v.ToString());
-            return list;
         }
 
         bool QuestOpen(Account a, JsonObject quest) { return ConditionMet(a, Str(quest, "rel_cond_id")); }
@@ -325,7 +320,10 @@ namespace GameServer
         {
             QuestRun run = RunOf(r);
             r.Account.Run = null;
-            JsonObject answer = Clear(r.Account, run.QuestId, run.BattleId, run.Waves);
+            var fought = new List<string>();
+            foreach (JsonNode c in r.List("character_infos"))
+                if (r.Account.Characters.ContainsKey(Str(c, "possession_id"))) fought.Add(Str(c, "possession_id"));
+            JsonObject answer = Clear(r.Account, run.QuestId, run.BattleId, run.Waves, fought.Count > 0 ? fought : null);
             if (run.Support.Count > 0) answer["support"] = new JsonObject { ["kind"] = Str(run.Support, "kind"), ["support_type"] = Str(run.Support, "support_type") };
             return answer;
         }
@@ -348,7 +346,7 @@ namespace GameServer
         }
 
         /// <summary>One clear: drops into the items, exp into the rank, coins; the answer the result screen reads.</summary>
-        JsonObject Clear(Account a, string questId, string battleId, JsonArray waves)
+        JsonObject Clear(Account a, string questId, string battleId, JsonArray waves, List<string> fought = null)
         {
             JsonObject battle = Master.Row("quest_battle.json", "id", battleId);
             QuestRecord rec = a.Quest(questId);
@@ -384,6 +382,22 @@ namespace GameServer
                 if (rank > a.Rank && a.RankExp >= Int(row, "req_exp")) a.Rank = rank;
             }
             if (a.Rank > rankBefore) { a.Ap = Math.Max(ApNow(a), ApMax(a)); a.ApUseTime = Now(); }   // a rank up fills AP to the new max
+            if (fought == null) {
+                fought = new List<string>();
+                foreach (JsonNode f in a.Parties[a.PartyNo.ToString()]?["formation"] as JsonArray ?? new JsonArray())
+                    if (Str(f, "owner_id") == a.PlayerId) fought.Add(Str(f, "chr_poss_id"));
+            }
+            var characters = new JsonArray();   // the result's character page (Characters.Parameter): before, after, bonus
+            foreach (string id in fought) {
+                JsonObject ch;
+                if (!a.Characters.TryGetValue(id, out ch)) continue;
+                Growth.AddIntimacy(Master, ch, 0);   // its level as the rule counts its exp (a new record holds 0)
+                foreach (string stat in Growth.Stats)   // a full record holds its enhanced stats (CCharacters.CParameter.Get)
+                    if (ch["enhanced_" + stat] == null) ch["enhanced_" + stat] = 0;
+                var before = ch.DeepClone();
+                Growth.AddIntimacy(Master, ch, Int(battle, "clr_rwd_int_exp"));
+                characters.Add(new JsonObject { ["before"] = before, ["after"] = ch.DeepClone(), ["bonus_exp"] = 0 });
+            }
             return new JsonObject {
                 ["rank"] = new JsonObject { ["before"] = rankBefore, ["after"] = a.Rank },
                 ["rank_exp"] = new JsonObject { ["before"] = expBefore, ["after"] = a.RankExp },
@@ -392,7 +406,7 @@ namespace GameServer
                 ["first_clear_reward"] = firstReward,
                 ["common_clear_reward"] = new JsonArray(),
                 ["battle_first_clear"] = first,
-                ["characters"] = new JsonArray(),
+                ["characters"] = characters,
             };
         }
 
@@ -428,7 +442,7 @@ namespace GameServer
         {
             QuestRun run = RunOf(r);
             Account a = r.Account;
-            int need = (int)(Const("continue_stone") > 0 ? Const("continue_stone") : 10);
+            int need = (int)Const("continue_stone");
             if (a.GameStones + a.ExtraStones + a.PaidStones < need) throw new ApiError("GHR.STONE.SHORTAGE");
             int fromExtra = Math.Min(a.ExtraStones, need);
             int fromGame = Math.Min(a.GameStones, need - fromExtra);
