@@ -3,7 +3,6 @@ using System.Linq;
 using Galvarex.Tests.Start;
 using GameServer;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 namespace Galvarex.Tests.Tutorial
@@ -33,38 +32,32 @@ namespace Galvarex.Tests.Tutorial
 		{
 			var server = new StandInServer();
 			string root = GameRun.NewRoot();
-			UnityEngine.Events.UnityAction<Scene, LoadSceneMode> addParts = (scene, mode) => Scenes.AddParts(scene);
-			SceneManager.sceneLoaded += addParts;
-			try
+			using (var run = new GameRun(root, server))
 			{
-				using (var run = new GameRun(root, server))
-				{
-					Assert.Equal(TutorialPack.Pack(), File.ReadAllBytes(Path.Combine(Application.streamingAssetsPath, "tutorial.bytes")));
-					run.Click(GameRun.StartButton);
-					run.Click(GameRun.Terms + "Btn_Agreement/button_agreement");
-					run.Click(GameRun.Terms + "Btn/button_ok");
-					run.Type(GameRun.NameWindow + "Object/Window_HeroName/Input_Field", "Rena");
-					run.Click(GameRun.NameWindow + "Object/Window_HeroName/button_OK");
-					run.Click(GameRun.NameWindow + "Window_NameInput_Complete/window/Btn/button_ok");
-					run.Click("GameManager/Dialog/Dialog/window/Btn/button_cancel");   // はじめる
+				Assert.Equal(TutorialPack.Pack(), File.ReadAllBytes(Path.Combine(Application.streamingAssetsPath, "tutorial.bytes")));
+				run.Click(GameRun.StartButton);
+				run.Click(GameRun.Terms + "Btn_Agreement/button_agreement");
+				run.Click(GameRun.Terms + "Btn/button_ok");
+				run.Type(GameRun.NameWindow + "Object/Window_HeroName/Input_Field", "Rena");
+				run.Click(GameRun.NameWindow + "Object/Window_HeroName/button_OK");
+				run.Click(GameRun.NameWindow + "Window_NameInput_Complete/window/Btn/button_ok");
+				run.Click("GameManager/Dialog/Dialog/window/Btn/button_cancel");   // はじめる
 
-					Assert.Equal(TutorialPack.FirstLine("battle01_before"), Line(run, TutorialPack.FirstLine("battle01_before")));
-					Account a = server.Accounts.Last();
-					Assert.Equal(new[] { "tutorial_start" }, a.Tutorials.ToArray());
-					run.Frames(100);
-					run.Click(Mes + "MojiSendBtn");
-					run.Until("Battle");
-					Assert.Equal(TutorialPack.FirstLine("tutorial_0101"), Line(run, TutorialPack.FirstLine("tutorial_0101")));
-					Assert.Equal(new[] { "tutorial_start", "tutorial_battle01_adv_before" }, a.Tutorials.OrderBy(t => t.Length).ToArray());
-				}
-				using (var again = new GameRun(root, server))
-				{
-					again.Click(GameRun.StartButton);
-					again.Until("Battle");
-					Assert.Equal(TutorialPack.FirstLine("tutorial_0101"), Line(again, TutorialPack.FirstLine("tutorial_0101")));
-				}
+				Assert.Equal(TutorialPack.FirstLine("battle01_before"), Line(run, TutorialPack.FirstLine("battle01_before")));
+				Account a = server.Accounts.Last();
+				Assert.Equal(new[] { "tutorial_start" }, a.Tutorials.ToArray());
+				run.Frames(100);
+				run.Click(Mes + "MojiSendBtn");
+				run.Until("Battle");
+				Assert.Equal(TutorialPack.FirstLine("tutorial_0101"), Line(run, TutorialPack.FirstLine("tutorial_0101")));
+				Assert.Equal(new[] { "tutorial_start", "tutorial_battle01_adv_before" }, a.Tutorials.OrderBy(t => t.Length).ToArray());
 			}
-			finally { SceneManager.sceneLoaded -= addParts; }
+			using (var again = new GameRun(root, server))
+			{
+				again.Click(GameRun.StartButton);
+				again.Until("Battle");
+				Assert.Equal(TutorialPack.FirstLine("tutorial_0101"), Line(again, TutorialPack.FirstLine("tutorial_0101")));
+			}
 		}
 	}
 }
