@@ -108,7 +108,8 @@ public static class Scenes
     // Prefabs whose script finds its parts only by walking a child's children (foreach, childCount), or by a name the
     // stand-in makes no blank for: the prefab, then the paths it holds. The enhancement screen's material row (CCharacterEnhancementList.SetListItem) wires its count
     // buttons so; its rebuild, ex rebuild and skill panels (CRebuild, CExRebuild, CSkillEnhancement) show their materials in the slots they
-    // count (one slot each here: the stand-in's rows need one material). A path "Path:Class" holds that component, as in Parts.
+    // count (one slot each here: the stand-in's rows need one material). A path "Path:Class" holds that component, as in Parts;
+    // ":Class" names a component of the prefab's root, which then holds only those declared.
     static readonly string[][] Prefabs = {
         new[] { "Content_Material_Count", "Object/Area_Count/Use_Count/Num_Use", "Object/Area_Count/Btn_Reset",
                 "Object/Area_Count/Btn_Decreease", "Object/Area_Count/Btn_Add", "Object/Area_Count/Btn_Max" },
@@ -144,6 +145,9 @@ public static class Scenes
                 "Content_Box_Gacha/Scroll View_Box_Gacha/Viewport/Content/Text_Complete" },
         // the fragment icon: its content "Object" first (CFragmentList.SetIconLock walks child 0's child 0 for the lock mark)
         new[] { "Icon_Fragment_224x224", "Object/Icon_Lock" },
+        // the battle's empty rotation panel (a party's empty slot): a CanvasGroup (CBtlUiRotationPanelGroup sets each panel's
+        // alpha as the panels turn) and no CBtlUiRotationPanel (the group skips a panel without one)
+        new[] { "RotationPanelEmpty", ":UnityEngine.CanvasGroup" },
         // the help's group and row templates (CHelpGameSystem clones child 0 and 1, and titles the copies' text components, GetComponentsInChildren)
         new[] { "Window_Dialg_GameSystem_Help", "window/Dialog_Help/Scroll View/Viewport/Content/List_Help_Group/Row_Group/Header_Help_LargeGroup/Text:TMPro.TextMeshProUGUI",
                 "window/Dialog_Help/Scroll View/Viewport/Content/List_Help_Group/Row_Help/Header_Help_Small_Group/Text:TMPro.TextMeshProUGUI" },

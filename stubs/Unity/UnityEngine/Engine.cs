@@ -66,7 +66,8 @@ namespace UnityEngine
             links[field] = path;
         }
         // What a prefab holds under its root that its script finds only by walking the children by name (foreach over
-        // a transform): paths made blank under the prefab when it loads, as host/ declares them ("Path:Class" holding that component).
+        // a transform): paths made blank under the prefab when it loads, as host/ declares them ("Path:Class" holding that component;
+        // ":Class" a component of the root, which then holds only those declared).
         static readonly Dictionary<string, string[]> s_prefabContent = new Dictionary<string, string[]>();
         public static void RegisterPrefabContent(string prefabName, params string[] paths) { s_prefabContent[prefabName] = paths; }
         // A class by its full name, in whichever loaded assembly holds it (the game's or Unity's), as host/ and the app's files name them.
@@ -676,7 +677,7 @@ namespace UnityEngine
             var go = new GameObject(src.name, src.transform is RectTransform ? new[] { typeof(RectTransform) } : null);
             go.m_activeSelf = src.m_activeSelf;
             go.m_sceneContent = src.m_sceneContent || src.m_asset;
-            go.m_blankDepth = src.m_blankDepth;
+            go.m_blankDepth = src.m_blankDepth; go.m_ownDeclared = src.m_ownDeclared;
             go.layer = src.layer; go.tag = src.tag; go.isStatic = src.isStatic;
             map[src] = go;
             var st = src.transform; var dt = go.transform;
@@ -828,7 +829,7 @@ namespace UnityEngine
         {
             if (!type.IsInterface && typeof(Component).IsAssignableFrom(type)) type = Concrete(type) ?? type;
             if (type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type) || s_baseKinds.Contains(type)) return null;
-            if (go.m_blankDepth > MaxBlankDepth || AddedByCode(type)) return null;
+            if (go.m_blankDepth > MaxBlankDepth || go.m_ownDeclared || AddedByCode(type)) return null;
             return AddComponent(go, type, true);
         }
 
@@ -1043,10 +1044,12 @@ namespace UnityEngine
                 if (s_prefabContent.TryGetValue(name, out var paths))
                     foreach (var p in paths)
                     {
-                        // "Path:Class": the object there holds that component (a game class or a Unity one)
+                        // "Path:Class": the object there holds that component (a game class or a Unity one); ":Class", the
+                        // root: its components are those declared, and GetComponent of another finds none, as in Unity
                         var pc = p.Split(':');
                         var part = BlankPath(go.transform, pc[0], true);
                         if (pc.Length > 1 && TypeNamed(pc[1]) is Type t) AddComponent(part.gameObject, t, true);
+                        if (pc[0] == "") go.m_ownDeclared = true;
                     }
                 if (type == typeof(GameObject)) return go;
                 if (typeof(Transform).IsAssignableFrom(type)) return go.transform;
