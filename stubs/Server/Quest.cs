@@ -13,7 +13,9 @@
 //   req_exp the total reaches. Coins: the battle's clr_rwd_ep (the result screen's OP).
 // - Intimacy: each character of the player who fought (those the end's character_infos name; where they name none, as
 //   a battle resumed from the game's continue point sends no possession ids, and for a clear or skip: the own slots of
-//   the party in use) gains the battle's clr_rwd_int_exp (Growth.AddIntimacy); no bonus. The battle's
+//   the party in use) gains the battle's clr_rwd_int_exp (Growth.AddIntimacy); no bonus. Each intimacy level it reaches
+//   gives its reward group (the character's int_reward_table, level 1 first), as a search's does; the result's
+//   records carry the character's memos (flavor), each released from the intimacy of its number. The battle's
 //   clr_rwd_hero_flag_exp would go to hero fragments, which the stand-in's accounts hold none of.
 // - Stories: a clear marks its battle's story scenes (btl_start_adv, btl_end_adv) seen, for the library (Book.cs).
 // - Continues: an item continue takes continue_ticket of continue_item_id; a stone continue takes continue_stone stones,
@@ -395,8 +397,20 @@ namespace GameServer
                 foreach (string stat in Growth.Stats)   // a full record holds its enhanced stats (CCharacters.CParameter.Get)
                     if (ch["enhanced_" + stat] == null) ch["enhanced_" + stat] = 0;
                 var before = ch.DeepClone();
-                Growth.AddIntimacy(Master, ch, Int(battle, "clr_rwd_int_exp"));
-                characters.Add(new JsonObject { ["before"] = before, ["after"] = ch.DeepClone(), ["bonus_exp"] = 0 });
+                long from = Growth.AddIntimacy(Master, ch, Int(battle, "clr_rwd_int_exp"));
+                JsonArray rewards = Growth.Arr((Master.Row("character.json", "id", Str(ch, "character_id")) ?? new JsonObject())["int_reward_table"]);
+                for (long level = from + 1; level <= Growth.Num(ch["intimacy"]) && level - 1 < rewards.Count; level++)
+                    GrantRewards(a, Growth.Str(rewards[(int)(level - 1)]), new JsonArray());   // each level reached gives its group, as a search's
+                var after = (JsonObject)ch.DeepClone();
+                // its memos (character_flavor's rel_cond_id_table), each released from the intimacy of its number (①: 1), as
+                // the character detail shows them; the level-up page compares them
+                int memos = Growth.Arr((Master.Row("character_flavor.json", "id", Str(ch, "character_id")) ?? new JsonObject())["rel_cond_id_table"]).Count;
+                foreach (JsonObject record in new[] { (JsonObject)before, after }) {
+                    var flavor = new JsonArray();
+                    for (int m = 0; m < memos; m++) flavor.Add(new JsonObject { ["released"] = m + 1 <= Growth.Num(record["intimacy"]) });
+                    record["flavor"] = flavor;
+                }
+                characters.Add(new JsonObject { ["before"] = before, ["after"] = after, ["bonus_exp"] = 0 });
             }
             return new JsonObject {
                 ["rank"] = new JsonObject { ["before"] = rankBefore, ["after"] = a.Rank },
