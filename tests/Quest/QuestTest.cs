@@ -38,6 +38,27 @@ namespace Galvarex.Tests.Quest
 			Assert.Equal(CQuestList.Type.Open, CQuestList.GetType(CQuestList.Category.Quest, NextQuest));
 		}
 
+		/// <summary>A clear that brings a character to intimacy 2: the result's level-up reads the level and its reward (the
+		/// character's int_reward_table) from the clear's answer, and the reward is granted.</summary>
+		[Fact]
+		public void AClearReachingAnIntimacyLevelGivesItsReward()
+		{
+			using var f = new QuestFixture();
+			foreach (var c in f.Account.Characters.Values)
+			{
+				c["int_exp"] = 15;   // 5 short of level 2
+				c["ps"] ??= new System.Text.Json.Nodes.JsonArray();   // the passive list a full record holds (the fixture's party has none)
+			}
+			f.ClearWithoutBattle(BattleQuest, "qb_01_01_01");
+
+			var result = new Characters.Parameter();
+			result.Init(BattleResult.LoadFileToJsonNode());
+			var ups = result.mCharacterIntimacies.FindAll(c => c.mPreviousLevel == 1 && c.mCurrentLevel == 2);
+			Assert.NotEmpty(ups);
+			Assert.All(ups, c => Assert.Equal("home_item_exp_s", Assert.Single(Assert.Single(c.mIntimacyReward)).Item1.m_sItemID));
+			Assert.Equal(ups.Count, f.Account.Item("home_item_exp_s"));
+		}
+
 		/// <summary>Skip tickets on a cleared quest: n clears' rewards, n tickets and n times the AP spent; none without tickets.</summary>
 		[Fact]
 		public void SkipTicketsGiveTheRewardsOfNClears()
