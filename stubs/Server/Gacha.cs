@@ -5,7 +5,8 @@
 // The draw's rule lives only on the real server; the plainest rule the master data and the odds screen imply is taken:
 // a draw picks a category of the gacha_common row (cat_slct_table, by cat_prob; the last cf_num draws of a cf_cnt-draw
 // pick from cf_cat_slct_table instead), then one entry of that category's gacha_common_item row by its weight. The
-// random is the stand-in's own, seeded (GachaRandom), so a run repeats.
+// random is the stand-in's own, seeded (GachaRandom), so a run repeats. A group whose cl_cond names a tutorial step
+// (gg_tutorial: "tutorial_gacha", the step the game registers with its tutorial draw) is closed once the account holds it.
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -58,6 +59,7 @@ namespace GameServer
                 if (events == string.IsNullOrEmpty(g["event_id"]?.ToString())) continue;
                 if (events && !EventOpen(g["event_id"].ToString())) continue;
                 if (!GachaOpen(g, "gacha_sd", "gacha_ed")) continue;
+                if (a.Tutorials.Contains(g["cl_cond"]?.ToString() ?? "")) continue;
                 var commons = new JsonArray();
                 foreach (string id in Strs(g, "gacha_common_table")) {
                     var c = Master.Row("gacha_common.json", "id", id);

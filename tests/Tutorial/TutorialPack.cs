@@ -39,6 +39,21 @@ namespace Galvarex.Tests.Tutorial
 			("tutorial_0301", "Guide", "Tap the hero skill button, then the skill."),
 			("tutorial_0302", "Guide", "Hero skills help the whole party."),
 			("tutorial_0303", "Guide", "Now win the battle your way."),
+			("tutorial_0401", "Guide", "New companions wait: tap Gacha."),
+			("tutorial_0402", "Guide", "Here is a summon for you. Tap the button to draw."),
+			("tutorial_0403", "Guide", "New allies joined. Tap OK."),
+			("tutorial_0501", "Guide", "Now set up your party: tap Party."),
+			("tutorial_0502", "Guide", "This is your party. Tap the empty third slot."),
+			("tutorial_0503", "Guide", "The new ally stands in the party."),
+			("tutorial_0504", "Guide", "Empty slots can take more allies."),
+			("tutorial_0505", "Guide", "Each ally holds a fragment: tap its slot."),
+			("tutorial_0506", "Guide", "Fragments cost points; the total shows here."),
+			("tutorial_0507", "Guide", "The party is ready. Go back."),
+			("tutorial_0800", "Guide", "Allies grow stronger: tap Enhance."),
+			("tutorial_0802", "Guide", "Choose the ally to enhance."),
+			("tutorial_0803", "Guide", "Choose materials, then enhance."),
+			("tutorial_0804", "Guide", "Your ally grew stronger."),
+			("tutorial_0701", "Guide", "That is all. The world is yours to explore."),
 		};
 
 		/// <summary>The first line of each story or guide step, by its file name (without .bin).</summary>
