@@ -24,7 +24,7 @@ namespace GameServer
             string id = r.Str("tutorial_id");
             if (Master.Row("tutorial_progress.json", "id", id) == null) throw new ApiError("GHR.TUTORIAL.NOT_FOUND");
             r.Account.Tutorials.Add(id);
-            if (id == "tutorial_dl_start") TutorialGift(r.Account);
+            if (id == "tutorial_dl_start") { TutorialGift(r.Account); TutorialParty(r.Account); }
             return new JsonObject { ["tutorial_list"] = TutorialIds(r.Account) };
         }
 
@@ -52,6 +52,17 @@ namespace GameServer
                 string chara = Master.Row("quest_fixed_guest.json", "id", f?["qst_fix_chara"]?.ToString() ?? "")?["chara_id"]?.ToString();
                 if (chara != null && GachaFindCharacter(a, chara) == null) GachaNewCharacter(a, chara);
             }
+        }
+
+        /// <summary>Rule of the stand-in: after the played tutorial the first party holds the tutorial's characters from its
+        /// second front slot on (slots 3, 4, ...), leaving the first front slot (2) to the character Home's party guide sets
+        /// there (CHome.PartyTutorialCoroutine asks that slot empty). The skip keeps Party.cs's plain fill.</summary>
+        void TutorialParty(Account a)
+        {
+            JsonArray formation = (JsonArray)((JsonObject)Parties(a)[0])["formation"];
+            var own = (JsonArray)((JsonObject)a.Parties["0"])["formation"];
+            for (int n = SlotOrder.Length - 1; n > 0; n--) own[SlotOrder[n]] = formation[SlotOrder[n - 1]].DeepClone();
+            own[SlotOrder[0]] = EmptyFormation(a)[SlotOrder[0]].DeepClone();
         }
 
         static JsonArray TutorialIds(Account a)
