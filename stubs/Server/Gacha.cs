@@ -5,8 +5,9 @@
 // The draw's rule lives only on the real server; the plainest rule the master data and the odds screen imply is taken:
 // a draw picks a category of the gacha_common row (cat_slct_table, by cat_prob; the last cf_num draws of a cf_cnt-draw
 // pick from cf_cat_slct_table instead), then one entry of that category's gacha_common_item row by its weight. The
-// random is the stand-in's own, seeded (GachaRandom), so a run repeats. A group whose cl_cond names a tutorial step
-// (gg_tutorial: "tutorial_gacha", the step the game registers with its tutorial draw) is closed once the account holds it.
+// random is the stand-in's own, seeded (GachaRandom), so a run repeats. A group with an op_cond / cl_cond tutorial step is
+// listed from the account's holding the first until it holds the second (gg_tutorial: from "tutorial_battle02_adv_after",
+// where CHome.CheckGachaTutorial starts Home's gacha guide, to "tutorial_gacha", registered with the tutorial draw).
 using System;
 using System.Collections.Generic;
 using System.Text.Json.Nodes;
@@ -59,7 +60,8 @@ namespace GameServer
                 if (events == string.IsNullOrEmpty(g["event_id"]?.ToString())) continue;
                 if (events && !EventOpen(g["event_id"].ToString())) continue;
                 if (!GachaOpen(g, "gacha_sd", "gacha_ed")) continue;
-                if (a.Tutorials.Contains(g["cl_cond"]?.ToString() ?? "")) continue;
+                string open = g["op_cond"]?.ToString() ?? "";
+                if ((open != "" && !a.Tutorials.Contains(open)) || a.Tutorials.Contains(g["cl_cond"]?.ToString() ?? "")) continue;
                 var commons = new JsonArray();
                 foreach (string id in Strs(g, "gacha_common_table")) {
                     var c = Master.Row("gacha_common.json", "id", id);
