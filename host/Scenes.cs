@@ -101,8 +101,11 @@ public static class Scenes
     // Parts of a scene's roots that the scene holds empty (the scene, then the paths): the code loads its dialogs into
     // them, looking first for one it loaded before (CFragmentMaterialSelect: Find("Window_Dialog_Filter2"), else the
     // prefab loaded under that name), so a Find there misses until the code has loaded it, as in Unity.
+    // The battle's holder of damage numbers (CBattleUI loads them into UIValue, and its turn waits until none is left) is
+    // such a part, a bare RectTransform: it holds no component of its own (the tutorial adds a Canvas there and removes it).
     static readonly string[][] Empty = {
         new[] { "FragmentEnhancement",  "Canvas_Dialog/SafeArea" },
+        new[] { "Battle",               "Battle/BattleUI/m_UnitAttachRoot/UIValue" },
     };
 
     // Prefabs whose script finds its parts only by walking a child's children (foreach, childCount), or by a name the
@@ -170,7 +173,7 @@ public static class Scenes
     // which holds CBattleUI; the target selection's canvas (CBattleUI's) is a canvas of its own beside it (a Part), which
     // CBtlUiTargetSelect copies as its top canvas.
     static readonly string[][] Links = {
-        new[] { "Battle", "m_UICanvas:BattleUI", "m_TargetCanvasRectTransform:m_TargetCanvasRectTransform" },
+        new[] { "Battle", "m_UICanvas:BattleUI", "m_TargetCanvasRectTransform:m_TargetCanvasRectTransform", "m_UnitAttachRoot:BattleUI/m_UnitAttachRoot" },
     };
 
     // Scenes whose root object holds no canvas (its canvases are its children) while their code climbs to the outermost

@@ -14,7 +14,7 @@ namespace UnityEngine
         internal bool m_activeSelf = true;
         internal bool m_sceneContent;   // made by a scene load, a prefab load or instantiating a prefab
         internal bool m_asset;          // a prefab asset: never live, only copied
-        internal bool m_heldEmpty;      // a scene's part held empty for the code's own loads: Find of a missing child misses
+        internal bool m_heldEmpty;      // a scene's part held empty for the code's own loads: Find of a missing child misses, GetComponent adds no blank
         internal int m_blankDepth;      // 0: the scene's or prefab's own; n: made by a blank of depth n-1 for itself
         internal Scene m_scene;
         string m_tag = "Untagged";
@@ -77,7 +77,7 @@ namespace UnityEngine
         public Component GetComponent(Type type)
         {
             foreach (var c in m_components) if (Alive(c) && type.IsInstanceOfType(c)) return c;
-            if (m_sceneContent && !m_destroyed) return Engine.Blank(this, type);
+            if (m_sceneContent && !m_destroyed && !m_heldEmpty) return Engine.Blank(this, type);
             return null;
         }
         public Component GetComponent(string type)
