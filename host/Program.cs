@@ -3,7 +3,7 @@
 // loads the GameManager scene (CGameManager) and runs frames on game time; prints each scene load and
 // unload, each sound started (cue, length, volume) and each logged error or exception. No game logic lives here.
 //   dotnet run --project host -- [--scene NAME] [--frames N] [--until SCENE] [--data DIR] [--server URL]
-//   stdin: frames N | until SCENE | load SCENE | click PATH | hold PATH N | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit
+//   stdin: frames N | until SCENE | load SCENE | click PATH | hold PATH N | drag PATH PATH2 [N] | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit
 //   (PATH: Root/Child/..., in double quotes where a name holds a space; Name[N]: the Nth of same-named siblings)
 using System;
 using System.Collections.Generic;
@@ -110,6 +110,12 @@ public static class Program
                     int hold = int.TryParse(held.Trim(), out int h) ? h : 60;
                     Console.WriteLine(go == null ? "no such object" : "hold: " + HostInput.Hold(go, hold, () => { Engine.Frame(); frame++; }));
                     break;
+                case "drag":   // a finger pressed on PATH, moved to PATH2 over N frames (default 20), lifted there
+                    go = Find(PathArg(line, out string after));
+                    GameObject to = Find(PathArg("drag " + after, out string steps));
+                    int moves = int.TryParse(steps.Trim(), out int m) ? m : 20;
+                    Console.WriteLine(go == null || to == null ? "no such object" : "drag: " + HostInput.Drag(go, to, moves, () => { Engine.Frame(); frame++; }));
+                    break;
                 case "type":
                     go = Find(PathArg(line, out string text));
                     Console.WriteLine(go == null ? "no such object" : "type: " + HostInput.Type(go, text));
@@ -127,7 +133,7 @@ public static class Program
                     }
                     else foreach (Transform root in Roots()) Tree(root, 0);
                     break;
-                default: Console.WriteLine("commands: frames N | until SCENE | load SCENE | click PATH | hold PATH N | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit"); break;
+                default: Console.WriteLine("commands: frames N | until SCENE | load SCENE | click PATH | hold PATH N | drag PATH PATH2 [N] | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit"); break;
             }
         }
         Application.Quit();

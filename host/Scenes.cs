@@ -164,7 +164,7 @@ public static class Scenes
                 "Log:Galvarex.Adv.CAdvLog", "Menu:Galvarex.Adv.CAdvMenu", "BustMgr:Galvarex.Adv.CAdvBustMgr", "Monologue:Galvarex.Adv.CAdvMonologue",
                 "Voice:Galvarex.Adv.CAdvVoice", "BgMgr:Galvarex.Adv.CAdvBgMgr", "MapMgr:Galvarex.Adv.CAdvMapMgr", "Screen:Galvarex.Adv.CAdvScreen",
                 "Still:Galvarex.Adv.CAdvStill" },
-        new[] { "Battle", "m_TargetCanvasRectTransform:UnityEngine.Canvas", "BattleUI:Galvarex.Battle.UI.CBattleUI",
+        new[] { "Battle", "m_TargetCanvasRectTransform:UnityEngine.Canvas", "m_CanvasObj:UnityEngine.Canvas", "BattleUI:Galvarex.Battle.UI.CBattleUI",
                 "BattleUI:Galvarex.Battle.UI.CBtlUiSpine", "Tutorial:Galvarex.Battle.CBattleTutorial" },
     };
 
@@ -173,7 +173,8 @@ public static class Scenes
     // which holds CBattleUI; the target selection's canvas (CBattleUI's) is a canvas of its own beside it (a Part), which
     // CBtlUiTargetSelect copies as its top canvas.
     static readonly string[][] Links = {
-        new[] { "Battle", "m_UICanvas:BattleUI", "m_TargetCanvasRectTransform:m_TargetCanvasRectTransform", "m_UnitAttachRoot:BattleUI/m_UnitAttachRoot" },
+        new[] { "Battle", "m_UICanvas:BattleUI", "m_TargetCanvasRectTransform:m_TargetCanvasRectTransform", "m_UnitAttachRoot:BattleUI/m_UnitAttachRoot",
+                "m_CanvasObj:m_CanvasObj", "m_BtlUiRotationPanelGroup:m_CanvasObj/m_BtlUiRotationPanelGroup" },
     };
 
     // Scenes whose root object holds no canvas (its canvases are its children) while their code climbs to the outermost

@@ -10,7 +10,14 @@ namespace UnityEngine.EventSystems {
 
 		// As a press held for `frames` frames (run by `frame`) before the release: the mouse button stays down meanwhile
 		// (Input.GetMouseButton), as a long press's. With 0 frames, a click.
-		public static bool Hold(GameObject go, int frames, System.Action frame) {
+		public static bool Hold(GameObject go, int frames, System.Action frame) { return Drag(go, null, frames, frame); }
+
+		// As a finger pressed on go that moves to `to` over `frames` frames (run by `frame`) and is lifted there: the mouse
+		// stays down while its position (Input.mousePosition, which the game's CInput reads: the battle's rotation panels
+		// turn so) goes from go's position to to's, and is released over `to` (no click unless `to` has go's click handler).
+		// No drag events are sent: no code here handles them.
+		// With no `to`, a press held in place (Hold), which leaves the mouse position as it is.
+		public static bool Drag(GameObject go, GameObject to, int frames, System.Action frame) {
 			if (go == null || !go.activeInHierarchy || !BlocksRaycasts(go)) return false;
 			var es = EventSystem.current;
 			var data = new PointerEventData(es) {
@@ -19,6 +26,8 @@ namespace UnityEngine.EventSystems {
 				position = go.transform.position,
 			};
 			data.pointerCurrentRaycast = new RaycastResult { gameObject = go, screenPosition = data.position };
+			Vector2 start = data.position, end = to != null ? (Vector2)to.transform.position : start;
+			if (to != null) Input.mousePosition = start;
 
 			MoveHover(go, data);
 			// the mouse button itself goes down and up this frame, as a real click's does (Input.GetMouseButtonDown(0))
@@ -42,8 +51,21 @@ namespace UnityEngine.EventSystems {
 			data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(go);
 			if (data.pointerDrag != null) ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.initializePotentialDrag);
 
-			for (int k = 0; k < frames; k++) frame();
+			for (int k = 0; k < frames; k++) {
+				if (to != null) {
+					var pos = Vector2.Lerp(start, end, (k + 1f) / frames);
+					data.delta = pos - data.position;
+					data.position = pos;
+					Input.mousePosition = pos;
+				}
+				frame();
+			}
 			if (frames > 0) Input.HostUp(KeyCode.Mouse0);
+			if (to != null) {
+				data.pointerCurrentRaycast = new RaycastResult { gameObject = to, screenPosition = end };
+				MoveHover(to, data);
+				go = to;
+			}
 
 			// pointer up, then click when the press and release hit the same handler
 			ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);

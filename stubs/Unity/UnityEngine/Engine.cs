@@ -526,6 +526,8 @@ namespace UnityEngine
                 if (b.m_awoken) Call(b, mg.OnDestroy);
             }
             c.m_destroyed = true;
+            // as in Unity, the object holds none of that kind now: GetComponent makes no blank of it there again
+            if (c.m_gameObject != null) (c.m_gameObject.m_removedKinds ??= new HashSet<Type>()).Add(c.GetType());
             c.m_gameObject?.m_components.Remove(c);
         }
         static void DestroyGameObject(GameObject go, bool detach)
@@ -829,6 +831,7 @@ namespace UnityEngine
             if (!type.IsInterface && typeof(Component).IsAssignableFrom(type)) type = Concrete(type) ?? type;
             if (type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type) || s_baseKinds.Contains(type)) return null;
             if (go.m_blankDepth > MaxBlankDepth || AddedByCode(type)) return null;
+            if (go.m_removedKinds != null && go.m_removedKinds.Contains(type)) return null;   // the code removed the one it held
             return AddComponent(go, type, true);
         }
 
