@@ -467,7 +467,7 @@ namespace Galvarex.MD
 						{
 							return Galvarex.Game.CGameWork.m_PlayerData.m_GameStones;
 						}
-						case "f_str_02":
+						case "f_stn_02":
 						{
 							return Galvarex.Game.CGameWork.m_PlayerData.m_PaidStones;
 						}
