@@ -11,7 +11,6 @@ namespace GameServer
         static string Str(JsonNode n, string key) { return Growth.Str(n?[key]); }
         static long Num(JsonNode n, string key) { return Growth.Num(n?[key]); }
         static int Int(JsonNode n, string key) { return (int)Num(n, key); }
-        static int IntOf(JsonNode n, string key) { return Int(n, key); }   // Tutorial.cs's name for Int
         static List<string> Strs(JsonNode n, string key)
         {
             var list = new List<string>();

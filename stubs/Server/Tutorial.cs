@@ -80,7 +80,7 @@ namespace GameServer
             JsonObject c = GachaNewCharacter(new Account(), row["chara_id"]?.ToString());
             c["player_id"] = "";
             c["possession_id"] = row["id"]?.ToString();
-            foreach (string stat in Growth.Stats) c["enhanced_" + stat] = IntOf(row, "ex_" + stat);
+            foreach (string stat in Growth.Stats) c["enhanced_" + stat] = Int(row, "ex_" + stat);
             return c;
         }
 
