@@ -40,6 +40,7 @@ namespace GameServer
         // possessions, each record in the form the game reads it, keyed by possession_id
         public readonly Dictionary<string, JsonObject> Characters = new Dictionary<string, JsonObject>();
         public readonly Dictionary<string, JsonObject> Fragments = new Dictionary<string, JsonObject>();
+        public readonly Dictionary<string, JsonObject> HeroFragments = new Dictionary<string, JsonObject>();
         public readonly Dictionary<string, long> Items = new Dictionary<string, long>();    // item_id -> quantity
 
         // progress

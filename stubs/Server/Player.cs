@@ -98,13 +98,13 @@ namespace GameServer
                 ["characters"] = new JsonArray(a.Characters.Values.Select(c => (JsonNode)c.DeepClone()).ToArray()),
                 ["fragments"] = new JsonArray(a.Fragments.Values.Select(c => (JsonNode)c.DeepClone()).ToArray()),
                 ["overflows"] = new JsonArray(),
-                ["hero_fragments"] = new JsonArray(),
+                ["hero_fragments"] = new JsonArray(a.HeroFragments.Values.Select(c => (JsonNode)c.DeepClone()).ToArray()),
                 ["items"] = new JsonArray(a.Items.Select(i => (JsonNode)new JsonObject { ["item_id"] = i.Key, ["item_quantity"] = i.Value }).ToArray()),
             };
         }
 
         /// <summary>Sign-up: the player record is seeded from master data: rank 1 with its full AP, the starting
-        /// stones and coins of environment_parameter (signup_game_stones, signup_coins).</summary>
+        /// stones and coins of environment_parameter (signup_game_stones, signup_coins), and the hero fragment gfr_001.</summary>
         [Api("/api/player/signup")]
         object SignUp(Request r)
         {
@@ -121,6 +121,15 @@ namespace GameServer
             // The parties the game keeps (CGameWork.m_PartyData: 10, each of 7 slots), all empty.
             for (int p = 0; p < 10; p++)
                 a.Parties[p.ToString()] = new JsonObject { ["name"] = "", ["hero_fragm"] = "", ["formation"] = EmptyFormation(a) };
+            // The hero fragment the tutorial's last battle equips (CTutorial.FixedBattleStart looks for gfr_001), at
+            // level 1; each hero skill of its row is held at level 1, released when it has no release condition.
+            string hf = a.NewPossessionId();
+            JsonObject frag = Master.Row("hero_fragment.json", "id", "gfr_001");
+            var hfs = new JsonArray();
+            foreach (JsonNode c in frag["role_rel_cond_table"].AsArray())
+                hfs.Add(new JsonObject { ["skill_group_id"] = Str(c, "hs_id"), ["lv"] = 1, ["enh"] = 0, ["released"] = Str(c, "role_rel_cond") == "",
+                    ["skill_candidate"] = new JsonArray(Str(Master.Row("skill_hero_level_group.json", "id", Str(c, "hs_id"))["hs_id_table"][0], "hs_id")) });
+            a.HeroFragments[hf] = new JsonObject { ["possession_id"] = hf, ["fragm_id"] = "gfr_001", ["fragm_exp"] = 0, ["fragm_lv"] = 1, ["fragm_enable"] = 1, ["hfs"] = hfs };
             return new JsonObject { ["player_id"] = a.PlayerId, ["player_short_id"] = a.ShortId };
         }
 
