@@ -19,14 +19,11 @@ namespace Galvarex.Tests.Gacha
 			return (T)field.GetValue( i_Object );
 		}
 
-		[Fact]
-		public void EventMainShowsItsBoxAndExchangeAndItsPointsAreExchanged()
+		// The EventMain mode's root, from its (blank) prefab, as the home mode loads it, with the event
+		// CEventMain.SceneSetting names before the home mode switches (no home runs here); frames until its box is read.
+		static GameObject OpenEventBox()
 		{
-			using var f = new StoreFixture();
-			f.Account.AddItem( "itm_ev_point", 4 );
-			// The event CEventMain.SceneSetting names before the home mode switches (no home runs here).
 			typeof( CEventMain ).GetField( "mEventID", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static ).SetValue( null, "ev_box01" );
-			// The EventMain mode's root, from its (blank) prefab, as the home mode loads it.
 			var root = Object.Instantiate( Resources.Load<GameObject>( "EventMain" ) );
 			var main = root.GetComponent<CEventMain>();
 			for( int i = 0; i < 600 && ( !( main.mEventMenu is CEventBoxGacha ) || Field<CBoxGachaContent>( main.mEventMenu, "mBoxGacha" ) == null || CNetworkRequest.isStatusConnecting ); i++ )
@@ -34,6 +31,16 @@ namespace Galvarex.Tests.Gacha
 				Engine.Frame();
 				System.Threading.Thread.Sleep( 1 );
 			}
+			return root;
+		}
+
+		[Fact]
+		public void EventMainShowsItsBoxAndExchangeAndItsPointsAreExchanged()
+		{
+			using var f = new StoreFixture();
+			f.Account.AddItem( "itm_ev_point", 4 );
+			var root = OpenEventBox();
+			var main = root.GetComponent<CEventMain>();
 			Assert.True( main.mEventMenu is CEventBoxGacha, string.Join( "\n", f.Log ) );
 			// Its box: the event's gacha group at its first box, full.
 			var box = Field<CBoxGachaContent>( main.mEventMenu, "mBoxGacha" );
@@ -59,14 +66,8 @@ namespace Galvarex.Tests.Gacha
 			f.Account.AddItem( "itm_ev_box_tix", 10 );
 			// the box's character already held: no join story here (JoinStoryTest plays one)
 			f.Account.Characters["held"] = new System.Text.Json.Nodes.JsonObject { ["possession_id"] = "held", ["character_id"] = "chr_gc04", ["exp"] = 0, ["rebuild"] = 0, ["ex_lv"] = 0, ["obtain"] = 1 };
-			typeof( CEventMain ).GetField( "mEventID", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static ).SetValue( null, "ev_box01" );
-			var root = Object.Instantiate( Resources.Load<GameObject>( "EventMain" ) );
+			var root = OpenEventBox();
 			var main = root.GetComponent<CEventMain>();
-			for( int i = 0; i < 600 && ( !( main.mEventMenu is CEventBoxGacha ) || Field<CBoxGachaContent>( main.mEventMenu, "mBoxGacha" ) == null || CNetworkRequest.isStatusConnecting ); i++ )
-			{
-				Engine.Frame();
-				System.Threading.Thread.Sleep( 1 );
-			}
 			var menu = (CEventBoxGacha)main.mEventMenu;
 			Assert.False( Field<CEventExchangeItemList>( menu, "mExchange" ).mItems.Single().mBuyable );   // no points yet
 
