@@ -831,7 +831,7 @@ namespace UnityEngine
         {
             if (!type.IsInterface && typeof(Component).IsAssignableFrom(type)) type = Concrete(type) ?? type;
             if (type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type) || s_baseKinds.Contains(type)) return null;
-            if (go.m_blankDepth > MaxBlankDepth || go.m_ownDeclared || AddedByCode(type)) return null;
+            if (go.m_blankDepth > MaxBlankDepth || go.m_heldEmpty || go.m_ownDeclared || AddedByCode(type)) return null;
             if (go.m_removedKinds != null && go.m_removedKinds.Contains(type)) return null;   // the code removed the one it held
             return AddComponent(go, type, true);
         }

@@ -79,7 +79,7 @@ namespace UnityEngine
         public Component GetComponent(Type type)
         {
             foreach (var c in m_components) if (Alive(c) && type.IsInstanceOfType(c)) return c;
-            if (m_sceneContent && !m_destroyed && !m_heldEmpty) return Engine.Blank(this, type);
+            if (m_sceneContent && !m_destroyed) return Engine.Blank(this, type);
             return null;
         }
         public Component GetComponent(string type)
