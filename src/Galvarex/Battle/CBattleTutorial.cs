@@ -544,7 +544,6 @@ namespace Galvarex.Battle
                 // The skill choice window existing is the signal that the player opened the
                 // emphasised panel.
                 yield return new WaitWhile(() => { return CBattleUI.m_Instance.m_SkillChoiceWindow == null; });
-                yield return null;   // the window opened this frame: its Start lays out the icons read below
                 m_TutorialID = "tutorial_0107";
                 CGameWork.m_AdvScriptFileName = MD.DTutorial.GetData(m_TutorialID)?.m_sAdvFile + ".bin";
                 CAdv.SceneSettingTutorial(0, m_TutorialID);
@@ -603,7 +602,6 @@ namespace Galvarex.Battle
                     // For each ally, the loop waits for the window to open and then for it to
                     // close again. The close means the emphasised skill was chosen.
                     yield return new WaitWhile(() => { return CBattleUI.m_Instance.m_SkillChoiceWindow == null; });
-                    yield return null;   // the window opened this frame: its Start lays out the icons read below
                     GameObject icon = CBattleUI.m_Instance.m_SkillChoiceWindow.GetComponent<CBtlUiSkillChoice>().GetSkillIcon(skill_index[item.Index]);
                     icon = icon.transform.Find("On/SkillIcon/Icon_Ac_200x200").gameObject;
                     SetEmphasisUI(new GameObject[] { icon }, false);
@@ -853,7 +851,6 @@ namespace Galvarex.Battle
                 rotation_panel_group.m_ClickInvalid = true;
             };
             yield return new WaitWhile(() => { return CBattleUI.m_Instance.m_SkillChoiceWindow == null; });
-            yield return null;   // the window opened this frame: its Start lays out the icons read below
             GameObject sp_skill_icon = CBattleUI.m_Instance.m_SkillChoiceWindow.GetComponent<CBtlUiSkillChoice>().GetSpecialSkillIcon();
             SetEmphasisUI(new GameObject[] { sp_skill_icon }, false);
             ShowArrowUI(sp_skill_icon, new Vector2(sp_skill_icon.GetComponent<RectTransform>().rect.width / 2.0f, 0.0f), "Tutorial_Cursor_1");
@@ -1756,13 +1753,6 @@ namespace Galvarex.Battle
         private void HiddenArrow()
         {
             m_SpineArrowCursor.SetActive(false);
-            if (m_ArrowCursor == null)
-            {
-                // it went with the skill window it pointed into, closed before the guide took it back: a new one, as Start loads it
-                m_ArrowCursor = CResource.LoadPrefab("Tutorial_Cursor.prefab", "Tutorial_Cursor", m_UICanvas.transform, UtDefine.EAssetBundleType.UI_Common);
-                m_ArrowAniamtor = m_ArrowCursor.GetComponent<Animator>();
-                m_ArrowCursor.SetLayer(LayerMask.NameToLayer("Tutorial"), true);
-            }
             m_ArrowCursor.transform.SetParent(m_UICanvas.transform);
             m_ArrowCursor.GetComponent<RectTransform>().anchoredPosition3D = new Vector3();
             m_ArrowCursor.SetActive(false);

@@ -281,14 +281,17 @@ namespace UnityEngine
         internal static void OnParentChanged(Transform t) { }
 
         // ---------- frame ----------
+        static bool s_inFrame;
         public static void Frame()
         {
             Time.Advance();
+            s_inFrame = true;
             WaitPending();
             SceneManager.ProcessPending();
             StartPhase();
             Phase(m => m.FixedUpdate);
             Phase(m => m.Update);
+            StartPhase();   // Start is a delayed call: an object made in Update starts before the coroutines and LateUpdate
             RunInvokes();
             RunCoroutines(false);
             var tick = Ticking;
@@ -302,6 +305,7 @@ namespace UnityEngine
             RunDestroys();
             Input.EndFrame();
             Compact();
+            s_inFrame = false;
         }
         public static void RunFrames(int n) { for (int i = 0; i < n; i++) Frame(); }
 
@@ -423,10 +427,11 @@ namespace UnityEngine
             s_running = c.m_owner.m_gameObject;
             try { StepOn(c); }
             finally { s_running = saved; }
+            s_coroutines.Remove(c); s_coroutines.Add(c);   // as Unity, the next frame runs them in the order they yielded
         }
         static void StepOn(Coroutine c)
         {
-            c.m_frame = Time.frameCount;
+            c.m_frame = Time.frameCount + (s_inFrame ? 0 : 1);   // host input between frames is the next frame's Update (EventSystem's)
             c.m_wait = null;
             for (int guard = 0; guard < 100000; guard++)
             {
