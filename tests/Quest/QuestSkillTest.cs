@@ -48,5 +48,32 @@ namespace Galvarex.Tests.Quest
 			Assert.Equal(3, skill.GetCoolTime());
 			Assert.DoesNotContain(f.Log, l => l.Contains("RotationPanelGroup._OnClick") || l.Contains("CBtlUiSkillChoice") || l.Contains("CBtlUiTargetSelect") || l.Contains("CSkillCommand"));
 		}
+
+		/// <summary>
+		/// A tap on an enemy as the player makes it, where the battle's camera draws its skeleton: the units' selection
+		/// (CSelectableSpine, a ray from that camera through the touch onto the unit's mesh collider, the unit drawn in
+		/// front first: the two slimes stand on one spot here) takes it and the unit's tap runs, marking it; a tap above
+		/// it hits no unit.
+		/// </summary>
+		[Fact]
+		public void ATapWhereTheCameraDrawsAnEnemyMarksIt()
+		{
+			using var f = new QuestFixture();
+			var battle = f.StartBattle(BattleQuest, "qb_01_01_01");
+			RunUntil(() => battle.m_PvESequence.m_State is PlayerCommandState);
+			var enemies = CUnitManager.m_Instance.m_FrontEnemyUnits.OrderByDescending(e => e.m_MeshRenderer.sortingOrder).ToList();
+			CTarget.SetTargetMarker(enemies[1]);
+			int taps = 0;
+			CBattleTutorial.m_Instance.m_SpineClickCB = () => taps++;   // the hook every unit's tap runs
+			var above = new GameObject();
+			above.transform.position = enemies[0].m_Spine.transform.position + new Vector3(0, 3, 0);
+			HostInput.Tap(above, battle.m_BtlMap.GetCamera(), Engine.Frame);
+			Engine.Frame();   // CSelectableSpine takes the tap in the frame after the release
+			Assert.Equal(0, taps);
+			HostInput.Tap(enemies[0].m_Spine, battle.m_BtlMap.GetCamera(), Engine.Frame);
+			Engine.Frame();
+			Assert.Equal(1, taps);
+			Assert.Same(enemies[0], CTarget.m_MarkingUnit);
+		}
 	}
 }

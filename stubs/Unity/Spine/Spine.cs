@@ -1,5 +1,6 @@
 // Stand-in for the Spine runtime (spine-csharp: skeleton data, animation state, track entries): not available here, so the game's scripts run on this plain version.
-// Skeleton data is read from the skeleton JSON when there is one (bones, animations with their length, and their events);
+// Skeleton data is read from the skeleton JSON when there is one (bones, the default skin's region attachments that the
+// slots show in the setup pose, animations with their length, and their events);
 // otherwise the skeleton is blank and every animation asked for is blank (0 long).
 // Tracks advance when their AnimationState is updated (SkeletonAnimation/SkeletonGraphic do so each frame on game time)
 // and raise Start, Interrupt, Event, Complete, End and Dispose as Spine does; nothing is drawn.
@@ -122,6 +123,8 @@ namespace Spine
         public List<BoneData> Bones { get; private set; } = new List<BoneData>();
         public List<EventData> Events { get; private set; } = new List<EventData>();
         public List<Animation> Animations { get; private set; } = new List<Animation>();
+        /// <summary>The region attachments the slots show in the setup pose (default skin), placed on their bone.</summary>
+        public List<RegionAttachment> Regions { get; private set; } = new List<RegionAttachment>();
 
         /// <summary>True when no skeleton JSON could be read: every animation asked for is then a blank one, 0 long.</summary>
         public bool IsBlank { get; private set; }
@@ -185,6 +188,26 @@ namespace Spine
                         bone.ScaleY = Num(b, "scaleY", 1f);
                         bone.Length = Num(b, "length", 0f) * scale;
                         data.Bones.Add(bone);
+                    }
+                }
+                JsonElement skin = default;
+                if (root.TryGetProperty("skins", out el) && el.ValueKind == JsonValueKind.Array)
+                    foreach (JsonElement s in el.EnumerateArray()) if (Str(s, "name", "") == "default") s.TryGetProperty("attachments", out skin);
+                if (skin.ValueKind == JsonValueKind.Object && root.TryGetProperty("slots", out el) && el.ValueKind == JsonValueKind.Array)
+                {
+                    foreach (JsonElement slot in el.EnumerateArray())
+                    {
+                        JsonElement atts, a;
+                        string name = Str(slot, "attachment", null);
+                        if (name == null || !skin.TryGetProperty(Str(slot, "name", ""), out atts) || !atts.TryGetProperty(name, out a) || Str(a, "type", "region") != "region") continue;
+                        BoneData bone = data.FindBone(Str(slot, "bone", ""));
+                        data.Regions.Add(new RegionAttachment(name)
+                        {
+                            X = (bone != null ? bone.X : 0f) + Num(a, "x", 0f) * scale,
+                            Y = (bone != null ? bone.Y : 0f) + Num(a, "y", 0f) * scale,
+                            Width = Num(a, "width", 0f) * Num(a, "scaleX", 1f) * scale,
+                            Height = Num(a, "height", 0f) * Num(a, "scaleY", 1f) * scale,
+                        });
                     }
                 }
                 if (root.TryGetProperty("events", out el) && el.ValueKind == JsonValueKind.Object)
@@ -257,6 +280,18 @@ namespace Spine
             JsonElement v;
             return e.ValueKind == JsonValueKind.Object && e.TryGetProperty(name, out v) && v.ValueKind == JsonValueKind.Number ? v.GetSingle() : def;
         }
+    }
+
+    /// <summary>A region attachment: a rectangle of Width by Height centred on X, Y (skeleton space, setup pose).</summary>
+    public class RegionAttachment
+    {
+        public string Name { get; private set; }
+        public float X { get; set; }
+        public float Y { get; set; }
+        public float Width { get; set; }
+        public float Height { get; set; }
+
+        public RegionAttachment(string name) { Name = name; }
     }
 
     /// <summary>A texture atlas; its pages and regions are not read here (nothing is drawn).</summary>

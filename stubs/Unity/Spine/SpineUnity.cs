@@ -1,6 +1,7 @@
 // Stand-in for spine-unity (Spine.Unity: skeleton components and assets): not available here, so the game's scripts run on this plain version.
 // SkeletonAnimation and SkeletonGraphic build their skeleton from the data asset and, as in spine-unity, move their
-// AnimationState on in Update, each frame on game time (Time.deltaTime times timeScale). Nothing is drawn.
+// AnimationState on in Update, each frame on game time (Time.deltaTime times timeScale). Nothing is drawn, but as in
+// spine-unity a SkeletonRenderer's mesh (its MeshFilter's) holds a quad for each region attachment of the setup pose.
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -112,6 +113,7 @@ namespace Spine.Unity
         AnimationState AnimationState { get; }
     }
 
+    [RequireComponent(typeof(MeshRenderer), typeof(MeshFilter))]
     public class SkeletonRenderer : MonoBehaviour, ISkeletonComponent, IHasSkeletonDataAsset
     {
         public SkeletonDataAsset skeletonDataAsset;
@@ -145,6 +147,19 @@ namespace Spine.Unity
                 ScaleY = initialFlipY ? -1f : 1f,
             };
             if (!string.IsNullOrEmpty(initialSkinName) && initialSkinName != "default") skeleton.SetSkin(initialSkinName);
+            var vertices = new List<Vector3>();
+            var triangles = new List<int>();
+            foreach (RegionAttachment r in data.Regions)
+            {
+                float x0 = (r.X - r.Width / 2) * skeleton.ScaleX, x1 = (r.X + r.Width / 2) * skeleton.ScaleX;
+                float y0 = (r.Y - r.Height / 2) * skeleton.ScaleY, y1 = (r.Y + r.Height / 2) * skeleton.ScaleY;
+                int n = vertices.Count;
+                triangles.AddRange(new[] { n, n + 1, n + 2, n + 2, n + 3, n });
+                vertices.AddRange(new[] { new Vector3(x0, y0), new Vector3(x0, y1), new Vector3(x1, y1), new Vector3(x1, y0) });
+            }
+            var mesh = new Mesh { vertices = vertices.ToArray(), triangles = triangles.ToArray() };
+            mesh.RecalculateBounds();
+            if (TryGetComponent(out MeshFilter filter)) filter.sharedMesh = mesh;
             AfterInitialize();
         }
 

@@ -77,6 +77,22 @@ namespace UnityEngine.EventSystems {
 			return pressed != null || clicked;
 		}
 
+		// As a finger on the screen where `camera` draws go (the middle of its mesh, else its position): the mouse goes down
+		// there for one frame (run by `frame`) and is lifted; only what reads Input sees it (the battle's units, by a ray
+		// from their camera through the touch), no UI event is sent. The pointer is put back after, as host's clicks, which
+		// don't move it, would otherwise press there again. Returns the screen point.
+		public static Vector3 Tap(GameObject go, Camera camera, System.Action frame) {
+			Vector3 p = go.transform.position, was = Input.mousePosition;
+			if (go.TryGetComponent(out MeshFilter f) && f.sharedMesh.vertexCount > 0) p = go.transform.TransformPoint(f.sharedMesh.bounds.center);
+			Input.mousePosition = p = camera.WorldToScreenPoint(p);
+			Input.HostDown(KeyCode.Mouse0);
+			frame();
+			Input.HostUp(KeyCode.Mouse0);
+			frame();
+			Input.mousePosition = was;
+			return p;
+		}
+
 		// A CanvasGroup above with blocksRaycasts off (up to one that ignores parent groups) hides go from the pointer.
 		private static bool BlocksRaycasts(GameObject go) {
 			for (var t = go.transform; t != null; t = t.parent) {

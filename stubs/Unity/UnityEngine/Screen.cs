@@ -183,20 +183,48 @@ namespace UnityEngine
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public Collider collider => null;
-        public Transform transform => null;
+        public Collider collider { get; set; }
+        public Transform transform => collider != null ? collider.transform : null;
     }
-    // Nothing has a shape here: rays hit nothing.
+    // Only a mesh collider has a shape here (its mesh's triangles, where its object stands); other colliders hit nothing.
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
         public Bounds bounds => new Bounds(transform.position, Vector3.zero);
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) { hitInfo = default(RaycastHit); return false; }
+        /// <summary>As Unity's: the ray's nearest hit on this collider within maxDistance; none while it is disabled or inactive.</summary>
+        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            hitInfo = default(RaycastHit);
+            Mesh mesh = (this as MeshCollider)?.sharedMesh;
+            if (!enabled || !gameObject.activeInHierarchy || mesh == null) return false;
+            var v = mesh.vertices; var t = mesh.triangles;
+            bool hit = false;
+            for (int i = 0; i + 2 < t.Length; i += 3)
+            {
+                // Moller-Trumbore, either face
+                Vector3 a = transform.TransformPoint(v[t[i]]), e1 = transform.TransformPoint(v[t[i + 1]]) - a, e2 = transform.TransformPoint(v[t[i + 2]]) - a;
+                Vector3 p = Vector3.Cross(ray.direction, e2);
+                float det = Vector3.Dot(e1, p);
+                if (Mathf.Abs(det) < 1e-8f) continue;
+                Vector3 s = ray.origin - a, q = Vector3.Cross(s, e1);
+                float u = Vector3.Dot(s, p) / det, w = Vector3.Dot(ray.direction, q) / det, d = Vector3.Dot(e2, q) / det;
+                if (u < 0 || w < 0 || u + w > 1 || d < 0 || d > maxDistance || hit && d >= hitInfo.distance) continue;
+                hitInfo = new RaycastHit { point = ray.GetPoint(d), normal = Vector3.Cross(e1, e2).normalized, distance = d, collider = this };
+                hit = true;
+            }
+            return hit;
+        }
         public Vector3 ClosestPoint(Vector3 position) { return transform.position; }
     }
     public class BoxCollider : Collider { public Vector3 size { get; set; } = Vector3.one; public Vector3 center { get; set; } }
-    public class MeshCollider : Collider { public Mesh sharedMesh { get; set; } public bool convex { get; set; } }
+    public class MeshCollider : Collider
+    {
+        Mesh m_mesh;
+        /// <summary>As in Unity, a mesh collider added beside a MeshFilter takes that filter's mesh.</summary>
+        public Mesh sharedMesh { get { if (m_mesh == null && TryGetComponent(out MeshFilter f)) m_mesh = f.sharedMesh; return m_mesh; } set { m_mesh = value; } }
+        public bool convex { get; set; }
+    }
     public class SphereCollider : Collider { public float radius { get; set; } = 0.5f; public Vector3 center { get; set; } }
     public class Collider2D : Behaviour { public bool isTrigger { get; set; } }
     public class BoxCollider2D : Collider2D { public Vector2 size { get; set; } = Vector2.one; public Vector2 offset { get; set; } }
