@@ -1,7 +1,8 @@
 // Stand-in for the game's server (see StandInServer.cs): tutorial progress. The progress ids are the rows of the
 // tutorial_progress table; register marks one done, skip ("version": "all") marks every row done, list answers the
 // ids done. The tutorial's characters (see TutorialGift) come with the skip, or with "tutorial_dl_start", the step the
-// game registers once the tutorial's last story has played (its download and Home follow). Also the guest of the start
+// game registers once the tutorial's last story has played (its download and Home follow); a step's reward group (see
+// TutorialReward) with the played step only. Also the guest of the start
 // (/api/quest/fixed, quest_fixed_guest rows): the character a fixed party id names, built from its row.
 using System.Text.Json.Nodes;
 
@@ -23,8 +24,9 @@ namespace GameServer
         {
             string id = r.Str("tutorial_id");
             if (Master.Row("tutorial_progress.json", "id", id) == null) throw new ApiError("GHR.TUTORIAL.NOT_FOUND");
-            r.Account.Tutorials.Add(id);
+            bool first = r.Account.Tutorials.Add(id);
             if (id == "tutorial_dl_start") { TutorialGift(r.Account); TutorialParty(r.Account); }
+            if (first) TutorialReward(r.Account, id);
             return new JsonObject { ["tutorial_list"] = TutorialIds(r.Account) };
         }
 
@@ -63,6 +65,20 @@ namespace GameServer
             var own = (JsonArray)((JsonObject)a.Parties["0"])["formation"];
             for (int n = SlotOrder.Length - 1; n > 0; n--) own[SlotOrder[n]] = formation[SlotOrder[n - 1]].DeepClone();
             own[SlotOrder[0]] = EmptyFormation(a)[SlotOrder[0]].DeepClone();
+        }
+
+        /// <summary>Rule of the stand-in: a step whose id names an item_reward_group row gives that group the first time it is
+        /// registered, each reward at its min: a character newly held, an item to the items. "tutorial_dl_start"'s gives what
+        /// Home's enhancement guide asks (CCharacterList, CCharacterEnhancement.ChrTutorial): frb_ende_001 and its two
+        /// materials. The skip registers no step, and marks that guide done.</summary>
+        void TutorialReward(Account a, string id)
+        {
+            foreach (JsonNode rw in Growth.Arr(Master.Row("item_reward_group.json", "id", id)?["rwd_table"])) {
+                JsonObject reward = Master.Row("item_reward.json", "id", Growth.Str(rw?["rwd"]));
+                string chara = Growth.Str(reward?["character_id"]), item = Growth.Str(reward?["item_id"]);
+                if (chara != "" && GachaFindCharacter(a, chara) == null) GachaNewCharacter(a, chara);
+                else if (item != "") a.AddItem(item, Growth.Num(rw["min"]));
+            }
         }
 
         static JsonArray TutorialIds(Account a)

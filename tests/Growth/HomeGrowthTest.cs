@@ -32,7 +32,7 @@ namespace Galvarex.Tests.Growth
 		internal static byte[] EnhancementPack()
 		{
 			var files = new System.Collections.Generic.List<(string, byte[])>();
-			foreach (string id in new[] { "chr_gc03a", "chr_gc03b", "chr_gc04", "chr_gc05", "chr_kai", "chr_rena", "hrn_01" })
+			foreach (string id in new[] { "chr_gc03a", "chr_gc03b", "chr_gc04", "chr_gc05", "chr_kai", "chr_rena", "hrn_01", "frb_ende_001" })
 				files.Add((id + ".bin", new Galvarex.Tests.Home.AdvScript().Command(133).Label("stay").VWait(30).JumpUnless(0, 1, "stay").Build()));
 			return Galvarex.Tests.Home.AdvScript.Pack(files.ToArray());
 		}

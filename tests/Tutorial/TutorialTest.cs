@@ -1,5 +1,7 @@
 using System.IO;
 using System.Linq;
+using Galvarex.Game;
+using Galvarex.Network;
 using Galvarex.Tests.Start;
 using GameServer;
 using UnityEngine;
@@ -58,6 +60,61 @@ namespace Galvarex.Tests.Tutorial
 				again.Until("Battle");
 				Assert.Equal(TutorialPack.FirstLine("tutorial_0101"), Line(again, TutorialPack.FirstLine("tutorial_0101")));
 			}
+		}
+
+		/// <summary>
+		/// Home's enhancement guide as the played tutorial reaches it: "tutorial_dl_start" gives what the guide asks (the
+		/// stand-in's reward group of that step: frb_ende_001, 夢の実 and 叡智の書). The list's cursor stands on frb_ende_001;
+		/// the screen's guide (CCharacterEnhancement.ChrTutorial) puts it on 夢の実's Max, then (0803) on 叡智の書's, each
+		/// enhanced, and registers the guide done.
+		/// </summary>
+		[Fact]
+		public void EnhancementGuideEnhancesItsCharacterWithItsMaterials()
+		{
+			var server = new StandInServer();
+			using var run = new GameRun(GameRun.NewRoot(), server);
+			run.SignUp("Rena");
+			run.Click("LoginBonus/mCanvasBase/TouchScreen");
+			run.Click("LoginBonus/mCanvasDialog/SafeArea/Window_Dialog_Bonus_Information/window/Btn/button_ok");
+			run.Click("LoginBonus/mCanvasDialog/SafeArea/Window_Dialog_Total_Bonus_Confirm/window/Btn/button_ok");
+			run.Frames(300);
+			// back to Home's enhancement guide of the played tutorial: its step not done, tutorial_dl_start registered now
+			Account a = server.Accounts.Last();
+			foreach (string id in new[] { "tutorial_dl_start", "tutorial_character_enhancement" }) a.Tutorials.Remove(id);
+			CGameWork.m_TutorialProgress.Remove("tutorial_character_enhancement");
+			CNetworkRequest.ReqApiTutorialRegister("tutorial_dl_start");
+			run.Frames(60);
+			CNetworkRequest.ReqApiPlayerGets();
+			run.Frames(60);
+			string pid = a.Characters.Values.First(c => (string)c["character_id"] == "frb_ende_001")["possession_id"].ToString();
+			run.Click("Home/m_FooterSafeArea/GlobalMenu_new/Btn/Strengthen");
+			run.Click("Home/m_SubMenuSafeArea/Window_SubMenu/Strengthen/Object/Base/Frame/Btn/CharacterEnhancement");
+			const string icon = "CanvasList/SafeArea/Object_List/Scroll View/Viewport/Content/frb_ende_001/frb_ende_001";
+			run.WaitFor(icon + "/TutorialCursor");
+			run.Click(icon);
+			const string panel = "Canvas/SafeArea/Object_Chara_Strengthen/Chara_Strengthen/Material_List/";
+			const string rows = panel + "Content_Chara_Strengthen/Base/Scroll View/Viewport/Content/";
+			foreach (var (step, material) in new[] { ("tutorial_0802", "mat05050009"), ("tutorial_0803", "mat06050041") }) {
+				Assert.Equal(TutorialPack.FirstLine(step), Line(run, TutorialPack.FirstLine(step)));
+				run.Click(Mes + "MojiSendBtn");
+				run.WaitFor(rows + material + "/Object/Area_Count/Btn_Max/TutorialCursor");
+				run.Click(rows + material + "/Object/Area_Count/Btn_Max");
+				run.WaitFor(panel + "Content_Total/Btn_Strengthen/TutorialCursor");
+				run.Click(panel + "Content_Total/Btn_Strengthen");
+				run.Frames(60);
+				Assert.Equal(0L, a.Item(material));
+				// the result (its enhancement script's scene) closed by taps, as HomeGrowthTest closes it
+				run.WaitFor("Canvas/SafeArea/Strengthen_Result_Character/Contents_R/Base/Results/Img_Txt_Next");
+				var watch = System.Diagnostics.Stopwatch.StartNew();
+				for (int i = 0; Galvarex.Adv.CAdv.IsPlaying() && watch.ElapsedMilliseconds < 10000; i++) {
+					if (i % 30 == 0) UnityEngine.EventSystems.HostInput.Click(Program.Find("Canvas/SafeArea/Strengthen_Result_Character"));
+					Engine.Frame(); System.Threading.Thread.Sleep(1);
+				}
+			}
+			Assert.Equal(15L, (long)a.Characters[pid]["enhanced_hp"]);
+			Assert.Equal(3L, (long)a.Characters[pid]["lv"]);
+			Assert.Contains("tutorial_character_enhancement", a.Tutorials);
+			Assert.Equal(TutorialPack.FirstLine("tutorial_0804"), Line(run, TutorialPack.FirstLine("tutorial_0804")));
 		}
 	}
 }
