@@ -48,6 +48,8 @@ namespace Galvarex.Tests.Quest
 			((System.Collections.IList)typeof(CScene).GetField("m_DeleteWork", flags).GetValue(null)).Clear();
 			typeof(CScene).GetField("m_ModeChangeAddTaskNg", flags).SetValue(null, false);
 			CScene.IsModeChangePlaying = false;
+			// Nor the continue data a battle of an earlier test left (its quest sure, its wave): a new process has none.
+			typeof(CGameWork).GetProperty("m_SaveData").SetValue(null, new CContinueData());
 			CAssetBundleMgr.CloseAll(true, true);
 			Engine.Logged += OnLogged;
 			Program.InstallApp();
