@@ -54,6 +54,18 @@ namespace Galvarex.Tests.Tutorial
 			("tutorial_0803", "Guide", "Choose materials, then enhance."),
 			("tutorial_0804", "Guide", "Your ally grew stronger."),
 			("tutorial_0701", "Guide", "That is all. The world is yours to explore."),
+			("tutorial_1001", "Guide", "Choose a support to fight with you: tap the first one."),
+			("tutorial_1406", "Guide", "Units and enemies each have a type; it decides who strikes harder."),
+			("tutorial_1407", "Guide", "Tap this enemy to mark it."),
+			("tutorial_1408", "Guide", "The support's panel shows its type against the marked enemy."),
+			("tutorial_1409", "Guide", "Now tap this enemy to mark it."),
+			("tutorial_1410", "Guide", "Tap the support's panel: it readies its healing attack."),
+			("tutorial_1415", "Guide", "Tap All Attack to ready the rest."),
+			("tutorial_1416", "Guide", "The support's attack heals the party."),
+			("tutorial_1411", "Guide", "Tap the enemy to see its status."),
+			("tutorial_1412", "Guide", "This shows the enemy's attack kind. Go back."),
+			("tutorial_1413", "Guide", "Hold the support's panel to see its status."),
+			("tutorial_1414", "Guide", "This shows your unit's attack kind. Now win the battle."),
 		};
 
 		/// <summary>The first line of each story or guide step, by its file name (without .bin).</summary>

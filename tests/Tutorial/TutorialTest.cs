@@ -59,5 +59,47 @@ namespace Galvarex.Tests.Tutorial
 				Assert.Equal(TutorialPack.FirstLine("tutorial_0101"), Line(again, TutorialPack.FirstLine("tutorial_0101")));
 			}
 		}
+
+		/// <summary>
+		/// After the tutorial, with the first quest cleared and tutorial_battle03 not yet done: the quest whose battle is
+		/// tutorial_battle_guide3's (qq_01_01_05) opens the support list's guide (CHomeSupport: tutorial_1001, the first
+		/// support picked, tutorial_battle03 registered), then the preparation, and the battle's guide (CBattleTutorial
+		/// Part 4) shows its first line.
+		/// </summary>
+		[Fact]
+		public void TheTutorialQuestGuidesTheSupportPickThenItsBattle()
+		{
+			var server = new StandInServer();
+			string root = GameRun.NewRoot();
+			using (var run = new GameRun(root, server)) { run.SignUp("Rena"); run.Until("LoginBonus"); }
+			Account a = server.Accounts.Last();
+			a.Tutorials.Remove("tutorial_battle03");
+			a.Tutorials.Remove("tutorial_battle04");
+			a.Quest("qq_01_01_01").Cleared = 1;
+			using (var run = new GameRun(root, server))
+			{
+				run.Click(GameRun.StartButton);
+				run.Click("Information/Header/Btn_Back");
+				run.Frames(200);
+				run.Click("Home/m_FooterSafeArea/GlobalMenu_new/Btn/Quest");
+				run.Click("Home/m_SubMenuSafeArea/Window_Quest/Object/Window_Quest_List_Home/ScrollViewChapter/Viewport/Content/List_Quest_Chapter0");
+				run.Frames(300);
+				run.Click("HomeWorldMap/m_StageSymbolTrans/Icon_Quest_Stage_field/Object/Button_Symbol");
+				run.Frames(200);
+				run.Click("HomeWorldMap/m_InfoCanvasTrans/SafeArea/Quest_Top/Object/Window_Quest_List_Field/Scroll View/Viewport/Content/List_Quest_Sub[4]/Release/Base");
+				run.Frames(200);
+				run.Click("HomeWorldMap/m_InfoCanvasTrans/SafeArea/Quest_Top/Object/Window_Quest_Info/Base/Btn_Challange");
+				Assert.Equal(TutorialPack.FirstLine("tutorial_1001"), Line(run, TutorialPack.FirstLine("tutorial_1001")));
+				run.Click(Mes + "MojiSendBtn");
+				run.Frames(300);
+				run.Click("HomeSupport/m_SafeArea/Object_Support_Select/Support_List/Base/Scroll View/Viewport/Content/List_Support_Guest/Object");
+				run.Until("HomePreparation");
+				Assert.Contains("tutorial_battle03", a.Tutorials);
+				run.Frames(300);
+				run.Click("HomePreparation/m_SafeArea/Battle_Preparation/Btn_Start");
+				run.Until("Battle");
+				Assert.Equal(TutorialPack.FirstLine("tutorial_1406"), Line(run, TutorialPack.FirstLine("tutorial_1406")));
+			}
+		}
 	}
 }
