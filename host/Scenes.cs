@@ -151,6 +151,9 @@ public static class Scenes
         // the battle's empty rotation panel (a party's empty slot): a CanvasGroup (CBtlUiRotationPanelGroup sets each panel's
         // alpha as the panels turn) and no CBtlUiRotationPanel (the group skips a panel without one)
         new[] { "RotationPanelEmpty", ":UnityEngine.CanvasGroup" },
+        // a special skill's timeline (CSpecialSkill): the skeletons its stage is made of (MainEffectTimelineData walks spine_root's
+        // children) and the slot it holds the targets in (CutInPlayEvent spreads them over size_multi's children)
+        new[] { "chr_gc04_01_spskl", "timeline_root/spine_root/chr_gc04_01", "timeline_root/enemy_root/size_multi/enemy" },
         // the help's group and row templates (CHelpGameSystem clones child 0 and 1, and titles the copies' text components, GetComponentsInChildren)
         new[] { "Window_Dialg_GameSystem_Help", "window/Dialog_Help/Scroll View/Viewport/Content/List_Help_Group/Row_Group/Header_Help_LargeGroup/Text:TMPro.TextMeshProUGUI",
                 "window/Dialog_Help/Scroll View/Viewport/Content/List_Help_Group/Row_Help/Header_Help_Small_Group/Text:TMPro.TextMeshProUGUI" },

@@ -355,12 +355,13 @@ namespace GameServer
                 ["exp"] = 0, ["obtain"] = 1, ["rebuild"] = 0, ["ex_lv"] = 0, ["book_datetime"] = Now().ToString("yyyy-MM-dd HH:mm:ss"),
                 ["intimacy"] = 0, ["int_exp"] = 0, ["as"] = new JsonArray(), ["ps"] = new JsonArray(), ["official_member"] = true,
             };
-            // its rotation skill (the character row's rs_id) at level 1
+            // its rotation skill (the character row's rs_id) at level 1, with its level group's first skill, which the battle
+            // takes (a record with none gets the battle's dummy skill)
             string rotation = Master.Row("character.json", "id", characterId)?["rs_id"]?.ToString() ?? "";
-            if (rotation != "") c["rs"] = Growth.NewSkill(rotation);
-            // and its special skill (ss_id) at level 1: the screens read every held character's special skill level
+            if (rotation != "") c["rs"] = Growth.NewSkill(rotation, GachaFirstSkill("skill_rotation_level_group.json", rotation, "rs_id"));
+            // and its special skill (ss_id) so: the screens read every held character's special skill level
             string special = Master.Row("character.json", "id", characterId)?["ss_id"]?.ToString() ?? "";
-            if (special != "") c["ss"] = Growth.NewSkill(special);
+            if (special != "") c["ss"] = Growth.NewSkill(special, GachaFirstSkill("skill_special_level_group.json", special, "ss_id"));
             // and its active skills (as_id_table) at level 1, each with its level group's first skill, released where the row
             // names no release condition, as the game's own CCharacters makes a record from master data
             foreach (JsonNode s in Master.Row("character.json", "id", characterId)?["as_id_table"] as JsonArray ?? new JsonArray()) {
@@ -375,6 +376,10 @@ namespace GameServer
             a.Characters[pid] = c;
             return c;
         }
+
+        /// <summary>The first skill of a level group (none where the group has no row).</summary>
+        JsonNode[] GachaFirstSkill(string table, string group, string key) =>
+            (Master.Row(table, "id", group)?[key + "_table"] as JsonArray)?[0]?[key]?.ToString() is string id ? new JsonNode[] { id } : new JsonNode[0];
 
         /// <summary>A fragment newly held, at no exp, in the form CFragments.CParameter reads (FragmentDerive).</summary>
         /// <summary>A new fragment record, every grant's (draws, exchanges, rewards). The Game Setting's auto-lock

@@ -101,7 +101,8 @@ namespace UnityEngine
         public float duration => 0f;
     }
 
-    // A state plays on game time; with no clip written here a state is 0 long and ends on the next frame.
+    // A state plays on game time for the length of its controller's clip of the state's name (a prefab's .fields.json may
+    // give its Animator's m_Controller such clips); with none a state is 0 long and ends on the next frame.
     public class Animator : Behaviour
     {
         static readonly TickedSet<Animator> s_all = new TickedSet<Animator>(Tick);
@@ -175,6 +176,8 @@ namespace UnityEngine
         {
             m_state = stateNameHash; m_playing = true; m_playFrame = Time.frameCount;
             m_stateLength = 0f;
+            foreach (var c in m_Controller != null ? m_Controller.animationClips : new AnimationClip[0])
+                if (c != null && StringToHash(c.name) == stateNameHash) m_stateLength = c.length;
             m_elapsed = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime * m_stateLength;
             m_startNormalized = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime;
         }

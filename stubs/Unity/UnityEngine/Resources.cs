@@ -209,7 +209,8 @@ namespace UnityEngine
                     if (part.Trim() != "") ((GameObject)o).transform.Find(part.Trim()).gameObject.SetActive(false);
             // Values a prefab's components hold, set in the inspector (a list of the game's own classes, a reference to a
             // part), are named by a file the app ships beside it (the prefab's path with .fields.json):
-            // {"Namespace.Class": {"field": value, ...}}, a part given by its path from the prefab's root; a key
+            // {"Namespace.Class": {"field": value, ...}}, a part given by its path from the prefab's root, an asset it holds
+            // as an object of the asset's values (an Animator's m_Controller: {"animationClips": [{"name", "length"}]}); a key
             // "Path:Namespace.Class" sets that component of the part at Path (a slider's range, a RectTransform's m_SizeDelta).
             string fields = o is GameObject ? AppFile(Path.ChangeExtension(name, ".fields.json")) : null;
             if (fields != null)
@@ -231,11 +232,13 @@ namespace UnityEngine
                 for (var t = target.GetType(); f == null && t != null; t = t.BaseType)
                     f = t.GetField(v.Key, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
                 if (f != null) f.SetValue(target, FieldValue(f.FieldType, f.GetValue(target), v.Value, root));
+                else if (target.GetType().GetProperty(v.Key) is System.Reflection.PropertyInfo p && p.CanWrite)   // an asset's (a clip's name, length)
+                    p.SetValue(target, FieldValue(p.PropertyType, p.GetValue(target), v.Value, root));
             }
         }
         static object FieldValue(Type type, object old, System.Text.Json.Nodes.JsonNode v, Transform root)
         {
-            if (typeof(Object).IsAssignableFrom(type))
+            if (typeof(Object).IsAssignableFrom(type) && !(v is System.Text.Json.Nodes.JsonObject))   // a part; an asset is an object
             {
                 var part = Engine.BlankPath(root, (string)v, true);
                 return type == typeof(GameObject) ? part.gameObject : part.GetComponent(type);
