@@ -66,6 +66,9 @@ namespace Galvarex.Tests.Tutorial
 			("tutorial_1412", "Guide", "This shows the enemy's attack kind. Go back."),
 			("tutorial_1413", "Guide", "Hold the support's panel to see its status."),
 			("tutorial_1414", "Guide", "This shows your unit's attack kind. Now win the battle."),
+			// Home's search guide (CSearch)
+			("tutorial_1501", "Guide", "Allies can go out on searches: tap the marked allies to send them."),
+			("tutorial_1502", "Guide", "The search has begun. Come back when it ends for its rewards."),
 		};
 
 		/// <summary>The first line of each story or guide step, by its file name (without .bin).</summary>

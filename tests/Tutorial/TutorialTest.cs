@@ -198,5 +198,42 @@ namespace Galvarex.Tests.Tutorial
 			Assert.Contains("tutorial_character_enhancement", a.Tutorials);
 			Assert.Equal(TutorialPack.FirstLine("tutorial_0804"), Line(run, TutorialPack.FirstLine("tutorial_0804")));
 		}
+
+		/// <summary>
+		/// Home's search guide (CSearch) on the first visit with tutorial_search not done: tutorial_1501, a cursor on each of the
+		/// first three characters, then on Start; the start registers tutorial_search, and its production, once tapped, gives
+		/// way to tutorial_1502.
+		/// </summary>
+		[Fact]
+		public void SearchGuideSendsThreeAlliesOut()
+		{
+			var server = new StandInServer();
+			using var run = new GameRun(GameRun.NewRoot(), server);
+			run.SignUp("Rena");
+			run.Click("LoginBonus/mCanvasBase/TouchScreen");
+			run.Click("LoginBonus/mCanvasDialog/SafeArea/Window_Dialog_Bonus_Information/window/Btn/button_ok");
+			run.Click("LoginBonus/mCanvasDialog/SafeArea/Window_Dialog_Total_Bonus_Confirm/window/Btn/button_ok");
+			run.Frames(300);
+			Account a = server.Accounts.Last();
+			a.Tutorials.Remove("tutorial_search");
+			CGameWork.m_TutorialProgress.Remove("tutorial_search");
+			run.Click("Home/m_FooterSafeArea/GlobalMenu_new/Btn/Search");
+			Assert.Equal(TutorialPack.FirstLine("tutorial_1501"), Line(run, TutorialPack.FirstLine("tutorial_1501")));
+			run.Click(Mes + "MojiSendBtn");
+			const string basic = "Canvas/SafeArea/Object_Search_Basic/Set_Search/";
+			Transform list = run.WaitFor(basic + "Content_Right/Scroll View_Select_Member/Viewport/Content").transform;
+			for (int i = 1; i <= 3; i++) {
+				string icon = basic + "Content_Right/Scroll View_Select_Member/Viewport/Content/" + list.GetChild(i).name + "/" + list.GetChild(i).name;
+				run.WaitFor(icon + "/TutorialCursor");
+				run.Click(icon);
+			}
+			run.WaitFor(basic + "Content_Left/Information/Base/Btn_Start/TutorialCursor");
+			run.Click(basic + "Content_Left/Information/Base/Btn_Start");
+			run.Frames(300);
+			Assert.Contains("tutorial_search", a.Tutorials);
+			Assert.Equal(3, a.Searches["search_gr_regular"].Party.Count);
+			UnityEngine.EventSystems.HostInput.Click(run.WaitFor("Canvas/SafeArea/Object_Search_Act"));
+			Assert.Equal(TutorialPack.FirstLine("tutorial_1502"), Line(run, TutorialPack.FirstLine("tutorial_1502")));
+		}
 	}
 }
