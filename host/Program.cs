@@ -3,7 +3,7 @@
 // loads the GameManager scene (CGameManager) and runs frames on game time; prints each scene load and
 // unload, each sound started (cue, length, volume) and each logged error or exception. No game logic lives here.
 //   dotnet run --project host -- [--scene NAME] [--frames N] [--until SCENE] [--data DIR] [--server URL]
-//   stdin: frames N | until SCENE | load SCENE | click PATH | hold PATH N | drag PATH PATH2 [N] | tap PATH CAMERA | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit
+//   stdin: frames N | until SCENE | load SCENE | click PATH | hold PATH N | drag PATH PATH2 [N] | tap PATH CAMERA [N] | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit
 //   (PATH: Root/Child/..., in double quotes where a name holds a space; Name[N]: the Nth of same-named siblings)
 using System;
 using System.Collections.Generic;
@@ -117,11 +117,12 @@ public static class Program
                     int moves = int.TryParse(steps.Trim(), out int m) ? m : 20;
                     Console.WriteLine(go == null || to == null ? "no such object" : "drag: " + HostInput.Drag(go, to, moves, () => { Engine.Frame(); frame++; }));
                     break;
-                case "tap":   // a finger on the screen where the camera at CAMERA draws PATH, one frame, lifted
+                case "tap":   // a finger on the screen where the camera at CAMERA draws PATH, one frame (or N), lifted
                     go = Find(PathArg(line, out string cam));
                     Camera camera = null;
-                    if (Find(PathArg("tap " + cam, out _)) is GameObject eye) eye.TryGetComponent(out camera);
-                    Console.WriteLine(go == null || camera == null ? "no such object" : "tap: " + HostInput.Tap(go, camera, () => { Engine.Frame(); frame++; }));
+                    if (Find(PathArg("tap " + cam, out string pressed)) is GameObject eye) eye.TryGetComponent(out camera);
+                    int press = int.TryParse(pressed.Trim(), out int t) ? t : 1;
+                    Console.WriteLine(go == null || camera == null ? "no such object" : "tap: " + HostInput.Tap(go, camera, () => { Engine.Frame(); frame++; }, press));
                     break;
                 case "type":
                     go = Find(PathArg(line, out string text));

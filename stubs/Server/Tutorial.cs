@@ -58,13 +58,18 @@ namespace GameServer
 
         /// <summary>Rule of the stand-in: after the played tutorial the first party holds the tutorial's characters from its
         /// second front slot on (slots 3, 4, ...), leaving the first front slot (2) to the character Home's party guide sets
-        /// there (CHome.PartyTutorialCoroutine asks that slot empty). The skip keeps Party.cs's plain fill.</summary>
+        /// there (CHome.PartyTutorialCoroutine asks that slot empty); the support's slot stands third in front (4, its
+        /// character to 6), as the fourth battle's guide (CBattleTutorial Part 4) taps the support's panel, which only a
+        /// front panel takes. The skip keeps Party.cs's plain fill.</summary>
         void TutorialParty(Account a)
         {
             JsonArray formation = (JsonArray)((JsonObject)Parties(a)[0])["formation"];
             var own = (JsonArray)((JsonObject)a.Parties["0"])["formation"];
             for (int n = SlotOrder.Length - 1; n > 0; n--) own[SlotOrder[n]] = formation[SlotOrder[n - 1]].DeepClone();
             own[SlotOrder[0]] = EmptyFormation(a)[SlotOrder[0]].DeepClone();
+            JsonNode support = own[6].DeepClone();
+            own[6] = own[4].DeepClone();
+            own[4] = support;
         }
 
         /// <summary>Rule of the stand-in: a step whose id names an item_reward_group row gives that group the first time it is

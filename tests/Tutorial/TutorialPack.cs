@@ -62,7 +62,7 @@ namespace Galvarex.Tests.Tutorial
 			("tutorial_1410", "Guide", "Tap the support's panel: it readies its healing attack."),
 			("tutorial_1415", "Guide", "Tap All Attack to ready the rest."),
 			("tutorial_1416", "Guide", "The support's attack heals the party."),
-			("tutorial_1411", "Guide", "Tap the enemy to see its status."),
+			("tutorial_1411", "Guide", "Hold the enemy to see its status."),
 			("tutorial_1412", "Guide", "This shows the enemy's attack kind. Go back."),
 			("tutorial_1413", "Guide", "Hold the support's panel to see its status."),
 			("tutorial_1414", "Guide", "This shows your unit's attack kind. Now win the battle."),

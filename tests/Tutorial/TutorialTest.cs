@@ -1,10 +1,13 @@
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
+using Galvarex.Battle;
 using Galvarex.Game;
 using Galvarex.Network;
 using Galvarex.Tests.Start;
 using GameServer;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Galvarex.Tests.Tutorial
@@ -106,7 +109,9 @@ namespace Galvarex.Tests.Tutorial
 		/// After the tutorial, with the first quest cleared and tutorial_battle03 not yet done: the quest whose battle is
 		/// tutorial_battle_guide3's (qq_01_01_05) opens the support list's guide (CHomeSupport: tutorial_1001, the first
 		/// support picked, tutorial_battle03 registered), then the preparation, and the battle's guide (CBattleTutorial
-		/// Part 4) shows its first line.
+		/// Part 4) plays to the battle's end: the archer marked by a tap (1407), then the slime (1409), the support's panel
+		/// (standing in front, as the played tutorial's party has it) readies it, All Attack; in wave 2 the enemy's and the
+		/// support's status opened by long presses (1411, 1413); the won battle registers tutorial_battle04.
 		/// </summary>
 		[Fact]
 		public void TheTutorialQuestGuidesTheSupportPickThenItsBattle()
@@ -118,6 +123,10 @@ namespace Galvarex.Tests.Tutorial
 			a.Tutorials.Remove("tutorial_battle03");
 			a.Tutorials.Remove("tutorial_battle04");
 			a.Quest("qq_01_01_01").Cleared = 1;
+			var formation = (JsonArray)a.Parties["0"]["formation"];
+			JsonNode support = formation[6].DeepClone();
+			formation[6] = formation[4].DeepClone();
+			formation[4] = support;
 			using (var run = new GameRun(root, server))
 			{
 				run.Click(GameRun.StartButton);
@@ -140,8 +149,52 @@ namespace Galvarex.Tests.Tutorial
 				run.Frames(300);
 				run.Click("HomePreparation/m_SafeArea/Battle_Preparation/Btn_Start");
 				run.Until("Battle");
-				Assert.Equal(TutorialPack.FirstLine("tutorial_1406"), Line(run, TutorialPack.FirstLine("tutorial_1406")));
+				Step(run, "tutorial_1406");
+				Step(run, "tutorial_1407");
+				Tap(run, "en_slime_shooter");
+				Tap(run, "en_slime_shooter");
+				Step(run, "tutorial_1408");
+				Assert.Equal("type_shooter", CTarget.m_MarkingUnit.m_Param.m_TypeID);
+				Step(run, "tutorial_1409");
+				Tap(run, "en_slime");
+				Tap(run, "en_slime");
+				Step(run, "tutorial_1410");
+				run.Click(Panel);
+				run.Click(Panel);
+				Step(run, "tutorial_1415");
+				run.Click(AllAttack);
+				Step(run, "tutorial_1416");
+				run.Frames(300);
+				run.Click(AllAttack);
+				Step(run, "tutorial_1411");
+				Tap(run, "en_slime", 40);
+				Step(run, "tutorial_1412");
+				run.Click("BtlPlayerInfoTask/m_SafeAreaObj/Btn_Back_Horizontal");
+				Step(run, "tutorial_1413");
+				HostInput.Hold(run.WaitFor(Panel), 40, Engine.Frame);
+				Step(run, "tutorial_1414");
+				run.Click("BtlPlayerInfoTask/m_SafeAreaObj/Btn_Back_Horizontal");
+				run.Click(AllAttack);
+				run.Until("BtlResult");
+				Assert.Contains("tutorial_battle04", a.Tutorials);
 			}
+		}
+
+		const string Panel = "Battle/m_CanvasObj/m_BtlUiRotationPanelGroup/RotationPanel3/Button", AllAttack = "Battle/BattleUI/m_SafeArea/AllAttackButtonNew";
+
+		/// <summary>The guide's line shown, read on, and its window gone.</summary>
+		static void Step(GameRun run, string id)
+		{
+			Assert.Equal(TutorialPack.FirstLine(id), Line(run, TutorialPack.FirstLine(id)));
+			run.Click(Mes + "MojiSendBtn");
+			run.Frames(60);
+		}
+
+		/// <summary>A finger where the battle camera draws the enemy, then a wait.</summary>
+		static void Tap(GameRun run, string enemy, int frames = 1)
+		{
+			HostInput.Tap(run.WaitFor("Battle/m_EnemySpines/" + enemy), run.WaitFor("Battle/m_Bg/Camera_set/Camera/CameraOrigin").GetComponent<Camera>(), Engine.Frame, frames);
+			run.Frames(30);
 		}
 
 		/// <summary>

@@ -80,13 +80,14 @@ namespace UnityEngine.EventSystems {
 		// As a finger on the screen where `camera` draws go (the middle of its mesh, else its position): the mouse goes down
 		// there for one frame (run by `frame`) and is lifted; only what reads Input sees it (the battle's units, by a ray
 		// from their camera through the touch), no UI event is sent. The pointer is put back after, as host's clicks, which
-		// don't move it, would otherwise press there again. Returns the screen point.
-		public static Vector3 Tap(GameObject go, Camera camera, System.Action frame) {
+		// don't move it, would otherwise press there again. Returns the screen point. With `frames` above 1, the finger stays
+		// that many frames (a long press).
+		public static Vector3 Tap(GameObject go, Camera camera, System.Action frame, int frames = 1) {
 			Vector3 p = go.transform.position, was = Input.mousePosition;
 			if (go.TryGetComponent(out MeshFilter f) && f.sharedMesh.vertexCount > 0) p = go.transform.TransformPoint(f.sharedMesh.bounds.center);
 			Input.mousePosition = p = camera.WorldToScreenPoint(p);
 			Input.HostDown(KeyCode.Mouse0);
-			frame();
+			for (int k = 0; k < frames; k++) frame();
 			Input.HostUp(KeyCode.Mouse0);
 			frame();
 			Input.mousePosition = was;
