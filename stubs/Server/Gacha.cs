@@ -366,8 +366,8 @@ namespace GameServer
             // names no release condition, as the game's own CCharacters makes a record from master data
             foreach (JsonNode s in Master.Row("character.json", "id", characterId)?["as_id_table"] as JsonArray ?? new JsonArray()) {
                 string group = s?["as_id"]?.ToString() ?? "";
-                string first = (Master.Row("skill_sup_act_level_group.json", "id", group)?["as_id_table"] as JsonArray)?[0]?["as_id"]?.ToString();
-                if (first == null) continue;
+                JsonNode[] first = GachaFirstSkill("skill_sup_act_level_group.json", group, "as_id");
+                if (first.Length == 0) continue;
                 JsonObject skill = Growth.NewSkill(group, first);
                 skill["released"] = string.IsNullOrEmpty(s?["as_rel_cond_type"]?.ToString());
                 ((JsonArray)c["as"]).Add(skill);
