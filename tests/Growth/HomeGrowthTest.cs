@@ -47,9 +47,7 @@ namespace Galvarex.Tests.Growth
 			run.SignUp("Rei");
 			Account a = server.Accounts[server.Accounts.Count - 1];
 			// the login bonus closed as host/ closes it
-			run.Click("LoginBonus/mCanvasBase/TouchScreen");
-			run.Click("LoginBonus/mCanvasDialog/SafeArea/Window_Dialog_Bonus_Information/window/Btn/button_ok");
-			run.Click("LoginBonus/mCanvasDialog/SafeArea/Window_Dialog_Total_Bonus_Confirm/window/Btn/button_ok");
+			run.CloseLoginBonus();
 			run.Frames(300);
 			// what the player holds by now (a search's exp books): the tutorial's chr_gc03a, exp books, coins
 			string pid = null;

@@ -108,6 +108,14 @@ namespace Galvarex.Tests.Start
 			Until("Home");
 		}
 
+		/// <summary>The login bonus over Home closed as host/ closes it: its screen tapped, its two dialogs' OK.</summary>
+		public void CloseLoginBonus()
+		{
+			Click("LoginBonus/mCanvasBase/TouchScreen");
+			Click("LoginBonus/mCanvasDialog/SafeArea/Window_Dialog_Bonus_Information/window/Btn/button_ok");
+			Click("LoginBonus/mCanvasDialog/SafeArea/Window_Dialog_Total_Bonus_Confirm/window/Btn/button_ok");
+		}
+
 		/// <summary>Clicks the first button of the game's dialog and runs frames until it has closed.</summary>
 		public void ClickDialog()
 		{

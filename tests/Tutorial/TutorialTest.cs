@@ -209,9 +209,7 @@ namespace Galvarex.Tests.Tutorial
 			var server = new StandInServer();
 			using var run = new GameRun(GameRun.NewRoot(), server);
 			run.SignUp("Rena");
-			run.Click("LoginBonus/mCanvasBase/TouchScreen");
-			run.Click("LoginBonus/mCanvasDialog/SafeArea/Window_Dialog_Bonus_Information/window/Btn/button_ok");
-			run.Click("LoginBonus/mCanvasDialog/SafeArea/Window_Dialog_Total_Bonus_Confirm/window/Btn/button_ok");
+			run.CloseLoginBonus();
 			run.Frames(300);
 			// back to Home's enhancement guide of the played tutorial: its step not done, tutorial_dl_start registered now
 			Account a = server.Accounts.Last();
@@ -263,9 +261,7 @@ namespace Galvarex.Tests.Tutorial
 			var server = new StandInServer();
 			using var run = new GameRun(GameRun.NewRoot(), server);
 			run.SignUp("Rena");
-			run.Click("LoginBonus/mCanvasBase/TouchScreen");
-			run.Click("LoginBonus/mCanvasDialog/SafeArea/Window_Dialog_Bonus_Information/window/Btn/button_ok");
-			run.Click("LoginBonus/mCanvasDialog/SafeArea/Window_Dialog_Total_Bonus_Confirm/window/Btn/button_ok");
+			run.CloseLoginBonus();
 			run.Frames(300);
 			Account a = server.Accounts.Last();
 			a.Tutorials.Remove("tutorial_search");
