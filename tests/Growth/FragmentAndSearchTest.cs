@@ -87,11 +87,12 @@ namespace Galvarex.Tests.Growth
 			s.Wait(10);
 			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSearchReceive("search_gr_regular", "search_001")));
 			Assert.Equal(0, CSearch.m_lstSearchGroup[0].m_Status);
-			// the group's four rewards at their min, and intimacy level 2's reward: 20 intimacy exp (int_rwd_min) and no
-			// minute of character exp for a 10-second search
+			// the group's four rewards at their min, and intimacy level 2's reward (the master's intimacy group, a Training
+			// Tome (S)): 20 intimacy exp (int_rwd_min) and no minute of character exp for a 10-second search
 			Assert.Equal(5, CSearch.m_lstReward.Count);
 			Assert.Equal(100000 + 1000, s.Account.Coins);
-			Assert.Equal(3, s.GameItem("mat02010001"));   // held up to player_exp_item_possession_max
+			Assert.Equal(2, s.GameItem("mat02010001"));
+			Assert.Equal(1, s.GameItem("home_item_exp_s"));   // the game adds the reward by its id, read as an item's
 			Assert.Equal(2, CSearch.m_lstCharacterAfter[0].m_Intimacy);
 			Assert.Equal(20, CCharacters.Get_ByPossID(pid).m_IntExp);
 		}
