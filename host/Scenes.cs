@@ -154,6 +154,10 @@ public static class Scenes
         // a special skill's timeline (CSpecialSkill): the skeletons its stage is made of (MainEffectTimelineData walks spine_root's
         // children) and the slot it holds the targets in (CutInPlayEvent spreads them over size_multi's children)
         new[] { "chr_gc04_01_spskl", "timeline_root/spine_root/chr_gc04_01", "timeline_root/enemy_root/size_multi/enemy" },
+        // the search result's character frames, one a member (CSearchResult.SetResultUI gives each child of Chara_Result_Search a
+        // frame; a search sends out up to three, CSearch.SELECT_MAX)
+        new[] { "Object_Search_Act", "Result_Object/Content_Right/Chara_Result_Search/Frame_Chara_01",
+                "Result_Object/Content_Right/Chara_Result_Search/Frame_Chara_02", "Result_Object/Content_Right/Chara_Result_Search/Frame_Chara_03" },
         // the help's group and row templates (CHelpGameSystem clones child 0 and 1, and titles the copies' text components, GetComponentsInChildren)
         new[] { "Window_Dialg_GameSystem_Help", "window/Dialog_Help/Scroll View/Viewport/Content/List_Help_Group/Row_Group/Header_Help_LargeGroup/Text:TMPro.TextMeshProUGUI",
                 "window/Dialog_Help/Scroll View/Viewport/Content/List_Help_Group/Row_Help/Header_Help_Small_Group/Text:TMPro.TextMeshProUGUI" },
