@@ -139,7 +139,7 @@ namespace GameServer
         /// <summary>Name, sex, message and birthdays; a name or message holding a refused word is refused. As the
         /// callers imply (CPlayerProfile's comment, birthday and sex changes send an empty name, its name, comment and
         /// birthday changes sex -1), an empty name, sex -1 or an empty birthday leave the stored one as it is; the
-        /// message is always sent, so it is always set.</summary>
+        /// message is always sent, so it is always set. A purchase birth date, once set, stays (the age cap rests on it).</summary>
         [Api("/api/player/sets")]
         object PlayerSets(Request r)
         {
@@ -153,7 +153,7 @@ namespace GameServer
             if (r.Int("sex_id") >= 0) a.Sex = r.Int("sex_id");
             a.Message = r.Str("message");
             if (r.Str("birthday").Length > 0) a.Birthday = r.Str("birthday");
-            if (r.Str("payment_birthday").Length > 0) a.PaymentBirthday = r.Str("payment_birthday");
+            if (r.Str("payment_birthday").Length > 0 && a.PaymentBirthday.Length == 0) a.PaymentBirthday = r.Str("payment_birthday");
             return PlayerRecord(a);
         }
 
@@ -188,10 +188,12 @@ namespace GameServer
             return new JsonObject { ["result"] = true };
         }
 
-        /// <summary>The birth date for purchases; answers the age on the server's day.</summary>
+        /// <summary>The birth date for purchases, once (the game sends it while it is unset); answers the age on the
+        /// server's day.</summary>
         [Api("/api/birthdate/register")]
         object BirthdateRegister(Request r)
         {
+            if (r.Account.PaymentBirthday.Length > 0) throw new ApiError("GHR.BIRTHDATE.EXISTS");
             DateTime birth;
             try { birth = new DateTime(r.Int("year"), r.Int("month"), r.Int("day")); }
             catch (ArgumentOutOfRangeException) { throw new ApiError("GHR.BIRTHDATE.INVALID"); }

@@ -102,7 +102,8 @@ namespace Galvarex.Tests.Gacha
 		}
 
 		/// <summary>A minor's purchase cap (under 16: 5,000 a month) less the month's paid payments, as the shop list
-		/// answers it to CShopBilling's check; the store refuses a payment past it, and an adult has none.</summary>
+		/// answers it to CShopBilling's check (a second birth date refused); the store refuses a payment past it, and an adult
+		/// has none.</summary>
 		[Fact]
 		public void AMinorsCapIsLessWhatWasPaidThisMonthAndAPaymentPastItIsRefused()
 		{
@@ -121,7 +122,9 @@ namespace Galvarex.Tests.Gacha
 					System.Threading.Thread.Sleep( 1 );
 				}
 			}
-			f.Account.PaymentBirthday = f.Server.Now().AddYears( -14 ).ToString( "yyyy-MM-dd" );
+			System.DateTime born = f.Server.Now().AddYears( -14 );
+			f.Run( CNetworkRequest.ReqApiBirthdateRegister( born.Year, born.Month, born.Day ) );
+			Assert.Equal( "GHR.BIRTHDATE.EXISTS", f.Refused( CNetworkRequest.ReqApiBirthdateRegister( born.Year - 6, born.Month, born.Day ), out _ ) );
 			f.Run( CNetworkRequest.ReqApiShopList() );
 			Assert.Equal( 5000, CShops.m_ChargeablePrice );
 
