@@ -72,20 +72,15 @@ namespace Galvarex.Tests.Gacha
 			Assert.False( Field<CEventExchangeItemList>( menu, "mExchange" ).mItems.Single().mBuyable );   // no points yet
 
 			menu.StartCoroutine( menu._ExecBoxGacha( 10, "gb_box1" ) );
-			GameObject window = null;
-			for( int i = 0; i < 600 && window == null; i++ )
+			for( int i = 0; i < 600 && !CDialogMgr.IsOpen(); i++ )
 			{
 				Engine.Frame();
 				System.Threading.Thread.Sleep( 1 );
-				foreach( Transform child in main.mCanvasDialog.Find( "SafeArea" ) )
-				{
-					if( child.name == "Window_Dialog_Box_Gacha_Result" ) window = child.gameObject;
-				}
 			}
-			Assert.True( window != null, string.Join( "\n", f.Log ) );
-			// each prize once with the pieces drawn, as many as the points the draw gave
+			Assert.True( CDialogMgr.IsOpen(), string.Join( "\n", f.Log ) );
+			// each prize once with the pieces drawn (the game's dialog), as many as the points the draw gave
 			long points = f.Account.Item( "itm_ev_point" );
-			string text = window.transform.Find( "window/Text_Result" ).GetComponent<TMPro.TMP_Text>().text;
+			string text = Program.Find( "GameManager/Dialog/Dialog/window/Scroll View/Viewport/Content/Text_details" ).GetComponent<TMPro.TextMeshProUGUI>().text;
 			Assert.Contains( "イベントポイント ×" + points, text );
 			Assert.Equal( 10, Field<CBoxGachaContent>( menu, "mBoxGacha" ).mBoxRemain );
 			// the exchange tab fetched again: its price (2 points) is now held

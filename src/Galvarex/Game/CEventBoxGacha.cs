@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using Galvarex.Adv;
 using Galvarex.Home;
 using Galvarex.MD;
 using Galvarex.Network;
@@ -306,7 +307,7 @@ namespace Galvarex.Game
             foreach (string chara_id in joined)
             {
                 CGachaNewJoin.Create(mEventMain.mCanvasDialog, chara_id, 100);
-                while (!Galvarex.Adv.CAdv.IsPlaying())
+                while (!CAdv.IsPlaying())
                 {
                     yield return null;
                 }
@@ -323,11 +324,10 @@ namespace Galvarex.Game
         }
 
         /// <summary>
-        /// 引いた景品の一覧 (景品ごとに名前と個数)。OKで閉じる
+        /// 引いた景品の一覧 (景品ごとに名前と個数): the game's common dialog, until its OK
         /// </summary>
         IEnumerator _ShowPrizes(List<CBoxGachaItem> drawn)
         {
-            GameObject window = CResource.LoadPrefab("Window_Dialog_Box_Gacha_Result.prefab", "Window_Dialog_Box_Gacha_Result", mEventMain.mCanvasDialog.Find("SafeArea"));
             // 1回に1個: 同じ景品はまとめて個数を出す (引いた順)
             var names = new List<string>();
             var counts = new Dictionary<string, int>();
@@ -345,17 +345,8 @@ namespace Galvarex.Game
             {
                 lines.Add(string.Format("{0} ×{1}", name, counts[name]));
             }
-            window.transform.Find("window/Text_Result").GetComponent<TMPro.TMP_Text>().text = string.Join("\n", lines);
-            bool closed = false;
-            var buttons = new Obdanor.Feature.CButtonCtr();
-            buttons.Initialize(window.GetComponentInParent<Canvas>().transform as RectTransform);
-            buttons.AddButton("ok", window.transform.Find("window/Btn/button_ok").gameObject, _ => closed = true);
-            while (!closed)
-            {
-                buttons.Update();
-                yield return null;
-            }
-            Destroy(window);
+            new CDialog(CDialog.EType.OK, CDialog.ETitle.Confirmation, string.Join("\n", lines), null);
+            yield return new WaitWhile(() => CDialogMgr.IsOpen());
         }
 
         /// <summary>
