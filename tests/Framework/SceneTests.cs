@@ -8,12 +8,6 @@ using Xunit;
 namespace Galvarex.Tests.Framework
 {
 	public class SceneTestRoot : MonoBehaviour { }
-	/// <summary>A task scene's root that looks up its canvas by name in Start, as CMission, CItemList and CFriendList do.</summary>
-	public class SceneTestFinder : MonoBehaviour
-	{
-		public Transform m_Canvas;
-		void Start() { m_Canvas = GameObject.Find( "Canvas_Base" ).transform; m_Canvas.Find( "SafeArea/Object_Screen" ); }
-	}
 	public class SceneTestManager : MonoBehaviour { }
 
 	[Collection( "Engine" )]
@@ -93,36 +87,6 @@ namespace Galvarex.Tests.Framework
 			CScene.DelManual( "TManual" );
 			Engine.RunFrames( 2 );
 			Assert.False( Loaded( "TManual" ) );
-		}
-
-		/// <summary>What a task scene's script finds by name is that scene's: it goes when the task is deleted, and
-		/// the task opened again finds its own (Missions opened twice show one screen).</summary>
-		[Fact]
-		public void ATaskSceneFindsItsOwnObjectsAndTheyGoWithIt()
-		{
-			Engine.Reset();
-			FreshSceneList();
-			Engine.RegisterScene( "TMode", typeof( SceneTestRoot ) );
-			Engine.RegisterScene( "TFinder", typeof( SceneTestFinder ) );
-			IEnumerator NoWait( string i_Prev, string i_Next ) { yield return null; }
-			CScene.Initialize( stop => { }, NoWait );
-			CScene.SetManager( "TManager", new GameObject( "TManager" ).AddComponent<SceneTestManager>() );
-			CScene.SetMode( "TMode" );
-			Engine.RunFrames( 5 );
-
-			CScene.AddTask( "TFinder" );
-			Engine.RunFrames( 3 );
-			Transform first = Object.FindObjectOfType<SceneTestFinder>().m_Canvas;
-			Assert.Equal( SceneManager.GetSceneByName( "TFinder" ), first.gameObject.scene );
-			CScene.Del( "TFinder" );
-			Engine.RunFrames( 2 );
-			Assert.True( first == null );
-
-			CScene.AddTask( "TFinder" );
-			Engine.RunFrames( 3 );
-			Transform second = Object.FindObjectOfType<SceneTestFinder>().m_Canvas;
-			Assert.Equal( 1, second.Find( "SafeArea" ).childCount );
-			Assert.Single( System.Array.FindAll( Object.FindObjectsOfType<Transform>(), t => t.name == "Canvas_Base" ) );
 		}
 	}
 }

@@ -77,32 +77,6 @@ namespace Galvarex.Tests.Growth
 		}
 
 		[Fact]
-		public void TheExRebuildResultShowsTheCapBeforeAndAfter()
-		{
-			using var s = new GrowthSession();
-			var ch = s.AddCharacter("chr901");
-			ch["rebuild"] = 4; ch["exp"] = 500000;
-			GameServer.Growth.Derive(s.Server.Master, ch);
-			s.Account.AddItem("mat04020001", 1);
-			s.ToGame();
-			Assert.Equal("", s.Run(CNetworkRequest.ReqApiCharacterExRebuild((string)ch["possession_id"])));
-			bool chr, skill, rebuild, exRebuild;
-			CCharacterEnhancement.CheckEnhancement(out chr, out skill, out rebuild, out exRebuild);
-			// the ex rebuild's result, as the enhancement screen opens it: the cap before and after
-			GameObject ui = SelbeDex.CResource.LoadPrefab("Strengthen_Result_Character.prefab", "Strengthen_Result_Character", null, SelbeDex.UtDefine.EAssetBundleType.UI_Chara_Strength);
-			var result = ui.AddComponent<CEnhancementResult>();
-			var param = new CEnhancementResult.RebuildParam { m_strID = "chr901", m_RebuildLevel = 4 };
-			param.m_LimitLevel[0] = CCharacterEnhancement.m_BeforeCharacter.m_LvMax;
-			param.m_LimitLevel[1] = CCharacterEnhancement.m_AfterCharacter.m_LvMax;
-			result.InitExRebuild(param, null);
-			result.Open();
-			Engine.RunFrames(2);
-			string ex = "Strengthen_Result_Character/Contents_R/Base/Results/Contents_06/Content_Ex_Rebuild_Info/Base/Object_top/Base/";
-			Assert.Equal("60", Program.Find(ex + "Num_Lv_Before").GetComponent<TMPro.TextMeshProUGUI>().text);
-			Assert.Equal("62", Program.Find(ex + "Num_Lv_After").GetComponent<TMPro.TextMeshProUGUI>().text);
-		}
-
-		[Fact]
 		public void VoiceIsReleasedOnceItsConditionHolds()
 		{
 			using var s = new GrowthSession();

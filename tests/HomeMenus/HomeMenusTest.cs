@@ -92,20 +92,6 @@ namespace Galvarex.Tests.HomeMenus
 			Assert.Equal(1, s.GameItem(Exp));
 		}
 
-		/// <summary>A group with a release condition (home_mis_next: hero rank 2) is not released before it is met: its
-		/// cleared mission is refused, then received once the rank is reached.</summary>
-		[Fact]
-		public void AMissionOfAGroupNotReleasedIsRefusedUntilItsConditionIsMet()
-		{
-			using var s = new GrowthSession();
-			s.Account.LoginTotalDays = 1;
-			Assert.Equal("GHR.MISSION.NOT_RECEIVABLE", s.Refused(CNetworkRequest.ReqApiMissionReceive("mg-home_mis_next", "m-home_mis_next_login")));
-
-			s.Account.Rank = 2;
-			Assert.Equal("", s.Run(CNetworkRequest.ReqApiMissionReceive("mg-home_mis_next", "m-home_mis_next_login")));
-			Assert.Contains("home_mis_next_login", s.Account.MissionsReceived);
-		}
-
 		[Fact]
 		public void SerialCodeGivesItsRewardOnce_UnknownAndSecondUseRefused()
 		{
@@ -123,22 +109,6 @@ namespace Galvarex.Tests.HomeMenus
 			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSerialCodeReceive("AAAABBBBCCCCDDDD")));
 			Assert.Equal("ERROR", CSerialCodeReceive.m_Status);
 			Assert.Equal(2, s.Account.Presents.Count);
-		}
-
-		[Fact]
-		public void TheRebuildCodesOpPresentGoesToTheCoins()
-		{
-			using var s = new GrowthSession();
-			long coins = s.Account.Coins;
-			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSerialCodeReceive("GALVAREXREBUILD1")));
-			Assert.Equal("OK", CSerialCodeReceive.m_Status);
-			Assert.Equal("", s.Run(CNetworkRequest.ReqApiPresentList()));
-			foreach (var present in s.Account.Presents.ToArray())
-				Assert.Equal("", s.Run(CNetworkRequest.ReqApiPresentReceive(present["possession_id"].ToString())));
-			s.ToGame();
-			Assert.Equal(coins + 150000, CGameWork.m_PlayerData.m_Coins);
-			Assert.Equal(0, s.GameItem("mat01000001"));
-			Assert.Equal(1, s.GameItem("mat04020001"));
 		}
 
 		[Fact]

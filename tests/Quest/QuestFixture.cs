@@ -207,7 +207,6 @@ namespace Galvarex.Tests.Quest
 			Scenes.Register();
 			// Home's battle setup (quest start, player record, units from the party, quest sure); Home's mode then
 			// goes to the battle, whose scene is loaded here as the battle tests load it.
-			CGameWork.m_SaveData.m_bQuestSure = false;   // a test before left it set: the wait below is for this battle's
 			CoroutineHandler.StartStaticCoroutine(Galvarex.Home.CHome.SetBattleSceneData(-1, false, false));
 			RunUntil(() => CGameWork.m_SaveData != null && CGameWork.m_SaveData.m_bQuestSure);
 			UnityEngine.SceneManagement.SceneManager.LoadScene("Battle", UnityEngine.SceneManagement.LoadSceneMode.Additive);

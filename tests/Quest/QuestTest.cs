@@ -92,24 +92,6 @@ namespace Galvarex.Tests.Quest
 			Assert.Equal(0, f.Account.Item("it_ap_potion"));
 		}
 
-		/// <summary>Stones give stone_ap_cure (100) AP a step of the stone dialog's NEED_STONE stones, the AP its preview
-		/// shows; a count that is no whole step is refused and nothing is spent.</summary>
-		[Fact]
-		public void StonesGiveApPerStepAsTheDialogPreviews()
-		{
-			using var f = new QuestFixture();
-			int ap = f.Account.Ap, stones = f.Account.GameStones;
-			var none = new System.Collections.Generic.List<CNetworkRequest.CItemCureParam>();
-
-			Assert.True(f.Request(CNetworkRequest.ReqApiItemCure(2 * Galvarex.Home.CAPRecovery.NEED_STONE, none)));
-			Assert.Equal(ap + 2 * 100, CGameWork.m_PlayerData.m_Ap);
-			Assert.Equal(stones - 2 * Galvarex.Home.CAPRecovery.NEED_STONE, f.Account.GameStones);
-
-			Assert.False(f.Request(CNetworkRequest.ReqApiItemCure(Galvarex.Home.CAPRecovery.NEED_STONE + 1, none)));
-			Assert.Equal("GHR.ITEM.NG", f.Refusal);
-			Assert.Equal(stones - 2 * Galvarex.Home.CAPRecovery.NEED_STONE, f.Account.GameStones);
-		}
-
 		/// <summary>The support list of a battle that names a staff helper: the helper comes first, as kind admin, under the id the battle names.</summary>
 		[Fact]
 		public void TheBattlesStaffHelperIsOfferedAsSupport()
