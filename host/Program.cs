@@ -141,7 +141,7 @@ public static class Program
                     }
                     else foreach (Transform root in Roots()) Tree(root, 0);
                     break;
-                default: Console.WriteLine("commands: frames N | until SCENE | load SCENE | click PATH | hold PATH N | drag PATH PATH2 [N] | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit"); break;
+                default: Console.WriteLine("commands: frames N | until SCENE | load SCENE | click PATH | hold PATH N | drag PATH PATH2 [N] | tap PATH CAMERA [N] | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit"); break;
             }
         }
         Application.Quit();

@@ -44,7 +44,6 @@ namespace GameServer
             return GachaDate(row, start, DateTime.MinValue) <= now && now <= GachaDate(row, end, DateTime.MaxValue);
         }
 
-
         // ============================================================ list
         [Api("/api/gacha/list")]
         object GachaList(Request r) { return new JsonObject { ["gachas"] = GachaGroups(r.Account, false) }; }
@@ -381,11 +380,11 @@ namespace GameServer
         JsonNode[] GachaFirstSkill(string table, string group, string key) =>
             (Master.Row(table, "id", group)?[key + "_table"] as JsonArray)?[0]?[key]?.ToString() is string id ? new JsonNode[] { id } : new JsonNode[0];
 
-        /// <summary>A fragment newly held, at no exp, in the form CFragments.CParameter reads (FragmentDerive).</summary>
-        /// <summary>A new fragment record, every grant's (draws, exchanges, rewards). The Game Setting's auto-lock
-        /// (/api/option/set system frag_auto_lock) protects it as it comes (prtc_flag 1): "only_five" a fragment of five
-        /// stars, "four_five" of four or five (the stars of its rarity's rarity_name, as the screens show them). Until the
-        /// player sets it, the game's own default holds (CGameOption.m_DefaultFragmentAutoLock: five stars).</summary>
+        /// <summary>A fragment newly held, at no exp, in the form CFragments.CParameter reads (FragmentDerive), every grant's
+        /// (draws, exchanges, rewards). The Game Setting's auto-lock (/api/option/set system frag_auto_lock) protects it as
+        /// it comes (prtc_flag 1): "only_five" a fragment of five stars, "four_five" of four or five (the stars of its
+        /// rarity's rarity_name, as the screens show them). Until the player sets it, the game's own default holds
+        /// (CGameOption.m_DefaultFragmentAutoLock: five stars).</summary>
         JsonObject GachaNewFragment(Account a, string fragmentId)
         {
             string lockBy = a.Options["system"]?["frag_auto_lock"] == null ? "only_five" : Str(a.Options["system"], "frag_auto_lock");

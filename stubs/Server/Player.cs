@@ -128,7 +128,7 @@ namespace GameServer
             var hfs = new JsonArray();
             foreach (JsonNode c in frag["role_rel_cond_table"].AsArray())
                 hfs.Add(new JsonObject { ["skill_group_id"] = Str(c, "hs_id"), ["lv"] = 1, ["enh"] = 0, ["released"] = Str(c, "role_rel_cond") == "",
-                    ["skill_candidate"] = new JsonArray(Str(Master.Row("skill_hero_level_group.json", "id", Str(c, "hs_id"))["hs_id_table"][0], "hs_id")) });
+                    ["skill_candidate"] = new JsonArray(GachaFirstSkill("skill_hero_level_group.json", Str(c, "hs_id"), "hs_id")) });
             a.HeroFragments[hf] = new JsonObject { ["possession_id"] = hf, ["fragm_id"] = "gfr_001", ["fragm_exp"] = 0, ["fragm_lv"] = 1, ["fragm_enable"] = 1, ["hfs"] = hfs };
             return new JsonObject { ["player_id"] = a.PlayerId, ["player_short_id"] = a.ShortId };
         }

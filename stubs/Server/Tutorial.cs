@@ -42,13 +42,12 @@ namespace GameServer
         }
 
         /// <summary>Rule of the stand-in (the real server's lives only there): the tutorial gives the characters its
-        /// last battle lends, the party the story goes on with (the last tutorial_battle row -> quest_battle
-        /// adm_cre_party_id -> quest_fixed_party frames -> quest_fixed_guest chara_id), each once, newly held; the
-        /// first party then holds them (Party.cs). The first battle's prologue party is lent only.</summary>
+        /// last battle lends, the party the story goes on with (tutorial_battle_03001, the Title's last FixedBattleStart ->
+        /// quest_battle adm_cre_party_id -> quest_fixed_party frames -> quest_fixed_guest chara_id), each once, newly held;
+        /// the first party then holds them (Party.cs). The first battle's prologue party is lent only.</summary>
         void TutorialGift(Account a)
         {
-            JsonArray rows = Master.Rows("tutorial_battle.json");
-            JsonObject battle = rows.Count == 0 ? null : Master.Row("quest_battle.json", "id", rows[rows.Count - 1]?["tutorial_battle"]?.ToString() ?? "");
+            JsonObject battle = Master.Row("quest_battle.json", "id", Master.Row("tutorial_battle.json", "id", "tutorial_battle_03001")?["tutorial_battle"]?.ToString() ?? "");
             JsonObject party = battle == null ? null : Master.Row("quest_fixed_party.json", "id", battle["adm_cre_party_id"]?.ToString() ?? "");
             foreach (JsonNode f in party?["frame_slct_table"] as JsonArray ?? new JsonArray()) {
                 string chara = Master.Row("quest_fixed_guest.json", "id", f?["qst_fix_chara"]?.ToString() ?? "")?["chara_id"]?.ToString();

@@ -227,7 +227,8 @@ namespace Galvarex.Tests.Tutorial
 			run.Click(icon);
 			const string panel = "Canvas/SafeArea/Object_Chara_Strengthen/Chara_Strengthen/Material_List/";
 			const string rows = panel + "Content_Chara_Strengthen/Base/Scroll View/Viewport/Content/";
-			foreach (var (step, material) in new[] { ("tutorial_0802", "mat05050009"), ("tutorial_0803", "mat06050041") }) {
+			foreach (var (step, material) in new[] { ("tutorial_0802", "mat05050009"), ("tutorial_0803", "mat06050041") })
+			{
 				Assert.Equal(TutorialPack.FirstLine(step), Line(run, TutorialPack.FirstLine(step)));
 				run.Click(Mes + "MojiSendBtn");
 				run.WaitFor(rows + material + "/Object/Area_Count/Btn_Max/TutorialCursor");
@@ -239,7 +240,8 @@ namespace Galvarex.Tests.Tutorial
 				// the result (its enhancement script's scene) closed by taps, as HomeGrowthTest closes it
 				run.WaitFor("Canvas/SafeArea/Strengthen_Result_Character/Contents_R/Base/Results/Img_Txt_Next");
 				var watch = System.Diagnostics.Stopwatch.StartNew();
-				for (int i = 0; Galvarex.Adv.CAdv.IsPlaying() && watch.ElapsedMilliseconds < 10000; i++) {
+				for (int i = 0; Galvarex.Adv.CAdv.IsPlaying() && watch.ElapsedMilliseconds < 10000; i++)
+				{
 					if (i % 30 == 0) UnityEngine.EventSystems.HostInput.Click(Program.Find("Canvas/SafeArea/Strengthen_Result_Character"));
 					Engine.Frame(); System.Threading.Thread.Sleep(1);
 				}
@@ -271,7 +273,8 @@ namespace Galvarex.Tests.Tutorial
 			run.Click(Mes + "MojiSendBtn");
 			const string basic = "Canvas/SafeArea/Object_Search_Basic/Set_Search/";
 			Transform list = run.WaitFor(basic + "Content_Right/Scroll View_Select_Member/Viewport/Content").transform;
-			for (int i = 1; i <= 3; i++) {
+			for (int i = 1; i <= 3; i++)
+			{
 				string icon = basic + "Content_Right/Scroll View_Select_Member/Viewport/Content/" + list.GetChild(i).name + "/" + list.GetChild(i).name;
 				run.WaitFor(icon + "/TutorialCursor");
 				run.Click(icon);

@@ -201,7 +201,7 @@ namespace Spine
                         string name = Str(slot, "attachment", null);
                         if (name == null || !skin.TryGetProperty(Str(slot, "name", ""), out atts) || !atts.TryGetProperty(name, out a) || Str(a, "type", "region") != "region") continue;
                         BoneData bone = data.FindBone(Str(slot, "bone", ""));
-                        data.Regions.Add(new RegionAttachment(name)
+                        data.Regions.Add(new RegionAttachment
                         {
                             X = (bone != null ? bone.X : 0f) + Num(a, "x", 0f) * scale,
                             Y = (bone != null ? bone.Y : 0f) + Num(a, "y", 0f) * scale,
@@ -285,13 +285,10 @@ namespace Spine
     /// <summary>A region attachment: a rectangle of Width by Height centred on X, Y (skeleton space, setup pose).</summary>
     public class RegionAttachment
     {
-        public string Name { get; private set; }
         public float X { get; set; }
         public float Y { get; set; }
         public float Width { get; set; }
         public float Height { get; set; }
-
-        public RegionAttachment(string name) { Name = name; }
     }
 
     /// <summary>A texture atlas; its pages and regions are not read here (nothing is drawn).</summary>
