@@ -5,6 +5,7 @@ using Galvarex.Game;
 using Galvarex.Home;
 using Galvarex.Network;
 using Galvarex.Tests.Growth;
+using Galvarex.Tests.Start;
 using GameServer;
 using Xunit;
 
@@ -280,6 +281,29 @@ namespace Galvarex.Tests.HomeMenus
 			s.AddFragment("fra_gc03");
 			Assert.Equal("", s.Run(CNetworkRequest.ReqApiBookOpus()));
 			Assert.Equal("1", Assert.Single(ProductLibrary()).mData.m_sID);
+		}
+
+		[Fact]
+		public void GameSettingsVolumeStepsShowTheirNumberAndTheDialogsCancelIsHeard()
+		{
+			using var server = new StandInServer();
+			using var run = new GameRun(GameRun.NewRoot(), server);
+			run.SignUp("Vol");
+			run.CloseLoginBonus();
+			run.Click("Home/m_MenuBtnSafeArea/Btn_Menu");
+			run.Click("Home/m_MenuSafeArea/Window_Menu/MenuBtn/Btn_Setting");
+			const string bgm = "GameSetting/m_Canvas/Object_Game_Setting/Base/Game_Setting/GameSetting_Tab_Sound/Bgm/";
+			run.WaitFor(bgm + "Slider").GetComponent<UnityEngine.UI.Slider>().value = 10;
+			run.Click(bgm + "Btn_tuning_minus");
+			run.Click(bgm + "Btn_tuning_minus");
+			Assert.Equal("8", run.Text(bgm + "Slider/Handle Slide Area/Handle/Text_Value"));
+			var started = new System.Collections.Generic.List<string>();
+			System.Action<string, long, float> onStart = (cue, length, volume) => started.Add(cue);
+			CriAtomExPlayer.Started += onStart;
+			run.Click("GameSetting/m_Canvas/Object_Game_Setting/Btn_Reset");
+			run.Click("GameManager/Dialog/Dialog/window/Btn/button_cancel");
+			CriAtomExPlayer.Started -= onStart;
+			Assert.Contains("SE_010001", started);
 		}
 
 		static System.Collections.Generic.List<ProductLibraryData> ProductLibrary()

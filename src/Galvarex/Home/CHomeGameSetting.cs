@@ -523,7 +523,7 @@ namespace Galvarex.Home
 		
 		void SetSliderDrawNumberBGM()
 		{
-			m_BgmSlider.transform.Find("Handle Slide Area/Handle/Text_Value").GetComponent<TextMeshProUGUI>().text = string.Format("{0}", (int)m_BgmSlider.value);
+			m_BgmSlider.transform.Find("Handle Slide Area/Handle/Text_Value").GetComponent<TextMeshProUGUI>().text = string.Format("{0}", Mathf.RoundToInt(m_BgmSlider.value));
 		}
 
 		void _OnChangeSliderSE(float i_Value)
@@ -537,7 +537,7 @@ namespace Galvarex.Home
 
 		void SetSliderDrawNumberSE()
 		{
-			m_SeSlider.transform.Find("Handle Slide Area/Handle/Text_Value").GetComponent<TextMeshProUGUI>().text = string.Format("{0}", (int)m_SeSlider.value);
+			m_SeSlider.transform.Find("Handle Slide Area/Handle/Text_Value").GetComponent<TextMeshProUGUI>().text = string.Format("{0}", Mathf.RoundToInt(m_SeSlider.value));
 		}
 
 		void _OnChangeSliderVOICE(float i_Value)
@@ -551,7 +551,7 @@ namespace Galvarex.Home
 
 		void SetSliderDrawNumberVOICE()
 		{
-			m_VoiceSlider.transform.Find("Handle Slide Area/Handle/Text_Value").GetComponent<TextMeshProUGUI>().text = string.Format("{0}", (int)m_VoiceSlider.value);
+			m_VoiceSlider.transform.Find("Handle Slide Area/Handle/Text_Value").GetComponent<TextMeshProUGUI>().text = string.Format("{0}", Mathf.RoundToInt(m_VoiceSlider.value));
 		}
 
 		void SetGraphicRebuild()
@@ -933,7 +933,7 @@ namespace Galvarex.Home
             else if (i_Btn.m_Key == BgmPlusBtnKey)  // Bgmプラス.
             {
                 // Each step moves the volume by 0.1 and keeps it between 0 and 1. Float drift can
-                // leave values like 0.70000005, and the (int) cast in the slider label drops it.
+                // leave values like 0.70000005; the slider label rounds it.
                 CGameWork.m_OptionData.m_BgmVolume += 0.1f;
                 if (CGameWork.m_OptionData.m_BgmVolume > 1)
                 {
