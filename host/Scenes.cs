@@ -178,10 +178,11 @@ public static class Scenes
     // Fields of a scene's objects that its inspector points at another object of the scene: the scene, then each
     // "field:Path" (from the scene's root). The battle's UI canvas (CBattle's, the rotation panel group's) is BattleUI,
     // which holds CBattleUI; the target selection's canvas (CBattleUI's) is a canvas of its own beside it (a Part), which
-    // CBtlUiTargetSelect copies as its top canvas.
+    // CBtlUiTargetSelect copies as its top canvas. The Adv screen's map (CAdvScreen's) is MapMgr, whose camera set it moves.
     static readonly string[][] Links = {
         new[] { "Battle", "m_UICanvas:BattleUI", "m_TargetCanvasRectTransform:m_TargetCanvasRectTransform", "m_UnitAttachRoot:BattleUI/m_UnitAttachRoot",
                 "m_CanvasObj:m_CanvasObj", "m_BtlUiRotationPanelGroup:m_CanvasObj/m_BtlUiRotationPanelGroup" },
+        new[] { "Adv", "m_AdvMap:MapMgr" },
     };
 
     // Scenes whose root object holds no canvas (its canvases are its children) while their code climbs to the outermost

@@ -113,6 +113,11 @@ namespace Galvarex.Tests.Tools
 			Engine.RunFrames(46);
 			Assert.False(CAdvVoice.IsPlaying());
 
+			// the screen move (the story's screen command): the map's camera moves 1/35 of the offset from its base
+			CAdvScreen.ScreenMove(70, 35, 0.5f, DG.Tweening.Ease.Linear);
+			Engine.RunFrames(20);
+			Assert.Equal(new Vector3(2, 5, -10), CAdvMapMgr.GetCameraTrs().localPosition);
+
 			// the builder's list: a new cell goes in above its add button
 			tester.AddBuilderCell();
 			Transform content = tester.transform.Find("Canvas/MainPanel/Builder/Panel/Image/Scroll View/Viewport/Content");
