@@ -71,6 +71,34 @@ namespace Galvarex.Tests.Tutorial
 		}
 
 		/// <summary>
+		/// The world map's guide before the second battle (CHomeWorld.TutorialCoroutine1) puts its cursor on the stage's first
+		/// quest, then plays tutorial_battle_02001 (qq_00_01_02): the cleared qq_00_01_01 has left the list (its after-clear
+		/// condition "delete"), so that first quest is the one played.
+		/// </summary>
+		[Fact]
+		public void TheWorldGuidesCursorStandsOnTheQuestItPlays()
+		{
+			var server = new StandInServer();
+			string root = GameRun.NewRoot();
+			using (var run = new GameRun(root, server)) run.SignUp("Rena");
+			Account a = server.Accounts.Last();
+			a.Tutorials.Clear();
+			a.Tutorials.UnionWith(new[] { "tutorial_start", "tutorial_battle01_adv_before", "tutorial_battle01", "tutorial_battle01_adv_after" });
+			a.Quest("qq_00_01_01").Cleared = 1;
+			using (var run = new GameRun(root, server))
+			{
+				run.Click(GameRun.StartButton);
+				Assert.Equal(TutorialPack.FirstLine("tutorial_0201"), Line(run, TutorialPack.FirstLine("tutorial_0201")));
+				run.Click(Mes + "MojiSendBtn");
+				run.Frames(200);
+				run.Click("HomeWorldMap/m_StageSymbolTrans/Icon_Quest_Stage_field/Object/Button_Symbol");
+				string first = "HomeWorldMap/m_InfoCanvasTrans/SafeArea/Quest_Top/Object/Window_Quest_List_Field/Scroll View/Viewport/Content/List_Quest_Sub";
+				run.WaitFor(first + "/TutorialCursor");
+				Assert.Equal("First Steps", run.Text(first + "/Release/Base/Text_QuestName"));
+			}
+		}
+
+		/// <summary>
 		/// The guide's skill window steps (CBattleTutorial): the panel's tap opens the skill choice (CBtlUiSkillChoice, made in
 		/// the panel button's Update), whose Start lays out the icons the guide reads on that frame (0107, its cursor on the
 		/// support skill); the skill's tap closes the window, and the guide takes its cursor back before the window goes
