@@ -38,15 +38,22 @@ namespace Galvarex.Tests.Quest
 		}
 
 		/// <summary>
-		/// A battle lost and continued with stones: the continue screen counts paid, extra and game
-		/// stones together; the server spends the free ones first (extra, then game), then paid ones
-		/// (here the test's own grant), and the game takes the balances it answers.
+		/// A battle lost with no continue item left: the item continue is refused and its OK leaves the
+		/// player on the continue screen, which then goes on with stones: the screen counts paid, extra
+		/// and game stones together; the server spends the free ones first (extra, then game), then
+		/// paid ones (here the test's own grant), and the game takes the balances it answers.
 		/// </summary>
 		[Fact]
-		public void LostBattleGoesOnWithStonesSpendingFreeOnesFirst()
+		public void LostBattleWithNoItemLeftGoesOnWithStonesSpendingFreeOnesFirst()
 		{
 			using var f = new QuestFixture();
 			var battle = f.LoseBattle();
+			f.Account.AddItem("it_continue", -1);
+			f.Tap("window/Btn/Btn_Continue_Item");
+			f.Tap("Dialog/window/Btn/button_ok");
+			RunUntil(() => f.Active("Dialog/window/Btn/button_cancel") == null && f.Active("Dialog/window/Btn/button_ok") != null);
+			f.Tap("Dialog/window/Btn/button_ok");   // the refusal's
+			RunUntil(() => !Galvarex.Game.CDialogMgr.IsOpen());
 			var player = Galvarex.Game.CGameWork.m_PlayerData;
 			player.m_ExtraStones = f.Account.ExtraStones = 4;
 			player.m_GameStones = f.Account.GameStones = 3;
