@@ -269,6 +269,10 @@ namespace Galvarex.Tests.HomeMenus
 			s.AddCharacter("chr901");
 			Assert.Equal("", s.Run(CNetworkRequest.ReqApiBookCharacter()));
 			Assert.Equal(CLibraryBase.ContentState.Enable, LibraryState("book_chr901"));
+			// a held character's icon in the library (sorted by ID) shows the number of its book id
+			var held = s.AddCharacter("chr_gc03a");
+			s.ToGame();
+			Assert.Equal("ID 1", CSortDialog.GetUIString(CSortDialog.Method.ID, CCharacters.Get_ByPossID((string)held["possession_id"])));
 		}
 
 		[Fact]
