@@ -226,7 +226,7 @@ namespace GameServer
             var counts = new Dictionary<string, long>();
             foreach (string m in materials) counts[m] = (counts.ContainsKey(m) ? counts[m] : 0) + 1;
             JsonObject data = Master.Row("character.json", "id", Growth.Str(ch["character_id"])) ?? Master.Row("heroine.json", "id", Growth.Str(ch["character_id"])) ?? new JsonObject();
-            JsonObject rarity = Master.Row("character_rarity.json", "id", Growth.Str(data["rarity_id"])) ?? new JsonObject();
+            JsonObject rarity = Master.Row("character_rarity.json", "id", Growth.Str(data["rarity_id"] ?? CharacterSetting(ch)["rarity_id"])) ?? new JsonObject();
             JsonObject growthOp = Master.Row("character_growth_op.json", "id", Growth.Str(rarity["rein_basic_cost"]));
             JsonObject limitRow = Master.Row("environment_parameter.json", "id", "item_enhance_lim");
             long limit = limitRow != null ? Growth.Num(limitRow["value"]) : 500;
@@ -363,6 +363,19 @@ namespace GameServer
             return new JsonObject { ["after"] = new JsonObject { ["character"] = ch.DeepClone() } };
         }
 
+        /// <summary>A character's setting row for its rebuild: its character_setting (chara_set_id_table), or the
+        /// heroine's heroine_setting (heroine_set_id_table), which holds her rarity (CEnhancementCharacters.SetParam).</summary>
+        JsonObject CharacterSetting(JsonObject ch)
+        {
+            string id = Growth.Str(ch["character_id"]);
+            JsonObject data = Master.Row("character.json", "id", id);
+            string setFile = data != null ? "character_setting.json" : "heroine_setting.json";
+            if (data == null) data = Master.Row("heroine.json", "id", id) ?? new JsonObject();
+            JsonArray sets = Growth.Arr(data[setFile == "character_setting.json" ? "chara_set_id_table" : "heroine_set_id_table"]);
+            long rebuild = Math.Min(Growth.Num(ch["rebuild"]), Math.Max(0, sets.Count - 1));
+            return sets.Count == 0 ? new JsonObject() : Master.Row(setFile, "id", Growth.Str(sets[(int)rebuild])) ?? new JsonObject();
+        }
+
         /// <summary>The voices of a character's voice packs (its setting's vo_pack_id and add_vo_pack_id_table, for
         /// its rebuild), each released when every condition of its voice_rel_cond_table holds for the player's
         /// character (Growth.Condition).</summary>
@@ -373,12 +386,7 @@ namespace GameServer
             JsonObject ch = null;
             foreach (JsonObject c in r.Account.Characters.Values) if (Growth.Str(c["character_id"]) == id) { ch = c; break; }
             if (ch == null) throw new ApiError("CHA_404");
-            JsonObject data = Master.Row("character.json", "id", id);
-            string setFile = data != null ? "character_setting.json" : "heroine_setting.json";
-            if (data == null) data = Master.Row("heroine.json", "id", id) ?? new JsonObject();
-            JsonArray sets = Growth.Arr(data[setFile == "character_setting.json" ? "chara_set_id_table" : "heroine_set_id_table"]);
-            long rebuild = Math.Min(Growth.Num(ch["rebuild"]), Math.Max(0, sets.Count - 1));
-            JsonObject setting = sets.Count == 0 ? new JsonObject() : Master.Row(setFile, "id", Growth.Str(sets[(int)rebuild])) ?? new JsonObject();
+            JsonObject setting = CharacterSetting(ch);
             var packs = new List<string> { Growth.Str(setting["vo_pack_id"]) };
             foreach (JsonNode p in Growth.Arr(setting["add_vo_pack_id_table"])) packs.Add(Growth.Str(p));
             var list = new JsonArray();

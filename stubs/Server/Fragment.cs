@@ -54,14 +54,16 @@ namespace GameServer
             return Master.Row("fragment_rarity.json", "id", Growth.Str(data["fragm_rarity"])) ?? new JsonObject();
         }
 
-        /// <summary>A fragment that is protected or equipped can't be used up (as a material or by sale).</summary>
-        static void RefuseUse(JsonObject f)
+        /// <summary>A protected fragment can't be used up (as a material or by sale), nor an equipped one sold (CFragmentSellList
+        /// refuses it itself); an equipped material is taken, as the enhancement's warning says (CFragmentEnhancement).</summary>
+        static void RefuseUse(JsonObject f, bool sale)
         {
             if (Growth.Num(f["prtc_flag"]) != 0) throw new ApiError("FRG_401");
-            if (f["fragm_equip"]?.ToString() == "true" || f["support_equip"]?.ToString() == "true") throw new ApiError("FRG_402");
+            if (sale && (f["fragm_equip"]?.ToString() == "true" || f["support_equip"]?.ToString() == "true")) throw new ApiError("FRG_402");
         }
 
-        /// <summary>Enhancement: the materials (other fragments) are used up. The server's rule, taken plainly from the
+        /// <summary>Enhancement: the materials (other fragments) are used up, an equipped one taken off the party slots and
+        /// support sets that hold it. The server's rule, taken plainly from the
         /// screen's preview (CFragmentEnhancement): each material gives its rarity's basic_exp, 10 a level past 1, and
         /// its own exp; a material of the same fragment adds its release + 1 to the release (up to the max); the cost is
         /// (basic_exp + level × rein_cost_lv_com) × the number of materials, with the rarity and level of the target,
@@ -77,7 +79,7 @@ namespace GameServer
             foreach (string id in new HashSet<string>(ids)) {
                 if (id == r.Str("fragment")) throw new ApiError("FRG_403");
                 JsonObject m = OwnFragment(a, id);
-                RefuseUse(m);
+                RefuseUse(m, false);
                 materials.Add(m);
             }
             long exp = 0, release = 0;
@@ -94,7 +96,16 @@ namespace GameServer
             if (a.Coins < coins) throw new ApiError("CHA_402");
             a.Coins -= coins;
             var before = (JsonObject)target.DeepClone();
-            foreach (JsonObject m in materials) a.Fragments.Remove(Growth.Str(m["possession_id"]));
+            foreach (JsonObject m in materials) {
+                string id = Growth.Str(m["possession_id"]);
+                a.Fragments.Remove(id);
+                foreach (var p in a.Parties)
+                    foreach (JsonNode slot in p.Value["formation"] as JsonArray ?? new JsonArray())
+                        if (Str(slot, "frg_poss_id") == id) slot["frg_poss_id"] = "";
+                foreach (JsonNode set in a.SupportDecks ?? new JsonArray())
+                    foreach (var slot in set["deck"] as JsonObject ?? new JsonObject())
+                        if (Str(slot.Value, "fragment") == id) slot.Value["fragment"] = "";
+            }
             target["fragm_release"] = Math.Min(Growth.Num(target["fragm_release_max"]), Growth.Num(target["fragm_release"]) + release);
             target["fragm_exp"] = Growth.Num(target["fragm_exp"]) + exp;
             FragmentDerive(target);
@@ -125,7 +136,7 @@ namespace GameServer
             var sold = new List<JsonObject>();
             foreach (string id in new HashSet<string>(r.Strs("fragments"))) {
                 JsonObject f = OwnFragment(a, id);
-                RefuseUse(f);
+                RefuseUse(f, true);
                 sold.Add(f);
             }
             if (sold.Count == 0) throw new ApiError("FRG_403");

@@ -381,16 +381,17 @@ namespace GameServer
         JsonNode[] GachaFirstSkill(string table, string group, string key) =>
             (Master.Row(table, "id", group)?[key + "_table"] as JsonArray)?[0]?[key]?.ToString() is string id ? new JsonNode[] { id } : new JsonNode[0];
 
-        /// <summary>A fragment newly held, at no exp, in the form CFragments.CParameter reads (FragmentDerive).</summary>
         /// <summary>A new fragment record, every grant's (draws, exchanges, rewards). The Game Setting's auto-lock
         /// (/api/option/set system frag_auto_lock) protects it as it comes (prtc_flag 1): "only_five" a fragment of five
         /// stars, "four_five" of four or five (the stars of its rarity's rarity_name, as the screens show them). Until the
-        /// player sets it, the game's own default holds (CGameOption.m_DefaultFragmentAutoLock: five stars).</summary>
+        /// player sets it, the game's own default holds (CGameOption.m_DefaultFragmentAutoLock: five stars). Its new-fragment
+        /// lock (system new_frag_lock, off by default) protects a fragment of a kind the player does not hold.</summary>
         JsonObject GachaNewFragment(Account a, string fragmentId)
         {
             string lockBy = a.Options["system"]?["frag_auto_lock"] == null ? "only_five" : Str(a.Options["system"], "frag_auto_lock");
             int stars = Str(FragmentRarity(new JsonObject { ["fragm_id"] = fragmentId }), "rarity_name").Split('★').Length - 1;
-            bool locked = (lockBy == "only_five" && stars >= 5) || (lockBy == "four_five" && stars >= 4);
+            bool locked = (lockBy == "only_five" && stars >= 5) || (lockBy == "four_five" && stars >= 4)
+                || (Str(a.Options["system"], "new_frag_lock") == "true" && !HoldsFragment(a, fragmentId));
             string pid = a.NewPossessionId();
             var f = new JsonObject {
                 ["possession_id"] = pid, ["fragm_id"] = fragmentId, ["fragm_date"] = Now().ToString("yyyy-MM-dd HH:mm:ss"),

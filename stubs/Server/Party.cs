@@ -84,7 +84,7 @@ namespace GameServer
             }
             a.PartiesSet = true;
             a.PartyNo = r.Int("party_no", a.PartyNo);
-            // a fragment in an own slot of any party is equipped (Fragment.cs refuses to use it up)
+            // a fragment in an own slot of any party is equipped (Fragment.cs refuses its sale)
             var equipped = new HashSet<string>();
             foreach (var p in a.Parties)
                 foreach (JsonNode f in p.Value["formation"] as JsonArray ?? new JsonArray())

@@ -17,6 +17,8 @@
 //   gives its reward group (the character's int_reward_table, level 1 first), as a search's does; the result's
 //   records carry the character's memos (flavor), each released from the intimacy of its number. The battle's
 //   clr_rwd_hero_flag_exp would go to hero fragments, which the stand-in's accounts hold none of.
+// - Friend points: a battle won with a support gives what the support list shows for it (CFriendUI): a staff helper's
+//   fp_gain_guest, a friend's fp_gain_use_friend, another player's fp_gain_use_general (environment_parameter).
 // - Stories: a clear marks its battle's story scenes (btl_start_adv, btl_end_adv) seen, for the library (Book.cs).
 // - Continues: an item continue takes continue_ticket of continue_item_id; a stone continue takes continue_stone stones,
 //   free ones first (extra, then game), then paid ones (granted only by a test's own call), as the continue screen counts
@@ -326,7 +328,11 @@ namespace GameServer
             foreach (JsonNode c in r.List("character_infos"))
                 if (r.Account.Characters.ContainsKey(Str(c, "possession_id"))) fought.Add(Str(c, "possession_id"));
             JsonObject answer = Clear(r.Account, run.QuestId, run.BattleId, run.Waves, fought.Count > 0 ? fought : null);
-            if (run.Support.Count > 0) answer["support"] = new JsonObject { ["kind"] = Str(run.Support, "kind"), ["support_type"] = Str(run.Support, "support_type") };
+            if (run.Support.Count > 0) {
+                string kind = Str(run.Support, "kind");
+                answer["support"] = new JsonObject { ["kind"] = kind, ["support_type"] = Str(run.Support, "support_type") };
+                r.Account.FriendPoints += Const(kind == "admin" ? "fp_gain_guest" : kind == "friend" ? "fp_gain_use_friend" : "fp_gain_use_general");
+            }
             return answer;
         }
 

@@ -43,6 +43,11 @@ namespace Galvarex.Tests.Growth
 			string results = "Strengthen_Result_Character/Contents_R/Base/Results/";
 			Assert.Equal("600", Program.Find(results + "Contents_01/Img_Txt_Get_Exp/Num_Get_Exp_Num").GetComponent<TMPro.TextMeshProUGUI>().text);
 			Assert.Equal("1/5", Program.Find(results + "Contents_02/Content_Paramater/Lv/Base/Content_Status/Num_Total_Before").GetComponent<TMPro.TextMeshProUGUI>().text);
+
+			// the heroine's costs are those of her setting's rarity (heroine_set_id_table), as the screen previews them
+			string heroine = (string)s.AddCharacter("hrn901", heroine: 1)["possession_id"];
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiCharacterReinforce(heroine, new[] { "mat02010001" })));
+			Assert.Equal(100000 - 200 - 100, CGameWork.m_PlayerData.m_Coins);
 		}
 
 		[Fact]

@@ -22,6 +22,14 @@ namespace Galvarex.Tests.Growth
 			Assert.Equal(2, CFragments.m_ListParam.Count);
 			Assert.Equal("fra_gc03", CFragments.m_ListParam[0].m_Data.m_sID);
 			Assert.Equal(100000 - 1000, s.Account.Coins);
+			Assert.Equal(0, CFragments.m_ListParam[0].m_PrtcFlag);   // the new-fragment lock off, the game's default
+
+			// with Game Setting's new-fragment lock on, a fragment of a kind not held comes locked, one held does not
+			CGameWork.m_OptionData.m_FragmentAutoLock = CGameOption.EFragLock.None;
+			CGameWork.m_OptionData.m_bFirstFragmentLock = true;
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiOptionSet()));
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiShopExec("nsh_exchange", "sp_fragment5", 2)));
+			Assert.Equal(new[] { 1, 0 }, CFragments.m_ListParam.GetRange(2, 2).ConvertAll(f => f.m_PrtcFlag));
 		}
 
 		[Fact]
@@ -31,9 +39,15 @@ namespace Galvarex.Tests.Growth
 			string target = (string)s.AddFragment("fra901")["possession_id"];
 			string m1 = (string)s.AddFragment("fra901")["possession_id"];
 			string m2 = (string)s.AddFragment("fra901", exp: 240)["possession_id"];   // level 3
+			var formation = GameServer.StandInServer.EmptyFormation(s.Account);
+			formation[2]["frg_poss_id"] = m1;   // m1 equipped in the first party (the screen warns it will be lost)
+			s.Account.Parties["0"] = new System.Text.Json.Nodes.JsonObject { ["name"] = "", ["hero_fragm"] = "", ["formation"] = formation };
+			s.Account.Fragments[m1]["fragm_equip"] = true;   // as the party's sets mark it
 			s.ToGame();
 
 			Assert.Equal("", s.Run(CNetworkRequest.ReqApiFragmentReinforce(target, new[] { m1, m2 })));
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiPartyGets()));
+			Assert.Equal("", CGameWork.m_PartyData[0].m_Formation[2].m_FrgPossID);
 
 			// 100 + (100 + 20 + 240) = 460 exp: level 3 (level 4 takes 480); release 0 + 1 + 1
 			var after = CGameWork.m_FragmentReinforce.m_After;

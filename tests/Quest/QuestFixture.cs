@@ -185,9 +185,10 @@ namespace Galvarex.Tests.Quest
 
 		/// <summary>
 		/// From the quest detail to the battle, as Home runs it: the battle scene data (quest start,
-		/// player record, units from the party, quest sure), the Battle scene, until its units stand.
+		/// player record, units from the party, quest sure), the Battle scene, until its units stand; with the support the
+		/// player took (an index of the support list), if any.
 		/// </summary>
-		public CBattle StartBattle(string i_Quest, string i_Battle)
+		public CBattle StartBattle(string i_Quest, string i_Battle, int i_Support = -1)
 		{
 			Pick(i_Quest, i_Battle);
 			string bundles = Path.Combine(Application.persistentDataPath, "AssetBundles");
@@ -208,7 +209,7 @@ namespace Galvarex.Tests.Quest
 			// Home's battle setup (quest start, player record, units from the party, quest sure); Home's mode then
 			// goes to the battle, whose scene is loaded here as the battle tests load it.
 			CGameWork.m_SaveData.m_bQuestSure = false;   // a test before left it set: the wait below is for this battle's
-			CoroutineHandler.StartStaticCoroutine(Galvarex.Home.CHome.SetBattleSceneData(-1, false, false));
+			CoroutineHandler.StartStaticCoroutine(Galvarex.Home.CHome.SetBattleSceneData(i_Support, false, false));
 			RunUntil(() => CGameWork.m_SaveData != null && CGameWork.m_SaveData.m_bQuestSure);
 			UnityEngine.SceneManagement.SceneManager.LoadScene("Battle", UnityEngine.SceneManagement.LoadSceneMode.Additive);
 			RunUntil(() => CBattle.m_Instance != null && CUnitManager.m_Instance != null && CUnitManager.m_Instance.m_bInitializeEnd);

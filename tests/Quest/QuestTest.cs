@@ -13,8 +13,9 @@ namespace Galvarex.Tests.Quest
 	{
 		/// <summary>
 		/// A battle quest from the quest start to the result: AP taken, the battle won by the
-		/// player's attacks, the quest end answered with exp, coins and the slime's drop, and the
-		/// quest its clear unlocks opened on the list.
+		/// player's attacks, the quest end answered with exp, coins and the slime's drop, the friend
+		/// points the support list shows for the staff helper taken, and the quest its clear unlocks
+		/// opened on the list.
 		/// </summary>
 		[Fact]
 		public void BattleQuestWonGivesExpAndDropsAndUnlocksTheNextQuest()
@@ -24,7 +25,8 @@ namespace Galvarex.Tests.Quest
 			Assert.Equal(CQuestList.Type.Disp, CQuestList.GetType(CQuestList.Category.Quest, NextQuest));
 			int apBefore = CGameWork.m_PlayerData.m_Ap;
 
-			var battle = f.StartBattle(BattleQuest, "qb_01_01_01");
+			Assert.True(f.Request(CNetworkRequest.ReqApiSupportList(new[] { "gst_gate_rena" }, null)));
+			var battle = f.StartBattle(BattleQuest, "qb_01_01_01", 0);
 			Assert.Equal(apBefore - 10, CGameWork.m_PlayerData.m_Ap);
 			f.Fight(battle);
 			Assert.Equal(CWinCondition.BattleCondition.Win, battle.m_WinCondition.m_NowCondition);
@@ -33,6 +35,7 @@ namespace Galvarex.Tests.Quest
 			Assert.Equal(60, f.Account.RankExp);
 			Assert.Equal(1, f.Account.Item("it_herb"));
 			Assert.Equal(1, f.Account.Item("it_skip_ticket"));   // the first clear's reward
+			Assert.Equal(5, f.Account.FriendPoints);   // fp_gain_guest
 			Assert.True(f.Request(CNetworkRequest.ReqApiQuestList(false)));
 			Assert.Equal(CQuestList.Type.Clear, CQuestList.GetType(CQuestList.Category.Quest, BattleQuest));
 			Assert.Equal(CQuestList.Type.Open, CQuestList.GetType(CQuestList.Category.Quest, NextQuest));
