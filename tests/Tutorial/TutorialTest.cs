@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
 using Galvarex.Battle;
 using Galvarex.Game;
 using Galvarex.Network;
@@ -146,15 +145,23 @@ namespace Galvarex.Tests.Tutorial
 		{
 			var server = new StandInServer();
 			string root = GameRun.NewRoot();
-			using (var run = new GameRun(root, server)) { run.SignUp("Rena"); run.Until("LoginBonus"); }
+			using (var run = new GameRun(root, server))
+			{
+				run.SignUp("Rena");
+				run.Until("LoginBonus");
+				// the played tutorial's party, then Home's party guide's pick in its slot 2 (here the character the party keeps in 6)
+				CNetworkRequest.ReqApiTutorialRegister("tutorial_dl_start");
+				CNetworkRequest.ReqApiPartyGets();
+				run.Frames(60);
+				CPartyData party = CGameWork.m_PartyData[0];
+				(party.m_Formation[2], party.m_Formation[6]) = (party.m_Formation[6], party.m_Formation[2]);
+				CNetworkRequest.ReqApiPartySets(0, true, new CNetworkRequest.Party { m_No = 0, m_Name = party.m_Name, m_Formation = party.m_Formation });
+				run.Frames(60);
+			}
 			Account a = server.Accounts.Last();
 			a.Tutorials.Remove("tutorial_battle03");
 			a.Tutorials.Remove("tutorial_battle04");
 			a.Quest("qq_01_01_01").Cleared = 1;
-			var formation = (JsonArray)a.Parties["0"]["formation"];
-			JsonNode support = formation[6].DeepClone();
-			formation[6] = formation[4].DeepClone();
-			formation[4] = support;
 			using (var run = new GameRun(root, server))
 			{
 				run.Click(GameRun.StartButton);
