@@ -3,7 +3,7 @@
 // loads the GameManager scene (CGameManager) and runs frames on game time; prints each scene load and
 // unload, each sound started (cue, length, volume) and each logged error or exception. No game logic lives here.
 //   dotnet run --project host -- [--scene NAME] [--frames N] [--until SCENE] [--data DIR] [--server URL]
-//   stdin: frames N | until SCENE | load SCENE | click PATH | hold PATH N | drag PATH PATH2 [N] | tap PATH CAMERA [N] | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit
+//   stdin: frames N | wait MS | until SCENE | load SCENE | click PATH | hold PATH N | drag PATH PATH2 [N] | tap PATH CAMERA [N] | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit
 //   (PATH: Root/Child/..., in double quotes where a name holds a space; Name[N]: the Nth of same-named siblings)
 using System;
 using System.Collections.Generic;
@@ -102,6 +102,11 @@ public static class Program
                     for (int k = 0; k < n; k++) { Engine.Frame(); frame++; }
                     Console.WriteLine($"frame {frame}");
                     break;
+                case "wait":   // frames until MS milliseconds of the wall clock (DateTime.Now, which CTime reads) have passed
+                    DateTime end = DateTime.Now.AddMilliseconds(words.Length > 1 ? int.Parse(words[1]) : 0);
+                    while (DateTime.Now < end) { Engine.Frame(); frame++; }
+                    Console.WriteLine($"frame {frame}");
+                    break;
                 case "click":
                     go = Find(PathArg(line, out _));
                     Console.WriteLine(go == null ? "no such object" : "click: " + HostInput.Click(go));
@@ -141,7 +146,7 @@ public static class Program
                     }
                     else foreach (Transform root in Roots()) Tree(root, 0);
                     break;
-                default: Console.WriteLine("commands: frames N | until SCENE | load SCENE | click PATH | hold PATH N | drag PATH PATH2 [N] | tap PATH CAMERA [N] | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit"); break;
+                default: Console.WriteLine("commands: frames N | wait MS | until SCENE | load SCENE | click PATH | hold PATH N | drag PATH PATH2 [N] | tap PATH CAMERA [N] | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit"); break;
             }
         }
         Application.Quit();
