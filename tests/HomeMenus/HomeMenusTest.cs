@@ -244,6 +244,9 @@ namespace Galvarex.Tests.HomeMenus
 			var held = s.AddCharacter("chr_gc03a");
 			s.ToGame();
 			Assert.Equal("ID 1", CSortDialog.GetUIString(CSortDialog.Method.ID, CCharacters.Get_ByPossID((string)held["possession_id"])));
+			// the heroine's icon, and a fragment's (the tutorial gacha's), so too
+			Assert.Equal("ID 6", CSortDialog.GetUIString(CSortDialog.Method.ID, CCharacters.GetHeroine()));
+			Assert.Equal("ID 3", CSortDialog.GetUIString(CSortDialog.Method.ID, CFragmentLibrary.CreateFragmentParam("fra030007")));
 		}
 
 		[Fact]
