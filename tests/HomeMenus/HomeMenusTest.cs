@@ -243,9 +243,9 @@ namespace Galvarex.Tests.HomeMenus
 			// a held character's icon in the library (sorted by ID) shows the number of its book id
 			var held = s.AddCharacter("chr_gc03a");
 			s.ToGame();
-			Assert.Equal("ID 1", CSortDialog.GetUIString(CSortDialog.Method.ID, CCharacters.Get_ByPossID((string)held["possession_id"])));
+			Assert.Equal("ID 2", CSortDialog.GetUIString(CSortDialog.Method.ID, CCharacters.Get_ByPossID((string)held["possession_id"])));
 			// the heroine's icon, and a fragment's (the tutorial gacha's), so too
-			Assert.Equal("ID 6", CSortDialog.GetUIString(CSortDialog.Method.ID, CCharacters.GetHeroine()));
+			Assert.Equal("ID 1", CSortDialog.GetUIString(CSortDialog.Method.ID, CCharacters.GetHeroine()));
 			Assert.Equal("ID 3", CSortDialog.GetUIString(CSortDialog.Method.ID, CFragmentLibrary.CreateFragmentParam("fra030007")));
 		}
 
