@@ -211,6 +211,7 @@ namespace GameServer
             foreach (string p in run.Party) {
                 JsonObject ch;
                 if (!a.Characters.TryGetValue(p, out ch)) continue;
+                Growth.AddIntimacy(Master, ch, 0);   // its level as the rule counts its exp (a new record holds 0), as a quest's
                 var before = ch.DeepClone();
                 long from = Growth.AddIntimacy(Master, ch, Growth.Num(setting["int_rwd_min"]));
                 // each intimacy level reached gives its reward group (the character's int_reward_table, level 1 first),

@@ -107,6 +107,7 @@ namespace Galvarex.Tests.Growth
 			Assert.Equal(100000 + 1000, s.Account.Coins);
 			Assert.Equal(2, s.GameItem("mat02010001"));
 			Assert.Equal(1, s.GameItem("home_item_exp_s"));   // the game adds the reward by its id, read as an item's
+			Assert.Equal(1, CSearch.m_lstCharacterBefore[0].m_Intimacy);   // 0 exp: level 1 (the table's first entry, 0)
 			Assert.Equal(2, CSearch.m_lstCharacterAfter[0].m_Intimacy);
 			Assert.Equal(20, CCharacters.Get_ByPossID(pid).m_IntExp);
 		}
