@@ -36,6 +36,18 @@ namespace Galvarex.Tests.Tutorial
 			run.Click("GameManager/Dialog/Dialog/window/Btn/button_cancel");   // はじめる
 		}
 
+		/// <summary>A new account at Home after the login bonus (the tutorial skipped), with these steps undone again, on the
+		/// stand-in and in the game's progress, so their guides run.</summary>
+		static Account AtHomeWithout(GameRun run, StandInServer server, params string[] steps)
+		{
+			run.SignUp("Rena");
+			run.CloseLoginBonus();
+			run.Frames(300);
+			Account a = server.Accounts.Last();
+			foreach (string id in steps) { a.Tutorials.Remove(id); CGameWork.m_TutorialProgress.Remove(id); }
+			return a;
+		}
+
 		/// <summary>
 		/// はじめる on a new account (CTitle's tutorial dialog, second button): tutorial_start registered, the first battle's
 		/// fixed party lent (CTutorial.FixedBattleStart: /api/quest/fixed), its quest started and its story played from the
@@ -243,13 +255,8 @@ namespace Galvarex.Tests.Tutorial
 		{
 			var server = new StandInServer();
 			using var run = new GameRun(GameRun.NewRoot(), server);
-			run.SignUp("Rena");
-			run.CloseLoginBonus();
-			run.Frames(300);
 			// back to Home's enhancement guide of the played tutorial: its step not done, tutorial_dl_start registered now
-			Account a = server.Accounts.Last();
-			foreach (string id in new[] { "tutorial_dl_start", "tutorial_character_enhancement" }) a.Tutorials.Remove(id);
-			CGameWork.m_TutorialProgress.Remove("tutorial_character_enhancement");
+			Account a = AtHomeWithout(run, server, "tutorial_dl_start", "tutorial_character_enhancement");
 			CNetworkRequest.ReqApiTutorialRegister("tutorial_dl_start");
 			run.Frames(60);
 			CNetworkRequest.ReqApiPlayerGets();
@@ -297,12 +304,7 @@ namespace Galvarex.Tests.Tutorial
 		{
 			var server = new StandInServer();
 			using var run = new GameRun(GameRun.NewRoot(), server);
-			run.SignUp("Rena");
-			run.CloseLoginBonus();
-			run.Frames(300);
-			Account a = server.Accounts.Last();
-			a.Tutorials.Remove("tutorial_search");
-			CGameWork.m_TutorialProgress.Remove("tutorial_search");
+			Account a = AtHomeWithout(run, server, "tutorial_search");
 			run.Click("Home/m_FooterSafeArea/GlobalMenu_new/Btn/Search");
 			Assert.Equal(TutorialPack.FirstLine("tutorial_1501"), Line(run, TutorialPack.FirstLine("tutorial_1501")));
 			run.Click(Mes + "MojiSendBtn");
