@@ -44,7 +44,7 @@ namespace GameServer
 
         /// <summary>Seven empty slots: the own slots (0-5) are the player's (CPartyData.IsGuestSupport reads a slot of
         /// another owner as the guest's), the support's slot 6 has no owner.</summary>
-        public static JsonArray EmptyFormation(Account a)
+        static JsonArray EmptyFormation(Account a)
         {
             var formation = new JsonArray();
             for (int i = 0; i < PartySlots; i++)

@@ -78,7 +78,6 @@ namespace Galvarex.Tests.Growth
 			Assert.Equal(62, CCharacterEnhancement.m_AfterCharacter.m_LvMax);
 			Assert.Equal(0, s.GameItem("mat04020001"));
 			Assert.Equal(100000 - 1000 - 5000 - 50000, CGameWork.m_PlayerData.m_Coins);
-
 		}
 
 		[Fact]

@@ -39,11 +39,12 @@ namespace Galvarex.Tests.Growth
 			string target = (string)s.AddFragment("fra901")["possession_id"];
 			string m1 = (string)s.AddFragment("fra901")["possession_id"];
 			string m2 = (string)s.AddFragment("fra901", exp: 240)["possession_id"];   // level 3
-			var formation = GameServer.StandInServer.EmptyFormation(s.Account);
-			formation[2]["frg_poss_id"] = m1;   // m1 equipped in the first party (the screen warns it will be lost)
-			s.Account.Parties["0"] = new System.Text.Json.Nodes.JsonObject { ["name"] = "", ["hero_fragm"] = "", ["formation"] = formation };
-			s.Account.Fragments[m1]["fragm_equip"] = true;   // as the party's sets mark it
 			s.ToGame();
+			// m1 equipped in the first party (the screen warns it will be lost)
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiPartyGets()));
+			CPartyData party = CGameWork.m_PartyData[0];
+			party.m_Formation[2].m_FrgPossID = m1;
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiPartySets(0, true, new CNetworkRequest.Party { m_No = 0, m_Name = party.m_Name, m_Formation = party.m_Formation })));
 
 			Assert.Equal("", s.Run(CNetworkRequest.ReqApiFragmentReinforce(target, new[] { m1, m2 })));
 			Assert.Equal("", s.Run(CNetworkRequest.ReqApiPartyGets()));

@@ -15,7 +15,8 @@ namespace Galvarex.Game
     /// ボックスガチャ・交換所イベント
     /// The tabs come from the event mother table: each gacha, shop and mission entry sits at its
     /// tab position. The data of every tab is fetched from the server when the screen opens and
-    /// again after each draw, reset, exchange or mission receive.
+    /// again after each draw; a reset fetches the gacha list again, an exchange the shop list and
+    /// a mission receive the mission list.
     /// </summary>
     public class CEventBoxGacha : CEventMenu
     {

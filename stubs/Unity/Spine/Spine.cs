@@ -124,7 +124,7 @@ namespace Spine
         public List<EventData> Events { get; private set; } = new List<EventData>();
         public List<Animation> Animations { get; private set; } = new List<Animation>();
         /// <summary>The region attachments the slots show in the setup pose (default skin), placed on their bone.</summary>
-        public List<RegionAttachment> Regions { get; private set; } = new List<RegionAttachment>();
+        internal List<RegionAttachment> Regions { get; private set; } = new List<RegionAttachment>();
 
         /// <summary>True when no skeleton JSON could be read: every animation asked for is then a blank one, 0 long.</summary>
         public bool IsBlank { get; private set; }
