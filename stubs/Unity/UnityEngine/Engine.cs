@@ -780,7 +780,6 @@ namespace UnityEngine
             }
             if (t.IsValueType) return v;
             if (depth > 10 || !t.IsSerializable) return v;
-            if (IsStubType(t)) { try { return Activator.CreateInstance(t, true); } catch { return v; } }
             object copy;
             try { copy = Activator.CreateInstance(t, true); } catch { return v; }
             foreach (var f in SerializedFields(t, false)) f.SetValue(copy, CopyValue(f.GetValue(v), map, depth + 1));
