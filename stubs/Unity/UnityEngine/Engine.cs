@@ -684,7 +684,7 @@ namespace UnityEngine
             var go = new GameObject(src.name, src.transform is RectTransform ? new[] { typeof(RectTransform) } : null);
             go.m_activeSelf = src.m_activeSelf;
             go.m_sceneContent = src.m_sceneContent || src.m_asset;
-            go.m_blankDepth = src.m_blankDepth; go.m_ownDeclared = src.m_ownDeclared;
+            go.m_blankDepth = src.m_blankDepth; go.m_ownDeclared = src.m_ownDeclared; go.m_heldEmpty = src.m_heldEmpty;
             go.layer = src.layer; go.tag = src.tag; go.isStatic = src.isStatic;
             map[src] = go;
             var st = src.transform; var dt = go.transform;
@@ -1059,6 +1059,8 @@ namespace UnityEngine
                         if (pc.Length > 1 && TypeNamed(pc[1]) is Type t) AddComponent(part.gameObject, t, true);
                         if (pc[0] == "") go.m_ownDeclared = true;
                     }
+                // a part the prefab holds empty (host/ declares it as for a scene): Find there misses until the code put it there
+                foreach (var p in EmptyParts(name)) BlankPath(go.transform, p, true).gameObject.m_heldEmpty = true;
                 if (type == typeof(GameObject)) return go;
                 if (typeof(Transform).IsAssignableFrom(type)) return go.transform;
                 return type.IsAbstract ? null : AddComponent(go, type, true);

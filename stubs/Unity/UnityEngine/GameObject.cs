@@ -14,7 +14,7 @@ namespace UnityEngine
         internal bool m_activeSelf = true;
         internal bool m_sceneContent;   // made by a scene load, a prefab load or instantiating a prefab
         internal bool m_asset;          // a prefab asset: never live, only copied
-        internal bool m_heldEmpty;      // a scene's part held empty for the code's own loads: Find of a missing child misses, GetComponent adds no blank
+        internal bool m_heldEmpty;      // a scene's or prefab's part held empty for the code's own loads: Find of a missing child misses, GetComponent adds no blank
         internal bool m_ownDeclared;    // a prefab root whose components host/ declares: GetComponent adds no blank there
         internal HashSet<Type> m_removedKinds;   // kinds of component the code destroyed here: no blank of them again
         internal int m_blankDepth;      // 0: the scene's or prefab's own; n: made by a blank of depth n-1 for itself
