@@ -15,8 +15,10 @@ using UnityEngine.SceneManagement;
 
 public static class Program
 {
-    /// <summary>Frames --until runs at most when --frames doesn't say (5 min of game time).</summary>
+    /// <summary>Frames --until runs at most when --frames doesn't say (5 min of game time), and at least UntilSeconds of the
+    /// wall clock: what the game runs on threads (master data, downloads) takes more frames on a slower or busier host.</summary>
     const int UntilLimit = 9000;
+    const int UntilSeconds = 120;
 
     public static int Main(string[] args)
     {
@@ -68,15 +70,16 @@ public static class Program
 
         SceneManager.LoadScene(first);
 
-        void RunUntil(int limit)
+        void RunUntil(int limit, int seconds)
         {
             limit += frame;
-            while (!reached && frame < limit) { Engine.Frame(); frame++; }
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!reached && (frame < limit || DateTime.Now < end)) { Engine.Frame(); frame++; }
             if (reached) { Engine.Frame(); frame++; }   // the scene's Start runs on the frame after its load
             Console.WriteLine(reached ? $"reached {until} at frame {frame}" : $"{until} not reached by frame {frame}");
         }
 
-        if (until != null) RunUntil(frames >= 0 ? frames : UntilLimit);
+        if (until != null) RunUntil(frames >= 0 ? frames : UntilLimit, frames >= 0 ? 0 : UntilSeconds);
         else {
             for (int n = 0; n < (frames >= 0 ? frames : 0); n++) { Engine.Frame(); frame++; }
         }
@@ -92,7 +95,7 @@ public static class Program
                     if (words.Length < 2) break;
                     until = words[1];
                     reached = false;
-                    RunUntil(UntilLimit);
+                    RunUntil(UntilLimit, UntilSeconds);
                     break;
                 case "load":   // as adding a scene in the editor during Play (EditorSceneManager.LoadSceneInPlayMode, additive)
                     if (words.Length > 1) SceneManager.LoadScene(words[1], LoadSceneMode.Additive);
