@@ -52,7 +52,7 @@ namespace GameServer
 
     public sealed class QuestRecord
     {
-        public readonly HashSet<string> ClearedBattles = new HashSet<string>();
+        public HashSet<string> ClearedBattles = new HashSet<string>();
         public int Played, Cleared;
     }
 
