@@ -662,6 +662,8 @@ namespace Galvarex.Home
 				mTutorialCursor?.Deactivate();
 				mExecGachaButton = new ExecGachaButton( mGachaContents[gacha_index].mButtons[button_index], button_index );
 				CGachaSequence.SetGachaID(this, gachaid);
+				// A redraw's answer can come in while the last sequence's DelSubMode still fades; AddSubMode refuses then.
+				yield return new WaitWhile(() => CHomeMode.m_CorotineExe);
 				CHomeMode.AddSubMode(CHomeMode.EMode.GachaSequence, CGachaSequence.WaitNetworkRequest, null, OnRetuenMenu, CGachaSequence.mRestart ? 4:0);
 				CGachaSequence.mRestart = false;
 				// IsEnd is only checked after the sequence scene exists, with a short delay so it
