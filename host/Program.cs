@@ -74,7 +74,7 @@ public static class Program
         {
             limit += frame;
             DateTime end = DateTime.Now.AddSeconds(seconds);
-            while (!reached && (frame < limit || DateTime.Now < end)) { Engine.Frame(); frame++; }
+            while (!(reached |= until.Contains('/') && Find(until) != null) && (frame < limit || DateTime.Now < end)) { Engine.Frame(); frame++; }
             if (reached) { Engine.Frame(); frame++; }   // the scene's Start runs on the frame after its load
             Console.WriteLine(reached ? $"reached {until} at frame {frame}" : $"{until} not reached by frame {frame}");
         }
@@ -91,7 +91,7 @@ public static class Program
             GameObject go;
             switch (words[0]) {
                 case "quit": Application.Quit(); return until == null || reached ? 0 : 1;   // as stopping Play: OnApplicationQuit
-                case "until":
+                case "until":   // a SCENE loaded, or an object at a PATH (Root/Child/...) active
                     if (words.Length < 2) break;
                     until = words[1];
                     reached = false;
