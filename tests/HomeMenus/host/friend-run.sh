@@ -14,18 +14,18 @@ URL=$(grep -o "http://[0-9.:]*" $D/alice.out | head -1)
 echo "url $URL"
 # wait until alice processed all commands of part1 (count frame lines)
 n1=$(grep -c "^frames" $H/friend-alice-1.txt)
-for i in $(seq 1 300); do sleep 1; [ $(grep -c "^frame " $D/alice.out) -ge $n1 ] && break; done
+while kill -0 $AP 2>/dev/null; do sleep 1; [ $(grep -c "^frame " $D/alice.out) -ge $n1 ] && break; done
 echo "alice part1 done"
 dotnet run --no-build --project host -- --data $D/b --server $URL --until Title < $D/fb > $D/bob.out 2>&1 &
 BP=$!
 exec 4>$D/fb
 cat $H/friend-bob.txt | grep -v '^quit$' >&4
 nb=$(grep -c "^frames" $H/friend-bob.txt)
-for i in $(seq 1 300); do sleep 1; [ $(grep -c "^frame " $D/bob.out) -ge $nb ] && break; done
+while kill -0 $BP 2>/dev/null; do sleep 1; [ $(grep -c "^frame " $D/bob.out) -ge $nb ] && break; done
 echo "bob part1 done"
 grep -v '^quit$' $H/friend-alice-2.txt >&3
 n2=$(cat $H/friend-alice-1.txt $H/friend-alice-2.txt | grep -c "^frames")
-for i in $(seq 1 300); do sleep 1; [ $(grep -c "^frame " $D/alice.out) -ge $n2 ] && break; done
+while kill -0 $AP 2>/dev/null; do sleep 1; [ $(grep -c "^frame " $D/alice.out) -ge $n2 ] && break; done
 echo "alice part2 done"
 cat $H/friend-bob-2.txt >&4
 exec 4>&-

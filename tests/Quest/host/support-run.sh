@@ -9,7 +9,7 @@ cd "$(dirname "$0")/../../.."
 H=tests/Quest/host
 part() { if [ $2 = 1 ]; then sed '/^quit$/,$d' $1; else sed '1,/^quit$/d' $1; fi; }
 fp() { python3 -c "import json,sys; print('bob friend points', [a['FriendPoints'] for a in json.load(open(sys.argv[1])) if a['Name'] == 'Bob'])" $D/st/accounts.json; }
-wait_frames() { for i in $(seq 1 300); do sleep 1; [ $(grep -c "^frame " $D/alice.out) -ge $1 ] && break; done; }
+wait_frames() { while kill -0 $AP 2>/dev/null; do sleep 1; [ $(grep -c "^frame " $D/alice.out) -ge $1 ] && break; done; }
 GALVAREX_SERVER_STATE=$D/st dotnet run --no-build --project host -- --data $D/a --until Title < $D/fa > $D/alice.out 2>&1 &
 AP=$!
 exec 3>$D/fa
