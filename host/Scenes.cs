@@ -149,6 +149,11 @@ public static class Scenes
                 "Content_Box_Gacha/Scroll View_Box_Gacha/Viewport/Content/Normal_Achievement",
                 "Content_Box_Gacha/Scroll View_Box_Gacha/Viewport/Content/Normal_Row/Object/Base_03",
                 "Content_Box_Gacha/Scroll View_Box_Gacha/Viewport/Content/Text_Complete" },
+        // the event box's info window's prize list: the special heading, the row template and the normal heading
+        // (CBoxGachaDetailWindow._CreateEmptyUI clones child 1 for both lists and counts the special rows before the normal heading)
+        new[] { "Window_Dialog_Info_Lottery", "window/List_Reward/Base/Scroll View_Box_Gacha/Viewport/Content/Special_Achievement",
+                "window/List_Reward/Base/Scroll View_Box_Gacha/Viewport/Content/Row_Reward",
+                "window/List_Reward/Base/Scroll View_Box_Gacha/Viewport/Content/Normal_Achievement" },
         // the fragment icon: its content "Object" first (CFragmentList.SetIconLock walks child 0's child 0 for the lock mark)
         new[] { "Icon_Fragment_224x224", "Object/Icon_Lock" },
         // the battle's empty rotation panel (a party's empty slot): a CanvasGroup (CBtlUiRotationPanelGroup sets each panel's
