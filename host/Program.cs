@@ -2,8 +2,8 @@
 // starts the stand-in server (stubs/Server) unless GALVAREX_SERVER names one, registers the scenes (Scenes.cs),
 // loads the GameManager scene (CGameManager) and runs frames on game time; prints each scene load and
 // unload, each sound started (cue, length, volume) and each logged error or exception. No game logic lives here.
-//   dotnet run --project host -- [--scene NAME] [--frames N] [--until SCENE] [--data DIR] [--server URL]
-//   stdin: frames N | wait MS | until SCENE | load SCENE | click PATH | hold PATH N | drag PATH PATH2 [N] | tap PATH CAMERA [N] | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit
+//   dotnet run --project host -- [--scene NAME] [--frames N] [--until SCENE|PATH] [--data DIR] [--server URL]
+//   stdin: frames N | wait MS | until SCENE|PATH | load SCENE | click PATH | hold PATH N | drag PATH PATH2 [N] | tap PATH CAMERA [N] | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit
 //   (PATH: Root/Child/..., in double quotes where a name holds a space; Name[N]: the Nth of same-named siblings)
 using System;
 using System.Collections.Generic;
@@ -15,8 +15,8 @@ using UnityEngine.SceneManagement;
 
 public static class Program
 {
-    /// <summary>Frames --until runs at most when --frames doesn't say (5 min of game time), and at least UntilSeconds of the
-    /// wall clock: what the game runs on threads (master data, downloads) takes more frames on a slower or busier host.</summary>
+    /// <summary>--until and until give up once both UntilLimit frames (5 min of game time) and UntilSeconds of the wall clock
+    /// have passed (--until with --frames N: after N frames): the game's threads (master data, downloads) take more frames on a busier host.</summary>
     const int UntilLimit = 9000;
     const int UntilSeconds = 120;
 
@@ -149,7 +149,7 @@ public static class Program
                     }
                     else foreach (Transform root in Roots()) Tree(root, 0);
                     break;
-                default: Console.WriteLine("commands: frames N | wait MS | until SCENE | load SCENE | click PATH | hold PATH N | drag PATH PATH2 [N] | tap PATH CAMERA [N] | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit"); break;
+                default: Console.WriteLine("commands: frames N | wait MS | until SCENE|PATH | load SCENE | click PATH | hold PATH N | drag PATH PATH2 [N] | tap PATH CAMERA [N] | type PATH TEXT | call PATH Component.Method [ARG] | tree [PATH] | quit"); break;
             }
         }
         Application.Quit();
