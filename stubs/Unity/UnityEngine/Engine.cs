@@ -34,12 +34,12 @@ namespace UnityEngine
         public static void RegisterSceneRoots(string sceneName, params string[] roots) { s_sceneRoots[sceneName] = roots; }
         internal static string[] SceneRoots(string sceneName) { return s_sceneRoots.TryGetValue(sceneName, out var r) ? r : Array.Empty<string>(); }
         internal static IEnumerable<string> RegisteredScenes => s_sceneRegistry.Keys;
-        // Parts of a scene's roots that the scene holds empty: the code loads its dialogs there itself, looking first for
-        // one it loaded before (Find, else load the prefab under that name), so Find of a missing child there misses as
-        // in Unity instead of making a blank.
+        // Parts that a scene (of its roots) or a prefab (of its root), by name, holds empty: the code puts its content there
+        // itself, looking first for what it put there before (Find, else load or copy it), so Find of a missing child there
+        // misses as in Unity instead of making a blank.
         static readonly Dictionary<string, string[]> s_emptyParts = new Dictionary<string, string[]>();
-        public static void RegisterEmptyParts(string sceneName, params string[] paths) { s_emptyParts[sceneName] = paths; }
-        internal static string[] EmptyParts(string sceneName) { return s_emptyParts.TryGetValue(sceneName, out var r) ? r : Array.Empty<string>(); }
+        public static void RegisterEmptyParts(string name, params string[] paths) { s_emptyParts[name] = paths; }
+        internal static string[] EmptyParts(string name) { return s_emptyParts.TryGetValue(name, out var r) ? r : Array.Empty<string>(); }
         // Objects with components of their own that a scene holds under its root ("Path:Class"): made as the scene loads,
         // before its root's component, as the scene's content is there when its scripts wake.
         static readonly Dictionary<string, string[]> s_sceneParts = new Dictionary<string, string[]>();
