@@ -45,7 +45,8 @@ namespace Galvarex.Tests.Growth
 			CPartyData party = CGameWork.m_PartyData[0];
 			party.m_Formation[2].m_FrgPossID = m1;
 			Assert.Equal("", s.Run(CNetworkRequest.ReqApiPartySets(0, true, new CNetworkRequest.Party { m_No = 0, m_Name = party.m_Name, m_Formation = party.m_Formation })));
-			Assert.True((bool)s.Account.Fragments[m1]["fragm_equip"]);
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiPartyGets()));
+			Assert.Equal(m1, CGameWork.m_PartyData[0].m_Formation[2].m_FrgPossID);
 
 			Assert.Equal("", s.Run(CNetworkRequest.ReqApiFragmentReinforce(target, new[] { m1, m2 })));
 			Assert.Equal("", s.Run(CNetworkRequest.ReqApiPartyGets()));
