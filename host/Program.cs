@@ -93,7 +93,7 @@ public static class Program
                 case "quit": Application.Quit(); return until == null || reached ? 0 : 1;   // as stopping Play: OnApplicationQuit
                 case "until":   // a SCENE loaded, or an object at a PATH (Root/Child/...) active
                     if (words.Length < 2) break;
-                    until = words[1];
+                    until = PathArg(line, out _);
                     reached = false;
                     RunUntil(UntilLimit, UntilSeconds);
                     break;
