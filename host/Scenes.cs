@@ -104,11 +104,15 @@ public static class Scenes
     // The battle's holder of damage numbers (CBattleUI loads them into UIValue, and its turn waits until none is left) is
     // such a part, a bare RectTransform: it holds no component of its own (the tutorial adds a Canvas there and removes it).
     // A prefab's part too (the prefab, then paths from its root): the quest detail's skip ticket holder, whose row CSkipTicket
-    // copies from base_ticket and names bt1, bt2, ..., destroying the first "bt" it finds (its other parts are in Prefabs).
+    // copies from base_ticket and names bt1, bt2, ..., destroying the first "bt" it finds (its other parts are in Prefabs),
+    // in each prefab that holds the detail: the world map's Quest_Top, the material's quest list (CAvailableQuestList) and
+    // Home's quest window (CHomeQuestSelect).
     static readonly string[][] Empty = {
         new[] { "FragmentEnhancement",  "Canvas_Dialog/SafeArea" },
         new[] { "Battle",               "Battle/BattleUI/m_UnitAttachRoot/UIValue" },
         new[] { "Quest_Top",            "Object/Window_Quest_Info/Base/Ticket_Skip" },
+        new[] { "Window_Search_Quest_List_Another", "window/Window_Quest_Info/Base/Ticket_Skip" },
+        new[] { "Window_Quest",         "Object/Window_Quest_Info/Base/Ticket_Skip" },
     };
 
     // Prefabs whose script finds its parts only by walking a child's children (foreach, childCount), or by a name the
@@ -164,8 +168,13 @@ public static class Scenes
         // the help's group and row templates (CHelpGameSystem clones child 0 and 1, and titles the copies' text components, GetComponentsInChildren)
         new[] { "Window_Dialg_GameSystem_Help", "window/Dialog_Help/Scroll View/Viewport/Content/List_Help_Group/Row_Group/Header_Help_LargeGroup/Text:TMPro.TextMeshProUGUI",
                 "window/Dialog_Help/Scroll View/Viewport/Content/List_Help_Group/Row_Help/Header_Help_Small_Group/Text:TMPro.TextMeshProUGUI" },
-        // the quest detail's skip ticket parts, in its holder held empty (Empty): the row template and the counts CSkipTicket finds
+        // the quest detail's skip ticket parts, in its holder held empty (Empty): the row template and the counts CSkipTicket finds,
+        // in each prefab that holds the detail
         new[] { "Quest_Top", "Object/Window_Quest_Info/Base/Ticket_Skip/base_ticket", "Object/Window_Quest_Info/Base/Ticket_Skip/Text_Rest_Count",
+                "Object/Window_Quest_Info/Base/Ticket_Skip/Possess_Num" },
+        new[] { "Window_Search_Quest_List_Another", "window/Window_Quest_Info/Base/Ticket_Skip/base_ticket",
+                "window/Window_Quest_Info/Base/Ticket_Skip/Text_Rest_Count", "window/Window_Quest_Info/Base/Ticket_Skip/Possess_Num" },
+        new[] { "Window_Quest", "Object/Window_Quest_Info/Base/Ticket_Skip/base_ticket", "Object/Window_Quest_Info/Base/Ticket_Skip/Text_Rest_Count",
                 "Object/Window_Quest_Info/Base/Ticket_Skip/Possess_Num" },
     };
 
