@@ -23,7 +23,7 @@ namespace TMPro {
 		[SerializeField] private List<OptionData> m_Options = new List<OptionData>();
 		[SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-		// On scene content the caption is TMP's default "Label" child.
+		// On scene content the caption is TMP's default "Label" child, shown from Start on.
 		public TMP_Text captionText {
 			get { if (m_CaptionText == null) { m_CaptionText = UIUtil.BlankChild<TextMeshProUGUI>(this, "Label"); RefreshShownValue(); } return m_CaptionText; }
 			set { m_CaptionText = value; RefreshShownValue(); }
@@ -48,6 +48,6 @@ namespace TMPro {
 		public void AddOptions(List<string> options) { foreach (var s in options) this.options.Add(new OptionData(s)); RefreshShownValue(); }
 		public void ClearOptions() { options.Clear(); m_Value = 0; RefreshShownValue(); }
 
-		protected override void Start() { base.Start(); RefreshShownValue(); }
+		protected override void Start() { base.Start(); var _ = captionText; RefreshShownValue(); }
 	}
 }
