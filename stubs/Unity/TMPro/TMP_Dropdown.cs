@@ -48,6 +48,6 @@ namespace TMPro {
 		public void AddOptions(List<string> options) { foreach (var s in options) this.options.Add(new OptionData(s)); RefreshShownValue(); }
 		public void ClearOptions() { options.Clear(); m_Value = 0; RefreshShownValue(); }
 
-		protected override void Start() { base.Start(); var _ = captionText; RefreshShownValue(); }
+		protected override void Start() { base.Start(); _ = captionText; RefreshShownValue(); }
 	}
 }
