@@ -281,8 +281,11 @@ namespace GameServer
                         JsonObject before = GachaFindCharacter(a, id);
                         bool isNew = before == null;
                         JsonObject after = isNew ? GachaNewCharacter(a, id) : before;
+                        // a full record holds its enhanced stats (CCharacters.CParameter.Get), as the special skill up the
+                        // sequence shows for a repeat reads them from before and after (CharacterParameterUp)
+                        if (!isNew) foreach (string stat in Growth.Stats) if (before["enhanced_" + stat] == null) before["enhanced_" + stat] = 0;
                         JsonObject copy = before == null ? new JsonObject() : (JsonObject)before.DeepClone();
-                        if (!isNew) after["obtain"] = Int(after, "obtain") + 1;
+                        if (!isNew) GachaDuplicate(after);
                         prize["is_new"] = isNew;
                         prize["obtain"] = Int(after, "obtain");
                         prize["possession_id"] = after["possession_id"]?.ToString();
@@ -342,6 +345,14 @@ namespace GameServer
         {
             foreach (var c in a.Characters.Values) if (c["character_id"]?.ToString() == characterId) return c;
             return null;
+        }
+
+        /// <summary>A character drawn again: one more obtain, and its special skill one level up, to 5, as the draw's result
+        /// shows it (CGachaPrize.mSpecialLevel: the obtain count, up to 5).</summary>
+        static void GachaDuplicate(JsonObject c)
+        {
+            c["obtain"] = Int(c, "obtain") + 1;
+            if (c["ss"] is JsonObject ss) ss["lv"] = Math.Min(5, Int(ss, "lv") + 1);
         }
 
         /// <summary>A character newly held, at no exp, in the form CCharacters.CParameter reads (its level, caps and stats
@@ -486,7 +497,7 @@ namespace GameServer
                 case "character":
                     var c = GachaFindCharacter(a, id);
                     prize["is_new"] = c == null;
-                    if (c == null) GachaNewCharacter(a, id); else c["obtain"] = Int(c, "obtain") + 1;
+                    if (c == null) GachaNewCharacter(a, id); else GachaDuplicate(c);
                     break;
                 case "fragment": GachaNewFragment(a, id); break;
                 default: a.AddItem(id, amount); break;

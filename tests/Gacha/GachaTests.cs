@@ -39,6 +39,12 @@ namespace Galvarex.Tests.Gacha
 			// Every character drawn is held, once per character (a repeat raises its obtain count).
 			var drawn = CGachaSequence.mPrizes.Where( p => p.mType == CGachaPrize.Type.Chara ).Select( p => p.mPossessionID ).Distinct();
 			Assert.All( drawn, id => Assert.True( f.Account.Characters.ContainsKey( id ) ) );
+			// A repeat's special skill is one level up, to 5, in the records the game reads after a draw (CGachaSequence asks
+			// /api/player/gets): each character's at the level the result shows last for it.
+			f.Run( CNetworkRequest.ReqApiPlayerGets( true ) );
+			var levels = CGachaSequence.mPrizes.Where( p => p.mType == CGachaPrize.Type.Chara ).GroupBy( p => p.mPossessionID ).ToDictionary( g => g.Key, g => g.Last().mSpecialLevel );
+			Assert.Contains( levels.Values, lv => lv > 1 );
+			Assert.All( levels, e => Assert.Equal( e.Value, CCharacters.Get_ByPossID( e.Key ).m_SSkill.m_Lv ) );
 		}
 
 		[Fact]
