@@ -164,8 +164,20 @@ public static class Scenes
         // alpha as the panels turn) and no CBtlUiRotationPanel (the group skips a panel without one)
         new[] { "RotationPanelEmpty", ":UnityEngine.CanvasGroup" },
         // a special skill's timeline (CSpecialSkill): the skeletons its stage is made of (MainEffectTimelineData walks spine_root's
-        // children) and the slot it holds the targets in (CutInPlayEvent spreads them over size_multi's children)
+        // children) and the slot it holds the targets in (CutInPlayEvent spreads them over size_multi's children), one for each look a
+        // party can field (its setting's ss_ani_id, the look's image and "_spskl")
+        new[] { "chr_gc03a_01_spskl", "timeline_root/spine_root/chr_gc03a_01", "timeline_root/enemy_root/size_multi/enemy" },
+        new[] { "chr_gc03a_02_spskl", "timeline_root/spine_root/chr_gc03a_02", "timeline_root/enemy_root/size_multi/enemy" },
+        new[] { "chr_gc03b_01_spskl", "timeline_root/spine_root/chr_gc03b_01", "timeline_root/enemy_root/size_multi/enemy" },
+        new[] { "chr_gc03b_02_spskl", "timeline_root/spine_root/chr_gc03b_02", "timeline_root/enemy_root/size_multi/enemy" },
         new[] { "chr_gc04_01_spskl", "timeline_root/spine_root/chr_gc04_01", "timeline_root/enemy_root/size_multi/enemy" },
+        new[] { "chr_gc04_02_spskl", "timeline_root/spine_root/chr_gc04_02", "timeline_root/enemy_root/size_multi/enemy" },
+        new[] { "chr_gc05_01_spskl", "timeline_root/spine_root/chr_gc05_01", "timeline_root/enemy_root/size_multi/enemy" },
+        new[] { "chr_gc05_02_spskl", "timeline_root/spine_root/chr_gc05_02", "timeline_root/enemy_root/size_multi/enemy" },
+        new[] { "hrn01_01_spskl", "timeline_root/spine_root/hrn01_01", "timeline_root/enemy_root/size_multi/enemy" },
+        new[] { "hrn01_02_spskl", "timeline_root/spine_root/hrn01_02", "timeline_root/enemy_root/size_multi/enemy" },
+        new[] { "chr_kai_01_a01_spskl", "timeline_root/spine_root/chr_kai_01_a01", "timeline_root/enemy_root/size_multi/enemy" },
+        new[] { "chr_rena_01_a01_spskl", "timeline_root/spine_root/chr_rena_01_a01", "timeline_root/enemy_root/size_multi/enemy" },
         // the search result's character frames, one a member (CSearchResult.SetResultUI gives each child of Chara_Result_Search a
         // frame; a search sends out up to three, CSearch.SELECT_MAX)
         new[] { "Object_Search_Act", "Result_Object/Content_Right/Chara_Result_Search/Frame_Chara_01",
