@@ -163,21 +163,6 @@ public static class Scenes
         // the battle's empty rotation panel (a party's empty slot): a CanvasGroup (CBtlUiRotationPanelGroup sets each panel's
         // alpha as the panels turn) and no CBtlUiRotationPanel (the group skips a panel without one)
         new[] { "RotationPanelEmpty", ":UnityEngine.CanvasGroup" },
-        // a special skill's timeline (CSpecialSkill): the skeletons its stage is made of (MainEffectTimelineData walks spine_root's
-        // children) and the slot it holds the targets in (CutInPlayEvent spreads them over size_multi's children), one for each look a
-        // party can field (its setting's ss_ani_id, the look's image and "_spskl")
-        new[] { "chr_gc03a_01_spskl", "timeline_root/spine_root/chr_gc03a_01", "timeline_root/enemy_root/size_multi/enemy" },
-        new[] { "chr_gc03a_02_spskl", "timeline_root/spine_root/chr_gc03a_02", "timeline_root/enemy_root/size_multi/enemy" },
-        new[] { "chr_gc03b_01_spskl", "timeline_root/spine_root/chr_gc03b_01", "timeline_root/enemy_root/size_multi/enemy" },
-        new[] { "chr_gc03b_02_spskl", "timeline_root/spine_root/chr_gc03b_02", "timeline_root/enemy_root/size_multi/enemy" },
-        new[] { "chr_gc04_01_spskl", "timeline_root/spine_root/chr_gc04_01", "timeline_root/enemy_root/size_multi/enemy" },
-        new[] { "chr_gc04_02_spskl", "timeline_root/spine_root/chr_gc04_02", "timeline_root/enemy_root/size_multi/enemy" },
-        new[] { "chr_gc05_01_spskl", "timeline_root/spine_root/chr_gc05_01", "timeline_root/enemy_root/size_multi/enemy" },
-        new[] { "chr_gc05_02_spskl", "timeline_root/spine_root/chr_gc05_02", "timeline_root/enemy_root/size_multi/enemy" },
-        new[] { "hrn01_01_spskl", "timeline_root/spine_root/hrn01_01", "timeline_root/enemy_root/size_multi/enemy" },
-        new[] { "hrn01_02_spskl", "timeline_root/spine_root/hrn01_02", "timeline_root/enemy_root/size_multi/enemy" },
-        new[] { "chr_kai_01_a01_spskl", "timeline_root/spine_root/chr_kai_01_a01", "timeline_root/enemy_root/size_multi/enemy" },
-        new[] { "chr_rena_01_a01_spskl", "timeline_root/spine_root/chr_rena_01_a01", "timeline_root/enemy_root/size_multi/enemy" },
         // the search result's character frames, one a member (CSearchResult.SetResultUI gives each child of Chara_Result_Search a
         // frame; a search sends out up to three, CSearch.SELECT_MAX)
         new[] { "Object_Search_Act", "Result_Object/Content_Right/Chara_Result_Search/Frame_Chara_01",
@@ -194,6 +179,12 @@ public static class Scenes
         new[] { "Window_Quest", "Object/Window_Quest_Info/Base/Ticket_Skip/base_ticket", "Object/Window_Quest_Info/Base/Ticket_Skip/Text_Rest_Count",
                 "Object/Window_Quest_Info/Base/Ticket_Skip/Possess_Num" },
     };
+
+    // a special skill's timeline (CSpecialSkill), one for each look a party can field (its setting's ss_ani_id: the look's image and
+    // "_spskl"): the skeleton its stage is made of (MainEffectTimelineData walks spine_root's children) and the slot it holds the
+    // targets in (CutInPlayEvent spreads them over size_multi's children)
+    static readonly string[] SpecialSkillLooks = { "chr_gc03a_01", "chr_gc03a_02", "chr_gc03b_01", "chr_gc03b_02", "chr_gc04_01", "chr_gc04_02", "chr_gc05_01",
+        "chr_gc05_02", "hrn01_01", "hrn01_02", "chr_kai_01_a01", "chr_rena_01_a01" };
 
     // Scenes that hold, under their root, objects with components of their own (in Unity, the scene's content):
     // the scene, then each "Child:Class" (a game class, or a Unity one). The Adv scene's windows set their statics in Awake; CAdv finds them so.
@@ -248,6 +239,8 @@ public static class Scenes
         foreach (string[] links in Links)
             foreach (string link in links[1..]) Engine.RegisterSceneLink(links[0], link.Split(':')[0], link.Split(':')[1]);
         foreach (string[] prefab in Prefabs) Engine.RegisterPrefabContent(prefab[0], prefab[1..]);
+        foreach (string look in SpecialSkillLooks)
+            Engine.RegisterPrefabContent(look + "_spskl", new[] { "timeline_root/spine_root/" + look, "timeline_root/enemy_root/size_multi/enemy" });
         RegisterParts();
         return missing;
     }
