@@ -23,6 +23,8 @@ namespace GameServer
 
         /// <summary>The five stats in the order the records and the item settings name them.</summary>
         public static readonly string[] Stats = { "hp", "phy_atk", "phy_def", "spe_atk", "spe_def" };
+        /// <summary>A full record holds its enhanced stats (CCharacters.CParameter.Get): 0 where none is held yet.</summary>
+        public static void HoldEnhanced(JsonObject c) { foreach (string stat in Stats) if (c["enhanced_" + stat] == null) c["enhanced_" + stat] = 0; }
 
         /// <summary>Fills a character record's derived fields from its exp, rebuild and ex_lv:
         /// lv (the highest level whose exp-table entry the exp reaches, up to the cap; exp past the cap is dropped, as

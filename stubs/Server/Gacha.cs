@@ -281,9 +281,9 @@ namespace GameServer
                         JsonObject before = GachaFindCharacter(a, id);
                         bool isNew = before == null;
                         JsonObject after = isNew ? GachaNewCharacter(a, id) : before;
-                        // a full record holds its enhanced stats (CCharacters.CParameter.Get), as the special skill up the
-                        // sequence shows for a repeat reads them from before and after (CharacterParameterUp)
-                        if (!isNew) foreach (string stat in Growth.Stats) if (before["enhanced_" + stat] == null) before["enhanced_" + stat] = 0;
+                        // the special skill up the sequence shows for a repeat reads its enhanced stats from before and after
+                        // (CharacterParameterUp)
+                        if (!isNew) Growth.HoldEnhanced(before);
                         JsonObject copy = before == null ? new JsonObject() : (JsonObject)before.DeepClone();
                         if (!isNew) GachaDuplicate(after);
                         prize["is_new"] = isNew;

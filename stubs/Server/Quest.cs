@@ -400,8 +400,7 @@ namespace GameServer
                 JsonObject ch;
                 if (!a.Characters.TryGetValue(id, out ch)) continue;
                 Growth.AddIntimacy(Master, ch, 0);   // its level as the rule counts its exp (a new record holds 0)
-                foreach (string stat in Growth.Stats)   // a full record holds its enhanced stats (CCharacters.CParameter.Get)
-                    if (ch["enhanced_" + stat] == null) ch["enhanced_" + stat] = 0;
+                Growth.HoldEnhanced(ch);
                 var before = ch.DeepClone();
                 long from = Growth.AddIntimacy(Master, ch, Int(battle, "clr_rwd_int_exp"));
                 JsonArray rewards = Growth.Arr((Master.Row("character.json", "id", Str(ch, "character_id")) ?? new JsonObject())["int_reward_table"]);
