@@ -160,6 +160,8 @@ public static class Scenes
                 "window/List_Reward/Base/Scroll View_Box_Gacha/Viewport/Content/Normal_Achievement" },
         // the fragment icon: its content "Object" first (CFragmentList.SetIconLock walks child 0's child 0 for the lock mark)
         new[] { "Icon_Fragment_224x224", "Object/Icon_Lock" },
+        // the fragment sale confirm's row template (CFragmentSellSelect.Open fills the rows it finds and copies child 0 for the rest)
+        new[] { "Window_Dialog_Fragment_Sell_Select", "window/Scroll View/Viewport/Content/Icon_Fragment_224x224" },
         // the battle's empty rotation panel (a party's empty slot): a CanvasGroup (CBtlUiRotationPanelGroup sets each panel's
         // alpha as the panels turn) and no CBtlUiRotationPanel (the group skips a panel without one)
         new[] { "RotationPanelEmpty", ":UnityEngine.CanvasGroup" },
