@@ -180,7 +180,7 @@ public static class Scenes
                 "Object/Window_Quest_Info/Base/Ticket_Skip/Possess_Num" },
     };
 
-    // a special skill's timeline (CSpecialSkill), one for each look a party can field (its setting's ss_ani_id: the look's image and
+    // A special skill's timeline (CSpecialSkill), one for each look a party can field (its setting's ss_ani_id: the look's image and
     // "_spskl"): the skeleton its stage is made of (MainEffectTimelineData walks spine_root's children) and the slot it holds the
     // targets in (CutInPlayEvent spreads them over size_multi's children)
     static readonly string[] SpecialSkillLooks = { "chr_gc03a_01", "chr_gc03a_02", "chr_gc03b_01", "chr_gc03b_02", "chr_gc04_01", "chr_gc04_02", "chr_gc05_01",
