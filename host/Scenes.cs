@@ -206,10 +206,18 @@ public static class Scenes
     // "field:Path" (from the scene's root). The battle's UI canvas (CBattle's, the rotation panel group's) is BattleUI,
     // which holds CBattleUI; the target selection's canvas (CBattleUI's) is a canvas of its own beside it (a Part), which
     // CBtlUiTargetSelect copies as its top canvas. The Adv screen's map (CAdvScreen's) is MapMgr, whose camera set it moves.
+    // Home's, Home top's and the world map's safe areas, which their screens load their content into, are each their canvas's
+    // child SafeArea (CHomeMenu finds SafeArea/GlobalMenu_new under the footer canvas), so hiding a canvas hides its content.
     static readonly string[][] Links = {
         new[] { "Battle", "m_UICanvas:BattleUI", "m_TargetCanvasRectTransform:m_TargetCanvasRectTransform", "m_UnitAttachRoot:BattleUI/m_UnitAttachRoot",
                 "m_CanvasObj:m_CanvasObj", "m_BtlUiRotationPanelGroup:m_CanvasObj/m_BtlUiRotationPanelGroup" },
         new[] { "Adv", "m_AdvMap:MapMgr" },
+        new[] { "Home", "m_PlayerSafeArea:m_PlayerCanvasTrans/SafeArea", "m_FooterSafeArea:m_FooterCanvasTrans/SafeArea",
+                "m_MenuSafeArea:m_MenuCanvasTrans/SafeArea", "m_MenuBtnSafeArea:m_MenuBtnCanvasTrans/SafeArea",
+                "m_NoticeBtnSafeArea:m_NoticeBtnCanvasTrans/SafeArea", "m_SubMenuSafeArea:m_SubMenuCanvasTrans/SafeArea",
+                "m_MenuBackBtnSafeArea:m_MenuBackBtnCanvasTrans/SafeArea" },
+        new[] { "HomeTop", "m_SafeArea:m_Canvas/SafeArea" },
+        new[] { "HomeWorldMap", "m_UiSafeArea:m_UiCanvasTrans/SafeArea", "m_InfoSafeArea:m_InfoCanvasTrans/SafeArea" },
     };
 
     // Scenes whose root object holds no canvas (its canvases are its children) while their code climbs to the outermost
