@@ -57,8 +57,8 @@ namespace Galvarex.Tests.Growth
 			a.Coins = 100000;
 			CNetworkRequest.ReqApiPlayerGets();
 			for (int i = 0; i < 3000 && CNetworkRequest.isStatusConnecting; i++) { Engine.Frame(); System.Threading.Thread.Sleep(1); }
-			run.Click("Home/m_FooterSafeArea/GlobalMenu_new/Btn/Strengthen");
-			run.Click("Home/m_SubMenuSafeArea/Window_SubMenu/Strengthen/Object/Base/Frame/Btn/CharacterEnhancement");
+			run.Click("Home/m_FooterCanvasTrans/SafeArea/GlobalMenu_new/Btn/Strengthen");
+			run.Click("Home/m_SubMenuCanvasTrans/SafeArea/Window_SubMenu/Strengthen/Object/Base/Frame/Btn/CharacterEnhancement");
 			run.Frames(300);
 			// the roster: all held, the character at level 1 of its first cap (the exp table and rarity rows)
 			const string list = "CanvasList/SafeArea/Object_List/";

@@ -267,8 +267,8 @@ namespace Galvarex.Tests.HomeMenus
 			using var run = new GameRun(GameRun.NewRoot(), server);
 			run.SignUp("Vol");
 			run.CloseLoginBonus();
-			run.Click("Home/m_MenuBtnSafeArea/Btn_Menu");
-			run.Click("Home/m_MenuSafeArea/Window_Menu/MenuBtn/Btn_Setting");
+			run.Click("Home/m_MenuBtnCanvasTrans/SafeArea/Btn_Menu");
+			run.Click("Home/m_MenuCanvasTrans/SafeArea/Window_Menu/MenuBtn/Btn_Setting");
 			const string bgm = "GameSetting/m_Canvas/Object_Game_Setting/Base/Game_Setting/GameSetting_Tab_Sound/Bgm/";
 			run.WaitFor(bgm + "Slider").GetComponent<UnityEngine.UI.Slider>().value = 10;
 			run.Click(bgm + "Btn_tuning_minus");

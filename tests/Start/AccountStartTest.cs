@@ -53,7 +53,7 @@ namespace Galvarex.Tests.Start
 					Assert.Equal("×1", run.Text(reward + "Base/Scroll View/Viewport/Content/(row 0)/Base/Text_Reward_Name/Num_Count"));
 					run.Click(reward + "Btn/button_ok");
 					run.Until("HomeTop");
-					Assert.Equal("300", run.Text("Home/m_PlayerSafeArea/Window_MyData/BillingStone/Text_BillingStone"));
+					Assert.Equal("300", run.Text("Home/m_PlayerCanvasTrans/SafeArea/Window_MyData/BillingStone/Text_BillingStone"));
 					// the profile's comment change, as CPlayerProfile sends it: an empty name and sex -1 keep both
 					Galvarex.Network.CNetworkRequest.ReqApiPlayerSets("", -1, "hello", "");
 					run.Frames(30);
@@ -179,8 +179,8 @@ namespace Galvarex.Tests.Start
 					run.Click(GameRun.StartButton);
 					run.Until("HomeTop");
 					run.Frames(30);
-					run.Click("Home/m_MenuBtnSafeArea/Btn_Menu");
-					run.Click("Home/m_MenuSafeArea/Window_Menu/MenuBtn/Btn_DataLinkage");
+					run.Click("Home/m_MenuBtnCanvasTrans/SafeArea/Btn_Menu");
+					run.Click("Home/m_MenuCanvasTrans/SafeArea/Window_Menu/MenuBtn/Btn_DataLinkage");
 					run.Click("DeviceRegister/" + dlg + "Window_Dialg_Cooperation/window/Btn/button_ok");
 					run.Click("DeviceRegister/" + dlg + "Window_Select_Cooperation/window/Btn_Use_Password");
 					run.Type("DeviceRegister/" + dlg + "Window_PasswordInput/window/Input_Field_1", "Secret123");

@@ -179,8 +179,8 @@ namespace Galvarex.Tests.Tutorial
 				run.Click(GameRun.StartButton);
 				run.Click("Information/Header/Btn_Back");
 				run.Frames(200);
-				run.Click("Home/m_FooterSafeArea/GlobalMenu_new/Btn/Quest");
-				run.Click("Home/m_SubMenuSafeArea/Window_Quest/Object/Window_Quest_List_Home/ScrollViewChapter/Viewport/Content/List_Quest_Chapter0");
+				run.Click("Home/m_FooterCanvasTrans/SafeArea/GlobalMenu_new/Btn/Quest");
+				run.Click("Home/m_SubMenuCanvasTrans/SafeArea/Window_Quest/Object/Window_Quest_List_Home/ScrollViewChapter/Viewport/Content/List_Quest_Chapter0");
 				run.Frames(300);
 				run.Click("HomeWorldMap/m_StageSymbolTrans/Icon_Quest_Stage_field/Object/Button_Symbol");
 				run.Frames(200);
@@ -262,8 +262,8 @@ namespace Galvarex.Tests.Tutorial
 			CNetworkRequest.ReqApiPlayerGets();
 			run.Frames(60);
 			string pid = a.Characters.Values.First(c => (string)c["character_id"] == "frb_ende_001")["possession_id"].ToString();
-			run.Click("Home/m_FooterSafeArea/GlobalMenu_new/Btn/Strengthen");
-			run.Click("Home/m_SubMenuSafeArea/Window_SubMenu/Strengthen/Object/Base/Frame/Btn/CharacterEnhancement");
+			run.Click("Home/m_FooterCanvasTrans/SafeArea/GlobalMenu_new/Btn/Strengthen");
+			run.Click("Home/m_SubMenuCanvasTrans/SafeArea/Window_SubMenu/Strengthen/Object/Base/Frame/Btn/CharacterEnhancement");
 			const string icon = "CanvasList/SafeArea/Object_List/Scroll View/Viewport/Content/frb_ende_001/frb_ende_001";
 			run.WaitFor(icon + "/TutorialCursor");
 			run.Click(icon);
@@ -305,7 +305,7 @@ namespace Galvarex.Tests.Tutorial
 			var server = new StandInServer();
 			using var run = new GameRun(GameRun.NewRoot(), server);
 			Account a = AtHomeWithout(run, server, "tutorial_search");
-			run.Click("Home/m_FooterSafeArea/GlobalMenu_new/Btn/Search");
+			run.Click("Home/m_FooterCanvasTrans/SafeArea/GlobalMenu_new/Btn/Search");
 			Assert.Equal(TutorialPack.FirstLine("tutorial_1501"), Line(run, TutorialPack.FirstLine("tutorial_1501")));
 			run.Click(Mes + "MojiSendBtn");
 			const string basic = "Canvas/SafeArea/Object_Search_Basic/Set_Search/";
