@@ -184,7 +184,7 @@ public static class Scenes
     // "_spskl"): the skeleton its stage is made of (MainEffectTimelineData walks spine_root's children) and the slot it holds the
     // targets in (CutInPlayEvent spreads them over size_multi's children)
     static readonly string[] SpecialSkillLooks = { "chr_gc03a_01", "chr_gc03a_02", "chr_gc03b_01", "chr_gc03b_02", "chr_gc04_01", "chr_gc04_02", "chr_gc05_01",
-        "chr_gc05_02", "hrn01_01", "hrn01_02", "chr_kai_01_a01", "chr_rena_01_a01" };
+        "chr_gc05_02", "hrn01_01", "hrn01_02", "chr_kai_01_a01", "chr_rena_01_a01", "chr_clifford_01" };
 
     // Scenes that hold, under their root, objects with components of their own (in Unity, the scene's content):
     // the scene, then each "Child:Class" (a game class, or a Unity one). The Adv scene's windows set their statics in Awake; CAdv finds them so.

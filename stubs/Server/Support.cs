@@ -67,7 +67,11 @@ namespace GameServer
             };
         }
 
-        JsonObject GuestSkill(string chara, string column) => Growth.NewSkill(Master.Row("character.json", "id", chara)?[column]?.ToString() ?? "");
+        JsonObject GuestSkill(string chara, string table, string column)
+        {
+            string group = Master.Row("character.json", "id", chara)?[column]?.ToString() ?? "";
+            return Growth.NewSkill(group, GachaFirstSkill(table, group, column));
+        }
 
         [Api("/api/support/list")]
         object SupportList(Request r)
@@ -81,8 +85,10 @@ namespace GameServer
                 if (guest == null) continue;
                 var c = new JsonObject { ["possession_id"] = id, ["character_id"] = Str(guest, "chara_id"), ["exp"] = 0, ["obtain"] = 1, ["rebuild"] = 0,
                     ["ex_lv"] = 0, ["intimacy"] = 0, ["as"] = new JsonArray(), ["ps"] = new JsonArray(),
-                    // its special and rotation skills (the character row's ss_id, rs_id) at level 1: the party screen shows their levels
-                    ["ss"] = GuestSkill(Str(guest, "chara_id"), "ss_id"), ["rs"] = GuestSkill(Str(guest, "chara_id"), "rs_id") };
+                    // its special and rotation skills (the character row's ss_id, rs_id) at level 1, their groups' first skill the
+                    // candidate the battle fights with, as a drawn character's: the party screen shows their levels
+                    ["ss"] = GuestSkill(Str(guest, "chara_id"), "skill_special_level_group.json", "ss_id"),
+                    ["rs"] = GuestSkill(Str(guest, "chara_id"), "skill_rotation_level_group.json", "rs_id") };
                 Growth.Derive(Master, c);
                 var characters = new JsonObject();
                 foreach (string slot in SupportSlots)
