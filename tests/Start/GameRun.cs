@@ -108,13 +108,19 @@ namespace Galvarex.Tests.Start
 			Until("Home");
 		}
 
-		/// <summary>The login bonus over Home closed as host/ closes it: its screen tapped, its two dialogs' OK.</summary>
+		/// <summary>The login bonus over Home closed as host/ closes it: its screen tapped, its page played to the total's
+		/// dialog, its two dialogs' OK, then Information's Back.</summary>
 		public void CloseLoginBonus()
 		{
 			Click("LoginBonus/mCanvasBase/TouchScreen");
+			Frames(90);
 			Click("LoginBonus/mCanvasDialog/SafeArea/Window_Dialog_Bonus_Information/window/Btn/button_ok");
 			Click("LoginBonus/mCanvasDialog/SafeArea/Window_Dialog_Total_Bonus_Confirm/window/Btn/button_ok");
+			CloseInformation();
 		}
+
+		/// <summary>Information, over Home's top on its first visit, left by its Back once its list has come.</summary>
+		public void CloseInformation() { WaitFor("Information/Header/Btn_Back"); Frames(30); Click("Information/Header/Btn_Back"); }
 
 		/// <summary>Clicks the first button of the game's dialog and runs frames until it has closed.</summary>
 		public void ClickDialog()

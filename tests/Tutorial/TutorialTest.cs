@@ -177,7 +177,7 @@ namespace Galvarex.Tests.Tutorial
 			using (var run = new GameRun(root, server))
 			{
 				run.Click(GameRun.StartButton);
-				run.Click("Information/Header/Btn_Back");
+				run.CloseInformation();
 				run.Frames(200);
 				run.Click("Home/m_FooterCanvasTrans/SafeArea/GlobalMenu_new/Btn/Quest");
 				run.Click("Home/m_SubMenuCanvasTrans/SafeArea/Window_Quest/Object/Window_Quest_List_Home/ScrollViewChapter/Viewport/Content/List_Quest_Chapter0");
