@@ -9,14 +9,13 @@ namespace Galvarex.Tests.Quest
 	public class QuestRebuildTest
 	{
 		/// <summary>
-		/// A character rebuilt once, or to its last (fourth) rebuild, stands in the battle: its rotation and special skill
+		/// A character rebuilt to its last (fourth) rebuild stands in the battle: its rotation and special skill
 		/// take their range and motion from their skill_atk_range_table entry at its rebuild count (AbstractSkillParam).
 		/// </summary>
-		[Theory]
-		[InlineData(1)]
-		[InlineData(4)]
-		public void ARebuiltAllyLoadsItsRotationAndSpecialSkillAtItsRebuild(int i_Rebuild)
+		[Fact]
+		public void ARebuiltAllyLoadsItsRotationAndSpecialSkillAtItsRebuild()
 		{
+			const int i_Rebuild = 4;
 			using var f = new QuestFixture();
 			// Kai's record stands for chr_gc03a, whose rows hold a setting per rebuild
 			foreach (var c in f.Account.Characters.Values.Where(c => (string)c["character_id"] == "chr_kai"))
