@@ -169,8 +169,8 @@ namespace GameServer
                     ["exp"] = 0, ["lv_max"] = (long)Master.Rows("heroine_level.json").Count, ["obtain"] = 1, ["rebuild"] = 0, ["ex_lv"] = 0,
                     ["book_datetime"] = Now().ToString("yyyy-MM-dd HH:mm:ss"), ["intimacy"] = 0, ["int_exp"] = 0,
                     ["as"] = new JsonArray(), ["ps"] = new JsonArray(), ["official_member"] = true,
-                    ["rs"] = Growth.NewSkill(Growth.Str(heroine["rs_id"]), GachaFirstSkill("skill_rotation_level_group.json", Growth.Str(heroine["rs_id"]), "rs_id")),
-                    ["ss"] = Growth.NewSkill(Growth.Str(heroine["ss_id"]), GachaFirstSkill("skill_special_level_group.json", Growth.Str(heroine["ss_id"]), "ss_id")),
+                    ["rs"] = FirstLevelSkill("skill_rotation_level_group.json", Growth.Str(heroine["rs_id"]), "rs_id"),
+                    ["ss"] = FirstLevelSkill("skill_special_level_group.json", Growth.Str(heroine["ss_id"]), "ss_id"),
                 };
             }
             foreach (JsonObject c in a.Characters.Values) if (c["lv"] == null) Growth.Derive(Master, c);

@@ -368,10 +368,10 @@ namespace GameServer
             // its rotation skill (the character row's rs_id) at level 1, with its level group's first skill, which the battle
             // takes (a record with none gets the battle's dummy skill)
             string rotation = Master.Row("character.json", "id", characterId)?["rs_id"]?.ToString() ?? "";
-            if (rotation != "") c["rs"] = Growth.NewSkill(rotation, GachaFirstSkill("skill_rotation_level_group.json", rotation, "rs_id"));
+            if (rotation != "") c["rs"] = FirstLevelSkill("skill_rotation_level_group.json", rotation, "rs_id");
             // and its special skill (ss_id) so: the screens read every held character's special skill level
             string special = Master.Row("character.json", "id", characterId)?["ss_id"]?.ToString() ?? "";
-            if (special != "") c["ss"] = Growth.NewSkill(special, GachaFirstSkill("skill_special_level_group.json", special, "ss_id"));
+            if (special != "") c["ss"] = FirstLevelSkill("skill_special_level_group.json", special, "ss_id");
             // and its active skills (as_id_table) at level 1, each with its level group's first skill, released where the row
             // names no release condition, as the game's own CCharacters makes a record from master data
             foreach (JsonNode s in Master.Row("character.json", "id", characterId)?["as_id_table"] as JsonArray ?? new JsonArray()) {
@@ -390,6 +390,9 @@ namespace GameServer
         /// <summary>The first skill of a level group (none where the group has no row).</summary>
         JsonNode[] GachaFirstSkill(string table, string group, string key) =>
             (Master.Row(table, "id", group)?[key + "_table"] as JsonArray)?[0]?[key]?.ToString() is string id ? new JsonNode[] { id } : new JsonNode[0];
+
+        /// <summary>A held skill of a level group at level 1, its group's first skill the candidate the battle fights with.</summary>
+        JsonObject FirstLevelSkill(string table, string group, string key) => Growth.NewSkill(group, GachaFirstSkill(table, group, key));
 
         /// <summary>A fragment newly held, at no exp, in the form CFragments.CParameter reads (FragmentDerive), every grant's
         /// (draws, exchanges, rewards). The Game Setting's auto-lock (/api/option/set system frag_auto_lock) protects it as

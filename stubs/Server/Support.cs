@@ -67,11 +67,8 @@ namespace GameServer
             };
         }
 
-        JsonObject GuestSkill(string chara, string table, string column)
-        {
-            string group = Master.Row("character.json", "id", chara)?[column]?.ToString() ?? "";
-            return Growth.NewSkill(group, GachaFirstSkill(table, group, column));
-        }
+        JsonObject GuestSkill(string chara, string table, string column) =>
+            FirstLevelSkill(table, Master.Row("character.json", "id", chara)?[column]?.ToString() ?? "", column);
 
         [Api("/api/support/list")]
         object SupportList(Request r)
