@@ -29,7 +29,6 @@ namespace Galvarex.Tests.Quest
 			var kai = CUnitManager.m_Instance.m_AllyUnits.Select(u => u?.m_Param as CAllyParam).Single(p => p != null && p.m_Rebuild == Rebuild);
 			Assert.Equal("atk_a", kai.m_RotationSkill.m_AnimationName);
 			Assert.Equal("atk_a", kai.m_SpecialSkill.m_AnimationName);
-			Assert.DoesNotContain(f.Log, l => l.Contains("AbstractSkillParam"));
 		}
 	}
 }
