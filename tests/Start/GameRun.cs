@@ -109,12 +109,11 @@ namespace Galvarex.Tests.Start
 		}
 
 		/// <summary>The login bonus over Home closed as host/ closes it: its screen tapped, its page played to the total's
-		/// dialog, its two dialogs' OK, then Information's Back.</summary>
+		/// dialog, that dialog's OK, then Information's Back.</summary>
 		public void CloseLoginBonus()
 		{
 			Click("LoginBonus/mCanvasBase/TouchScreen");
 			Frames(90);
-			Click("LoginBonus/mCanvasDialog/SafeArea/Window_Dialog_Bonus_Information/window/Btn/button_ok");
 			Click("LoginBonus/mCanvasDialog/SafeArea/Window_Dialog_Total_Bonus_Confirm/window/Btn/button_ok");
 			CloseInformation();
 		}

@@ -154,7 +154,7 @@ namespace UnityEngine
         public Transform Find(string n)
         {
             var t = FindPath(n);
-            if (t != null || m_destroyed || PastNumberedRun(n)) return t;
+            if (t != null || m_destroyed || System.Array.Exists(n.Split('/'), PastNumberedRun)) return t;
             var parts = n.Split('/');
             var from = this;
             int i = 0;
@@ -172,7 +172,8 @@ namespace UnityEngine
             return Engine.BlankPath(from, string.Join("/", parts, i, parts.Length - i), true);
         }
         // A prefab holds a finite run of numbered objects (Break01, Break02, ...): code that probes Find("Break{n}") until it
-        // gets null (CBtlUiEnemyUI.Start) would never stop, so a missing name numbered past 99 is not made blank.
+        // gets null (CBtlUiEnemyUI.Start, CLoginBonus._PlayNext's "bonus:{n}/Icon_Bonus/...") would never stop, so a missing
+        // path with a part numbered past 99 is not made blank.
         static bool PastNumberedRun(string n)
         {
             int end = n.Length, i = end;
