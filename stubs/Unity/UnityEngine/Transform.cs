@@ -154,7 +154,7 @@ namespace UnityEngine
         public Transform Find(string n)
         {
             var t = FindPath(n);
-            if (t != null || m_destroyed || System.Array.Exists(n.Split('/'), PastNumberedRun)) return t;
+            if (t != null || m_destroyed || PastNumberedRun(n) || PastNumberedRun(n.Split('/')[0])) return t;
             var parts = n.Split('/');
             var from = this;
             int i = 0;
@@ -173,7 +173,7 @@ namespace UnityEngine
         }
         // A prefab holds a finite run of numbered objects (Break01, Break02, ...): code that probes Find("Break{n}") until it
         // gets null (CBtlUiEnemyUI.Start, CLoginBonus._PlayNext's "bonus:{n}/Icon_Bonus/...") would never stop, so a missing
-        // path with a part numbered past 99 is not made blank.
+        // name numbered past 99, alone or leading the path, is not made blank.
         static bool PastNumberedRun(string n)
         {
             int end = n.Length, i = end;
