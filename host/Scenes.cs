@@ -154,10 +154,17 @@ public static class Scenes
                 "Content_Box_Gacha/Scroll View_Box_Gacha/Viewport/Content/Normal_Row/Object/Base_03",
                 "Content_Box_Gacha/Scroll View_Box_Gacha/Viewport/Content/Text_Complete" },
         // the event box's info window's prize list: the special heading, the row template and the normal heading
-        // (CBoxGachaDetailWindow._CreateEmptyUI clones child 1 for both lists and counts the special rows before the normal heading)
+        // (CBoxGachaDetailWindow._CreateEmptyUI clones child 1 for both lists and counts the special rows before the normal heading);
+        // its six round tabs' labels, normal and active (_SetupTabLabel writes each tab's text components, GetComponentsInChildren)
         new[] { "Window_Dialog_Info_Lottery", "window/List_Reward/Base/Scroll View_Box_Gacha/Viewport/Content/Special_Achievement",
                 "window/List_Reward/Base/Scroll View_Box_Gacha/Viewport/Content/Row_Reward",
-                "window/List_Reward/Base/Scroll View_Box_Gacha/Viewport/Content/Normal_Achievement" },
+                "window/List_Reward/Base/Scroll View_Box_Gacha/Viewport/Content/Normal_Achievement",
+                "window/List_Reward/Tab_Time_Reward/Btn_1/Btn_Normal/Base_Normal/Text_Normal:TMPro.TextMeshProUGUI", "window/List_Reward/Tab_Time_Reward/Btn_1/Btn_Active/Base_Active/Text_Active:TMPro.TextMeshProUGUI",
+                "window/List_Reward/Tab_Time_Reward/Btn_2/Btn_Normal/Base_Normal/Text_Normal:TMPro.TextMeshProUGUI", "window/List_Reward/Tab_Time_Reward/Btn_2/Btn_Active/Base_Active/Text_Active:TMPro.TextMeshProUGUI",
+                "window/List_Reward/Tab_Time_Reward/Btn_3/Btn_Normal/Base_Normal/Text_Normal:TMPro.TextMeshProUGUI", "window/List_Reward/Tab_Time_Reward/Btn_3/Btn_Active/Base_Active/Text_Active:TMPro.TextMeshProUGUI",
+                "window/List_Reward/Tab_Time_Reward/Btn_4/Btn_Normal/Base_Normal/Text_Normal:TMPro.TextMeshProUGUI", "window/List_Reward/Tab_Time_Reward/Btn_4/Btn_Active/Base_Active/Text_Active:TMPro.TextMeshProUGUI",
+                "window/List_Reward/Tab_Time_Reward/Btn_5/Btn_Normal/Base_Normal/Text_Normal:TMPro.TextMeshProUGUI", "window/List_Reward/Tab_Time_Reward/Btn_5/Btn_Active/Base_Active/Text_Active:TMPro.TextMeshProUGUI",
+                "window/List_Reward/Tab_Time_Reward/Btn_6/Btn_Normal/Base_Normal/Text_Normal:TMPro.TextMeshProUGUI", "window/List_Reward/Tab_Time_Reward/Btn_6/Btn_Active/Base_Active/Text_Active:TMPro.TextMeshProUGUI" },
         // the fragment icon: its content "Object" first (CFragmentList.SetIconLock walks child 0's child 0 for the lock mark)
         new[] { "Icon_Fragment_224x224", "Object/Icon_Lock" },
         // the fragment sale confirm's row template (CFragmentSellSelect.Open fills the rows it finds and copies child 0 for the rest)
@@ -210,6 +217,7 @@ public static class Scenes
     // CBtlUiTargetSelect copies as its top canvas. The Adv screen's map (CAdvScreen's) is MapMgr, whose camera set it moves.
     // Home's, Home top's and the world map's safe areas, which their screens load their content into, are each their canvas's
     // child SafeArea (CHomeMenu finds SafeArea/GlobalMenu_new under the footer canvas), so hiding a canvas hides its content.
+    // The world map's info canvas (CHomeWorld's m_InfoCanvas, whose sorting order it sets) is m_InfoCanvasTrans's own.
     static readonly string[][] Links = {
         new[] { "Battle", "m_UICanvas:BattleUI", "m_TargetCanvasRectTransform:m_TargetCanvasRectTransform", "m_UnitAttachRoot:BattleUI/m_UnitAttachRoot",
                 "m_CanvasObj:m_CanvasObj", "m_BtlUiRotationPanelGroup:m_CanvasObj/m_BtlUiRotationPanelGroup" },
@@ -219,7 +227,7 @@ public static class Scenes
                 "m_NoticeBtnSafeArea:m_NoticeBtnCanvasTrans/SafeArea", "m_SubMenuSafeArea:m_SubMenuCanvasTrans/SafeArea",
                 "m_MenuBackBtnSafeArea:m_MenuBackBtnCanvasTrans/SafeArea" },
         new[] { "HomeTop", "m_SafeArea:m_Canvas/SafeArea" },
-        new[] { "HomeWorldMap", "m_UiSafeArea:m_UiCanvasTrans/SafeArea", "m_InfoSafeArea:m_InfoCanvasTrans/SafeArea" },
+        new[] { "HomeWorldMap", "m_UiSafeArea:m_UiCanvasTrans/SafeArea", "m_InfoSafeArea:m_InfoCanvasTrans/SafeArea", "m_InfoCanvas:m_InfoCanvasTrans" },
     };
 
     // Scenes whose root object holds no canvas (its canvases are its children) while their code climbs to the outermost
