@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using UnityEngine.SceneManagement;
 
@@ -286,6 +287,7 @@ namespace UnityEngine
         {
             Time.Advance();
             s_inFrame = true;
+            if (SynchronizationContext.Current != s_mainContext) SynchronizationContext.SetSynchronizationContext(s_mainContext);
             WaitPending();
             SceneManager.ProcessPending();
             StartPhase();
@@ -294,6 +296,7 @@ namespace UnityEngine
             StartPhase();   // Start is a delayed call: an object made in Update starts before the coroutines and LateUpdate
             RunInvokes();
             RunCoroutines(false);
+            s_mainContext.Run();
             var tick = Ticking;
             if (tick != null)
                 foreach (Action a in tick.GetInvocationList())
@@ -359,6 +362,25 @@ namespace UnityEngine
                 try { t.onMain?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
             }
         }
+
+        // ---------- the main thread's SynchronizationContext ----------
+        // As Unity's: the code after an `await` in the game's scripts runs on the main thread, in the frame after the
+        // awaited task ended, not on the thread pool beside the frame loop.
+        sealed class MainContext : SynchronizationContext
+        {
+            readonly List<(SendOrPostCallback call, object state)> m_posted = new List<(SendOrPostCallback, object)>();
+            public override void Post(SendOrPostCallback d, object state) { lock (m_posted) m_posted.Add((d, state)); }
+            internal void Run()
+            {
+                (SendOrPostCallback call, object state)[] posted;
+                lock (m_posted) { posted = m_posted.ToArray(); m_posted.Clear(); }
+                foreach (var p in posted)
+                {
+                    try { p.call(p.state); } catch (Exception e) { Debug.LogException(e); }
+                }
+            }
+        }
+        static readonly MainContext s_mainContext = new MainContext();
 
         // ---------- coroutines ----------
         static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
