@@ -105,8 +105,8 @@ namespace Galvarex.Battle
 				IReadOnlyList<AbstractCommand> arr_command = CBattle.m_Instance.m_Action.GetActCommandList();
 				CSkillCommand skill = null;
 				// The walk runs from newest to oldest and stops at the first command with a
-				// result; skill is left null when none has one, so ProcGuts below relies on at
-				// least one earlier command having produced a result.
+				// result; skill is left null when none has one: the target fell in an earlier
+				// pass, has no guts to ask for, and is retargeted as a target without guts.
 				for (int i = arr_command.Count - 1; i >= 0; i--)
 				{
 					skill = arr_command[i] as CSkillCommand;
@@ -126,7 +126,7 @@ namespace Galvarex.Battle
 				{// ターゲット変更成功
 					// A retarget only counts as a kill if the survive effect does not trigger; the
 					// old target is then marked as tentatively dead so later commands skip it.
-					if (!skill.ProcGuts(target_unit))
+					if (skill == null || !skill.ProcGuts(target_unit))
 					{//根性ではない
 						target_unit.m_Param.SetDeadTmp();
 						if (m_bAllAttack)
@@ -160,7 +160,7 @@ namespace Galvarex.Battle
 
 				// ターゲットが倒される予定
 				// 根性持ちかチェック
-				if (skill.ProcGuts(target_unit))
+				if (skill != null && skill.ProcGuts(target_unit))
 				{
 					//根性ある
 					if (m_bAllAttack)
@@ -606,7 +606,7 @@ namespace Galvarex.Battle
 					}
 
 					//倒れたユニットに対して根性をするかを聞く
-					if (!skill.ProcGuts(target_unit))
+					if (skill != null && !skill.ProcGuts(target_unit))
 					{//根性ではない
 						skill.SetDead(target_unit);
 					}
