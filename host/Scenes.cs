@@ -89,6 +89,7 @@ public static class Scenes
         new[] { "CharacterEnhancement", "Canvas", "CanvasList", "Canvas_Dialog" },
         new[] { "Home",                 "Canvas_MenuBtn" },
         new[] { "Search",               "Canvas", "Canvas_Dialog" },
+        new[] { "ItemList",             "Canvas_Base" },
         new[] { "CharacterDetail",      "Canvas_Chara_Info", "Canvas_Dialog" },
         new[] { "FragmentEnhancement",  "Canvas", "CanvasList", "Canvas_Dialog" },
         new[] { "FragmentSell",         "Canvas", "Canvas_Dialog" },
@@ -109,6 +110,7 @@ public static class Scenes
     // Home's quest window (CHomeQuestSelect).
     static readonly string[][] Empty = {
         new[] { "FragmentEnhancement",  "Canvas_Dialog/SafeArea" },
+        new[] { "ItemList",             "Canvas_Base/SafeArea" },
         new[] { "Battle",               "Battle/BattleUI/m_UnitAttachRoot/UIValue" },
         new[] { "Quest_Top",            "Object/Window_Quest_Info/Base/Ticket_Skip" },
         new[] { "Window_Search_Quest_List_Another", "window/Window_Quest_Info/Base/Ticket_Skip" },
