@@ -3,6 +3,7 @@
 // left out of the build; such a scene is reported and loads as a blank root.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public static class Scenes
@@ -160,13 +161,10 @@ public static class Scenes
         // its six round tabs' labels, normal and active (_SetupTabLabel writes each tab's text components, GetComponentsInChildren)
         new[] { "Window_Dialog_Info_Lottery", "window/List_Reward/Base/Scroll View_Box_Gacha/Viewport/Content/Special_Achievement",
                 "window/List_Reward/Base/Scroll View_Box_Gacha/Viewport/Content/Row_Reward",
-                "window/List_Reward/Base/Scroll View_Box_Gacha/Viewport/Content/Normal_Achievement",
-                "window/List_Reward/Tab_Time_Reward/Btn_1/Btn_Normal/Base_Normal/Text_Normal:TMPro.TextMeshProUGUI", "window/List_Reward/Tab_Time_Reward/Btn_1/Btn_Active/Base_Active/Text_Active:TMPro.TextMeshProUGUI",
-                "window/List_Reward/Tab_Time_Reward/Btn_2/Btn_Normal/Base_Normal/Text_Normal:TMPro.TextMeshProUGUI", "window/List_Reward/Tab_Time_Reward/Btn_2/Btn_Active/Base_Active/Text_Active:TMPro.TextMeshProUGUI",
-                "window/List_Reward/Tab_Time_Reward/Btn_3/Btn_Normal/Base_Normal/Text_Normal:TMPro.TextMeshProUGUI", "window/List_Reward/Tab_Time_Reward/Btn_3/Btn_Active/Base_Active/Text_Active:TMPro.TextMeshProUGUI",
-                "window/List_Reward/Tab_Time_Reward/Btn_4/Btn_Normal/Base_Normal/Text_Normal:TMPro.TextMeshProUGUI", "window/List_Reward/Tab_Time_Reward/Btn_4/Btn_Active/Base_Active/Text_Active:TMPro.TextMeshProUGUI",
-                "window/List_Reward/Tab_Time_Reward/Btn_5/Btn_Normal/Base_Normal/Text_Normal:TMPro.TextMeshProUGUI", "window/List_Reward/Tab_Time_Reward/Btn_5/Btn_Active/Base_Active/Text_Active:TMPro.TextMeshProUGUI",
-                "window/List_Reward/Tab_Time_Reward/Btn_6/Btn_Normal/Base_Normal/Text_Normal:TMPro.TextMeshProUGUI", "window/List_Reward/Tab_Time_Reward/Btn_6/Btn_Active/Base_Active/Text_Active:TMPro.TextMeshProUGUI" },
+                "window/List_Reward/Base/Scroll View_Box_Gacha/Viewport/Content/Normal_Achievement" }
+            .Concat(Enumerable.Range(1, 6).SelectMany(n => new[] {
+                $"window/List_Reward/Tab_Time_Reward/Btn_{n}/Btn_Normal/Base_Normal/Text_Normal:TMPro.TextMeshProUGUI",
+                $"window/List_Reward/Tab_Time_Reward/Btn_{n}/Btn_Active/Base_Active/Text_Active:TMPro.TextMeshProUGUI" })).ToArray(),
         // the fragment icon: its content "Object" first (CFragmentList.SetIconLock walks child 0's child 0 for the lock mark)
         new[] { "Icon_Fragment_224x224", "Object/Icon_Lock" },
         // the fragment sale confirm's row template (CFragmentSellSelect.Open fills the rows it finds and copies child 0 for the rest)

@@ -30,8 +30,8 @@ namespace Galvarex.Tests.Quest
 			kai["possession_id"] = f.Account.NewPossessionId();   // a fourth unit: three or fewer don't rotate
 			f.Account.Characters[(string)kai["possession_id"]] = kai;
 			var formation = (JsonArray)f.Account.Parties["0"]["formation"];
-			formation[5] = new JsonObject { ["owner_id"] = f.Account.PlayerId, ["chr_poss_id"] = (string)heroine["possession_id"], ["frg_poss_id"] = "", ["support_type"] = "" };
-			formation[0] = new JsonObject { ["owner_id"] = f.Account.PlayerId, ["chr_poss_id"] = (string)kai["possession_id"], ["frg_poss_id"] = "", ["support_type"] = "" };
+			formation[5]["chr_poss_id"] = (string)heroine["possession_id"];
+			formation[0]["chr_poss_id"] = (string)kai["possession_id"];
 			Assert.True(f.Request(CNetworkRequest.ReqApiPlayerGets()));
 			Assert.True(f.Request(CNetworkRequest.ReqApiPartyGets()));
 			var battle = f.StartBattle(BattleQuest, "qb_01_01_01");

@@ -154,8 +154,9 @@ namespace UnityEngine
         public Transform Find(string n)
         {
             var t = FindPath(n);
-            if (t != null || m_destroyed || PastNumberedRun(n) || PastNumberedRun(n.Split('/')[0])) return t;
+            if (t != null || m_destroyed) return t;
             var parts = n.Split('/');
+            if (PastNumberedRun(n) || PastNumberedRun(parts[0])) return null;
             var from = this;
             int i = 0;
             for (; i < parts.Length; i++) {
