@@ -1197,7 +1197,8 @@ public class CActionChangeTrigger
                 if (i_Unit41.m_Param is Galvarex.Unit.CEnemyParam cEnemyParam2)
                 {
                   int preCT = cEnemyParam2.m_SpecialSkill.m_PreCT;
-                  cEnemyParam2.m_SpecialSkill.GetCoolTime();
+                  if (preCT > cEnemyParam2.m_SpecialSkill.GetCoolTime())
+                    num3++;
                 }
               }
               // The same all-units rule as the count-up type applies here, using num3.
@@ -1221,7 +1222,8 @@ public class CActionChangeTrigger
                 {
                   // The threshold is a percentage of the skill's maximum cooldown.
                   long i_Value19 = (long)GetValue(i_Trigger, cEnemyParam3.m_SpecialSkill.GetCoolTimeMax());
-                  Galvarex.Game.CCompare.GetCompare(i_Trigger.m_Range)(cEnemyParam3.m_SpecialSkill.GetCoolTime(), i_Value19);
+                  if (Galvarex.Game.CCompare.GetCompare(i_Trigger.m_Range)(cEnemyParam3.m_SpecialSkill.GetCoolTime(), i_Value19))
+                    num4++;
                 }
               }
               // The same all-units rule applies here, using num4.
@@ -1461,8 +1463,7 @@ public class CActionChangeTrigger
     {
       return i_Trigger.m_Value;
     }
-    // Text that fails to parse, or an unknown value type, lands here and returns a boxed int 0,
-    // not a long.
-    return 0;
+    // Text that fails to parse, or an unknown value type, lands here and returns a boxed long 0.
+    return 0L;
   }
 }
