@@ -400,6 +400,7 @@ namespace Galvarex.Adv
 			m_Strong	= i_Strong;
 			m_Dir		= (EDir)i_Dir;
 			m_isShake	= true;
+			m_isLoop	= false;
 
 			if (i_Time == 0)
 			{
@@ -409,6 +410,10 @@ namespace Galvarex.Adv
 
 		private void Finish()
 		{
+			if (m_DissolveObj)
+			{
+				SelbeDex.CGameObjCtr.Destory(m_DissolveObj);
+			}
 			SelbeDex.CGameObjCtr.Destory(m_BustObj);
 			m_bDelete = true;
 		}
