@@ -328,6 +328,7 @@ namespace Galvarex.Adv
 
 		/*! 立ち絵震え停止 */
 		static public void StopShake( int i_Index ) {
+			if( m_Instance == null ) return;
 			m_Instance._StopShake( i_Index );
 		}
 
@@ -340,11 +341,13 @@ namespace Galvarex.Adv
 
 		/*! 色の変更 */
 		static public void SetColor( int i_Index, Color i_color, float _duration ) {
+			if( m_Instance == null ) return;
 			m_Instance._SetColor( i_Index, i_color.r, i_color.g, i_color.b, i_color.a, _duration );
 		}
 
 		/*! 色の変更 */
 		static public void SetColor( int i_Index, float _r, float _g, float _b, float _a, float _duration ) {
+			if( m_Instance == null ) return;
 			m_Instance._SetColor( i_Index, _r, _g, _b, _a, _duration );
 		}
 
@@ -358,6 +361,7 @@ namespace Galvarex.Adv
 
 		/*! 色リセット */
 		static public void SetColorReset() {
+			if( m_Instance == null ) return;
 			m_Instance._SetColorReset();
 		}
 
@@ -367,25 +371,27 @@ namespace Galvarex.Adv
 
 		/*! 影の表示 */
 		static public void FaceShadowOn( int i_Index ) {
+			if( m_Instance == null ) return;
 			m_Instance._FaceShadowOn( i_Index );
 		}
 
 		/*! 影の表示 */
 		void _FaceShadowOn( int i_Index ) {
 			CAdvBust adv = _GetBust( i_Index );
-			adv.SetFaceShadow( 0 );
+			if( adv != null ) adv.SetFaceShadow( 0 );
 		}
 
 
 		/*! 影のフェード */
 		static public void FaceShadowFade( int i_Index, float i_a1, float i_a2, float i_time ) {
+			if( m_Instance == null ) return;
 			m_Instance._FaceShadowFade( i_Index, i_a1, i_a2, i_time );
 		}
 
 		/*! 影のフェード */
 		void _FaceShadowFade( int i_Index, float i_a1, float i_a2, float i_time ) {
 			CAdvBust adv = _GetBust( i_Index );
-			adv.FaceShadowFade( i_a1, i_a2, i_time );
+			if( adv != null ) adv.FaceShadowFade( i_a1, i_a2, i_time );
 		}
 
 		/*! 立ち絵差分再読み込み */
@@ -419,6 +425,7 @@ namespace Galvarex.Adv
 
 		/*! アドベンチャー立ち絵の拡縮 */
 		static public void SetScale( int i_Index, float _scale, float _duration ) {
+			if( m_Instance == null ) return;
 			m_Instance._SetScale( i_Index, _scale, _duration );
 		}
 
@@ -432,6 +439,7 @@ namespace Galvarex.Adv
 
 		/*! 立ち絵の差分変更 */
 		static public void SetMaterial( int i_Index, string i_MaterialName ) {
+			if( m_Instance == null ) return;
 			m_Instance._SetMaterial( i_Index, i_MaterialName );
 		}
 
@@ -445,16 +453,18 @@ namespace Galvarex.Adv
 
 		/*! 選択肢シルエット対策 */
 		static public void SetMonochrome( int i_Index, bool i_On ) {
+			if( m_Instance == null ) return;
 			m_Instance._SetMonochrome( i_Index, i_On );
 		}
 
 		/*! 選択肢シルエット対策 */
 		void _SetMonochrome( int i_Index, bool i_On ) {
 			CAdvBust GetAdvBust = _GetBust( i_Index );
-			GetAdvBust.SetMonochrome( i_On );
+			if( GetAdvBust != null ) GetAdvBust.SetMonochrome( i_On );
 		}
 
 		static public void AllMonochrome( int i_Index, bool i_On ) {
+			if( m_Instance == null ) return;
 			m_Instance._AllMonochrome( i_Index, i_On );
 		}
 
@@ -482,10 +492,11 @@ namespace Galvarex.Adv
 
 				CAdvBust adv = new CAdvBust();
 				m_BustList.Add( adv );
-				// The rebuilt bust reuses name and face but opens with position and fade time of
+				// The rebuilt bust reuses name, face and position but opens with a fade time of
 				// 1.
 				if( GetAdvBust.m_bFaceShadowPlay == true ) adv.FaceShadowOpen( this.transform, i_Index, GetAdvBust.m_bustName, GetAdvBust.m_Face, GetAdvBust.m_CastPosX, 1 );
 				else adv.Open( this.transform, i_Index, GetAdvBust.m_bustName, GetAdvBust.m_Face, 1, 1 );
+				adv.Move( GetAdvBust.m_CastPosX, GetAdvBust.m_CastPosY, 0, Ease.Linear );
 				_PrioritySort( adv );
 			}
 		}
