@@ -38,6 +38,7 @@ namespace Galvarex.Adv
 		private Transform					m_SafeArea;
 		private Transform					m_RootTrans;
 		private int							m_PushIndex = 0;
+		private int							m_PushSlot = 0;
 		private bool						m_bEndJudge = false;
 
 		//-----------------------------------------------------------------
@@ -194,6 +195,7 @@ namespace Galvarex.Adv
 			int	GetIndex = i_Btn.GetParamInt();
 			// The reported value is the script's id for the choice, not the slot number.
 			m_PushIndex = m_IndexList[GetIndex];
+			m_PushSlot = GetIndex;
 			CAdvLog.AddLogChoice(m_DataArray[GetIndex].m_ActiveTmpEx.GetText());
 
 			// SE
@@ -217,21 +219,20 @@ namespace Galvarex.Adv
 			// Touch is disabled for the whole effect so a second press cannot start another one.
 			m_BtnCtr.EnableTouch( false );
 			for( int j = 0; j < m_IndexList.Count; j++ ) {
-				// Slots are picked by m_PushIndex - 1, which treats the chosen id as a one-based
-				// slot number; ids added as 1, 2, 3, 4 map to slots 0 to 3.
-				if( j != m_PushIndex - 1 ) {
+				// Slots are picked by m_PushSlot, the slot number of the pressed button.
+				if( j != m_PushSlot ) {
 					m_DataArray[j].m_ContentTrans.Find( "Btn_Normal" ).GetComponent<CanvasGroup>().DOFade( 0, 0.8f );
 				}
 			}
-			m_DataArray[m_PushIndex - 1].m_ContentTrans.Find( "Btn_Normal_Cover" ).DOScale( new Vector2( 1.2f, 1.2f ), 0.8f ).SetEase( Ease.OutQuad );
-			CanvasGroup anime = m_DataArray[m_PushIndex - 1].m_ContentTrans.Find( "Btn_Normal_Cover" ).GetComponent<CanvasGroup>();
+			m_DataArray[m_PushSlot].m_ContentTrans.Find( "Btn_Normal_Cover" ).DOScale( new Vector2( 1.2f, 1.2f ), 0.8f ).SetEase( Ease.OutQuad );
+			CanvasGroup anime = m_DataArray[m_PushSlot].m_ContentTrans.Find( "Btn_Normal_Cover" ).GetComponent<CanvasGroup>();
 			anime.alpha = 0.5f;
 			anime.DOFade( 0, 0.3f ).SetDelay( 0.5f ).SetEase( Ease.Linear );
 			// The wait of 800 ms matches the 0.8 s scale and the 0.5 s delay plus 0.3 s fade
 			// above.
 			await Task.Delay( 800 );
-			m_DataArray[m_PushIndex - 1].m_ContentTrans.Find( "Btn_Normal" ).GetComponent<CanvasGroup>().DOFade( 0, 0.2f );
-			m_DataArray[m_PushIndex - 1].m_ContentTrans.Find( "Eff_Add" ).GetComponent<CanvasGroup>().DOFade( 0, 0.2f );
+			m_DataArray[m_PushSlot].m_ContentTrans.Find( "Btn_Normal" ).GetComponent<CanvasGroup>().DOFade( 0, 0.2f );
+			m_DataArray[m_PushSlot].m_ContentTrans.Find( "Eff_Add" ).GetComponent<CanvasGroup>().DOFade( 0, 0.2f );
 			await Task.Delay( 200 );
 			m_BtnCtr.EnableTouch( true );
 		}
