@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Globalization;
 using SelbeDex;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
@@ -94,9 +95,8 @@ namespace Galvarex.Adv
                 child.gameObject.layer = 8;
             }
 			if (mapName_ary.Length == 4) {
-				// float.Parse follows the current culture, so these numbers must be written the
-				// way that culture expects.
-				m_MapTrans.position = new Vector3(float.Parse(mapName_ary[1]), float.Parse(mapName_ary[2]), float.Parse(mapName_ary[3]));
+				// The numbers are parsed with the invariant culture, so they use '.' as the decimal point.
+				m_MapTrans.position = new Vector3(float.Parse(mapName_ary[1], CultureInfo.InvariantCulture), float.Parse(mapName_ary[2], CultureInfo.InvariantCulture), float.Parse(mapName_ary[3], CultureInfo.InvariantCulture));
 			}
 			// The base position is saved here so shakes offset from it instead of piling up.
 			m_Position = m_MapTrans.position;
@@ -188,7 +188,7 @@ namespace Galvarex.Adv
 			Vector2 quake_pos = CAdvQuake.GetPos();
 			// Shake units are divided by 100 to get world units; with no shake the position is
 			// left as it is, including any drift from the last shake.
-			if (quake_pos != new Vector2(0.0f, 0.0f)) {
+			if (m_MapTrans != null && quake_pos != new Vector2(0.0f, 0.0f)) {
                 m_MapTrans.localPosition = new Vector3(
                     m_Position.x + quake_pos.x / 100.0f,
                     m_Position.y + quake_pos.y / 100.0f,
