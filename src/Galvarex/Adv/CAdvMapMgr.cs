@@ -118,7 +118,10 @@ namespace Galvarex.Adv
             SetPostEffect(m_Camera);
 
             //現在のカメラのPostProcessLayerを取得して、有効を切る
-            m_Camera.gameObject.GetComponent<PostProcessLayer>().enabled = false;
+            if (m_Camera != null)
+            {
+                m_Camera.gameObject.GetComponent<PostProcessLayer>().enabled = false;
+            }
 
             CAdvScreen.MapCameraInit();
 
