@@ -460,9 +460,12 @@ namespace Galvarex.Adv
 			// Appended text resumes drawing after the existing body. m_bodytext holds only Normal
 			// characters.
 			m_DrawPoint = m_bodytext.Length;
-			m_FlowProgressTime = 0f;
+			m_PreDrawPoint = 0;
+			// A non-zero start point is rebuilt in full on the first frame, so the shown text
+			// includes the appended characters.
+			m_FlowProgressTime = (m_DrawPoint != 0) ? float.MaxValue : 0f;
 			m_FirstDraw = true;
-			m_DoOriginal = false;
+			m_DoOriginal = m_DrawPoint != 0;
 			m_MojiSendBtnTrans.gameObject.SetActive(value: true);
 			_MesToCharaPattern(i_Mes);
 			m_WindowsPosY.Move(0f, 8, CCounter.EType.Decele);
