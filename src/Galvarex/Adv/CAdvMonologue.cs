@@ -46,8 +46,8 @@ namespace Galvarex.Adv
         private int m_DrawPoint;
 
         /// <summary>
-        /// Sequence runs MesDrawing, then NextCom once every character is shown. MesSendWait is
-        /// only checked here and in _PushButton; nothing in this file assigns it.
+        /// Sequence runs MesDrawing, then NextCom once every character is shown, then MesSendWait
+        /// on the following frame.
         /// </summary>
         private ESeq m_Seq;
         private float m_FlowProgressTime;
@@ -278,6 +278,10 @@ namespace Galvarex.Adv
                             m_Seq = ESeq.NextCom; // 1フレだけ入力無し
                         }
                     }
+                    return;
+
+                case ESeq.NextCom:
+                    m_Seq = ESeq.MesSendWait;
                     return;
 
                 case ESeq.MesSendWait:
