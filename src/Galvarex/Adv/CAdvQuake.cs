@@ -121,8 +121,9 @@ namespace Galvarex.Adv
             m_Strong = i_Strong;
             m_Seq = ESeq.Main;
             m_Dir = (EDir)i_Dir;
-            // A time of 0 makes the quake loop until StopQuake. m_isLoop is never cleared here, so
-            // a later timed quake still loops unless StopQuake ran first.
+            // A time of 0 makes the quake loop until StopQuake. Any other time gives a timed quake,
+            // even if an earlier one was looping.
+            m_isLoop = false;
             if (i_Time == 0)
             {
                 m_isLoop = true;
