@@ -66,7 +66,7 @@ namespace Galvarex.Adv
 
         /// <summary>
         /// The map camera is looked up only outside battle. Until then ScreenMove does nothing and
-        /// ScreenZoom would hit a null transform.
+        /// ScreenZoom zooms only the sprite camera.
         /// </summary>
         private void _MapCameraInit()
         {
@@ -111,6 +111,10 @@ namespace Galvarex.Adv
         private void _ScreenZoom(int i_Magnification, float i_Time)
         {
             m_SpriteCamera.DOOrthoSize(i_Magnification, i_Time).SetEase(Ease.Linear);//倍率（疑似）
+            if (!m_MapCamera)
+            {
+                return;
+            }
             // The map Z target is -(mag - 540 + 186). At the default 540 that gives -186, the base
             // offset; a size of 270 gives +84.
             m_MapCamera.DOLocalMoveZ(-(i_Magnification - m_SpriteCameraDefaultSize - m_MapCameraDefaultOffsetZ), i_Time).SetEase(Ease.Linear);
