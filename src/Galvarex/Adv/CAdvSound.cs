@@ -13,7 +13,7 @@ namespace Galvarex.Adv
     {
         // シーングラフ上に存在するための
         static CAdvSound m_Instance = null;
-        List<long> m_SeHandles;
+        List<long> m_SeHandles = new List<long>();
         void Awake()
         {
             if (m_Instance != null)
@@ -26,13 +26,8 @@ namespace Galvarex.Adv
             }
         }
 
-        void Start()
-        {
-            m_SeHandles = new List<long>();
-        }
-
         /// <summary>
-        /// The list is filled in Start, so an Update that ran before Start would throw.
+        /// The list is created with the object, so an SE played before the first Update is kept.
         /// </summary>
         void Update()
         {
