@@ -37,6 +37,7 @@ namespace Galvarex.Battle
             }
 
             List<string> useIDArray = new List<string>();
+            List<string> doneIDArray = new List<string>();
 
             // Ascending GetOrder; effects that share an order value keep no guaranteed relative
             // order, because List.Sort is not stable.
@@ -48,6 +49,10 @@ namespace Galvarex.Battle
                 if (useIDArray.Contains(status_eff.m_SkillEffect.m_SkillEffectID))
                 {
                     status_eff.AddActCount();
+                    continue;
+                }
+                if (doneIDArray.Contains(status_eff.m_SkillEffect.m_SkillEffectID))
+                {
                     continue;
                 }
 
@@ -191,8 +196,9 @@ namespace Galvarex.Battle
                 }
                 else
                 {
-                    // Other IDs are not recorded as used, so later effects with the same ID rerun
-                    // this grouping.
+                    // Other IDs are recorded as used without an extra activation count, so the
+                    // grouping runs once per ID.
+                    doneIDArray.Add(status_eff.m_SkillEffect.m_SkillEffectID);
                     continue;
                 }
 
