@@ -25,6 +25,7 @@ namespace Galvarex.Battle
         private CPos1Move m_PosX;
         private CPos1Move m_PosY;
         private CPos1Move m_PosZ;
+        private int m_MoveId;
 
 
         private void Awake()
@@ -148,7 +149,9 @@ namespace Galvarex.Battle
             m_PosZ.Move( i_Pos.z+i_OffsetPos.z , time, i_MoveType);
             // The predicate advances all three axes and writes the position every frame it is
             // checked, so the waiting itself drives the movement.
+            int id = ++m_MoveId;
             WaitWhile wait = new WaitWhile(()=>{
+                if(id != m_MoveId) return false;
                 m_PosX.Update();
                 m_PosY.Update();
                 m_PosZ.Update();
