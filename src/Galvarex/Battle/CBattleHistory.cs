@@ -686,9 +686,9 @@ namespace Galvarex.Battle {
                         }
                         //会心指定があるなら
                         if (i_OnlyCritical && !context.m_Critical) {
-                            // A non-critical hit ends the whole query with null here. The totals
-                            // already gathered from earlier actions are thrown away.
-                            return null;
+                            // A non-critical hit is skipped here. The totals already gathered
+                            // from earlier actions are kept.
+                            continue;
                         }
                         if (i_Sum < 0) {
                             i_Sum = context.m_HpDamage;
