@@ -645,9 +645,9 @@ namespace Galvarex.Battle
 
                 if (i_Parent)
                 {
-                    // This pass skips the bundle-contains check that the first pass made. A name
-                    // that was skipped there has no load_key entry, and the lookup here would
-                    // throw.
+                    // This pass repeats the bundle-contains check that the first pass made. A name
+                    // that was skipped there has no load_key entry, so it is skipped here as
+                    // well.
                     var dic = GetTarget();
                     // 執行キャラ
                     foreach (var effect in m_SkillParam.m_Effects.Select((Value, Index) => new { Value, Index }))
@@ -661,6 +661,11 @@ namespace Galvarex.Battle
                         }
 
                         key = "AssetData_skill/" + filename + ".prefab";
+
+                        if (false == mgr.Contains(key, SelbeDex.UtDefine.EAssetBundleType.Effect))
+                        {
+                            continue;
+                        }
 
                         var list = new List<AbstractUnit>();
 
