@@ -33,7 +33,7 @@ namespace Galvarex.Battle
 		{
 			m_SkillEffect = i_SkillEffect;
 			m_Target = i_Target;
-			m_TargetPreHitHp =  m_SkillEffect.m_SkillParam.m_Unit.GetHp();
+			m_TargetPreHitHp =  m_Target.GetHp();
 		}
 
 		/// <summary>
