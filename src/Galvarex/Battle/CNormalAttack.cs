@@ -216,11 +216,11 @@ namespace Galvarex.Battle
 							unit.m_Param.SetDeadTmp();
 							if (m_bAllAttack)
 							{
-								target_unit.m_Param.InterruptLastSouvenirSkill();
+								unit.m_Param.InterruptLastSouvenirSkill();
 							}
 							else
 							{
-								target_unit.m_Param.InterruptNowSouvenirSkill();
+								unit.m_Param.InterruptNowSouvenirSkill();
 							}
 						}
 					}
@@ -228,7 +228,7 @@ namespace Galvarex.Battle
 					{
 						unit.m_Param.SetDeadTmp();
 
-						target_unit.m_Param.InterruptNowSouvenirSkill();
+						unit.m_Param.InterruptNowSouvenirSkill();
 					}
 				}
 			}
