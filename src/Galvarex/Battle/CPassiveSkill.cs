@@ -161,14 +161,14 @@ namespace Galvarex.Battle {
                                         {
                                             // The sign is flipped so AddSP subtracts; AddSP
                                             // returns the applied amount, negated again for the
-                                            // achievement and gauge. For example, a computed 10 is
+                                            // achievement. For example, a computed 10 is
                                             // passed as -10.
                                             iDamageSP = -iDamageSP;
 
                                             int SPDamage = oAllyParam.AddSP(ref iDamageSP);
                                             (oTarget as CAllyUnit).m_RotationPanel.ApplySpBarSync(0, true);
                                             CBattle.m_Instance.m_Achievement.m_SPDamage += -SPDamage;
-                                            oAllyParam.m_SpUI += -SPDamage;
+                                            oAllyParam.m_SpUI += SPDamage;
                                         }
                                     }
 
