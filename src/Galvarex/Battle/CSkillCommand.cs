@@ -624,8 +624,10 @@ namespace Galvarex.Battle
 				if( unit.m_Param.IsDeadTmp() || unit.m_Param.IsDead() ) {
 					continue;
 				}
-				// This assumes every unit in m_LastDamageHit also has a log entry. Both are
-				// written on the same damage path.
+				// Units damaged only by a pre-hit passive have no log entry and are skipped.
+				if( !m_LogAct.m_Hits.ContainsKey( unit ) ) {
+					continue;
+				}
 				int hitLog = m_LogAct.m_Hits[unit].Count;
 				var log = m_LogAct.m_Hits[unit][hitLog-1];
 				var context = GetTargetContext( unit );
@@ -856,6 +858,10 @@ namespace Galvarex.Battle
 									} else {
 										item.Value.m_SpGen.Add( ally_unit, sp );
 									}
+									sp = item.Value.m_SpGen[ally_unit];
+									int added = (ally_unit.m_Param as CAllyParam).AddSP( ref sp );
+									item.Value.m_SpGen[ally_unit] = sp;
+									CBattle.m_Instance.m_Achievement.m_SPGen += added;
 								} else {
 									if( hit_counts.ContainsKey( enemy_unit ) ) {
 										hit_counts[enemy_unit]++;
@@ -1298,7 +1304,6 @@ namespace Galvarex.Battle
 									if( !taken_units.Contains(temp) ) {
 										taken_units.Add(temp);
 									}
-									break;
 								}
 							}
 						}
@@ -3105,7 +3110,9 @@ namespace Galvarex.Battle
 				}
 			}
 
-			m_LogAct.m_Hits[i_Target].Last().m_Dead = true;
+			if( m_LogAct.m_Hits.ContainsKey( i_Target ) ) {
+				m_LogAct.m_Hits[i_Target].Last().m_Dead = true;
+			}
 		}
 
 		/// <summary>
