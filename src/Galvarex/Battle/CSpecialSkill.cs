@@ -380,9 +380,30 @@ namespace Galvarex.Battle
 			yield return new WaitWhile(() => !m_ResourceAsync[(int)Resource.Animation].IsDone());
 
 			GameObject main_obj = m_ResourceAsync[(int)Resource.Animation].LoadPrefab(anime_name, spskl_main_tf);
-			// Returning early here leaves the UI hidden and the units on their masked layers.
+			// Returning early here puts the UI, the unit layers and the BGM back before leaving.
 			if (main_obj == null)
             {
+				foreach (AbstractUnit unit in CUnitManager.m_Instance.GetTmpFrontUnit())
+				{
+					if (unit == null) continue;
+					if (m_ActUnit == unit) continue;
+					if (unit.m_Param.IsDead()) continue;
+					unit.m_Spine.SetLayer(layer, true);
+				}
+				foreach (AbstractUnit unit in CUnitManager.m_Instance.m_FrontEnemyUnits)
+				{
+					if (unit == null) continue;
+					if (m_ActUnit == unit) continue;
+					if (unit.m_Param.IsDead()) continue;
+					unit.m_Spine.SetLayer(layer, true);
+				}
+				if (b_change_bgm)
+				{
+					CSound.SetVolumeBGM(0, 1.0f);
+					CSound.StopBGM( 1 );
+				}
+				AfterEffectPlayEvent();
+				m_bWait = false;
 				yield break;
             }
 			main_obj.SetActive(false);
