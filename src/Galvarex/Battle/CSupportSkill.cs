@@ -35,9 +35,11 @@ namespace Galvarex.Battle
 
             // 振りスキル処理コルーチン
             m_Process = base.Process();
-            // Yielding the stored enumerator lets this coroutine wait for the whole base skill
-            // before the status refresh below runs.
-            yield return m_Process;
+            // Stepping the stored enumerator lets this coroutine wait for the base skill, or stop
+            // when Skip clears it, before the status refresh below runs.
+            while( m_Process != null && m_Process.MoveNext() ){
+                yield return m_Process.Current;
+            }
 
             // エネミー増援演出時以外
             if( !(CBattle.m_Instance.m_PvESequence.m_State is EnemySupportState) ){
