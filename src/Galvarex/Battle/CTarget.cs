@@ -480,7 +480,7 @@ namespace Galvarex.Battle {
 						if(temp.Contains(unit) == false && targets.Contains(unit) == true) {
 							targets.Remove(unit);
 							if(targets.Count == 0) {
-								return;
+								break;
 							}
 						}
 					}
