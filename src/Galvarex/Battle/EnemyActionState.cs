@@ -109,9 +109,9 @@ namespace Galvarex.Battle
                         if (unit.m_ReserveCmds[i] is CSkillCommand) {
                             if (unit.m_StatusEffectMgr.LotOccProbability("abnml_36")) {
                                 CNormalAttack normalAttack = null;
-                                // Units from either list above already hold normal attacks, so the
-                                // command is cast instead of replaced.
-                                if (IsStunOrBerserk) {
+                                // A normal attack held by a unit from either list above is cast
+                                // instead of replaced.
+                                if (IsStunOrBerserk && unit.m_ReserveCmds[i] is CNormalAttack) {
                                     normalAttack = unit.m_ReserveCmds[i] as CNormalAttack;
                                 } else {
                                     // The replacement goes in at the same index, keeping command
