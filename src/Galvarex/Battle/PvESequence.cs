@@ -288,8 +288,8 @@ namespace Galvarex.Battle
                 CEnemyParam enemyParam = targetUnit.m_Param as CEnemyParam;
                 long gaugeValue = long.Parse(i_Context.m_sValue);
 
-                // A required value below the gauge maximum is reported as unreachable.
-                if (gaugeValue < enemyParam.m_BreakGaugeMax)
+                // A required value above the gauge maximum is reported as unreachable.
+                if (gaugeValue > enemyParam.m_BreakGaugeMax)
                 {
                     // 実行不能
                     return TriggerCondition.Impossible;
