@@ -526,13 +526,13 @@ namespace Galvarex.Battle.Result
 		/// </summary>
 		private void MoveTail( Sequence seq )
 		{
-			int endIndex = mSequences.Count - 1;
+			int endIndex = mSequences.Count;
 			while ( true )
 			{
 				// FindIndex searches only the first endIndex items, so entries already moved to
 				// the tail are never found again. With 6 items and two matches, the first search
-				// covers indexes 0..4, moves the match to the end, and the next search covers
-				// 0..3.
+				// covers indexes 0..5, moves the match to the end, and the next search covers
+				// 0..4.
 				int index = mSequences.FindIndex( 0, endIndex, s => s.CurrentSequence() == seq );
 				if ( index < 0 )
 				{
