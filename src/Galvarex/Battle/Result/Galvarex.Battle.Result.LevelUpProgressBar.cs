@@ -114,7 +114,10 @@ namespace Galvarex.Battle.Result
                 Finish();
                 return;
             }
-            mSliderImage.fillAmount = mProgress[0].Begin;
+            if (mSliderImage)
+            {
+                mSliderImage.fillAmount = mProgress[0].Begin;
+            }
             mMaxImage.gameObject.SetActive(mProgress[0].IsMaxLevel);
         }
         private void Start()
@@ -149,12 +152,14 @@ namespace Galvarex.Battle.Result
                     // The level-up sound plays on finish if the last segment started from zero
                     // after an earlier one (a level was gained) or the bar filled up at the max
                     // level.
-                    if ((mProgress[mProgress.Length - 1].Begin == 0 && mProgress.Length > 1) ||
-                        (mProgress[mProgress.Length - 1].End == 1f && mProgress[mProgress.Length - 1].IsMaxLevel))
+                    if (mProgress.Length > 0 &&
+                        ((mProgress[mProgress.Length - 1].Begin == 0 && mProgress.Length > 1) ||
+                        (mProgress[mProgress.Length - 1].End == 1f && mProgress[mProgress.Length - 1].IsMaxLevel)))
                     {
                         CSound.PlaySE(10024);
                     }
                     Finish();
+                    mIsMoving = false;
                 }
                 else
                 {
