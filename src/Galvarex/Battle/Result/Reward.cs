@@ -683,7 +683,7 @@ namespace Galvarex.Battle.Result
             var clone = contents.GetChild(0).gameObject;
             // The template row stays hidden when this mission gives no reward.
             clone.SetActive(mParam.mEventRewardsGet.Count > 0);
-            for (int i = 0; i < mParam.mEventRewardsGet.Count; ++i) {
+            for (int i = 0; i < Math.Max(mParam.mEventRewardsGet.Count, contents.childCount); ++i) {
                 Transform t = null;
                 if (i < contents.childCount) {
                     t = contents.GetChild(i);
@@ -693,7 +693,12 @@ namespace Galvarex.Battle.Result
 
                 if (i < mParam.mEventRewardsGet.Count) {
                     ++count;
-                    var box = t.Find("item_ProvisionalImage").gameObject.AddComponent<Game.CRewardItemBox>();
+                    t.gameObject.SetActive(true);
+                    var box_object = t.Find("item_ProvisionalImage").gameObject;
+                    var box = box_object.GetComponent<Game.CRewardItemBox>();
+                    if (box == null) {
+                        box = box_object.AddComponent<Game.CRewardItemBox>();
+                    }
                     mBattleResult.OpenRewardIconAssetBundle(mParam.mEventRewardsGet[i].reward);
                     box.InitRewardGroup(Game.CRewardItemBox.State.Opened, mParam.mEventRewardsGet[i].reward);
                     box.SetGet(false);
@@ -1497,7 +1502,7 @@ namespace Galvarex.Battle.Result
 
             /// <summary>
             /// Returns false without changing anything when no mission is left. Otherwise it clears
-            /// only the Get list, while Next keeps accumulating across missions.
+            /// both the Get and Next lists before filling them for the next mission.
             /// </summary>
             public bool NextEventMission() {
                 if (!IsNextEventMission()) {
@@ -1505,6 +1510,7 @@ namespace Galvarex.Battle.Result
                 }
 
                 mEventRewardsGet.Clear();
+                mEventRewardsNext.Clear();
 
                 ++mEventMissionNow;
                 EventMission missionstep = mEventMission[mEventMissionNow];
