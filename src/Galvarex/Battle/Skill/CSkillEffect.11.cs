@@ -130,13 +130,11 @@ namespace Galvarex.Battle.Skill {
                             Targets[ 0 ].Add( m_SkillParam.m_TmpSingleTarget[ cond.m_Target ] );
                         }
                         else {
-                            var tmpTrgs = CUnitManager.m_Instance.m_AllyUnits.Where((x)=>x != null && !x.m_Param.IsDead() && !x.m_Param.IsDeadTmp());
+                            // Here narrowing runs before the first living ally is picked, so the
+                            // pick is always a unit that meets the condition.
+                            var tmpTrgs = NarrowTargets( cond, CUnitManager.m_Instance.m_AllyUnits ).Where((x)=>x != null && !x.m_Param.IsDead() && !x.m_Param.IsDeadTmp());
                             if ( tmpTrgs.Count() > 0 ) {
                                 Targets[ 0 ].Add( tmpTrgs.First() );
-                                // Here narrowing runs after the first living ally is picked. If
-                                // that ally fails the condition, Targets[0] ends up empty, nothing
-                                // is remembered, and the next call picks again.
-                                Targets[ 0 ] = NarrowTargets( cond, Targets[ 0 ] );
                                 if ( Targets[ 0 ] != null && Targets[ 0 ].Count > 0 ) {
                                         m_SkillParam.m_TmpSingleTarget.Add( cond.m_Target, Targets[ 0 ][ 0 ] );
                                     }
@@ -219,9 +217,9 @@ namespace Galvarex.Battle.Skill {
                 }
                 else {
                     // A condition that is not a single-target kind reuses the current
-                    // m_TargetUnits. Targets[0] then refers to the same list object as
-                    // m_TargetUnits, so any change through one is seen through the other.
-                    Targets[ 0 ] = m_TargetUnits;
+                    // m_TargetUnits. Targets[0] then holds a copy of m_TargetUnits, so clearing
+                    // Targets[0] leaves m_TargetUnits intact.
+                    Targets[ 0 ] = new List<AbstractUnit>( m_TargetUnits );
                 }
 
                 var targets = new List<AbstractUnit>();
