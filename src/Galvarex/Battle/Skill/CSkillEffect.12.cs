@@ -56,12 +56,13 @@ namespace Galvarex.Battle.Skill
             // count holds the number of conditions that passed. With m_CountSum 0 or less, the
             // result is true even when nothing passes, and inverted for "no_effect".
             int count = 0;
-            // targetlist is created once, outside the loop. Add and AddRange append to whatever
-            // earlier conditions left in it. The "*_alive" and "*_dead" branches replace it with a
+            // targetlist is created once, outside the loop, and emptied at the start of each
+            // condition. The "*_alive" and "*_dead" branches replace it with a
             // new list instead.
             List<AbstractUnit> targetlist = new List<AbstractUnit>();
             foreach (var trigger in Param.m_Triggers)
             {
+                targetlist.Clear();
                 //特殊判定：0626
                 if (trigger.m_Target == "battle")
                 {
@@ -181,8 +182,7 @@ namespace Galvarex.Battle.Skill
                 else if (trigger.m_Target == DSkillDefine.TARGET_OT_SELF_FRONT_CHARA)
                 {
                     targetlist.AddRange(CUnitManager.m_Instance.GetTmpFrontUnit());
-                    // Remove drops only the first occurrence of the skill owner. A second copy
-                    // added by an earlier condition stays.
+                    // Remove drops only the first occurrence of the skill owner.
                     targetlist.Remove(m_SkillParam.m_Unit);
                     is_check_targetlimit = true;
                 }
@@ -290,7 +290,7 @@ namespace Galvarex.Battle.Skill
                 }
                 else if ( trigger.m_Target == "all_party_chara_dead")
                 {
-                    targetlist = CUnitManager.m_Instance.m_FrontEnemyUnits.Where(x => x != null && (x.m_Param.IsDead() || x.m_Param.IsDeadTmp())).ToList<AbstractUnit>();
+                    targetlist = CUnitManager.m_Instance.m_AllyUnits.Where(x => x != null && (x.m_Param.IsDead() || x.m_Param.IsDeadTmp())).ToList<AbstractUnit>();
                     is_check_targetlimit = true;
                 }
                 else if (trigger.m_Target == "default")
