@@ -159,7 +159,7 @@ namespace Galvarex.Battle.Skill
 			else if (i_Trigger.m_Type == "opus_cat_id")
 			{
 				string thresholdCategory = GetValue(i_Trigger, 0L) as string;
-				return i_Target.m_Param.m_OpusCategoryID != thresholdCategory;
+				return i_Target.m_Param.m_OpusCategoryID == thresholdCategory;
 			}
 			else if (i_Trigger.m_Type == "rem_enemies")
 			{
@@ -825,7 +825,7 @@ namespace Galvarex.Battle.Skill
 			else if (i_Trigger.m_Type == "count")
 			{
 				long thresholdCount = (long)GetValue(i_Trigger, 0L);
-				CCompare.GetCompare(i_Trigger.m_Range)(i_Target.m_Param.m_WaveActNum, thresholdCount);
+				return CCompare.GetCompare(i_Trigger.m_Range)(i_Target.m_Param.m_WaveActNum, thresholdCount);
 			}
 			#endregion
 			// Any type not matched above, and any matched branch that does not return, ends here
