@@ -444,9 +444,8 @@ namespace Galvarex.Battle.Skill
 				}
 
                 temp.m_Process = (() => { temp.SetValue(temp.GetValue() + m_EffectValue + m_EffectPercent); });
-                // Despite the action-count label, this entry grows on DamageTaken, the same as the
-                // hit-count entry below.
-                temp.m_ActiveTiming = CStatusEffect.ActiveTiming.DamageTaken;
+                // Like the other action-count entries, this one grows at the start of each action.
+                temp.m_ActiveTiming = CStatusEffect.ActiveTiming.ActStart;
                 temp.Execute();
             }
 
