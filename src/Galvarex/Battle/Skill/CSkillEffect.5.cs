@@ -165,6 +165,9 @@ namespace Galvarex.Battle.Skill {
                 if (!LotOccur(i_TargetUnit, i_AddParam, i_LotOccRelationalEffect)) {
                     return AddResult.Miss;
                 }
+                if (i_TargetUnit.m_StatusEffectMgr.IsExist("exc_40")) {
+                    return AddResult.Resist;
+                }
                 i_TargetUnit.m_StatusEffectMgr.DeleteConditionRandom();
             } else if (m_SkillEffectID == "abnml_173") {
                 if (!LotOccur(i_TargetUnit, i_AddParam, i_LotOccRelationalEffect)) {
@@ -212,14 +215,13 @@ namespace Galvarex.Battle.Skill {
                                 Invalids
                                     = i_TargetUnit.m_StatusEffectMgr.GetList()
                                     .Where(x => x.m_SkillEffect.m_SkillEffectID == relation.Value.m_InvalidID)
-                                    .Where(x => x.m_SkillEffect.LotOccur(i_TargetUnit, i_AddParam, i_LotOccRelationalEffect));
+                                    .Where(x => x.m_SkillEffect.LotOccur(i_TargetUnit, i_AddParam, i_LotOccRelationalEffect)).ToArray();
 
-                                // Count() enumerates the lazy query, and First() below enumerates
-                                // it again. With relational lots the LotOccur rolls in the filter
-                                // run again on that second pass.
+                                // ToArray makes the LotOccur rolls in the filter run only once,
+                                // so Count() and First() below see the same result.
                                 if (Invalids.Count() == 0) {
                                     Invalids = i_TargetUnit.m_StatusEffectMgr.GetList().Where(x => x.m_SkillEffect.m_SkillEffectID == "abnml_171")
-                                        .Where(x => x.m_SkillEffect.LotOccur(i_TargetUnit, i_AddParam, i_LotOccRelationalEffect));
+                                        .Where(x => x.m_SkillEffect.LotOccur(i_TargetUnit, i_AddParam, i_LotOccRelationalEffect)).ToArray();
                                 }
                             } else {
                                 Invalids
