@@ -131,11 +131,8 @@ namespace Galvarex.Battle.Skill
 
             foreach ( var status in resEffectList )
             {
-                if(status.m_SkillEffect.LotOccur( i_Target,i_AddParam, i_LotOccRelationalEffect) )
-                {
-                    resistUp -= (int)status.GetValue();
-                    status.AddActCount();
-                }
+                resistUp -= (int)status.GetValue();
+                status.AddActCount();
             }
 
             // Positive terms raise the chance and the bracketed terms lower it, in percentage
