@@ -674,7 +674,10 @@ namespace Galvarex.Battle.Skill
 			}
 			else if (m_ModeEffectID != "") {
 				// Mode always goes through the target's own status manager and ignores i_AddFunc,
-				// so i_TargetUnit must not be null here.
+				// so nothing is added when i_TargetUnit is null.
+				if ( i_TargetUnit == null ) {
+					return AddResult.None;
+				}
 				o_AddStatusEffect = i_TargetUnit.m_StatusEffectMgr.AddMode(
 					this, i_Prov, i_AddParam, i_LotOccRelationalEffect );
 				return AddResult.Success;
