@@ -69,6 +69,7 @@ namespace Galvarex.Battle.UI
                 //表示すべき情報が 0ならOutのアニメーションに移行
                 if (enemyNum == 0)
                 {
+                    m_Renew_NextEnemy = enemyNum;
                     SetReinforcementEnemyDraw(false);
                     return;
                 }
