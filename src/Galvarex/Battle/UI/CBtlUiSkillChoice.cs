@@ -137,7 +137,7 @@ void Start() {
 			obj = m_CharacterSkillObjRoot.transform.Find( headStr+"/Img_Off" ).gameObject;
 			obj.SetActive( false );
 			obj = m_CharacterSkillObjRoot.transform.Find( headStr+"/On" ).gameObject;
-			if ( obj.activeSelf ) {
+			if ( !obj.activeSelf ) {
 				obj.SetActive( true );
 			}
 
