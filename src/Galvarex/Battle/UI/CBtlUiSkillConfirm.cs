@@ -480,6 +480,7 @@ public class CBtlUiSkillConfirm : MonoBehaviour
                 bool is_cooltime = (m_SkillParam).GetCoolTime() > 0 ? true : false;
                 if ((is_cooltime == true) || (is_combination == false))
                 {
+                    m_BtnCtrYesNo.EnableTouch(true);
                     return;
                 }
 
