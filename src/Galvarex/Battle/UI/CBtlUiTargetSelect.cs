@@ -593,7 +593,7 @@ namespace Galvarex.Battle.UI
 			}
 
 			// 全キャラのショートカット有効化
-			foreach( CAllyUnit unit in CUnitManager.m_Instance.GetTmpFrontUnit() )
+			foreach( CAllyUnit unit in CUnitManager.m_Instance.m_AllyUnits )
 			{
 				if( unit != null )
 				{
