@@ -75,9 +75,9 @@ namespace Galvarex.Battle.UI
 			}
 			// カンマ
 			{
-				// One comma per four digits, e.g. 7 digits gives 1 and 8 digits gives 2; comma
+				// One comma per three digits, e.g. 4 digits gives 1 and 7 digits gives 2; comma
 				// slots beyond that are hidden.
-				int l_CommaCount = l_ValueDigs / 4;
+				int l_CommaCount = (l_ValueDigs - 1) / 3;
 				for (int i = 0;; i++)
 				{
 					l_FormatStr = string.Format("Object/Num_Dmg/comma_{0}", i + 1);
