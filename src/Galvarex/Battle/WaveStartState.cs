@@ -114,6 +114,7 @@ namespace Galvarex.Battle
         {
             // 相手ステータス部分を非表示
             foreach (var enemy_unit in Unit.CUnitManager.m_Instance.m_FrontEnemyUnits){
+                if (enemy_unit == null) continue;
                 var param = enemy_unit.m_Param as Unit.CEnemyParam;
                 param.m_InfoUI.HiddenEnemyInfo();
             }
@@ -143,6 +144,7 @@ namespace Galvarex.Battle
             // 相手ステータス部分を表示
             foreach (var enemy_unit in Unit.CUnitManager.m_Instance.m_FrontEnemyUnits)
             {
+                if (enemy_unit == null) continue;
                 var param = enemy_unit.m_Param as Unit.CEnemyParam;
                 param.m_InfoUI.ShowEnemyInfo();
             }
