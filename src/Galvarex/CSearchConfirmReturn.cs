@@ -164,23 +164,30 @@ namespace Galvarex
 					// イベント探索チケット
 					Transform obj_event = transform.Find( "window/Possess_Item_Multiple/Possess_Item_Event" );
 
-					// Both the event and limited rows are filled even if only one of these ticket
-					// types is set. The other row then shows a count of -1, and its icon lookup
-					// uses an empty item ID.
+					// The event and limited rows are filled only when their ticket type is set.
+					// A row whose ticket type is not set is hidden.
+					obj_event.gameObject.SetActive( event_ticket != -1 );
+					if( event_ticket != -1 )
+					{
 					DItemSettingData event_data = DItemSetting.GetData( group_data.m_sEventTicket );
 					obj_event.Find( "Icon" ).gameObject.GetComponent<Image>().sprite = CResource.LoadSpriteCreate( "Item/" + event_data.m_sIcon + ".png", UtDefine.EAssetBundleType.UI_Data_Common_Icon );
 
 					obj_event.Find( "Num_Possess" ).gameObject.GetComponent<TextMeshProUGUI>().text = CString.ChangeCommaNumberL( event_ticket );
 					obj_event.Find( "Num_Nothing" ).gameObject.SetActive( event_ticket == 0 );
+					}
 
 					// 期間限定探索チケット
 					Transform obj_limited = transform.Find( "window/Possess_Item_Multiple/Possess_Item_Limit" );
 
+					obj_limited.gameObject.SetActive( limited_ticket != -1 );
+					if( limited_ticket != -1 )
+					{
 					DItemSettingData limited_data = DItemSetting.GetData( group_data.m_sLimitedTicket );
 					obj_limited.Find( "Icon" ).gameObject.GetComponent<Image>().sprite = CResource.LoadSpriteCreate( "Item/" + limited_data.m_sIcon + ".png", UtDefine.EAssetBundleType.UI_Data_Common_Icon );
 
 					obj_limited.Find( "Num_Possess" ).gameObject.GetComponent<TextMeshProUGUI>().text = CString.ChangeCommaNumberL( limited_ticket );
 					obj_limited.Find( "Num_Nothing" ).gameObject.SetActive( limited_ticket == 0 );
+					}
 
 					// 探索チケット
 					Transform obj_normal = transform.Find( "window/Possess_Item_Multiple/Possess_Item_Normal" );
