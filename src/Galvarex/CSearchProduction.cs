@@ -307,7 +307,7 @@ namespace Galvarex
 						}
 					}
 					// 全て終了
-					else
+					else if( m_AnmStep == 3 )
 					{
 						// アニメーションが終了しているかチェック
 						if( !m_Anm.IsPlaying() )
