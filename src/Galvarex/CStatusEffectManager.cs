@@ -47,7 +47,7 @@ namespace Galvarex
 				// Offsets count back from the last entry, so 0 is the last effect and -1 is the
 				// one before it.
 				int index = (m_List.Count - 1) + i_Index;
-				if(index >= m_List.Count )
+				if(index < 0 || index >= m_List.Count )
 				{
 					return null;
 				}
