@@ -148,9 +148,9 @@ public class CDownload : MonoBehaviour
         {
             if (m_MovieMask)
             {
-                // Keep waiting under the black fade until the player is actually Playing, then
-                // fade in over half a second.
-                if (CMovie.GetStatus(m_MovieHandle) != CriMana.Player.Status.Playing)
+                // Keep waiting under the black fade while the player prepares, until it is Playing
+                // or has stopped, then fade in over half a second.
+                if (CMovie.IsPlaying(m_MovieHandle) && CMovie.GetStatus(m_MovieHandle) != CriMana.Player.Status.Playing)
                 {
                     return;
                 }
@@ -281,6 +281,7 @@ public class CDownload : MonoBehaviour
         CMovie.SetMatchSizeDraw(m_MovieHandle);
         // A negative handle means playback failed; Update then treats the movie as finished.
         m_MoviePlaying = (m_MovieHandle >= 0);
+        m_MovieNone = !m_MoviePlaying;
         // The border goes black for the movie; Update puts it back to white afterwards.
         BorderMask.SetBorderColor(Color.black);
     }
