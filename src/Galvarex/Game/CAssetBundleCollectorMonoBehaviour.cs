@@ -23,6 +23,8 @@ namespace Galvarex.Game
             // A name already recorded here returns its stored handle without opening it again.
             if (!mLoadedAssetBundles.TryGetValue(assetBundle, out _AssetBundleData))
             {
+                _AssetBundleData = -1;
+
                 if (!SelbeDex.CAssetBundleMgr.IsOpen(assetBundle))
                 {
                     int _Handle = CAssetBundleMgr.Open(assetBundle);
