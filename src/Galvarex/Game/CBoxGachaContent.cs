@@ -90,7 +90,7 @@ public class CBoxGachaItem{
 	public void OpenIconAssetBundle(CAssetBundleCollectorMonoBehaviour collector){
 		switch(mType){
 			default:											break;
-			case Type.Character:	collector.OpenCharacterImageAssetBundle(mCharacterData);	break;
+			case Type.Character:	collector.OpenCharacterImageAssetBundle(mCharacterData, 0);	break;
 			case Type.Fragment:		collector.OpenFragmentImageAssetBundle(mFragmentData);		break;
 			case Type.Item:			collector.OpenItemIconAssetBundle(mItemData);				break;
 			case Type.RewardGroup:
