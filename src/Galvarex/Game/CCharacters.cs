@@ -846,7 +846,7 @@ namespace Galvarex.Game
 					m_Data = DCharacterVoice.GetData(m_strID);
 					// A voice with no category entry gets priority 999, which sorts it after
 					// configured categories.
-					var categoryList = DCharacterVoiceCategoryList.GetData(m_Data.m_sCategory);
+					var categoryList = (m_Data != null) ? DCharacterVoiceCategoryList.GetData(m_Data.m_sCategory) : null;
 					m_CategoryPriority = (categoryList != null ? categoryList.m_iDispPriority : 999);
 				}
 
