@@ -249,22 +249,22 @@ namespace Galvarex.Game
                 m_ButtonData[1].m_ActiveText.text = "キャンセル";
                 m_BtnCtr.GetButton(Button2Key).SetAndroidBackKey(() => { _PushButton2Key(); });
             } else if (i_Dialog.m_Type == CDialog.EType.UserString) {
-                // A null or empty label hides that button; the Length checks below still need a
-                // non-null string.
+                // A null or empty label hides that button; the Length checks below treat a null
+                // label as empty.
                 m_ButtonData[0].m_GameObject.SetActive(!string.IsNullOrEmpty(i_Dialog.m_ButtonString[0]));
                 m_ButtonData[0].m_No = (int) CDialog.EBtn.UserString0;
                 m_ButtonData[0].m_NormalText.text = i_Dialog.m_ButtonString[0];
                 m_ButtonData[0].m_ActiveText.text = i_Dialog.m_ButtonString[0];
                 // Labels over 6 characters shrink to fit the button; e.g. 7 characters turns
                 // auto-sizing on.
-                m_ButtonData[0].m_NormalText.enableAutoSizing = i_Dialog.m_ButtonString[0].Length>6;
-                m_ButtonData[0].m_ActiveText.enableAutoSizing = i_Dialog.m_ButtonString[0].Length>6;
+                m_ButtonData[0].m_NormalText.enableAutoSizing = (i_Dialog.m_ButtonString[0]?.Length ?? 0)>6;
+                m_ButtonData[0].m_ActiveText.enableAutoSizing = (i_Dialog.m_ButtonString[0]?.Length ?? 0)>6;
                 m_ButtonData[1].m_GameObject.SetActive(!string.IsNullOrEmpty(i_Dialog.m_ButtonString[1]));
                 m_ButtonData[1].m_No = (int) CDialog.EBtn.UserString1;
                 m_ButtonData[1].m_NormalText.text = i_Dialog.m_ButtonString[1];
                 m_ButtonData[1].m_ActiveText.text = i_Dialog.m_ButtonString[1];
-                m_ButtonData[1].m_NormalText.enableAutoSizing = i_Dialog.m_ButtonString[1].Length > 6;
-                m_ButtonData[1].m_ActiveText.enableAutoSizing = i_Dialog.m_ButtonString[1].Length > 6;
+                m_ButtonData[1].m_NormalText.enableAutoSizing = (i_Dialog.m_ButtonString[1]?.Length ?? 0) > 6;
+                m_ButtonData[1].m_ActiveText.enableAutoSizing = (i_Dialog.m_ButtonString[1]?.Length ?? 0) > 6;
             } else if ( i_Dialog.m_Type == CDialog.EType.None) {
                 m_ButtonData[0].m_GameObject.SetActive(false);
                 m_ButtonData[1].m_GameObject.SetActive(false);
