@@ -84,7 +84,7 @@ namespace Galvarex.Game {
             // if the group does not match. With both empty the result is always false.
             foreach (var l_Info in GetOpenEvent()) {
                 //ボーナスフィルターが掛かっていて
-                if(l_Info.m_EventData.IsBeingHeld(DEventData.EType.BonusFilter, CNetworkRequest.serverTime)) {
+                if(l_Info.m_EventMotherData != null && l_Info.m_EventData.IsBeingHeld(DEventData.EType.BonusFilter, CNetworkRequest.serverTime)) {
                     //グループごとであればグループ一致チェック
                     if (!string.IsNullOrEmpty(i_GroupID)) {
                         // Empty group IDs in the mother data are skipped so they can never match.
@@ -114,6 +114,9 @@ namespace Galvarex.Game {
             // The first matching bonus skill in any open event returns true; the order of events
             // and groups does not affect the result, only how soon it is found.
             foreach (var l_Info in GetOpenEvent()) {
+                if (l_Info.m_EventMotherData == null) {
+                    continue;
+                }
                 //このイベントのボーナス効果アイテムがあるか
                 foreach (var l_BonusGroup in l_Info.m_EventMotherData.m_sBonusGroupID) {
                     DEventBonusSkillGroupData l_GroupData = DEventBonusSkillGroup.GetData(l_BonusGroup);
@@ -152,6 +155,9 @@ namespace Galvarex.Game {
             // Matches only on the fragment ID of the skill data; skills that name a character or
             // heroine are never a fragment match.
             foreach (var l_Info in GetOpenEvent()) {
+                if (l_Info.m_EventMotherData == null) {
+                    continue;
+                }
                 foreach (var l_BonusGroup in l_Info.m_EventMotherData.m_sBonusGroupID) {
                     DEventBonusSkillGroupData l_GroupData = DEventBonusSkillGroup.GetData(l_BonusGroup);
                     if (l_GroupData != null) {
