@@ -726,10 +726,7 @@ namespace Galvarex.Game
 
             // The completion message is shown only when the in-progress view is empty. An empty
             // finished view shows nothing.
-            if (mFilteredList.Count == 0 && mViewMode == ViewMode.Progress)
-            {
-                textComp.gameObject.SetActive(true);
-            }
+            textComp.gameObject.SetActive(mFilteredList.Count == 0 && mViewMode == ViewMode.Progress);
 
             // 破棄
             var i2 = 1;
