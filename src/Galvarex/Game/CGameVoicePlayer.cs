@@ -121,7 +121,7 @@ public class CGameVoicePlayer
                 {
                     // Adds the clip's length to the time since it stopped. For a 2 s clip followed
                     // by a 0.5 s delay, the next clip starts about 0.5 s after the first one ends.
-                    curTime = CSound.GetVoiceLength(GetNowPlayHandle(), m_PlayList[m_Index].Item1) / 1000.0f +
+                    curTime = m_PlayLength +
                               (SelbeDex.CTime.GetTimeApp() - m_StarTime);
                 }
             }
