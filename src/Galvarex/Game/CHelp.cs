@@ -111,6 +111,7 @@ namespace Galvarex.Game
                 {
 					_Setup(mHelpTexts[i], i);
 				}
+				mIsBuilt = true;
 			}
 
 			foreach(var child in mHelpTexts)
