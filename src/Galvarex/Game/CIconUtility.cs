@@ -991,7 +991,7 @@ public class CIconUtility {
 			DCharacterRarityData rarity_data = DCharacterRarity.GetData(chara_data.m_sRarityID);
 			if (rarity_data != null && rarity_data.GetRank() > 0)
 			{
-				ret_fileName.Item2 = "Rarity/com_ui_icon_rare_star" + CIconUtility.GetRarityStar(chara_data.m_sRarityID, chara_param.m_Rebuild > 0) + ".png";
+				ret_fileName.Item2 = "Rarity/com_ui_icon_rare_star" + CIconUtility.GetRarityStar(chara_data.m_sRarityID, chara_param.m_ExLv > 0) + ".png";
 			}
 			// 限界マークはリビルド回数で決まる
 			ret_fileName.Item4 = string.Format("Limit/com_ui_icon_rare_limit_{0}.png", chara_param.m_Rebuild );
