@@ -23,7 +23,7 @@ namespace Galvarex.Game
 
         private static CMissionNotifyManager instance;
         /// <summary>
-        /// Found lazily in the scene; this can be null, and AddNotify does not check for that.
+        /// Found lazily in the scene; this can be null, so callers check it before use.
         /// </summary>
         public static CMissionNotifyManager Instance
         {
@@ -70,7 +70,10 @@ namespace Galvarex.Game
             }
             // Requests are queued even while inactive; they are shown later, once Active is
             // called.
-            Instance.mNotifyRequests.Enqueue(notify);
+            if (Instance)
+            {
+                Instance.mNotifyRequests.Enqueue(notify);
+            }
         }
 
         public static void Active()
