@@ -69,6 +69,11 @@ namespace Galvarex.Game
 			// Page width is taken from the content's grandparent, so each page must have that
 			// width.
 			mContentHolizontalSize = (int)( (RectTransform)( mContentsView.parent.parent ) ).sizeDelta.x;
+			mCurrentIndex       = firstPage;
+			mCurrentSnapIndex   = firstPage;
+			Vector3 startPos = mContentsView.anchoredPosition3D;
+			startPos.x = firstPage * -mContentHolizontalSize;
+			mContentsView.anchoredPosition3D = startPos;
 
 			// CInput
 			mInput = new CInput();
