@@ -200,6 +200,7 @@ namespace Galvarex.Game
             mPossessionAnimation = false;
             mUpdateOnEnable = false;
             mUpdateGotOnEnable = false;
+            mUpdateResetOnEnable = false;
 
             mAnimator = GetComponent<Animator>();
             if (mAnimator)
@@ -287,8 +288,8 @@ namespace Galvarex.Game
             }
             else
             {
-                // Reset cannot play while inactive; OnEnable sees mUpdateOnEnable and redraws, but
-                // mUpdateResetOnEnable is not read anywhere in this class.
+                // Reset cannot play while inactive; OnEnable sees mUpdateOnEnable and redraws, then
+                // plays the reset animation because mUpdateResetOnEnable is set.
                 mUpdateResetOnEnable = true;
                 mUpdateOnEnable = true;
             }
@@ -447,11 +448,17 @@ namespace Galvarex.Game
                 }
 
                 mAnimator?.Update(5f);
+                if (mUpdateResetOnEnable)
+                {
+                    mAnimator?.Play("com_icon_item_reset");
+                    mAnimator?.Update(5f);
+                }
             }
 
             // Cleared in all cases, so the deferred work runs only on the first enable after it
             // was requested.
             mUpdateOnEnable = false;
+            mUpdateResetOnEnable = false;
         }
 
         void OnDisable()
