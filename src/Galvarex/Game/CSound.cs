@@ -496,9 +496,8 @@ namespace Galvarex.Game
                 return; // 同じ曲が再生中で、上書きオプションがオフの場合は処理しない
             }
 
-            // Always stops channel 0 regardless of i_Ch, so a play on any channel cuts the music
-            // on channel 0.
-            StopBGM( 0 ); // Chは考えず停止する
+            // Stops the music on the requested channel before the new track starts on it.
+            StopBGM( i_Ch ); // 指定Chを停止する
 
             // The cue name is rewritten only after the player lookup and the same-cue check above,
             // which both use the name as passed in.
@@ -1568,14 +1567,15 @@ namespace Galvarex.Game
 
             DOTween.To( () => vol, x => vol = x, i_Vol, (float)i_FadeTime / 1000 );
 
-            // i_FadeTime is in milliseconds; with 0 the loop never runs and the volume is left
-            // unchanged.
+            // i_FadeTime is in milliseconds; with 0 the loop never runs and only the final set
+            // below applies the volume.
             while ( frame < (float)i_FadeTime / 1000 )
             {
                 target_player.SetVolume( i_Handle, vol );
                 frame += Time.deltaTime;
                 yield return null;
             }
+            target_player.SetVolume( i_Handle, i_Vol );
         }
 
 
