@@ -834,7 +834,7 @@ namespace Galvarex.Game
 			// 再生しているファイルを停止する
             foreach (CSoundPlayerHandler handler in m_Handler)
             {
-                // Each handler releases its voice pool and then its player; the list itself is
+                // Each handler releases its player and then its voice pool; the list itself is
                 // left as it is.
                 handler.Final();
 

@@ -54,8 +54,13 @@ namespace Galvarex.Game
         /// </summary>
         public void Final()
         {
-            // Final may run more than once; the null check and the null assignment make a second
-            // call do nothing.
+            // Final may run more than once; the player stays set, as CSoundPlayer.Destroy disposes
+            // it again after Final, and the voice pool's null assignment skips it on a second call.
+            if (m_AtomExPlayer != null)
+            {
+                m_AtomExPlayer.Stop();
+                m_AtomExPlayer.Dispose();
+            }
             if (m_AtomExVoicePool != null)
             {
                 m_AtomExVoicePool.DetachDsp();
