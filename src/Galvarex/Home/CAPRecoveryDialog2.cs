@@ -210,9 +210,9 @@ namespace Galvarex.Home{
 		{
 			// 押印
 			CSound.PlaySE(10001, false);
-			// Unlike _PushButton, this does not hide the dialog; hiding happens only when the back
-			// key is routed through the close button.
+			// Hides the dialog as _PushButton does, so no later button press can change the result.
 			m_Result	= RESULT.CLOSE;
+			gameObject.SetActive(false);
 		}
 
 
