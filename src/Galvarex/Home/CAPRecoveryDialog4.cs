@@ -276,11 +276,9 @@ namespace Galvarex.Home
 				}
 				// At or over the cap the plus button and slider are turned off, so only minus can
 				// change the count.
-				if( AP_LIMIT <= CGameWork.m_PlayerData.m_Ap )
-				{
-					m_BtnCtr.GetButton(keyPlus).Interactable(false);
-					item.m_Slider.enabled = false;
-				}
+				bool canPlus = CGameWork.m_PlayerData.m_Ap < AP_LIMIT;
+				m_BtnCtr.GetButton(keyPlus).Interactable(canPlus);
+				item.m_Slider.enabled = canPlus;
 				//--- -
 				var button_minus = listContent.Find("Banner_Base/AP_Slider/Btn_tuning_minus").gameObject;
 				string keyMinus = listContent.name + "_minus";
