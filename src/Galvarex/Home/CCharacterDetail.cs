@@ -2136,6 +2136,7 @@ namespace Galvarex.Home
                 CFade.FadeOut(Color.black,0.0f);
                 yield return new WaitWhile(()=>CNetworkRequest.isStatusConnecting);
                 if( CNetworkRequest.isStatusError ) {
+                    m_bStartCoroutineEnd = true;
                     yield break;
                 }
                 m_PossessionID= m_Param.m_PossessionID;
@@ -2148,6 +2149,7 @@ namespace Galvarex.Home
                     yield return null;
                 }
                 if( CNetworkRequest.isStatusError ) {
+                    m_bStartCoroutineEnd = true;
                     yield break;
                 }
                 // Waits until Start has built the graphic/voice panel before filling the voice
