@@ -113,11 +113,12 @@ namespace Galvarex.Home
 
                             if (ir != null)
                             {
-                                // A node is picked for every reward, but only icon rewards advance
-                                // the index. A stat bonus therefore leaves its node free for the
-                                // next icon reward.
+                                // A node is picked for every reward except a stat bonus past the
+                                // existing nodes, and only icon rewards advance the index. A stat
+                                // bonus therefore leaves its node free for the next icon reward.
                                 Transform reward_list_node = temp_reward_list_node_index < temp_reward_list_node_count ?
                                     reward_list.GetChild(temp_reward_list_node_index) :
+                                    (ir.m_sItemID == "" && ir.m_sParmBonus != "") ? null :
                                     Object.Instantiate(reward_list.GetChild(0).gameObject, reward_list).transform;
 
                                 // アイテム
