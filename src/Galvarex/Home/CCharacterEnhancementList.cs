@@ -1083,11 +1083,13 @@ namespace Galvarex.Home
 			for (int index = 0; index < m_lstMaterial.Count; index++)
 			{
 				Transform content_child = m_Content.GetChild(index);
-				// Rows here are named "material000", "material001" and so on, not by material ID,
-				// so button keys differ from those SetListObject makes.
-				content_child.name = string.Format("material{0:000}", index);
+				// Rows here are named by material ID, as SetListObject does, so button keys match.
+				content_child.name = m_lstMaterial[ index ].m_strID;
 				content_child.gameObject.SetActive(true);
+				bool bComplete = m_bComplete;
+				m_bComplete = false;
 				SetListItem(m_lstMaterial[ index ], content_child);
+				m_bComplete = bComplete;
 				// ボタンオンオフ
 				MaterialButtonOnOff(m_lstMaterial[ index ] );
 				// 連続した作業だと、見た目固まってしまう
