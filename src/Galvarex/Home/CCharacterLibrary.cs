@@ -201,9 +201,6 @@ namespace Galvarex.Home {
 					library_data.mState = ContentState.Disable;
 				}
 
-				// Both state downgrades above are overwritten here by the server's visibility, so
-				// an unowned placeholder keeps whatever state the server sent.
-				library_data.mState = res.mState;
 				library_data.mIsNew = res.mIsNew;
 				library_data.SetBookID();
 
