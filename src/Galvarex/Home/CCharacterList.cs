@@ -214,8 +214,13 @@ namespace Galvarex.Home
 			//--------------
 			int		childCount = m_Content.childCount - 1;
 			int		diff = lst_count - childCount;
-			for( int i=0; i<diff; i++ )
+			for( int i=0; i<lst_count && diff>0; i++ )
 			{
+				if( m_Content.Find( lst_param[i].m_strID ) != null )
+				{
+					continue;
+				}
+				diff--;
 				GameObject	obj_icon = Instantiate( m_ObjOrg, m_Content );
 				obj_icon.name = lst_param[i].m_strID;
 				obj_icon.SetActive( true );
