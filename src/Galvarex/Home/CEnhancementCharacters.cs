@@ -980,8 +980,11 @@ namespace Galvarex.Home
 
         public static CParameter MakeAfterParam(int index, long add_exp, int[] add_param)
         {
-            string str_id = GetParam(index).m_strID;
-            return MakeAfterParam(str_id, add_exp, add_param);
+            m_AfterParam = GetParam(index);
+            m_AfterParam.AddExp(add_exp);
+            m_AfterParam.AddEnh(add_param);
+            m_AfterParam.CalcParam();
+            return m_AfterParam;
         }
 
         //　パラメータ確定
@@ -989,10 +992,9 @@ namespace Galvarex.Home
         {
             for (int i = 0; i < m_lstParam.Count; ++i)
             {
-                if (m_lstParam[i].m_strID == m_AfterParam.m_strID)
+                if (m_lstParam[i].m_strPossessionID == m_AfterParam.m_strPossessionID)
                 {
-                    // Writes the preview back over the first roster entry with the same character
-                    // ID.
+                    // Writes the preview back over the roster entry with the same possession ID.
                     m_lstParam[i] = m_AfterParam;
                     return;
                 }
@@ -1003,6 +1005,14 @@ namespace Galvarex.Home
         public static void ResetAfter()
         {
             // Discards the preview by taking a fresh copy of the roster entry.
+            for (int i = 0; i < m_lstParam.Count; ++i)
+            {
+                if (m_lstParam[i].m_strPossessionID == m_AfterParam.m_strPossessionID)
+                {
+                    m_AfterParam = m_lstParam[i];
+                    return;
+                }
+            }
             m_AfterParam = GetParam(m_AfterParam.m_strID);
         }
 
