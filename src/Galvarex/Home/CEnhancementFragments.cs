@@ -141,7 +141,7 @@ namespace Galvarex.Home {
 					// Checked after the increment so that reaching the cap on this step also ends
 					// the loop.
 					if ( m_Fragment.m_Lv == limit_lv ) {
-						m_Fragment.m_Exp = GetNextLevelExp ();
+						m_Fragment.m_Exp = GetNowLevelExp ();
 						break;
 					}
 					nowExp = GetNowLevelExp ();
