@@ -238,7 +238,7 @@ namespace Galvarex.Home
 			// この画面が断片強化からの遷移なら
 			if (SceneManager.GetSceneByName("FragmentEnhancement").IsValid()
 				|| SceneManager.GetSceneByName("FragmentSell").IsValid()
-				|| m_bNoHome == false)
+				|| m_bNoHome == true)
 			{
 				// 強化ボタン非アクティブ
 				m_RootUI.Find("Btn_Menu_Category/IllustChange/Btn_Fragment_Strengthen").gameObject.SetActive(false);
