@@ -541,13 +541,17 @@ namespace Galvarex.Home
 			// The first two children of Content are the hidden template and the hidden "icon"
 			// placeholder created in Init, so item rows start at index 2.
 			int cur_count = m_Content.childCount - 2;
-			// Only the shortfall is instantiated; rows are never destroyed here, so a shrinking
+			// Only entries without a row get one; rows are never destroyed here, so a shrinking
 			// list leaves extra rows at the end untouched.
 			int need_count = lst_count - cur_count;
-			for (int i = 0; i < need_count; i++)
+			for (int i = 0; i < lst_count; i++)
 			{
+				if (m_Content.Find(lst_param[i].m_strUniqueID) != null)
+				{
+					continue;
+				}
 				GameObject gameObject = Instantiate(m_ObjOrg, m_Content);
-				// New rows are named after the first need_count entries; the sibling reordering
+				// New rows are named after entries that have no row yet; the sibling reordering
 				// below then places every row whose name matches a current entry.
 				gameObject.name = lst_param[i].m_strUniqueID;
 				gameObject.SetActive(value: true);
