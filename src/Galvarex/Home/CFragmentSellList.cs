@@ -819,6 +819,7 @@ namespace Galvarex.Home
 				// skipped.
 				if( null == param ) { continue; }
 				if( 0 == param.m_Fragment.m_PrtcFlag ) { continue; }
+				if( 0 == item.childCount ) { continue; }
 
 				var t = item.GetChild( 0 ).Find( "Object" );
 				UnityEngine.UI.Image img;
