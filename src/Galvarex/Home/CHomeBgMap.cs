@@ -61,7 +61,7 @@ namespace Galvarex.Home
         /// </summary>
         private void _Initialize()
         {
-            if (CBattle.m_Instance == null)
+            if (CBattle.m_Instance == null && !m_Camera)
             {
                 GameObject Ui = CResource.LoadPrefab("Camera_set.prefab", "Camera_set", transform, UtDefine.EAssetBundleType.Camera);
 
