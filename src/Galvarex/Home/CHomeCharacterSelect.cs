@@ -1230,6 +1230,8 @@ namespace Galvarex.Home
 		{
 			// 選択中のリタイア
 			m_SelectInfo.Clear();
+			m_BtnCtr.GetButton(OkBtnKey).Interactable(false);
+			m_BtnCtr.GetButton(CancelBtnKey).Interactable(false);
 			_RemoveIconButtons();
 			m_FilteredList = _GetFileteredList();
 			_RestartIcon();
@@ -1247,6 +1249,8 @@ namespace Galvarex.Home
 		{
 			// 選択中のリタイア
 			m_SelectInfo.Clear();
+			m_BtnCtr.GetButton(OkBtnKey).Interactable(false);
+			m_BtnCtr.GetButton(CancelBtnKey).Interactable(false);
 			_RemoveIconButtons();
 			m_FilteredList = _GetFileteredList();
 			_RestartIcon();
