@@ -685,11 +685,11 @@ namespace Galvarex.Home
                 param = CFragments.Get_ByPossID(select.m_FragmentPossID);
                 if (param != null)
                 {
-                    // The first pick already in the party ends the loop, so picks after it are not
-                    // counted either, since the party loop already counted that item.
+                    // A pick already in the party is skipped, since the party loop already counted
+                    // that item.
                     if (IsOrganization(param))
                     {
-                        break;
+                        continue;
                     }
                     if (m_SelectMax == 1)
                     {
@@ -1277,6 +1277,8 @@ namespace Galvarex.Home
         {
             // Selection is dropped because the icons it points to are about to be destroyed.
             m_SelectInfo.Clear();
+            m_BtnCtr.GetButton(OkBtnKey).Interactable(false);
+            m_BtnCtr.GetButton(CancelBtnKey).Interactable(false);
             _RemoveIconButtons();
             m_FilteredList = _GetFileteredList();
             _RestartIcon();
@@ -1301,6 +1303,8 @@ namespace Galvarex.Home
                                    CFilterDialog.FragmentTypeFlag fragm_type)
         {
             m_SelectInfo.Clear();
+            m_BtnCtr.GetButton(OkBtnKey).Interactable(false);
+            m_BtnCtr.GetButton(CancelBtnKey).Interactable(false);
             _RemoveIconButtons();
             m_FilteredList = _GetFileteredList();
             _RestartIcon();
