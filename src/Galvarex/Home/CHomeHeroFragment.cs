@@ -245,7 +245,8 @@ namespace Galvarex.Home
 
             OpenHeroFragmentAssetBundle(fragm.mData.m_Data);
             CIconUtility.ChangeItemListIconToHeroFragment(content.Find("Equipment_Icon/Icon_Item_224x224"), fragm.mData.m_Data, fragm.mIsNew);
-            mButtonControl.AddButton("fragmentDetail", content.Find("Equipment_Icon/Icon_Item_224x224").gameObject, _OnDetail);
+            mButtonControl.AddButton("fragmentDetail", content.Find("Equipment_Icon/Icon_Item_224x224").gameObject, _OnDetail)
+                .SetParamInt(index);
             // The row index is stored on the equip button so _OnEquip can find the fragment again.
             fragm.mButton = mButtonControl.AddButton("equipHeroFragment", content.Find("Equipment_Icon/Btn_Equip").gameObject, _OnEquip);
             fragm.mButton.SetAnimeForm(CButton.EAnimeForm.SwitchOneWay);
