@@ -1641,8 +1641,17 @@ namespace Galvarex.Home
 			
 			// Only the fragment IDs swap. The characters stay in place, and cost and parameters
 			// are then redrawn for both slots.
-			partyData.m_Formation[nMovingIndex].m_FrgPossID = partyData.m_Formation[nHitIndex].m_FrgPossID;
-			partyData.m_Formation[nHitIndex].m_FrgPossID    = fragmetID;
+			if ( !m_bFixedParty )
+			{
+				partyData.m_Formation[nMovingIndex].m_FrgPossID = partyData.m_Formation[nHitIndex].m_FrgPossID;
+				partyData.m_Formation[nHitIndex].m_FrgPossID    = fragmetID;
+			}
+			else
+			{
+				CFragments.CParameter fragment = CFixedParty.m_Info.m_Formation[nMovingIndex].m_Parameter.m_Fragment;
+				CFixedParty.m_Info.m_Formation[nMovingIndex].m_Parameter.m_Fragment = CFixedParty.m_Info.m_Formation[nHitIndex].m_Parameter.m_Fragment;
+				CFixedParty.m_Info.m_Formation[nHitIndex].m_Parameter.m_Fragment    = fragment;
+			}
  
 			Update_PanelCost( CGameWork.m_PartyNo, nMovingIndex, partyData.m_Formation[nMovingIndex].m_ChrPossID, partyData.m_Formation[nMovingIndex].m_FrgPossID );
  			Update_PanelParam( CGameWork.m_PartyNo, nMovingIndex, partyData.m_Formation[nMovingIndex].m_ChrPossID, partyData.m_Formation[nMovingIndex].m_FrgPossID, true );
