@@ -595,10 +595,11 @@ namespace Galvarex.Home
 					CreateSubQuestListSheet_Child( QuestTypeData, ListQuestMasterID[ i ], bDrawNext );
 
 					// 指定されたクエストを探す
-					if( i_QuestID == ListQuestMasterID[ i ] )
+					int LastChildIndex = QuestTypeData.m_ListChildSheet.Count - 1;
+					if( LastChildIndex >= 0 && i_QuestID == QuestTypeData.m_ListChildSheet[ LastChildIndex ].m_QuestMasterID )
 					{
 						// If the same quest ID appears more than once, the last match wins.
-						SelectDetailIndex = i;
+						SelectDetailIndex = LastChildIndex;
 					}
 
 				}
@@ -609,13 +610,12 @@ namespace Galvarex.Home
 
 
 				// 詳細を作成して選択状態を見せる
-				if( ListQuestMasterID.Count != 0 )
+				if( QuestTypeData.m_ListChildSheet.Count != 0 )
 				{
 					// 指定されたクエストがあればそれを選択する
 					if( SelectDetailIndex != -1 )
 					{
-						// SelectDetailIndex is a position in ListQuestMasterID. It matches the
-						// child list only while every quest before it produced a child sheet.
+						// SelectDetailIndex is a position in the child list.
 						QuestTypeData.m_ListSheet[ i_SubQuestTopIndex ].m_TargetIndex = SelectDetailIndex;
 					}
 
@@ -623,7 +623,7 @@ namespace Galvarex.Home
 					// m_TargetIndex indexes m_ListChildSheet, not ListQuestMasterID. It can be
 					// left over from an earlier visit to the same sheet. Children whose quest or
 					// battle data is missing are skipped, so the two lists can differ in length,
-					// and a stale or shifted index may point past the end or at a different quest.
+					// and a stale index may point past the end or at a different quest.
 					SetSubQuestDetail( QuestTypeData.m_ListChildSheet[ ListSheetIndex ] );
 				}
 			}
@@ -695,11 +695,14 @@ namespace Galvarex.Home
 						ListSheet.m_QuestPanelUI.Initialize( ListSheet.m_Transform, questData, BattleData, i_bDrawNext );
 
 						// A sheet is added to the child list only when both quest and battle data
-						// exist. Otherwise the prefab stays instantiated and its button stays
-						// registered, but it is left out of the list that
-						// DestroySubQuestListSheet_Child walks.
+						// exist. Otherwise the prefab is destroyed and its button unregistered.
 						QuestTypeData.m_ListChildSheet.Add( ListSheet );
 					}
+				}
+				if( !QuestTypeData.m_ListChildSheet.Contains( ListSheet ) )
+				{
+					m_BtnCtr.DelButton( ListSheet.m_Button );
+					CGameObjCtr.Destory( ListSheet.m_Transform.gameObject, 0 );
 				}
 			}
 		}
