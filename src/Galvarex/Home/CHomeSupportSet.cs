@@ -1184,9 +1184,9 @@ namespace Galvarex.Home
 											{
 												swapFrom.m_Fragment = null;
 												SetCharacter(m_PartyNo, strongest);
-												// This passes the panel's own character rather than
-												// the character of the slot being cleared.
-												Update_PanelParam(formation.m_Person.m_Chara, null, m_PartyNo, strongest);
+												// This passes the character of the slot being
+												// cleared.
+												Update_PanelParam(swapFrom.m_Chara, null, m_PartyNo, strongest);
 											}
 											else
 											{
