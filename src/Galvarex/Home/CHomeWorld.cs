@@ -772,6 +772,7 @@ namespace Galvarex.Home {
 							goto case TransSeq.First_Eff_Start;
 						}
 						else if (m_AppearCount > 0) {
+							PlayBgm();
 							m_TransSeq = TransSeq.Appear_Start;
 						}
 						else {
