@@ -118,9 +118,9 @@ namespace Galvarex.Home
 
 			// Hidden entries go last regardless of direction, except when sorting by ID, where
 			// they keep their ID position.
-			if( aData.mState == CLibraryBase.ContentState.Hide && mSortMethod != CSortDialog.Method.ID)
+			if( aData.mState == CLibraryBase.ContentState.Hide && bData.mState != CLibraryBase.ContentState.Hide && mSortMethod != CSortDialog.Method.ID)
 				result = + 1;
-			else if( bData.mState == CLibraryBase.ContentState.Hide && mSortMethod != CSortDialog.Method.ID)
+			else if( bData.mState == CLibraryBase.ContentState.Hide && aData.mState != CLibraryBase.ContentState.Hide && mSortMethod != CSortDialog.Method.ID)
 				result = - 1;
 			else if( mSortMethod == CSortDialog.Method.Alphabetical || mSortMethod == CSortDialog.Method.Get)
 				result = ( int) aData.mState - ( int) bData.mState;
