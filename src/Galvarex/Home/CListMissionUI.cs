@@ -292,10 +292,12 @@ namespace Galvarex.Home
         protected virtual void SetIcon()
         {
             var list = transform.Find("Object/Base/Reward");
-            // Child 0 is hidden first and then turned on again by the loop whenever there is at
-            // least one reward. With no rewards, every child stays hidden except the ones that
-            // were already active.
-            list.GetChild(0).gameObject.SetActive(false);
+            // Every child is hidden first and then turned on again by the loop for each reward.
+            // With no rewards, every child stays hidden.
+            for (int c = 0; c < list.childCount; c++)
+            {
+                list.GetChild(c).gameObject.SetActive(false);
+            }
 
             for (int i = 0; i < mReward.mRewards.Length; i++)
             {
