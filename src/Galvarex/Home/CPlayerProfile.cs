@@ -367,7 +367,7 @@ namespace Galvarex.Home
                             m_bNameChange       = false;
                             m_bMessageRewrite   = false;
                             m_bBitrhdayInput    = false;
-                            m_Mode              = MODE.MAIN;
+                            m_Mode              = MODE.PLAYER_GETS_RES;
                         }
                     }
                     break;
