@@ -24,7 +24,11 @@ namespace Galvarex.Home
 				List<string> authorList = new List<string>();
 				foreach(var item in data.m_sAuthorIDs) {
 					if(!String.IsNullOrEmpty(item)) {
-						authorList.Add(item);
+						string name = "";
+						try {
+							name = DAuthour.GetData(item).m_sAuthor;
+						} catch(Exception) { }
+						authorList.Add(name);
 					}
 				}
 				// Padding is inserted at the front, so a single name ends up in the second text
@@ -35,7 +39,11 @@ namespace Galvarex.Home
 				List<string> illustrationList = new List<string>();
 				foreach(var item in data.m_sIllustratorIDs) {
 					if(!String.IsNullOrEmpty(item)) {
-						illustrationList.Add(item);
+						string name = "";
+						try {
+							name = DIllustrator.GetData(item).m_sIllName;
+						} catch(Exception) { }
+						illustrationList.Add(name);
 					}
 				}
 				while(illustrationList.Count < 2) {
@@ -46,7 +54,7 @@ namespace Galvarex.Home
 				// The child text count must not exceed two plus any extra names, or the indexing
 				// goes past the list.
 				for(int i = 0; i < authorText.childCount; ++i) {
-					// The raw ID strings are shown here; no name lookup happens in this branch.
+					// The names looked up from the master data for each ID are shown here.
 					authorText.GetChild(i).gameObject.GetComponent<TMP_Text>().text = authorList[i];
 				}
 				var illustratorText = transform.Find("Base_Title_Detail_1/Detail_Line02_1/Text_Illustrator");
