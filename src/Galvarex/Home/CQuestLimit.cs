@@ -61,13 +61,13 @@ namespace Galvarex.Home {
         }
         public static bool IsClearAndChallengeLimit(DQuestData i_QuestData,DQuestBattleData i_BattleData) {
             (int iClearMax, int iClearCount, int iChallengeMax, int iChallengeCount) = GetClearAndChallengeCount(i_QuestData, i_BattleData);
-            // When a clear limit exists it alone decides; the challenge limit is only checked if
-            // the clear max is zero.
+            // The clear limit and the challenge limit are each checked when set.
             if (iClearMax != 0) {
                 if (iClearCount >= iClearMax) {
                     return true;
                 }
-            } else if(iChallengeMax!=0){
+            }
+            if(iChallengeMax!=0){
                 // Uses <= so a negative remaining count, from more uses than the max, still counts
                 // as limited.
                 if (iChallengeCount <= 0) {
