@@ -315,9 +315,8 @@ namespace Galvarex.Home
 		public System.Collections.Generic.List<string> GetUseMaterial()
 		{
 			CEnhancementCharacters.CParameter l_Param = CEnhancementCharacters.GetParam(CCharacterEnhancement.m_Instance.GetSelectIndex());
-			// Looks up the table by the character ID, while SetUI uses the character data's
-			// rebuild material ID.
-			m_RebuildMaterial = Galvarex.MD.DCharacterRebuildMaterial.GetData(l_Param.m_strID);
+			// Looks up the table by the character data's rebuild material ID, as SetUI does.
+			m_RebuildMaterial = Galvarex.MD.DCharacterRebuildMaterial.GetData(l_Param.m_Data.m_sRebuildMaterialID);
 			int l_RebuildLevel = l_Param.m_RebuildLevel;
 
 			System.Collections.Generic.List<string> l_lstMaterial = new System.Collections.Generic.List<string>();
