@@ -566,9 +566,13 @@ namespace Galvarex.Home
 						m_lstSelectCharacter.Clear();
 						// The party shown for an unstarted search is restored from the server's
 						// character list for the current search.
-						foreach( string str in m_ActiveSearchGroup.GetNowSearchInfo().m_lstCharacterID )
+						CSearchGroup.CSearch	now_search_info	= m_ActiveSearchGroup.GetNowSearchInfo();
+						if( now_search_info != null )
 						{
-							m_lstSelectCharacter.Add( str );
+							foreach( string str in now_search_info.m_lstCharacterID )
+							{
+								m_lstSelectCharacter.Add( str );
+							}
 						}
 
 						SetSelectNum();
@@ -1447,11 +1451,16 @@ namespace Galvarex.Home
 					CIconUtility.ChangeRewardToItem160x160( image_t, setting_data, -1, -1 );
 				}
 
-				// The detail handler is registered once per item ID, so a slot reused for another
-				// item keeps the first registration.
-				if( m_IconBtnCtr3.GetButton( reward_data.m_sItemID ) == null )
+				// The detail handler is registered once per slot; a slot reused for another item
+				// takes that item's ID as its key.
+				CButton	icon_btn	= m_IconBtnCtr3.GetButton( image_t.transform.Find("Image").gameObject );
+				if( icon_btn == null )
 				{
 					m_IconBtnCtr3.AddButton( reward_data.m_sItemID, image_t.transform.Find("Image").gameObject, _PushDropItem, null, null, null, null, null );
+				}
+				else
+				{
+					icon_btn.m_Key	= reward_data.m_sItemID;
 				}
 
 			}
@@ -1708,7 +1717,7 @@ namespace Galvarex.Home
 
 			CSearchGroup.CSearch	search	= m_ActiveSearchGroup.GetNowSearchInfo();
 			
-			bool	b_searching		= (search.m_Status == 2) || (search.m_Status == 3);	//	探索中フラグ:探索中と探索完了の時True
+			bool	b_searching		= (search != null) && ((search.m_Status == 2) || (search.m_Status == 3));	//	探索中フラグ:探索中と探索完了の時True
 
 			// While searching or complete, the server's party is shown. Before the start, the
 			// local selection is shown.
@@ -1994,7 +2003,7 @@ namespace Galvarex.Home
 					// Reward items are added to local inventory so it matches the server without a
 					// reload. Each total is clamped to its category limit. For example, holding 95
 					// with a limit of 99 and receiving 10 gives 99.
-					CPossessionItem	posession	= CGameWork.m_PossessionItems.Find( ( CPossessionItem a ) => { return a.m_Data.m_sID== reward.m_strID; } );
+					CPossessionItem	posession	= CGameWork.m_PossessionItems.Find( ( CPossessionItem a ) => { return a.m_Data.m_sID== dreward_data.m_sItemID; } );
 
 					if( posession != null )
 					{
@@ -2006,7 +2015,7 @@ namespace Galvarex.Home
 					}
 					else
 					{
-						DItemSettingData item_setting_data	= DItemSetting.GetData( reward.m_strID );
+						DItemSettingData item_setting_data	= DItemSetting.GetData( dreward_data.m_sItemID );
 						long	limit_count	= DItemDefine.GetLimit( item_setting_data.m_sCategorySelect );
 											
 						// Items with no possession entry go by category prefix: "op" adds to
