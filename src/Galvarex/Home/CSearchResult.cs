@@ -382,16 +382,14 @@ namespace Galvarex.Home
 				// Child 0 is the template; rows past the existing children are cloned from it, so
 				// the content must keep at least one child.
 				var skeleton = item_parent.GetChild(0).gameObject;
-				var skeletonChildcount = item_parent.childCount;
 				int itemCount = 0;
 				m_lstObjGet.Clear();
 				m_lstObjTotal.Clear();
 				for(int i = 0; i < CSearch.m_lstReward.Count; ++i)
 				{
-					// Index i follows the reward list, but itemCount counts only rewards with
-					// data, so a skipped reward leaves its row shown and the later hide loop
-					// starts too early.
-					var item = (i < skeletonChildcount ? item_parent.GetChild(i) : Instantiate<GameObject>(skeleton, item_parent).transform);
+					// Rows follow itemCount, which counts only rewards with data, so a skipped
+					// reward's row is reused by the next one and hidden afterwards if unused.
+					var item = (itemCount < item_parent.childCount ? item_parent.GetChild(itemCount) : Instantiate<GameObject>(skeleton, item_parent).transform);
 					item.gameObject.SetActive(true);
 					CSearch.CItem reward_item = CSearch.m_lstReward[i];
 					
@@ -413,12 +411,12 @@ namespace Galvarex.Home
 							else
 							if(!setting.m_sCategorySelect.StartsWith("fp"))
 							{
-								// Find yields null when the item is not held, and reading m_Count
-								// from it then throws.
-								possession_count = CGameWork.m_PossessionItems.Find(a =>
+								// Find yields null when the item is not held; the count then stays 0.
+								var held = CGameWork.m_PossessionItems.Find(a =>
 								{
 									return item_reward.m_sItemID == a.m_Data.m_sID;
-								}).m_Count;
+								});
+								possession_count = held != null ? held.m_Count : 0;
 							}
 						}
 						item.Find("Possession_Count").gameObject.SetActive(true);
