@@ -174,6 +174,7 @@ namespace Galvarex.Home
 					{
 						// Every reward is listed in Information02, with extra rows cloned from its
 						// first layout child.
+						transform.Find("Information/Information02").gameObject.SetActive(true);
 						SetRewardInfoUI(transform.Find("Information/Information02"));
 						m_RewardCount++;
 					}
