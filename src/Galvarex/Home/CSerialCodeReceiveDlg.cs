@@ -56,11 +56,15 @@ namespace Galvarex.Home
             rewardListObj.SetActive(false);
 
             // Sorts the shared received list in place by master-data index; a reward ID with no
-            // master data would fail here, before the null check below.
+            // master data sorts last and is skipped by the null check below.
             CSerialCodeReceive.m_RewardList.Sort((a, b) =>
             {
                 var data1 = DItemReward.GetData(a.m_ID);
                 var data2 = DItemReward.GetData(b.m_ID);
+                if (data1 == null || data2 == null)
+                {
+                    return (data1 == null ? 1 : 0) - (data2 == null ? 1 : 0);
+                }
 
                 // Subtraction is fine while indexes stay small; values far apart could overflow
                 // int and flip the order.
