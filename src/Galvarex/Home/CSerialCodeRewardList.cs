@@ -205,7 +205,7 @@ namespace Galvarex.Home
         // Update is called once per frame
         void Update()
         {
-
+            m_BtnCtr.Update();
         }
 
         void CallBackKey()
