@@ -1004,7 +1004,7 @@ namespace Galvarex.Home
 			foreach( CData pdData in m_lstData )
 			{
 				//	ショップ種別が一致するか調べる
-				if (pdData.m_SettingData.m_sType.StartsWith( str_shop_type ))
+				if ((pdData.m_SettingData != null) && pdData.m_SettingData.m_sType.StartsWith( str_shop_type ))
 				{
 					return pdData;
 				}
@@ -1049,7 +1049,7 @@ namespace Galvarex.Home
 			List<string>		lstShopID = new List<string>();
 			foreach( CData pdData in m_lstData )
 			{
-				if (pdData.IsMedal())
+				if ((pdData.m_SettingData != null) && pdData.IsMedal())
 				{
 					lstShopID.Add( pdData.m_SettingData.m_sID );
 				}
@@ -1063,7 +1063,7 @@ namespace Galvarex.Home
 			List<string>		lstShopID = new List<string>();
 			foreach( CData pdData in m_lstData )
 			{
-				if (pdData.IsEvent())
+				if ((pdData.m_SettingData != null) && pdData.IsEvent())
 				{
 					lstShopID.Add( pdData.m_SettingData.m_sID );
 				}
