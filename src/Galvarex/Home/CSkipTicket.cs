@@ -281,9 +281,9 @@ namespace Galvarex.Home
 			
 			if (m_QuestData.m_sSkipTicket == "OFF") ret = false;
 			if (CQuestList.ExistId(CQuestList.Category.Quest, CQuestList.Type.Clear, m_QuestData.m_sID) == false) ret = false;
-			// Equality checks suffice here only because plus is disabled at the limit and each
-			// press adds exactly one.
-			if (m_UseTicketCount == m_TicketCount) ret = false;
+			// The TICKET_USE_MAX equality check suffices only because plus is disabled at the limit
+			// and each press adds exactly one.
+			if (m_UseTicketCount >= m_TicketCount) ret = false;
 			if (m_UseTicketCount == TICKET_USE_MAX) ret = false;
 			// Disables plus when one more ticket would cost more AP than the player has; at 3
 			// tickets and 10 AP each, a 4th needs 40 AP.
