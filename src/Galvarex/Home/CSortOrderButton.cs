@@ -75,6 +75,7 @@ namespace Galvarex.Home
 		{
 			mAscendIcon = transform.Find( "Btn_Normal/Base_Normal/Icon_Small" );
 			mDescendIcon = transform.Find( "Btn_Normal/Base_Normal/Icon_Large" );
+			Set( mCurrent );
 		}
 	}
 }
