@@ -11,7 +11,7 @@ namespace Galvarex.Home
 
 		/// <summary>
 		/// Disabled entries always go last, ignoring the order direction, except in ID sort. If
-		/// both are disabled, the first one still counts as greater. In None and Get modes the
+		/// both are disabled, the method decides between them. In None and Get modes the
 		/// state difference decides before the method does.
 		/// </summary>
 		public int Compare(IGalvarexSortable a, IGalvarexSortable b) {
@@ -22,9 +22,9 @@ namespace Galvarex.Home
 
 			int result = 0;
 
-			if (aa.mState == CLibraryBase.ContentState.Disable && mSortMethod != CSortDialog.Method.ID) {
+			if (aa.mState == CLibraryBase.ContentState.Disable && bb.mState != CLibraryBase.ContentState.Disable && mSortMethod != CSortDialog.Method.ID) {
 				result = 1;
-			} else if (bb.mState == CLibraryBase.ContentState.Disable && mSortMethod != CSortDialog.Method.ID) {
+			} else if (bb.mState == CLibraryBase.ContentState.Disable && aa.mState != CLibraryBase.ContentState.Disable && mSortMethod != CSortDialog.Method.ID) {
 				result = -1;
 			} else if (mSortMethod == CSortDialog.Method.Unassign || mSortMethod == CSortDialog.Method.Get) {
 				result = aa.mState - bb.mState;
