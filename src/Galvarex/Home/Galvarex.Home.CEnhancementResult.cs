@@ -305,6 +305,8 @@ namespace Galvarex.Home
             m_VoiceIcon.SetActive(false);
 
             m_bTouchSkip = false;
+            m_bGaugeEnd = false;
+            m_bDialogCancel = false;
             m_bLevelLimit = false;
             m_bGoToRebuild = false;
             m_bGoToCharacterEnhancement = false;
@@ -975,6 +977,8 @@ namespace Galvarex.Home
             m_AfterExp = before_exp + gain_exp;
 
             m_GaugeAddFrame = CSystem.GetFps() / 2;
+
+            m_lstGauge.Clear();
 
             // One gauge segment is built for every level from the starting level up to and
             // including the final one. The list therefore always holds (after level - before level
