@@ -113,8 +113,9 @@ namespace Galvarex.Home
 					return m_Param.m_Intimacy - data.m_Param.m_Intimacy;
 
 				case CSortDialog.Method.SpecialSkillLevel:
-					// A character with no special skill compares greater, even against another
-					// that also has none.
+					// A character with no special skill compares greater than one that has
+					// a special skill; two without one compare equal.
+					if( m_Param.m_SSkill == null && data.m_Param.m_SSkill == null ) { return 0; }
 					if( m_Param.m_SSkill == null ) { return 1; }
 					if( data.m_Param.m_SSkill == null ) { return -1; }
 					return m_Param.m_SSkill.m_Lv - data.m_Param.m_SSkill.m_Lv;
