@@ -222,8 +222,8 @@ namespace Galvarex.MD
                     l_Data.m_Align[i] = new DQuestBattleEnemyParamData.CAlign();
                     l_node = l_JsonNode[table_name][i];
 
-                    l_Data.m_Align[i].m_sID = SelbeDex.CJsonNodeCtr.GetString(l_node, "align");
-                    l_Data.m_Align[i].m_sSubID = SelbeDex.CJsonNodeCtr.GetString(l_node, "sub_align");
+                    l_Data.m_Align[i].m_sID = SelbeDex.CJsonNodeCtr.GetString(l_node, "align_idx");
+                    l_Data.m_Align[i].m_sSubID = SelbeDex.CJsonNodeCtr.GetString(l_node, "sub_align_idx");
                 }
             }
 
