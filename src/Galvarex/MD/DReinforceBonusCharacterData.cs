@@ -41,6 +41,9 @@ public class DReinforceBonusCharacterData : CMasterDataBase
         l_Data.Add("type_ignite", m_pIgniteMag);
         l_Data.Add("type_extend", m_pExtendMag);
         l_Data.Add("type_variable", m_pVariableMag);
+        l_Data.Add("type_reaper", m_pReaperMag);
+        l_Data.Add("type_twinkle", m_pTwinkleMag);
+        l_Data.Add("type_phantom", m_pPhantomMag);
         l_Data.Add("type_neutral", m_pNeutralMag);
         m_MagData = l_Data;
     }
