@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace Galvarex.MD
 {
@@ -1433,14 +1434,17 @@ namespace Galvarex.MD
             // データリスト設定
             cData.m_iDispPriority = SelbeDex.CJsonNodeCtr.GetInt(json, "disp_priority");
             // A priority of zero is taken as a failed integer read, so the value is read again as
-            // a string and parsed. A stored "0" parses back to 0. An empty or non-numeric string
-            // makes int.Parse throw, which aborts the whole table load.
+            // a string and parsed. A stored "0" parses back to 0, and an empty string keeps 0. A
+            // non-numeric string makes int.Parse throw, which aborts the whole table load.
             if (cData.m_iDispPriority == 0)//何かintで普通に取れない事があるのでその対応
             {
                 var sPriority = SelbeDex.CJsonNodeCtr.GetString(json, "disp_priority");
                 // int.Parse follows the current culture and throws on null, empty or out-of-range
                 // text. Nothing catches that exception here.
-                cData.m_iDispPriority = int.Parse(sPriority);
+                if (!string.IsNullOrEmpty(sPriority))
+                {
+                    cData.m_iDispPriority = int.Parse(sPriority);
+                }
             }
             return cData;
         }
@@ -1507,7 +1511,7 @@ namespace Galvarex.MD
 
         /// <summary>
         /// The value is parsed only when the type tag is exactly "小数点". Any other tag returns the
-        /// default. double.Parse follows the current culture and throws on text it cannot parse.
+        /// default. double.Parse uses the invariant culture and throws on text it cannot parse.
         /// </summary>
         public double GetFloat(double defaultValue = 0)
         {
@@ -1516,7 +1520,7 @@ namespace Galvarex.MD
                 return defaultValue;
             }
 
-            return double.Parse(m_sValue);
+            return double.Parse(m_sValue, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
