@@ -118,11 +118,20 @@ namespace Galvarex.MD
                     int.Parse(m_sDispTz.Substring(0, 2)), int.Parse(m_sDispTz.Substring(3, 2)), int.Parse(m_sDispTz.Substring(6, 2)));
                 tzE = new DateTime(current.Year, current.Month, current.Day,
                     int.Parse(m_sDispTz.Substring(9, 2)), int.Parse(m_sDispTz.Substring(12, 2)), int.Parse(m_sDispTz.Substring(15, 2)));
-                // A window whose start is after its end crosses midnight, so the end moves to the
-                // next day. For example, 22:00 to 02:00 becomes today 22:00 to tomorrow 02:00.
+                // A window whose start is after its end crosses midnight. Before today's end the
+                // start moves to the previous day, otherwise the end moves to the next day. For
+                // example, 22:00 to 02:00 becomes yesterday 22:00 to today 02:00 at 01:00, and
+                // today 22:00 to tomorrow 02:00 at 23:00.
                 if (tzS > tzE)
                 {
-                    tzE = tzE.AddDays(1);
+                    if (current < tzE)
+                    {
+                        tzS = tzS.AddDays(-1);
+                    }
+                    else
+                    {
+                        tzE = tzE.AddDays(1);
+                    }
                 }
 
                 isTZ = true;
