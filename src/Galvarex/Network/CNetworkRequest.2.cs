@@ -20,8 +20,8 @@ namespace Galvarex.Network
 			// ネットーワークエラー
 			if( i_RequestHandler.isNetworkError || i_RequestHandler.isHttpError || i_CompParam.mTimeOut)
 			{
-				// Only a response with no usable status is handled here; a 5xx or 4xx reply falls
-				// through to the normal response parsing below with whatever body came back.
+				// A response with no usable status shows a dialog here; a 5xx or 4xx reply marks
+				// the request as an error without parsing the body.
 				if(i_RequestHandler.isHttpError && (i_RequestHandler.responseCode/100) == 5)
 				{
 					// 5xx系のエラーはメンテナンス中
@@ -122,6 +122,13 @@ namespace Galvarex.Network
 					sWebReq.SetStatus(ENetStatus.Error);
 					yield break;
 				}
+				if(sWebReq != null)
+				{
+					sWebReq.responseCode = i_RequestHandler.responseCode;
+					sWebReq.SetStatus(ENetStatus.Error);
+				}
+				m_NetStatus	= ENetStatus.None;
+				yield break;
 			}
 			
 			string responseText2 = "";
