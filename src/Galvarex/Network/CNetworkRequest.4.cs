@@ -501,12 +501,12 @@ public partial class CNetworkRequest : MonoBehaviour
 				CharacterParam.Add("atack_max", 0);
 				CharacterParam.Add("character_id", "");
 				CharacterParam.Add("possession_id", "");
+				CharacterList.Add(CharacterParam);
 			} // if
 			else
 			{ // else
-				// Only occupied slots are added to CharacterList; the zero-filled dictionary built
-				// for a null ally is discarded, so the list can be shorter than m_AllyUnits and
-				// positions do not map to formation slots.
+				// Every slot is added to CharacterList, with a zero-filled dictionary for a null
+				// ally, so list positions map to formation slots.
 				var CharacterParam = Ally.m_Achievement.GetData(); 
 				CharacterParam.Add("character_id", Ally.m_Unit.m_Character.m_strID); 
 				CharacterParam.Add("possession_id", Ally.m_Unit.m_Character.m_PossessionID);
