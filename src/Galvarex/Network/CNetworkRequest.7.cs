@@ -380,7 +380,7 @@ namespace Galvarex.Network
 
         /// <summary>
         /// Completion handler for the hidden-account add-device call. On failure it shows a dialog
-        /// for maintenance or authentication errors and marks the request done. On success it
+        /// for maintenance or authentication errors and marks the request failed. On success it
         /// stores the returned device and player ids, fetches an access token, then loads player
         /// data before the caller's request is released.
         /// </summary>
@@ -395,7 +395,7 @@ namespace Galvarex.Network
                     // The HTTP code is copied before the status changes, so a caller polling the
                     // stack entry can read it once isStatusConnecting turns false.
                     sWebReq.responseCode = i_RequestHandler.responseCode;
-                    sWebReq.SetStatus(ENetStatus.Done);
+                    sWebReq.SetStatus(ENetStatus.Error);
                 }
                 
                 string errorCode = "";
@@ -496,6 +496,11 @@ namespace Galvarex.Network
                         if(sWebReq!=null)
                             sWebReq.SetStatus(ENetStatus.Error);
                     }
+                }
+                else
+                {
+                    if(sWebReq!=null)
+                        sWebReq.SetStatus(ENetStatus.Done);
                 }
             }
         }
