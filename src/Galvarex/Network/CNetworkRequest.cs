@@ -955,7 +955,21 @@ namespace Galvarex.Network
 				// callback runs.
 				if( l_Get != "" && l_Get != "{}" )
 				{
-					JsonNode l_JSON = JsonNode.Parse( l_Get );
+					JsonNode l_JSON = null;
+					try
+					{
+						l_JSON = JsonNode.Parse( l_Get );
+					}
+					catch( Exception )
+					{
+
+					}
+					if( l_JSON == null )
+					{
+						if( sWebReq != null ) sWebReq.SetStatus( ENetStatus.Error );
+						m_NetStatus = ENetStatus.None;
+						yield break;
+					}
 
 
 					// The common header is processed before the per-request callbacks, so those
