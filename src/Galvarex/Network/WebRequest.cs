@@ -428,7 +428,7 @@ namespace Galvarex.Network
 				param.Reset();
 
 				//やり直し
-				StartCoroutine(CoWebApi(sWebReq, param, completeCallBack, getProgressCallback, true));
+				yield return CoWebApi(sWebReq, param, completeCallBack, getProgressCallback, true);
 			}
 		}
 
