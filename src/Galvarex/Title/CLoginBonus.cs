@@ -720,7 +720,7 @@ namespace Galvarex.Title
             {
                 mChrImage.gameObject.SetActive(false);
             }
-            else if(charid != "")
+            else if(!string.IsNullOrEmpty(charid))
             {
                 DCharacterData charadata = DCharacter.GetData(charid);
                 if (charadata != null)
