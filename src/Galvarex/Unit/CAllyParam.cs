@@ -963,15 +963,15 @@ namespace Galvarex.Unit
 			// スキル位置.
 			int skill_position = this.m_ActiveSkill.Count + this.m_SupportSkill.Count;
 
-			// Only the first candidate decides the genre. The result of the lookup is used without
-			// a null check.
+			// Only the first candidate decides the genre. If that candidate has no setting entry,
+			// nothing is added.
 			var dSetting = DSkillSetting.GetData(i_Skill.m_SkillCandidates[0]);
-			if (dSetting.m_sGenre == DSkillDefine.SKILL_GENRE_ACTIVE)
+			if (dSetting != null && dSetting.m_sGenre == DSkillDefine.SKILL_GENRE_ACTIVE)
 			{
 				var tmp_param = new CActiveSkillParam(i_Skill, m_Unit, category_container[skill_position], false);
 				this.m_ActiveSkill.Add(tmp_param);
 			}
-			else if (dSetting.m_sGenre == DSkillDefine.SKILL_GENRE_SUPPORT)
+			else if (dSetting != null && dSetting.m_sGenre == DSkillDefine.SKILL_GENRE_SUPPORT)
 			{
 				var tmp_param = new CSupportSkillParam(i_Skill, m_Unit, category_container[skill_position]);
 				this.m_SupportSkill.Add(tmp_param);
