@@ -847,9 +847,9 @@ namespace Galvarex.Unit
 				defCatVal -= i_Context.m_Target.m_StatusEffectMgr.GetPhyDefAddition(true, true);
 				defCatVal -= i_Context.m_Target.m_StatusEffectMgr.GetSpeDefAddition(true, true);
 			} else if (bDefThru1) {
-				defCatVal -= i_Context.m_Target.m_StatusEffectMgr.GetPhyDefAddition(true);
+				defCatVal -= i_Context.m_Target.m_StatusEffectMgr.GetPhyDefAddition(true, true);
 			} else if (bDefThru2) {
-				defCatVal -= i_Context.m_Target.m_StatusEffectMgr.GetSpeDefAddition(true);
+				defCatVal -= i_Context.m_Target.m_StatusEffectMgr.GetSpeDefAddition(true, true);
 			}
 
 			AtkCatVal -= defCatVal;
