@@ -1810,6 +1810,12 @@ namespace Galvarex.Unit
                         m_CanReinforce[j] = false;
                         EnemyContext context = group.m_EnemyContext[j];
 
+                        // 初期配置では待機中の敵はスキップ
+                        if (!i_Reinforce && context.m_bReinforce)
+                        {
+                            continue;
+                        }
+
                         //  出現確率が負の敵はスキップ
                         if (context.m_PopWeigth < 0)
                         {
@@ -1860,8 +1866,8 @@ namespace Galvarex.Unit
                             EnemyContext enemy = group.m_EnemyContext[j];
 
                             // During the initial setup, waiting enemies are skipped, so that pass
-                            // spawns nothing. The do loop then repeats while the group's limit is
-                            // not reached.
+                            // spawns nothing. They are also left out of the position check above,
+                            // so such a group ends the do loop there.
                             if (!i_Reinforce && enemy.m_bReinforce)
                             {
                                 continue;
