@@ -893,6 +893,9 @@ namespace Obdanor.Feature {
 					else{
 						TapExitAction();
 
+						//押下状態を解除.
+						m_bPress	= false;
+
 						// This is always true here. It marks the cursor as outside so a later Exit
 						// does not replay TapExitAction.
 						if( i_PointerEventData.dragging ) {
