@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using TMPro;
 using UnityEngine;
@@ -227,8 +228,8 @@ namespace Obdanor.Feature
 			{
 				return;
 			}
-			// sizeDelta equals the width only when the anchors do not stretch.
-			m_RectWidth = GetComponent<RectTransform>().sizeDelta.x;
+			// rect.width gives the drawn width for any anchor setting.
+			m_RectWidth = GetComponent<RectTransform>().rect.width;
 
 			// 表示テキスト作成
 			m_AllStringBuilder = new StringBuilder();
@@ -636,7 +637,7 @@ namespace Obdanor.Feature
 					RelativeSpaceRate = 0;
 				}
 
-				AddStringAsItIs( string.Format( "<space={0}em>", RelativeSpaceRate ) );
+				AddStringAsItIs( string.Format( CultureInfo.InvariantCulture, "<space={0}em>", RelativeSpaceRate ) );
 
 				// ここからルビをいれる
 				AddStringAsItIs( string.Format( "<size={0}%>", ruby_scale ) );
@@ -672,7 +673,7 @@ namespace Obdanor.Feature
 					{
 						RelativeSpaceRate = 0;
 					}
-					AddStringAsItIs( string.Format( "<space={0}em>", RelativeSpaceRate ) );
+					AddStringAsItIs( string.Format( CultureInfo.InvariantCulture, "<space={0}em>", RelativeSpaceRate ) );
 				}
 				AddStringAsItIs( "</voffset>" );
 				AddStringAsItIs( "</size>" );
@@ -712,7 +713,7 @@ namespace Obdanor.Feature
 					RelativeSpaceRate = 0;
 				}
 
-				AddStringAsItIs( string.Format( "<space={0}em>", RelativeSpaceRate ) );
+				AddStringAsItIs( string.Format( CultureInfo.InvariantCulture, "<space={0}em>", RelativeSpaceRate ) );
 
 				for( int i = 0; i < mestr_size_len; i++ )
 				{
@@ -734,12 +735,12 @@ namespace Obdanor.Feature
 					string strMesOne = i_Mes.Substring( i, 1 );
 					AddStringAsItIs( strMesOne );
 
-					AddStringAsItIs( string.Format( "<space={0}em>", RelativeSpaceRate ) );
+					AddStringAsItIs( string.Format( CultureInfo.InvariantCulture, "<space={0}em>", RelativeSpaceRate ) );
 				}
 
 				// 一文字戻す
 				RelativeSpaceRate = -rbstr_size_one / font_size;
-				AddStringAsItIs( string.Format( "<space={0}em>", RelativeSpaceRate ) );
+				AddStringAsItIs( string.Format( CultureInfo.InvariantCulture, "<space={0}em>", RelativeSpaceRate ) );
 
 
 				AddStringAsItIs( "<voffset=1em>" );
