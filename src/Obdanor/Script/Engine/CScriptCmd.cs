@@ -1802,7 +1802,7 @@ namespace Obdanor.Script.Engine
             int add_ptr = i_Ptr;
 
             // None is promoted to Wait so that the voice check runs. Leaving the wait resets the
-            // mode only in the message commands.
+            // mode to None.
             if (i_ScrSeq.GetWaitMode() == CScriptSeq.EWaitMode.None)
             {
                 i_ScrSeq.SetWaitMode(CScriptSeq.EWaitMode.Wait);
@@ -1817,6 +1817,7 @@ namespace Obdanor.Script.Engine
                 }
             }
 
+            i_ScrSeq.SetWaitMode(CScriptSeq.EWaitMode.None);
             i_Ptr = add_ptr;
             i_ScrSeq.Cont();
             return i_Ptr;
@@ -3668,6 +3669,7 @@ namespace Obdanor.Script.Engine
                 }
             }
 
+            i_ScrSeq.SetWaitMode(CScriptSeq.EWaitMode.None);
             i_Ptr = add_ptr;
             i_ScrSeq.Cont();
             return i_Ptr;
