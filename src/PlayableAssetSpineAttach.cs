@@ -100,7 +100,7 @@ public class PlayableAssetSpineAttach : PlayableAsset
             m_UnitCopy.transform.localPosition = new Vector3(0, 0, 0);
             m_UnitCopy.transform.localScale = new Vector3(1, 1, 1);
             // A default-constructed Quaternion is all zeros, not the identity.
-            m_UnitCopy.transform.localRotation = new Quaternion();
+            m_UnitCopy.transform.localRotation = Quaternion.identity;
             // The source must carry a SkeletonAnimation. The animation plays on track 0 with the
             // configured name and loop flag.
             m_UnitCopy.GetComponent<SkeletonAnimation>().state.SetAnimation(0, m_AniamtionName, m_Loop);
