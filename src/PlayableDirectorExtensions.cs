@@ -208,7 +208,8 @@ public class PlayableDirectorExtensions : MonoBehaviour
                     var go = tr.GetChild(i);
                     for (int j = 0; j < go.childCount; j++)
                     {
-                        var particleRootTr = go.Find("root");   // pattern.
+                        var child = go.GetChild(j);
+                        var particleRootTr = (child.name == "root") ? child : child.Find("root");   // pattern.
                         if (particleRootTr == null)
                         {
                             continue;
