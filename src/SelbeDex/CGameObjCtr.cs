@@ -669,10 +669,10 @@ namespace SelbeDex
             // All four edges are in world space, the same space as i_ScreenPoint, which matches
             // only when the canvas maps world units to screen pixels.
             Rect overRect = new Rect();
-            overRect.xMin = i_TargetGameRT.position.x + i_TargetGameRT.pivot.x * i_TargetGameRT.rect.xMin * i_TargetGameRT.lossyScale.x;
-            overRect.xMax = i_TargetGameRT.position.x + (1.0f - i_TargetGameRT.pivot.x) * i_TargetGameRT.rect.xMax * i_TargetGameRT.lossyScale.x;
-            overRect.yMin = i_TargetGameRT.position.y + i_TargetGameRT.pivot.y * i_TargetGameRT.rect.yMin * i_TargetGameRT.lossyScale.y;
-            overRect.yMax = i_TargetGameRT.position.y + (1.0f - i_TargetGameRT.pivot.y) * i_TargetGameRT.rect.yMax * i_TargetGameRT.lossyScale.y;
+            overRect.xMin = i_TargetGameRT.position.x + i_TargetGameRT.rect.xMin * i_TargetGameRT.lossyScale.x;
+            overRect.xMax = i_TargetGameRT.position.x + i_TargetGameRT.rect.xMax * i_TargetGameRT.lossyScale.x;
+            overRect.yMin = i_TargetGameRT.position.y + i_TargetGameRT.rect.yMin * i_TargetGameRT.lossyScale.y;
+            overRect.yMax = i_TargetGameRT.position.y + i_TargetGameRT.rect.yMax * i_TargetGameRT.lossyScale.y;
 
             // The min edges are inclusive and the max edges exclusive, so neighbouring rects never
             // both claim a shared edge.
