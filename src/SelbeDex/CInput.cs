@@ -522,7 +522,7 @@ namespace SelbeDex
 						m_PinchValue = 0f;
 					}
 					// 指が移動している状態
-					else if (Tc1stInfo.phase == TouchPhase.Moved && Tc2ndInfo.phase == TouchPhase.Moved)
+					else if ((Tc1stInfo.phase == TouchPhase.Moved || Tc1stInfo.phase == TouchPhase.Stationary) && (Tc2ndInfo.phase == TouchPhase.Moved || Tc2ndInfo.phase == TouchPhase.Stationary))
 					{
 						// ２点間の距離を求める
 						float CurDist = Vector2.Distance(Tc1stInfo.position, Tc2ndInfo.position);
@@ -533,8 +533,8 @@ namespace SelbeDex
 					}
 					else
 					{
-						// Any frame where both fingers are not Moved, including a Stationary hold,
-						// resets the value to zero.
+						// Any frame where a finger is neither Moved nor Stationary resets the value
+						// to zero.
 						m_PinchValue = 0f;
 					}
 				}
