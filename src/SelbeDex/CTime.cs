@@ -74,7 +74,7 @@ namespace SelbeDex {
 		/// <param name="i_Str">時間文字列</param>
 		/// <returns>時間文字列をDateTimeにして、UTC計算値に変換する</returns>
 		public static long GetUtc(string i_Str) {
-			return GetDate(i_Str, DateTime.MinValue).ToFileTimeUtc();
+			return GetDate(i_Str, DateTime.FromFileTimeUtc(0)).ToFileTimeUtc();
 		}
 	}
 }
