@@ -626,8 +626,8 @@ namespace SelbeDex
     internal class CResAtlasLoader : MonoBehaviour
     {
         /// <summary>
-        /// Static, so a second Requested call replaces the bundle and object used by any load still
-        /// pending.
+        /// Static, so a second Requested call replaces the bundle and object used by atlas requests
+        /// made after it.
         /// </summary>
         static AssetBundle m_AssetBundle;    //読み込み元のアセットバンドル.
         static GameObject m_GameObject;      //読み込み完了時に破棄するオブジェクト.
@@ -655,12 +655,13 @@ namespace SelbeDex
         static void AtlasRequested(string i_FileName, System.Action<UnityEngine.U2D.SpriteAtlas> i_AtlasCallback)
         {
             AssetBundleRequest request = m_AssetBundle.LoadAssetAsync<UnityEngine.U2D.SpriteAtlas>(i_FileName);
+            GameObject loaderObject = m_GameObject;
             request.completed += (AsyncOperation operation) =>
             {
                 // The callback receives null when the bundle has no atlas with this name.
                 i_AtlasCallback((UnityEngine.U2D.SpriteAtlas)request.asset);
                 // Destroying the loader disables it, which removes the atlasRequested handler.
-                Object.Destroy(m_GameObject);
+                Object.Destroy(loaderObject);
             };
         }
     } //CResAtlasLoader
