@@ -207,7 +207,7 @@ public class CPos2Move
     if( i_Time == 0.0f )
     {
       Set( i_Pos );  //設定
-      i_Time = 1.0f;
+      i_Time = 0.0001f;
     }
     else
     {
