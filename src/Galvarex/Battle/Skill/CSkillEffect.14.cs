@@ -148,9 +148,9 @@ namespace Galvarex.Battle.Skill
 			else if( string.Compare(i_Trigger.m_DataType, "id") == 0 ){
 				return i_Trigger.m_Value;
 			}
-			// An unknown data type falls through to a boxed int 0. A caller casting the result to
-			// long or string will fail on it.
-			return 0;
+			// An unknown data type falls through to a boxed long 0. A caller casting the result to
+			// string will fail on it.
+			return 0L;
 		}
 
 		/// <summary>
@@ -175,7 +175,7 @@ namespace Galvarex.Battle.Skill
 			}
 			// This is also reached when TryParse fails, so a malformed number reads as 0 instead
 			// of throwing.
-			return 0;
+			return 0L;
 		}
 
 		/// <summary>
