@@ -20,11 +20,26 @@ namespace Galvarex.Tests.Home
 		/// the line of the branch taken, then the end, which removes the scene and calls back.
 		/// </summary>
 		[Fact]
-		public async System.Threading.Tasks.Task StoryPlaysMessagesInOrderTakesChoiceAndEnds()
+		public System.Threading.Tasks.Task StoryPlaysMessagesInOrderTakesChoiceAndEnds()
+		{
+			return Play(() => PlayStory(1, 2, "Content_Select_Answer2", "We went right."));
+		}
+
+		/// <summary>
+		/// Choice ids need not be 1, 2, ... in slot order: with ids 0 and 1, pressing the first
+		/// button plays its effect on that button and the story goes on.
+		/// </summary>
+		[Fact]
+		public System.Threading.Tasks.Task ChoiceWithZeroBasedIdsTakesThePressedOne()
+		{
+			return Play(() => PlayStory(0, 1, "Content_Select_Answer1", "We went left."));
+		}
+
+		private static async System.Threading.Tasks.Task Play(System.Action story)
 		{
 			// Played on a worker thread so a story that never ends fails the test instead of
 			// stopping the run.
-			var play = System.Threading.Tasks.Task.Run(PlayStory);
+			var play = System.Threading.Tasks.Task.Run(story);
 			var first = await System.Threading.Tasks.Task.WhenAny(play, System.Threading.Tasks.Task.Delay(System.TimeSpan.FromSeconds(120)));
 			Assert.True(first == play, "the story did not end");
 			await play;
@@ -43,7 +58,7 @@ namespace Galvarex.Tests.Home
 			return null;
 		}
 
-		private void PlayStory()
+		private void PlayStory(int leftId, int rightId, string answer, string taken)
 		{
 			Engine.Reset();
 			Engine.RegisterScene("Adv", typeof(CAdv));
@@ -56,10 +71,10 @@ namespace Galvarex.Tests.Home
 			byte[] script = new AdvScript()
 				.Mes("Rena", "The gate opens.")
 				.Mes("Rena", "Which way?")
-				.Choice(1, "Left")
-				.Choice(2, "Right")
+				.Choice(leftId, "Left")
+				.Choice(rightId, "Right")
 				.ChoiceStart(1)
-				.JumpUnless(1, 2, "left")
+				.JumpUnless(1, rightId, "left")
 				.Mes("Rena", "We went right.")
 				.Exit()
 				.Label("left")
@@ -88,15 +103,15 @@ namespace Galvarex.Tests.Home
 					if (shown.Count == 0 || shown[shown.Count - 1] != line) shown.Add(line);
 					HostInput.Click(InAdv(MesPath + "MojiSendBtn"));
 				}
-				GameObject right = InAdv("Window_Select/Content_Select_Answer_List/Content_Select_Answer2");
-				if (!chose && right != null && right.activeInHierarchy)
+				GameObject pick = InAdv("Window_Select/Content_Select_Answer_List/" + answer);
+				if (!chose && pick != null && pick.activeInHierarchy)
 				{
-					chose = HostInput.Click(right);
+					chose = HostInput.Click(pick);
 				}
 			}
 
 			Assert.True(chose);
-			Assert.Equal(new[] { "The gate opens.", "Which way?", "We went right." }, shown);
+			Assert.Equal(new[] { "The gate opens.", "Which way?", taken }, shown);
 			Assert.True(ended);
 			Assert.False(CAdv.IsPlaying());
 		}
