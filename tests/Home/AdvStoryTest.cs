@@ -22,7 +22,7 @@ namespace Galvarex.Tests.Home
 		[Fact]
 		public System.Threading.Tasks.Task StoryPlaysMessagesInOrderTakesChoiceAndEnds()
 		{
-			return Play(() => PlayStory(1, 2, "Content_Select_Answer2", "We went right."));
+			return Play(() => PlayStory(Opening(), 1, 2, "Content_Select_Answer2", "We went right."));
 		}
 
 		/// <summary>
@@ -32,7 +32,23 @@ namespace Galvarex.Tests.Home
 		[Fact]
 		public System.Threading.Tasks.Task ChoiceWithZeroBasedIdsTakesThePressedOne()
 		{
-			return Play(() => PlayStory(0, 1, "Content_Select_Answer1", "We went left."));
+			return Play(() => PlayStory(Opening(), 0, 1, "Content_Select_Answer1", "We went left."));
+		}
+
+		/// <summary>
+		/// A voice wait (command 45) with no voice playing goes on at once, and the line after it
+		/// is shown.
+		/// </summary>
+		[Fact]
+		public System.Threading.Tasks.Task LineAfterAVoiceWaitIsShown()
+		{
+			var opening = new AdvScript().Mes("Rena", "The gate opens.").Command(45).Mes("Rena", "Which way?");
+			return Play(() => PlayStory(opening, 1, 2, "Content_Select_Answer2", "We went right."));
+		}
+
+		private static AdvScript Opening()
+		{
+			return new AdvScript().Mes("Rena", "The gate opens.").Mes("Rena", "Which way?");
 		}
 
 		private static async System.Threading.Tasks.Task Play(System.Action story)
@@ -58,7 +74,7 @@ namespace Galvarex.Tests.Home
 			return null;
 		}
 
-		private void PlayStory(int leftId, int rightId, string answer, string taken)
+		private void PlayStory(AdvScript opening, int leftId, int rightId, string answer, string taken)
 		{
 			Engine.Reset();
 			Engine.RegisterScene("Adv", typeof(CAdv));
@@ -68,9 +84,7 @@ namespace Galvarex.Tests.Home
 			SceneManager.LoadScene("GameManager");
 			Engine.Frame();
 
-			byte[] script = new AdvScript()
-				.Mes("Rena", "The gate opens.")
-				.Mes("Rena", "Which way?")
+			byte[] script = opening
 				.Choice(leftId, "Left")
 				.Choice(rightId, "Right")
 				.ChoiceStart(1)
