@@ -7,11 +7,11 @@ namespace Galvarex.Tests.Home
 	/// <summary>
 	/// Writes a small story script in the script engine's own binary form (plain header, no
 	/// compression or key) and wraps it in a pack file, as the game's tools would.
-	/// Commands: Mes / MesWait / Choice / ChoiceStart / JumpIf / VWait / TalkVoice / Exit.
+	/// Commands: Mes / MesAdd / MesWait / Choice / ChoiceStart / JumpIf / VWait / TalkVoice / Exit.
 	/// </summary>
 	internal class AdvScript
 	{
-		private const byte CMD_EXIT = 1, CMD_VWAIT = 4, CMD_JUMPIF = 20, CMD_MES = 48, CMD_MESWAIT = 49, CMD_CHOICE = 51, CMD_CHOICESTART = 52;
+		private const byte CMD_EXIT = 1, CMD_VWAIT = 4, CMD_JUMPIF = 20, CMD_MES = 48, CMD_MESWAIT = 49, CMD_CHOICE = 51, CMD_CHOICESTART = 52, CMD_MESADD = 61;
 		private const short INFO_LOCAL_INT = (1 << 13) | 1;	// parameter, int, local variable
 		private const short INFO_LOCAL_STR = (1 << 13) | (3 << 8) | 1;	// parameter, string, local variable
 		private const byte CMD_PLAYVOICECHARA = 128, CMD_GETVOICEID = 130, CMD_CHARAVOICEPLAYENDWAIT = 131;
@@ -29,6 +29,15 @@ namespace Galvarex.Tests.Home
 			RefData(Tree(IntLeaf(0)));
 			RefData(Strings("", name, message));
 			m_Code.Add(CMD_MESWAIT);
+			return this;
+		}
+
+		/// <summary>Adds the message to the text shown (MesAdd); waits until it is drawn, not for a tap.</summary>
+		public AdvScript MesAdd(string name, string message)
+		{
+			m_Code.Add(CMD_MESADD);
+			RefData(Tree(IntLeaf(0)));
+			RefData(Strings("", name, message));
 			return this;
 		}
 

@@ -46,6 +46,16 @@ namespace Galvarex.Tests.Home
 			return Play(() => PlayStory(opening, 1, 2, "Content_Select_Answer2", "We went right."));
 		}
 
+		/// <summary>
+		/// A message added to the one shown (MesAdd) appears after it in the same window.
+		/// </summary>
+		[Fact]
+		public System.Threading.Tasks.Task AddedMessageIsShownAfterTheFirst()
+		{
+			var opening = new AdvScript().Mes("Rena", "The gate opens.").MesAdd("Rena", "Which").MesAdd("Rena", " way?").Command(49);
+			return Play(() => PlayStory(opening, 1, 2, "Content_Select_Answer2", "We went right."));
+		}
+
 		private static AdvScript Opening()
 		{
 			return new AdvScript().Mes("Rena", "The gate opens.").Mes("Rena", "Which way?");
