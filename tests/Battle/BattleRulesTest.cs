@@ -86,5 +86,24 @@ namespace Galvarex.Tests.Battle
 			Assert.Single(hit);
 			Assert.InRange(1000 - hit[0].m_Param.m_Hp, 100, 140);
 		}
+
+		[Fact]
+		public void CriticalOnlySumsKeepEarlierActionsPastANonCriticalHit()
+		{
+			BattleFixture.Start();
+			var ally = FrontAlly(0);
+			var enemy = CUnitManager.m_Instance.m_FrontEnemyUnits[0];
+			var history = CBattleHistory.m_Instance;
+			history.SetActionPatternIndex();
+			foreach (bool critical in new[] { true, false })
+			{
+				var hits = new Dictionary<AbstractUnit, List<CBattleHistory.HitContext>>();
+				hits.Add(enemy, new List<CBattleHistory.HitContext>() { new CBattleHistory.HitContext() { m_HpDamage = critical ? 300 : 100, m_Critical = critical } });
+				history.AddAct(new CBattleHistory.LogAct() { m_ActUnit = ally, m_Hits = hits });
+			}
+
+			// The critical action's total stays; the plain hit of the next action is left out.
+			Assert.Equal(new List<long>() { 300 }, history.GetSumTakenDamage(CBattleHistory.AccessType.ActionPattern, ally, true));
+		}
 	}
 }
