@@ -20,6 +20,8 @@ namespace Galvarex.Tests.Battle
 		public const string HpUpDetail = "sed_hp_up";
 		public const string StrikeDetail = "sed_strike";
 		public const string StrikeSkill = "as_strike";
+		public const string DeathDetail = "sed_death";
+		public const string DeathSkill = "as_death";
 
 		private const string StartResponse =
 			"{\"exec_id\":\"x\",\"waves\":[{\"wave_id\":\"wave_1\",\"groups\":[{\"enemy_gr\":\"g1\","
@@ -60,11 +62,11 @@ namespace Galvarex.Tests.Battle
 				"[{\"id\":\"" + EnemyNormalAttack + "\",\"atk_cat\":\"phy\",\"hit_cnt\":1}]");
 			// Same type on both sides, magnification 1.0 (10000 = 100%).
 			Table(DCharacterType.m_Instance,
-				"[{\"id\":\"type_braver\",\"braver_mag\":10000}]");
+				"[{\"id\":\"type_braver\",\"braver_mag\":10000,\"sp_abs_com\":10000}]");
 			Table(DQuestBattleEnemyParam.m_Instance,
 				"[{\"id\":\"ep_slime\",\"name\":\"Slime\",\"type_id\":\"type_braver\",\"atk_cat\":\"phy\","
 				+ "\"enemy_bone\":\"ene_slime_a_001\",\"hp\":500,\"phy_atk\":" + i_EnemyAttack + ",\"phy_def\":100,\"spe_atk\":50,\"spe_def\":50,"
-				+ "\"nor_atk_id\":\"" + EnemyNormalAttack + "\",\"ss_id\":\"as_slime_special\",\"act_cnt\":1}]");
+				+ "\"nor_atk_id\":\"" + EnemyNormalAttack + "\",\"ss_id\":\"as_slime_special\",\"act_cnt\":1,\"sp_com\":10000}]");
 			Table(DQuestBattleEnemy.m_Instance,
 				"[{\"id\":\"en_slime\",\"enemy_size\":\"m_size\",\"enemy_param_id_table\":[\"ep_slime\"]}]");
 			Table(DQuestBattleWave.m_Instance,
@@ -80,6 +82,9 @@ namespace Galvarex.Tests.Battle
 				+ "{\"id\":\"" + StrikeDetail + "\",\"skill_eff_tgt_id\":\"single_enemy\",\"skill_eff_slct\":\"dir_dmg_1\","
 				+ "\"skill_eff_grant_prob\":10000,\"skill_eff_occ_prob\":10000,"
 				+ "\"skill_eff_qty_max\":150,\"skill_eff_qty_min\":150,\"skill_eff_max\":999999,"
+				+ "\"skill_hit_cnt\":1,\"skill_eff_mul_atk_cnt_max\":1,\"skill_eff_mul_atk_cnt_min\":1},"
+				+ "{\"id\":\"" + DeathDetail + "\",\"skill_eff_tgt_id\":\"single_enemy\",\"skill_eff_slct\":\"Instant_death_1\","
+				+ "\"skill_eff_grant_prob\":10000,\"skill_eff_occ_prob\":10000,"
 				+ "\"skill_hit_cnt\":1,\"skill_eff_mul_atk_cnt_max\":1,\"skill_eff_mul_atk_cnt_min\":1}]");
 			// The stand-in rotation and special skills a character without its own get, and an
 			// active skill that strikes one enemy.
@@ -89,7 +94,10 @@ namespace Galvarex.Tests.Battle
 				// The slime's special skill, charging longer than these battles last.
 				+ "{\"id\":\"as_slime_special\",\"skill_name\":\"Slime Special\",\"skill_genre\":\"as\",\"skill_cht\":99,\"skill_cot\":99,\"skill_prob\":10000},"
 				+ "{\"id\":\"" + StrikeSkill + "\",\"skill_name\":\"Strike\",\"skill_genre\":\"as\",\"skill_atk_cat\":\"phy\",\"skill_prob\":10000,"
-				+ "\"skill_eff_id_table\":[{\"skill_eff_id\":\"" + StrikeDetail + "\",\"skill_anime\":\"\"}]}]");
+				+ "\"skill_eff_id_table\":[{\"skill_eff_id\":\"" + StrikeDetail + "\",\"skill_anime\":\"\"}]},"
+				// An active skill that kills one enemy outright, gaining SP at base value 10.
+				+ "{\"id\":\"" + DeathSkill + "\",\"skill_name\":\"Death\",\"skill_genre\":\"as\",\"skill_prob\":10000,\"skill_sp_acq_base_val\":10,"
+				+ "\"skill_eff_id_table\":[{\"skill_eff_id\":\"" + DeathDetail + "\",\"skill_anime\":\"\"}]}]");
 			// Target conditions of the kinds used here, with no narrowing.
 			Table(DSkillTgtCondition.m_Instance,
 				"[{\"id\":\"single_enemy\",\"target_table\":[{\"target\":\"single_enemy\"}]},"
@@ -97,7 +105,8 @@ namespace Galvarex.Tests.Battle
 				+ "{\"id\":\"self\",\"target_table\":[{\"target\":\"self\"}]}]");
 			Table(DSkillEffectDetailList.m_Instance,
 				"[{\"id\":\"param_1\",\"eff_class\":\"rfc\",\"disp_txt\":\"Max HP up\"},"
-				+ "{\"id\":\"dir_dmg_1\",\"eff_class\":\"dmg\",\"disp_txt\":\"Damage\"}]");
+				+ "{\"id\":\"dir_dmg_1\",\"eff_class\":\"dmg\",\"disp_txt\":\"Damage\"},"
+				+ "{\"id\":\"Instant_death_1\",\"eff_class\":\"death\",\"disp_txt\":\"Instant death\"}]");
 		}
 
 		/// <summary>

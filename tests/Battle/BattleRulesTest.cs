@@ -88,6 +88,21 @@ namespace Galvarex.Tests.Battle
 		}
 
 		[Fact]
+		public void InstantKillByAnAllyAddsItsSp()
+		{
+			BattleFixture.Start();
+			var ally = FrontAlly(0);
+			var cmd = new CActiveSkill(new CActiveSkillParam(new[] { BattleFixture.DeathSkill }, "", ally, 1, new[] { 0 },
+				Galvarex.Game.CGameVoice.Category.active_skill_1));
+
+			cmd.PreCalc();
+
+			// One slime is killed outright; base value 10 at every factor 1 gives 1000 (hundredths).
+			Assert.Single(CUnitManager.m_Instance.m_FrontEnemyUnits, x => x.m_Param.m_Hp == 0);
+			Assert.Equal(1000, ((CAllyParam)ally.m_Param).m_Sp);
+		}
+
+		[Fact]
 		public void CriticalOnlySumsKeepEarlierActionsPastANonCriticalHit()
 		{
 			BattleFixture.Start();
