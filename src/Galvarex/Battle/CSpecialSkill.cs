@@ -723,7 +723,7 @@ namespace Galvarex.Battle
 			i_Unit.m_Spine.SetActive(true);
 		}
 
-		private void AfterEffectPlayEvent()
+		protected void AfterEffectPlayEvent()
 		{
 			m_3DCamera.enabled = true;
 			foreach( GameObject go in m_SwActives )
