@@ -413,7 +413,7 @@ void Start() {
 
 			// ベースディスプレイ.
 			obj = m_CombSkillObjRoot.transform.Find( headStr+"/Img_Off" ).gameObject;
-			if ( obj.activeSelf ) {
+			if ( !obj.activeSelf ) {
 				obj.SetActive( true );
 			}
 			obj = m_CombSkillObjRoot.transform.Find( headStr+"/On" ).gameObject;
