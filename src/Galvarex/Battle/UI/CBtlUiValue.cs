@@ -222,9 +222,9 @@ namespace Galvarex.Battle.UI
 
 				// カンマ
 				{
-					// One comma per four digits, as in the total display; every comma slot gets
+					// One comma per three digits, as in the total display; every comma slot gets
 					// its sprite even when hidden.
-					int l_CommaCount = l_ValueDigs / 4;
+					int l_CommaCount = (l_ValueDigs - 1) / 3;
 					for (int i = 0; ; i++)
 					{
 						l_FormatStr = string.Format("comma_{0}", i + 1);
