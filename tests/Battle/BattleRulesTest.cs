@@ -120,5 +120,22 @@ namespace Galvarex.Tests.Battle
 			// The critical action's total stays; the plain hit of the next action is left out.
 			Assert.Equal(new List<long>() { 300 }, history.GetSumTakenDamage(CBattleHistory.AccessType.ActionPattern, ally, true));
 		}
+
+		[Fact]
+		public void EachTriggerConditionCountsOnlyItsOwnUnits()
+		{
+			BattleFixture.Start();
+			var ally = FrontAlly(0);
+			// Two conditions, both needed: the skill owner alone (1), then the front enemies (2).
+			Galvarex.MD.DSkillTrgEffCondition.m_Instance.Initialize(SelbeDex.Json.JsonNode.Parse(
+				"[{\"id\":\"trg_self_enemies\",\"cond_type\":\"trigger\",\"cond_cnt_sum\":2,\"cond_cnt_table\":["
+				+ "{\"target\":\"self\",\"type\":\"count\",\"deta_type\":\"integer\",\"value\":\"1\",\"range\":\"equal\"},"
+				+ "{\"target\":\"all_enemy\",\"type\":\"count\",\"deta_type\":\"integer\",\"value\":\"2\",\"range\":\"equal\"}]}]"));
+			Galvarex.MD.DSkillEffectDetail.m_Instance.Initialize(SelbeDex.Json.JsonNode.Parse(
+				"[{\"id\":\"sed_trigger\",\"skill_eff_tgt_id\":\"self\",\"skill_eff_slct\":\"param_1\",\"skill_eff_cond_id\":\"trg_self_enemies\"}]"));
+			var effect = new CSkillEffect("sed_trigger", ((CAllyParam)ally.m_Param).m_RotationSkill, (CSkillEffect)null);
+
+			Assert.True(effect.IsTrigger(ally));
+		}
 	}
 }
