@@ -117,5 +117,20 @@ namespace Galvarex.Tests.Quest
 			Assert.Null(f.Account.Run);
 			Assert.Equal(5, f.Account.Ap);
 		}
+
+		/// <summary>A result gauge given no segments (nothing gained) stops at once, as a finished one.</summary>
+		[Fact]
+		public void AResultGaugeWithNoSegmentsStops()
+		{
+			Engine.Reset();
+			var bar = new GameObject("gauge").AddComponent<LevelUpProgressBar>();
+			bar.SetMaxIcon(new GameObject("max").transform);
+			bar.Init(new System.Collections.Generic.List<LeveledProgress>(), 0.5f, null);
+
+			Engine.Frame();
+			Engine.Frame();
+
+			Assert.False(bar.mIsMoving);
+		}
 	}
 }
