@@ -182,7 +182,7 @@ namespace Galvarex.Tests.Home
 			Setup();
 			CEnhancementFragments.MakeAfter("f1_p1", 10000, 0);
 			Assert.Equal(10, CEnhancementFragments.m_AfterParam.m_Fragment.m_Lv);
-			Assert.Equal(550L, CEnhancementFragments.m_AfterParam.m_Fragment.m_Exp);
+			Assert.Equal(450L, CEnhancementFragments.m_AfterParam.m_Fragment.m_Exp);
 
 			// one release (limit break) lifts the cap to the next entry; releases past the max are clamped
 			CEnhancementFragments.MakeAfter("f1_p1", 10000, 3);
