@@ -229,6 +229,15 @@ namespace Galvarex.Tests.Home
 			Assert.Equal(new[] { "c3/0", "c2/90", "c2/10", "c4/0" }, list.Select(c => c.m_BookID + "/" + c.m_Param.m_Exp).ToArray());
 			Assert.Equal("ａ", all[1].m_Alphabetical);	// the name key is widened to full-width
 		}
+
+		[Fact]
+		public void HiddenLibraryEntriesGoLastAndKeepTheSortBetweenThem()
+		{
+			CharacterLibraryData E(string book, int rarity, CLibraryBase.ContentState state) => new CharacterLibraryData() { mBookID = book, mRarity = rarity, mState = state };
+			var list = new CharacterLibraryDataList() { E("b3", 3, CLibraryBase.ContentState.Hide), E("b2", 2, CLibraryBase.ContentState.Enable), E("b1", 1, CLibraryBase.ContentState.Hide) };
+			list.Sort(CSortDialog.Method.Rarity, CSortOrderButton.Order.Ascend);
+			Assert.Equal(new[] { "b2", "b3", "b1" }, list.Select(e => e.mBookID).ToArray());
+		}
 	}
 }
 
