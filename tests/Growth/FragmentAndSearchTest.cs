@@ -175,5 +175,34 @@ namespace Galvarex.Tests.Growth
 			s.Click(info + "Btn_Return");
 			Assert.Equal("×10", s.Text("Canvas_Dialog/SafeArea/Window_Dialog_Confirm_Return/window/Btn_Select/Btn_Continue_Stone/Btn_Active/Base_Active/Icon/Text_Use"));
 		}
+
+		[Fact]
+		public void ARewardIconShowsTheItemItHoldsAfterTheTabChanges()
+		{
+			using var s = new GrowthSession();
+			// an event search whose rewards come in the other order than the regular search's (OP first, then the book)
+			s.Server.Master.Rows("search_group.json").Add(System.Text.Json.Nodes.JsonNode.Parse("{\"id\":\"search_gr_event\",\"gr_type\":\"event\",\"search_sd\":\"\",\"search_ed\":\"\",\"sc_permit\":\"\",\"search_id_table\":[\"search_ev1\"],\"event_id\":\"\"}"));
+			var ev = s.Server.Master.Row("search_setting.json", "id", "search_001").DeepClone().AsObject();
+			ev["id"] = "search_ev1";
+			ev["rwd_gr_id"] = "search_rwd_ev1";
+			s.Server.Master.Rows("search_setting.json").Add(ev);
+			s.Server.Master.Rows("item_reward_group.json").Add(System.Text.Json.Nodes.JsonNode.Parse("{\"id\":\"search_rwd_ev1\",\"rwd_table\":[{\"rwd\":\"mat02010001\",\"min\":1,\"max\":1,\"rate\":10000},{\"rwd\":\"mat01000001\",\"min\":1,\"max\":1,\"rate\":10000}]}"));
+			foreach (string file in new[] { "search_group.json", "search_setting.json", "item_reward_group.json" })
+				Galvarex.MD.CMasterData.ReLoad(file, SelbeDex.CSecurity.Encry(s.Server.Master.Rows(file).ToJsonString()));
+			s.AddCharacter("chr901");
+			s.SkipTutorials();
+			s.ToGame();
+			s.Open("Search", typeof(CSearch), "Canvas", "Canvas_Dialog");
+			const string left = "Canvas/SafeArea/Object_Search_Basic/Set_Search/Content_Left/";
+			s.Click(left + "Tab_Type_Category/Tab_Event");
+			// the first reward slot now holds the book: a tap on it tells of the book
+			GameObject slot = Program.Find(left + "Information/Base/Reward_Drop/Scroll View/Viewport/Content").transform.GetChild(0).Find("Image").gameObject;
+			Obdanor.Feature.CButtonCtr.ClearMultiPush();
+			Assert.True(UnityEngine.EventSystems.HostInput.Click(slot));
+			Engine.RunFrames(2);
+			CItemDetailWindow detail = Object.FindObjectOfType<CSearch>().m_ItemDetail;
+			Assert.True(detail.gameObject.activeSelf);
+			Assert.Equal("経験の書", detail.transform.Find("window/Text_Item_Name").GetComponent<TMPro.TMP_Text>().text);
+		}
 	}
 }
