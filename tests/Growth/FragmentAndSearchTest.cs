@@ -116,6 +116,22 @@ namespace Galvarex.Tests.Growth
 		}
 
 		[Fact]
+		public void ASearchRewardIsHeldAsTheItemItGrants()
+		{
+			using var s = new GrowthSession();
+			s.Server.Master.Row("search_setting.json", "id", "search_001")["time_req"] = "00:00:10";
+			// a reward whose id is not its item's: home_rwd_ap_s grants AP Potions (S)
+			s.Server.Master.Row("item_reward_group.json", "id", "search_rwd_001")["rwd_table"] = System.Text.Json.Nodes.JsonNode.Parse("[{\"rwd\":\"home_rwd_ap_s\",\"min\":2,\"max\":2,\"rate\":10000}]");
+			Galvarex.MD.CMasterData.ReLoad("item_reward_group.json", SelbeDex.CSecurity.Encry(s.Server.Master.Rows("item_reward_group.json").ToJsonString()));
+			string pid = (string)s.AddCharacter("chr901")["possession_id"];
+			s.ToGame();
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSearchStart("search_gr_regular", "search_001", new[] { pid })));
+			s.Wait(10);
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSearchReceive("search_gr_regular", "search_001")));
+			Assert.Equal(2, s.GameItem("home_item_ap_s"));
+		}
+
+		[Fact]
 		public void ReceivingBeforeTheEndIsRefusedAndTicketsShortenTheWait()
 		{
 			using var s = new GrowthSession();
