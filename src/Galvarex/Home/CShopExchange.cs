@@ -724,8 +724,8 @@ namespace Galvarex.Home
             bool event_campaign = false;
             foreach (var shop_data in CShops.m_lstData)
             {
-                // Only shops with IsPaid false and a mapped type take part.
-                if (!shop_data.IsPaid() && m_dicShopType2.ContainsKey(shop_data.m_SettingData.m_sType))
+                // Only shops with setting data, IsPaid false and a mapped type take part.
+                if ((shop_data.m_SettingData != null) && !shop_data.IsPaid() && m_dicShopType2.ContainsKey(shop_data.m_SettingData.m_sType))
                 {
                     var tab = m_dicShopType2[shop_data.m_SettingData.m_sType];
                     var obj = m_BtnCtr.GetButtonObj(m_strTabs[(int)tab]).transform.Find("Badge").gameObject;
