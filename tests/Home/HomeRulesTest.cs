@@ -238,6 +238,16 @@ namespace Galvarex.Tests.Home
 			list.Sort(CSortDialog.Method.Rarity, CSortOrderButton.Order.Ascend);
 			Assert.Equal(new[] { "b2", "b3", "b1" }, list.Select(e => e.mBookID).ToArray());
 		}
+
+		[Fact]
+		public void CharactersWithoutASpecialSkillTieOnItsLevelAndFallToBookId()
+		{
+			DCharacterRarity.m_Instance.Initialize(J("[{'id':'cr4','rarity':'****'}]"));
+			DCharacterSetting.m_Instance.Initialize(J("[{'id':'s_c1','name_sort':'a'},{'id':'s_c2','name_sort':'b'}]"));
+			var list = new GalvarexSortbleList<GalvarexSortableChatracter>() { Chara("c2", "cr4", 0), Chara("c1", "cr4", 0) };
+			list.Sort(CSortDialog.Method.SpecialSkillLevel, CSortOrderButton.Order.Descend);
+			Assert.Equal(new[] { "c1", "c2" }, list.Select(c => c.m_BookID).ToArray());
+		}
 	}
 }
 
