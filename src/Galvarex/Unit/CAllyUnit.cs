@@ -930,7 +930,7 @@ namespace Galvarex.Unit
 				bufAdditon = bufAdditon >= 0.0f ? bufAdditon : 0.0f;    //% 0.0 か 加算値
 				// Critical multiplier is the constant times (1 + buff), with the buff part clamped
 				// at 0; e.g. 1.5 * 1.2 = 1.8.
-				critiVal = (float.Parse(wCirticalData.m_sValue) * bufAdditon); //クリティカルの威力
+				critiVal = (float.Parse(wCirticalData.m_sValue, System.Globalization.CultureInfo.InvariantCulture) * bufAdditon); //クリティカルの威力
 			}
 
 			//キラー補正を算出
