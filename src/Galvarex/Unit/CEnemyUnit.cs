@@ -1017,7 +1017,7 @@ using SelbeDex.Json;
                 tNum = (tNum >= 0f) ? tNum : 0f;
                 // The critical multiplier is the constant times (1 + amplification), with the
                 // second factor floored at 0.
-                tCriticalCoef = float.Parse(tData.m_sValue) * tNum;
+                tCriticalCoef = float.Parse(tData.m_sValue, System.Globalization.CultureInfo.InvariantCulture) * tNum;
             }
 
             // キラー補正
