@@ -668,7 +668,7 @@ namespace Galvarex.Battle.Skill
 
                 // The critical factor is the critical_amplification constant times the averaged
                 // amplification (at least 0). It is parsed from text on every critical hit.
-                criticalFix = float.Parse(const_data.m_sValue) * criticalAmpFix;
+                criticalFix = float.Parse(const_data.m_sValue, System.Globalization.CultureInfo.InvariantCulture) * criticalAmpFix;
             }
 
             #endregion ⑥ クリティカル補正.
