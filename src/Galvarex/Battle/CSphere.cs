@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
@@ -109,9 +110,9 @@ namespace Galvarex.Battle
             {
                 // Both coefficients are parsed from master data strings. A missing key or
                 // non-numeric value throws.
-                critical_coef = float.Parse(DConstDef.GetData("sphere_correct_crit").m_sValue);
+                critical_coef = float.Parse(DConstDef.GetData("sphere_correct_crit").m_sValue, CultureInfo.InvariantCulture);
             }
-            hit_coef = float.Parse(DConstDef.GetData("sphere_correct_hit").m_sValue);
+            hit_coef = float.Parse(DConstDef.GetData("sphere_correct_hit").m_sValue, CultureInfo.InvariantCulture);
 
             // スキルスフィア％ * タイプ補正 * 全体補正
             // * 敵種類による補正 * キャラの個性補正 * スフィアアップのスキルバフ値 * パッシブスフィアバフ
