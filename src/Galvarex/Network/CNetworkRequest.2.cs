@@ -146,7 +146,23 @@ namespace Galvarex.Network
 			// empty callback, so badges and download paths keep their previous values.
 			if( responseText2 != "" && responseText2 != "{}" )
 			{
-				JsonNode		jsonResponse = JsonNode.Parse(responseText2);
+				JsonNode		jsonResponse = null;
+				try
+				{
+					jsonResponse = JsonNode.Parse(responseText2);
+				}
+				catch(Exception)
+				{
+				}
+				if(jsonResponse == null)
+				{
+					if(sWebReq != null)
+					{
+						sWebReq.SetStatus(ENetStatus.Error);
+					}
+					m_NetStatus	= ENetStatus.None;
+					yield break;
+				}
 				// Common header data is applied before the caller's callbacks run, so those
 				// callbacks already see the updated versions, badges and shop counts.
 				_CommonHeaderResponse(jsonResponse);
