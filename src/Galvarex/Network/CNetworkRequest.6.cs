@@ -985,7 +985,23 @@ namespace Galvarex.Network
                 if (i_RequestHandler.Request.downloadHandler.text != "" && i_RequestHandler.Request.downloadHandler.text != "{}")
                 {
                     string json_text = i_RequestHandler.Request.downloadHandler.text;
-                    var _JsonNode = JsonNode.Parse(json_text);
+                    JsonNode _JsonNode = null;
+                    try
+                    {
+                        _JsonNode = JsonNode.Parse(json_text);
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    if (_JsonNode == null)
+                    {
+                        if (sWebReq != null)
+                        {
+                            sWebReq.SetStatus(ENetStatus.Error);
+                        }
+                        m_NetStatus = ENetStatus.Error;
+                        yield break;
+                    }
                     // The common header is processed before the response callbacks so that they
                     // see the updated shared state.
                     bool bCommonHeaderResponse = _CommonHeaderResponse(_JsonNode);
