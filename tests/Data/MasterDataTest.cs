@@ -138,6 +138,22 @@ namespace Galvarex.Tests.Data
 			Assert.Equal(7, DConstDef.GetInteger("no_such_const", 7));
 		}
 
+		[Fact]
+		public void DecimalConstantsReadTheSameUnderACommaLocale()
+		{
+			CMasterData.ReLoad("environment_parameter.json", CSecurity.Encry(Constants));
+			var culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				Assert.Equal(0.25, DConstDef.GetFloat("drop_rate", 1.0));
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
+		}
+
 		private static string Banner(string i_ID, DateTime i_Start, DateTime i_End, string i_Tz, string i_Weekly)
 		{
 			return "{\"id\":\"" + i_ID + "\",\"disp_sd\":\"" + i_Start.ToString("yyyy-MM-dd HH:mm:ss")
