@@ -175,7 +175,9 @@ namespace Galvarex.Tests.Data
 				Banner("today", now.AddDays(-1), now.AddDays(1), "", today),
 				Banner("other_day", now.AddDays(-1), now.AddDays(1), "", otherDay),
 				Banner("all_hours", now.AddDays(-1), now.AddDays(1), "00:00:00-23:59:59", "all"),
-				Banner("other_hours", now.AddDays(-1), now.AddDays(1), otherHours, "all")) + "]";
+				Banner("other_hours", now.AddDays(-1), now.AddDays(1), otherHours, "all"),
+				// From the next hour round midnight to the end of this one: now lies after midnight.
+				Banner("past_midnight", now.AddDays(-1), now.AddDays(1), $"{(now.Hour + 1) % 24:00}:00:00-{now.Hour:00}:59:59", "all")) + "]";
 			CMasterData.ReLoad("home_banner.json", CSecurity.Encry(json));
 
 			Assert.True(DHomeBanner.GetData("open").IsEnable());
@@ -186,6 +188,7 @@ namespace Galvarex.Tests.Data
 			Assert.True(DHomeBanner.GetData("all_hours").IsEnable());
 			Assert.False(DHomeBanner.GetData("other_hours").IsEnable());
 			Assert.Equal(6, DHomeBanner.GetData("other_hours").m_iIndex);
+			Assert.True(DHomeBanner.GetData("past_midnight").IsEnable());
 			Assert.Null(DHomeBanner.GetData("none"));
 		}
 	}
