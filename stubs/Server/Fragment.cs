@@ -27,7 +27,7 @@ namespace GameServer
             long exp = Growth.Num(f["fragm_exp"]);
             long lv = 1;
             while (lv < cap && lv < table.Count && Growth.Num(table[(int)lv]) <= exp) lv++;
-            if (lv == cap && lv < table.Count && exp > Growth.Num(table[(int)lv])) exp = Growth.Num(table[(int)lv]);
+            if (lv == cap && lv <= table.Count && (lv == table.Count || exp >= Growth.Num(table[(int)lv]))) exp = Growth.Num(table[(int)lv - 1]);
             f["fragm_exp"] = exp;
             f["fragm_lv"] = lv;
             f["fragm_lvmax"] = cap;
