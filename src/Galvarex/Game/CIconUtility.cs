@@ -980,7 +980,7 @@ public class CIconUtility {
 			ret_fileName.Item1 = CGameWork.GetCharaIllustFileName(CGameDefine.EIllust.Icon, chara_param);
 
 			// タイプ
-			string typeIcon = CIconUtility.GetTypeIcon(chara_data, chara_param.m_Rebuild);
+			string typeIcon = CIconUtility.GetTypeIcon(chara_data, chara_param.m_ExLv);
 			if (!string.IsNullOrEmpty(typeIcon))
 			{
 				ret_fileName.Item3 = "Class/" + typeIcon + ".png";
