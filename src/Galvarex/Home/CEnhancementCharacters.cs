@@ -1617,6 +1617,7 @@ namespace Galvarex.Home
             ClearEventFlag();
 
             foreach (var info in lst_event_info) {
+                if (info.m_EventMotherData == null) { continue; }
                 //  対象キャラクターの設定
                 foreach (var group_id in info.m_EventMotherData.m_sBonusGroupID) {
                     MD.DEventBonusSkillGroupData group = MD.DEventBonusSkillGroup.GetData(group_id);
