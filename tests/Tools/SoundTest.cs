@@ -34,10 +34,12 @@ namespace Galvarex.Tests.Tools
 			File.WriteAllLines(Path.Combine(Engine.DataRoot, "Resources", "StreamingAssetFileList.txt"), list);
 		}
 
-		private static void Boot()
+		private static void Boot(params (string name, string cue, long lengthMs)[] more)
 		{
 			Engine.Reset();
-			Sheets(("BGM", "BGM_000060", 90000), ("dal_kagya_001_01", "dal_kagya_001_01_sys01_001", 1500));
+			var sheets = new List<(string, string, long)> { ("BGM", "BGM_000060", 90000), ("dal_kagya_001_01", "dal_kagya_001_01_sys01_001", 1500) };
+			sheets.AddRange(more);
+			Sheets(sheets.ToArray());
 			Engine.RegisterScene("GameManager", typeof(CGameManager));
 			Scenes.RegisterParts();   // the objects the scenes hold under their roots (host/Scenes.cs Parts), as host registers them
 			SceneManager.LoadScene("GameManager");
@@ -79,6 +81,34 @@ namespace Galvarex.Tests.Tools
 			finally
 			{
 				CriAtomExPlayer.Started -= onStart;
+				CSound.AllStop();
+				Engine.Reset();
+				System.Environment.SetEnvironmentVariable("GALVAREX_DATA", oldRoot);
+			}
+		}
+
+		[Fact]
+		public void BgmOnTheSecondChannelLeavesTheFirstPlaying()
+		{
+			string oldRoot = System.Environment.GetEnvironmentVariable("GALVAREX_DATA");
+			System.Environment.SetEnvironmentVariable("GALVAREX_DATA", Path.Combine(Path.GetTempPath(), "gx-sound-" + System.Guid.NewGuid().ToString("N")));
+			Boot(("BGM_Boot", "BGM_000061", 60000));
+			try
+			{
+				// as a special skill plays its music on channel 1 over the muted battle music, then stops it
+				CSound.PlayBGM(0, 60);
+				CSound.SetVolumeBGM(0, 0);
+				CSound.PlayBGM(1, "BGM_000061", 100, true);
+				Engine.RunFrames(2);
+				Assert.True(CSound.IsPlayingBGM(1));
+				CSound.SetVolumeBGM(0, 1);
+				CSound.StopBGM(1);
+				Engine.RunFrames(2);
+				Assert.True(CSound.IsPlayingBGM(0));
+				Assert.False(CSound.IsPlayingBGM(1));
+			}
+			finally
+			{
 				CSound.AllStop();
 				Engine.Reset();
 				System.Environment.SetEnvironmentVariable("GALVAREX_DATA", oldRoot);
