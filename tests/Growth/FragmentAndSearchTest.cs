@@ -163,6 +163,27 @@ namespace Galvarex.Tests.Growth
 		}
 
 		[Fact]
+		public void TheReturnDialogOfAGroupWithOnlyAnEventTicketShowsThatTicketAlone()
+		{
+			using var s = new GrowthSession();
+			s.Server.Master.Row("search_group.json", "id", "search_gr_regular")["event_ticket"] = "itm_ev_box_tix";
+			Galvarex.MD.CMasterData.ReLoad("search_group.json", SelbeDex.CSecurity.Encry(s.Server.Master.Rows("search_group.json").ToJsonString()));
+			s.Account.AddItem("itm_ev_box_tix", 3);
+			s.ToGame();
+
+			Transform canvas = SelbeDex.CResource.LoadPrefab("Canvas.prefab", "Canvas", null, SelbeDex.UtDefine.EAssetBundleType.UI_Common).transform;
+			GameObject ui = SelbeDex.CResource.LoadPrefab("Window_Dialog_Confirm_Return.prefab", "Window_Dialog_Confirm_Return", canvas, SelbeDex.UtDefine.EAssetBundleType.UI_Search);
+			ui.SetActive(false);
+			var confirm = ui.AddComponent<CSearchConfirmReturn>();
+			confirm.Init(canvas, canvas);
+			confirm.Open("search_gr_regular", "search_001", System.TimeSpan.FromHours(1));
+			Engine.RunFrames(2);
+			const string rows = "Canvas/Window_Dialog_Confirm_Return/window/Possess_Item_Multiple/";
+			Assert.Equal("3", Program.Find(rows + "Possess_Item_Event/Num_Possess").GetComponent<TMPro.TextMeshProUGUI>().text);
+			Assert.Null(Program.Find(rows + "Possess_Item_Limit"));
+		}
+
+		[Fact]
 		public void TheSearchScreenSendsAPartyOut()
 		{
 			using var s = new GrowthSession();
