@@ -10,13 +10,13 @@ namespace SelbeDex
         // 圧縮
         public static byte[] Encode(byte[] i_Buffer)
         {
-            return LIonic.Zlib.ZlibStream.CompressBuffer(i_Buffer);
+            return Ionic.Zlib.ZlibStream.CompressBuffer(i_Buffer);
         }
 
         // 解凍
         public static byte[] Decode(byte[] i_Buffer)
         {
-            return LIonic.Zlib.ZlibStream.UncompressBuffer(i_Buffer);
+            return Ionic.Zlib.ZlibStream.UncompressBuffer(i_Buffer);
         }
 
         /// <summary>
@@ -29,7 +29,7 @@ namespace SelbeDex
             byte[] buf = new byte[i_Binary.m_Size];
             Array.Copy(i_Binary.m_Data, i_Binary.m_Offset, buf, 0, i_Binary.m_Size);
 
-            return LIonic.Zlib.ZlibStream.UncompressBuffer(buf);
+            return Ionic.Zlib.ZlibStream.UncompressBuffer(buf);
         }
     }
 }
