@@ -378,10 +378,10 @@ namespace Galvarex.Battle.UI
                         // Bars fill from the first one. With 25000, bars 0 and 1 are full and bar
                         // 2 gets (25000 - 20000) / 10000 = 0.5. The loop stops at the first bar
                         // that holds the remainder, and bars after it are left unchanged.
-                        if (m_SpValueNow <= (10000 * (i_Cnt + 1)))
+                        if (m_SpValueNow <= (CAllyParam.SP_GAUGE_MAX * (i_Cnt + 1)))
                         {
                             // デフォルトのアップデート.
-                            m_SpBar[i_Cnt].fillAmount = (float)(m_SpValueNow - (10000 * i_Cnt)) / (float)10000;
+                            m_SpBar[i_Cnt].fillAmount = (float)(m_SpValueNow - (CAllyParam.SP_GAUGE_MAX * i_Cnt)) / (float)CAllyParam.SP_GAUGE_MAX;
                             break;
                         }
                         else
@@ -415,10 +415,10 @@ namespace Galvarex.Battle.UI
                         // The loop walks down from the top bar and empties each bar above the
                         // value. With 12000, bar 2 gets 0 and bar 1 gets 0.2. Bar 0 is left as it
                         // was, which is already full.
-                        if ((10000 * i_Cnt <= m_SpValueNow) && (m_SpValueNow <= (10000 * (i_Cnt + 1))))
+                        if ((CAllyParam.SP_GAUGE_MAX * i_Cnt <= m_SpValueNow) && (m_SpValueNow <= (CAllyParam.SP_GAUGE_MAX * (i_Cnt + 1))))
                         {
                             // デフォルトのアップデート.
-                            m_SpBar[i_Cnt].fillAmount = (float)(m_SpValueNow - (10000 * i_Cnt)) / (float)10000;
+                            m_SpBar[i_Cnt].fillAmount = (float)(m_SpValueNow - (CAllyParam.SP_GAUGE_MAX * i_Cnt)) / (float)CAllyParam.SP_GAUGE_MAX;
                             break;
                         }
                         else
@@ -453,10 +453,10 @@ namespace Galvarex.Battle.UI
                     // ゲージの更新
                     for (int i_Cnt = 0; i_Cnt < SP_BAR_MAX; i_Cnt++)
                     {
-                        if (i_SumValueView <= (10000 * (i_Cnt + 1)))
+                        if (i_SumValueView <= (CAllyParam.SP_GAUGE_MAX * (i_Cnt + 1)))
                         {
                             // デフォルトのアップデート.
-                            m_TmpSpBar[i_Cnt].fillAmount = (float)(i_SumValueView - (10000 * i_Cnt)) / (float)10000;
+                            m_TmpSpBar[i_Cnt].fillAmount = (float)(i_SumValueView - (CAllyParam.SP_GAUGE_MAX * i_Cnt)) / (float)CAllyParam.SP_GAUGE_MAX;
                             break;
                         }
                         else
@@ -487,9 +487,9 @@ namespace Galvarex.Battle.UI
                     for (int i_Cnt = SP_BAR_MAX - 1; i_Cnt >= 0; i_Cnt--)
                     {
                         // デフォルトのアップデート.
-                        if ((10000 * i_Cnt <= i_SumValueView) && (i_SumValueView <= (10000 * (i_Cnt + 1))))
+                        if ((CAllyParam.SP_GAUGE_MAX * i_Cnt <= i_SumValueView) && (i_SumValueView <= (CAllyParam.SP_GAUGE_MAX * (i_Cnt + 1))))
                         {
-                            m_TmpSpBar[i_Cnt].fillAmount = (float)(i_SumValueView - (10000 * i_Cnt)) / (float)10000;
+                            m_TmpSpBar[i_Cnt].fillAmount = (float)(i_SumValueView - (CAllyParam.SP_GAUGE_MAX * i_Cnt)) / (float)CAllyParam.SP_GAUGE_MAX;
                             break;
                         }
                         else
@@ -832,7 +832,7 @@ namespace Galvarex.Battle.UI
                 m_SpValueNow = 0;
                 for (int i_Cnt = 0; i_Cnt < SP_BAR_MAX; i_Cnt++)
                 {
-                    m_SpValueNow += (int)(m_SpBar[i_Cnt].fillAmount * 10000.0f);
+                    m_SpValueNow += (int)(m_SpBar[i_Cnt].fillAmount * CAllyParam.SP_GAUGE_MAX);
                 }
             }
             else
@@ -860,7 +860,7 @@ namespace Galvarex.Battle.UI
                 // holding the remainder. With 25000 it fills bars 0 and 1 and stops at i_Cnt = 2.
                 for (i_Cnt = 0; i_Cnt < SP_BAR_MAX; i_Cnt++)
                 {
-                    if (i_Sp <= (10000 * (i_Cnt + 1)))
+                    if (i_Sp <= (CAllyParam.SP_GAUGE_MAX * (i_Cnt + 1)))
                     {
                         break;
                     }
@@ -872,13 +872,13 @@ namespace Galvarex.Battle.UI
                 // write inside the three-element array.
                 if (i_Cnt < m_SpBar.Length) // 配列の最大値で止める.
                 {
-                    m_SpBar[i_Cnt].fillAmount = (float)(i_Sp - (10000 * i_Cnt)) / (float)10000;
+                    m_SpBar[i_Cnt].fillAmount = (float)(i_Sp - (CAllyParam.SP_GAUGE_MAX * i_Cnt)) / (float)CAllyParam.SP_GAUGE_MAX;
                     i_Cnt++;
                     for (; i_Cnt < SP_BAR_MAX; i_Cnt++)
                     {
                         // Bars after the partial one are set to full only when the value passes
                         // them. This loop never empties those bars.
-                        if (i_Sp > (10000 * (i_Cnt + 1)))
+                        if (i_Sp > (CAllyParam.SP_GAUGE_MAX * (i_Cnt + 1)))
                         {
                             m_SpBar[i_Cnt].fillAmount = 1.0f;
                         }
@@ -894,7 +894,7 @@ namespace Galvarex.Battle.UI
                     int i_TmpValue = i_Sp + i_AddTmp;
                     for (; i_Cnt < SP_BAR_MAX; i_Cnt++)
                     {
-                        if (i_TmpValue <= (10000 * (i_Cnt + 1)))
+                        if (i_TmpValue <= (CAllyParam.SP_GAUGE_MAX * (i_Cnt + 1)))
                         {
                             break;
                         }
@@ -904,11 +904,11 @@ namespace Galvarex.Battle.UI
 
                     if (i_Cnt < m_TmpSpBar.Length) // 配列の最大値で止める.
                     {
-                        m_TmpSpBar[i_Cnt].fillAmount = (float)(i_TmpValue - (10000 * i_Cnt)) / (float)10000;
+                        m_TmpSpBar[i_Cnt].fillAmount = (float)(i_TmpValue - (CAllyParam.SP_GAUGE_MAX * i_Cnt)) / (float)CAllyParam.SP_GAUGE_MAX;
                         i_Cnt++;
                         for (; i_Cnt < SP_BAR_MAX; i_Cnt++)
                         {
-                            if (i_TmpValue > (10000 * (i_Cnt + 1)))
+                            if (i_TmpValue > (CAllyParam.SP_GAUGE_MAX * (i_Cnt + 1)))
                             {
                                 m_TmpSpBar[i_Cnt].fillAmount = 1.0f;
                             }
@@ -981,7 +981,7 @@ namespace Galvarex.Battle.UI
                 int i_Cnt = 0;
                 for (i_Cnt = 0; i_Cnt < SP_BAR_MAX; i_Cnt++)
                 {
-                    if (i_Value <= (10000 * (i_Cnt + 1)))
+                    if (i_Value <= (CAllyParam.SP_GAUGE_MAX * (i_Cnt + 1)))
                     {
                         break;
                     }
@@ -991,11 +991,11 @@ namespace Galvarex.Battle.UI
 
                 if (i_Cnt < m_SpBar.Length) // 配列の最大値で止める.
                 {
-                    m_SpBar[i_Cnt].fillAmount = (float)(i_Value - (10000 * i_Cnt)) / (float)10000;
+                    m_SpBar[i_Cnt].fillAmount = (float)(i_Value - (CAllyParam.SP_GAUGE_MAX * i_Cnt)) / (float)CAllyParam.SP_GAUGE_MAX;
                     i_Cnt++;
                     for (; i_Cnt < SP_BAR_MAX; i_Cnt++)
                     {
-                        if (i_Value > (10000 * (i_Cnt + 1)))
+                        if (i_Value > (CAllyParam.SP_GAUGE_MAX * (i_Cnt + 1)))
                         {
                             m_SpBar[i_Cnt].fillAmount = 1.0f;
                         }
@@ -1009,7 +1009,7 @@ namespace Galvarex.Battle.UI
                     // デフォルトのスキルバーの更新.
                     for (; i_Cnt < SP_BAR_MAX; i_Cnt++)
                     {
-                        if (i_TmpValue <= (10000 * (i_Cnt + 1)))
+                        if (i_TmpValue <= (CAllyParam.SP_GAUGE_MAX * (i_Cnt + 1)))
                         {
                             break;
                         }
@@ -1019,11 +1019,11 @@ namespace Galvarex.Battle.UI
 
                     if (i_Cnt < m_TmpSpBar.Length) // 配列の最大値で止める.
                     {
-                        m_TmpSpBar[i_Cnt].fillAmount = (float)(i_TmpValue - (10000 * i_Cnt)) / (float)10000;
+                        m_TmpSpBar[i_Cnt].fillAmount = (float)(i_TmpValue - (CAllyParam.SP_GAUGE_MAX * i_Cnt)) / (float)CAllyParam.SP_GAUGE_MAX;
                         i_Cnt++;
                         for (; i_Cnt < SP_BAR_MAX; i_Cnt++)
                         {
-                            if (i_TmpValue > (10000 * (i_Cnt + 1)))
+                            if (i_TmpValue > (CAllyParam.SP_GAUGE_MAX * (i_Cnt + 1)))
                             {
                                 m_TmpSpBar[i_Cnt].fillAmount = 1.0f;
                             }
