@@ -216,7 +216,7 @@ namespace SelbeDex
 			{
 				return i_JsonNode[i_Key].GetDouble();
 			}
-			return (double)0.0;
+			return 0.0;
 		}
 
 		/// <summary>

@@ -301,7 +301,7 @@ namespace Galvarex.Adv
                             {
                                 bRubyFlag = true;
                                 _rubyMojiCount = 0;
-                                _rubyStrLength = (int)m_MojiPtnList[i].m_RubyStr.Length;
+                                _rubyStrLength = m_MojiPtnList[i].m_RubyStr.Length;
                                 _rubyStrIndex = m_DrawString.Length;
                                 // This points past "<ruby=" at the start of the reading text,
                                 // which sits at the end of m_DrawString when the ruby tag is

@@ -170,7 +170,7 @@ namespace Galvarex.Battle
                         // Heal-down modifiers can drive the total negative; it is clamped so that
                         // healing never deals damage.
                         if (rcvrValues < 0) { rcvrValues = 0; }
-                        target.AddHp((long)rcvrValues);
+                        target.AddHp(rcvrValues);
                         target.ShowHpHealUI(rcvrValues, false, BattleDefine.HitType.Hit, true);
                     }
                 }

@@ -168,7 +168,7 @@ namespace Galvarex.Battle
 	            // Either a pre-emptive action pattern or a pop skill with first-step timing lets
 	            // the enemies move before the player.
 	            foreach (var enemy_unit in CUnitManager.m_Instance.m_FrontEnemyUnits){
-					CEnemyUnit unit = enemy_unit as CEnemyUnit;
+					CEnemyUnit unit = enemy_unit;
 	                CEnemyParam param = unit.m_Param  as CEnemyParam;
 					if(param.m_ActionPattern!=null && param.m_ActionPattern.IsPreemptive()==true){
 	                    is_preemptive = true;

@@ -168,7 +168,7 @@ namespace Galvarex.Battle
                     // Only the first enemy flagged "boss" gets the encounter scene, even if
                     // several are flagged.
                     if (boss == null && 
-                        MD.DQuestBattleEnemyParam.GetData((enemy_unit.m_Param as Unit.CEnemyParam).m_ParamID).m_sBossFlag == "boss") { boss = enemy_unit as Unit.CEnemyUnit; }
+                        MD.DQuestBattleEnemyParam.GetData((enemy_unit.m_Param as Unit.CEnemyParam).m_ParamID).m_sBossFlag == "boss") { boss = enemy_unit; }
                 }
             }
             if(boss != null){

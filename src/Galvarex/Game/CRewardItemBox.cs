@@ -118,8 +118,8 @@ namespace Galvarex.Game
             mExRebuild = exRebuild;
             // Characters have no owned total or added amount, so both stay at the -1 "hidden"
             // value.
-            mTotal = (long)-1;
-            mAdd = (long)-1;
+            mTotal = -1;
+            mAdd = -1;
 
             _CommonInit(initialState);
         }
@@ -170,8 +170,8 @@ namespace Galvarex.Game
             mData = null;
             mWrapImageID = wrapImageId;
 
-            mTotal = (long)-1;
-            mAdd = (long)-1;
+            mTotal = -1;
+            mAdd = -1;
 
             _CommonInit(initialState);
         }

@@ -315,7 +315,7 @@ namespace Galvarex.Home
                     continue;
                 }
                 // 文字列で合計を表示.
-                GameObject goNode = (GameObject)GameObject.Instantiate(mContents.GetChild(1).gameObject, mContents);
+                GameObject goNode = GameObject.Instantiate(mContents.GetChild(1).gameObject, mContents);
                 goNode.SetActive(true);
 
                 // The total is the sum of mCount across all gifts in the category. Two Op gifts of
@@ -331,7 +331,7 @@ namespace Galvarex.Home
             {
                 // This only clones and sets up the common row parts. Update fills in the reward
                 // icon, name and holdings one frame later through _SetupResource.
-                GameObject goNode = (GameObject)GameObject.Instantiate(mContents.GetChild(0).gameObject, mContents);
+                GameObject goNode = GameObject.Instantiate(mContents.GetChild(0).gameObject, mContents);
                 CPresentBox.SetupCommon(goNode.transform, present);
             }
         }

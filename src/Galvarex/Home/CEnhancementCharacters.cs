@@ -650,7 +650,7 @@ namespace Galvarex.Home
                     MD.DSkillLevelUpMaterialData material_data = MD.DSkillLevelUpMaterial.GetData(cost_str);
                     if (material_data == null) continue;
 
-                    var basic_cost = (long)material_data.m_lReqEp;
+                    var basic_cost = material_data.m_lReqEp;
                     // Coins are checked before materials, so a skill the player cannot pay for is
                     // skipped without looking at its material list.
                     if (CGameWork.m_PlayerData.m_Coins < basic_cost) continue;

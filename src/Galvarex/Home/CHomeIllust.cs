@@ -186,7 +186,7 @@ namespace Galvarex.Home
 							l_BurdleAssetBundle.Add(CAssetBundleMgr.Open(l_AssetBundleName, false, false, null));
 						}
 
-						Galvarex.MD.DCharacterSettingData	l_ChrStData		= Galvarex.MD.DCharacterSetting.GetData(l_ChrData.m_sCharaSetID[(int)l_BreakLv]);
+						Galvarex.MD.DCharacterSettingData	l_ChrStData		= Galvarex.MD.DCharacterSetting.GetData(l_ChrData.m_sCharaSetID[l_BreakLv]);
 
 						// すでに使われている画像IDかどうか確認
 						bool					l_IsAlreadyUsed			= false;
@@ -250,7 +250,7 @@ namespace Galvarex.Home
 							l_BurdleAssetBundle.Add(CAssetBundleMgr.Open(l_AssetBundleName, false, false, null));
 						}
 
-						Galvarex.MD.DHeroineSettingData	l_ChrStData		= Galvarex.MD.DHeroineSetting.GetData(l_ChrData.m_sHeroineSetID[(int)l_BreakLv]);
+						Galvarex.MD.DHeroineSettingData	l_ChrStData		= Galvarex.MD.DHeroineSetting.GetData(l_ChrData.m_sHeroineSetID[l_BreakLv]);
 
 						// すでに使われている画像IDかどうか確認
 						bool					l_IsAlreadyUsed			= false;
@@ -412,7 +412,7 @@ namespace Galvarex.Home
 				// match the rotated layout.
 				m_RectOpe.Update();
 				Vector2		l_MoveVec = m_RectOpe.GetMovePosition();
-				m_ImageInfo[(int)m_DrawIndex].m_RectTrans.anchoredPosition	= new Vector2(m_StartPos.x + l_MoveVec.y, m_StartPos.y - l_MoveVec.x);
+				m_ImageInfo[m_DrawIndex].m_RectTrans.anchoredPosition	= new Vector2(m_StartPos.x + l_MoveVec.y, m_StartPos.y - l_MoveVec.x);
 			}
 		}
 

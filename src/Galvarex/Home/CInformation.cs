@@ -110,7 +110,7 @@ namespace Galvarex.Home
 			else if (i_Btn.m_Key == InfoBtnKey)
 			{
 				CSound.PlaySE(CSnddef.SE_OPEN);
-				StartCoroutine(_Open(m_List[(int)i_Btn.GetParamInt()]));
+				StartCoroutine(_Open(m_List[i_Btn.GetParamInt()]));
 			}
 		}
 

@@ -1004,7 +1004,7 @@ namespace Galvarex.Home
 			}
 
 			CSound.PlaySE( CSnddef.SE_OK );
-			int index = (int)button.GetParamInt();
+			int index = button.GetParamInt();
 
 			mAnimator.SetInteger( "Mode", (int)mMissions[index].mMode );
 			mAnimator.SetTrigger( "Switch" );
@@ -1170,7 +1170,7 @@ namespace Galvarex.Home
 			{
 				return;
 			}
-			int index = (int)button.GetParamInt();
+			int index = button.GetParamInt();
 
 			Reward missionReward = mMissions[mSelectedMission].mMissionSettings[index];
 			CSound.PlaySE( CSnddef.SE_SELECT );

@@ -90,7 +90,7 @@ namespace Galvarex.Home
 					m_Count = json["count"].GetInt();
 
 					//	有効期限は必要だが、なくても良い
-					string		str = (string)CJsonNodeCtr.GetString( json, "expiration_date" );
+					string		str = CJsonNodeCtr.GetString( json, "expiration_date" );
 					// A non-empty expiration date marks the product as limited (VIP); the flag is
 					// cleared again below if the date has already passed at server time.
 					m_bVIP = str != "";
@@ -110,10 +110,10 @@ namespace Galvarex.Home
 						}
 					}
 
-                    m_bNew = (bool)CJsonNodeCtr.GetBool( json, "new_flag" );
+                    m_bNew = CJsonNodeCtr.GetBool( json, "new_flag" );
 
 					//	"reset_time" は必須では無いが、あると便利
-					str = (string)CJsonNodeCtr.GetString( json, "reset_time" );
+					str = CJsonNodeCtr.GetString( json, "reset_time" );
 					// The reset time is only parsed when present; when absent it keeps the default
 					// DateTime value rather than MinValue.
 					if ((str != "") && (!CTime.TryGetDate( str, out m_ResetTime )))

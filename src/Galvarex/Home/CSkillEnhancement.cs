@@ -101,7 +101,7 @@ namespace Galvarex.Home
         // index back from the ninth character, so only indices 0 to 9 parse correctly.
         for (int i = 0; i < object_skill.childCount; ++i)
         {
-            var obj = (GameObject)object_skill.GetChild(i).gameObject;
+            var obj = object_skill.GetChild(i).gameObject;
             obj.name = "material" + i.ToString();
             obj.SetActive(false);
         }

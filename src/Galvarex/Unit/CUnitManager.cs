@@ -1604,7 +1604,7 @@ namespace Galvarex.Unit
                     continue;
                 }
 
-                CEnemyUnit u = enemy as CEnemyUnit;
+                CEnemyUnit u = enemy;
                 pos_ids.Add(u.m_PositionID);
                 if (u.m_Param.m_Size == BattleDefine.UnitSize.L)
                 {

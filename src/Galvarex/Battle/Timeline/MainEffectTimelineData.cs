@@ -256,12 +256,12 @@ namespace Galvarex.Battle.Timeline
 
 						//グループ決め
 						VoiceRandomGroup vrg = null;
-						if( decide_voices[unit_idx][(int) 0] != null ) vrg = decide_voices[unit_idx][(int) 0] == null ? null : decide_voices[unit_idx][(int) 0].m_GameObject.GetComponent<VoiceRandomGroup>();
+						if( decide_voices[unit_idx][0] != null ) vrg = decide_voices[unit_idx][0] == null ? null : decide_voices[unit_idx][0].m_GameObject.GetComponent<VoiceRandomGroup>();
 						// When the pick carries a VoiceRandomGroup, one voice is picked from each
 						// group among its siblings in the same pack, replacing the single pick.
 						if( vrg != null )
 						{
-							var group_voice = get_voices[unit_idx].Where(x => x.m_GameObject.transform.parent == decide_voices[unit_idx][(int)0].m_GameObject.transform.parent).ToArray();
+							var group_voice = get_voices[unit_idx].Where(x => x.m_GameObject.transform.parent == decide_voices[unit_idx][0].m_GameObject.transform.parent).ToArray();
 							Dictionary<string, List<VoicePackID>> group_dic = new Dictionary<string, List<VoicePackID>>();
 							foreach( var group in group_voice )
 							{
@@ -289,9 +289,9 @@ namespace Galvarex.Battle.Timeline
 							}
 						}
 						//CharaID付きで内包するオブジェクトも表示状態に
-						if( decide_voices[unit_idx].Count > 0 && decide_voices[unit_idx][(int) 0] != null )
+						if( decide_voices[unit_idx].Count > 0 && decide_voices[unit_idx][0] != null )
 						{
-							var pack = decide_voices[unit_idx][(int) 0].m_GameObject.transform.parent.GetComponent<TLVoicePack>();
+							var pack = decide_voices[unit_idx][0].m_GameObject.transform.parent.GetComponent<TLVoicePack>();
 							// Records the chosen pack so later timelines for this unit reuse it.
 							if ( pack != null ) source.SetPlayingPackObj(i_Units[unit_idx], pack);
 						}						

@@ -1075,7 +1075,7 @@ namespace Galvarex.Battle.UI
 
             yield return wait;
 
-            dsp_frame = (int)frame[1];
+            dsp_frame = frame[1];
             dsp_frame = (int)(dsp_frame * CBattle.m_BtlSpeed);
 
             for (int i = 0; i < i_Num; i++)

@@ -144,7 +144,7 @@ namespace Galvarex.Battle.UI
 		/// </summary>
 		public void CreateSettingWindow()
         {
-            m_SettingObj = CResource.LoadPrefab("option/BattleSetting.prefab", "BattleSetting", m_SafeAreaObj.transform, UtDefine.EAssetBundleType.UI_Battle) as GameObject;
+            m_SettingObj = CResource.LoadPrefab("option/BattleSetting.prefab", "BattleSetting", m_SafeAreaObj.transform, UtDefine.EAssetBundleType.UI_Battle);
 			// Moved to the canvas after loading under the safe area, matching how the option page
 			// is parented.
 			m_SettingObj.transform.SetParent(m_CanvasRectTransform.transform);

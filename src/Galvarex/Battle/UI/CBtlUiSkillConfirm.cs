@@ -263,14 +263,14 @@ public class CBtlUiSkillConfirm : MonoBehaviour
                 trans = transform.Find("window/window/Text_Title/Enhancedicon/text_details");
                 if (trans != null)
                 {
-                    TextMeshProUGUI txt = (TextMeshProUGUI)trans.gameObject.GetComponent<TextMeshProUGUI>();
+                    TextMeshProUGUI txt = trans.gameObject.GetComponent<TextMeshProUGUI>();
                     txt.color = new Color(1f, 1f, 1f, 1f);
                 }
 
                 trans = transform.Find("window/window/Information_Skill/Enhancedicon/text_details");
                 if (trans != null)
                 {
-                    TextMeshProUGUI txt = (TextMeshProUGUI)trans.gameObject.GetComponent<TextMeshProUGUI>();
+                    TextMeshProUGUI txt = trans.gameObject.GetComponent<TextMeshProUGUI>();
                     txt.color = new Color(1f, 1f, 1f, 1f);
                 }
             }
@@ -287,14 +287,14 @@ public class CBtlUiSkillConfirm : MonoBehaviour
                     trans = transform.Find("window/window/Text_Title/Enhancedicon/text_details");
                     if (trans != null)
                     {
-                        TextMeshProUGUI txt = (TextMeshProUGUI)trans.gameObject.GetComponent<TextMeshProUGUI>();
+                        TextMeshProUGUI txt = trans.gameObject.GetComponent<TextMeshProUGUI>();
                         txt.color = new Color(1f, 1f, 1f, 1f);
                     }
 
                     trans = transform.Find("window/window/Information_Skill/Enhancedicon/text_details");
                     if (trans != null)
                     {
-                        TextMeshProUGUI txt = (TextMeshProUGUI)trans.gameObject.GetComponent<TextMeshProUGUI>();
+                        TextMeshProUGUI txt = trans.gameObject.GetComponent<TextMeshProUGUI>();
                         txt.color = new Color(1f, 1f, 1f, 1f);
                     }
                 }

@@ -78,7 +78,7 @@ namespace Galvarex.Battle.UI
 
 		public void SetPosition()
 		{
-			var l_RectTransform = (RectTransform)this.GetComponent<RectTransform>();
+			var l_RectTransform = this.GetComponent<RectTransform>();
 			Vector3 l_Pos = CBattle.m_Instance.GetBtlUiRotationPanelGroup().gameObject.transform.position;
 			// The offset is scaled by the panel's Y scale so it follows the panel's on-screen
 			// size.
