@@ -74,11 +74,11 @@ namespace Obdanor.Feature
 		public static float ScreenSpaceToCanvasSpaceV( float h )
 		{
 			// Scales against 1920 across the screen width.
-			return h * 1920f / Screen.width;
+			return h * SelbeDex.UtDefine.CANVAS_RESOLUTION_WIDTH / Screen.width;
 		}
 		public static float ScreenSpaceToCanvasSpaceH( float w )
 		{
-			return w * 1080f / Screen.height;
+			return w * SelbeDex.UtDefine.CANVAS_RESOLUTION_HEIGHT / Screen.height;
 		}
 		public static bool IsNeedMaskHorizontal( out Rect leftMask, out Rect rightMask )
 		{

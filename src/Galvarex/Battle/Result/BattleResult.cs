@@ -683,7 +683,7 @@ namespace Galvarex.Battle.Result
 				go.transform.SetParent( mCanvas );
 				mResultContents = go.transform as RectTransform;
 				mResultContents.anchoredPosition3D = Vector3.zero;
-				mResultContents.sizeDelta = new Vector2( 1920f, 1080f );
+				mResultContents.sizeDelta = new Vector2( UtDefine.CANVAS_RESOLUTION_WIDTH, UtDefine.CANVAS_RESOLUTION_HEIGHT );
 				mResultContents.localScale = Vector3.one;
 			}
 

@@ -45,8 +45,8 @@ namespace Galvarex.Battle.UI
       float scale = currentAspect / 1.7777778f;
       canvasRectTransform.localScale = new Vector3(scale, scale, scale);
 
-      float width = 1920;
-      float height = 1080 / scale;
+      float width = SelbeDex.UtDefine.CANVAS_RESOLUTION_WIDTH;
+      float height = SelbeDex.UtDefine.CANVAS_RESOLUTION_HEIGHT / scale;
       // Each axis is resized only when its flag is set; otherwise the current size is kept.
       if (this.width == false) width = canvasRectTransform.sizeDelta.x;
       if (heigth == false) height = canvasRectTransform.sizeDelta.y;
