@@ -266,32 +266,7 @@ namespace Galvarex.Battle
 
 				if (main_obj == null)
 				{
-					int layer = LayerMask.NameToLayer("BattleUnit");
-					foreach (AbstractUnit unit in CUnitManager.m_Instance.GetTmpFrontUnit())
-					{
-						if (unit == null)
-							continue;
-						if (unit.m_Param.IsDead())
-							continue;
-
-						GameObjectExt.SetLayer(unit.m_Spine, layer);
-					}
-					foreach (AbstractUnit unit in CUnitManager.m_Instance.m_FrontEnemyUnits)
-					{
-						if (m_ActUnit == unit)
-							continue;
-						if (unit.m_Param.IsDead())
-							continue;
-
-						GameObjectExt.SetLayer(unit.m_Spine, layer);
-					}
-					if (b_change_bgm)
-					{
-						CSound.SetVolumeBGM(0, 1);
-						CSound.StopBGM(1);
-					}
-					AfterEffectPlayEvent();
-					m_bWait = false;
+					RestoreWithoutMainEffect(b_change_bgm);
 					yield break;
 				}
 

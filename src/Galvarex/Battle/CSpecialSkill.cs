@@ -383,27 +383,7 @@ namespace Galvarex.Battle
 			// Returning early here puts the UI, the unit layers and the BGM back before leaving.
 			if (main_obj == null)
             {
-				foreach (AbstractUnit unit in CUnitManager.m_Instance.GetTmpFrontUnit())
-				{
-					if (unit == null) continue;
-					if (m_ActUnit == unit) continue;
-					if (unit.m_Param.IsDead()) continue;
-					unit.m_Spine.SetLayer(layer, true);
-				}
-				foreach (AbstractUnit unit in CUnitManager.m_Instance.m_FrontEnemyUnits)
-				{
-					if (unit == null) continue;
-					if (m_ActUnit == unit) continue;
-					if (unit.m_Param.IsDead()) continue;
-					unit.m_Spine.SetLayer(layer, true);
-				}
-				if (b_change_bgm)
-				{
-					CSound.SetVolumeBGM(0, 1.0f);
-					CSound.StopBGM( 1 );
-				}
-				AfterEffectPlayEvent();
-				m_bWait = false;
+				RestoreWithoutMainEffect(b_change_bgm);
 				yield break;
             }
 			main_obj.SetActive(false);
@@ -723,7 +703,37 @@ namespace Galvarex.Battle
 			i_Unit.m_Spine.SetActive(true);
 		}
 
-		protected void AfterEffectPlayEvent()
+		/// <summary>
+		/// Puts back what the direction changed before its main effect, for a main effect that
+		/// fails to load: the other living units' layer, the music and the UI; then ends the wait.
+		/// </summary>
+		protected void RestoreWithoutMainEffect(bool i_ChangeBgm)
+		{
+			int layer = LayerMask.NameToLayer( "BattleUnit" );
+			foreach (AbstractUnit unit in CUnitManager.m_Instance.GetTmpFrontUnit())
+			{
+				if (unit == null) continue;
+				if (m_ActUnit == unit) continue;
+				if (unit.m_Param.IsDead()) continue;
+				unit.m_Spine.SetLayer(layer, true);
+			}
+			foreach (AbstractUnit unit in CUnitManager.m_Instance.m_FrontEnemyUnits)
+			{
+				if (unit == null) continue;
+				if (m_ActUnit == unit) continue;
+				if (unit.m_Param.IsDead()) continue;
+				unit.m_Spine.SetLayer(layer, true);
+			}
+			if (i_ChangeBgm)
+			{
+				CSound.SetVolumeBGM(0, 1.0f);
+				CSound.StopBGM( 1 );
+			}
+			AfterEffectPlayEvent();
+			m_bWait = false;
+		}
+
+		private void AfterEffectPlayEvent()
 		{
 			m_3DCamera.enabled = true;
 			foreach( GameObject go in m_SwActives )
