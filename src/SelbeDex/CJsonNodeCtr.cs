@@ -465,9 +465,7 @@ namespace SelbeDex
 					_SettingMold( i_Txt, i_JsonNode[i], null, false, ( i == t_Count - 1 ) );
 				}
 				m_NodeLv--;
-				// A list that is an element of another list always closes with "]" and no comma,
-				// even when it is not the last element.
-				if ( i_bDictionary && !i_bEnd )
+				if ( !i_bEnd )
 				{
 					_AddText( i_Txt, "],\n", true );
 				}

@@ -82,5 +82,15 @@ namespace Galvarex.Tests.Framework
 			Assert.Equal( "d", back["b"]["c"].GetString() );
 			Assert.False( back["b"]["e"].GetBool() );
 		}
+
+		[Fact]
+		public void WriterSeparatesListsInAList()
+		{
+			JsonNode node = JsonNode.Parse( "{\"grid\":[[1,2],[3]]}" );
+
+			JsonNode back = JsonNode.Parse( CJsonNodeCtr.CreateNodeToJsonFileString( node ), false );
+
+			Assert.Equal( 3, back["grid"][1][0].GetInt() );
+		}
 	}
 }
