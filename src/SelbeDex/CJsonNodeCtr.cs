@@ -448,7 +448,7 @@ namespace SelbeDex
 			// ディクショナリ(Key付き)
 			if ( i_bDictionary )
 			{
-				_AddText( i_Txt, string.Format( "\"{0}\":", i_Key ), true );
+				_AddText( i_Txt, string.Format( "{0}:", new JsonNode( i_Key ).Serialize() ), true );
 				// After a "key": prefix the value stays on the same line, so its own indent is
 				// suppressed.
 				t_Spece = ( false );
@@ -477,7 +477,7 @@ namespace SelbeDex
 			// 文字列
 			else if ( i_JsonNode.IsString() )
 			{
-				_AddText( i_Txt, string.Format( "\"{0}\"{1}\n", i_JsonNode.GetString(), ( i_bEnd ? "" : "," ) ), t_Spece );
+				_AddText( i_Txt, string.Format( "{0}{1}\n", i_JsonNode.Serialize(), ( i_bEnd ? "" : "," ) ), t_Spece );
 			}
 			// 数値(long)
 			else if ( i_JsonNode.IsLong() )

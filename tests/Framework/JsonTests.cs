@@ -92,5 +92,15 @@ namespace Galvarex.Tests.Framework
 
 			Assert.Equal( 3, back["grid"][1][0].GetInt() );
 		}
+
+		[Fact]
+		public void WriterEscapesQuotesBackslashesAndLineBreaks()
+		{
+			var node = new JsonNode( new Dictionary<string, object> { { "say \"hi\"", "a\"b\\c\nd" } } );
+
+			JsonNode back = JsonNode.Parse( CJsonNodeCtr.CreateNodeToJsonFileString( node ), false );
+
+			Assert.Equal( "a\"b\\c\nd", back["say \"hi\""].GetString() );
+		}
 	}
 }
