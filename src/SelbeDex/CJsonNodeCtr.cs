@@ -482,7 +482,7 @@ namespace SelbeDex
 			// 数値(long)
 			else if ( i_JsonNode.IsLong() )
 			{
-				_AddText( i_Txt, string.Format( "{0}{1}\n", i_JsonNode.GetLong(), ( i_bEnd ? "" : "," ) ), t_Spece );
+				_AddText( i_Txt, string.Format( "{0}{1}\n", i_JsonNode.Serialize(), ( i_bEnd ? "" : "," ) ), t_Spece );
 			}
 			// 数値(bool)
 			else if ( i_JsonNode.IsBool() )
@@ -492,9 +492,7 @@ namespace SelbeDex
 			// 数値(double)
 			else if ( i_JsonNode.IsDouble() )
 			{
-				// The double is formatted with the current culture, so a locale with a comma
-				// decimal separator produces invalid JSON.
-				_AddText( i_Txt, string.Format( "{0}{1}\n", i_JsonNode.GetDouble(), ( i_bEnd ? "" : "," ) ), t_Spece );
+				_AddText( i_Txt, string.Format( "{0}{1}\n", i_JsonNode.Serialize(), ( i_bEnd ? "" : "," ) ), t_Spece );
 			}
 			else
 			{

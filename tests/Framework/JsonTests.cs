@@ -102,5 +102,26 @@ namespace Galvarex.Tests.Framework
 
 			Assert.Equal( "a\"b\\c\nd", back["say \"hi\""].GetString() );
 		}
+
+		[Fact]
+		public void WriterWritesNumbersTheSameUnderACommaLocale()
+		{
+			JsonNode node = JsonNode.Parse( "{\"speed\":1.5,\"lv\":-5}" );
+			var culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo( "sv-SE" );
+			string text;
+			try
+			{
+				text = CJsonNodeCtr.CreateNodeToJsonFileString( node );
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
+
+			JsonNode back = JsonNode.Parse( text, false );
+			Assert.Equal( 1.5, back["speed"].GetDouble() );
+			Assert.Equal( -5, back["lv"].GetInt() );
+		}
 	}
 }
