@@ -98,9 +98,8 @@ namespace SelbeDex
                 tmpCanvas.sortingOrder = i_SortOrder;
             }
 
-            // A GraphicRaycaster is added whether or not i_bGrahicsRaycaster is true, and only if
-            // none exists.
-            if (i_SetGameObject.GetComponent<GraphicRaycaster>() == null)
+            // A GraphicRaycaster is added only when i_bGrahicsRaycaster is true and none exists.
+            if (i_bGrahicsRaycaster && i_SetGameObject.GetComponent<GraphicRaycaster>() == null)
             {
                 i_SetGameObject.AddComponent<GraphicRaycaster>();
             }
