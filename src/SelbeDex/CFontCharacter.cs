@@ -103,8 +103,6 @@ namespace SelbeDex
         /// <returns></returns>
         public static string ReplaceNotExistChar(string i_Str, string i_ChangeMoji = "■")
         {
-            // Unlike the char overload, this drops '\r', '\n' and '\0' from the result instead of
-            // keeping them. Example: "a\nb" with only 'a' known gives "a■".
             StringBuilder tmpSBuilder = new StringBuilder();
 
             char[] tmpChars = i_Str.ToCharArray();
@@ -114,6 +112,7 @@ namespace SelbeDex
                 // 改行 '\0' は除外
                 if (tmpChars[i] == '\r' || tmpChars[i] == '\n' || tmpChars[i] == '\0')
                 {
+                    tmpSBuilder.Append(tmpChars[i]);
                     continue;
                 }
 
@@ -146,8 +145,7 @@ namespace SelbeDex
             // 改行 '\0' は除外
             if (tmpChar == '\r' || tmpChar == '\n' || tmpChar == '\0')
             {
-                // Line breaks and '\0' come back unchanged here, while the string overload removes
-                // them.
+                // Line breaks and '\0' come back unchanged, as in the string overload.
                 return tmpChar;
             }
 

@@ -19,5 +19,13 @@ namespace Galvarex.Tests.Framework
 			Assert.Equal( 100, canvas.sortingOrder );
 			Assert.Null( go.GetComponent<GraphicRaycaster>() );
 		}
+
+		[Fact]
+		public void ReplacingUnknownCharsKeepsLineBreaks()
+		{
+			string expected = CFontCharacter.ReplaceNotExistChar( 'a' ) + "\n" + CFontCharacter.ReplaceNotExistChar( 'b' );
+
+			Assert.Equal( expected, CFontCharacter.ReplaceNotExistChar( "a\nb" ) );
+		}
 	}
 }
