@@ -241,5 +241,40 @@ namespace Galvarex.Tests.Growth
 			Assert.True(detail.gameObject.activeSelf);
 			Assert.Equal("経験の書", detail.transform.Find("window/Text_Item_Name").GetComponent<TMPro.TMP_Text>().text);
 		}
+
+		[Fact]
+		public void EachRewardRowOfTheResultTellsOfItsItem()
+		{
+			using var s = new GrowthSession();
+			s.Server.Master.Row("search_setting.json", "id", "search_001")["time_req"] = "00:00:10";
+			s.Server.Master.Row("search_setting.json", "id", "search_001")["int_rwd_min"] = 20;
+			// two members who each reach intimacy level 2: its reward, a Training Tome (S), comes in two rows
+			string p1 = (string)s.AddCharacter("chr901")["possession_id"];
+			string p2 = (string)s.AddCharacter("chr901")["possession_id"];
+			s.SkipTutorials();
+			s.ToGame();
+			Assert.Equal("", s.Run(CNetworkRequest.ReqApiSearchStart("search_gr_regular", "search_001", new[] { p1, p2 })));
+			s.Wait(10);
+			s.Open("Search", typeof(CSearch), "Canvas", "Canvas_Dialog");
+			s.Click("Canvas/SafeArea/Object_Search_Basic/Set_Search/Content_Left/Information/Base/Btn_Result");
+			s.Settle();
+			s.TapThrough(Object.FindObjectOfType<CSearchProduction>());
+			// the result's intimacy scenes tapped through, up to its OK button
+			const string result = "Canvas/SafeArea/Object_Search_Act/Result_Object/";
+			for (int i = 0; i < 60 && Program.Find(result + "Content_Right/Button_Ok") == null; i++) {
+				UnityEngine.EventSystems.HostInput.Click(Program.Find("Canvas/SafeArea/Object_Search_Act"));
+				Engine.RunFrames(60);
+			}
+			Assert.NotNull(Program.Find(result + "Content_Right/Button_Ok"));
+			// the last row, the second tome: a tap on it tells of the tome
+			Transform rows = Program.Find(result + "Content_Left/RewardConfirmation/Total/ItemList/Scroll View/Viewport/Content").transform;
+			Assert.Equal(6, CSearch.m_lstReward.Count);
+			Obdanor.Feature.CButtonCtr.ClearMultiPush();
+			UnityEngine.EventSystems.HostInput.Click(rows.GetChild(5).Find("Image").gameObject);
+			Engine.RunFrames(2);
+			CItemDetailWindow detail = Object.FindObjectOfType<CSearch>().m_ItemDetail;
+			Assert.True(detail.gameObject.activeSelf);
+			Assert.Equal(Galvarex.MD.DItemSetting.GetData("home_item_exp_s").m_sName, detail.transform.Find("window/Text_Item_Name").GetComponent<TMPro.TMP_Text>().text);
+		}
 	}
 }

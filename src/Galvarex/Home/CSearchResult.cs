@@ -429,10 +429,13 @@ namespace Galvarex.Home
 						m_lstObjTotal.Add(obj_total);
 						obj_get.GetComponent<TextMeshProUGUI>().text = "(+" + SelbeDex.CString.ChangeCommaNumberL(reward_count) + ")";
 						m_lstObjGet.Add(obj_get);
-						// Icon buttons are keyed by item ID and added once, so the first row built
-						// for an ID keeps the button across later opens.
-						if(m_IconBtnCtr.GetButton(item_reward.m_sItemID) == null)
+						// Icon buttons are added once per row; a row reused for another item takes
+						// that item's ID as its key.
+						CButton icon_btn = m_IconBtnCtr.GetButton(item.Find("Image").gameObject);
+						if(icon_btn == null)
 							m_IconBtnCtr.AddButton(item_reward.m_sItemID, item.Find("Image").gameObject, _PushDropItem, null, null, null, null, null);
+						else
+							icon_btn.m_Key = item_reward.m_sItemID;
 						++itemCount;
 				 	}
 				}
