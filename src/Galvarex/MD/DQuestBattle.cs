@@ -61,7 +61,7 @@ namespace Galvarex.MD
             l_MasterData.m_sFieldBgID = SelbeDex.CJsonNodeCtr.GetString( l_MasterDataTemp, "field_bg_id" );
             l_MasterData.m_sRecdLv = SelbeDex.CJsonNodeCtr.GetString( l_MasterDataTemp, "recd_lv" );
             l_MasterData.m_sArrEnemyTypeDisp = SelbeDex.CJsonNodeCtr.GetString( l_MasterDataTemp, "arr_enemy_type_disp" );
-            l_MasterData.m_sArrEnemyTypeDisp = SelbeDex.CJsonNodeCtr.GetString( l_MasterDataTemp, "forced_disp_enemy_type" );
+            l_MasterData.m_sForcedDispEnemyType = SelbeDex.CJsonNodeCtr.GetString( l_MasterDataTemp, "forced_disp_enemy_type" );
 
 			{
                 string l_ListName = "lim_btl_unq_chara_table";
