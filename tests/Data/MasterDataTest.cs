@@ -154,6 +154,17 @@ namespace Galvarex.Tests.Data
 			}
 		}
 
+		[Fact]
+		public void QuestBattleKeepsTheEnemyTypeDisplayAndTheForcedTypeApart()
+		{
+			CMasterData.ReLoad("quest_battle.json", CSecurity.Encry(
+				"[{\"id\":\"qb_1\",\"arr_enemy_type_disp\":\"display\",\"forced_disp_enemy_type\":\"et_beast\"}]"));
+
+			DQuestBattleData battle = DQuestBattle.GetData("qb_1");
+			Assert.Equal("display", battle.m_sArrEnemyTypeDisp);
+			Assert.Equal("et_beast", battle.m_sForcedDispEnemyType);
+		}
+
 		private static string Banner(string i_ID, DateTime i_Start, DateTime i_End, string i_Tz, string i_Weekly)
 		{
 			return "{\"id\":\"" + i_ID + "\",\"disp_sd\":\"" + i_Start.ToString("yyyy-MM-dd HH:mm:ss")
