@@ -165,6 +165,19 @@ namespace Galvarex.Tests.Data
 			Assert.Equal("et_beast", battle.m_sForcedDispEnemyType);
 		}
 
+		[Fact]
+		public void StoneRewardsCountTheBalanceOfTheirOwnStone()
+		{
+			CMasterData.ReLoad("item_reward.json", CSecurity.Encry(
+				"[{\"id\":\"r_free\",\"type\":\"illusion_stone\",\"illusion_stone_id\":\"f_stn_01\"},"
+				+ "{\"id\":\"r_paid\",\"type\":\"illusion_stone\",\"illusion_stone_id\":\"f_stn_02\"}]"));
+			Galvarex.Game.CGameWork.m_PlayerData.m_GameStones = 30;
+			Galvarex.Game.CGameWork.m_PlayerData.m_PaidStones = 7;
+
+			Assert.Equal(30, DItemReward.GetData("r_free").GetCurrentPossession());
+			Assert.Equal(7, DItemReward.GetData("r_paid").GetCurrentPossession());
+		}
+
 		private static string Banner(string i_ID, DateTime i_Start, DateTime i_End, string i_Tz, string i_Weekly)
 		{
 			return "{\"id\":\"" + i_ID + "\",\"disp_sd\":\"" + i_Start.ToString("yyyy-MM-dd HH:mm:ss")
