@@ -2359,6 +2359,7 @@ namespace Galvarex.DL
 							if (resume)
 							{
 								m_Request = UnityWebRequest.Get(m_URL);
+								m_Time = DateTime.Now;
 								m_Request.timeout = m_TimeOut;
 								string path = GetWriteFilePath();
 								// Append mode adds the rest of the file to the existing partial
