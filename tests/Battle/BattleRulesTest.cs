@@ -113,12 +113,28 @@ namespace Galvarex.Tests.Battle
 			foreach (bool critical in new[] { true, false })
 			{
 				var hits = new Dictionary<AbstractUnit, List<CBattleHistory.HitContext>>();
-				hits.Add(enemy, new List<CBattleHistory.HitContext>() { new CBattleHistory.HitContext() { m_HpDamage = critical ? 300 : 100, m_Critical = critical } });
-				history.AddAct(new CBattleHistory.LogAct() { m_ActUnit = ally, m_Hits = hits });
+				hits.Add(ally, new List<CBattleHistory.HitContext>() { new CBattleHistory.HitContext() { m_HpDamage = critical ? 300 : 100, m_Critical = critical } });
+				history.AddAct(new CBattleHistory.LogAct() { m_ActUnit = enemy, m_Hits = hits });
 			}
 
 			// The critical action's total stays; the plain hit of the next action is left out.
 			Assert.Equal(new List<long>() { 300 }, history.GetSumTakenDamage(CBattleHistory.AccessType.ActionPattern, ally, true));
+		}
+
+		[Fact]
+		public void DamageTakenIsTheHitsOnThatUnit()
+		{
+			BattleFixture.Start();
+			var enemy = CUnitManager.m_Instance.m_FrontEnemyUnits[0];
+			var history = CBattleHistory.m_Instance;
+			history.SetActionPatternIndex();
+
+			new CNormalAttack(new CNormalAttackParam(enemy.m_Param.m_NormalAttackID, enemy)).PreCalc();
+
+			// The ally it hit took that damage; the attacker took none.
+			var hit = CUnitManager.m_Instance.GetTmpFrontUnit().Single(x => x != null && x.m_Param.m_Hp < 1000);
+			Assert.Equal(new List<long>() { 1000 - hit.m_Param.m_Hp }, history.GetTakenDamage(CBattleHistory.AccessType.ActionPattern, hit));
+			Assert.Empty(history.GetTakenDamage(CBattleHistory.AccessType.ActionPattern, enemy));
 		}
 
 		[Fact]

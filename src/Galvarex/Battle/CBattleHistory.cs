@@ -592,8 +592,8 @@ namespace Galvarex.Battle {
         /// <param name="i_OnlyCritical">trueだと会心のみ</param>
         /// <param name="i_OnlySmash">trueだとアビリティのみ</param>
         public List<long> GetTakenDamage(AccessType i_Type, AbstractUnit i_Unit, bool i_OnlyCritical = false, bool i_OnlySmash = false, bool i_OnlyKiller = false) {
-            // Looks at every action in the window, whoever acted, but skips the entries for hits
-            // on i_Unit itself, as the check below shows.
+            // Looks at every action in the window, whoever acted, and reads only the entries for
+            // hits on i_Unit itself.
             List<long> i_List = new List<long>();
 
             //i_Unit以外のユニットから自己に行われた攻撃のみチェック
@@ -602,7 +602,7 @@ namespace Galvarex.Battle {
                     continue;
                 }
                 foreach (var key in log.m_Hits.Keys) {
-                    if (key == i_Unit) {
+                    if (key != i_Unit) {
                         continue;
                     }
                     foreach (var context in log.m_Hits[key]) {
@@ -638,7 +638,7 @@ namespace Galvarex.Battle {
 
             //i_Unit以外のユニットから自己に行われた攻撃のみチェック
             foreach (var key in i_Log.m_Hits.Keys) {
-                if (key == i_Unit) {
+                if (key != i_Unit) {
                     continue;
                 }
                 foreach (var context in i_Log.m_Hits[key]) {
@@ -674,7 +674,7 @@ namespace Galvarex.Battle {
 
                 long i_Sum = -1;
                 foreach (var key in log.m_Hits.Keys) {
-                    if (key == i_Unit) {
+                    if (key != i_Unit) {
                         continue;
                     }
                     foreach (var context in log.m_Hits[key]) {
@@ -712,7 +712,7 @@ namespace Galvarex.Battle {
             long i_Sum = -1;
             //i_Unit以外のユニットから自己に行われた攻撃のみチェック
             foreach (var key in i_Log.m_Hits.Keys) {
-                if (key == i_Unit) {
+                if (key != i_Unit) {
                     continue;
                 }
                 foreach (var context in i_Log.m_Hits[key]) {
@@ -744,14 +744,13 @@ namespace Galvarex.Battle {
         }
 
         /// <summary>
-        /// Is true if any logged hit with damage 0 or more has m_InstantDeath set, leaving out the
-        /// entries keyed by i_Unit.
+        /// Is true if any logged hit on i_Unit with damage 0 or more has m_InstantDeath set.
         /// </summary>
         public bool IsInstantDeath(AccessType i_Type, AbstractUnit i_Unit) {
             //i_Unit以外のユニットから自己に行われた攻撃のみチェック
             foreach (var log in m_Act.GetList(i_Type)) {
                 foreach (var key in log.m_Hits.Keys) {
-                    if (key == i_Unit) {
+                    if (key != i_Unit) {
                         continue;
                     }
                     foreach (var context in log.m_Hits[key]) {
@@ -770,7 +769,7 @@ namespace Galvarex.Battle {
         public bool IsInstantDeath(LogAct i_Log, AbstractUnit i_Unit) {
             //i_Unit以外のユニットから自己に行われた攻撃のみチェック
             foreach (var key in i_Log.m_Hits.Keys) {
-                if (key == i_Unit) {
+                if (key != i_Unit) {
                     continue;
                 }
                 foreach (var context in i_Log.m_Hits[key]) {
