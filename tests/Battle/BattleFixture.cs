@@ -10,8 +10,8 @@ namespace Galvarex.Tests.Battle
 {
 	/// <summary>
 	/// A small battle set up from master data of the tests' own: two allies (slots 2 and 3, the
-	/// front row) against two slimes in one wave, with a normal attack for each side, a
-	/// max-HP-up skill effect and an attack skill.
+	/// front row; a third in slot 5, the back row, when asked) against two slimes in one wave, with
+	/// a normal attack for each side, a max-HP-up skill effect and an attack skill.
 	/// </summary>
 	internal static class BattleFixture
 	{
@@ -22,6 +22,7 @@ namespace Galvarex.Tests.Battle
 		public const string StrikeSkill = "as_strike";
 		public const string DeathDetail = "sed_death";
 		public const string DeathSkill = "as_death";
+		public const string BackHpUpSkill = "as_back_hp_up";
 
 		private const string StartResponse =
 			"{\"exec_id\":\"x\",\"waves\":[{\"wave_id\":\"wave_1\",\"groups\":[{\"enemy_gr\":\"g1\","
@@ -79,6 +80,10 @@ namespace Galvarex.Tests.Battle
 				+ "\"skill_eff_grant_prob\":10000,\"skill_eff_occ_prob\":10000,"
 				+ "\"skill_eff_qty_max\":200,\"skill_eff_qty_min\":200,\"skill_eff_turn_max\":2,\"skill_eff_turn_min\":2,"
 				+ "\"skill_hit_cnt\":1,\"skill_eff_mul_atk_cnt_max\":1,\"skill_eff_mul_atk_cnt_min\":1},"
+				+ "{\"id\":\"sed_back_hp_up\",\"skill_eff_tgt_id\":\"single_back_chara\",\"skill_eff_slct\":\"param_1\","
+				+ "\"skill_eff_grant_prob\":10000,\"skill_eff_occ_prob\":10000,"
+				+ "\"skill_eff_qty_max\":200,\"skill_eff_qty_min\":200,\"skill_eff_turn_max\":2,\"skill_eff_turn_min\":2,"
+				+ "\"skill_hit_cnt\":1,\"skill_eff_mul_atk_cnt_max\":1,\"skill_eff_mul_atk_cnt_min\":1},"
 				+ "{\"id\":\"" + StrikeDetail + "\",\"skill_eff_tgt_id\":\"single_enemy\",\"skill_eff_slct\":\"dir_dmg_1\","
 				+ "\"skill_eff_grant_prob\":10000,\"skill_eff_occ_prob\":10000,"
 				+ "\"skill_eff_qty_max\":150,\"skill_eff_qty_min\":150,\"skill_eff_max\":999999,"
@@ -97,11 +102,15 @@ namespace Galvarex.Tests.Battle
 				+ "\"skill_eff_id_table\":[{\"skill_eff_id\":\"" + StrikeDetail + "\",\"skill_anime\":\"\"}]},"
 				// An active skill that kills one enemy outright, gaining SP at base value 10.
 				+ "{\"id\":\"" + DeathSkill + "\",\"skill_name\":\"Death\",\"skill_genre\":\"as\",\"skill_prob\":10000,\"skill_sp_acq_base_val\":10,"
-				+ "\"skill_eff_id_table\":[{\"skill_eff_id\":\"" + DeathDetail + "\",\"skill_anime\":\"\"}]}]");
+				+ "\"skill_eff_id_table\":[{\"skill_eff_id\":\"" + DeathDetail + "\",\"skill_anime\":\"\"}]},"
+				// An active skill that raises the max HP of one back-row ally.
+				+ "{\"id\":\"" + BackHpUpSkill + "\",\"skill_name\":\"Back HP Up\",\"skill_genre\":\"as\",\"skill_prob\":10000,"
+				+ "\"skill_eff_id_table\":[{\"skill_eff_id\":\"sed_back_hp_up\",\"skill_anime\":\"\"}]}]");
 			// Target conditions of the kinds used here, with no narrowing.
 			Table(DSkillTgtCondition.m_Instance,
 				"[{\"id\":\"single_enemy\",\"target_table\":[{\"target\":\"single_enemy\"}]},"
 				+ "{\"id\":\"single_front_chara\",\"target_table\":[{\"target\":\"single_front_chara\"}]},"
+				+ "{\"id\":\"single_back_chara\",\"target_table\":[{\"target\":\"single_back_chara\"}]},"
 				+ "{\"id\":\"self\",\"target_table\":[{\"target\":\"self\"}]}]");
 			Table(DSkillEffectDetailList.m_Instance,
 				"[{\"id\":\"param_1\",\"eff_class\":\"rfc\",\"disp_txt\":\"Max HP up\"},"
@@ -113,7 +122,7 @@ namespace Galvarex.Tests.Battle
 		/// Battle data as the quest start leaves it: the battle ID, the wave from the start
 		/// response, and the party built from master data.
 		/// </summary>
-		public static void SetBattleData()
+		public static void SetBattleData(bool i_BackAlly = false)
 		{
 			CGameWork.m_BattleData = new CBattleData();
 			CGameWork.m_BattleData.m_BtlID = "btl_test";
@@ -127,6 +136,10 @@ namespace Galvarex.Tests.Battle
 			// Slots 2 and 3 come first in the unit manager's order, so they stand in the front.
 			CGameWork.m_BattleData.SetDebugCharacter(2, "chr_ally", 0, "chr_ally_01");
 			CGameWork.m_BattleData.SetDebugCharacter(3, "chr_ally", 0, "chr_ally_01");
+			if (i_BackAlly)
+			{
+				CGameWork.m_BattleData.SetDebugCharacter(5, "chr_ally", 0, "chr_ally_01");
+			}
 		}
 
 		/// <summary>Gives every unit the motions a blank skeleton lacks (its bundle loads blank here), with the events the
@@ -154,7 +167,7 @@ namespace Galvarex.Tests.Battle
 		/// kept) and runs frames until CBattle has built the map, the units and the sequence. The
 		/// slimes attack with i_EnemyAttack (physical).
 		/// </summary>
-		public static CBattle Start(long i_EnemyAttack = 200)
+		public static CBattle Start(long i_EnemyAttack = 200, bool i_BackAlly = false)
 		{
 			Engine.Reset();
 			SelbeDex.CAssetBundleMgr.CloseAll(true, true);
@@ -169,7 +182,7 @@ namespace Galvarex.Tests.Battle
 			// The player's save folder, as the login leaves it (the continue point is saved there).
 			System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Application.persistentDataPath, CGameDefine.SAVE_DATA_DIRECTORY));
 			LoadMasterData(i_EnemyAttack);
-			SetBattleData();
+			SetBattleData(i_BackAlly);
 			CGameWork.CreateContinueData();
 			CGameWork.m_SaveData.m_ResponseQuestStart = StartResponse;
 			// The slime's and the common effects' bundles are on the device (their assets load blank on the stand-in).

@@ -1,3 +1,4 @@
+using System.Linq;
 using Galvarex.Battle;
 using Galvarex.Battle.UI;
 using UnityEngine;
@@ -37,6 +38,25 @@ namespace Galvarex.Tests.Battle
 
 			Assert.Equal(CWinCondition.BattleCondition.Win, battle.m_WinCondition.m_NowCondition);
 			Assert.Empty(Galvarex.Unit.CUnitManager.m_Instance.m_FrontEnemyUnits);
+		}
+
+		[Fact]
+		public void BackRowAllySkillTargetsTheBackAlly()
+		{
+			BattleFixture.Start(i_BackAlly: true);
+			var ally = Galvarex.Unit.CUnitManager.m_Instance.GetTmpFrontUnit()[0];
+			var back = Galvarex.Unit.CUnitManager.m_Instance.GetTmpBackUnit().Single(x => x != null);
+			var skill = new Galvarex.Battle.Skill.CActiveSkillParam(new[] { BattleFixture.BackHpUpSkill }, "", ally, 1, new[] { 0 },
+				Galvarex.Game.CGameVoice.Category.active_skill_1);
+
+			CBattleUI.m_Instance.CreateTargetSelectWindow(skill);
+			for (int i = 0; i < 10; i++)
+			{
+				Engine.Frame();
+			}
+
+			// The one back-row ally is the only candidate, so it is chosen without a tap.
+			Assert.Same(back, skill.m_TmpSingleTarget[Galvarex.MD.DSkillDefine.TARGET_SINGLE_BACK_ALLY]);
 		}
 
 		[Fact]

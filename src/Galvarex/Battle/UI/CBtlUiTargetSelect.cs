@@ -213,8 +213,6 @@ namespace Galvarex.Battle.UI
 			}
 
 			// The first condition that maps to a mode wins; conditions after it are ignored.
-			// TARGET_SINGLE_BACK_ALLY also maps to SingleAllyFront, and no condition produces
-			// SingleAllyBack.
 			foreach( DSkillTgtConditionData.CCond cond in data.m_Cond )
 			{
 				if( cond.m_sTarget == DSkillDefine.TARGET_SINGLE_FRONT_ALLY )
@@ -225,7 +223,7 @@ namespace Galvarex.Battle.UI
 				else if( cond.m_sTarget == DSkillDefine.TARGET_SINGLE_BACK_ALLY )
 				{
 					// 自分以外の一体
-					m_SelectMode = SelectMode.SingleAllyFront;
+					m_SelectMode = SelectMode.SingleAllyBack;
 				}
 				else if( cond.m_sTarget == DSkillDefine.TARGET_SINGLE_PARTY_ALLY )
 				{
