@@ -23,6 +23,7 @@ namespace Galvarex.Tests.Battle
 		public const string DeathDetail = "sed_death";
 		public const string DeathSkill = "as_death";
 		public const string BackHpUpSkill = "as_back_hp_up";
+		public const string TrueDmgTakenUpStrikeSkill = "as_true_taken_up_strike";
 
 		private const string StartResponse =
 			"{\"exec_id\":\"x\",\"waves\":[{\"wave_id\":\"wave_1\",\"groups\":[{\"enemy_gr\":\"g1\","
@@ -84,6 +85,12 @@ namespace Galvarex.Tests.Battle
 				+ "\"skill_eff_grant_prob\":10000,\"skill_eff_occ_prob\":10000,"
 				+ "\"skill_eff_qty_max\":200,\"skill_eff_qty_min\":200,\"skill_eff_turn_max\":2,\"skill_eff_turn_min\":2,"
 				+ "\"skill_hit_cnt\":1,\"skill_eff_mul_atk_cnt_max\":1,\"skill_eff_mul_atk_cnt_min\":1},"
+				// dmg_qty_54: one enemy takes 50 more true damage, for 2 uses.
+				+ "{\"id\":\"sed_true_taken_up\",\"skill_eff_tgt_id\":\"single_enemy\",\"skill_eff_slct\":\"dmg_qty_54\","
+				+ "\"skill_eff_grant_prob\":10000,\"skill_eff_occ_prob\":10000,"
+				+ "\"skill_eff_qty_max\":50,\"skill_eff_qty_min\":50,\"skill_eff_cnt_max\":2,\"skill_eff_cnt_min\":2,"
+				+ "\"skill_eff_turn_max\":2,\"skill_eff_turn_min\":2,"
+				+ "\"skill_hit_cnt\":1,\"skill_eff_mul_atk_cnt_max\":1,\"skill_eff_mul_atk_cnt_min\":1},"
 				+ "{\"id\":\"" + StrikeDetail + "\",\"skill_eff_tgt_id\":\"single_enemy\",\"skill_eff_slct\":\"dir_dmg_1\","
 				+ "\"skill_eff_grant_prob\":10000,\"skill_eff_occ_prob\":10000,"
 				+ "\"skill_eff_qty_max\":150,\"skill_eff_qty_min\":150,\"skill_eff_max\":999999,"
@@ -105,7 +112,10 @@ namespace Galvarex.Tests.Battle
 				+ "\"skill_eff_id_table\":[{\"skill_eff_id\":\"" + DeathDetail + "\",\"skill_anime\":\"\"}]},"
 				// An active skill that raises the max HP of one back-row ally.
 				+ "{\"id\":\"" + BackHpUpSkill + "\",\"skill_name\":\"Back HP Up\",\"skill_genre\":\"as\",\"skill_prob\":10000,"
-				+ "\"skill_eff_id_table\":[{\"skill_eff_id\":\"sed_back_hp_up\",\"skill_anime\":\"\"}]}]");
+				+ "\"skill_eff_id_table\":[{\"skill_eff_id\":\"sed_back_hp_up\",\"skill_anime\":\"\"}]},"
+				// An active skill that marks one enemy to take more true damage, then strikes it.
+				+ "{\"id\":\"" + TrueDmgTakenUpStrikeSkill + "\",\"skill_name\":\"Mark Strike\",\"skill_genre\":\"as\",\"skill_atk_cat\":\"phy\",\"skill_prob\":10000,"
+				+ "\"skill_eff_id_table\":[{\"skill_eff_id\":\"sed_true_taken_up\",\"skill_anime\":\"\"},{\"skill_eff_id\":\"" + StrikeDetail + "\",\"skill_anime\":\"\"}]}]");
 			// Target conditions of the kinds used here, with no narrowing.
 			Table(DSkillTgtCondition.m_Instance,
 				"[{\"id\":\"single_enemy\",\"target_table\":[{\"target\":\"single_enemy\"}]},"
@@ -115,6 +125,7 @@ namespace Galvarex.Tests.Battle
 			Table(DSkillEffectDetailList.m_Instance,
 				"[{\"id\":\"param_1\",\"eff_class\":\"rfc\",\"disp_txt\":\"Max HP up\"},"
 				+ "{\"id\":\"dir_dmg_1\",\"eff_class\":\"dmg\",\"disp_txt\":\"Damage\"},"
+				+ "{\"id\":\"dmg_qty_54\",\"eff_class\":\"wea\",\"disp_txt\":\"True damage taken up\"},"
 				+ "{\"id\":\"Instant_death_1\",\"eff_class\":\"death\",\"disp_txt\":\"Instant death\"}]");
 		}
 

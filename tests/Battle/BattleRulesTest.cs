@@ -48,6 +48,23 @@ namespace Galvarex.Tests.Battle
 		}
 
 		[Fact]
+		public void TrueDamageTakenUpIsUsedByTheHitItMeets()
+		{
+			BattleFixture.Start();
+			var ally = FrontAlly(0);
+			var cmd = new CActiveSkill(new CActiveSkillParam(new[] { BattleFixture.TrueDmgTakenUpStrikeSkill }, "", ally, 1, new[] { 0 },
+				Galvarex.Game.CGameVoice.Category.active_skill_1));
+
+			cmd.PreCalc();
+
+			// The mark is active when the strike lands on its unit, so the strike uses it: one of its
+			// 2 uses is gone.
+			var mark = CUnitManager.m_Instance.m_FrontEnemyUnits.SelectMany(x => x.m_StatusEffectMgr.GetList())
+				.Single(x => CSkillEffectID.IsTrueDmgTakenUp(x.m_SkillEffect.m_SkillEffectID));
+			Assert.Equal(1, mark.GetRemainNum());
+		}
+
+		[Fact]
 		public void MaxHpUpAppliesForItsTurns()
 		{
 			BattleFixture.Start();

@@ -3193,7 +3193,7 @@ namespace Galvarex.Battle
 			}
 			if(i_Target != null) {
 					var appliedTrueDmgTakenUpStatusEffects = i_Target.m_StatusEffectMgr.GetList()
-						.Where(x => CSkillEffectID.IsTrueDmgDealtUp(x.m_SkillEffect.m_SkillEffectID))
+						.Where(x => CSkillEffectID.IsTrueDmgTakenUp(x.m_SkillEffect.m_SkillEffectID))
 						.Where(x => x.m_ActiveState == CStatusEffect.ActiveState.Occ).ToArray();
 					
 					foreach (var appliedTrueDmgDealtUpStatusEffect in appliedTrueDmgTakenUpStatusEffects)
