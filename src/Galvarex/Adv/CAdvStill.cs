@@ -168,6 +168,7 @@ namespace Galvarex.Adv
 
         bool m_isShake;
         bool m_isLoop;
+        Vector2 m_BeforeShakePos;
         float m_Strong;
         int m_Wait;
         enum EDir : int
@@ -196,6 +197,11 @@ namespace Galvarex.Adv
             m_Wait = i_Time;
             m_Strong = i_Strong;
             m_Dir = (EDir)i_Dir;
+            // The picture stands at its own place while no offset is applied; shakes offset from it.
+            if (m_Pos == Vector2.zero)
+            {
+                m_BeforeShakePos = m_transform.localPosition;
+            }
             m_isShake = true;
             if(i_Time == 0)
             {
@@ -231,8 +237,7 @@ namespace Galvarex.Adv
                 {
                     m_Pos.y = 0;
                 }
-                // The world position is written into localPosition.
-                m_transform.localPosition = new Vector2(m_transform.position.x + m_Pos.x / 50, m_transform.position.y + m_Pos.y / 50);
+                m_transform.localPosition = new Vector3(m_BeforeShakePos.x + m_Pos.x / 50, m_BeforeShakePos.y + m_Pos.y / 50, m_transform.localPosition.z);
                 if (!m_isLoop)
                 {
                     m_Wait--;
@@ -247,7 +252,7 @@ namespace Galvarex.Adv
                 if (m_Pos != new Vector2(0, 0))
                 {
                     m_Pos.Set(0, 0);
-                    m_transform.localPosition = new Vector2(m_transform.position.x + m_Pos.x, m_transform.position.y + m_Pos.y);
+                    m_transform.localPosition = new Vector3(m_BeforeShakePos.x + m_Pos.x, m_BeforeShakePos.y + m_Pos.y, m_transform.localPosition.z);
                 }
             }
         }
