@@ -203,10 +203,9 @@ namespace Galvarex.Adv
                 m_BeforeShakePos = m_transform.localPosition;
             }
             m_isShake = true;
+            m_isLoop = false;
             if(i_Time == 0)
             {
-                // m_isLoop is never reset here, so after a call with time 0 later timed shakes
-                // also loop.
                 m_isLoop = true;
             }
 
