@@ -7,7 +7,8 @@ namespace Galvarex.Tests.Home
 	/// <summary>
 	/// Writes a small story script in the script engine's own binary form (plain header, no
 	/// compression or key) and wraps it in a pack file, as the game's tools would.
-	/// Commands: Mes / MesAdd / MesWait / Choice / ChoiceStart / JumpIf / VWait / TalkVoice / Exit.
+	/// Commands: Mes / MesAdd / MesWait / Choice / ChoiceStart / JumpIf / VWait / TalkVoice / StillOpen / Exit,
+	/// and any command by its number with int parameters.
 	/// </summary>
 	internal class AdvScript
 	{
@@ -15,6 +16,8 @@ namespace Galvarex.Tests.Home
 		private const short INFO_LOCAL_INT = (1 << 13) | 1;	// parameter, int, local variable
 		private const short INFO_LOCAL_STR = (1 << 13) | (3 << 8) | 1;	// parameter, string, local variable
 		private const byte CMD_PLAYVOICECHARA = 128, CMD_GETVOICEID = 130, CMD_CHARAVOICEPLAYENDWAIT = 131;
+		private const byte CMD_STILLOPEN = 66;
+		private const short INFO_STRING_ADDR = (2 << 13) | (3 << 8);	// string, at an address
 
 		private readonly List<byte> m_Code = new List<byte>();
 		private readonly List<byte> m_Data = new List<byte>();
@@ -22,6 +25,8 @@ namespace Galvarex.Tests.Home
 		private readonly List<(int pos, int dataOfs)> m_DataRefs = new List<(int, int)>();
 		private readonly Dictionary<string, int> m_Labels = new Dictionary<string, int>();
 		private readonly List<(int pos, string label)> m_LabelRefs = new List<(int, string)>();
+		// data positions holding a data offset (a string's address in a tree's leaf)
+		private readonly List<(int pos, int dataOfs)> m_DataAddrs = new List<(int, int)>();
 
 		public AdvScript Mes(string name, string message)
 		{
@@ -91,10 +96,23 @@ namespace Galvarex.Tests.Home
 			return this;
 		}
 
-		/// <summary>A command with no parameters (e.g. 123, ScriptTester).</summary>
-		public AdvScript Command(byte cmd)
+		/// <summary>A command with int parameters, or none (e.g. 123, ScriptTester).</summary>
+		public AdvScript Command(byte cmd, params int[] args)
 		{
 			m_Code.Add(cmd);
+			foreach (int a in args) RefData(Tree(IntLeaf(a)));
+			return this;
+		}
+
+		/// <summary>Opens the still picture of the name (StillOpen).</summary>
+		public AdvScript StillOpen(string name)
+		{
+			int str = m_Data.Count;
+			m_Data.AddRange(Strings(name));
+			m_Code.Add(CMD_STILLOPEN);
+			// the leaf's value, after the tree's node count and the leaf's lead byte, is the string's address
+			m_DataAddrs.Add((m_Data.Count + 2 + 1, str));
+			RefData(Tree(Node(0x80, 0, INFO_STRING_ADDR, 0, 0)));
 			return this;
 		}
 
@@ -119,6 +137,7 @@ namespace Galvarex.Tests.Home
 			foreach (var r in m_DataRefs) Put(body, r.pos, m_Code.Count + r.dataOfs);
 			foreach (var r in m_LabelRefs) Put(body, r.pos, m_Labels[r.label]);
 			body.AddRange(m_Data);
+			foreach (var r in m_DataAddrs) Put(body, m_Code.Count + r.pos, m_Code.Count + r.dataOfs);
 
 			var file = new List<byte>();
 			file.AddRange(new byte[4]);						// chunk

@@ -56,6 +56,52 @@ namespace Galvarex.Tests.Home
 			return Play(() => PlayStory(opening, 1, 2, "Content_Select_Answer2", "We went right."));
 		}
 
+		private const string StillPath = "Still/still_001/timeline_root/bg_root";
+
+		/// <summary>
+		/// A still zoomed to 150% stands half a unit nearer; an endless shake stopped, then a shake
+		/// of 10 frames, leave it where it stood, at its depth, once the timed one has ended.
+		/// </summary>
+		[Fact]
+		public System.Threading.Tasks.Task ShakesOfAZoomedStillEndWhereItStood()
+		{
+			var story = new AdvScript().StillOpen("still_001").Command(StillZoom, 150, 0).VWait(2)
+				.Command(StillShake, 20, 0, 0).VWait(10).Command(StillShake, 0, -1, 0)
+				.Command(StillShake, 20, 10, 0).VWait(20).Mes("Rena", "Still.").Exit();
+			return Play(() => PlayStill(story, new Dictionary<string, System.Action> {
+				{ "Still.", () => AssertAt(new Vector3(0, 0, -0.5f), StillPath) } }));
+		}
+
+		private const byte StillClose = 67, StillShake = 69, StillLocalMove = 71, StillZoom = 72;
+
+		private static void AssertAt(Vector3 expected, string path)
+		{
+			Vector3 at = InAdv(path).transform.localPosition;
+			Assert.Equal(expected.x, at.x, 3);
+			Assert.Equal(expected.y, at.y, 3);
+			Assert.Equal(expected.z, at.z, 3);
+		}
+
+		// Plays the story; when a line is shown, runs its action (by the line's text), then taps on.
+		private void PlayStill(AdvScript story, Dictionary<string, System.Action> atLine)
+		{
+			System.Func<bool> ended = StartStory(story.Build());
+			var done = new List<string>();
+			for (int frame = 0; frame < 3000 && !ended(); frame++)
+			{
+				Engine.Frame();
+				GameObject text = InAdv(MesPath + "Text_Message_Mask/Text_Message");
+				if (text != null && CAdvMes.IsNextJudge())
+				{
+					string line = HostInput.TextOf(text).Replace("\n", "");
+					if (!done.Contains(line)) { done.Add(line); atLine[line](); }
+					HostInput.Click(InAdv(MesPath + "MojiSendBtn"));
+				}
+			}
+			Assert.Equal(atLine.Keys, done);
+			Assert.True(ended());
+		}
+
 		private static AdvScript Opening()
 		{
 			return new AdvScript().Mes("Rena", "The gate opens.").Mes("Rena", "Which way?");
@@ -86,14 +132,6 @@ namespace Galvarex.Tests.Home
 
 		private void PlayStory(AdvScript opening, int leftId, int rightId, string answer, string taken)
 		{
-			Engine.Reset();
-			Engine.RegisterScene("Adv", typeof(CAdv));
-			// the game's resident manager first, as at boot (sound, fade, scenes, frame rate, input)
-			Engine.RegisterScene("GameManager", typeof(CGameManager));
-			Scenes.RegisterParts();   // the objects the scenes hold under their roots (host/Scenes.cs Parts), as host registers them
-			SceneManager.LoadScene("GameManager");
-			Engine.Frame();
-
 			byte[] script = opening
 				.Choice(leftId, "Left")
 				.Choice(rightId, "Right")
@@ -105,18 +143,11 @@ namespace Galvarex.Tests.Home
 				.Mes("Rena", "We went left.")
 				.Exit()
 				.Build();
-			File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "adv_test.bytes"), AdvScript.Pack("test.bin", script));
-
-			CGameWork.m_AdvScriptPack		= new CPack("adv_test.bytes", UtDefine.EAssetBundleType.AdvScript);
-			CGameWork.m_AdvScriptFileName	= "test.bin";
-			CGameWork.m_AdvNextMode			= CGameWork.EAdvNextMode.Remove;
-
-			bool ended = false;
-			CAdv.SceneSetting(0, true, () => ended = true);
+			System.Func<bool> ended = StartStory(script);
 
 			var shown = new List<string>();
 			bool chose = false;
-			for (int frame = 0; frame < 3000 && !ended; frame++)
+			for (int frame = 0; frame < 3000 && !ended(); frame++)
 			{
 				Engine.Frame();
 				GameObject text = InAdv(MesPath + "Text_Message_Mask/Text_Message");
@@ -136,8 +167,30 @@ namespace Galvarex.Tests.Home
 
 			Assert.True(chose);
 			Assert.Equal(new[] { "The gate opens.", "Which way?", taken }, shown);
-			Assert.True(ended);
+			Assert.True(ended());
 			Assert.False(CAdv.IsPlaying());
+		}
+
+		// Boots the game's manager and starts the script in the "Adv" scene; the function tells whether it has ended.
+		private static System.Func<bool> StartStory(byte[] script)
+		{
+			Engine.Reset();
+			Engine.RegisterScene("Adv", typeof(CAdv));
+			// the game's resident manager first, as at boot (sound, fade, scenes, frame rate, input)
+			Engine.RegisterScene("GameManager", typeof(CGameManager));
+			Scenes.RegisterParts();   // the objects the scenes hold under their roots (host/Scenes.cs Parts), as host registers them
+			SceneManager.LoadScene("GameManager");
+			Engine.Frame();
+
+			File.WriteAllBytes(Path.Combine(Application.persistentDataPath, "adv_test.bytes"), AdvScript.Pack("test.bin", script));
+
+			CGameWork.m_AdvScriptPack		= new CPack("adv_test.bytes", UtDefine.EAssetBundleType.AdvScript);
+			CGameWork.m_AdvScriptFileName	= "test.bin";
+			CGameWork.m_AdvNextMode			= CGameWork.EAdvNextMode.Remove;
+
+			bool ended = false;
+			CAdv.SceneSetting(0, true, () => ended = true);
+			return () => ended;
 		}
 	}
 }

@@ -259,12 +259,12 @@ namespace Galvarex.Adv
         float PosZ;
 
         /// <summary>
-        /// Converts the magnification into a negative factor, for example 101 becomes -1; the
-        /// integer division truncates.
+        /// Converts the magnification in percent into a factor, for example 100 becomes 0, 150
+        /// becomes -0.5 and 200 becomes -1.
         /// </summary>
         public static void StillZoom(int i_Magnification, int i_Time)
         {
-            m_Instance?._StillZoom((-(i_Magnification - 1))/100, (i_Time/ 60f));
+            m_Instance?._StillZoom(-(i_Magnification / 100f - 1), (i_Time/ 60f));
         }
 
         void _StillZoom(float i_Magnification, float i_Time)
