@@ -72,6 +72,21 @@ namespace Galvarex.Tests.Home
 				{ "Still.", () => AssertAt(new Vector3(0, 0, -0.5f), StillPath) } }));
 		}
 
+		/// <summary>
+		/// A still standing 5 back moves by its offsets over 50, opposite to them, each move at
+		/// its own depth; the two-stage ease (INTERNAL_Custom) goes as far as a plain one.
+		/// </summary>
+		[Fact]
+		public System.Threading.Tasks.Task StillMovesByItsOffsetsAtItsDepth()
+		{
+			var story = new AdvScript().Mes("Rena", "Look.").StillOpen("still_001")
+				.Command(StillLocalMove, 75, -25, 0, -1).Command(StillLocalMove, 75, -25, 10, (int)DG.Tweening.Ease.INTERNAL_Custom)
+				.VWait(20).Mes("Rena", "Moved.").Exit();
+			return Play(() => PlayStill(story, new Dictionary<string, System.Action> {
+				{ "Look.", () => InAdv("Still").transform.localPosition = new Vector3(0, 0, 5) },
+				{ "Moved.", () => AssertAt(new Vector3(-3, 1, 0), StillPath) } }));
+		}
+
 		private const byte StillClose = 67, StillShake = 69, StillLocalMove = 71, StillZoom = 72;
 
 		private static void AssertAt(Vector3 expected, string path)

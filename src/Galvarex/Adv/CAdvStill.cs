@@ -152,18 +152,15 @@ namespace Galvarex.Adv
             _StillStop();
 
             // INTERNAL_Custom is used as a marker for a two-stage ease-out and ease-in move that
-            // splits the time in half.
+            // splits the time and the offset in half.
             if(i_EaseType == Ease.INTERNAL_Custom) // リルーダウン
             {
-                m_transform.DOLocalMove(new Vector2((i_PosX + m_transform.position.x/50f)/2, (i_PosY + m_transform.position.y/50f)/2), i_FadeTime / 60f / 2 , false).SetEase(Ease.OutSine).SetRelative();
-                // This is integer division, so the offset is truncated, for example 75 / 50
-                // becomes 1.
-                m_transform.DOLocalMove(new Vector2(i_PosX / 50, i_PosY / 50), i_FadeTime / 60f / 2 , false).SetEase(Ease.InSine).SetDelay(i_FadeTime / 60f / 2).SetRelative();
+                m_transform.DOLocalMove(new Vector2(i_PosX / 50f / 2, i_PosY / 50f / 2), i_FadeTime / 60f / 2 , false).SetEase(Ease.OutSine).SetRelative();
+                m_transform.DOLocalMove(new Vector2(i_PosX / 50f / 2, i_PosY / 50f / 2), i_FadeTime / 60f / 2 , false).SetEase(Ease.InSine).SetDelay(i_FadeTime / 60f / 2).SetRelative();
                 return;
             }
 
-            // Because the tween is relative, adding PosZ to Z offsets the depth by PosZ.
-            m_transform.DOLocalMove(new Vector3(i_PosX / 50, i_PosY / 50, PosZ), i_FadeTime / 60f, false).SetEase(i_EaseType).SetRelative();
+            m_transform.DOLocalMove(new Vector3(i_PosX / 50f, i_PosY / 50f, 0), i_FadeTime / 60f, false).SetEase(i_EaseType).SetRelative();
         }
 
         bool m_isShake;
