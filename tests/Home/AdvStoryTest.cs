@@ -87,6 +87,18 @@ namespace Galvarex.Tests.Home
 				{ "Moved.", () => AssertAt(new Vector3(-3, 1, 0), StillPath) } }));
 		}
 
+		/// <summary>
+		/// A still closed while it shakes takes its shake with it: the still opened next stands still.
+		/// </summary>
+		[Fact]
+		public System.Threading.Tasks.Task StillClosedWhileShakingTakesItsShake()
+		{
+			var story = new AdvScript().StillOpen("still_001").Command(StillShake, 20, 0, 0).VWait(3)
+				.Command(StillClose).StillOpen("still_002").VWait(5).Mes("Rena", "Still.").Exit();
+			return Play(() => PlayStill(story, new Dictionary<string, System.Action> {
+				{ "Still.", () => AssertAt(Vector3.zero, "Still/still_002/timeline_root/bg_root") } }));
+		}
+
 		private const byte StillClose = 67, StillShake = 69, StillLocalMove = 71, StillZoom = 72;
 
 		private static void AssertAt(Vector3 expected, string path)

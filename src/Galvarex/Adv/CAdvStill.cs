@@ -128,6 +128,9 @@ namespace Galvarex.Adv
         }
         void _StillClose()
         {
+            // A running shake ends with the picture it moves.
+            m_isShake = false;
+            m_Pos.Set(0, 0);
             Destroy(m_prefab);
         }
 
