@@ -651,7 +651,7 @@ namespace Galvarex.Battle.UI
 				CBtlUiSpine.m_Instance.gameObject.GetComponent<Canvas>().sortingLayerName = "Default";
 				CBtlUiSpine.m_Instance.gameObject.GetComponent<Canvas>().sortingOrder = 0;
 			}
-			else if( m_SelectMode == SelectMode.SingleAllyFront )
+			else if( m_SelectMode == SelectMode.SingleAllyFront || m_SelectMode == SelectMode.SingleAllyBack )
 			{
 				CBattle.m_Instance.GetBtlUiRotationPanelGroup();
 				masklayer = LayerMask.NameToLayer( "RotationPanel" );
